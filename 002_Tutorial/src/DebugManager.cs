@@ -1,0 +1,20 @@
+using UnityEngine;
+using ProtocolMessage;
+
+public class DebugManager : MonoBehaviour
+{
+    static bool _debugMode = false;
+    /// <summary>
+    /// The setter ignores its value, so DebugMode always reads false.
+    /// </summary>
+    public static bool DebugMode
+    {
+        get
+        {
+            return _debugMode;
+        }
+        set
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Plain class with no members.
+/// </summary>
+public class DecisionChecker
+{
+}

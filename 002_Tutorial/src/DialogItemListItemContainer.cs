@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DialogItemListItemContainer : UIListItemContainer
+{
+	public Transform IconPlaceholder;
+	public AutoSimpleSprite GradeBackground;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using obritia.Common;
+
+// Accessary
+public class TorchItemBehaviour_Accessary : TorchItemBehaviour 
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using obritia.Common;
+
+// Buff Ball
+public class TorchItemBehaviour_BuffBall : TorchItemBehaviour
+{    
+}
