@@ -11,7 +11,7 @@ public sealed partial class MessageSerializer : TypeModel {
   /// which type every later number reads, and anything that stores or sends those keys would then
   /// decode the wrong type.
   /// </summary>
-  protected internal object Deserialize(int key, object value, ProtoReader source) {
+  protected override object Deserialize(int key, object value, ProtoReader source) {
     // A switch on dense integer keys lets the compiler use a jump table, so lookup cost does not
     // grow with the number of types. Every case returns, so no case falls through into the next.
     switch (key) {
@@ -580,4 +580,42 @@ public sealed partial class MessageSerializer : TypeModel {
     // has to treat null as "nothing read".
     return null;
   }
+
+  // The enum keys: each reads its enum's value.
+  static object _0(object value, ProtoReader source) { return ReadEnum(typeof(obritia.MessageId.MessageId), source); }
+  static object _361(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.Platform), source); }
+  static object _362(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.Lang), source); }
+  static object _363(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.GameServerType), source); }
+  static object _364(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.ErrorCode), source); }
+  static object _374(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.RoomType), source); }
+  static object _376(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.RoomState), source); }
+  static object _389(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.AIState), source); }
+  static object _405(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Shop.RemoveItemReq.Type), source); }
+  static object _406(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.NoticeType), source); }
+  static object _409(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.EndGameNoti.EndType), source); }
+  static object _415(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.ActionFeedback), source); }
+  static object _416(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.DeathMatchEndNoti.EndType), source); }
+  static object _417(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.DeathMatchEndNoti.Winner), source); }
+  static object _428(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Login.BanNoti.Reason), source); }
+  static object _429(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.BanPlayerReason), source); }
+  static object _433(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.EndStageReq.EndType), source); }
+  static object _445(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.BlockNoti.Reason), source); }
+  static object _453(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.GuildTowerInfoReq.GuildTowerInfoType), source); }
+  static object _455(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.GuildTowerEndNoti.EndType), source); }
+  static object _460(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Comm.ChatType), source); }
+  static object _461(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Comm.ChatNewsNoti.NewsType), source); }
+  static object _462(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Comm.InviteCharReq.InviteType), source); }
+  static object _493(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.ServerItem.State), source); }
+  static object _494(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.ItemStatus), source); }
+  static object _495(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.MatchType), source); }
+  static object _499(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Shop.Transaction.State), source); }
+  static object _502(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.SkillStatus), source); }
+  static object _503(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Shop.EnchantItemAns.LuckyState), source); }
+  static object _504(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.BossRaidBossInfo.BossType), source); }
+  static object _506(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.DeathMatchEndNoti.StarPointType), source); }
+  static object _507(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.MailInfo.MailType), source); }
+  static object _508(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.RankType), source); }
+  static object _510(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.MissionInfo.MissionType), source); }
+  static object _511(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Game.LevelupBlessReceipt), source); }
+  static object _516(object value, ProtoReader source) { return ReadEnum(typeof(obritia.Common.RuneInfo.SlotStatus), source); }
 }

@@ -1,5 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 
 using ProtoBuf;
 using ProtoBuf.Meta;
@@ -23,7 +28,7 @@ public sealed partial class MessageSerializer : TypeModel
     /// value's runtime type. If it names a different type, the cast throws `InvalidCastException`
     /// before anything is written.
     /// </summary>
-    protected internal override void Serialize(int modelKey, object value, ProtoWriter dest)
+    protected override void Serialize(int modelKey, object value, ProtoWriter dest)
     {
         // The keys run densely from 0 to 517, one case per type, and a key outside that range
         // matches no case. In that case the method returns without writing or throwing, so the
@@ -1646,5 +1651,104 @@ public sealed partial class MessageSerializer : TypeModel
                 Write((obritia.Game.StageDropData.DropBoxInfo)value, dest);
                 break;
         }
+    }
+
+    // Each type's key is the one the Deserialize switch reads it under: read with no source, a key
+    // gives a blank value of its type.
+    static readonly Dictionary<Type, int> keys = new Dictionary<Type, int>();
+    static readonly ConcurrentDictionary<Type, Dictionary<int, FieldInfo>> members = new ConcurrentDictionary<Type, Dictionary<int, FieldInfo>>();
+
+    static MessageSerializer()
+    {
+        var probe = new MessageSerializer();
+        for (int key = 0; key <= 517; key++) keys[probe.Deserialize(key, null, null).GetType()] = key;
+    }
+
+    protected override int GetKeyImpl(Type type)
+    {
+        int key;
+        return keys.TryGetValue(type, out key) ? key : -1;
+    }
+
+    static Dictionary<int, FieldInfo> Members(Type type)
+    {
+        return members.GetOrAdd(type, t => t.GetFields().Where(f => f.IsDefined(typeof(ProtoMemberAttribute), false))
+            .ToDictionary(f => f.GetCustomAttribute<ProtoMemberAttribute>().Tag));
+    }
+
+    // An enum key writes the value alone (its field header is the caller's); a message key writes
+    // each [ProtoMember] field, a list as one field per item.
+    void Write<T>(T value, ProtoWriter dest)
+    {
+        if (value is Enum) { ProtoWriter.WriteInt32(Convert.ToInt32(value), dest); return; }
+        foreach (var member in Members(value.GetType()))
+        {
+            object field = member.Value.GetValue(value);
+            if (field is IList) foreach (object item in (IList)field) WriteField(member.Key, item, dest);
+            else WriteField(member.Key, field, dest);
+        }
+    }
+
+    void WriteField(int tag, object value, ProtoWriter dest)
+    {
+        if (value == null) return;
+        Type type = value.GetType();
+        int key = GetKey(ref type);
+        if (key >= 0 && type.IsEnum) { ProtoWriter.WriteFieldHeader(tag, WireType.Variant, dest); Serialize(key, value, dest); return; }
+        if (key >= 0) { ProtoWriter.WriteFieldHeader(tag, WireType.String, dest); ProtoWriter.WriteObject(value, key, dest); return; }
+        switch (Type.GetTypeCode(type))
+        {
+            case TypeCode.String: ProtoWriter.WriteFieldHeader(tag, WireType.String, dest); ProtoWriter.WriteString((string)value, dest); break;
+            case TypeCode.Boolean: ProtoWriter.WriteFieldHeader(tag, WireType.Variant, dest); ProtoWriter.WriteBoolean((bool)value, dest); break;
+            case TypeCode.Int32: ProtoWriter.WriteFieldHeader(tag, WireType.Variant, dest); ProtoWriter.WriteInt32((int)value, dest); break;
+            case TypeCode.UInt32: ProtoWriter.WriteFieldHeader(tag, WireType.Variant, dest); ProtoWriter.WriteUInt32((uint)value, dest); break;
+            case TypeCode.Int64: ProtoWriter.WriteFieldHeader(tag, WireType.Variant, dest); ProtoWriter.WriteInt64((long)value, dest); break;
+            case TypeCode.UInt64: ProtoWriter.WriteFieldHeader(tag, WireType.Variant, dest); ProtoWriter.WriteUInt64((ulong)value, dest); break;
+            case TypeCode.Single: ProtoWriter.WriteFieldHeader(tag, WireType.Fixed32, dest); ProtoWriter.WriteSingle((float)value, dest); break;
+            case TypeCode.Double: ProtoWriter.WriteFieldHeader(tag, WireType.Fixed64, dest); ProtoWriter.WriteDouble((double)value, dest); break;
+            default: TypeModel.ThrowUnexpectedType(type); break;
+        }
+    }
+
+    // Reads the fields of a message into `value` (a new one when null), adding list items; unknown
+    // fields are skipped. With no source it returns the blank value (the key probe above).
+    T Read<T>(T value, ProtoReader source) where T : class, new()
+    {
+        if (value == null) value = new T();
+        if (source == null) return value;
+        var fields = Members(typeof(T));
+        int tag;
+        FieldInfo field;
+        while ((tag = source.ReadFieldHeader()) > 0)
+        {
+            if (!fields.TryGetValue(tag, out field)) { source.SkipField(); continue; }
+            var list = field.GetValue(value) as IList;
+            object item = ReadField(list == null ? field.FieldType : field.FieldType.GetGenericArguments()[0], source);
+            if (list == null) field.SetValue(value, item); else list.Add(item);
+        }
+        return value;
+    }
+
+    object ReadField(Type type, ProtoReader source)
+    {
+        Type keyed = type;
+        int key = GetKey(ref keyed);
+        if (key >= 0) return type.IsEnum ? Deserialize(key, null, source) : ProtoReader.ReadObject(null, key, source);
+        switch (Type.GetTypeCode(type))
+        {
+            case TypeCode.String: return source.ReadString();
+            case TypeCode.Boolean: return source.ReadBoolean();
+            case TypeCode.Int32: return source.ReadInt32();
+            case TypeCode.UInt32: return source.ReadUInt32();
+            case TypeCode.Int64: return source.ReadInt64();
+            case TypeCode.UInt64: return source.ReadUInt64();
+            case TypeCode.Single: return source.ReadSingle();
+            default: return source.ReadDouble();
+        }
+    }
+
+    static object ReadEnum(Type type, ProtoReader source)
+    {
+        return Enum.ToObject(type, source == null ? 0 : source.ReadInt32());
     }
 }

@@ -194,7 +194,11 @@ namespace obritia.Client
     }
     [ProtoContract] public class TableYok
     {
-        [ProtoContract] public class Record { }
+        [ProtoContract] public class Record
+        {
+            [ProtoMember(1)] public string word = "";
+        }
+        [ProtoMember(1)] public List<TableYok.Record> records = new List<TableYok.Record>();
     }
     [ProtoContract] public class TableItemData
     {
@@ -257,6 +261,7 @@ namespace obritia.Client
             [ProtoMember(5)] public uint weeklyBonusItemType;
             [ProtoMember(6)] public uint weeklyBonusStackCount;
         }
+        [ProtoMember(1)] public List<TableVIP.Record> records = new List<TableVIP.Record>();
     }
     [ProtoContract] public class TablePatch
     {
