@@ -47,7 +47,7 @@ namespace obritia.Client
             [ProtoMember(6)] public float factorNormal;
             [ProtoMember(7)] public float factorRare;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableItemRepairCost.Record> records = new List<TableItemRepairCost.Record>();
     }
     [ProtoContract] public class TableItemSellCost
     {
@@ -66,7 +66,7 @@ namespace obritia.Client
             [ProtoMember(11)] public float factorRare;
             [ProtoMember(12)] public float factorWeapon;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableItemSellCost.Record> records = new List<TableItemSellCost.Record>();
     }
     [ProtoContract] public class TableItemEnchantLevelExp
     {
@@ -75,17 +75,17 @@ namespace obritia.Client
             [ProtoMember(1)] public List<uint> exps = new List<uint>();
             [ProtoMember(2)] public uint jewelExp1;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableItemEnchantLevelExp.Record> records = new List<TableItemEnchantLevelExp.Record>();
     }
     [ProtoContract] public class TableItemEnchantCost
     {
         [ProtoContract] public class Record
         {
-            [ProtoMember(1)] public uint baseFactor;
-            [ProtoMember(2)] public List<uint> gradeFactors = new List<uint>();
-            [ProtoMember(3)] public uint jewelFactor;
+            [ProtoMember(1)] public float baseFactor;
+            [ProtoMember(2)] public List<float> gradeFactors = new List<float>();
+            [ProtoMember(3)] public float jewelFactor;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableItemEnchantCost.Record> records = new List<TableItemEnchantCost.Record>();
     }
     [ProtoContract] public class TableItemEnchantMaterial
     {
@@ -95,21 +95,21 @@ namespace obritia.Client
             [ProtoMember(2)] public List<uint> gradeFactors = new List<uint>();
             [ProtoMember(3)] public uint jewelFactor;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableItemEnchantMaterial.Record> records = new List<TableItemEnchantMaterial.Record>();
     }
     [ProtoContract] public class TableSkillData_Active
     {
         [ProtoContract] public class Record
         {
             [ProtoMember(1)] public uint autoLearn;
-            [ProtoMember(2)] public uint buffDuration;
-            [ProtoMember(3)] public uint buffInterval;
+            [ProtoMember(2)] public float buffDuration;
+            [ProtoMember(3)] public float buffInterval;
             [ProtoMember(4)] public uint buffType;
-            [ProtoMember(5)] public uint buffValue;
+            [ProtoMember(5)] public float buffValue;
             [ProtoMember(6)] public uint classType;
-            [ProtoMember(7)] public uint coolTime;
+            [ProtoMember(7)] public float coolTime;
             [ProtoMember(8)] public uint damageRate;
-            [ProtoMember(9)] public uint debuffs;
+            [ProtoMember(9)] public List<TableSkillData_Active.Debuff> debuffs = new List<TableSkillData_Active.Debuff>();
             [ProtoMember(10)] public uint manaCost;
             [ProtoMember(11)] public uint pcLevelCap;
             [ProtoMember(12)] public uint preSkillId;
@@ -119,7 +119,7 @@ namespace obritia.Client
             [ProtoMember(16)] public uint skillId;
             [ProtoMember(17)] public uint skillIndex;
             [ProtoMember(18)] public uint skillLevel;
-            [ProtoMember(19)] public uint skillName;
+            [ProtoMember(19)] public string skillName = "";
         }
         [ProtoContract] public class Debuff
         {
@@ -137,7 +137,7 @@ namespace obritia.Client
         [ProtoContract] public class Record
         {
             [ProtoMember(1)] public uint iconIndex;
-            [ProtoMember(2)] public uint options;
+            [ProtoMember(2)] public List<TableSkillData_Passive.SkillOption> options = new List<TableSkillData_Passive.SkillOption>();
             [ProtoMember(3)] public uint pcLevelCap;
             [ProtoMember(4)] public uint preSkillId;
             [ProtoMember(5)] public uint priceGem;
@@ -145,7 +145,7 @@ namespace obritia.Client
             [ProtoMember(7)] public uint skillId;
             [ProtoMember(8)] public uint skillIndex;
             [ProtoMember(9)] public uint skillLevel;
-            [ProtoMember(10)] public uint skillName;
+            [ProtoMember(10)] public string skillName = "";
         }
         [ProtoContract] public class SkillOption
         {
@@ -181,14 +181,14 @@ namespace obritia.Client
             [ProtoMember(3)] public uint goldEquip;
             [ProtoMember(4)] public uint goldUnequip;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableJewelEquipCost.Record> records = new List<TableJewelEquipCost.Record>();
     }
     [ProtoContract] public class TableString
     {
         [ProtoContract] public class Record
         {
             [ProtoMember(1)] public string key = "";
-            [ProtoMember(2)] public List<uint> localString = new List<uint>();
+            [ProtoMember(2)] public List<string> localString = new List<string>();
         }
         [ProtoMember(1)] public List<TableString.Record> records = new List<TableString.Record>();
     }
@@ -316,7 +316,7 @@ namespace obritia.Client
             [ProtoMember(5)] public uint levelUpGold;
             [ProtoMember(6)] public uint levelUpPoint;
         }
-        [ProtoMember(1)] public List<uint> records = new List<uint>();
+        [ProtoMember(1)] public List<TableAvatarEnchant.Record> records = new List<TableAvatarEnchant.Record>();
     }
     [ProtoContract] public class TableGuildTowerStats
     {

@@ -81,7 +81,7 @@ namespace obritia.Comm
         [ProtoMember(8)] public ulong key;
         [ProtoMember(9)] public Common.Lang langId;
         [ProtoMember(10)] public Common.Platform platform;
-        [ProtoMember(11)] public uint udid;
+        [ProtoMember(11)] public string udid = "";
         [ProtoMember(12)] public uint usn;
     }
     [ProtoContract] public class CommLoginAns
@@ -126,12 +126,12 @@ namespace obritia.Comm
     {
         public enum NewsType
         {
-            GACHA_EPIC_SELF = 0, GACHA_EPIC_GUILD = 1, CRACK_FOUND = 2, CRAFT_EPIC = 3, ENCHANT_EPIC = 4,
-            IDENTIFY_EPIC = 5, JOIN_GUILD = 6, FRIEND_REQ = 7, GUILD_REQ = 8, JACKPOT_SELF = 9
+            GACHA_EPIC_SELF = 1, GACHA_EPIC_GUILD = 2, CRACK_FOUND = 3, CRAFT_EPIC = 4, ENCHANT_EPIC = 5,
+            IDENTIFY_EPIC = 6, JOIN_GUILD = 7, FRIEND_REQ = 8, GUILD_REQ = 9, JACKPOT_SELF = 10
         }
         [ProtoMember(1)] public uint arg2Uint;
         [ProtoMember(2)] public uint argUint;
-        [ProtoMember(3)] public uint charName;
+        [ProtoMember(3)] public string charName = "";
         [ProtoMember(4)] public uint gsn;
         [ProtoMember(5)] public uint itemType;
         [ProtoMember(6)] public Common.Lang langId;
@@ -230,13 +230,13 @@ namespace obritia.Comm
     }
     [ProtoContract] public class InviteCharReq
     {
-        public enum InviteType { GAME_RANDOM = 0, CHAT_CHARID = 1, CHAT_GUILD = 2 }
+        public enum InviteType { GAME_RANDOM = 1, CHAT_CHARID = 2, CHAT_GUILD = 3 }
         [ProtoMember(1)] public uint crackIndex;
         [ProtoMember(2)] public uint crackLevel;
         [ProtoMember(3)] public uint energyTicket;
         [ProtoMember(4)] public uint gameType;
         [ProtoMember(5)] public InviteCharReq.InviteType inviteType;
-        [ProtoMember(6)] public uint langId;
+        [ProtoMember(6)] public Common.Lang langId;
         [ProtoMember(7)] public uint matchType;
         [ProtoMember(8)] public uint roomNo;
         [ProtoMember(9)] public uint senderCsn;
@@ -289,7 +289,7 @@ namespace obritia.Comm
     }
     [ProtoContract] public class FBSendFriendReq
     {
-        [ProtoMember(1)] public List<uint> fbids = new List<uint>();
+        [ProtoMember(1)] public List<string> fbids = new List<string>();
     }
     [ProtoContract] public class FBSendFriendAns
     {
@@ -359,13 +359,12 @@ namespace obritia.Comm
     }
     public enum ChatType
     {
-        WHISPER = 0, PARTY = 1, SYSTEM = 2, GUILD = 3, ALERTED = 4, ALL = 5, CHAT_TYPE_MAP = 6, ERROR = 7,
-        PRIVATE = 8, CHAT_ROOM = 9, CHAT_TYPE_SCREEN_CENTER = 10, CHAT_TYPE_WHISPER = 0, NOTIC = 11,
-        OTHER_SERVER = 12, CHANNEL = 13, NOTICE = 14, CTYPE_WHISPER = 0, CHAT_SYSTEM_SIMPLE = 15,
-        WhisperInfo = 16, CHAT_TYPE_SYSTEM_NOTICE = 17, CHAT_TYPE_SYSTEM_GUILD = 18,
-        CHAT_TYPE_SYSTEM_TIME = 19, CHAT_TYPE_SYSTEM_NEWS = 20, CHAT_TYPE_PARTY = 1, CHAT_TYPE_GUILD = 3,
-        NORMAL = 21, CHAT_WHISPER = 22, NOTIFY = 23, NEWS = 24, CT_PARTY = 1, CT_CURRENT = 25,
-        eChatType_News = 26, eChatArea_All = 27
+        ALL = 0, eChatArea_All = 0, CT_CURRENT = 0, NORMAL = 0, CHAT_TYPE_MAP = 0, CHANNEL = 0, WHISPER = 1,
+        CHAT_TYPE_WHISPER = 1, CTYPE_WHISPER = 1, CHAT_WHISPER = 1, PRIVATE = 1, WhisperInfo = 1, PARTY = 2,
+        CHAT_TYPE_PARTY = 2, CT_PARTY = 2, CHAT_ROOM = 2, GUILD = 3, CHAT_TYPE_GUILD = 3, SYSTEM = 4,
+        CHAT_TYPE_SYSTEM_NOTICE = 4, CHAT_SYSTEM_SIMPLE = 4, NOTICE = 5, NOTIC = 5, NOTIFY = 5, NEWS = 6,
+        CHAT_TYPE_SYSTEM_NEWS = 6, eChatType_News = 6, ALERTED = 7, ERROR = 8, CHAT_TYPE_SCREEN_CENTER = 9,
+        OTHER_SERVER = 10, CHAT_TYPE_SYSTEM_GUILD = 11, CHAT_TYPE_SYSTEM_TIME = 12
     }
     [ProtoContract] public class FBFriendInfo { }
 }

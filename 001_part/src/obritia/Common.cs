@@ -4,64 +4,63 @@ using ProtoBuf;
 
 namespace obritia.Common
 {
-    public enum Platform { Google = 0 }
+    public enum Platform { Google = 1 }
     public enum Lang
     {
-        ko_KR = 0, e_ZhHans = 1, e_ZhHant = 2, e_Ko = 3, e_Ja = 4, e_Ru = 5, e_De = 6, e_Fr = 7, e_It = 8,
-        e_Es = 9, e_Pt = 10, e_Id = 11, e_Vi = 12, e_Ms = 13, e_Th = 14, e_Tr = 15, e_En = 16, ko = 3,
-        KR = 17, KO = 3, e_Undefined = 18, LangEnglish = 19, kor = 20, LANG_KOREAN = 21, LANG_JAPANESE = 22,
-        LANG_VIETNAM = 23, KOREAN = 21, LANG_EN_US = 24, LOCAL = 25, zh_TW = 26, zh_CN = 27, SPANISH = 28,
-        ENGLISH = 29, USA = 30, KOREA = 31, Japanese = 22, Kr = 17, Ru = 5, Jp = 32, Korea = 31, Japan = 33,
-        Chinese = 34, Taiwan = 35, ja = 4, LANG_TAIWAN = 35, LANG_ENGLISH = 29, LANG_SIMPLIFIED_CHINESE = 36,
-        JAPANESE = 22, CHINESE = 34, TW = 37, GERMAN = 38, ENGLISB = 39, ITALIAN = 40, FRENCH = 41,
-        RUSSIAN = 42, HUNGARY = 43, SEA_ASIA = 44, SEA_INDO = 45, SEA_PORT = 46, EN = 16, ZH_CN = 27,
-        VN = 47, ja_JP = 48
+        e_Undefined = 0, e_Ko = 1, ko_KR = 1, ko = 1, KR = 1, KO = 1, kor = 1, LANG_KOREAN = 1, KOREAN = 1,
+        KOREA = 1, Kr = 1, Korea = 1, e_En = 2, LangEnglish = 2, LANG_EN_US = 2, ENGLISH = 2, USA = 2,
+        LANG_ENGLISH = 2, ENGLISB = 2, EN = 2, e_Ja = 3, LANG_JAPANESE = 3, Japanese = 3, Jp = 3, Japan = 3,
+        ja = 3, JAPANESE = 3, ja_JP = 3, e_ZhHans = 4, zh_CN = 4, LANG_SIMPLIFIED_CHINESE = 4, Chinese = 4,
+        CHINESE = 4, ZH_CN = 4, e_ZhHant = 5, zh_TW = 5, Taiwan = 5, LANG_TAIWAN = 5, TW = 5, e_Ru = 6,
+        Ru = 6, RUSSIAN = 6, e_De = 7, GERMAN = 7, e_Fr = 8, FRENCH = 8, e_It = 9, ITALIAN = 9, e_Es = 10,
+        SPANISH = 10, e_Pt = 11, SEA_PORT = 11, e_Id = 12, SEA_INDO = 12, e_Vi = 13, LANG_VIETNAM = 13,
+        VN = 13, e_Ms = 14, e_Th = 15, e_Tr = 16, LOCAL = 17, HUNGARY = 18, SEA_ASIA = 19
     }
     public enum GameServerType
     {
-        GAME_DUNGEON = 0, GAME_BOSSRAID_SERVER = 1, GAME_DEATHMATCH = 2, LOGIN_GAME_SERVER = 3,
-        DEATH_MATCH = 4, BOSS_RAID = 5, GAME_SERVER_TYPE_DEATH_MATCH = 6, GAME_SERVER = 7,
-        NORMAL_GAME_SERVER = 8
+        GAME_DUNGEON = 1, LOGIN_GAME_SERVER = 1, GAME_SERVER = 1, NORMAL_GAME_SERVER = 1,
+        GAME_DEATHMATCH = 2, DEATH_MATCH = 2, GAME_SERVER_TYPE_DEATH_MATCH = 2, GAME_BOSSRAID_SERVER = 3,
+        BOSS_RAID = 3
     }
     public enum ErrorCode
     {
         OK = 0, NONE = 0, SUCCESS = 0, NO_ERROR = 0, None = 0, NoError = 0, CE_NONE = 0, EC_OK = 0,
-        RECV_TIMEOUT = 1, TIMEOUT = 2, ERR_OK = 0, ERRORCODE_CLIENT_FAIL_CONNECT = 3, E_OK = 0, Success = 0,
-        ERROR_RPC_TIMEOUT = 4, CE_RANK_BATCH_IN_PROGRESS = 5, ERR_None = 0,
-        COMMCLIENT_ERROR_SERVER_UNREACHABLE = 6, ERRORCODE_CLIENT_FAIL_CONNECT_LOGIN_SERVER = 7,
-        E_INVALID_NAME = 8, GameRpcNoReply = 9, ERR_MESSAGE_TIMEOUT = 10, COMMON_NETWORK_TIMEOUT = 11,
-        FAILED_GENERIC = 12, NOT_ENOUGH_SUMMON_STONE = 13, LOW_RANK_GROUP = 14, E_CHAR_NAME_DUPLICATED = 15,
-        NotEnoughGem = 16, NO_GUILD = 17, E_ALREADY_CANCEL_GUILD = 18, E_ALREADY_EXIST_GUILD_NAME = 19,
-        EC_TIMEOUT = 2, INSUFFICIENT_GEM = 20, COMMON_INSUFFICIENT_SPACE = 21, COMMON_NOT_ENOUGH_GOLD = 22,
-        COMMON_NOT_ENOUGH_GEM = 23, PVP_NOMORE_TICKET = 24, COMMON_NEED_REPAIR_ITEM = 25,
-        STORY_NOMORE_PASSTICKET = 26, GEM_NOT_ENOUGH = 27, Game__LADDER_HAS_NOT_ENOUGH_GEM = 28,
-        E_USER_REJOIN_GUILD_FIX_TIME = 29, LHS_ERR_ITEM_NOT_ENOUGH = 30, DUNGEON_CASE_CLOSED = 31,
-        MAILBOX_TIMEOUT = 32, MAX_ENCHANT_LEVEL = 33, ErrorNone = 0, ServerFailure = 34,
-        ERR_Item_Already_Full = 35, DEATH_RANK_ALREADY_BATCHED = 36, ERRORCODE_CLIENT_FAIL_AUTH = 37,
-        ERRORCODE_NONE = 0, SHOP_PRODUCT_STOCK = 38, EC_LAST = 39, ROOM_NOT_FOUND = 40,
-        CHALLENGE_CLOSED = 41, HERO_BATTLE_RANK_BATCH_PERIOD = 42, NoMatchRequireItem = 43, Timeout = 2,
-        INVITE_CHAR_DENIAL = 44, E_EXIST_GUILD_NAME = 45, SEASON_RANK_STAT = 46,
-        ERROR_DAILY_DUNGEON_RETRY_COUNT_EXPIRED = 47, ERROR = 48, FAILED_RANKING_BATCHING = 49,
-        _103_LackContentData = 50, CLIENT_TIMEOUT = 51, COMMON_REWARD_DELAY = 52, COMMON_DM_DP_IS_OVER = 53,
-        COMMON_INVALID_EMBLEM_LEVEL = 54, INVEN_EXPAND_WARN_EMBLEM_MAIN_ITEM = 55,
-        COMMON_NOT_ENOUGH_ENERGY = 56, COMMON_MATCHING_CANCELED = 57, COMMON_DB_FAIL = 58,
-        COMMON_WRONG_JSON = 59, COMMON_INTERNAL_LOGIC_ERROR = 60, COMMON_NOT_EXISTED_IN_DB = 61,
-        COMMON_ALREADY_USED_PASSTICKET = 62, SUPPORTLANG_COMM = 63, COMMON_ALREADY_ACCEPTED_FRIEND = 64,
-        RANK_BATCH_REST = 65, Network__RPC_FAILED = 66, TimeOut = 2, E_ALREADY_EXIST_GUILD_NAME_UNUSED = 67,
-        NOT_COLLECT_GEM = 68, ERROR_COMBINE_EQUIPPED = 69, CANT_FUSION_LEGEND = 70,
-        CANT_FUSION_NOLEGEND = 71, RPC_TIMEOUT = 72, LHS_ERR_GOLD_NOT_ENOUGH = 73,
-        LHS_ERR_ITEM_NOT_ENOUGH_ROUNDCNT = 74, ERR_GEM_NOT_ENOUGH = 27, USER_IS_NOT_ONLINE = 75,
-        INVITE_VERSION_MISMATCH = 76, INVITE_NOT_AVAILABLE = 77, INVITE_INGAME = 78,
-        COMMUNITY_INVITE_TARGET_NOT_FOUND = 79, IN_RANK_BATCH = 80, CHANGE_SERVER_URL = 81,
-        SERVER_MAINTENANCE_MODE = 82, ERROR_CODE_DOWNLOAD_FAILED = 83, MULTIPLE_ID_NOT_ALLOWED = 84,
-        INVALID_PARAMETER_ITEM_TYPE = 85, NotConnectableServer = 86, LAST_RECIEPT = 87, Okay = 0,
-        RpcTimeout = 72, ProductNoExsit = 88, TIMEOUT_ERR = 89, ALREADY_BOUGHT = 90,
-        SELECT_SERVER_NOT_EXIST = 91, ERR_NO_ERROR = 0, FailedBuyProduct = 92, MAINTENANCE = 93,
-        MAINTENANCE_WHITE = 94, KIC_BY_OPTION = 95, INVALID_REQUEST = 96, DEATH_MATCH_BY_PENALTY = 97
+        ERR_OK = 0, E_OK = 0, Success = 0, ERR_None = 0, ErrorNone = 0, ERRORCODE_NONE = 0, Okay = 0,
+        ERR_NO_ERROR = 0, RECV_TIMEOUT = 1, TIMEOUT = 1, ERROR_RPC_TIMEOUT = 1, ERR_MESSAGE_TIMEOUT = 1,
+        COMMON_NETWORK_TIMEOUT = 1, EC_TIMEOUT = 1, Timeout = 1, TimeOut = 1, RPC_TIMEOUT = 1,
+        CLIENT_TIMEOUT = 1, RpcTimeout = 1, TIMEOUT_ERR = 1, GameRpcNoReply = 1, NotEnoughGem = 2,
+        INSUFFICIENT_GEM = 2, COMMON_NOT_ENOUGH_GEM = 2, GEM_NOT_ENOUGH = 2, ERR_GEM_NOT_ENOUGH = 2,
+        COMMON_NOT_ENOUGH_GOLD = 3, LHS_ERR_GOLD_NOT_ENOUGH = 3, ERRORCODE_CLIENT_FAIL_CONNECT = 4,
+        COMMCLIENT_ERROR_SERVER_UNREACHABLE = 4, NotConnectableServer = 4, E_ALREADY_EXIST_GUILD_NAME = 5,
+        E_EXIST_GUILD_NAME = 5, CE_RANK_BATCH_IN_PROGRESS = 6,
+        ERRORCODE_CLIENT_FAIL_CONNECT_LOGIN_SERVER = 7, E_INVALID_NAME = 8, FAILED_GENERIC = 9,
+        NOT_ENOUGH_SUMMON_STONE = 10, LOW_RANK_GROUP = 11, E_CHAR_NAME_DUPLICATED = 12, NO_GUILD = 13,
+        E_ALREADY_CANCEL_GUILD = 14, COMMON_INSUFFICIENT_SPACE = 15, PVP_NOMORE_TICKET = 16,
+        COMMON_NEED_REPAIR_ITEM = 17, STORY_NOMORE_PASSTICKET = 18, Game__LADDER_HAS_NOT_ENOUGH_GEM = 19,
+        E_USER_REJOIN_GUILD_FIX_TIME = 20, LHS_ERR_ITEM_NOT_ENOUGH = 21, DUNGEON_CASE_CLOSED = 22,
+        MAILBOX_TIMEOUT = 23, MAX_ENCHANT_LEVEL = 24, ServerFailure = 25, ERR_Item_Already_Full = 26,
+        DEATH_RANK_ALREADY_BATCHED = 27, ERRORCODE_CLIENT_FAIL_AUTH = 28, SHOP_PRODUCT_STOCK = 29,
+        EC_LAST = 30, ROOM_NOT_FOUND = 31, CHALLENGE_CLOSED = 32, HERO_BATTLE_RANK_BATCH_PERIOD = 33,
+        NoMatchRequireItem = 34, INVITE_CHAR_DENIAL = 35, SEASON_RANK_STAT = 36,
+        ERROR_DAILY_DUNGEON_RETRY_COUNT_EXPIRED = 37, ERROR = 38, FAILED_RANKING_BATCHING = 39,
+        _103_LackContentData = 40, COMMON_REWARD_DELAY = 41, COMMON_DM_DP_IS_OVER = 42,
+        COMMON_INVALID_EMBLEM_LEVEL = 43, INVEN_EXPAND_WARN_EMBLEM_MAIN_ITEM = 44,
+        COMMON_NOT_ENOUGH_ENERGY = 45, COMMON_MATCHING_CANCELED = 46, COMMON_DB_FAIL = 47,
+        COMMON_WRONG_JSON = 48, COMMON_INTERNAL_LOGIC_ERROR = 49, COMMON_NOT_EXISTED_IN_DB = 50,
+        COMMON_ALREADY_USED_PASSTICKET = 51, SUPPORTLANG_COMM = 52, COMMON_ALREADY_ACCEPTED_FRIEND = 53,
+        RANK_BATCH_REST = 54, Network__RPC_FAILED = 55, E_ALREADY_EXIST_GUILD_NAME_UNUSED = 56,
+        NOT_COLLECT_GEM = 57, ERROR_COMBINE_EQUIPPED = 58, CANT_FUSION_LEGEND = 59,
+        CANT_FUSION_NOLEGEND = 60, LHS_ERR_ITEM_NOT_ENOUGH_ROUNDCNT = 61, USER_IS_NOT_ONLINE = 62,
+        INVITE_VERSION_MISMATCH = 63, INVITE_NOT_AVAILABLE = 64, INVITE_INGAME = 65,
+        COMMUNITY_INVITE_TARGET_NOT_FOUND = 66, IN_RANK_BATCH = 67, CHANGE_SERVER_URL = 68,
+        SERVER_MAINTENANCE_MODE = 69, ERROR_CODE_DOWNLOAD_FAILED = 70, MULTIPLE_ID_NOT_ALLOWED = 71,
+        INVALID_PARAMETER_ITEM_TYPE = 72, LAST_RECIEPT = 73, ProductNoExsit = 74, ALREADY_BOUGHT = 75,
+        SELECT_SERVER_NOT_EXIST = 76, FailedBuyProduct = 77, MAINTENANCE = 78, MAINTENANCE_WHITE = 79,
+        KIC_BY_OPTION = 80, INVALID_REQUEST = 81, DEATH_MATCH_BY_PENALTY = 82
     }
     [ProtoContract] public class ServerItem
     {
-        public enum State { MAINTENANCE = 0 }
+        public enum State { MAINTENANCE = 1 }
         [ProtoMember(1)] public float curUser;
         [ProtoMember(2)] public GameServerType gameServerType;
         [ProtoMember(3)] public string ip = "";
@@ -137,24 +136,24 @@ namespace obritia.Common
     {
         public enum MailType
         {
-            MT_GUILD_CHECK = 0, MT_DAILY = 1, MT_RETURN = 2, MT_ROULETTE = 3, MT_SHOP = 4, MT_FRIENDSHIP = 5,
-            MT_BANGUILD = 6, MT_LOGINBONUS = 7, MT_VIP_LEVEL_BONUS = 8, MT_VIP_WEEKLY_BONUS = 9,
-            MT_DEATH_USER_RANKREWARD = 10, MT_DEATH_GUILD_RANKREWARD = 11, MT_DEATH_SEASON_RANKREWARD = 12,
-            MT_1ON1_USER_RANKREWARD = 13, MT_1ON1_SEASON_RANKREWARD = 14, MT_BOSS_USER_RANKREWARD = 15,
-            MT_BOSS_GUILD_RANKREWARD = 16, MT_MAINTENANCE_BONUS = 17, MT_GMS_COUPON_GOODS = 18,
-            MT_GMS_COUPON_CASH = 19, MT_GMS_OFFERWALL = 20, MT_EVENT_REWARD = 21, MT_MONTHSOL = 22,
-            MT_MONTHSOL_PLUS = 23, MT_DUNGEON_USER_RANKREWARD = 24, MT_FRIEND_INVITE = 25,
-            MT_LABYRINTH_USER_RANKREWARD = 26, MT_LEVELUP_BLESS = 27, MT_TOWERWAR_RANK_REWARD = 28,
-            MT_TOWERWAR_PARTCIPATION_REWARD = 29
+            MT_GUILD_CHECK = 1, MT_DAILY = 2, MT_RETURN = 3, MT_ROULETTE = 4, MT_SHOP = 5, MT_FRIENDSHIP = 6,
+            MT_BANGUILD = 7, MT_LOGINBONUS = 8, MT_VIP_LEVEL_BONUS = 9, MT_VIP_WEEKLY_BONUS = 10,
+            MT_DEATH_USER_RANKREWARD = 11, MT_DEATH_GUILD_RANKREWARD = 12, MT_DEATH_SEASON_RANKREWARD = 13,
+            MT_1ON1_USER_RANKREWARD = 14, MT_1ON1_SEASON_RANKREWARD = 15, MT_BOSS_USER_RANKREWARD = 16,
+            MT_BOSS_GUILD_RANKREWARD = 17, MT_MAINTENANCE_BONUS = 18, MT_GMS_COUPON_GOODS = 19,
+            MT_GMS_COUPON_CASH = 20, MT_GMS_OFFERWALL = 21, MT_EVENT_REWARD = 22, MT_MONTHSOL = 23,
+            MT_MONTHSOL_PLUS = 24, MT_DUNGEON_USER_RANKREWARD = 25, MT_FRIEND_INVITE = 26,
+            MT_LABYRINTH_USER_RANKREWARD = 27, MT_LEVELUP_BLESS = 28, MT_TOWERWAR_RANK_REWARD = 29,
+            MT_TOWERWAR_PARTCIPATION_REWARD = 30
         }
         [ProtoMember(1)] public uint csn;
         [ProtoMember(2)] public uint giftCount;
         [ProtoMember(3)] public uint giftType;
         [ProtoMember(4)] public uint mailNo;
         [ProtoMember(5)] public MailInfo.MailType mailType;
-        [ProtoMember(6)] public uint postMsg;
+        [ProtoMember(6)] public string postMsg = "";
         [ProtoMember(7)] public int restTime;
-        [ProtoMember(8)] public uint targetName;
+        [ProtoMember(8)] public string targetName = "";
     }
     [ProtoContract] public class CharBriefInfo
     {
@@ -162,8 +161,8 @@ namespace obritia.Common
         [ProtoMember(2)] public uint csn;
         [ProtoMember(3)] public List<ItemInfo> euipqedItems = new List<ItemInfo>();
         [ProtoMember(4)] public uint gsn;
-        [ProtoMember(5)] public uint guildLangId;
-        [ProtoMember(6)] public uint guildName;
+        [ProtoMember(5)] public Lang guildLangId;
+        [ProtoMember(6)] public string guildName = "";
         [ProtoMember(7)] public Lang langId;
         [ProtoMember(8)] public uint level;
         [ProtoMember(9)] public uint markBGColor;
@@ -207,7 +206,7 @@ namespace obritia.Common
     {
         [ProtoMember(1)] public uint goldCost;
         [ProtoMember(2)] public ItemInfo itemInfo;
-        [ProtoMember(3)] public List<ItemInfo> materials = new List<ItemInfo>();
+        [ProtoMember(3)] public ItemInfo[] materials;
         [ProtoMember(4)] public uint maxOptionCount;
         [ProtoMember(5)] public uint recipeNo;
         [ProtoMember(6)] public uint slotNo;
@@ -220,7 +219,7 @@ namespace obritia.Common
     }
     [ProtoContract] public class ItemOption
     {
-        public enum ShowType { LEGENDARY = 0 }
+        public enum ShowType { LEGENDARY = 1 }
         [ProtoMember(1)] public bool disable;
         [ProtoMember(2)] public uint index;
         [ProtoMember(3)] public uint jewelItemType;
@@ -234,7 +233,7 @@ namespace obritia.Common
     {
         [ProtoMember(1)] public uint craftSlotNo;
         [ProtoMember(2)] public ItemInfo itemInfo;
-        [ProtoMember(3)] public List<uint> materials = new List<uint>();
+        [ProtoMember(3)] public List<ItemInfo> materials = new List<ItemInfo>();
         [ProtoMember(4)] public uint recipeNo;
     }
     [ProtoContract] public class GuildTowerInfo
@@ -256,12 +255,12 @@ namespace obritia.Common
     {
         [ProtoMember(1)] public uint attendanceReward;
         [ProtoMember(2)] public uint gsn;
-        [ProtoMember(3)] public uint guildLangId;
+        [ProtoMember(3)] public Lang guildLangId;
         [ProtoMember(4)] public string guildName = "";
         [ProtoMember(5)] public uint markBGColor;
         [ProtoMember(6)] public uint markColor;
         [ProtoMember(7)] public uint markType;
-        [ProtoMember(8)] public uint notice;
+        [ProtoMember(8)] public string notice = "";
         [ProtoMember(9)] public uint towerJoin;
     }
     [ProtoContract] public class GuildMemberInfo
@@ -292,15 +291,15 @@ namespace obritia.Common
     }
     public enum ItemStatus
     {
-        EQUIP_ITEM = 0, ITEM_STATUS_EQUIPPED = 1, EQUIPED = 2, Normal = 3, WEARING = 4, EQUIP = 5,
-        ITEM_STATUS_NORMAL = 3, UNEQUIP_ITEM = 6, NORMAL = 3, IsNormal = 7, Equipped = 1, ALIVE = 8,
-        NONE = 9, WEAR_ITEM = 10, NSTATUS_NONE = 11, WEARED = 12, IDLE = 13, IS_USE = 14, STATUS_EQUIP = 15,
-        IST_Wield = 16, ITEM_STATUS_UNIDENTIFIED = 17, ITEM_STATUS_NONE = 9, NEED_IDENTIFY = 18,
-        IS_NONE = 19, UNIDENTIFIED = 17, Equip3 = 20, Equip = 5
+        Normal = 0, ITEM_STATUS_NORMAL = 0, NORMAL = 0, IsNormal = 0, NONE = 0, NSTATUS_NONE = 0,
+        ITEM_STATUS_NONE = 0, IS_NONE = 0, UNEQUIP_ITEM = 0, IDLE = 0, ALIVE = 0, EQUIP_ITEM = 1,
+        ITEM_STATUS_EQUIPPED = 1, Equipped = 1, EQUIPED = 1, EQUIP = 1, Equip = 1, STATUS_EQUIP = 1,
+        IST_Wield = 1, Equip3 = 1, IS_USE = 1, WEARING = 2, WEAR_ITEM = 2, WEARED = 2,
+        ITEM_STATUS_UNIDENTIFIED = 3, UNIDENTIFIED = 3, NEED_IDENTIFY = 3
     }
     [ProtoContract] public class RuneInfo
     {
-        public enum SlotStatus { SLOT_STATUS_LOCKED = 0, SLOT_STATUS_OPENED = 1 }
+        public enum SlotStatus { SLOT_STATUS_LOCKED = 1, SLOT_STATUS_OPENED = 2 }
         [ProtoMember(1)] public uint minLevel;
         [ProtoMember(2)] public ulong runeIid;
         [ProtoMember(3)] public uint setNo;
@@ -318,16 +317,16 @@ namespace obritia.Common
     }
     public enum SkillStatus
     {
-        Normal = 0, SKILL_STATUS_EQUIPPED = 1, NOT_ATTACH = 2, EQUIP_ITEM = 3, UNEQUIP_ITEM = 4,
-        SKILL_STATUS_NONE = 5, E_LEARNED = 6, E_EQUIPPED = 1
+        SKILL_STATUS_NONE = 0, Normal = 0, NOT_ATTACH = 0, UNEQUIP_ITEM = 0, E_LEARNED = 0,
+        SKILL_STATUS_EQUIPPED = 1, EQUIP_ITEM = 1, E_EQUIPPED = 1
     }
     public enum RankType
     {
-        RT_Tower_Guild = 0, RT_Tower_Attack = 1, RT_BOSS_RAID_POINT = 2, RT_BOSS_RAID_AGG = 3,
-        DAILY_DUNGEON = 4, RT_DEATH = 5, RT_GUILD_DEATH = 6, RT_1ON1 = 7, RT_Tower_Progress = 8,
-        LABYRINTH = 9, RT_1ON1_SEASON = 10, RT_DEATH_SEASON = 11, RANK_USER_DEATH_MATCH = 12,
-        RANK_GUILD_DEATH_MATCH = 13, RANK_USER_BOSS_RAID = 14, RANK_GUILD_BOSS_RAID = 15
+        RT_Tower_Guild = 1, RT_Tower_Attack = 2, RT_BOSS_RAID_POINT = 3, RT_BOSS_RAID_AGG = 4,
+        DAILY_DUNGEON = 5, RT_DEATH = 6, RT_GUILD_DEATH = 7, RT_1ON1 = 8, RT_Tower_Progress = 9,
+        LABYRINTH = 10, RT_1ON1_SEASON = 11, RT_DEATH_SEASON = 12, RANK_USER_DEATH_MATCH = 13,
+        RANK_GUILD_DEATH_MATCH = 14, RANK_USER_BOSS_RAID = 15, RANK_GUILD_BOSS_RAID = 16
     }
-    public enum SectionType { Normal = 0, Hard = 1, VeryHard = 2, Crack = 3, Quest = 4, eSection_Inn = 5 }
-    public enum CharacterClass { e_Striker = 0, e_Rook = 1, e_Magician = 2, e_Dawn = 3 }
+    public enum SectionType { Normal = 1, Hard = 2, VeryHard = 3, Crack = 4, Quest = 5, eSection_Inn = 6 }
+    public enum CharacterClass { e_Striker = 1, e_Rook = 2, e_Magician = 3, e_Dawn = 4 }
 }

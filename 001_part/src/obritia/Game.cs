@@ -6,10 +6,10 @@ namespace obritia.Game
 {
     [ProtoContract] public class CharacterSimpleInfo
     {
-        [ProtoMember(1)] public uint guildLangId;
+        [ProtoMember(1)] public Common.Lang guildLangId;
         [ProtoMember(2)] public string guildName = "";
-        [ProtoMember(3)] public uint langId;
-        [ProtoMember(4)] public uint name;
+        [ProtoMember(3)] public Common.Lang langId;
+        [ProtoMember(4)] public string name = "";
         [ProtoMember(5)] public uint objectType;
         [ProtoMember(6)] public uint usn;
         [ProtoMember(7)] public uint slotNo;
@@ -42,8 +42,15 @@ namespace obritia.Game
     }
     [ProtoContract] public class DropItemNoti
     {
-        [ProtoContract] public class DropItemInfo { }
-        [ProtoMember(1)] public List<RankListReq.Item> items = new List<RankListReq.Item>();
+        [ProtoContract] public class DropItemInfo
+        {
+            [ProtoMember(1)] public Common.ItemInfo info;
+            [ProtoMember(2)] public uint itemId;
+            [ProtoMember(3)] public uint objectId;
+            [ProtoMember(4)] public Vector pos;
+            [ProtoMember(5)] public bool publicItem;
+        }
+        [ProtoMember(1)] public List<DropItemNoti.DropItemInfo> items = new List<DropItemNoti.DropItemInfo>();
     }
     [ProtoContract] public class PickUpItemReq
     {
@@ -96,7 +103,7 @@ namespace obritia.Game
         }
         [ProtoContract] public class DailyContext
         {
-            [ProtoMember(1)] public List<uint> dailyRewards = new List<uint>();
+            [ProtoMember(1)] public List<Common.ItemInfo> dailyRewards = new List<Common.ItemInfo>();
             [ProtoMember(2)] public uint dayCount;
             [ProtoMember(3)] public uint restDayCount;
         }
@@ -168,7 +175,7 @@ namespace obritia.Game
         [ProtoMember(6)] public DeathMatchLadderRecord deathMatchLadderRec;
         [ProtoMember(7)] public uint deathMatchPenaltyPoint;
         [ProtoMember(8)] public uint deathMatchPenaltyRemain;
-        [ProtoMember(9)] public List<uint> deathMatchRecs = new List<uint>();
+        [ProtoMember(9)] public List<DeathMatchRecord> deathMatchRecs = new List<DeathMatchRecord>();
         [ProtoMember(10)] public DeathMatchSeasonInfo deathMatchSeasonInfo;
         [ProtoMember(11)] public uint endTime;
         [ProtoMember(12)] public Common.ErrorCode errorCode;
@@ -180,7 +187,7 @@ namespace obritia.Game
         [ProtoMember(18)] public List<CharacterTotalInfo> players = new List<CharacterTotalInfo>();
         [ProtoMember(19)] public EnterRoomAns.PriceContext priceContext;
         [ProtoMember(20)] public uint rankBatchRestTime;
-        [ProtoMember(21)] public List<uint> ready = new List<uint>();
+        [ProtoMember(21)] public List<bool> ready = new List<bool>();
         [ProtoMember(22)] public bool reconnectRoom;
         [ProtoMember(23)] public uint restEnergy;
         [ProtoMember(24)] public uint restGem;
@@ -303,7 +310,7 @@ namespace obritia.Game
         [ProtoMember(3)] public uint objectId;
         [ProtoMember(4)] public Vector pos;
         [ProtoMember(5)] public float rotInterpolTime;
-        [ProtoMember(6)] public uint rot_y;
+        [ProtoMember(6)] public float rot_y;
         [ProtoMember(7)] public uint skillIndex;
         [ProtoMember(8)] public bool syncForce;
         [ProtoMember(9)] public uint targetObjectId;
@@ -317,9 +324,9 @@ namespace obritia.Game
             [ProtoMember(3)] public bool isLocalGotoHitState;
             [ProtoMember(4)] public bool isLocalPushBack;
             [ProtoMember(5)] public uint objectId;
-            [ProtoMember(6)] public uint pos;
+            [ProtoMember(6)] public Vector pos;
         }
-        [ProtoMember(1)] public uint attackerPos;
+        [ProtoMember(1)] public Vector attackerPos;
         [ProtoMember(2)] public float chargeRatio;
         [ProtoMember(3)] public uint comboIndex;
         [ProtoMember(4)] public uint hitDetectIndex;
@@ -328,7 +335,7 @@ namespace obritia.Game
         [ProtoMember(7)] public uint ringOutObjId;
         [ProtoMember(8)] public uint skillIndex;
         [ProtoMember(9)] public uint skillSeqNum;
-        [ProtoMember(10)] public List<uint> targets = new List<uint>();
+        [ProtoMember(10)] public List<HitReq.TargetInfo> targets = new List<HitReq.TargetInfo>();
         [ProtoMember(11)] public uint tick;
     }
     [ProtoContract] public class DamageNoti
@@ -363,7 +370,7 @@ namespace obritia.Game
         [ProtoMember(2)] public bool forceIdle;
         [ProtoMember(3)] public uint objectId;
         [ProtoMember(4)] public Vector pos;
-        [ProtoMember(5)] public uint rot_y;
+        [ProtoMember(5)] public float rot_y;
         [ProtoMember(6)] public bool warpPos;
     }
     [ProtoContract] public class SyncPosRotReq
@@ -371,18 +378,18 @@ namespace obritia.Game
         [ProtoMember(1)] public bool actionEnded;
         [ProtoMember(2)] public uint objectId;
         [ProtoMember(3)] public Vector pos;
-        [ProtoMember(4)] public uint rot_y;
+        [ProtoMember(4)] public float rot_y;
     }
     [ProtoContract] public class SyncRotSpeedReq
     {
         [ProtoMember(1)] public uint objectId;
-        [ProtoMember(2)] public uint rot_y;
+        [ProtoMember(2)] public float rot_y;
         [ProtoMember(3)] public float rot_y_speed;
     }
     [ProtoContract] public class SyncRotSpeedNoti
     {
         [ProtoMember(1)] public uint objectId;
-        [ProtoMember(2)] public uint rot_y;
+        [ProtoMember(2)] public float rot_y;
         [ProtoMember(3)] public float rot_y_speed;
     }
     [ProtoContract] public class UseItemReq
@@ -405,8 +412,8 @@ namespace obritia.Game
     [ProtoContract] public class ExceptionReq
     {
         [ProtoMember(1)] public string appVersion = "";
-        [ProtoMember(2)] public uint deviceModel;
-        [ProtoMember(3)] public uint osName;
+        [ProtoMember(2)] public string deviceModel = "";
+        [ProtoMember(3)] public string osName = "";
         [ProtoMember(4)] public string stackTrace = "";
     }
     [ProtoContract] public class SkillEndReq
@@ -430,7 +437,7 @@ namespace obritia.Game
         [ProtoMember(3)] public uint rest;
         [ProtoMember(4)] public uint resultHp;
         [ProtoMember(5)] public uint resultMp;
-        [ProtoMember(6)] public uint rot_y;
+        [ProtoMember(6)] public float rot_y;
         [ProtoMember(7)] public SkillCoolTimeInfo skillCoolTimeInfo;
     }
     [ProtoContract] public class ResurrectNoti
@@ -439,7 +446,7 @@ namespace obritia.Game
         [ProtoMember(2)] public Vector pos;
         [ProtoMember(3)] public uint resultHp;
         [ProtoMember(4)] public uint resultMp;
-        [ProtoMember(5)] public uint rot_y;
+        [ProtoMember(5)] public float rot_y;
         [ProtoMember(6)] public SkillCoolTimeInfo skillCoolTimeInfo;
         [ProtoMember(7)] public uint targetObjectId;
     }
@@ -510,7 +517,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class EndGameNoti
     {
-        public enum EndType { ENDTYPE_KILLGUEST = 0, ENDTYPE_KILLHOST = 1 }
+        public enum EndType { ENDTYPE_KILLGUEST = 1, ENDTYPE_KILLHOST = 2 }
         [ProtoContract] public class DailyDungeonContext
         {
             [ProtoMember(1)] public uint dungeonType;
@@ -538,7 +545,7 @@ namespace obritia.Game
     [ProtoContract] public class LoadSceneCompleteReq
     {
         [ProtoMember(1)] public uint objectId;
-        [ProtoMember(2)] public uint villagePos;
+        [ProtoMember(2)] public Vector villagePos;
     }
     [ProtoContract] public class LoadSceneCompleteAns
     {
@@ -552,7 +559,7 @@ namespace obritia.Game
         [ProtoMember(2)] public uint serverTick;
         [ProtoMember(3)] public List<uint> teamIds = new List<uint>();
         [ProtoMember(4)] public List<LoadSceneCompleteAns.UsingItemInfo> usingItemInfos = new List<LoadSceneCompleteAns.UsingItemInfo>();
-        [ProtoMember(5)] public uint villagePos;
+        [ProtoMember(5)] public Vector villagePos;
     }
     [ProtoContract] public class LoadSceneCompleteNoti
     {
@@ -591,11 +598,11 @@ namespace obritia.Game
     }
     [ProtoContract] public class DeathMatchEndNoti
     {
-        public enum EndType { e_Consensus = 0 }
+        public enum EndType { e_Consensus = 1 }
         public enum Winner
         {
-            WIN_RED = 0, WIN_BLUE = 1, RedWin = 2, BlueWin = 3, Draw = 4, e_Loser = 5, e_Winner = 6, e_Draw = 4,
-            e_Blue = 7, e_Red = 8, e_NoGame = 9
+            e_NoGame = 1, WIN_RED = 2, RedWin = 2, e_Red = 2, WIN_BLUE = 3, BlueWin = 3, e_Blue = 3, Draw = 4,
+            e_Draw = 4, e_Loser = 5, e_Winner = 6
         }
         [ProtoContract] public class PointInfo
         {
@@ -643,16 +650,8 @@ namespace obritia.Game
     }
     [ProtoContract] public class RankListReq
     {
-        [ProtoContract] public class Item
-        {
-            [ProtoMember(1)] public Common.ItemInfo info;
-            [ProtoMember(2)] public uint itemId;
-            [ProtoMember(3)] public uint objectId;
-            [ProtoMember(4)] public Vector pos;
-            [ProtoMember(5)] public bool publicItem;
-            [ProtoMember(6)] public uint itemType;
-        }
-        [ProtoMember(1)] public List<uint> items = new List<uint>();
+        [ProtoContract] public class Item { }
+        [ProtoMember(1)] public List<RankListReq.Item> items = new List<RankListReq.Item>();
     }
     [ProtoContract] public class RankListAns { }
     [ProtoContract] public class BossRaidPhaseNoti
@@ -661,7 +660,7 @@ namespace obritia.Game
         {
             [ProtoMember(1)] public uint objectId;
             [ProtoMember(2)] public Vector pos;
-            [ProtoMember(3)] public uint rot_y;
+            [ProtoMember(3)] public float rot_y;
         }
         [ProtoMember(1)] public uint objectId;
         [ProtoMember(2)] public uint phaseIndex;
@@ -930,7 +929,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class RepairItemReq
     {
-        [ProtoMember(1)] public List<uint> iids = new List<uint>();
+        [ProtoMember(1)] public List<ulong> iids = new List<ulong>();
         [ProtoMember(2)] public bool repairAll;
     }
     [ProtoContract] public class RepairItemAns
@@ -961,8 +960,8 @@ namespace obritia.Game
     {
         public enum EndType
         {
-            Give = 0, STAGE_CLEAR_FOR_SINGLE = 1, EndType_STAGE_END = 2, CLEAR = 3, Clear = 3, ET_SUCCESS = 4,
-            Failed = 5, Die = 6
+            STAGE_CLEAR_FOR_SINGLE = 1, EndType_STAGE_END = 1, CLEAR = 1, Clear = 1, ET_SUCCESS = 1, Give = 2,
+            Failed = 2, Die = 2
         }
         [ProtoContract] public class LootItem
         {
@@ -981,9 +980,9 @@ namespace obritia.Game
         [ProtoMember(2)] public EndStageReq.EndType endType;
         [ProtoMember(3)] public uint exp;
         [ProtoMember(4)] public uint hpPotion;
-        [ProtoMember(5)] public List<uint> lootItems = new List<uint>();
+        [ProtoMember(5)] public List<EndStageReq.LootItem> lootItems = new List<EndStageReq.LootItem>();
         [ProtoMember(6)] public uint maxDeal;
-        [ProtoMember(7)] public List<uint> mobs = new List<uint>();
+        [ProtoMember(7)] public List<EndStageReq.KillMob> mobs = new List<EndStageReq.KillMob>();
         [ProtoMember(8)] public uint mpPotion;
         [ProtoMember(9)] public uint playTime;
         [ProtoMember(10)] public uint rank;
@@ -1186,7 +1185,7 @@ namespace obritia.Game
     {
         [ProtoMember(1)] public uint addSlotCount;
         [ProtoMember(2)] public uint baseSlotCount;
-        [ProtoMember(3)] public uint errorCode;
+        [ProtoMember(3)] public Common.ErrorCode errorCode;
         [ProtoMember(4)] public uint rest;
         [ProtoMember(5)] public uint unlockItemType;
     }
@@ -1223,7 +1222,7 @@ namespace obritia.Game
         [ProtoMember(2)] public Common.ItemInfo itemInfo;
         [ProtoMember(3)] public uint restGem;
         [ProtoMember(4)] public uint restGold;
-        [ProtoMember(5)] public List<uint> restItemInfos = new List<uint>();
+        [ProtoMember(5)] public List<Common.ItemInfo> restItemInfos = new List<Common.ItemInfo>();
         [ProtoMember(6)] public uint restSpecialSubStone;
         [ProtoMember(7)] public uint restSubStone;
         [ProtoMember(8)] public bool success;
@@ -1321,8 +1320,8 @@ namespace obritia.Game
             [ProtoMember(2)] public uint deltaTime;
             [ProtoMember(3)] public uint otherClassType;
             [ProtoMember(4)] public uint otherCsn;
-            [ProtoMember(5)] public uint otherLangId;
-            [ProtoMember(6)] public uint otherName;
+            [ProtoMember(5)] public Common.Lang otherLangId;
+            [ProtoMember(6)] public string otherName = "";
         }
         [ProtoMember(1)] public List<LabyrinthBattleLogAns.BattleLog> battleLogs = new List<LabyrinthBattleLogAns.BattleLog>();
         [ProtoMember(2)] public Common.ErrorCode errorCode;
@@ -1335,7 +1334,7 @@ namespace obritia.Game
     [ProtoContract] public class CancelSkillNoti
     {
         [ProtoMember(1)] public Vector pos;
-        [ProtoMember(2)] public uint rot_y;
+        [ProtoMember(2)] public float rot_y;
     }
     [ProtoContract] public class BlockNoti
     {
@@ -1434,7 +1433,7 @@ namespace obritia.Game
     {
         [ProtoMember(1)] public ulong iid;
         [ProtoMember(2)] public bool instantFusion;
-        [ProtoMember(3)] public List<uint> matiids = new List<uint>();
+        [ProtoMember(3)] public List<ulong> matiids = new List<ulong>();
     }
     [ProtoContract] public class FusionItemAns
     {
@@ -1504,7 +1503,7 @@ namespace obritia.Game
     [ProtoContract] public class FusionRuneReq
     {
         [ProtoMember(1)] public ulong iid;
-        [ProtoMember(2)] public List<uint> matiids = new List<uint>();
+        [ProtoMember(2)] public List<ulong> matiids = new List<ulong>();
     }
     [ProtoContract] public class FusionRuneAns
     {
@@ -1520,12 +1519,12 @@ namespace obritia.Game
     }
     [ProtoContract] public class RuneCraftListAns
     {
-        [ProtoMember(1)] public uint errorCode;
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
         [ProtoMember(2)] public uint openTime;
-        [ProtoMember(3)] public List<uint> recipes = new List<uint>();
+        [ProtoMember(3)] public List<Common.RuneRecipeInfo> recipes = new List<Common.RuneRecipeInfo>();
         [ProtoMember(4)] public uint restGem;
         [ProtoMember(5)] public uint restTime;
-        [ProtoMember(6)] public List<uint> setItemInfos = new List<uint>();
+        [ProtoMember(6)] public List<Common.SetItemInfo> setItemInfos = new List<Common.SetItemInfo>();
     }
     [ProtoContract] public class FusionRuneInfoReq
     {
@@ -1548,7 +1547,7 @@ namespace obritia.Game
     [ProtoContract] public class RuneCraftAns
     {
         [ProtoMember(1)] public List<Common.ItemInfo> changedItems = new List<Common.ItemInfo>();
-        [ProtoMember(2)] public uint errorCode;
+        [ProtoMember(2)] public Common.ErrorCode errorCode;
         [ProtoMember(3)] public Common.ItemInfo itemInfo;
         [ProtoMember(4)] public Common.SetItemInfo setItemInfo;
     }
@@ -1599,7 +1598,7 @@ namespace obritia.Game
     [ProtoContract] public class LevelupBlessRewardAns
     {
         [ProtoMember(1)] public bool buyItem;
-        [ProtoMember(2)] public uint errorCode;
+        [ProtoMember(2)] public Common.ErrorCode errorCode;
         [ProtoMember(3)] public List<LevelupBlessRewardInfo> rewards = new List<LevelupBlessRewardInfo>();
     }
     [ProtoContract] public class EndStageByPassTicketReq
@@ -1655,8 +1654,8 @@ namespace obritia.Game
     {
         public enum GuildTowerInfoType
         {
-            GTT_LobbyInfo = 0, GTT_ListInfo = 1, GTI_GUILD_TOWER_MANAGE = 2, GTT_ListInfoForUpgrade = 3,
-            TOWERINFO = 4
+            GTT_LobbyInfo = 1, TOWERINFO = 1, GTT_ListInfo = 2, GTT_ListInfoForUpgrade = 3,
+            GTI_GUILD_TOWER_MANAGE = 3
         }
         [ProtoMember(1)] public GuildTowerInfoReq.GuildTowerInfoType infoType;
         [ProtoMember(2)] public bool rerun;
@@ -1704,7 +1703,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class GuildTowerEndNoti
     {
-        public enum EndType { ENDTYPE_KILLHOST = 0 }
+        public enum EndType { ENDTYPE_KILLHOST = 1 }
         [ProtoMember(1)] public List<Common.ItemInfo> clearRewards = new List<Common.ItemInfo>();
         [ProtoMember(2)] public uint endHp;
         [ProtoMember(3)] public GuildTowerEndNoti.EndType endType;
@@ -1743,24 +1742,23 @@ namespace obritia.Game
     }
     public enum RoomType
     {
-        VILLAGE = 0, Single_Normal = 1, PVP_Solo = 2, PVP_Old = 3, PVP_Juggernaut = 4, PVP_Avatar = 5,
-        CrackRoomType = 6, OneOnOneType = 7, DeathMatchType = 8, BossRaidType = 9, TUTO = 10, EVENT1v1 = 11,
-        DAILY = 12, PVP_IDLE = 13, FRIENDLY_MATCH = 14, DAILY_READY = 15, Multi_Village = 16,
-        PVP_Solo_Menu = 17, Multi_Crack = 18, Multi_BossRaid = 19, Daily_Dungeon = 20, PVE = 21, NONE = 22,
-        RTYPE_VILLAGE = 0, GUILD = 23, ONE_TO_ONE = 24, ROOM_TYPE_BOSSRAID = 25, DeathMatch = 26,
-        PVPTeam = 27, Crack = 28, PVP_Old_Menu = 29, Multi_BossRaid_Menu = 30, Multi_Labyrinth = 31,
-        Multi_Tower = 32, RT_SINGLE_STAGE = 33, RT_SINGLE_ERROR_SHORT = 34, RT_BOSS_RAID = 25,
-        RT_DEATH_MATCH = 26, RT_GUERRILLA_ARENA_DEATHMATCH = 35, RT_DAILY_DUNGEON = 20, RTYPE_CRACK = 28,
-        RTYPE_DEATHMATCH = 26, RTYPE_STAGE = 36, RTYPE_BOSSRAID_MENU = 37, BOSSRAID = 25, TRAINING = 38,
-        DUEL = 39, EVENT = 40, PlayGround = 41, ProtectTheGold = 42, DefenceBattle = 43, Quest = 44,
-        SubQuest = 45, EventQuest = 46, ROOM_TYPE_SINGLE = 47, ROOM_TYPE_COUPLE = 48, ROOM_TYPE_FRIEND = 49,
-        ROOM_TYPE_PUBLIC = 50, ROOM_TYPE_RAID = 51, ROOM_TYPE_PROWLING = 52, RANDOM = 53,
-        RT_BOSS_RAID_BATTLE = 54, RT_ETERNAL_HELL = 55, RT_BOSS_RAID_DEATHMATCH = 56,
-        RT_BOSS_RAID_DOMINATE = 57, DEATHMATCH = 26, GUILD_DEATHMATCH = 58, SOLO_DEATHMATCH = 59,
-        LABYRINTH = 60, GUILD_TOWER = 61, RDUNGEON = 62, ROOM_TYPE_QUICK = 63, RTYPE_NONE = 22,
-        RTYPE_DAILYDUNGEON = 20, RTYPE_LABYRINTH = 60, RTYPE_TOWER_BATTLE = 64, RTYPE_DEATHMATCH_MENU = 65,
-        RTYPE_ONEONONE_MENU = 66, RTYPE_BOSSRAID = 25, Crack2 = 67, Village = 0, None = 22, DEATH_AI = 68,
-        ONE_TO_ONE_ENTER = 69
+        NONE = 0, None = 0, RTYPE_NONE = 0, VILLAGE = 1, Village = 1, RTYPE_VILLAGE = 1, Multi_Village = 1,
+        Single_Normal = 2, RT_SINGLE_STAGE = 2, RTYPE_STAGE = 2, ROOM_TYPE_SINGLE = 2, Multi_Crack = 3,
+        CrackRoomType = 3, Crack = 3, RTYPE_CRACK = 3, Multi_BossRaid = 4, BossRaidType = 4,
+        RT_BOSS_RAID = 4, ROOM_TYPE_BOSSRAID = 4, BOSSRAID = 4, RTYPE_BOSSRAID = 4, Multi_BossRaid_Menu = 5,
+        RTYPE_BOSSRAID_MENU = 5, PVP_Old = 6, DeathMatchType = 6, DeathMatch = 6, RT_DEATH_MATCH = 6,
+        RTYPE_DEATHMATCH = 6, DEATHMATCH = 6, GUILD = 7, GUILD_DEATHMATCH = 7, PVP_Solo = 8,
+        OneOnOneType = 8, ONE_TO_ONE = 8, SOLO_DEATHMATCH = 8, PVP_Old_Menu = 9, RTYPE_DEATHMATCH_MENU = 9,
+        PVP_Solo_Menu = 10, RTYPE_ONEONONE_MENU = 10, Daily_Dungeon = 11, DAILY = 11, RT_DAILY_DUNGEON = 11,
+        RTYPE_DAILYDUNGEON = 11, Multi_Labyrinth = 12, LABYRINTH = 12, RTYPE_LABYRINTH = 12,
+        Multi_Tower = 13, GUILD_TOWER = 13, RTYPE_TOWER_BATTLE = 13, PVP_Juggernaut = 14, PVP_Avatar = 15,
+        TUTO = 16, EVENT1v1 = 17, PVP_IDLE = 18, FRIENDLY_MATCH = 19, DAILY_READY = 20, PVE = 21,
+        PVPTeam = 22, RT_SINGLE_ERROR_SHORT = 23, RT_GUERRILLA_ARENA_DEATHMATCH = 24, TRAINING = 25,
+        DUEL = 26, EVENT = 27, PlayGround = 28, ProtectTheGold = 29, DefenceBattle = 30, Quest = 31,
+        SubQuest = 32, EventQuest = 33, ROOM_TYPE_COUPLE = 34, ROOM_TYPE_FRIEND = 35, ROOM_TYPE_PUBLIC = 36,
+        ROOM_TYPE_RAID = 37, ROOM_TYPE_PROWLING = 38, RANDOM = 39, RT_BOSS_RAID_BATTLE = 40,
+        RT_ETERNAL_HELL = 41, RT_BOSS_RAID_DEATHMATCH = 42, RT_BOSS_RAID_DOMINATE = 43, RDUNGEON = 44,
+        ROOM_TYPE_QUICK = 45, Crack2 = 46, DEATH_AI = 47, ONE_TO_ONE_ENTER = 48
     }
     [ProtoContract] public class CharacterTotalInfo
     {
@@ -1775,8 +1773,8 @@ namespace obritia.Game
     }
     public enum RoomState
     {
-        PLAYING = 0, PLAYING_RESULT = 1, WAITING = 2, Started = 3, ROOM_START = 4, ENDED = 5, WAIT = 6,
-        Wait = 6, RSTAT_CHARASELECT = 7, Loading = 8, e_Running = 9
+        WAITING = 1, WAIT = 1, Wait = 1, PLAYING = 2, Started = 2, ROOM_START = 2, e_Running = 2,
+        PLAYING_RESULT = 3, ENDED = 4, RSTAT_CHARASELECT = 5, Loading = 6
     }
     [ProtoContract] public class DeathMatchRecord
     {
@@ -1824,7 +1822,7 @@ namespace obritia.Game
         [ProtoMember(8)] public uint seasonPoint;
         [ProtoMember(9)] public uint seasonRank;
     }
-    public enum AIState { CHASE = 0, ATTACK = 1, NONE = 2 }
+    public enum AIState { NONE = 0, CHASE = 1, ATTACK = 2 }
     [ProtoContract] public class CalculatedPcStats
     {
         [ProtoMember(1)] public uint addFireAttackPer;
@@ -1864,7 +1862,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class BossRaidBossInfo
     {
-        public enum BossType { BOSS_TYPE_NORMALBOSS = 0, AWAKEN = 1, BOSS = 2, BOSS_TYPE_AWAKENEDBOSS = 3 }
+        public enum BossType { BOSS_TYPE_NORMALBOSS = 1, BOSS = 1, BOSS_TYPE_AWAKENEDBOSS = 2, AWAKEN = 2 }
         [ProtoMember(1)] public string attackAttrDesc = "";
         [ProtoMember(2)] public uint availAwakePer100;
         [ProtoMember(3)] public uint bossHp;
@@ -1894,9 +1892,9 @@ namespace obritia.Game
         [ProtoMember(1)] public uint addPoint;
         [ProtoMember(2)] public uint classType;
         [ProtoMember(3)] public string csn = "";
-        [ProtoMember(4)] public uint guildLangId;
+        [ProtoMember(4)] public Common.Lang guildLangId;
         [ProtoMember(5)] public string guildName = "";
-        [ProtoMember(6)] public uint langId;
+        [ProtoMember(6)] public Common.Lang langId;
         [ProtoMember(7)] public uint markBGColor;
         [ProtoMember(8)] public uint markColor;
         [ProtoMember(9)] public uint markType;
@@ -1908,12 +1906,12 @@ namespace obritia.Game
     {
         [ProtoMember(1)] public uint bp;
         [ProtoMember(2)] public uint count;
-        [ProtoMember(3)] public uint guildName;
+        [ProtoMember(3)] public string guildName = "";
         [ProtoMember(4)] public uint highestRank;
         [ProtoMember(5)] public uint markBGColor;
         [ProtoMember(6)] public uint markColor;
         [ProtoMember(7)] public uint markType;
-        [ProtoMember(8)] public uint masterName;
+        [ProtoMember(8)] public string masterName = "";
         [ProtoMember(9)] public uint prevRank;
     }
     [ProtoContract] public class BossRaidRecord
@@ -1924,12 +1922,12 @@ namespace obritia.Game
     [ProtoContract] public class PolarVector
     {
         [ProtoMember(1)] public float dist;
-        [ProtoMember(2)] public uint rot_y;
+        [ProtoMember(2)] public float rot_y;
     }
     public enum BanPlayerReason
     {
-        NO_MOVE = 0, NOT_START = 1, RESURRECT = 2, ROOM_HOST_LEAVE_IN_GUILD_DEATHMATCH = 3,
-        ROOM_HOST_LEAVE_IN_ONE_ON_ONE_DEATHMATCH = 4, ROOM_HOST_LEAVE = 5
+        NO_MOVE = 1, NOT_START = 2, RESURRECT = 3, ROOM_HOST_LEAVE_IN_GUILD_DEATHMATCH = 4,
+        ROOM_HOST_LEAVE_IN_ONE_ON_ONE_DEATHMATCH = 5, ROOM_HOST_LEAVE = 6
     }
     [ProtoContract] public class UserTotalInfo
     {
@@ -1953,9 +1951,9 @@ namespace obritia.Game
     }
     public enum MatchType
     {
-        MATCH_FRIEND = 0, MATCH = 1, EVENT = 2, e_Solo = 3, SingleBestScore = 4, e_GuildLadder = 5,
-        e_IndividualLadder = 6, MT_FRIENDLYMATCH = 7, FRIENDLY = 8, PVP_1_1 = 9, MT_PERSONAL = 10,
-        Crack2 = 11, GUILD = 12
+        MATCH_FRIEND = 1, MT_FRIENDLYMATCH = 1, FRIENDLY = 1, ONE_ON_ONE = 1, e_Solo = 2, MT_PERSONAL = 2,
+        PVP_1_1 = 2, e_IndividualLadder = 2, USER_LADDER = 2, e_GuildLadder = 3, GUILD = 3, GUILD_LADDER = 3,
+        MATCH = 4, EVENT = 5, SingleBestScore = 6, Crack2 = 7
     }
     [ProtoContract] public class StageDropData
     {
@@ -1979,7 +1977,7 @@ namespace obritia.Game
     }
     public enum LevelupBlessReceipt
     {
-        Received = 0, LEVELUP_BLESS_AVAILABLE = 1, BuyOpen = 2, LevelupBlessReceipt_CanGive = 3,
-        PURCHASE_COMPLETED = 4
+        Received = 1, LEVELUP_BLESS_AVAILABLE = 2, BuyOpen = 3, LevelupBlessReceipt_CanGive = 4,
+        PURCHASE_COMPLETED = 5
     }
 }

@@ -9,14 +9,14 @@ namespace obritia.Login
         [ProtoMember(1)] public string apkHash = "";
         [ProtoMember(2)] public string appVersion = "";
         [ProtoMember(3)] public uint comVersion;
-        [ProtoMember(4)] public uint deviceName;
+        [ProtoMember(4)] public string deviceName = "";
         [ProtoMember(5)] public string did = "";
         [ProtoMember(6)] public string id = "";
         [ProtoMember(7)] public Common.Lang langId;
         [ProtoMember(8)] public uint mcc;
         [ProtoMember(9)] public Common.Platform platform;
         [ProtoMember(10)] public string pw = "";
-        [ProtoMember(11)] public uint udid;
+        [ProtoMember(11)] public string udid = "";
         [ProtoMember(12)] public string uid = "";
     }
     [ProtoContract] public class LogoutReq { }
@@ -43,7 +43,7 @@ namespace obritia.Login
         [ProtoMember(7)] public Common.Lang langId;
         [ProtoMember(8)] public Common.Platform platform;
         [ProtoMember(9)] public string securityKey = "";
-        [ProtoMember(10)] public uint udid;
+        [ProtoMember(10)] public string udid = "";
     }
     [ProtoContract] public class LoginAns
     {

@@ -9,12 +9,12 @@ namespace obritia.Shop
     {
         [ProtoMember(1)] public string country = "";
         [ProtoMember(2)] public uint dcTicketItemType;
-        [ProtoMember(3)] public uint deviceName;
+        [ProtoMember(3)] public string deviceName = "";
         [ProtoMember(4)] public string iapId = "";
         [ProtoMember(5)] public string language = "";
         [ProtoMember(6)] public string orderId = "";
         [ProtoMember(7)] public string originalData = "";
-        [ProtoMember(8)] public uint osVersion;
+        [ProtoMember(8)] public string osVersion = "";
         [ProtoMember(9)] public string productCode = "";
         [ProtoMember(10)] public uint selectGachaParts;
         [ProtoMember(11)] public string signature = "";
@@ -26,12 +26,12 @@ namespace obritia.Shop
         {
             [ProtoMember(1)] public uint vipLevel;
         }
-        [ProtoMember(1)] public List<uint> autoLearnSkills = new List<uint>();
+        [ProtoMember(1)] public List<Common.SkillInfo> autoLearnSkills = new List<Common.SkillInfo>();
         [ProtoMember(2)] public Common.ItemInfo dcTicketInfo;
         [ProtoMember(3)] public uint energyMax;
         [ProtoMember(4)] public Common.ErrorCode errorCode;
         [ProtoMember(5)] public uint identifyMax;
-        [ProtoMember(6)] public List<Game.RankListReq.Item> items = new List<Game.RankListReq.Item>();
+        [ProtoMember(6)] public List<Common.ItemInfo> items = new List<Common.ItemInfo>();
         [ProtoMember(7)] public uint monthSolEndTime;
         [ProtoMember(8)] public uint monthSolPlusEndTime;
         [ProtoMember(9)] public string orderId = "";
@@ -41,7 +41,7 @@ namespace obritia.Shop
         [ProtoMember(13)] public uint restProductCount;
         [ProtoMember(14)] public uint resultExp;
         [ProtoMember(15)] public uint resurrectMax;
-        [ProtoMember(16)] public List<uint> setItemInfos = new List<uint>();
+        [ProtoMember(16)] public List<Common.SetItemInfo> setItemInfos = new List<Common.SetItemInfo>();
         [ProtoMember(17)] public List<ProductBuyAns.VIPBonus> vipBonus = new List<ProductBuyAns.VIPBonus>();
     }
     [ProtoContract] public class ProductListReq
@@ -61,7 +61,7 @@ namespace obritia.Shop
         [ProtoMember(1)] public uint cost;
         [ProtoMember(2)] public uint enchantGem;
         [ProtoMember(3)] public ulong iid;
-        [ProtoMember(4)] public List<uint> materials = new List<uint>();
+        [ProtoMember(4)] public List<ulong> materials = new List<ulong>();
         [ProtoMember(5)] public bool useGem;
     }
     [ProtoContract] public class EnchantItemAns
@@ -90,7 +90,7 @@ namespace obritia.Shop
     [ProtoContract] public class LogReq { }
     [ProtoContract] public class RemoveItemReq
     {
-        public enum Type { SELL = 0 }
+        public enum Type { SELL = 1 }
         [ProtoMember(1)] public ulong iid;
         [ProtoMember(2)] public RemoveItemReq.Type type;
     }
