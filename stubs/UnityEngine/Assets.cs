@@ -1,0 +1,369 @@
+// Stand-in for the Unity engine (a host these machines lack; see README): assets and storage.
+// Resources from the Resources folder (text assets, prefabs.txt), asset bundles as zip archives,
+// WWW as a real HTTP GET sent to $GAME_HTTP_BASE, PlayerPrefs kept in a file.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        byte[] data = new byte[0];
+        public TextAsset() { }
+        internal TextAsset(string name, byte[] data) { this.name = name; this.data = data; }
+        public byte[] bytes { get { return data; } }
+        public string text
+        {
+            get
+            {
+                int skip = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(data, skip, data.Length - skip);
+            }
+        }
+        public override string ToString() { return text; }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        static Dictionary<string, string> prefabs;
+        static string prefabsFrom;
+        static readonly string[] textExtensions = { ".txt", ".xml", ".bytes", ".json", ".csv", ".html", ".htm", ".yaml" };
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+        public static Object Load(string path, Type type)
+        {
+            string key = path + "|" + type.FullName;
+            Object o;
+            if (loaded.TryGetValue(key, out o) && o) return o;
+            o = Find(path, type);
+            if (o != null) loaded[key] = o;
+            return o;
+        }
+        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            return new ResourceRequest { asset = Load(path, type), isDone = true };
+        }
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
+        public static void UnloadAsset(Object asset) { }
+        internal static void Clear() { loaded.Clear(); prefabs = null; }
+
+        static Object Find(string path, Type type)
+        {
+            if (type.IsAssignableFrom(typeof(TextAsset)))
+                foreach (string ext in textExtensions)
+                {
+                    string file = Path.Combine(Engine.ResourcesPath, path + ext);
+                    if (File.Exists(file)) return new TextAsset(Path.GetFileName(path), File.ReadAllBytes(file));
+                }
+            if (type.IsAssignableFrom(typeof(GameObject)))
+            {
+                string line;
+                if (Prefabs().TryGetValue(path, out line)) return Prefab(line);
+            }
+            return Blank(type, Path.GetFileName(path));
+        }
+
+        // A blank placeholder where Unity would give an asset of that engine type (materials, clips, textures).
+        internal static Object Blank(Type type, string name)
+        {
+            if (type.IsAbstract || type == typeof(Object) || type == typeof(GameObject) || type == typeof(TextAsset)
+                || typeof(Component).IsAssignableFrom(type) || type.Assembly != typeof(Object).Assembly) return null;
+            var o = (Object)Activator.CreateInstance(type, true);
+            o.name = name;
+            return o;
+        }
+
+        // prefabs.txt: one line a prefab, "Name: Component, Component" (the name may hold the Resources path).
+        static Dictionary<string, string> Prefabs()
+        {
+            if (prefabs != null && prefabsFrom == Engine.ResourcesPath) return prefabs;
+            prefabs = new Dictionary<string, string>();
+            prefabsFrom = Engine.ResourcesPath;
+            string file = Path.Combine(Engine.ResourcesPath, "prefabs.txt");
+            if (File.Exists(file))
+                foreach (string l in File.ReadAllLines(file))
+                {
+                    int colon = l.IndexOf(':');
+                    if (colon > 0 && !l.TrimStart().StartsWith("#")) prefabs[l.Substring(0, colon).Trim()] = l;
+                }
+            return prefabs;
+        }
+
+        /// <summary>Builds the prefab asset a "Name: Component, Component" line describes.</summary>
+        internal static GameObject Prefab(string line)
+        {
+            int colon = line.IndexOf(':');
+            string name = line.Substring(0, colon).Trim();
+            Engine.buildingAsset++;
+            Engine.authoring++;
+            try
+            {
+                var go = new GameObject(name.Substring(name.LastIndexOf('/') + 1));
+                foreach (string c in line.Substring(colon + 1).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
+                {
+                    Type t = ComponentType(c);
+                    if (t == null) Debug.LogWarning("prefab " + name + ": no component type " + c);
+                    else if (t == typeof(Transform)) continue;
+                    else go.AddComponent(t);
+                }
+                return go;
+            }
+            finally { Engine.buildingAsset--; Engine.authoring--; }
+        }
+
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+        internal static Type ComponentType(string name)
+        {
+            Type t;
+            if (types.TryGetValue(name, out t)) return t;
+            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] all;
+                try { all = a.GetTypes(); }
+                catch (System.Reflection.ReflectionTypeLoadException e) { all = e.Types.Where(x => x != null).ToArray(); }
+                t = all.FirstOrDefault(x => (x.FullName == name || x.Name == name) && typeof(Component).IsAssignableFrom(x) && !x.IsAbstract);
+                if (t != null) break;
+            }
+            if (t != null) types[name] = t;
+            return t;
+        }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+        public Object[] allAssets { get; internal set; }
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle { get; internal set; }
+    }
+
+    /// <summary>A bundle is a zip archive; each entry is one asset named as the code asks for it.</summary>
+    public class AssetBundle : Object
+    {
+        readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        AssetBundle(byte[] zip)
+        {
+            using (var archive = new ZipArchive(new MemoryStream(zip), ZipArchiveMode.Read))
+                foreach (ZipArchiveEntry e in archive.Entries)
+                {
+                    if (e.FullName.EndsWith("/")) continue;
+                    using (var s = e.Open())
+                    using (var m = new MemoryStream()) { s.CopyTo(m); entries[e.FullName] = m.ToArray(); }
+                }
+        }
+        internal static AssetBundle FromBytes(byte[] zip)
+        {
+            try { return new AssetBundle(zip); }
+            catch (InvalidDataException) { Debug.LogError("The asset bundle can't be loaded: not a zip archive"); return null; }
+        }
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+            return FromBytes(File.ReadAllBytes(path));
+        }
+        public static AssetBundle LoadFromMemory(byte[] binary) { return FromBytes(binary); }
+        public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return FromBytes(binary); }
+        public static AssetBundleCreateRequest CreateFromMemory(byte[] binary)
+        {
+            return new AssetBundleCreateRequest { assetBundle = FromBytes(binary), isDone = true };
+        }
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return CreateFromMemory(binary); }
+
+        string Entry(string name)
+        {
+            if (entries.ContainsKey(name)) return name;
+            return entries.Keys.FirstOrDefault(k => string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(Path.GetFileName(k), name, StringComparison.OrdinalIgnoreCase));
+        }
+        public bool Contains(string name) { return Entry(name) != null; }
+        public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
+
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+        public Object LoadAsset(string name, Type type)
+        {
+            string entry = Entry(name);
+            if (entry == null) return null;
+            string key = entry + "|" + type.FullName;
+            Object o;
+            if (loaded.TryGetValue(key, out o) && o) return o;
+            o = Make(entry, type);
+            if (o != null) loaded[key] = o;
+            return o;
+        }
+        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        {
+            Object a = LoadAsset(name, type);
+            return new AssetBundleRequest { asset = a, allAssets = a == null ? new Object[0] : new[] { a }, isDone = true };
+        }
+        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
+        public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
+        public Object[] LoadAllAssets(Type type)
+        {
+            return entries.Keys.ToArray().Select(k => LoadAsset(k, type)).Where(o => o != null && type.IsInstanceOfType(o)).ToArray();
+        }
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) foreach (Object o in loaded.Values) if (o) Engine.DestroyNow(o);
+            loaded.Clear();
+            entries.Clear();
+            destroyed = true;
+        }
+
+        Object Make(string entry, Type type)
+        {
+            byte[] data = entries[entry];
+            string ext = Path.GetExtension(entry).ToLowerInvariant();
+            bool prefab = type == typeof(GameObject) || (type == typeof(Object) && (ext == ".prefab" || (ext == "" && IsPrefabLine(data))));
+            if (prefab) return Resources.Prefab(Encoding.UTF8.GetString(data).Trim());
+            if (type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(Path.GetFileNameWithoutExtension(entry), data);
+            return Resources.Blank(type, Path.GetFileNameWithoutExtension(entry));
+        }
+
+        static bool IsPrefabLine(byte[] data)
+        {
+            if (data.Length > 4096 || data.Any(b => b == 0)) return false;
+            string s = Encoding.UTF8.GetString(data).Trim();
+            int colon = s.IndexOf(':');
+            if (colon <= 0 || s.Contains('\n')) return false;
+            string[] comps = s.Substring(colon + 1).Split(',').Select(c => c.Trim()).Where(c => c.Length > 0).ToArray();
+            return comps.All(c => Resources.ComponentType(c) != null);
+        }
+    }
+
+    /// <summary>An HTTP GET, sent to $GAME_HTTP_BASE/host/path?query (default http://127.0.0.1:18080):
+    /// never to the host the URL names.</summary>
+    public class WWW : IDisposable
+    {
+        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        readonly Task<Tuple<string, byte[]>> request;
+        AssetBundle bundle;
+        Texture2D tex;
+
+        public WWW(string url)
+        {
+            this.url = url;
+            string target = Map(url);
+            request = Task.Run(async () =>
+            {
+                try
+                {
+                    using (HttpResponseMessage r = await client.GetAsync(target).ConfigureAwait(false))
+                    {
+                        byte[] body = await r.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                        return Tuple.Create(r.IsSuccessStatusCode ? null : (int)r.StatusCode + " " + r.ReasonPhrase, body);
+                    }
+                }
+                catch (Exception e) { return Tuple.Create(e.GetBaseException().Message ?? "request failed", new byte[0]); }
+            });
+        }
+
+        /// <summary>The address a URL is sent to.</summary>
+        public static string Map(string url)
+        {
+            string b = Environment.GetEnvironmentVariable("GAME_HTTP_BASE");
+            if (string.IsNullOrEmpty(b)) b = "http://127.0.0.1:18080";
+            Uri u;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out u)) return b.TrimEnd('/') + "/" + url.TrimStart('/');
+            return b.TrimEnd('/') + "/" + u.Host + u.AbsolutePath + u.Query;
+        }
+
+        public string url { get; private set; }
+        public bool isDone { get { return request.IsCompleted; } }
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public string error { get { return request.Result.Item1; } }
+        public byte[] bytes { get { return request.Result.Item2; } }
+        public string text { get { return Encoding.UTF8.GetString(bytes); } }
+        public Texture2D texture { get { return tex ?? (tex = new Texture2D(2, 2) { name = url }); } }
+        public AssetBundle assetBundle { get { return bundle ?? (bundle = AssetBundle.FromBytes(bytes)); } }
+        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
+        public void Dispose() { }
+    }
+
+    /// <summary>Kept in $GAME_DATA_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line.</summary>
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> prefs;
+        static string file;
+
+        static Dictionary<string, object> All()
+        {
+            string f = Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+            if (prefs != null && f == file) return prefs;
+            file = f;
+            prefs = new Dictionary<string, object>();
+            if (File.Exists(f))
+                foreach (string l in File.ReadAllLines(f))
+                {
+                    string[] p = l.Split(new[] { '\t' }, 3);
+                    if (p.Length < 3) continue;
+                    string key = Unescape(p[0]), v = Unescape(p[2]);
+                    prefs[key] = p[1] == "i" ? int.Parse(v, CultureInfo.InvariantCulture)
+                        : p[1] == "f" ? (object)float.Parse(v, CultureInfo.InvariantCulture) : v;
+                }
+            return prefs;
+        }
+        static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
+        static string Unescape(string s)
+        {
+            var sb = new StringBuilder();
+            for (int i = 0; i < s.Length; i++)
+            {
+                if (s[i] != '\\' || i + 1 == s.Length) { sb.Append(s[i]); continue; }
+                char c = s[++i];
+                sb.Append(c == 't' ? '\t' : c == 'n' ? '\n' : c == 'r' ? '\r' : c);
+            }
+            return sb.ToString();
+        }
+
+        public static void Save()
+        {
+            var sb = new StringBuilder();
+            foreach (var p in All())
+            {
+                string type = p.Value is int ? "i" : p.Value is float ? "f" : "s";
+                string v = p.Value is float ? ((float)p.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(p.Value, CultureInfo.InvariantCulture);
+                sb.Append(Escape(p.Key)).Append('\t').Append(type).Append('\t').Append(Escape(v)).Append('\n');
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, sb.ToString());
+        }
+        static void Set(string key, object value) { All()[key] = value; Save(); }
+
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static void SetFloat(string key, float value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value ?? ""); }
+        public static int GetInt(string key) { return GetInt(key, 0); }
+        public static int GetInt(string key, int defaultValue) { object v; return All().TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
+        public static float GetFloat(string key) { return GetFloat(key, 0f); }
+        public static float GetFloat(string key, float defaultValue) { object v; return All().TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
+        public static string GetString(string key) { return GetString(key, ""); }
+        public static string GetString(string key, string defaultValue) { object v; return All().TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
+        public static bool HasKey(string key) { return All().ContainsKey(key); }
+        public static void DeleteKey(string key) { if (All().Remove(key)) Save(); }
+        public static void DeleteAll() { All().Clear(); Save(); }
+    }
+}
