@@ -63,7 +63,12 @@ namespace UnityEngine
         public AnimationCullingType cullingType;
         public bool animatePhysics;
 
-        public AnimationClip clip { get { return defaultClip; } set { defaultClip = value; if (value != null && Find(value.name) == null) AddClip(value, value.name); } }
+        // A blank animation's default clip is a blank clip named after its object.
+        public AnimationClip clip
+        {
+            get { if (defaultClip == null) clip = new AnimationClip { name = name }; return defaultClip; }
+            set { defaultClip = value; if (value != null && Find(value.name) == null) AddClip(value, value.name); }
+        }
         AnimationState Find(string name) { return states.FirstOrDefault(s => s.name == name); }
         // A blank scene's animation has no clips: a state asked for by name gets a blank clip of that name.
         AnimationState State(string name)
@@ -83,8 +88,8 @@ namespace UnityEngine
         public AnimationClip GetClip(string name) { AnimationState s = Find(name); return s == null ? null : s.clip; }
         public int GetClipCount() { return states.Count; }
 
-        public bool Play() { return defaultClip != null && Play(defaultClip.name); }
-        public bool Play(PlayMode mode) { return defaultClip != null && Play(defaultClip.name, mode); }
+        public bool Play() { return Play(clip.name); }
+        public bool Play(PlayMode mode) { return Play(clip.name, mode); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
         public bool Play(string animation, PlayMode mode)
         {
