@@ -116,10 +116,17 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
+            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent asking for invalid type " + type.Name);
+                return null;
+            }
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { r.m_Type0, r.m_Type1 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
-            var c = (Component)Activator.CreateInstance(type, true);
+            Component c;
+            try { c = (Component)Activator.CreateInstance(type, true); }
+            catch (System.Reflection.TargetInvocationException e) { Engine.LogException(e.InnerException); return null; }
             c.go = this;
             components.Add(c);
             Engine.Added(c);
