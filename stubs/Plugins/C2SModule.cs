@@ -1,0 +1,328 @@
+// Stand-in for C2SModule, the C# bridge to the publisher's platform SDK (sign-in, in-app purchase,
+// push, promotion). A plain stand-in: sign-in answers a guest user id kept in PlayerPrefs, every
+// purchase answers unpaid (cancelled) unless a test's own call made the next one paid, and push,
+// promotion and the SDK's own screens answer OK and show nothing. As from the SDK, each result
+// arrives on a later frame, through the common result delegate and the call's completion handler.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class C2SModule
+{
+	public enum Api
+	{
+		Social_Initialize,
+		Sns_Login, Sns_Logout, Sns_User, Sns_Session, Sns_Message,
+		Inapp_Description, Inapp_Purchase, Inapp_Restore, Inapp_Finish
+	}
+
+	/// <summary>The SDK's argument and result maps.</summary>
+	public class Parameter : Dictionary<string, object>
+	{
+	}
+
+	public class Error
+	{
+		public enum Code { OK, CancelOperation, OperationPending }
+
+		public Code code;
+		public string message;
+
+		public Error(Code code, string message)
+		{
+			this.code = code;
+			this.message = message;
+		}
+	}
+
+	public static class ErrorCodes
+	{
+		public const Error.Code OK = Error.Code.OK;
+	}
+
+	public delegate void ResultHandler(Api api, Parameter arg, Error error);
+
+	public delegate void CompletionHandler(Parameter arg, Error error);
+
+	const string GuestIdKey = "C2SModule.guestVid";
+
+	static ResultHandler s_resultHandler;
+	static readonly Queue<Action> s_pending = new Queue<Action>();
+	static readonly List<string> s_pids = new List<string>();
+	static Parameter s_nextPaidReceipt;
+
+	// Answers on a later frame, as the SDK does.
+	static void Answer(Api api, Parameter arg, Error error, CompletionHandler handler = null)
+	{
+		lock (s_pending)
+		{
+			s_pending.Enqueue(delegate
+			{
+				if (handler != null)
+					handler(arg, error);
+				if (s_resultHandler != null)
+					s_resultHandler(api, arg, error);
+			});
+		}
+		Runner.Ensure();
+	}
+
+	/// <summary>Hands the answers on, on the main thread, one frame after the call.</summary>
+	class Runner : MonoBehaviour
+	{
+		static Runner s_runner;
+
+		internal static void Ensure()
+		{
+			if (s_runner != null)
+				return;
+			GameObject go = new GameObject("C2SModule");
+			DontDestroyOnLoad(go);
+			s_runner = go.AddComponent<Runner>();
+		}
+
+		void Update()
+		{
+			while (true)
+			{
+				Action next;
+				lock (s_pending)
+				{
+					if (s_pending.Count == 0)
+						return;
+					next = s_pending.Dequeue();
+				}
+				next();
+			}
+		}
+	}
+
+	// The guest user id of this device: made on the first sign-in and kept in PlayerPrefs.
+	static string GuestId()
+	{
+		string vid = PlayerPrefs.GetString(GuestIdKey, string.Empty);
+		if (vid.Length == 0)
+		{
+			vid = Guid.NewGuid().ToString("N").Substring(0, 16);
+			PlayerPrefs.SetString(GuestIdKey, vid);
+			PlayerPrefs.Save();
+		}
+		return vid;
+	}
+
+	// Notes the product ids of arg's "pidList" and answers a description (no price: there is no
+	// store) for each product id known.
+	static void DescribeProducts(Parameter arg)
+	{
+		List<string> pids = arg == null || !arg.ContainsKey("pidList") ? null : arg["pidList"] as List<string>;
+		if (pids != null)
+			foreach (string pid in pids)
+				if (!s_pids.Contains(pid))
+					s_pids.Add(pid);
+		List<object> list = new List<object>();
+		foreach (string pid in s_pids)
+		{
+			Dictionary<string, object> item = new Dictionary<string, object>();
+			item["pid"] = pid;
+			item["formattedString"] = string.Empty;
+			item["localizedTitle"] = pid;
+			item["localizedDescription"] = string.Empty;
+			item["currencyCode"] = string.Empty;
+			item["amountMicros"] = 0L;
+			list.Add(item);
+		}
+		Parameter res = new Parameter();
+		res["list"] = list;
+		Answer(Api.Inapp_Description, res, null);
+	}
+
+	/// <summary>
+	/// For a test's own use only: the next Inapp.Purchase answers paid, with a receipt whose JSON
+	/// holds the given order id. Nothing in the game or the start calls it.
+	/// </summary>
+	public static void MakeNextPurchasePaidForTest(string orderId)
+	{
+		s_nextPaidReceipt = new Parameter();
+		s_nextPaidReceipt["orderId"] = orderId;
+	}
+
+	public static class Social
+	{
+		public static void SetCommonResultDelegate(ResultHandler d)
+		{
+			s_resultHandler = d;
+		}
+
+		public static bool Initialize(Parameter arg, out Error err)
+		{
+			err = null;
+			Parameter res = new Parameter();
+			res["did"] = SystemInfo.deviceUniqueIdentifier;
+			res["isAuthorized"] = false;
+			string loginType = Sns.GetLoginType();
+			if (loginType != null)
+				res["autoLoginType"] = loginType;
+			Answer(Api.Social_Initialize, res, null);
+			DescribeProducts(arg != null && arg.ContainsKey("Inapp") ? arg["Inapp"] as Parameter : null);
+			return true;
+		}
+
+		public static bool Show(Parameter arg, out Error err)
+		{
+			err = null;
+			return true;
+		}
+	}
+
+	public static class Sns
+	{
+		/// <summary>"guest" once this device has signed in, else null (first session).</summary>
+		public static string GetLoginType()
+		{
+			return PlayerPrefs.HasKey(GuestIdKey) ? "guest" : null;
+		}
+
+		/// <summary>Every sign-in (guest or account) answers this device's guest user id.</summary>
+		public static bool Login(Parameter arg, out Error err)
+		{
+			err = null;
+			string vid = GuestId();
+			Parameter res = new Parameter();
+			res["vid"] = vid;
+			res["uid"] = vid;
+			res["sessionToken"] = Guid.NewGuid().ToString("N");
+			Answer(Api.Sns_Login, res, null);
+			return true;
+		}
+
+		public static bool Logout(Parameter arg, out Error err, CompletionHandler h)
+		{
+			err = null;
+			Answer(Api.Sns_Logout, new Parameter(), null, h);
+			return true;
+		}
+
+		public static bool User(Parameter arg, out Error err)
+		{
+			err = null;
+			Parameter res = new Parameter();
+			if (arg != null && arg.ContainsKey("type") && "facebook".Equals(arg["type"]))
+			{
+				res["service"] = "facebook";
+			}
+			else
+			{
+				Dictionary<string, object> user = new Dictionary<string, object>();
+				user["vid"] = GuestId();
+				user["nickName"] = "Guest_" + GuestId().Substring(0, 8);
+				res["list"] = new List<object> { user };
+			}
+			Answer(Api.Sns_User, res, null);
+			return true;
+		}
+
+		public static bool Session(Parameter arg, out Error err)
+		{
+			err = null;
+			Parameter res = new Parameter();
+			res["isAuthorized"] = false;
+			res["sessionToken"] = Guid.NewGuid().ToString("N");
+			Answer(Api.Sns_Session, res, null);
+			return true;
+		}
+
+		/// <summary>No social network is reached: the message goes to nobody.</summary>
+		public static bool Message(Parameter arg, out Error err)
+		{
+			err = null;
+			Parameter res = new Parameter();
+			if (arg != null && arg.ContainsKey("service"))
+				res["service"] = arg["service"];
+			res["facebookId"] = new List<object>();
+			Answer(Api.Sns_Message, res, null);
+			return true;
+		}
+
+		public static bool Show(Parameter arg, out Error err)
+		{
+			err = null;
+			return true;
+		}
+	}
+
+	public static class Inapp
+	{
+		public static bool Prepare(Parameter arg, out Error err)
+		{
+			err = null;
+			DescribeProducts(arg);
+			return true;
+		}
+
+		/// <summary>Answers unpaid (the user cancelled), unless a test made this one paid.</summary>
+		public static bool Purchase(Parameter arg, out Error err, CompletionHandler h)
+		{
+			err = null;
+			Parameter res = new Parameter();
+			res["pid"] = arg != null && arg.ContainsKey("pid") ? arg["pid"] : string.Empty;
+			Parameter paid = s_nextPaidReceipt;
+			s_nextPaidReceipt = null;
+			if (paid == null)
+			{
+				Answer(Api.Inapp_Purchase, res, new Error(Error.Code.CancelOperation, "cancelled"), h);
+				return true;
+			}
+			Dictionary<string, object> receipt = new Dictionary<string, object>();
+			receipt["GOOGLEPLAY_RECEIPT"] = "{\"orderId\":\"" + paid["orderId"] + "\",\"productId\":\"" + res["pid"] + "\"}";
+			receipt["GOOGLEPLAY_SIGNATURE"] = string.Empty;
+			res["receipt"] = receipt;
+			Answer(Api.Inapp_Purchase, res, null, h);
+			return true;
+		}
+
+		/// <summary>Nothing was bought before, so nothing is restored.</summary>
+		public static bool Restore(Parameter arg, out Error err, CompletionHandler h)
+		{
+			err = null;
+			Answer(Api.Inapp_Restore, null, null, h);
+			return true;
+		}
+
+		public static bool Finish(Parameter arg, out Error err)
+		{
+			err = null;
+			Answer(Api.Inapp_Finish, arg, null);
+			return true;
+		}
+	}
+
+	public static class Push
+	{
+		public static bool Description(Parameter arg, out Error err)
+		{
+			err = null;
+			return true;
+		}
+
+		public static bool Register(Parameter arg, out Error err)
+		{
+			err = null;
+			return true;
+		}
+
+		public static bool Unregister(Parameter arg, out Error err)
+		{
+			err = null;
+			return true;
+		}
+	}
+
+	public static class Promotion
+	{
+		public static bool Show(Parameter arg, out Error err)
+		{
+			err = null;
+			return true;
+		}
+	}
+}

@@ -1,0 +1,210 @@
+// Stand-in for EZ GUI's UIManager (game-modified copy): the UI cameras, the input lock, the
+// top-most control's back handler and the pointer listeners. It also takes the start's `tap`,
+// `text` and `screen` commands (through the engine's hooks) and hands a tap to the control as the
+// device's touch input would.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIManager : MonoBehaviour
+{
+	public delegate void PointerInfoDelegate(POINTER_INFO ptr);
+
+	public delegate void OnTopMostCtrlChanged(Transform topMostCtrl);
+
+	static UIManager s_instance;
+
+	public EZCameraSettings[] uiCameras;
+	public LayerMask rayMask = -1;
+	public bool blockInput;
+	public AudioClip defaultClickSound;
+	public AudioClip defaultDisabledClickSound;
+
+	PointerInfoDelegate m_mouseTouchListeners;
+	readonly List<KeyValuePair<Transform, OnTopMostCtrlChanged>> m_topMost = new List<KeyValuePair<Transform, OnTopMostCtrlChanged>>();
+	bool m_topMostEnabled = true;
+
+	/// <summary>The scene's UI manager; one is made (with a UI camera) when the scene has none.</summary>
+	public static UIManager instance
+	{
+		get
+		{
+			if (s_instance == null)
+			{
+				GameObject go = new GameObject("UIManager");
+				DontDestroyOnLoad(go);
+				s_instance = go.AddComponent<UIManager>();
+			}
+			return s_instance;
+		}
+	}
+
+	public static bool Exists()
+	{
+		return s_instance != null;
+	}
+
+	void Awake()
+	{
+		s_instance = this;
+		if (uiCameras == null || uiCameras.Length == 0)
+		{
+			GameObject cam = new GameObject("UICamera");
+			cam.transform.parent = transform;
+			EZCameraSettings settings = new EZCameraSettings();
+			settings.camera = cam.AddComponent<Camera>();
+			settings.mask = rayMask;
+			uiCameras = new EZCameraSettings[] { settings };
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (s_instance == this)
+			s_instance = null;
+	}
+
+	void Update()
+	{
+		// The device's back key goes to the top-most control.
+		if (m_topMostEnabled && m_topMost.Count > 0 && Input.GetKeyDown(KeyCode.Escape))
+		{
+			KeyValuePair<Transform, OnTopMostCtrlChanged> top = m_topMost[m_topMost.Count - 1];
+			if (top.Value != null)
+				top.Value(top.Key);
+		}
+	}
+
+	public void LockInput()
+	{
+		blockInput = true;
+	}
+
+	public void UnlockInput()
+	{
+		blockInput = false;
+	}
+
+	public void LockInputDuring(float sec)
+	{
+		StartCoroutine(LockInputFor(sec));
+	}
+
+	IEnumerator LockInputFor(float sec)
+	{
+		LockInput();
+		yield return new WaitForSeconds(sec);
+		UnlockInput();
+	}
+
+	public void ChangeCameraRayMask(int mask)
+	{
+		rayMask = mask;
+		foreach (EZCameraSettings cam in uiCameras)
+			cam.mask = mask;
+	}
+
+	public void AddMouseTouchPtrListener(PointerInfoDelegate del)
+	{
+		m_mouseTouchListeners += del;
+	}
+
+	public void RemoveMouseTouchPtrListener(PointerInfoDelegate del)
+	{
+		m_mouseTouchListeners -= del;
+	}
+
+	public void SetTopMostCtrl(Transform ctrl, OnTopMostCtrlChanged onBack)
+	{
+		RemoveTopMostCtrl(ctrl);
+		m_topMost.Add(new KeyValuePair<Transform, OnTopMostCtrlChanged>(ctrl, onBack));
+	}
+
+	public void RemoveTopMostCtrl(Transform ctrl)
+	{
+		m_topMost.RemoveAll(e => e.Key == ctrl);
+	}
+
+	public void EnableTopMostControl(bool enable)
+	{
+		m_topMostEnabled = enable;
+	}
+
+	/// <summary>
+	/// A tap on obj as a touch screen gives it: PRESS, then TAP on release, each to the pointer
+	/// listeners and to the control. False when obj holds no control or input is locked.
+	/// </summary>
+	public static bool Tap(GameObject obj)
+	{
+		IUIObject ctrl = FindControl(obj);
+		if (ctrl == null)
+			return false;
+		UIManager mgr = instance;
+		if (mgr.blockInput)
+		{
+			Debug.Log("UIManager: input is locked, tap on " + Engine.PathOf(obj) + " dropped");
+			return false;
+		}
+		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.PRESS);
+		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.TAP);
+		return true;
+	}
+
+	/// <summary>Typing value into the text field on obj. False when obj holds none.</summary>
+	public static bool Type(GameObject obj, string value)
+	{
+		UITextField field = obj == null ? null : obj.GetComponent<UITextField>();
+		if (field == null || !obj.activeInHierarchy)
+			return false;
+		if (instance.blockInput)
+		{
+			Debug.Log("UIManager: input is locked, typing into " + Engine.PathOf(obj) + " dropped");
+			return false;
+		}
+		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.PRESS);
+		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.TAP);
+		field.TypeText(value);
+		return true;
+	}
+
+	static IUIObject FindControl(GameObject obj)
+	{
+		if (obj == null || !obj.activeInHierarchy)
+			return null;
+		Component c = obj.GetComponent<ControlBase>();
+		if (c == null)
+			c = obj.GetComponent<AutoSpriteControlBase>();
+		return c as IUIObject;
+	}
+
+	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt)
+	{
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.type = POINTER_INFO.POINTER_TYPE.TOUCHPAD;
+		ptr.evt = evt;
+		ptr.targetObj = ctrl;
+		ptr.camera = uiCameras[0].camera;
+		ptr.layerMask = rayMask;
+		ptr.rayDepth = uiCameras[0].rayDepth;
+		if (m_mouseTouchListeners != null)
+			m_mouseTouchListeners(ptr);
+		if (ctrl.gameObject != null && ctrl.gameObject.activeInHierarchy)
+			ctrl.OnInput(ptr);
+	}
+
+	static bool s_hooked;
+
+	/// <summary>Puts Tap, Type and the labels' texts on the engine's hooks for the start's commands.</summary>
+	internal static void RegisterStartHooks()
+	{
+		lock (typeof(UIManager))
+		{
+			if (s_hooked)
+				return;
+			s_hooked = true;
+			Engine.Tap = Tap;
+			Engine.TypeText = Type;
+			Engine.TextProviders.Add(SpriteText.ShownText);
+		}
+	}
+}

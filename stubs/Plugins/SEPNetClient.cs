@@ -1,0 +1,328 @@
+// Stand-in for SEPNetClient, the game's packet socket library: a real TCP client (and UDP for
+// in-room traffic) using the frame of shared/DESIGN.md, which the servers stand-in shares:
+// a 12-byte big-endian header (total length including the header, sequence, message id, room
+// number, 4-byte checksum written as 0), then the protobuf body. Connecting and receiving run on
+// background threads; received packets wait in a queue until RecvPacket takes them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+public class SEPNetClient
+{
+	public delegate void OnConnected(SocketError errorCode);
+
+	public delegate void OnClosed();
+
+	const int HeaderSize = 12;
+
+	readonly object m_lock = new object();
+	readonly Queue<KeyValuePair<ushort, MemoryStream>> m_received = new Queue<KeyValuePair<ushort, MemoryStream>>();
+	TcpClient m_tcp;
+	NetworkStream m_stream;
+	UdpClient m_udp;
+	IPAddress m_address;
+	OnClosed m_onClosed;
+	bool m_connected;
+	bool m_closedUnseen;
+	ushort m_seq;
+	DateTime m_lastSend = DateTime.Now;
+	DateTime m_lastRecv = DateTime.Now;
+
+	/// <summary>
+	/// Starts connecting to ip:port; onConnected is called from the connecting thread when the
+	/// attempt ends, and onClosed once the connection is lost or closed.
+	/// </summary>
+	public bool AsyncConnect(string ip, ushort port, OnConnected onConnected, OnClosed onClosed)
+	{
+		Close();
+		TcpClient tcp = new TcpClient();
+		tcp.NoDelay = true;
+		lock (m_lock)
+		{
+			m_tcp = tcp;
+			m_onClosed = onClosed;
+		}
+		Thread t = new Thread(() => Connect(tcp, ip, port, onConnected));
+		t.IsBackground = true;
+		t.Start();
+		return true;
+	}
+
+	void Connect(TcpClient tcp, string ip, ushort port, OnConnected onConnected)
+	{
+		SocketError result = SocketError.Success;
+		try
+		{
+			IPAddress[] addresses = Dns.GetHostAddresses(ip);
+			tcp.Connect(addresses, port);
+			lock (m_lock)
+			{
+				if (m_tcp != tcp)
+					throw new SocketException((int)SocketError.OperationAborted);
+				m_stream = tcp.GetStream();
+				m_address = ((IPEndPoint)tcp.Client.RemoteEndPoint).Address;
+				m_connected = true;
+				m_seq = 0;
+			}
+			Thread reader = new Thread(() => ReadTcp(tcp));
+			reader.IsBackground = true;
+			reader.Start();
+		}
+		catch (SocketException e)
+		{
+			result = e.SocketErrorCode;
+			tcp.Close();
+		}
+		catch (Exception)
+		{
+			result = SocketError.SocketError;
+			tcp.Close();
+		}
+		if (onConnected != null)
+			onConnected(result);
+	}
+
+	void ReadTcp(TcpClient tcp)
+	{
+		try
+		{
+			NetworkStream s = tcp.GetStream();
+			byte[] header = new byte[HeaderSize];
+			while (ReadFully(s, header, HeaderSize))
+			{
+				int length = ReadUShort(header, 0) & 0x3FFF;
+				if (length < HeaderSize)
+					break;
+				byte[] body = new byte[length - HeaderSize];
+				if (!ReadFully(s, body, body.Length))
+					break;
+				Enqueue(ReadUShort(header, 4), body, body.Length);
+			}
+		}
+		catch (Exception)
+		{
+		}
+		lock (m_lock)
+		{
+			if (m_tcp != tcp)
+				return;
+			m_connected = false;
+			m_closedUnseen = true;
+		}
+	}
+
+	static bool ReadFully(Stream s, byte[] buf, int count)
+	{
+		int got = 0;
+		while (got < count)
+		{
+			int n = s.Read(buf, got, count - got);
+			if (n <= 0)
+				return false;
+			got += n;
+		}
+		return true;
+	}
+
+	static ushort ReadUShort(byte[] b, int offset)
+	{
+		return (ushort)((b[offset] << 8) | b[offset + 1]);
+	}
+
+	static void WriteUShort(byte[] b, int offset, int v)
+	{
+		b[offset] = (byte)(v >> 8);
+		b[offset + 1] = (byte)v;
+	}
+
+	void Enqueue(ushort msgId, byte[] body, int length)
+	{
+		MemoryStream ms = new MemoryStream();
+		ms.Write(body, 0, length);
+		lock (m_lock)
+		{
+			m_received.Enqueue(new KeyValuePair<ushort, MemoryStream>(msgId, ms));
+			m_lastRecv = DateTime.Now;
+		}
+	}
+
+	/// <summary>True while the TCP connection stands. A loss seen here is reported to onClosed.</summary>
+	public bool IsConnected()
+	{
+		ReportClosed();
+		lock (m_lock)
+			return m_connected;
+	}
+
+	void ReportClosed()
+	{
+		OnClosed onClosed = null;
+		lock (m_lock)
+		{
+			if (m_closedUnseen)
+			{
+				m_closedUnseen = false;
+				onClosed = m_onClosed;
+			}
+		}
+		if (onClosed != null)
+			onClosed();
+	}
+
+	/// <summary>Closes TCP and UDP; a connection that stood is reported to onClosed.</summary>
+	public void Close()
+	{
+		TcpClient tcp;
+		lock (m_lock)
+		{
+			tcp = m_tcp;
+			m_tcp = null;
+			m_stream = null;
+			if (m_connected)
+				m_closedUnseen = true;
+			m_connected = false;
+			m_received.Clear();
+		}
+		DisconnectUDP();
+		if (tcp != null)
+			tcp.Close();
+		ReportClosed();
+	}
+
+	/// <summary>
+	/// Sends one frame: msgId, the room (or channel) number and the first length bytes of buffer,
+	/// by UDP when asked and UDP is connected, else by TCP. The frame carries no encryption.
+	/// </summary>
+	public bool SendPacket(ushort msgId, uint room, byte[] buffer, ushort length, bool udp, bool encrypt)
+	{
+		int total = HeaderSize + length;
+		if (total > 0x3FFF)
+			return false;
+		byte[] frame = new byte[total];
+		lock (m_lock)
+		{
+			if (!m_connected)
+				return false;
+			WriteUShort(frame, 0, total);
+			WriteUShort(frame, 2, m_seq++);
+			WriteUShort(frame, 4, msgId);
+			WriteUShort(frame, 6, (int)room);
+			Buffer.BlockCopy(buffer, 0, frame, HeaderSize, length);
+			try
+			{
+				if (udp && m_udp != null)
+					m_udp.Send(frame, frame.Length);
+				else
+					m_stream.Write(frame, 0, frame.Length);
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+			m_lastSend = DateTime.Now;
+		}
+		return true;
+	}
+
+	/// <summary>The oldest received packet's body, with its message id; null when none waits.</summary>
+	public MemoryStream RecvPacket(ref ushort messageType)
+	{
+		ReportClosed();
+		lock (m_lock)
+		{
+			if (m_received.Count == 0)
+				return null;
+			KeyValuePair<ushort, MemoryStream> p = m_received.Dequeue();
+			messageType = p.Key;
+			return p.Value;
+		}
+	}
+
+	/// <summary>Opens UDP to the connected server's port and receives its frames as from TCP.</summary>
+	public bool ConnectUDP(ushort port)
+	{
+		DisconnectUDP();
+		UdpClient udp;
+		lock (m_lock)
+		{
+			if (!m_connected)
+				return false;
+			try
+			{
+				udp = new UdpClient(m_address.AddressFamily);
+				udp.Connect(m_address, port);
+			}
+			catch (SocketException)
+			{
+				return false;
+			}
+			m_udp = udp;
+		}
+		Thread reader = new Thread(() => ReadUdp(udp));
+		reader.IsBackground = true;
+		reader.Start();
+		return true;
+	}
+
+	void ReadUdp(UdpClient udp)
+	{
+		try
+		{
+			IPEndPoint from = null;
+			while (true)
+			{
+				byte[] d = udp.Receive(ref from);
+				if (d.Length < HeaderSize)
+					continue;
+				int length = Math.Min(ReadUShort(d, 0) & 0x3FFF, d.Length);
+				if (length < HeaderSize)
+					continue;
+				byte[] body = new byte[length - HeaderSize];
+				Buffer.BlockCopy(d, HeaderSize, body, 0, body.Length);
+				Enqueue(ReadUShort(d, 4), body, body.Length);
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	public void DisconnectUDP()
+	{
+		UdpClient udp;
+		lock (m_lock)
+		{
+			udp = m_udp;
+			m_udp = null;
+		}
+		if (udp != null)
+			udp.Close();
+	}
+
+	public DateTime GetLastSendTime()
+	{
+		lock (m_lock)
+			return m_lastSend;
+	}
+
+	public DateTime GetLastRecvTime()
+	{
+		lock (m_lock)
+			return m_lastRecv;
+	}
+
+	public void SetLastSendTime()
+	{
+		lock (m_lock)
+			m_lastSend = DateTime.Now;
+	}
+
+	public void SetLastRecvTime()
+	{
+		lock (m_lock)
+			m_lastRecv = DateTime.Now;
+	}
+}
