@@ -6,7 +6,6 @@ using obritia.Common;
 using obritia.Client;
 using obritia.Game;
 using SecureTypeForUnity;
-using X_UnityModules.Pathfinding;
 
 public partial class TorchPCLocalController : TorchCharacterController, AutoAiInterface, IMoveEnableObject
 {

@@ -3,7 +3,6 @@ using SecureTypeForUnity;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using PridaRix.JDConst;
 using obritia.Game;
 using obritia.Common;
 

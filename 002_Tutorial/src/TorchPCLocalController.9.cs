@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using PridaRix.JDGameData;
+using static PridaRix.JDGameData;
 
 public partial class TorchPCLocalController : TorchCharacterController, AutoAiInterface, IMoveEnableObject
 {

@@ -1,16 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BooleanCore;
-using BooleanGame.Data;
-using Constants;
 using obritia.Common;
 using obritia.Game;
 using SecureTypeForUnity;
 using UnityEngine;
-using TorchRequests;
-using TorchResponses;
-using TorchDefs;
 
 
 public partial class TorchPCLocalController : TorchCharacterController, AutoAiInterface, IMoveEnableObject
@@ -179,21 +173,14 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
 
     //callbacks
-    public delegate bool OnDelegate_SkillAttack(TorchCharacterController sender, int skillIndex);
     public OnDelegate_SkillAttack _callBack_SkillAttack;
 
-    public delegate void OnDelegate_PreHitTarget(TorchCharacterController sender, TorchCharacterController victim, ref TorchCharacterController.HitStatusAttr hitAttr);
     public OnDelegate_PreHitTarget _callBack_PreHitTarget;
 
-    public delegate uint OnDelegate_HitSuccess(TorchCharacterController sender, TorchCharacterController victim, TorchCharacterController.HitStatusAttr hitAttr, float extraDamageRate);
 	public OnDelegate_HitSuccess _callBack_HitSuccess;
-	public delegate void OnDelegate_TargetIsKilled(TorchCharacterController sender, TorchCharacterController victim);
     public OnDelegate_TargetIsKilled _callBack_TargetIsKilled;
-    public delegate void OnDelegate_ChainAttack(TorchCharacterController sender);
     public OnDelegate_ChainAttack _callBack_ChainAttack;
-    public delegate void OnDelegate_ChangeHP(TorchCharacterController sender, TorchCharacterController victim);
     public OnDelegate_ChangeHP _callBack_ChangeHP;
-    public delegate void OnDelegate_PickUpItem();
     public OnDelegate_PickUpItem _callBack_PickUpItem;
     
     public Transform _levelUpEffectPrefab;
@@ -971,7 +958,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                 if (false == bLightInitialized)
                 {
                     //ui light
-                    if ((dirLight.cullingMask & BooleanCore.TorchCharacterController.uiStaticLayerMask) != 0)
+                    if ((dirLight.cullingMask & TorchCharacterController.uiStaticLayerMask) != 0)
                     {
                         continue;
                     }
