@@ -1,5 +1,5 @@
 using UnityEngine;
-using CommClient;
+using static CommClient;
 
 public class GameSingleController : GameCommonController, IUIObject {
   // ragebar
@@ -171,14 +171,14 @@ public class GameSingleController : GameCommonController, IUIObject {
 	/// OnDestroy.
 	/// </summary>
 	private void Awake() {
-    CommClient.CommClient   client  = CommClient.CommClient.Instance;
+    CommClient   client  = CommClient.Instance;
     if (client != null) {
 		  client.AddView(this);
     }
 	}
 
 	private void OnDestroy() {
-    CommClient.CommClient   client  = CommClient.CommClient.Instance;
+    CommClient   client  = CommClient.Instance;
     if (client != null) {
 		  client.RemoveView(this);
     }

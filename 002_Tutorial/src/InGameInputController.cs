@@ -13,7 +13,7 @@ public class InGameInputController :  InGameSkillButtonController
 	public Material FaceMat;
 	protected bool touchAnimationOn;
 	
-	public void Init(Dictionary<int, TorchPCSkillMgr.Skill> skillList, SkillInputDelegate del)
+	public void Init(Dictionary<int, TorchPCSkillMgr.Skill> skillList, GameCommonController.SkillInputDelegate del)
 	{
 		foreach(var skill in skillList)
 		{

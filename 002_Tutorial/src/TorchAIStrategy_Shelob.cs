@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using obritia.DataBase;
 
 /// <summary>
 /// Boss that leaps onto the player with attack04 and, on death, is replaced by a queen object

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using PacketDefinition;
 
 /// <summary>
 /// Waits in phase 0 until the other mobs drop to a set count, then jumps in front of the local PC

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using PacketDefinition;
 
 /// <summary>
 /// Dashes on attack04_start and, after a wind-up, bursts into attack 5 on reaching a wall.

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using PacketDefinition;
 
 /// <summary>
 /// During "attack2" the beam turns slowly toward the target.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PacketDefinition;
 
 /// <summary>
 /// Burrows after "disappear", chases the target underground, and erupts with skill 2.

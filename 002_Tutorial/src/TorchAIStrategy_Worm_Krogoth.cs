@@ -1,5 +1,4 @@
 using UnityEngine;
-using PacketDefinition;
 
 /// <summary>
 /// Same burrow cycle as the worm, but it erupts with skill 3 and has no collider while burrowed.

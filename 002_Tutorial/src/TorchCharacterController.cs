@@ -3797,7 +3797,6 @@ public class TorchCharacterController : MonoBehaviour {
         public float _customHitColorDuration = -1f;
         public Color _customHitColor = Color.white;
 
-        [HideInInspector]
         public bool doNotApplyDamage
         {
             get

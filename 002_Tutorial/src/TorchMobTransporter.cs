@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using PridaRix;
-using SinglePlayer;
-using Way;
 using obritia.Common;
 using obritia.Game;
 

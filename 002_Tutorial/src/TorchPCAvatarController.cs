@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Pathfinding;
-using ExitGames.Client.Photon;
-using CDM.Legacy;
 
 public class TorchPCAvatarController : MonoBehaviour
 {

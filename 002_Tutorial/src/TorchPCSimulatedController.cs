@@ -7,13 +7,9 @@ using obritia.Game;
 using obritia.Common;
 using obritia.Client;
 using ItemData = TorchItemDef.ItemData;
-using ElementalOption = TorchItemDef.ItemData.ElementalOption;
 using DamageType = TorchCharacterController.DamageType;
 using DebuffType = TorchCharacterController.DebuffType;
 
-using SelectTargetType = TorchSkillManager.SelectTargetType;
-using TargetRangeType = TorchSkillManager.TargetRangeType;
-using CostType = TorchSkillManager.CostType;
 
 using ChargeSkillType = TorchPCSkillMgr.ChargeSkillType;
 using SkillCategory = TorchPCSkillMgr.SkillCategory;

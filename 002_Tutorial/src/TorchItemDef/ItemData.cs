@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using PridaRix;
 using obritia.Common;
-using TorchGUI;
 
 namespace TorchItemDef
 {
@@ -1258,7 +1257,7 @@ namespace TorchItemDef
 
         public uint GetRepairGoldPrice(ItemInfo itemInfo)
         {
-            return obritia.Common.ItemRepairCostTable.Instance.GetCost(itemInfo.itemLevel, grade, itemInfo);
+            return ItemRepairCostTable.Instance.GetCost(itemInfo.itemLevel, grade, itemInfo);
         }
 
         public uint GetSellGoldPrice(ItemInfo itemInfo)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using TorchItemDef;
-using CampaignTable;
 using System;
 using System.Collections.Generic;
 
@@ -11,9 +10,9 @@ namespace TorchItemDef
     [Serializable]
     public class ItemCompositionData
     {
-        public ItemType     _srcItemType;
+        public uint         _srcItemType;
         public uint         _srcCount;
-        public ItemType     _dstItemType;
+        public uint         _dstItemType;
         public uint         _dstCount;
         public uint         _stone;
         public uint         _gold;
@@ -25,7 +24,7 @@ namespace TorchItemDef
     [Serializable]
     public class ShopItemData
     {
-        public ItemType                 _itemType;
+        public uint                     _itemType;
         public int                      _stackCount;
         public int                      _price;
         public bool                     _isGem;
