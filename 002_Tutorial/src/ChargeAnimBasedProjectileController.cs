@@ -204,7 +204,7 @@ public class ChargeAnimBasedProjectileController : MonoBehaviour {
                     _isChargeFired = true;  // just one time.
                 }
             }
-            else if(TorchPCSkillMgr.ChargeSkillType.e_Non_Charge == _chargeSkillType) {
+            else if(TorchPCSkillMgr.ChargeSkillType.e_None == _chargeSkillType) {
                 // destroy effect at once.
                 Destroy(transform.gameObject, 0.0f);
 

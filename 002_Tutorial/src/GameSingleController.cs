@@ -1,7 +1,6 @@
 using UnityEngine;
-using static CommClient;
 
-public class GameSingleController : GameCommonController, IUIObject {
+public class GameSingleController : GameCommonController, CommClient.IUIObject {
   // ragebar
   public AutoSimpleSprite     _rageGaugeBG;
   /// <summary>

@@ -82,7 +82,7 @@ public class IsometricCameraController : MonoBehaviour
 		public bool _applyCamDataAdditive = false;
         public CameraEasingType _camEasingType = CameraEasingType.CamEasing_Linear;
 		public float _easingInOutDuration = 0.3f;
-        public ScreenOverlay.OverlayBlendMode _blendMode = ScreenOverlay.OverlayBlendMode.Normal;
+        public ScreenOverlay.OverlayBlendMode _blendMode = ScreenOverlay.OverlayBlendMode.AlphaBlend;
         public float _cameraFOV = 45;
     }
     public bool _isOverridingPCPos = false;

@@ -21,7 +21,7 @@ public class TorchAIStrategy_Ent : TorchAIStrategy
 	public override void StartAttack(Transform currTarget, TorchMobAIController.AttackContext ctx)
 	{
 		// Only the first hit detector or projectile timing is used as the ramp length.
-		float detectTime = (ctx.attackType == TorchMobAIController.AttackContext.AttackType.HIT) ?
+		float detectTime = (ctx.attackType == TorchMobAIController.AIAttackType.Melee) ?
 							ctx.hitDetects[0].detectTime :
 							ctx.projDetectors[0].spawnTime;
 

@@ -172,7 +172,7 @@ public class TorchAIStrategy_Shelob : TorchAIStrategy
         }
         else
         {
-            _spawnedQueen = ObjectManager.Instance.SpawnObject((uint)eJDMONSTER.eJDMONSTER_ShelobQueen, transform.position, transform.rotation, 0/*client*/, _aiController.aiContext._currEnchantType);
+            _spawnedQueen = ObjectManager.Instance.SpawnObject((uint)TorchRaceContext.eRaceID.e_ShelobQueen, transform.position, transform.rotation, 0/*client*/, _aiController.aiContext._currEnchantType);
         }
 
         if (null != _spawnedQueen)

@@ -168,8 +168,8 @@ public class TorchAIStrategy_Worm : TorchAIStrategy
               if ((skill._equiped == false) || (skill._currCoolTime > Mathf.Epsilon))
                 continue;
 
-              if (skill._levelData.SkillGroup != (int)TorchPCSkillMgr.SkillGroup.e_HighSkill &&
-                  skill._levelData.SkillGroup != (int)TorchPCSkillMgr.SkillGroup.e_Targeting)
+              if (skill._levelData.SkillGroup != (int)GameCommonController.SkillGroup.GROUP_ULTIMATE &&
+                  skill._levelData.SkillGroup != (int)GameCommonController.SkillGroup.GROUP_DEALING)
               {
                 continue;
               }

@@ -1225,7 +1225,7 @@ public class TorchCharacterController : MonoBehaviour {
             if( ctx == null) {
                 return false;
             }
-            if( ctx.attackType == TorchMobAIController.AIAttackType.Normal || ctx.attackType == TorchMobAIController.AIAttackType.Summon ) {
+            if( ctx.attackType == TorchMobAIController.AIAttackType.Melee || ctx.attackType == TorchMobAIController.AIAttackType.Summon ) {
                 // Normal and summon attacks index hitDetects, and every other attack type indexes
                 // projDetectors, using the same hitDetectIndex.
                 hitAttrTweaked = ctx.hitDetects[hitDetectIndex].applyAttr;
@@ -1503,7 +1503,7 @@ public class TorchCharacterController : MonoBehaviour {
                 // A zero-damage hit shows a defense popup, unless it is a heal-type hit.
                 if(hpDelta == 0) {
                     if(dmgType != DamageType.Damage_None) {
-                        UIRootController.DefenseType type = (_isPC) ? UIRootController.DefenseType.e_Player : UIRootController.DefenseType.e_Enemy;
+                        UIRootController.DefenseType type = (_isPC) ? UIRootController.DefenseType.e_Block : UIRootController.DefenseType.e_Dodge;
                         _uiController.ShowDefenseInfo(this.transform, attackerType, type);
                     }
                 }
@@ -3857,6 +3857,8 @@ public class TorchCharacterController : MonoBehaviour {
             _pushAmount = pushDist*Vector3.forward;
         }
     }
+
+    public enum eResistLevel { eBody, eHyperArmor, eExtreme }
 
     [System.Serializable]
     public class ResistPriority {

@@ -214,7 +214,7 @@ public class TorchMobSpawner : MonoBehaviour
 	/// </summary>
 	protected bool ApplySpawnCinematic()
 	{
-		if(_cinematicContext._camMode != IsometricCameraController.CameraMode.CamMode_None) {
+		if(_cinematicContext._camMode != IsometricCameraController.CameraMode.CamMode_Default) {
 			
 			if(TutorialManager.Instance.IsRunning())
 				return false;

@@ -1051,7 +1051,7 @@ public class TorchPCAvatarLocal : MonoBehaviour
         {
             var mobCtx = aiAttackerController._currAttackContext;
 
-            if (aiAttackerController.IsAttackState() && mobCtx.resistPriority._hitStateResistPriority > TorchAIController.AttackHitResistPriority.Avoid_S)
+            if (aiAttackerController.IsAttackState() && mobCtx.resistPriority._hitStateResistPriority > (int)TorchCharacterController.eResistLevel.eBody)
                 return (UnityEngine.Random.Range(0.0f, 1.0f) < EvadeProbability);
         }
 

@@ -84,7 +84,7 @@ public class TorchPCAvatarSimulated : TorchPCAvatarController
 	{
 		base.UseSkill(skillIndex);
 		TorchPCSkillMgr.Skill skill = _pcSimulController._skillList[skillIndex];
-		if (skill._skillCategory == TorchPCSkillMgr.Skill.eSkillCategory.Melee)
+		if (skill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee)
 		{
 			if (skill._meleeContext._isCounterAttack)
 			{

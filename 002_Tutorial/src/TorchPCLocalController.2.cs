@@ -29,10 +29,10 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
         switch (stage_column.section)
         {
-        case (int)SERVER_SECTION_TYPE.HARD:
+        case (int)obritia.Common.SectionType.Hard:
             stage_title = string.Format("{0} ({1})", stage_title, TorchStringTable.Instance.GetString("stage_difficulty_hard"));
             break;
-        case (int)SERVER_SECTION_TYPE.VERYHARD:
+        case (int)obritia.Common.SectionType.VeryHard:
             stage_title = string.Format("{0} ({1})", stage_title, TorchStringTable.Instance.GetString("stage_difficulty_veryhard"));
             break;
         }
@@ -229,7 +229,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
         // manager data.
         _skillList = TorchPCSkillMgr.Instance.CloneSkillList(_objectType, false);
 
-        PerCharData self_char_data = PridaRix.JDGameData.GetSelectedCharData();
+        obritia.Game.JDSaveData_v1.PerCharData self_char_data = PridaRix.JDGameData.GetSelectedCharData();
         ActiveSkillLevelData character_rage_info = SkillTable.Instance.GetRageSkillLevelData(_objectType);
         _rageSkillIndex = character_rage_info.SkillIndex;
         
@@ -262,7 +262,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                 continue;
 
             UpdateSkillProperty(levelData);
-            if (JDConfig.Instance.IsPVP_Solo() && levelData.SkillGroup == (int)SkillGroup.E_MAGIC_SPECIAL)
+            if (JDConfig.Instance.IsPVP_Solo() && levelData.SkillGroup == (int)GameCommonController.SkillGroup.GROUP_ULTIMATE)
             {
                 // In solo PVP the special magic skill starts with a 15-second cooldown.
                 skill._currCoolTime = 15;
@@ -318,7 +318,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
         int     skillGroup = skill._levelData.SkillGroup;
         bool    isEnable = true;
-        if (skillGroup == (int)SkillGroup.E_MAGIC_SPECIAL &&
+        if (skillGroup == (int)GameCommonController.SkillGroup.GROUP_ULTIMATE &&
             JDConfig.Instance.IsPVP() &&
            !JDConfig.Instance.IsPVP_Solo())
         {
@@ -353,7 +353,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
         int     skillGroup = skill._levelData.SkillGroup;
 
         // Block skills have no button lock, so their buttons are left as they are.
-        if (skillGroup == (int)SkillGroup.E_BLOCKSKILL) // TLP-78 : 블록 스킬일 경우 버튼 잠금이 없어서 게임에서 보일 필욘 없음.
+        if (skillGroup == (int)GameCommonController.SkillGroup.GROUP_ESCAPE) // TLP-78 : 블록 스킬일 경우 버튼 잠금이 없어서 게임에서 보일 필욘 없음.
             return;
 
         if(!skill._equiped)
@@ -361,7 +361,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
         float   curr_cooltime = 0f;
         bool    enable_skillbtn = true;
-        if (skillGroup == (int)SkillGroup.E_MAGIC_SPECIAL &&
+        if (skillGroup == (int)GameCommonController.SkillGroup.GROUP_ULTIMATE &&
             JDConfig.Instance.IsPVP() &&
            !JDConfig.Instance.IsPVP_Solo() )
         {
@@ -753,7 +753,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
         if (!JDConfig.Instance.IsPVP_Solo() &&
             JDConfig.Instance.IsPVP() &&
-            selSkill._levelData.SkillGroup == (int)SkillGroup.E_MAGIC_SPECIAL)
+            selSkill._levelData.SkillGroup == (int)GameCommonController.SkillGroup.GROUP_ULTIMATE)
         {
             if (IsJuggernautState())
             {

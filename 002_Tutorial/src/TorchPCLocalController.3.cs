@@ -287,7 +287,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                     {
                         bool is_overridable = true;
                         TorchPCSkillMgr.Skill skill = _skillList[_selectedSkillIndex];
-                        if (null != skill && skill._skillCategory == eSkill_Category.e_Melee && skill._meleeContext._isCounterAttack)
+                        if (null != skill && skill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee && skill._meleeContext._isCounterAttack)
                         {
                             is_overridable = false;
                         }
@@ -338,7 +338,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                     // Letting go of a counter stance before a counter has landed ends the block,
                     // but only after the minimum block time.
                     if (null != skill 
-                        && skill._skillCategory == eSkill_Category.e_Melee 
+                        && skill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee 
                         && skill._meleeContext._isCounterAttack
                         && false == _isCounterAttackSucceeded)
                     {
@@ -397,7 +397,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
     private IEnumerator Process_DelayChargeFire()
     {
         TorchPCSkillMgr.Skill selSkill = _skillList[_selectedSkillIndex];
-        if (selSkill._skillCategory == eSkill_Category.e_Melee)
+        if (selSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee)
         {
             yield break;
         }
@@ -506,7 +506,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
             // visible, so the tile index is not set again every frame.
             if (_uiHPPotionCool.gameObject.activeSelf)
             {
-                _uiHPPotion.TileIndex = (int)eButtonTextureState.e_Enabled;
+                _uiHPPotion.TileIndex = 0;
             }
             _uiHPPotionCool.gameObject.SetActive(false);
         }
@@ -522,7 +522,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
             _currMPPotionCoolTime = 0.0f;
             if (_uiMPPotionCool.gameObject.activeSelf)
             {
-                _uiMPPotion.TileIndex = (int)eButtonTextureState.e_Enabled;
+                _uiMPPotion.TileIndex = 0;
             }
             _uiMPPotionCool.gameObject.SetActive(false);
         }
@@ -730,7 +730,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
         {
             return true;
         }
-        else if (_charState == eCharState.e_Dead || _charState == eCharState.e_Hit_Knockbacked || _charState == eCharState.e_Hit_Stunned)
+        else if (_charState == eCharState.e_Dead || _charState == eCharState.e_Hit_Knockdowned || _charState == eCharState.e_Hit_Stunned)
         {
             return false;
         }
@@ -911,12 +911,12 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
             return false;
         }
 
-        if (attr._debuffContext._debuffType != eDebuffType.e_NONE)
+        if (attr._debuffContext._debuffType != DebuffType.Debuff_None)
         {
             // The debuff damage is computed from the attacker's stats when the debuff is applied,
             // and stored for the ticks that follow.
             _debuffAttackContext.attacker = attacker;
-            _debuffAttackContext.damage = charController.CalcAttack((int)eAttackType.e_Normal, (int)attr._debuffContext._debuffValue);
+            _debuffAttackContext.damage = charController.CalcAttack(0, (int)attr._debuffContext._debuffValue);
             _debuffAttackContext.attr = attr;
         }
 

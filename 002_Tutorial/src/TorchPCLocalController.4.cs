@@ -238,7 +238,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			_rageCinematic._overridePCPos = true;
 			_rageCinematic._applyCamDataAdditive = true;
 			
-			_camController.ChangeCamMode_FollowMaxCam(_rageCinematic, IsometricCameraController.eCineFollowMaxCamType.e_RageMode);
+			_camController.ChangeCamMode_FollowMaxCam(_rageCinematic);
 			
 			StopCoroutine("Process_RagePush");
 			StartCoroutine("Process_RagePush", _rageCinematic._camAnim.length);
@@ -477,7 +477,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 		float volumeMultiplier = 0f;
 		float animOffset = 0f;
 				
-		if (currSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_MeleeCombo)
+		if (currSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee)
 		{
 			// -1 means no combo step is active, so there is no sound table to read.
 			if (_currMeleeComboIndex == -1)
@@ -545,7 +545,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			return;
 		
 		RadialBlurEvent eventToFire = null;
-		if (currSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_MeleeCombo)
+		if (currSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee)
 		{
 			if (_currMeleeComboIndex == -1)
 				return;
@@ -583,7 +583,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			return;
 		
 		AnimSyncEffectContext effectCtx = null;
-		if (currSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_MeleeCombo)
+		if (currSkill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee)
 		{
 			if (_currMeleeComboIndex == -1)
 				return;

@@ -53,7 +53,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 		if(currChargeCtx._isChargeSkill)
 		{
 			// Charging state
-			if(this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_Charge_Wait || this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_Charge_End)
+			if(this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_None || this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_Charge_End)
 			{
 				this._currChargeSkillType		= TorchPCSkillMgr.ChargeSkillType.e_Charge_Ing;
 				// These writes go into the skill's shared projectile context, so they persist into
@@ -84,7 +84,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
 		// True for non-charge skills and for the release pass. The charging pass sets no cooldown
 		// and costs no mana.
-		var				isFireStage		= this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_Charge_Wait || this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_Charge_End;
+		var				isFireStage		= this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_None || this._currChargeSkillType == TorchPCSkillMgr.ChargeSkillType.e_Charge_End;
 		var				isProjectileCombo= currProjectileCtx._isProjectileCombo;
 		var				animName		= currProjectileCtx._anim.name;
 		float			blendOutTime	= 0.15f;

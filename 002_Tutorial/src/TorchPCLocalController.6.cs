@@ -805,7 +805,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
         _isDeadAnimPlayed = true;
 
         //death
-        GetComponent<Animation>()[deadAnim].layer = (int)eAnimLayerPriority.DeadAnim;
+        GetComponent<Animation>()[deadAnim].layer = 2;
         GetComponent<Animation>()[deadAnim].speed = _animContext.deadAnimPlayRate;
         GetComponent<Animation>()[deadAnim].time = 0.0f;
         // ClampForever holds the last death pose until resurrection.
@@ -974,7 +974,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                 {
                     // Only the first equipped ultimate's cooldown is kept before ResetCoolTimes
                     // clears cooldowns.
-                    if (keyValue.Value._levelData != null && keyValue.Value._levelData.SkillGroup == (int)SkillGroup.ULTIMATE &&
+                    if (keyValue.Value._levelData != null && keyValue.Value._levelData.SkillGroup == (int)GameCommonController.SkillGroup.GROUP_ULTIMATE &&
                         keyValue.Value._equiped == true)
                     {
                         _ultimate_coolTime = keyValue.Value._currCoolTime;
@@ -1262,7 +1262,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
             // When checkUltimateSkill is set, only an invincible ultimate counts. Otherwise any
             // invincible skill does.
             if (checkUltimateSkill)
-                checkUlti = _skillList[_selectedSkillIndex]._levelData.SkillGroup == (int)SkillGroup.ULTIMATE;
+                checkUlti = _skillList[_selectedSkillIndex]._levelData.SkillGroup == (int)GameCommonController.SkillGroup.GROUP_ULTIMATE;
             
             // 무적 스킬.
             return _skillList[_selectedSkillIndex]._isInvincible && checkUlti;

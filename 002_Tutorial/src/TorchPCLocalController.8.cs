@@ -175,7 +175,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                     // 50 % 확률로 사용
                     useIt = UnityEngine.Random.Range(0,100)<50;
                 }
-            } else if (skill._skillPurpose == TorchPCSkillMgr.SkillPurpose.e_Attack) {
+            } else if (skill._skillPurpose == TorchPCSkillMgr.SkillPurpose.e_DamageDeal) {
                 // 공격스킬은 항상 적 정보가 있어야 함.
                 if (distToTarget < skill._skillPurposeArg) {
                     useIt = true;
@@ -247,7 +247,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                     TorchMobAIController mobCtl = currTarget.GetComponent<TorchMobAIController>();
                     if (null != mobCtl) {
                         bool atkState = mobCtl.IsAttackState();
-                        if (mobCtl.aiGrade >= 2) {
+                        if ((int)mobCtl.aiGrade >= 2) {
                             AiComplexity = atkState ? 1f : 0.6f;
                         } else {
                             AiComplexity = atkState ? 0.55f : 0.2f;
@@ -268,7 +268,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
                 if (null != currTarget) {
                     TorchMobAIController mobCtl = currTarget.GetComponent<TorchMobAIController>();
                     if (null != mobCtl) {
-                        if (mobCtl.aiGrade >= 2) {
+                        if ((int)mobCtl.aiGrade >= 2) {
                             return _availableSkillIndexes[UnityEngine.Random.Range(0, _availableSkillIndexes.Count)];
                         }
                     } else if (null != currTarget.GetComponent<TorchPCSimulatedController>()) {

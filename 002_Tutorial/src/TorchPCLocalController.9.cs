@@ -266,7 +266,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 					Transform effectRoot = transform;
 					if ( hitDetCtx._useWeaponEffectRoot )
 					{
-						effectRoot = (hitDetCtx._currUsedWeapon==TorchPCSkillMgr.eHitDetectType.e_LeftHandWeapon) ? _leftWeaponEffectRoot : _rightWeaponEffectRoot;
+						effectRoot = (hitDetCtx._currUsedWeapon==TorchPCSkillMgr.WeaponUseCase.e_Left) ? _leftWeaponEffectRoot : _rightWeaponEffectRoot;
 					}
 					Transform attackWeaponEffectObj = EffectFactory.Instance.BorrowObject(hitDetCtx._attackWeaponEffect, (effectRoot.position + transform.rotation * hitDetCtx._weaponEffectOffset), transform.rotation).transform;
 					

@@ -1443,7 +1443,7 @@ public class TorchPCSimulatedController : TorchCharacterController
                 } else {
                     isAvailableInRange = Random.Range(0, 100) < 50;
                 }
-            } else if (SkillPurpose.e_Attack == skill._skillPurpose && distToTarget < skill._skillPurposeArg) {
+            } else if (SkillPurpose.e_DamageDeal == skill._skillPurpose && distToTarget < skill._skillPurposeArg) {
                 isAvailableInRange = true;
             } else if (SkillPurpose.e_Evade == skill._skillPurpose) {
                 Collider[] cols = Physics.OverlapSphere(transform.position, 7f/*ATTACK_HITDETECT_DISTANCE*/);
@@ -3315,7 +3315,7 @@ public class TorchPCSimulatedController : TorchCharacterController
             return false;
         }
 
-		if (DebuffType.e_None != attr._debuffContext._debuffType) {
+		if (DebuffType.Debuff_None != attr._debuffContext._debuffType) {
 			_debuffAttackContext.attacker = attacker;
 			_debuffAttackContext.damage = 0;
 			_debuffAttackContext.attr = attr;

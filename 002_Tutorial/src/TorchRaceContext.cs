@@ -45,6 +45,7 @@ public class TorchRaceContext
 		e_Ruin_Thanatus,
 		e_Ruin_Double_Dragon,
 		e_Ruin_Hall_Thanatus_2,
+		e_ShelobQueen,
 
 		Num_of_RaceIDs
 	}

@@ -142,7 +142,7 @@ public class TorchTrigger : MonoBehaviour {
 		bool isStrongAtk = false;
 		
 		for( int i = 0; i < atkContext.hitDetects.Length; ++i ) {
-			if( TorchFSMHitHandler.Attr_HitState.None != atkContext.hitDetects[i].applyAttr.hitStateCase ) {
+			if( TorchCharacterController.HitStateCase.e_HitState_None != atkContext.hitDetects[i].applyAttr.hitStateCase ) {
 				isStrongAtk = true;
 				break;
 			}
