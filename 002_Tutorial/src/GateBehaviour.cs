@@ -120,7 +120,7 @@ public class GateBehaviour : MonoBehaviour
         _isAnimPlaying = false;
     }
 
-    public void Open(Transform[] openEffects)
+    public void Open(Transform[] openEffects = null)
     {
         if (_isOpened)
             return;

@@ -167,7 +167,7 @@ public class IsometricCameraController : MonoBehaviour
         ChangeCameraView(false);
     }
 
-    public void ChangeCameraView(bool isActionCamera)
+    public void ChangeCameraView(bool isActionCamera = false)
     {
 
         if (isActionCamera)
@@ -327,7 +327,7 @@ public class IsometricCameraController : MonoBehaviour
         UIRootController.Instance.ShowHiddenUI();
     }
 
-    public void ChangeCamMode_FacingEnemy_Always(Transform target, float targetViewOffset)
+    public void ChangeCamMode_FacingEnemy_Always(Transform target, float targetViewOffset = 0f)
     {
         StopCoroutine("Process_CombatAdaptiveCamera");
 
@@ -634,7 +634,7 @@ public class IsometricCameraController : MonoBehaviour
         return _currentCamMode == CameraMode.CamMode_Follow_MaxCam || _currentCamMode == CameraMode.CamMode_LookAt;
     }
 
-    public void AddCamShake_iTweenPath(string pathName, float duration, float delay = 0, bool overridePrevShake = true)
+    public void AddCamShake_iTweenPath(string pathName, float duration = 0.5f, float delay = 0, bool overridePrevShake = true)
     {
         if (_isAdditiveiTweenPath && !overridePrevShake)
         {

@@ -382,7 +382,7 @@ public class ObjectManager : MonoBehaviour {
 			Destroy( charToDelete.gameObject, 0f);
 	}
 
-	public void RescanPathCollision( float delayTime )
+	public void RescanPathCollision( float delayTime = 0f )
 	{
 		// Stopping by name first means repeated calls restart the delay, so only one scan runs
 		// after the last request.
@@ -432,7 +432,7 @@ public class ObjectManager : MonoBehaviour {
 	}
 	
 	//exceptLocalPC=true이면 destroy되지 않고 살아 남음
-	public void DestroyAllObjects(bool exceptLocalPC)
+	public void DestroyAllObjects(bool exceptLocalPC = false)
 	{
 		foreach( DictionaryEntry entry in _objectTable )
 		{

@@ -48,7 +48,7 @@ public				TorchPCLocalController.OnDelegate_HitSuccess		_callBack_HitSuccess;
 
 	public virtual void Initialize(	TorchCharacterController.DamageType damageType, int damage, Transform owner, Transform target
 									, uint skillIndex, uint comboIndex, TorchCharacterController.HitStatusAttr attr, Transform socket, bool critical
-									, bool isChargeAttack, float chargePct, float speedModififer, bool syncWithDamage, bool considerHeight ) {
+									, bool isChargeAttack, float chargePct, float speedModififer, bool syncWithDamage, bool considerHeight = false ) {
 		_damageType = damageType;
 		_damage = damage;
 		_Owner = owner;

@@ -1559,7 +1559,7 @@ public class TorchCharacterController : MonoBehaviour {
         return _prevPos;
     }
 
-    public void SetCollisionSafePos(Vector3 pos, bool applyRootMotionAccum) {
+    public void SetCollisionSafePos(Vector3 pos, bool applyRootMotionAccum = false) {
         this._prevPos = pos;
         this._applyRootMotion = applyRootMotionAccum;
     }
@@ -2710,7 +2710,7 @@ public class TorchCharacterController : MonoBehaviour {
         StartCoroutine("Process_CheckXRay");
     }
 
-    protected void PlaySound(AudioClip sound, float volume) {
+    protected void PlaySound(AudioClip sound, float volume = 1.0f) {
         if(null == sound) return;
 
         AudioManager.Instance.Play3DSound(sound, this.transform.position, volume, Random.Range(0.98f, 1.02f));
@@ -2726,7 +2726,7 @@ public class TorchCharacterController : MonoBehaviour {
 
     public virtual void Update_ItemUI(uint itemId, int itemCount, bool isUsed) { }
 
-    public virtual ResistPriority GetResistPriority(int hitSkillIndex, int comboIndex) {
+    public virtual ResistPriority GetResistPriority(int hitSkillIndex = -1, int comboIndex = -1) {
         if (JDConfig.Instance.IsPVP_Solo()) {
             // A fresh copy is returned, so callers may change it without touching the configured
             // priority.
@@ -2894,7 +2894,7 @@ public class TorchCharacterController : MonoBehaviour {
         _isPushedByHit = false;
     }
 
-    public void PlayHitSound(Transform attacker, int skillIndex, int multiHitIndex) {
+    public void PlayHitSound(Transform attacker, int skillIndex, int multiHitIndex = 0) {
         if(skillIndex == -1 || null == attacker) return;
 
         TorchRaceContext.eRaceID attackerType = TorchRaceContext.eRaceID.e_None;
@@ -3574,7 +3574,7 @@ public class TorchCharacterController : MonoBehaviour {
         return !IsDeadReserved() && hpRatio <= 0.15f;
     }
 
-    public virtual void PlayCinematicAnim(string animName, float animSpeed, Vector3 pos, Quaternion rot, AnimationClip animClipToQueue) {
+    public virtual void PlayCinematicAnim(string animName, float animSpeed, Vector3 pos, Quaternion rot, AnimationClip animClipToQueue = null) {
         _charState = eCharState.e_Idle;
         if(_isMoveToIdleTransit) {
             this.StopCoroutine("MoveToIdle");

@@ -3287,7 +3287,7 @@ public class TorchMobAIController : TorchCharacterController
         DestroyChar(transform, 0f);
     }
 
-    public void AttackTarget(uint skillIndex, bool critical, float preAttackDelay, bool checkFlocking = true, float blendInTime = -1f)
+    public void AttackTarget(uint skillIndex, bool critical = false, float preAttackDelay = 0f, bool checkFlocking = true, float blendInTime = -1f)
     {
         _isCurrAttackCritical = critical;
         _preAttackDelay = preAttackDelay;

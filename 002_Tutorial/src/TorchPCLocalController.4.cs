@@ -30,7 +30,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 	
 	#region Cinematic mode management	
 	#region IsometricCameraController.CameraCinematicInterface method	
-	public override void PlayCinematicAnim(string animName, float animSpeed, Vector3 pos, Quaternion rot, AnimationClip animClipToQueue)
+	public override void PlayCinematicAnim(string animName, float animSpeed, Vector3 pos, Quaternion rot, AnimationClip animClipToQueue = null)
 	{
 		// The current hit, attack or move is cancelled first so it cannot override the cinematic
 		// animation.

@@ -617,7 +617,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 
 
 	// 루트모션 처리
-	private void ApplyRootMotion( bool forceApply )
+	private void ApplyRootMotion( bool forceApply = false )
 	{
 		// Moves the character by the root motion of the current frame, projected onto the ground
 		// plane.

@@ -626,7 +626,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 						{
 							if(null!=_camController)
 							{								
-								_camController.AddCamShake_iTweenPath("Critical", 0.45f, 0, isLocalTriggered:true);
+								_camController.AddCamShake_iTweenPath("Critical", 0.45f, 0, true);
 							}
 						}
 						
