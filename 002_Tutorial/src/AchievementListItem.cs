@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using PridaRix;
 using obritia.Common;
-using UI;
 
 /// <summary>
 /// One scroll-list row that is shown in exactly one of three layouts: a single wide center panel, a

@@ -42,7 +42,7 @@ public abstract class BottomMenuController: UIStackContent
 		get	{ return	false; }
 	}
 
-	public abstract void Show(bool show, bool withAnim);
+	public abstract void Show(bool show, bool withAnim = false);
 	
 	public virtual void OnAfterNearContentShown()
 	{

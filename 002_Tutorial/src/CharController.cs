@@ -448,8 +448,8 @@ public class CharController : UIStackContent {
 		_tempDB._ContentHeight = 240.0f;
 		_tempDB._ContentRoot = _warningDialogContent;
 		_tempDB._ButtonInfos = new DialogBackground.ButtonInfo[] {
-			new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.ID_BUTTON_BACK),
-			new DialogBackground.ButtonInfo(st.GetString("delete"), DialogBackground.ID_BUTTON_YES)
+			new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.RESULT_BACK),
+			new DialogBackground.ButtonInfo(st.GetString("delete"), DialogBackground.RESULT_YES)
 		};
 		_tempDB._Callback = onWarningDialogCallback;
 		_tempDB.Apply();
@@ -461,7 +461,7 @@ public class CharController : UIStackContent {
 		DialogBackground.DEFAULT_CALLBACK(db);
 		_tempDB = null;
 
-		if (result.Equals(DialogBackground.ID_BUTTON_YES)) {
+		if (result.Equals(DialogBackground.RESULT_YES)) {
 			TorchStringTable st = TorchStringTable.Instance;
 
 			// Four-digit code the player must type back to confirm deletion; it is regenerated
@@ -478,11 +478,11 @@ public class CharController : UIStackContent {
 			_tempDB._ContentWidth = 525.0f;
 			_tempDB._ContentHeight = 240.0f;
 			_tempDB._ButtonInfos = new DialogBackground.ButtonInfo[] {
-				new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.ID_BUTTON_BACK),
-				new DialogBackground.ButtonInfo(st.GetString("delete"), DialogBackground.ID_BUTTON_YES),
+				new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.RESULT_BACK),
+				new DialogBackground.ButtonInfo(st.GetString("delete"), DialogBackground.RESULT_YES),
 			};
 			_tempDB._Callback = (DialogBackground idb) => {
-				if (idb.Result.Equals(DialogBackground.ID_BUTTON_YES)) {
+				if (idb.Result.Equals(DialogBackground.RESULT_YES)) {
 					// On a wrong code the dialog stays open and _tempDB is kept, so the player can
 					// retry without reopening it.
 					if (!_ddCodeField.Text.Equals(_passNo)) {
@@ -521,7 +521,7 @@ public class CharController : UIStackContent {
 
 			// A name that is not purely alphanumeric and was created in another language asks to
 			// switch the string table to that language before entering.
-			if (!charData.name.isAlphaNumeric() && charData.langId != TorchStringTable.Instance.GetLangId()) {
+			if (!StringUtil.isAlphaNumeric(charData.name) && charData.langId != TorchStringTable.Instance.GetLangId()) {
 				DialogBackground ddb = DialogBackground.ShowYesNoDialogSimple(
 					TorchStringTable.Instance.GetString("notice"),
 					string.Format(
@@ -529,7 +529,7 @@ public class CharController : UIStackContent {
 						TorchStringTable.Instance.GetString(charData.langId.ToString())),
 					(DialogBackground db) => {
 						DialogBackground.DEFAULT_CALLBACK(db);
-						if (db.Result == DialogBackground.ID_BUTTON_YES) {
+						if (db.Result == DialogBackground.RESULT_YES) {
 							StartCoroutine(processChangeLangAndCharSelect(
 								(obritia.Common.Lang)charData.langId, charData.charNo));
 						}
@@ -689,15 +689,15 @@ public class CharController : UIStackContent {
 		db._TitleText.Text = st.GetString("Char_Recruit_popup_title");
 		db._ContentText.Text = string.Format(st.GetString("Char_Recruit_popup_desc"), _unlockInfo.gemPrice);
 		db._ButtonInfos = new DialogBackground.ButtonInfo[] {
-			new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.ID_BUTTON_BACK),
-			new DialogBackground.ButtonInfo(st.GetString("Char_Recruit"), DialogBackground.ID_BUTTON_YES,
+			new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.RESULT_BACK),
+			new DialogBackground.ButtonInfo(st.GetString("Char_Recruit"), DialogBackground.RESULT_YES,
 				true, 0, DialogBackground.InfoIconType.TYPE_GEM, _unlockInfo.gemPrice.ToString())
 		};
 		db._Callback = (DialogBackground sdb) => {
 			string result = sdb.Result;
 			DialogBackground.DEFAULT_CALLBACK(sdb);
 
-			if (result.Equals(DialogBackground.ID_BUTTON_YES)) {
+			if (result.Equals(DialogBackground.RESULT_YES)) {
 				StartCoroutine(processUnlockClass(_createClass, true));
 			}
 			else {
@@ -922,8 +922,8 @@ public class CharController : UIStackContent {
 		_tempDB._ContentWidth = 500.0f;
 		_tempDB._ContentHeight = 240.0f;
 		_tempDB._ButtonInfos = new DialogBackground.ButtonInfo[] {
-			new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.ID_BUTTON_BACK),
-			new DialogBackground.ButtonInfo(st.GetString("create"), DialogBackground.ID_BUTTON_YES)
+			new DialogBackground.ButtonInfo(st.GetString("cancel"), DialogBackground.RESULT_BACK),
+			new DialogBackground.ButtonInfo(st.GetString("create"), DialogBackground.RESULT_YES)
 		};
 		_tempDB._Callback = onCreateDialogCallback;
 		_tempDB.Apply();
@@ -932,7 +932,7 @@ public class CharController : UIStackContent {
 	}
 
 	void onCreateDialogCallback(DialogBackground db) {
-		if (db.Result.Equals(DialogBackground.ID_BUTTON_YES)) {
+		if (db.Result.Equals(DialogBackground.RESULT_YES)) {
 			// Creation needs both a successful server name check and a valid local length and
 			// character check.
 			if (!_canCreate) {

@@ -1020,7 +1020,7 @@ public class CombineController : BottomMenuController
             {
                 string result = db.Result;
                 _GSConfirmDialog.Hide();
-                if (result.Equals(DialogBackground.DIALOG_BACKGROUND_YES))
+                if (result.Equals(DialogBackground.RESULT_YES))
                     checkJewelAndCombine(useGem);
             }, false);
             return true;
@@ -1177,7 +1177,7 @@ public class CombineController : BottomMenuController
                 {
                     string result = db.Result;
                     DialogBackground.DEFAULT_CALLBACK(db);
-                    if (result.Equals(DialogBackground.DIALOG_BACKGROUND_YES))
+                    if (result.Equals(DialogBackground.RESULT_YES))
                     {
                         if (useGem == true)
                             CheckUseGem(useGem);
@@ -1233,10 +1233,10 @@ public class CombineController : BottomMenuController
             {
                 new DialogBackground.ButtonInfo(
                     tst.GetString("cancel"),
-                    DialogBackground.DIALOG_BACKGROUND_BACK),
+                    DialogBackground.RESULT_BACK),
                 new DialogBackground.ButtonInfo(
                     tst.GetString("modify_dialog_fusion_instant_button"),
-                    DialogBackground.DIALOG_BACKGROUND_YES,
+                    DialogBackground.RESULT_YES,
                     true,
                     0,
                     DialogBackground.InfoIconType.TYPE_GEM,
@@ -1244,7 +1244,7 @@ public class CombineController : BottomMenuController
             },
             (DialogBackground db2) =>
             {
-                if (db2.Result.Equals(DialogBackground.DIALOG_BACKGROUND_YES))
+                if (db2.Result.Equals(DialogBackground.RESULT_YES))
                 {
                     // The gem balance is checked against the price captured when the dialog
                     // opened.

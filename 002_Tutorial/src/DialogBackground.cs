@@ -105,11 +105,11 @@ public class DialogBackground : UIStackContent
 
         public ButtonInfo() { }
 
-        public ButtonInfo(string bt, string result, bool enabled = true, 
-							float width = 0, 
+        public ButtonInfo(string bt, string result = RESULT_YES, bool enabled = true, 
+							float buttonWidth = 0, 
 							InfoIconType ict = InfoIconType.TYPE_NONE, string it = null, InfoIconType ict2 = InfoIconType.TYPE_NONE, string it2 = null)
         {
-            ButtonWidth = width;
+            ButtonWidth = buttonWidth;
             ButtonText = bt;
 			Result = result;
 			

@@ -49,7 +49,7 @@ public class DialogBackgroundShop : DialogBackground
 		{
 			db = UIStackManager.Instance.
 				InstantiateWithCachedPrefab(
-						prefab_name : "Dialog_Background_Shop",
+						name : "Dialog_Background_Shop",
 						parent : null).
 				GetComponent<DialogBackgroundShop>();
 		}

@@ -73,7 +73,7 @@ public class DialogBackgroundSlim : DialogBackground
 		{
 			db = UIStackManager.Instance.
 				InstantiateWithCachedPrefab(
-						prefab_name : "Dialog_Background_Slim",
+						name : "Dialog_Background_Slim",
 						parent : null).
 				GetComponent<DialogBackgroundSlim>();
 		}

@@ -48,7 +48,7 @@ public class DialogBackgroundSquare : DialogBackground
 		{
 			db = UIStackManager.Instance.
 				InstantiateWithCachedPrefab(
-						prefab_name : "Dialog_Background_Square",
+						name : "Dialog_Background_Square",
 						parent : null).
 				GetComponent<DialogBackgroundSquare>();
 		}

@@ -52,9 +52,9 @@ public class DialogController : UIStackContent
 		if(!usm.MakeNearest(gameObject))
 		{
 			usm.AddNearest(
-					name : gameObject.GetHashCode().ToString(),
-					oui : gameObject,
-					extraDepth : 0f);
+					tag : gameObject.GetHashCode().ToString(),
+					obj : gameObject,
+					minDepth : 0f);
 		}
 		_resultCallback = callback;
 		_keepInStack = keepInStack;

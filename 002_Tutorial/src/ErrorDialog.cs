@@ -1,6 +1,5 @@
 using UnityEngine;
 using obritia.Common;
-using UIWidgets;
 using System.Collections;
 
 /// <summary>
@@ -141,7 +140,7 @@ public class ErrorDialog : MonoBehaviour
 		string message = TorchStringTable.Instance.GetString("ban_dup_user");
 		db._TitleText.Text = TorchStringTable.Instance.GetString("notice");
 		db._ContentText.Text = message;
-		db._ButtonInfos = new DialogBackground.ButtonInfo[]{new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("ok"),SceneManager.RESULT_YES)};
+		db._ButtonInfos = new DialogBackground.ButtonInfo[]{new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("ok"),DialogBackground.RESULT_YES)};
 		// The OK button carries RESULT_YES, so DEFAULT_EXIT_CALLBACK takes the exit branch.
 		db._Callback = DEFAULT_EXIT_CALLBACK;				
 		db.Apply();
@@ -230,15 +229,15 @@ public class ErrorDialog : MonoBehaviour
         db._TitleText.Text = st.GetString("notice");
         db._ContentText.Text = st.GetString("stage_low_energy_ask");
         db._ButtonInfos = new DialogBackground.ButtonInfo[]{
-            new DialogBackground.ButtonInfo(st.GetString("close"),SceneManager.RESULT_BACK),
-            new DialogBackground.ButtonInfo(st.GetString("buy"),SceneManager.RESULT_YES,DialogBackground.InfoIconType.TYPE_GEM, price.ToString())};
+            new DialogBackground.ButtonInfo(st.GetString("close"),DialogBackground.RESULT_BACK),
+            new DialogBackground.ButtonInfo(st.GetString("buy"),DialogBackground.RESULT_YES,true,0,DialogBackground.InfoIconType.TYPE_GEM, price.ToString())};
         db._Callback = (sdb)=>
 		{
 			// Result is read before DEFAULT_CALLBACK closes the dialog, so the choice is kept
 			// after the dialog is gone.
 			string result = sdb.Result;
 			DialogBackground.DEFAULT_CALLBACK(sdb);
-			if(result.Equals(SceneManager.RESULT_YES))
+			if(result.Equals(DialogBackground.RESULT_YES))
 			{
 				// The gem balance is checked on the client before the purchase. If gems are short,
 				// the not-enough-gem dialog is shown and the purchase is never started.
@@ -352,7 +351,7 @@ public class ErrorDialog : MonoBehaviour
         db._ContentText.Text = message;
 		db._ButtonInfos = new DialogBackground.ButtonInfo[]
 		{new DialogBackground.ButtonInfo(st.GetString("ok"),
-			SceneManager.RESULT_YES)};
+			DialogBackground.RESULT_YES)};
 		if(callback != null)
 			db._Callback = callback;
 				
@@ -372,7 +371,7 @@ public class ErrorDialog : MonoBehaviour
         db._ContentText.Text = message;
         db._ButtonInfos = new DialogBackground.ButtonInfo[]
 		{new DialogBackground.ButtonInfo(st.GetString("ok"),
-			SceneManager.RESULT_YES)};
+			DialogBackground.RESULT_YES)};
 
         db.Apply();
         db.Show(false);
@@ -389,7 +388,7 @@ public class ErrorDialog : MonoBehaviour
         db._ContentText.SetAlignment(SpriteText.Alignment_Type.Left);
         db._ContentText.Text = content;
         db._ContentHeight = 500.0f;
-        db._ButtonInfos = new DialogBackground.ButtonInfo[]{new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("ok"),SceneManager.RESULT_YES)};
+        db._ButtonInfos = new DialogBackground.ButtonInfo[]{new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("ok"),DialogBackground.RESULT_YES)};
         db._Callback = (callback == null) ? (new DialogBackground.DialogCallback(DialogBackground.DEFAULT_CALLBACK)) : callback;
         db.Apply();
         db.Show(false);
@@ -525,7 +524,7 @@ public class ErrorDialog : MonoBehaviour
             db._ContentText.Text = string.Format(st.GetString("not_expected_error"), (int)errorCode);
         }
 
-        db._ButtonInfos = new DialogBackground.ButtonInfo[]{new DialogBackground.ButtonInfo(st.GetString("ok"),SceneManager.RESULT_YES)};
+        db._ButtonInfos = new DialogBackground.ButtonInfo[]{new DialogBackground.ButtonInfo(st.GetString("ok"),DialogBackground.RESULT_YES)};
         db._Callback = isExitOK ? new DialogBackground.DialogCallback(DEFAULT_EXIT_CALLBACK) :
             ((callback == null) ? (new DialogBackground.DialogCallback(DialogBackground.DEFAULT_CALLBACK)) : callback);
         db.Apply();
@@ -549,8 +548,8 @@ public class ErrorDialog : MonoBehaviour
         db._ContentText.Text = TorchStringTable.Instance.GetString("exit_game_confirm");
 
         db._ButtonInfos = new DialogBackground.ButtonInfo[]{
-			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("cancel"),SceneManager.RESULT_BACK),			
-			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("yes"),SceneManager.RESULT_YES)
+			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("cancel"),DialogBackground.RESULT_BACK),			
+			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("yes"),DialogBackground.RESULT_YES)
 		};
         // With no callback, confirming quits the game, while cancel just closes the dialog.
         db._Callback = (cb == null) ? (new DialogBackground.DialogCallback(DEFAULT_EXIT_CALLBACK)) : cb;
@@ -560,7 +559,7 @@ public class ErrorDialog : MonoBehaviour
 
     public static void DEFAULT_EXIT_CALLBACK(DialogBackground db)
     {
-        if (db.Result.Equals(SceneManager.RESULT_YES)) // SceneManager.RESULT_YES = "DIALOG_BACKGROUND_YES"
+        if (db.Result.Equals(DialogBackground.RESULT_YES)) // DialogBackground.RESULT_YES = "DIALOG_BACKGROUND_YES"
         {
             // Audio is paused and the energy-full push is enabled before the game exits.
             AudioManager.Instance.Pause();

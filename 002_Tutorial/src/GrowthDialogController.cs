@@ -4,7 +4,6 @@ using obritia.Shop;
 using System.Collections.Generic;
 using obritia.Game;
 using System;
-using obritia.Character;
 
 /// <summary>
 /// Sells the level-up bonus package and lists its level rewards that are not yet received. Rewards

@@ -3,13 +3,11 @@ using UnityEngine;
 using obritia.Common;
 using obritia.Game;
 using obritia.Shop;
-using obritia.Util;
 
 using PridaRix;
 using System.Collections;
 using System.Collections.Generic;
 
-using UIUtility = PridaRix.UIUtility;
 
 public partial class InventoryController : BottomMenuController
 {

@@ -1,4 +1,3 @@
-using obritia.Common.Item;
 using obritia.Game;
 using PridaRix;
 using System;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PridaRix;
 using obritia;
 using obritia.Common;
-using obritia.Core;
 using obritia.Game;
 using obritia.Shop;
 using UnityEngine;

@@ -184,7 +184,7 @@ public partial class InventoryController : BottomMenuController
         _invenList.RemoveItem(item, true);
     }
 
-    public void reloadInven(bool force, bool keepSelection)
+    public void reloadInven(bool force, bool keepSelection = true)
     {
         ulong selectedIID = 0;
         if (keepSelection)
@@ -317,7 +317,7 @@ public partial class InventoryController : BottomMenuController
         // fresh.
         _dirtyItems.Clear();
 
-        UIScrollList invenList = _tapState == TapState.TAP_INVENTORY ? _invenList : _discountTicketList;
+        UIScrollList invenList = _tapState == TapState.TAP_EQUIPMENT ? _invenList : _discountTicketList;
         invenList.UpdateCamera();
         if (keepSelection && selectedIID > 0)
         {
@@ -456,10 +456,10 @@ public partial class InventoryController : BottomMenuController
             UIUtility.SetButtonEnabled(_optionButton, itemData.IsEquipable() && !isEpicPlus);
 
             // Combining is considered only for evolvable accessories, weapons and clothing,
-            // excluding wings, and only for grades from Uncommon through Ancient.
+            // excluding wings, and only for grades from Magic through Ancient.
             if ((itemData.IsEvolveAbleAccessory() || itemData.IsWeapon() || itemData.IsCloth()) &&
                 !itemData.IsWing() &&
-                (itemData.grade >= ItemData.Grade.UNCOMMON && itemData.grade <= ItemData.Grade.ANCIENT))
+                (itemData.grade >= ItemData.Grade.MAGIC && itemData.grade <= ItemData.Grade.ANCIENT))
             {
                 // Non-accessories must be at max enchant level. Evolvable accessories qualify at
                 // any enchant level.

@@ -7,13 +7,7 @@ using obritia;
 using obritia.Common;
 using obritia.Shop;
 using TorchItemDef;
-using TorchCharacterDef;
-using TorchNPCDef;
-using TorchQuestDef;
-using TorchMapDef;
 
-using MaterialData = TorchItemDef.MaterialItemData;
-using EquipData = TorchItemDef.EquipItemData;
 
 
 public class ItemDetailDialogController : DialogController
@@ -666,7 +660,7 @@ public class ItemDetailDialogController : DialogController
 			foreach (ItemOption jewelOption in _itemInfo.options)
 			{
 				int iconIndex = -1;
-				if (jewelOption.index == (uint)ItemData.OptionName.ADD_EMPTY_SLOT)
+				if (jewelOption.index == (uint)ItemData.OptionName.JEWEL_SOCKET)
 				{
 					iconIndex = 0;
 				}
@@ -852,7 +846,7 @@ public class ItemDetailDialogController : DialogController
 					continue;
 				}
 
-				if (o.index == (uint)ItemData.OptionName.ADD_EMPTY_SLOT)
+				if (o.index == (uint)ItemData.OptionName.JEWEL_SOCKET)
 				{
 					addEmptySlot(prefab, list, o);
 				}
@@ -951,7 +945,7 @@ public class ItemDetailDialogController : DialogController
 			List<ItemOption> optionPool = new List<ItemOption>();
 			foreach (ItemOption o in options)
 			{
-				if (o.index == (uint)ItemData.OptionName.ADD_EMPTY_SLOT)
+				if (o.index == (uint)ItemData.OptionName.JEWEL_SOCKET)
 				{
 					addEmptySlot(prefab, list, o);
 				}

@@ -76,11 +76,11 @@ public class ItemReceiveDialogController : MonoBehaviour
                     Level.gameObject.SetActive(false);
                 }
 
-                // Each MAX_SOCKET_COUNT option turns on one stone slot, so such options must not
+                // Each JEWEL_SOCKET option turns on one stone slot, so such options must not
                 // outnumber StoneSlots.
                 foreach (var option in itemInfo.options)
                 {
-                    if (option.index == (uint)TorchItemDef.ItemData.OptionName.MAX_SOCKET_COUNT)
+                    if (option.index == (uint)TorchItemDef.ItemData.OptionName.JEWEL_SOCKET)
                     {
                         StoneSlots[stoneIdx++].SetActive(true);
                     }

@@ -742,7 +742,7 @@ public class RalraTialageController : UIStackContent
 
         // In idle mode a tap on a UI collider wins, and a character is only focused when the tap
         // missed the UI.
-        if (currCamMode == IsometricCameraController.CameraMode.CamMode_Idle)
+        if (currCamMode == IsometricCameraController.CameraMode.CamMode_Default)
         {
             // ui first
             Ray ray = UIManager.instance.uiCameras[0].camera.ScreenPointToRay(rayOrigin);
@@ -925,7 +925,7 @@ public class RalraTialageController : UIStackContent
     private void checkFocusedUserGone()
     {
         // Returning to idle camera means the focus was dropped, so the popup closes too.
-        if (_camController != null && _focusedCharInfo != null && _camController._currentCamMode == IsometricCameraController.CameraMode.CamMode_Idle)
+        if (_camController != null && _focusedCharInfo != null && _camController._currentCamMode == IsometricCameraController.CameraMode.CamMode_Default)
         {
             _focusedCharInfo = null;
             _userPopup.Hide();
@@ -934,7 +934,7 @@ public class RalraTialageController : UIStackContent
 
     private void checkNPCGone()
     {
-        if (_camController != null && _currNPC != null && _camController._currentCamMode == IsometricCameraController.CameraMode.CamMode_Idle)
+        if (_camController != null && _currNPC != null && _camController._currentCamMode == IsometricCameraController.CameraMode.CamMode_Default)
         {
             Transform target = ObjectManager.Instance.GetLocalPC();
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BackEndCommon;
 using obritia;
 using obritia.Common;
-using obritia.Inventory;
 using obritia.Shop;
 using TorchItemDef;
 using UnityEngine;

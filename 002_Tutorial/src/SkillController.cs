@@ -7,8 +7,6 @@ using obritia.Client;
 using obritia.Game;
 using obritia.Shop;
 using PridaRix;
-using Torch;
-using MessageHandler;
 
 using JDSaveData = obritia.Game.JDSaveData_v1;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-using DataDef;
 
 using obritia.Common;
-using obritia.Auth;
 
 /// <summary>
 /// Responsible for producing bbcode-like color tags supplemented with localized color-related strings.
@@ -60,7 +58,7 @@ public class TorchColorTag
 		                       itemData.IsGemGoldBP ());
 	}
 
-	public static string PrefixedColorItemNameOnly(TorchItemDef.ItemData itemData, ItemInfo itemInfo) {
+	public static string PrefixedColorItemNameOnly(TorchItemDef.ItemData itemData, ItemInfo itemInfo = null) {
 		// ignore status, stackCount, gem/gold staackCount syntax
 		return ColoredItemName (itemData.grade, 
 		                       PrefixedItemName (itemData, itemInfo),
