@@ -922,7 +922,7 @@ public class UIConst
 		public const string VILLAGE = "DA2_village_frost";
 		public const string DEATHMATCH = "DA2_deathmatch";
 		public const string BOSSRAID = "DA2_bossraid";
-		public const string GAMECOMMON = "MelreVia_GameCommon";
+		public const string GAMECOMMON = "JawDropper_GameCommon";
 	}
 
 	public enum ClassFace
