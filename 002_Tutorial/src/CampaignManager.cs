@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SecureTypeForUnity;
 
-using Network;
+using static Network;
 using PridaRix;
 using obritia.Common;
 using obritia.Game;
@@ -511,17 +511,17 @@ public class CampaignManager : MonoBehaviour, IRoomHandler
 
 	private void registerNetwork ()
 	{
-		Network.Network.Instance.AddView (this);
+		Network.Instance.AddView (this);
 	}
 
 	private void unregisterNetwork ()
 	{
-		Network.Network.Instance.RemoveView (this);
+		Network.Instance.RemoveView (this);
 	}
 
 	private bool isRoomWait ()
 	{
-		return (Network.Network.Instance._roomContext.state_ == RoomState.WAIT);
+		return (Network.Instance._roomContext.state_ == RoomState.WAIT);
 	}
 
 	public void handleEnterRoomNoti (EnterRoomNoti noti)

@@ -9,7 +9,6 @@ using System.IO;
 using obritia.Common;
 using obritia.Game;
 using obritia.Comm;
-using obritia.Server;
 using obritia.MessageId;
 
 public class CommClient : MonoBehaviour
@@ -1539,9 +1538,9 @@ public class CommClient : MonoBehaviour
 		yield return StartCoroutine(Process_RPC(req, obritia.MessageId.MessageId.COMM_GET_GUILD_MEMBER_LIST_REQ, obritia.MessageId.MessageId.COMM_GET_GUILD_MEMBER_LIST_ANS, rpc));
 	}
 	
-	public IEnumerator RPC_CreateGuildReq(RPCContext rpc, string guildName, bool useGem, bool checkDupOnly = false)
+	public IEnumerator RPC_CreateGuildReq(RPCContext rpc, string guildName, bool useGem, bool checkGuildNameDup = false)
 	{
-		yield return StartCoroutine(Network.Instance.RPC_CreateGuildReq(rpc, guildName, useGem, checkDupOnly));
+		yield return StartCoroutine(Network.Instance.RPC_CreateGuildReq(rpc, guildName, useGem, checkGuildNameDup));
 	}
 
 	public IEnumerator RPC_InviteGuildMemberReq(RPCContext rpc, string charName)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Security.Cryptography;
-using ProtocolMessage;
 
 /// <summary>
 /// Every member is a no-op, so log calls and command registration have no effect.

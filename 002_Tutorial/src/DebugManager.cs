@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProtocolMessage;
 
 public class DebugManager : MonoBehaviour
 {

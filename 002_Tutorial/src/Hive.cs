@@ -537,7 +537,7 @@ public class Hive : MonoBehaviour
 		return true;
 	}
 	
-	public bool SnsUser(HiveCallback callback, bool isFacebook)
+	public bool SnsUser(HiveCallback callback, bool isFacebook = false)
 	{
 		_onSnsUser = callback;
 		

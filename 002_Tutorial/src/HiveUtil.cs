@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Hive;
+using static Hive;
 using obritia.Common;
 using obritia.Shop;
 

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Collections;
 using System.Collections.Generic;
 using obritia;
+using MessageId = obritia.MessageId;
 using obritia.Common;
 using obritia.Game;
 using PridaRix;

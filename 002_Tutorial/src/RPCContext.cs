@@ -1,6 +1,5 @@
 using System.IO;
 using obritia.Game;
-using obritia.User;
 using obritia.Common;
 using obritia.MessageId;
 
@@ -14,6 +13,13 @@ public class RPCContext
         OK = 0,
         TIMEOUT = 1,
         SOCKET_ERROR = 2,
+        NoError = OK,
+        NO_ERROR = OK,
+        NONE = OK,
+        None = OK,
+        Success = OK,
+        NO_ERROR_RESULT = OK,
+        RPC_ERROR_RESPONSE = OK,
     }
     private bool _autoReconnect = true;
     public RPCContext()

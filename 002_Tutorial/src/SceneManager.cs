@@ -7,8 +7,6 @@ using obritia.Common;
 using obritia.Game;
 using obritia.Client;
 using obritia.Shop;
-using obritia.Personal;
-using obritia.GameObjects;
 
 
 public class SceneManager : MonoBehaviour
@@ -1855,7 +1853,7 @@ public class SceneManager : MonoBehaviour
             if (rpc2._userErrorCode == 1034)
             {
                 ErrorDialog.ShowNotEnoughStoneError(
-                    obritia.Client.PriceTable.BossRaidAwakenEnterCost,
+                    PriceTable.BossRaidAwakenEnterCost,
                     delegate(DialogBackground db) 
                     {
                         DialogBackground.DEFAULT_CALLBACK(db);
@@ -2047,7 +2045,7 @@ public class SceneManager : MonoBehaviour
     public IEnumerator EnterGameSceneAsync(bool useDefaultGameType = true)
     {
         obritia.Client.TableStageData.Record stageContext = 
-            obritia.Client.StageTable.Instance.GetStageContextByStageIndex(JDConfig.Instance._levelIndex);
+            StageTable.Instance.GetStageContextByStageIndex(JDConfig.Instance._levelIndex);
 		
 		if (null == stageContext ) 
 			yield break;

@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using System.Xml;
-using JDGame;
-using JD.BitSerializer;
 using UnityEngine;
 using System.IO;
 using System.Text;
 using Tutorial;
 using System;
-using System.Security.Policy;
 using PridaRix;
 using obritia.Common;
 
