@@ -707,7 +707,7 @@ public class BossRaidController : BottomMenuController
 		TorchStringTable stringTable = TorchStringTable.Instance;
 
 		_rankRewardDialogContent._titleKey = titleKey;
-		DialogBackground dlg = _rankRewardDialogContent.Show(null);
+		DialogBackground dlg = _rankRewardDialogContent.Show((DialogBackground.DialogCallback)null);
 
 		_rrdTitleRank.Text = stringTable.GetString("ranking");
 		_rrdTitleReward.Text = dlg._TitleText.Text;

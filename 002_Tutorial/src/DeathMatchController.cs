@@ -968,7 +968,7 @@ public class DeathMatchController : BottomMenuController
 		TorchStringTable stringTable = TorchStringTable.Instance;
 
 		_rankRewardDialogContent._titleKey = titleKey;
-		DialogBackground dialog = _rankRewardDialogContent.Show(null);
+		DialogBackground dialog = _rankRewardDialogContent.Show((DialogBackground.DialogCallback)null);
 		
 		_rrdTitleRank.Text = stringTable.GetString(isGrade == true ? "death_stat_curr_class" : "ranking");
 		_rrdTitleReward.Text = dialog._TitleText.Text;

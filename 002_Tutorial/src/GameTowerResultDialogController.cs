@@ -152,7 +152,7 @@ public class GameTowerResultDialogController : UIStackContent {
 				else
 				{
 					GameResultDialogControllerBase.ItemEntry entry = _itemEntries[j++];
-					entry.Assign(info, data);
+					entry.Assign(info, data, TorchItemDef.ItemIconType.IconType_Inven);
 				}
 			}
 
@@ -184,7 +184,7 @@ public class GameTowerResultDialogController : UIStackContent {
 				else
 				{
 					GameResultDialogControllerBase.ItemEntry entry = _itemEntries[j++];
-					entry.Assign(info, data);
+					entry.Assign(info, data, TorchItemDef.ItemIconType.IconType_Inven);
 				}
 			}
 			
@@ -232,7 +232,7 @@ public class GameTowerResultDialogController : UIStackContent {
 		_scoreGauge.TruncateRight(0f);
 
 		TorchStringTable tst = TorchStringTable.Instance;
-		uint playTime =  CampaignManager.Instance.PlayTime;
+		uint playTime =  (uint)CampaignManager.Instance.PlayTime;
 
 		// These HP values drive processResultAnim; a max_hp of zero would make its ratios infinite
 		// or NaN.

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using PridaRix;
 
-using CommClient;
 
 using obritia.Comm;
 using obritia.Common;
@@ -16,7 +15,7 @@ using obritia.Game;
 /// Guild window controller. Registers itself as a view on CommClient while shown, and the client
 /// calls UpdateGuildMemberList on it to trigger a rebuild.
 /// </summary>
-public class GuildDialogController : MonoBehaviour, IUIObject
+public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 {
 	public enum TabType
 	{
@@ -163,11 +162,11 @@ public class GuildDialogController : MonoBehaviour, IUIObject
 
 	private TempEmblemSave tempEmblem = new TempEmblemSave();
 
-	void IUIObject.UpdateFriendsList()
+	void CommClient.IUIObject.UpdateFriendsList()
 	{
 	}
 
-	void IUIObject.UpdateGuildMemberList()
+	void CommClient.IUIObject.UpdateGuildMemberList()
 	{
 		if (_currTab == TabType.TYPE_GUILD ||
 		    _currTab == TabType.TYPE_NOTICE)
@@ -176,15 +175,15 @@ public class GuildDialogController : MonoBehaviour, IUIObject
 		}
 	}
 
-	void IUIObject.DisplayMessage(CommClient.ChatItem chatItem)
+	void CommClient.IUIObject.DisplayMessage(CommClient.ChatItem chatItem)
 	{
 	}
 
-	void IUIObject.SelectWhisperTarget(uint csn, string charName, obritia.Common.Lang langId)
+	void CommClient.IUIObject.SelectWhisperTarget(uint csn, string charName, obritia.Common.Lang langId)
 	{
 	}
 
-	void IUIObject.InviteUser(CommClient.InviteState state, obritia.Common.FriendInfo info, uint roomNo, obritia.Game.MatchType matchType, uint energyTicket, uint crackIndex, uint crackLevel)
+	void CommClient.IUIObject.InviteUser(CommClient.InviteState state, obritia.Common.FriendInfo info, uint roomNo, obritia.Game.MatchType matchType, uint energyTicket, uint crackIndex, uint crackLevel)
 	{
 	}
 	

@@ -376,7 +376,7 @@ public class GuildTowerListDialogController : BottomMenuController
 
         defenderInfoTransaction = false;
 
-        if (rpc._errorCode != ErrorCode.None)
+        if (rpc._errorCode != RPCContext.RPCError.OK)
         {
             // Default error handling may end the coroutine; otherwise nothing is drawn.
             if (ErrorDialog.CheckDefaultError(rpc._errorCode, null, false, false) == true)

@@ -203,7 +203,7 @@ public class GuildTowerUpgradeDialogController : MonoBehaviour
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		guildTowerUpgradeTransaction = false;
-		if (rpc._errorCode != obritia.Common.ErrorCode.SUCCESS)
+		if (rpc._errorCode != RPCContext.RPCError.OK)
 		{
 			// When CheckDefaultError returns false, execution goes on to deserialize rpc._ans even
 			// though the transport failed.
@@ -245,7 +245,7 @@ public class GuildTowerUpgradeDialogController : MonoBehaviour
 		yield return StartCoroutine(Network.Instance.RPC_RepairGuildTowerReq(rpc, currentTowerFloor, use_gem));
 		TorchSpinner.Instance.ShowSpinner(false);
 		guildTowerRepairTransaction = false;
-		if (rpc._errorCode != obritia.Common.ErrorCode.SUCCESS)
+		if (rpc._errorCode != RPCContext.RPCError.OK)
 		{
 			if (ErrorDialog.CheckDefaultError(rpc._errorCode))
 				yield break;
@@ -300,7 +300,7 @@ public class GuildTowerUpgradeDialogController : MonoBehaviour
 		TorchSpinner.Instance.ShowSpinner(true);
 		RPCContext rpc = new RPCContext();
 		yield return StartCoroutine(Network.Instance.RPC_GuildTowerInfoReq(rpc, obritia.Game.GuildTowerInfoReq.GuildTowerInfoType.TOWERINFO));
-		if (rpc._errorCode != obritia.Common.ErrorCode.SUCCESS)
+		if (rpc._errorCode != RPCContext.RPCError.OK)
 		{
 			// Early exits here and at the answer error skip resetting guildTowerInfoTransaction
 			// and hiding the spinner.

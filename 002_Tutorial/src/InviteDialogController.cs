@@ -1,13 +1,12 @@
 	using System;
 	using System.Collections.Generic;
 	using PridaRix;
-	using CommClient;
 	using obritia.Common;
 	using obritia.Comm;
 	using obritia.Game;
 	using UnityEngine;
 	
-	public class InviteDialogController : MonoBehaviour, IUIObject {
+	public class InviteDialogController : MonoBehaviour, CommClient.IUIObject {
 		public TileButtonHandler _tabFriend;
 		public TileButtonHandler _tabGuild;
 		public SpriteText _inviteStatus;
@@ -31,7 +30,7 @@
 		/// <summary>
 		/// The list on screen is rebuilt right away. For the hidden tab, only a flag is set.
 		/// </summary>
-		void IUIObject.UpdateFriendsList() {
+		void CommClient.IUIObject.UpdateFriendsList() {
 			if(_isFriendTab) {
 				refreshTab();
 			} else {
@@ -39,7 +38,7 @@
 			}
 		}
 	
-		void IUIObject.UpdateGuildMemberList() {
+		void CommClient.IUIObject.UpdateGuildMemberList() {
 			if(!_isFriendTab) {
 				refreshTab();
 			} else {
@@ -47,20 +46,20 @@
 			}
 		}
 	
-		void IUIObject.DisplayMessage(ChatItem chatItem) {
+		void CommClient.IUIObject.DisplayMessage(CommClient.ChatItem chatItem) {
 			// do nothing
 		}
 	
-		void IUIObject.SelectWhisperTarget(uint csn, string charName, Lang langId) {
+		void CommClient.IUIObject.SelectWhisperTarget(uint csn, string charName, Lang langId) {
 			// do nothing
 		}
 	
-		void IUIObject.InviteUser(InviteState state, FriendInfo info, uint roomNo, MatchType matchType, uint energyTicket, uint crackIndex, uint crackLevel) {
+		void CommClient.IUIObject.InviteUser(CommClient.InviteState state, FriendInfo info, uint roomNo, MatchType matchType, uint energyTicket, uint crackIndex, uint crackLevel) {
 			if(!this.gameObject.activeSelf) return;
 			switch(state) {
-			case InviteState.SendInvite:
+			case CommClient.InviteState.SendInvite:
 				break;
-			case InviteState.RecvAccept:
+			case CommClient.InviteState.RecvAccept:
 				_recvResponseCount++;
 				// Replies are only counted against the number selected when the invite was sent,
 				// so the dialog closes once every sent invite has an accept or a deny.
@@ -75,7 +74,7 @@
 				}
 				break;
 			// A deny counts toward closing the same way an accept does.
-			case InviteState.RecvDeny:
+			case CommClient.InviteState.RecvDeny:
 				_recvResponseCount++;
 				if(_recvResponseCount == _waitCount) {
 					close(false);

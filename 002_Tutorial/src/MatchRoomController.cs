@@ -132,7 +132,7 @@ public abstract class MatchRoomController : BottomMenuController, CommClient.IUI
 	{
 		Network network = Network.Instance;
 
-		network.SetPacketHandler(MessageId.NOTI_ROOM_CHG_OPT, onMessageChangeOptionNoti);
+		network.SetPacketHandler(MessageId.GAME_CHANGE_OPTION_NOTI, onMessageChangeOptionNoti);
 
 		// The local PC's object ID is swapped to the room-assigned ID only once per controller, so
 		// later re-registrations do not repeat the swap.
@@ -146,7 +146,7 @@ public abstract class MatchRoomController : BottomMenuController, CommClient.IUI
 	}
 	protected virtual void unregisterNetwork()
 	{
-		Network.Instance.RemovePacketHandler(MessageId.NOTI_ROOM_CHG_OPT);
+		Network.Instance.RemovePacketHandler(MessageId.GAME_CHANGE_OPTION_NOTI);
 		CommClient.Instance.RemoveView(this);
 	}
 

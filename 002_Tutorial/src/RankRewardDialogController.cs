@@ -91,7 +91,7 @@ public class RankRewardDialogController : MonoBehaviour {
 		/// Reuses a pooled instance when one is tagged, removing it from the stack while shown;
 		/// closing puts it back with AddFarthest rather than destroying it.
 		/// </summary>
-		public static void ShowRankReward(string titleKey, obritia.Game.RankReward info, DialogDoneCallback callback) {
+		public static void ShowRankReward(string titleKey, obritia.Game.RankReward info, DialogDoneCallback callback = null) {
 			UIStackManager uim = UIStackManager.Instance;
 			GameObject rrObj;
 			RankRewardDialogController rrCtrl;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using obritia.Game;
+using obritia.Common;
 using PridaRix;
 
 public class RecvRankRewardDialog : MonoBehaviour
@@ -83,8 +84,31 @@ public class RecvRankRewardDialog : MonoBehaviour
 
 	IEnumerator Process_RecvReward()
 	{
-		yield break;
+		RecvRankRewardAns recvAns = null;
+		RankType rankType = _isUserRankReward ? RankType.RANK_USER_DEATH_MATCH : RankType.RANK_GUILD_DEATH_MATCH;
+
+		TorchSpinner.Instance.ShowSpinner(true);
+		bool sent = Network.Instance.SendRankRewardReq((uint)rankType, delegate(RecvRankRewardAns ans) { recvAns = ans; });
+
+		// The answer comes through the callback; without one in time the request counts as failed.
+		float waited = 0f;
+		while (sent && null == recvAns && waited < RECV_TIMEOUT_SEC)
+		{
+			yield return null;
+			waited += Time.deltaTime;
+		}
+		TorchSpinner.Instance.ShowSpinner(false);
+
+		if (null == recvAns)
+		{
+			ErrorDialog.ShowRequestFailed();
+			yield break;
+		}
+
+		Hide();
 	}
+
+	const float RECV_TIMEOUT_SEC = 10f;
 
 	void Hide()
 	{
