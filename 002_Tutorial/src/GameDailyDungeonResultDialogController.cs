@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BG.Scene;
 using PridaRix;
-using TorchDataTable;
 using TorchItemDef;
-using obritia.User;
 using obritia.Common;
 using obritia.Game;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PridaRix;
 using obritia.Game;
 using obritia.Common;
-using obritia.Character;
 
 /// <summary>
 /// One invite dialog is shown at a time, tracked in _dialog. It runs in receive mode (one inviter,

@@ -4,7 +4,6 @@ using UnityEngine;
 using PridaRix;
 using obritia.Common;
 using obritia.Game;
-using obritia.Stage;
 
 /// <summary>
 /// Dialog shown while the single-player character is down, in resurrect mode or pause mode; a

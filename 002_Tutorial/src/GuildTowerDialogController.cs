@@ -1,4 +1,3 @@
-using BitStream;
 using PridaRix;
 using obritia.Common;
 using obritia.Game;

@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using obritia.Common;
-using obritia.Protocol;
 using obritia.Game;
 
-using DataDefInGameUI;
 
 /// <summary>
 /// Leaderboard shown only in Juggernaut PvP, boss raid and tower modes; Init hides the whole object

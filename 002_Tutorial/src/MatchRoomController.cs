@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using obritia.Common;
 using obritia.Comm;
-using obritia.FilthyHand;
 using obritia.Game;
-using obritia.Item;
 using obritia.MessageId;
 
 public abstract class MatchRoomController : BottomMenuController, CommClient.IUIObject

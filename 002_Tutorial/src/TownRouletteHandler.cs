@@ -6,7 +6,6 @@ using PridaRix;
 using obritia;
 using obritia.Common;
 using obritia.Game;
-using Way;
 using obritia.Comm;
 using SecureTypeForUnity;
 
