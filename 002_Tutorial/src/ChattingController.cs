@@ -1373,7 +1373,7 @@ public class ChattingController : UIStackContent, CommClient.IUIObject
 	/// Only updates the panel if it has already been created. Flags are OR-merged, so a pending
 	/// reload is never cancelled.
 	/// </summary>
-	public static void NotifyChatting(bool friendChanged, bool guildChanged, bool channelChanged)
+	public static void NotifyChatting(bool friendChanged, bool guildChanged, bool channelChanged = false)
 	{
 		if (friendChanged || guildChanged || channelChanged)
 		{

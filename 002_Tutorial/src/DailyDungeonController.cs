@@ -198,7 +198,7 @@ public class DailyDungeonController : BottomMenuController
 		(
 			new DialogBackground.ButtonInfo[2] {
                 new DialogBackground.ButtonInfo(strTab.GetString("close"), "DIALOG_BACKGROUND_BACK"),
-				new DialogBackground.ButtonInfo(strTab.GetString("dungeon_retry_floor"), "DIALOG_BACKGROUND_YES", DialogBackground.InfoIconType.TYPE_GEM, PriceTable.DailyDungeonRerun_Gem.ToString())},
+				new DialogBackground.ButtonInfo(strTab.GetString("dungeon_retry_floor"), "DIALOG_BACKGROUND_YES", true, 0, DialogBackground.InfoIconType.TYPE_GEM, PriceTable.DailyDungeonRerun_Gem.ToString())},
 			(DialogBackground db)
 			=>
 			{

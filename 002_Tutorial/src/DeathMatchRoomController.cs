@@ -948,7 +948,7 @@ public class DeathMatchRoomController : MatchRoomController
 		// PvP matches other than friendly ones go back to their match tab. Everything else goes to
 		// the village.
 		if (JDConfig.Instance.IsPVP() && !DeathMatchContext.Instance.IsFriendlyMatch) {
-			this.StartCoroutine(SceneManager.Instance.GoToDeathMatch(DeathMatchContext.Instance.IsUserLadderMatch ? DeathMatchContext.DeathMatchTab.PERSONAL : DeathMatchContext.DeathMatchTab.GUILD));
+			this.StartCoroutine(SceneManager.Instance.GoToDeathMatch(DeathMatchContext.Instance.IsUserLadderMatch ? UIConst.Menu.DEATHMATCH_TAB_PERSONAL : UIConst.Menu.DEATHMATCH_TAB_GUILD));
 		} else {
 			this.StartCoroutine(SceneManager.Instance.GoToVillageWithContent(null, null));
 		}

@@ -79,7 +79,7 @@ public class GameSingleResultDialogController : GameResultDialogControllerBase
         if (null != GameObjectPoolManager.Instance)
             GameObject.Destroy(GameObjectPoolManager.Instance.gameObject, 0);
 
-        ObjectManager.Instance.DestroyAllObjects();
+        ObjectManager.Instance.DestroyAllObjects(true);
 
         if (null != UIRootController.Instance)
             UIRootController.Instance.ClearInGameInstances();
@@ -360,7 +360,7 @@ public class GameSingleResultDialogController : GameResultDialogControllerBase
         animateExp(deltaExp, deltaExp, levelStr);
 
         // 보상은 GameEnd 후에만 얻어져서 따로 호출합니다.
-        StageTable.Difficulty currentRoomMode = Network.Instance._roomContext.sectionType_;
+        StageTable.Difficulty currentRoomMode = (StageTable.Difficulty)Network.Instance._roomContext.sectionType_;
         obritia.Common.StageInfo currentStageInfo = JDGameData.GetSelCharStage(JDConfig.Instance._stageNo, (uint)currentRoomMode);
         SceneManager mgr = SceneManager.Instance;
         // Grade is worked out before the stage end request because it is sent along with it.
@@ -395,7 +395,7 @@ public class GameSingleResultDialogController : GameResultDialogControllerBase
         // only on the first clear.
         if (currentStageInfo.grade == 0)
         {
-            if (currentStageInfo.section == (uint)StageTable.Difficulty.NORMAL_MODE)
+            if (currentStageInfo.section == (uint)StageTable.Difficulty.Normal)
             {
                 switch (currentStageInfo.stageNo)
                 {
@@ -409,7 +409,7 @@ public class GameSingleResultDialogController : GameResultDialogControllerBase
                 }
             }
 
-            if (currentStageInfo.section == (uint)StageTable.Difficulty.HARD_MODE && currentStageInfo.stageNo == 45)
+            if (currentStageInfo.section == (uint)StageTable.Difficulty.Hard && currentStageInfo.stageNo == 45)
             {
                 mgr.AddPendingBanner(SceneManager.PendingBannerType.PB_OPEN_DIFFICULTY_VERY_HARD);
             }

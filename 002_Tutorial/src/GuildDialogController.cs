@@ -1668,7 +1668,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		db._ButtonInfos =
 			new DialogBackground.ButtonInfo[]
 		{
-			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("ok"))
+			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("ok"), DialogBackground.RESULT_YES)
 		};
 		db.Apply();
 		

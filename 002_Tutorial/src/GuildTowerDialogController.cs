@@ -325,7 +325,7 @@ public class GuildTowerDialogController : BottomMenuController
 			// The previous menu phase is saved so that Show(false) can restore it.
 			lastMenuPhase = instance.MenuPhase;
 			lastIsStopPlaying = instance.IsStopPlaying;
-			instance.SetMenuPhase(reset: true, menu: true);
+			instance.SetMenuPhase(true, true);
 			InitializeMenu();
 			InitGuildDisplay();
 			RefreshTab();
@@ -747,7 +747,7 @@ public class GuildTowerDialogController : BottomMenuController
 		}
 		TorchStringTable instance = TorchStringTable.Instance;
 		_rankRewardDialogContent._titleKey = titleKey;
-		DialogBackground dialogBackground = _rankRewardDialogContent.Show(null, action: false);
+		DialogBackground dialogBackground = _rankRewardDialogContent.Show((DialogBackground.DialogCallback)null, false);
 		_rrdTitleRank.Text = instance.GetString("ranking");
 		_rrdTitleReward.Text = dialogBackground._TitleText.Text;
 		_rrdSelectedRow.gameObject.SetActive(value: false);

@@ -1173,7 +1173,7 @@ public class LabyrinthController : BottomMenuController
             else
             {
                 RankRewardList.RewardPerRank rank = infoList[cur - 1];
-                row.AssignRank(rank, prevRank, hyphen, db._InfoTypeColor[(int)DialogBackground.InfoType.Subject], db._InfoTypeColor[(int)DialogBackground.InfoType.Red]);
+                row.AssignRank(rank, prevRank, hyphen, db._InfoTypeColor[0], db._InfoTypeColor[2]);
                 prevRank = rank;
 
                 // Only the first row that matches is highlighted. Rows are taken to be in order of

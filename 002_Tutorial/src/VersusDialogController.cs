@@ -1104,7 +1104,7 @@ public class VersusDialogController : UIStackContent
         RPCContext rpc = new RPCContext();
         rpc.AutoReconnect = false;
         TorchSpinner.Instance.ShowSpinner(true);
-        yield return StartCoroutine(Network.Instance.RPC_StartGameReq(rpc));
+        yield return StartCoroutine(Network.Instance.RPC_StartGameReq(rpc, false));
         TorchSpinner.Instance.ShowSpinner(false);
 
         switch (rpc._errorCode)
@@ -1359,7 +1359,7 @@ public class VersusDialogController : UIStackContent
         RPCContext rpc = new RPCContext();
         rpc.AutoReconnect = false;
 
-        yield return StartCoroutine(Network.Instance.RPC_SoloMatchReq(rpc));
+        yield return StartCoroutine(Network.Instance.RPC_SoloMatchReq(rpc, 0));
 
         TorchSpinner.Instance.ShowSpinner(false);
 
