@@ -16,7 +16,7 @@ public class InGameSkillButtonController : MonoBehaviour
 	
 	protected AutoSimpleSprite iconSprite;
 	protected Material activeMat, coolMat;
-	protected SkillInputDelegate inputDelegate;
+	protected GameCommonController.SkillInputDelegate inputDelegate;
 
 	protected int prevCoolTime = -1;
 	protected bool isEnabled;
@@ -31,7 +31,7 @@ public class InGameSkillButtonController : MonoBehaviour
 		coolMat = skill._uiCooltimeMat;
 	}
 	
-	public void Init(SkillInputDelegate del)
+	public void Init(GameCommonController.SkillInputDelegate del)
 	{
 		inputDelegate = del;
 		iconSprite = SkillButton.gameObject.GetComponent<AutoSimpleSprite>();
