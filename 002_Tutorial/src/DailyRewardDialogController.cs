@@ -18,10 +18,10 @@ public class DailyRewardDialogController : DialogBackgroundHelper
 
 		public bool Show(ItemInfo info, int today, Color normalTitleColor, Color todayTitleColor)
 		{
-			PridaRix.TorchItemDef.ItemData data = PridaRix.JDItemTable.GetItemData(info.itemType);
+			TorchItemDef.ItemData data = PridaRix.JDItemTable.GetItemData(info.itemType);
 			if (null != data)
 			{
-				InventoryController.CreateAndPlaceInvenIcon(IconPlaceholder, data, PridaRix.TorchItemDef.ItemIconType.IconType_Inven);
+				InventoryController.CreateAndPlaceInvenIcon(IconPlaceholder, data, TorchItemDef.ItemIconType.IconType_Inven);
 				Desc.Text = CountOnly ? info.stackCount.ToString() : TorchColorTag.ColoredItemName(data.grade, data.displayName, ItemStatus.NORMAL, info.stackCount, data.IsGemGoldBP());
 			}
 			else
@@ -104,15 +104,15 @@ public class DailyRewardDialogController : DialogBackgroundHelper
 			_resetText.gameObject.SetActive(true);
 			_resetText.Text = string.Format(TorchStringTable.Instance.GetString("daily_reward_reset_f"), context.restDayCount);
 
-			_lastIsStopPlaying = PridaRix.JDConfig.Instance.IsStopPlaying;
-			PridaRix.JDConfig.Instance.IsStopPlaying = true;
+			_lastIsStopPlaying = JDConfig.Instance.IsStopPlaying;
+			JDConfig.Instance.IsStopPlaying = true;
 		}
 		else
 		{
 			foreach (DayPanel p in _dayPanels)
 				p.Clear();
 			_resetText.gameObject.SetActive(false);
-			PridaRix.JDConfig.Instance.IsStopPlaying = _lastIsStopPlaying;
+			JDConfig.Instance.IsStopPlaying = _lastIsStopPlaying;
 		}
 	}
 

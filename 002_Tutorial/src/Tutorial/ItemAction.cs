@@ -100,7 +100,7 @@ namespace Tutorial
 				}
 				foreach (ItemInfo ii in ans.items) 
 				{
-					JDGameData.AddSelCharItem(ii,true);
+					PridaRix.JDGameData.AddSelCharItem(ii,true);
 				}
 				
 				if (popuped)
