@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using obritia.Common;
 using obritia.Comm;
-using obritia.FilthyHand;
 using obritia.Game;
-using obritia.Item;
 using obritia.MessageId;
 
 public abstract class MatchRoomController : BottomMenuController, CommClient.IUIObject
@@ -132,7 +130,7 @@ public abstract class MatchRoomController : BottomMenuController, CommClient.IUI
 	{
 		Network network = Network.Instance;
 
-		network.SetPacketHandler(MessageId.NOTI_ROOM_CHG_OPT, onMessageChangeOptionNoti);
+		network.SetPacketHandler(MessageId.GAME_CHANGE_OPTION_NOTI, onMessageChangeOptionNoti);
 
 		// The local PC's object ID is swapped to the room-assigned ID only once per controller, so
 		// later re-registrations do not repeat the swap.
@@ -146,7 +144,7 @@ public abstract class MatchRoomController : BottomMenuController, CommClient.IUI
 	}
 	protected virtual void unregisterNetwork()
 	{
-		Network.Instance.RemovePacketHandler(MessageId.NOTI_ROOM_CHG_OPT);
+		Network.Instance.RemovePacketHandler(MessageId.GAME_CHANGE_OPTION_NOTI);
 		CommClient.Instance.RemoveView(this);
 	}
 
