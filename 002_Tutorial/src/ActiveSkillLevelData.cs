@@ -12,7 +12,7 @@ public class ActiveSkillLevelData : SkillLevelDataBase
 	public int SkillGroup;
 	public bool AutoLearn;
 	public SecureFloat Cooltime;
-	public SecureInt ManaCost;
+	public SecureFloat ManaCost;
 	public SecureInt DamageRate100;
 	public TorchCharacterController.SkillBuffType BuffType;
 	public SecureFloat BuffValue;

@@ -13,8 +13,8 @@ public class BloodSuckProjectileUpdater : ProjectileBase
     private float _elpaseTime = 0f;
 
     public override void Initialize(TorchCharacterController.DamageType damageType, int damage, Transform owner, Transform target,
-        uint skillIndex, uint comboIndex, TorchCharacterController.HitStatusAttr attr, Transform socket, bool critical, bool isChargeAttack, 
-        float chargePct, float speedModifier, bool syncWithDamage, bool considerHeight = false)
+        uint skillIndex, uint comboIndex, TorchCharacterController.HitStatusAttr attr = null, Transform socket = null, bool critical = false, bool isChargeAttack = false, 
+        float chargePct = 0f, float speedModifier = 1f, bool syncWithDamage = false, bool considerHeight = false)
     {
         base.Initialize(damageType, damage, owner, target, skillIndex, comboIndex, attr, socket, critical, isChargeAttack, chargePct, speedModifier, syncWithDamage, considerHeight);
 

@@ -192,7 +192,7 @@ public class GameSingleController : GameCommonController, CommClient.IUIObject {
 
   private void onAutoButton() {
     // Auto control can be toggled only in normal single play, and only when a local PC exists.
-    if (!PridaRix.JDConfig.Instance.IsSingleNormal()) {
+    if (!JDConfig.Instance.IsSingleNormal()) {
       return;
     }
 
@@ -200,7 +200,7 @@ public class GameSingleController : GameCommonController, CommClient.IUIObject {
     if (mobj == null) {
       return;
     }
-    PC.TorchPCLocalController   local = mobj.GetComponent<PC.TorchPCLocalController>();
+    TorchPCLocalController   local = mobj.GetComponent<TorchPCLocalController>();
 
     local.ToggleAutoControl();
     if (local.IsAutoControl()) {

@@ -382,7 +382,7 @@ public class IsometricCameraController : MonoBehaviour
         StartCoroutine("Process_CamMode_LookAt", interpDuration);
     }
 
-    public void StopCamMode_LookAt(bool applyBlendOut)
+    public void StopCamMode_LookAt(bool applyBlendOut = true)
     {
         // The PC layer is restored before the mode check, so a stop call still turns the player
         // back on even if the mode has already changed.

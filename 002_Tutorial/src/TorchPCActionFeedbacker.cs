@@ -85,7 +85,7 @@ public class TorchPCActionFeedbacker : MonoBehaviour
 	
 	public void OnPickUpItem(TorchItemDef.ItemCategory itemCategory, TorchItemDef.ItemData.Grade itemGrade) 	
 	{
-		if(itemCategory == TorchItemDef.ItemCategory.Unidentified || itemGrade >= TorchItemDef.ItemData.Grade.e_Gem)
+		if(itemCategory == TorchItemDef.ItemCategory.Unidentified || itemGrade >= TorchItemDef.ItemData.Grade.EPIC)
 		{
 			ApplyActionFeedback(ActionFeedbackCase.e_TresureHunter);
 		}

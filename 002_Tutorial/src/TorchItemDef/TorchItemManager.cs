@@ -548,7 +548,7 @@ public class TorchItemManager : MonoBehaviour {
 
             //아이템 포션/유니크 아이템 드랍 확률
             float probability = dropContext.dropProb;
-            if (data.grade > ItemGrade.NONE)
+            if (data.grade > ItemData.Grade.NORMAL)
             {
                 probability += PridaRix.JDGameData.CharStat.DropMagicItemPer;
             }
