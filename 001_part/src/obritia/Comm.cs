@@ -243,7 +243,7 @@ namespace obritia.Comm
         [ProtoMember(10)] public uint senderGsn;
         [ProtoMember(11)] public string senderName = "";
         [ProtoMember(12)] public uint senderServerNo;
-        [ProtoMember(13)] public ulong targetCsn;
+        [ProtoMember(13)] public uint targetCsn;
     }
     [ProtoContract] public class InviteCharNoti
     {

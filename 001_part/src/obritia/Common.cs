@@ -201,6 +201,7 @@ namespace obritia.Common
         [ProtoMember(5)] public uint goalPoint;
         [ProtoMember(6)] public ItemInfo rewardItemInfo;
         [ProtoMember(7)] public bool rewarded;
+        [ProtoMember(8)] public uint missionId;
     }
     [ProtoContract] public class RecipeInfo
     {
@@ -278,7 +279,7 @@ namespace obritia.Common
         [ProtoMember(2)] public string charName = "";
         [ProtoMember(3)] public uint classType;
         [ProtoMember(4)] public uint comVersion;
-        [ProtoMember(5)] public ulong csn;
+        [ProtoMember(5)] public uint csn;
         [ProtoMember(6)] public uint gameServerNo;
         [ProtoMember(7)] public uint gameType;
         [ProtoMember(8)] public GuildMemberInfo guildMemberInfo;

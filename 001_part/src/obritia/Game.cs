@@ -626,7 +626,7 @@ namespace obritia.Game
     [ProtoContract] public class ResetRoomNoti { }
     [ProtoContract] public class TimeSyncNoti
     {
-        [ProtoMember(1)] public uint juggernautBountyUp;
+        [ProtoMember(1)] public bool juggernautBountyUp;
         [ProtoMember(2)] public uint restTime;
     }
     [ProtoContract] public class RankRangeReq
@@ -1042,6 +1042,8 @@ namespace obritia.Game
     [ProtoContract] public class AchivListAns
     {
         [ProtoMember(1)] public Common.ErrorCode errorCode;
+        [ProtoMember(2)] public List<Common.AchivInfo> achivInfos = new List<Common.AchivInfo>();
+        [ProtoMember(3)] public List<Common.MissionInfo> missionInfos = new List<Common.MissionInfo>();
     }
     [ProtoContract] public class AchivNoti
     {
@@ -1061,7 +1063,10 @@ namespace obritia.Game
     {
         [ProtoMember(1)] public uint missionId;
     }
-    [ProtoContract] public class MissionRewardAns { }
+    [ProtoContract] public class MissionRewardAns
+    {
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
+    }
     [ProtoContract] public class BuyItemReq
     {
         [ProtoMember(1)] public uint itemType;
