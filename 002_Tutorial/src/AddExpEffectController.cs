@@ -150,14 +150,14 @@ public class AddExpEffectController : MonoBehaviour {
 		// the gauge shows full.
 		if (lCurr == maxLevel)
 		{
-			if (JDLevelUpTable.GetExp(lCurr - 1, out baseExp, out roundMin) == false)
+			if (JDLevelUpTable.GetExp(lCurr - 1, ref baseExp, ref roundMin) == false)
 			{
 				return null;
 			}
 		}
 		else
 		{
-			if (JDLevelUpTable.GetExp(lCurr, out baseExp, out roundMin) == false)
+			if (JDLevelUpTable.GetExp(lCurr, ref baseExp, ref roundMin) == false)
 			{
 				return null;
 			}

@@ -390,7 +390,7 @@ public class AvatarItemListItemContainer : UIListItemContainer
 
 		refreshForProduct();
 
-		UITexture icon = InventoryController.CreateAndPlaceProductIcon(_iconPlaceholder, info.productCode, TorchItemDef.ItemIconType.IconType_Inven);
+		GameObject icon = InventoryController.CreateAndPlaceProductIcon(_iconPlaceholder, info.productCode, TorchItemDef.ItemIconType.IconType_Inven);
 
 		// Some products have no icon of their own, so the icon of the item type they grant is used
 		// instead.

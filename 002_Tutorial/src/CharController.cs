@@ -794,7 +794,7 @@ public class CharController : UIStackContent {
 	bool checkValidName() {
 		// A negative count marks characters that are not allowed; otherwise the name must be 4 to
 		// 12 bytes.
-		int byteCount = _cdNameField.Text.countBytes();
+		int byteCount = StringUtil.countBytes(_cdNameField.Text);
 		if (byteCount < 0) {
 			_cdWarning.gameObject.SetActive(true);
 			UIUtility.SetTextWithIconOnLeft(_cdWarning,
@@ -1183,7 +1183,7 @@ public class CharController : UIStackContent {
 		uint minExp = 0;
 		uint maxExp = 0;
 		// New heroes start at the lowest level, with experience at that level's minimum.
-		uint level = PridaRix.JDLevelUpTable.MIN_LEVEL;
+		uint level = 1;
 		PridaRix.JDLevelUpTable.GetExp(level, ref minExp, ref maxExp);
 
 		_inCreateTransaction = true;

@@ -267,9 +267,9 @@ public class CombineController : BottomMenuController
             {
                 int stoneIndex = -1;
 
-                if (option.index == (uint)ItemFunction.EVOLVE)
+                if (option.index == (uint)TorchItemDef.ItemData.OptionName.JEWEL_SOCKET)
                 {
-                    stoneIndex = (int)UIConst.Menu.StoneItemIcon.EVOLVE;
+                    stoneIndex = (int)UIConst.Menu.JewelIcon.ICON_BLANK;
                 }
                 else if (option.jewelItemType != 0)
                 {
@@ -278,7 +278,7 @@ public class CombineController : BottomMenuController
                     // A jewel type missing from the item table would throw here, because jewelData
                     // is used without a check.
                     stoneIndex = (int)UIConst.Menu.GetJewelCategoryToIcon(jewelData.category);
-                    if (stoneIndex == (int)UIConst.Menu.StoneItemIcon.NONE)
+                    if (stoneIndex == (int)UIConst.Menu.JewelIcon.ICON_BLANK)
                         stoneIndex = -1;
                 }
 

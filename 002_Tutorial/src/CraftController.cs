@@ -539,8 +539,8 @@ public class CraftController : BottomMenuController
 					break;
 				}
 				ItemInfo itemInfo = null;
-				ItemInfo[] materials = this._selectedCraftEntry.Info.materials;
-				for (int k = 0; k < materials.Length; k++)
+				List<ItemInfo> materials = this._selectedCraftEntry.Info.materials;
+				for (int k = 0; k < materials.Count; k++)
 				{
 					ItemInfo itemInfo2 = materials[k];
 					if (itemInfo2.itemType == itemType)

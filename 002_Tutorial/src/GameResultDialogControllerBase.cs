@@ -327,7 +327,7 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
     string expAnim;
 
     if (lvCurr == maxLV) {
-      if (PridaRix.JDLevelUpTable.GetExp(lvCurr - 1u, out exp0, out exp1) == false) {
+      if (PridaRix.JDLevelUpTable.GetExp(lvCurr - 1u, ref exp0, ref exp1) == false) {
         return;
       }
 
@@ -341,7 +341,7 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
     }
     else {
 
-      if (PridaRix.JDLevelUpTable.GetExp(lvCurr, out exp0, out exp1) == false) {
+      if (PridaRix.JDLevelUpTable.GetExp(lvCurr, ref exp0, ref exp1) == false) {
         return;
       }
 

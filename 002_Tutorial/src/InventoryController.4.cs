@@ -801,7 +801,7 @@ public partial class InventoryController : BottomMenuController
             }
 
             TorchItemDef.ItemData itemData = PridaRix.JDItemTable.GetItemData(itemOption.jewelItemType);
-            if (UIConst.Menu.GetJewelCategoryToIcon(itemData.category) == TorchItemDef.ItemCategory.None)
+            if (UIConst.Menu.GetJewelCategoryToIcon(itemData.category) == UIConst.Menu.JewelIcon.ICON_BLANK)
                 continue;
             hasJewel = true;
             break;

@@ -136,7 +136,7 @@ public partial class InventoryController : BottomMenuController
 	OPTION_CHANGE_TYPE prev_option_change_type = OPTION_CHANGE_TYPE.noraml;
 
 	// State.
-	static Dictionary<uint, double> price_ratio_table = new Dictionary<uint, double>();
+	public static Dictionary<uint, double> price_ratio_table = new Dictionary<uint, double>();
 	List<InvenItemForSort> _sortedInven = new List<InvenItemForSort>();
 	List<InvenItemForSort> _sortedDiscountTicket = new List<InvenItemForSort>();
 	Dictionary<ulong, InvenItemForSort> _mappedInven = new Dictionary<ulong, InvenItemForSort>();
@@ -278,22 +278,5 @@ public partial class InventoryController : BottomMenuController
 		if (_statPanel.activeSelf)
 			refreshStatDetail(false);
 		TopMenuController.UpdateStat();
-	}
-
-	/// <summary>
-	/// The unique option tab has no request of its own: it asks for the option change info.
-	/// </summary>
-	IEnumerator processChangeUniqueOptionInfo(ItemInfo itemInfo)
-	{
-		return processChangeOptionInfo(itemInfo);
-	}
-
-	void ancient_option_tab_click()
-	{
-		if (cur_option_change_type == OPTION_CHANGE_TYPE.unique_option)
-			return;
-
-		cur_option_change_type = OPTION_CHANGE_TYPE.unique_option;
-		onButtonOptionImpl(true);
 	}
 }

@@ -1,5 +1,4 @@
 using PridaRix;
-using Hive;
 using obritia.Shop;
 using System;
 using System.Collections.Generic;
@@ -173,7 +172,7 @@ public class ShopItemListItemContainer : UIListItemContainer {
 			_saleValue.gameObject.SetActive(false);
 			_buyPrice.gameObject.SetActive(false);
 
-			MarketProductInfo mpinfo = Hive.Instance.GetMarketProductInfo(info.iapPriceInfo.iapId);
+			Hive.MarketProductInfo mpinfo = Hive.Instance.GetMarketProductInfo(info.iapPriceInfo.iapId);
 			_iapPrice.gameObject.SetActive(true);
 			_iapPrice.Text = HiveUtil.GetIapFormattedPrice(mpinfo, info);
 		}

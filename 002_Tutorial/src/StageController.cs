@@ -9,9 +9,8 @@ using obritia.Common;
 using obritia.Game;
 using obritia.Comm;
 
-using Network;
 
-public class StageController : BottomMenuController, IRoomHandler
+public class StageController : BottomMenuController, Network.IRoomHandler
 {
 	public EZScreenPlacement _anchorLeft;
 	public EZScreenPlacement _anchorRight;
@@ -326,7 +325,7 @@ public class StageController : BottomMenuController, IRoomHandler
 
 	protected void OnDestroy() {
 
-		var network = Network.Network.Instance;
+		var network = Network.Instance;
 		if (network != null) {
 			network.RemoveView(this);
 		}
@@ -358,7 +357,7 @@ public class StageController : BottomMenuController, IRoomHandler
 		if (show)
 		{
             gameObject.SetActive(true);
-			var network = Network.Network.Instance;
+			var network = Network.Instance;
 			network.AddView(this);
 
             initMap();
@@ -394,7 +393,7 @@ public class StageController : BottomMenuController, IRoomHandler
         }
         else
         {
-			var network = Network.Network.Instance;
+			var network = Network.Instance;
 			network.RemoveView(this);
 
 			JDConfig.Instance.SetMenuPhase(_lastMenuPhase, _lastIsStopPlaying);
@@ -494,7 +493,7 @@ public class StageController : BottomMenuController, IRoomHandler
 		TorchSpinner.Instance.ShowSpinner(true);
 
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(Network.Network.Instance.RPC_StartGameReq(rpc, false));
+		yield return StartCoroutine(Network.Instance.RPC_StartGameReq(rpc, false));
 
 		TorchSpinner.Instance.ShowSpinner(false);
 
@@ -516,7 +515,7 @@ public class StageController : BottomMenuController, IRoomHandler
 				break;
 		}
 
-        var ans = Network.Network.Instance.Deserialize<StartGameAns>(rpc._ans);
+        var ans = Network.Instance.Deserialize<StartGameAns>(rpc._ans);
 		if (ans.errorCode != obritia.Common.ErrorCode.ERR_None)
         {
             yield return StartCoroutine(processLeaveCrackRoom());
@@ -544,15 +543,15 @@ public class StageController : BottomMenuController, IRoomHandler
 
 	IEnumerator processLeaveCrackRoom()
     {
-        if (ObjectManager.Instance.GetLocalPCObjectId() != Network.Network.Instance._roomContext.hostObjectId_)
+        if (ObjectManager.Instance.GetLocalPCObjectId() != Network.Instance._roomContext.hostObjectId_)
         {
 			SceneManager.PlaceLocalPCForUI();
 	        clearStartDB();
         }
 
-        if (Network.Network.Instance._roomContext.roomNo_ > 0)
+        if (Network.Instance._roomContext.roomNo_ > 0)
         {
-            Network.Network.Instance.SendLeaveRoom();
+            Network.Instance.SendLeaveRoom();
         }
         
         JDConfig.Instance._levelIndex = 9;
@@ -1781,7 +1780,7 @@ public class StageController : BottomMenuController, IRoomHandler
 
 		TorchSpinner.Instance.ShowSpinner(true);
 
-		yield return StartCoroutine(Network.Network.Instance.RPC_EndStageByPassTicketReq(rpc, (uint)1, i_nStageIndex, i_nPassCount, i_bBooster));
+		yield return StartCoroutine(Network.Instance.RPC_EndStageByPassTicketReq(rpc, (uint)1, i_nStageIndex, i_nPassCount, i_bBooster));
 
 		TorchSpinner.Instance.ShowSpinner(false);
 
@@ -1789,7 +1788,7 @@ public class StageController : BottomMenuController, IRoomHandler
 		switch (rpc._errorCode)
         {
 			case RPCContext.RPCError.OK:
-				ans = Network.Network.Instance.Deserialize<EndStageByPassTicketAns>(rpc._ans);
+				ans = Network.Instance.Deserialize<EndStageByPassTicketAns>(rpc._ans);
 				if (ans.errorCode != ErrorCode.ERR_None)
 				{
 					ErrorDialog.ShowCommonError(ans.errorCode);
@@ -1911,9 +1910,9 @@ public class StageController : BottomMenuController, IRoomHandler
 #region Crack - IRoomHandler
 	Network.PlayerContext getFriendContext()
     {
-		foreach(Network.PlayerContext pc in Network.Network.Instance._roomContext.players_)
+		foreach(Network.PlayerContext pc in Network.Instance._roomContext.players_)
 		{
-			if (pc.player.instanceInfo.objectId != Network.Network.Instance._roomContext.hostObjectId_)
+			if (pc.player.instanceInfo.objectId != Network.Instance._roomContext.hostObjectId_)
 			{
 				return pc;
 			}
@@ -2103,14 +2102,14 @@ public class StageController : BottomMenuController, IRoomHandler
 				break;
 		}
 
-		var ans = Network.Network.Instance.Deserialize<InviteCharAns>(rpc._ans);
+		var ans = Network.Instance.Deserialize<InviteCharAns>(rpc._ans);
 		if (ans.errorCode != obritia.Common.ErrorCode.ERR_None)
         {
             ErrorDialog.ShowCommonError(ans.errorCode);
 			yield break;
 		}
 
-		GameInviteDialogController.ShowSendInvite(ans.guestInfo, Network.Network.Instance._roomContext.roomNo_, obritia.Game.MatchType.Crack2, Network.Network.Instance._roomContext.energyCost_, JDConfig.Instance._levelIndex, SceneManager.Instance.CrackLevel);
+		GameInviteDialogController.ShowSendInvite(ans.guestInfo, Network.Instance._roomContext.roomNo_, obritia.Game.MatchType.Crack2, Network.Instance._roomContext.energyCost_, JDConfig.Instance._levelIndex, SceneManager.Instance.CrackLevel);
 	}
 
 	void onItemTitleButton()
@@ -2401,7 +2400,7 @@ public class StageController : BottomMenuController, IRoomHandler
 
 		TorchSpinner.Instance.ShowSpinner(true);
 
-		yield return StartCoroutine(Network.Network.Instance.RPC_BuyItemReq(rpc, itemType));
+		yield return StartCoroutine(Network.Instance.RPC_BuyItemReq(rpc, itemType));
 
 		TorchSpinner.Instance.ShowSpinner(false);
 
@@ -2422,7 +2421,7 @@ public class StageController : BottomMenuController, IRoomHandler
 				break;
 		}
 
-        var ans = Network.Network.Instance.Deserialize<BuyItemAns>(rpc._ans);
+        var ans = Network.Instance.Deserialize<BuyItemAns>(rpc._ans);
         if (ans.errorCode != ErrorCode.ERR_None)
         {
             ErrorDialog.ShowCommonError(ans.errorCode);
@@ -2487,9 +2486,9 @@ public class StageController : BottomMenuController, IRoomHandler
 		if (_startDB == null)
 			return;
 
-		Network.PlayerContext pc = Network.Network.Instance._roomContext.GetPlayer(noti.player.instanceInfo.objectId);
+		Network.PlayerContext pc = Network.Instance._roomContext.GetPlayer(noti.player.instanceInfo.objectId);
 
-		TorchPCSimulatedController obj = Network.Network.Instance.SpawnSimulatedPC(pc);
+		TorchPCSimulatedController obj = Network.Instance.SpawnSimulatedPC(pc);
 		TorchPCSimulatedController simPC = obj.GetComponent<TorchPCSimulatedController>();
 		simPC.PlayNIdle();
 
@@ -2527,7 +2526,7 @@ public class StageController : BottomMenuController, IRoomHandler
 		if (_startDB == null)
 			return;
 
-		Network.PlayerContext pc = Network.Network.Instance._roomContext.GetPlayer(noti.objectId);
+		Network.PlayerContext pc = Network.Instance._roomContext.GetPlayer(noti.objectId);
         if (pc == null)
             return;
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// Which way MessageDisplay stacks its lines.
+/// </summary>
+public enum BuildDirection
+{
+	TopToBottom,
+	BottomToTop
+}
