@@ -1,7 +1,6 @@
 using UnityEngine;
-using CommClient;
 
-public class GameSingleController : GameCommonController, IUIObject {
+public class GameSingleController : GameCommonController, CommClient.IUIObject {
   // ragebar
   public AutoSimpleSprite     _rageGaugeBG;
   /// <summary>
@@ -171,14 +170,14 @@ public class GameSingleController : GameCommonController, IUIObject {
 	/// OnDestroy.
 	/// </summary>
 	private void Awake() {
-    CommClient.CommClient   client  = CommClient.CommClient.Instance;
+    CommClient   client  = CommClient.Instance;
     if (client != null) {
 		  client.AddView(this);
     }
 	}
 
 	private void OnDestroy() {
-    CommClient.CommClient   client  = CommClient.CommClient.Instance;
+    CommClient   client  = CommClient.Instance;
     if (client != null) {
 		  client.RemoveView(this);
     }
