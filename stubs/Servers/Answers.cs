@@ -1,0 +1,100 @@
+// Stand-in for the game's servers: builds answers by member name, so a handler names only the
+// members it sets and any answer type can be built the same way.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace Servers
+{
+    public static class Answers
+    {
+        /// <summary>
+        /// A new message of type t: errorCode is OK (0), nested messages are there (empty), so the
+        /// client can read their members; lists stay empty.
+        /// </summary>
+        public static object Make(Type t)
+        {
+            return t == null ? null : Make(t, 0);
+        }
+
+        static object Make(Type t, int depth)
+        {
+            object o = Activator.CreateInstance(t);
+            if (depth > 3) return o;
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                if (f.GetValue(o) == null && IsMessage(f.FieldType) && f.FieldType != t)
+                    f.SetValue(o, Make(f.FieldType, depth + 1));
+            return o;
+        }
+
+        static bool IsMessage(Type t)
+        {
+            return t.IsClass && t != typeof(string) && !typeof(IEnumerable).IsAssignableFrom(t)
+                && t.Namespace != null && t.Namespace.StartsWith("obritia");
+        }
+
+        /// <summary>A new T with the members of values (an anonymous object) set, converted to the members' types.</summary>
+        public static T Msg<T>(object values = null)
+        {
+            return (T)Set(Make(typeof(T)), values);
+        }
+
+        /// <summary>Sets o's members named as values' properties; a member o lacks is skipped.</summary>
+        public static object Set(object o, object values)
+        {
+            if (values == null) return o;
+            foreach (PropertyInfo p in values.GetType().GetProperties())
+            {
+                FieldInfo f = o.GetType().GetField(p.Name);
+                if (f == null) continue;
+                f.SetValue(o, Convert(p.GetValue(values), f.FieldType));
+            }
+            return o;
+        }
+
+        /// <summary>The member named so, or null.</summary>
+        public static object Get(object o, string name)
+        {
+            return o?.GetType().GetField(name)?.GetValue(o);
+        }
+
+        /// <summary>Copies the request's members into same-named members of the answer (iid, csn, itemType, ...).</summary>
+        public static object Echo(object ans, object req)
+        {
+            foreach (FieldInfo rf in req.GetType().GetFields())
+            {
+                FieldInfo af = ans.GetType().GetField(rf.Name);
+                if (af != null && af.Name != "errorCode" && af.FieldType == rf.FieldType && !IsList(af.FieldType))
+                    af.SetValue(ans, rf.GetValue(req));
+            }
+            return ans;
+        }
+
+        static bool IsList(Type t)
+        {
+            return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+        }
+
+        static object Convert(object v, Type to)
+        {
+            if (v == null || to.IsInstanceOfType(v)) return v;
+            if (IsList(to))
+            {
+                var list = (IList)Activator.CreateInstance(to);
+                foreach (object e in (IEnumerable)v) list.Add(Convert(e, to.GetGenericArguments()[0]));
+                return list;
+            }
+            if (to.IsEnum) return Enum.ToObject(to, System.Convert.ToInt64(v is Enum ? System.Convert.ToInt64(v) : v));
+            if (to == typeof(string)) return v.ToString();
+            if (v is string s && to != typeof(string)) return to.IsValueType ? Activator.CreateInstance(to) : null;
+            return System.Convert.ChangeType(v is Enum ? System.Convert.ToInt64(v) : v, to);
+        }
+
+        /// <summary>The error code named so in obritia.Common.ErrorCode (0 when the enum lacks it).</summary>
+        public static obritia.Common.ErrorCode Error(string name)
+        {
+            return Enum.TryParse(name, out obritia.Common.ErrorCode e) ? e : 0;
+        }
+    }
+}

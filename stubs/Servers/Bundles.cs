@@ -1,0 +1,82 @@
+// Stand-in for the game's CDN: the asset bundles, built at start from 002_Tutorial/Data.
+// Each folder of Data is one bundle (a zip archive, one entry per asset). A .json file that names
+// a "table" becomes the protobuf bytes of that obritia.Client message, in an entry named as the
+// file without its extension (what getGameData asks for); any other file goes in as it is.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace Servers
+{
+    public class Bundles
+    {
+        public const string ListFile = "assetlist.json";
+
+        static readonly JsonSerializerOptions Options = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate,
+            Converters = { new JsonStringEnumConverter() },
+        };
+
+        readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
+
+        public Bundles(string dataDir)
+        {
+            var list = new List<object>();
+            foreach (string dir in Directory.GetDirectories(dataDir).OrderBy(d => d))
+            {
+                string name = Path.GetFileName(dir);
+                var assets = new List<string>();
+                var zip = new MemoryStream();
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                {
+                    foreach (string file in Directory.GetFiles(dir).OrderBy(f => f))
+                    {
+                        string entry = Path.GetFileName(file);
+                        byte[] bytes = File.ReadAllBytes(file);
+                        if (entry.EndsWith(".json"))
+                        {
+                            entry = Path.GetFileNameWithoutExtension(file);
+                            try
+                            {
+                                bytes = Table(bytes);
+                            }
+                            catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is KeyNotFoundException)
+                            {
+                                Console.WriteLine("servers: {0} left out: {1}", file, e.Message);
+                                continue;
+                            }
+                        }
+                        assets.Add(Path.GetFileNameWithoutExtension(file));
+                        using (Stream s = archive.CreateEntry(entry).Open()) s.Write(bytes, 0, bytes.Length);
+                    }
+                }
+                _files[name + ".zip"] = zip.ToArray();
+                list.Add(new { name, file = name + ".zip", version = 1, size = zip.Length, assets });
+            }
+            _files[ListFile] = JsonSerializer.SerializeToUtf8Bytes(new { bundles = list });
+        }
+
+        public byte[] Get(string file)
+        {
+            return _files.TryGetValue(file, out byte[] b) ? b : null;
+        }
+
+        /// <summary>The JSON of a table message (its "table" names the obritia.Client type) as protobuf bytes.</summary>
+        public static byte[] Table(byte[] json)
+        {
+            string typeName = JsonDocument.Parse(json).RootElement.GetProperty("table").GetString();
+            Type t = typeof(MessageSerializer).Assembly.GetType("obritia.Client." + typeName, true);
+            object table = JsonSerializer.Deserialize(json, t, Options);
+            var ms = new MemoryStream();
+            Wire.Serializer.Serialize(ms, table);
+            return ms.ToArray();
+        }
+    }
+}

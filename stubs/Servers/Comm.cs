@@ -1,0 +1,135 @@
+// Stand-in for the game's community server: log-in, friends, chat, character details and the
+// guild, from the accounts kept in Store; any other request gets its answer type with errorCode OK.
+using System.Collections.Generic;
+using System.Linq;
+using obritia.Comm;
+using obritia.Common;
+using obritia.MessageId;
+
+namespace Servers
+{
+    public static class Comm
+    {
+        static readonly List<Session> Online = new List<Session>();
+
+        public static TcpServer Server(int port)
+        {
+            var server = new TcpServer("community", port);
+            server.On<CommLoginReq>((s, req) =>
+            {
+                s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
+                if (!Online.Contains(s)) Online.Add(s);
+                var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
+                Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
+                SetGuild(s.Account, ans.guildInfo, ans.guildMemberInfo);
+                return ans;
+            });
+            server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
+            {
+                friends = s.Account.Friends.Select(Friend).Where(f => f != null).ToList(),
+                friendsReq = s.Account.FriendRequests.Select(Friend).Where(f => f != null).ToList(),
+                friendPoint = s.Account.FriendPoint, maxFriendCount = 50,
+            }));
+            server.On<FriendRecommendReq>((s, req) => Answers.Msg<FriendRecommendAns>(new
+            {
+                friends = Store.Accounts.Where(a => a != s.Account).SelectMany(a => a.Chars).Take(10).Select(c => Friend(c.Csn)).ToList(),
+            }));
+            server.On<CreateFriendReq>((s, req) =>
+            {
+                Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
+                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = Answers.Error("NOT_EXIST_CHAR") });
+                Account other = Store.OwnerOf(c.Csn);
+                if (s.Account.Selected != null && !other.FriendRequests.Contains(s.Account.Selected.Csn)) other.FriendRequests.Add(s.Account.Selected.Csn);
+                return Answers.Msg<CreateFriendAns>();
+            });
+            server.On<AcceptFriendReq>((s, req) =>
+            {
+                s.Account.FriendRequests.Remove(req.csn);
+                Account other = Store.OwnerOf(req.csn);
+                if (req.accept && other != null && s.Account.Selected != null)
+                {
+                    s.Account.Friends.Add(req.csn);
+                    other.Friends.Add(s.Account.Selected.Csn);
+                }
+                return Answers.Msg<AcceptFriendAns>();
+            });
+            server.On<DeleteFriendReq>((s, req) =>
+            {
+                s.Account.Friends.Remove(req.csn);
+                Store.OwnerOf(req.csn)?.Friends.Remove(s.Account.Selected?.Csn ?? 0);
+                return Answers.Msg<DeleteFriendAns>();
+            });
+            server.On<CharDetailReq>((s, req) =>
+            {
+                Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
+                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = Answers.Error("NOT_EXIST_CHAR") });
+                return Answers.Msg<CharDetailAns>(new
+                {
+                    charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList() }),
+                    skills = c.Skills,
+                });
+            });
+            server.On<ChatReq>((s, req) =>
+            {
+                Character me = s.Account.Selected;
+                var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
+                Online.RemoveAll(o => o.Closed);
+                foreach (Session o in Online.ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                return Answers.Msg<ChatAns>();
+            });
+            server.On<ChangeChatChannelReq>((s, req) => Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 }));
+            server.On<CommChangeCharReq>((s, req) =>
+            {
+                var ans = Answers.Msg<CommChangeCharAns>(new { req.channelNo });
+                SetGuild(s.Account, ans.guildInfo, ans.guildMemberInfo);
+                return ans;
+            });
+            server.On<GetGuildMemberListReq>((s, req) =>
+            {
+                var ans = Answers.Msg<GetGuildMemberListAns>(new
+                {
+                    maxMemberCount = 30,
+                    members = s.Account.GuildName == null ? new List<FriendInfo>() : s.Account.Chars.Select(c => Friend(c.Csn)).ToList(),
+                });
+                SetGuild(s.Account, ans.guildInfo, null);
+                return ans;
+            });
+            server.On<NoticeGuildReq>((s, req) =>
+            {
+                s.Account.GuildNotice = req.notice;
+                return Answers.Msg<NoticeGuildAns>();
+            });
+            return server;
+        }
+
+        /// <summary>The guild answer of the game server's CREATE_GUILD_REQ (CommClient hands it on to Network).</summary>
+        public static CreateGuildAns CreateGuild(Account a, CreateGuildReq req)
+        {
+            if (Store.Accounts.Any(x => x.GuildName == req.guildName))
+                return Answers.Msg<CreateGuildAns>(new { errorCode = ErrorCode.E_ALREADY_EXIST_GUILD_NAME });
+            if (req.dupCheckOnly) return Answers.Msg<CreateGuildAns>();
+            uint currency = req.useGem ? Store.Gem : Store.Gold;
+            if (!Store.Pay(a.Selected, currency, req.useGem ? 500u : 100000u))
+                return Answers.Msg<CreateGuildAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
+            a.GuildName = req.guildName;
+            var ans = Answers.Msg<CreateGuildAns>(new { rest = Store.Item(a.Selected, currency).stackCount, req.useGem });
+            SetGuild(a, ans.guildInfo, ans.guildMemberInfo);
+            return ans;
+        }
+
+        static void SetGuild(Account a, GuildInfo info, GuildMemberInfo member)
+        {
+            if (a.GuildName == null) return;
+            Answers.Set(info, new { gsn = a.Usn, guildName = a.GuildName, guildLangId = (uint)Lang.e_En });
+            if (member != null) Answers.Set(member, new { gsn = a.Usn, csn = a.Selected?.Csn ?? 0, authLevel = "master" });
+        }
+
+        static FriendInfo Friend(uint csn)
+        {
+            Character c = Store.ByCsn(csn);
+            if (c == null) return null;
+            bool online = Online.Any(o => o.Account?.Selected == c);
+            return Answers.Msg<FriendInfo>(new { csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, usn = Store.OwnerOf(csn).Usn, gameServerNo = 1 });
+        }
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for the game's servers: what the server side reads of 002_Tutorial/Data (the game
+// tables' rows, as JSON, and mobs.json: the mobs of each stage).
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using obritia.Common;
+
+namespace Servers
+{
+    /// <summary>One row of a game table, read by member name.</summary>
+    public class TableRow
+    {
+        public JsonElement Json;
+        public uint U(string name) { return Json.TryGetProperty(name, out JsonElement v) ? v.GetUInt32() : 0; }
+    }
+
+    public static class Data
+    {
+        static readonly Dictionary<string, List<TableRow>> Tables = new Dictionary<string, List<TableRow>>();
+        static List<JsonElement> _mobs = new List<JsonElement>();
+        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+
+        public static void Load(string dataDir)
+        {
+            foreach (string file in Directory.GetFiles(Path.Combine(dataDir, "tables"), "*.json"))
+                Tables[Path.GetFileNameWithoutExtension(file)] = JsonDocument.Parse(File.ReadAllText(file)).RootElement
+                    .GetProperty("records").EnumerateArray().Select(r => new TableRow { Json = r }).ToList();
+            _mobs = JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "mobs.json"))).RootElement.EnumerateArray().ToList();
+        }
+
+        static IEnumerable<TableRow> Rows(string table)
+        {
+            return Tables.TryGetValue(table, out List<TableRow> rows) ? rows : Enumerable.Empty<TableRow>();
+        }
+
+        public static TableRow Stage(uint stageIndex)
+        {
+            return Rows("StageTable").FirstOrDefault(r => r.U("stageIndex") == stageIndex);
+        }
+
+        public static List<MobInfo> Mobs(uint stageIndex)
+        {
+            return _mobs.Where(m => m.GetProperty("stageIndex").GetUInt32() == stageIndex)
+                .Select(m => m.Deserialize<MobInfo>(Options)).ToList();
+        }
+
+        public static TableRow Skill(uint skillIndex, uint level)
+        {
+            return Rows("SkillDataTable_Active").Concat(Rows("SkillDataTable_Passive"))
+                .FirstOrDefault(r => r.U("skillIndex") == skillIndex && r.U("skillLevel") == level);
+        }
+
+        public static List<SkillInfo> AutoLearnSkills(uint classType)
+        {
+            return Rows("SkillDataTable_Active").Where(r => r.U("classType") == classType && r.U("autoLearn") > 0)
+                .Select(r => Answers.Msg<SkillInfo>(new { skillIndex = r.U("skillIndex"), skillLevel = r.U("skillLevel") })).ToList();
+        }
+    }
+}

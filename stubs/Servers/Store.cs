@@ -1,0 +1,135 @@
+// Stand-in for the game's servers: the accounts, kept in memory while the program runs
+// (characters, items and currencies, skills, stages, mail, friends, guild, tutorial progress),
+// and the server data read from 002_Tutorial/Data/*.json (products, starting items).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using obritia.Common;
+
+namespace Servers
+{
+    public class Character
+    {
+        public uint Csn, ClassType, Level = 1, Exp, SlotNo, InvenSize = 30, RuneSetNo = 1;
+        public string Name;
+        public List<ItemInfo> Items = new List<ItemInfo>();
+        public List<SkillInfo> Skills = new List<SkillInfo>();
+        public List<StageInfo> Stages = new List<StageInfo>();
+        public List<ulong> Equipped = new List<ulong>();
+    }
+
+    public class Mail
+    {
+        public uint MailNo, ItemType, Count;
+    }
+
+    public class Account
+    {
+        public string Id;
+        public uint Usn;
+        public ulong Key;
+        public bool NewUser = true;
+        public List<Character> Chars = new List<Character>();
+        public Character Selected;
+        public List<Mail> Mails = new List<Mail>();
+        public List<uint> Friends = new List<uint>();   // csn of each friend
+        public List<uint> FriendRequests = new List<uint>();
+        public uint FriendPoint;
+        public string GuildName;
+        public string GuildNotice = "";
+        public List<TutorialInfo> Tutorials = new List<TutorialInfo>();
+    }
+
+    public static class Store
+    {
+        public const string GameVersion = "1.4.6";   // JDConfig.GameVersion
+        public const uint Gold = 900005, Gem = 900006, Energy = 900007;   // PridaRix.JDItemID
+        public static readonly object Lock = new object();
+        public static int GamePort, CommPort;
+        public static readonly List<Account> Accounts = new List<Account>();
+        static uint _next = 1000;
+        static ulong _iid = 1;
+
+        /// <summary>Products the shop lists: Data/products.json, each {productCode, itemType, stackCount, priceItemType, price, flags}.</summary>
+        public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
+        /// <summary>What a new character holds: Data/start.json, {"items":[[itemType, count], ...], "mails":[[itemType, count], ...]}.</summary>
+        public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
+
+        public static void Load(string dataDir)
+        {
+            Products = JsonSerializer.Deserialize<List<Dictionary<string, JsonElement>>>(File.ReadAllText(Path.Combine(dataDir, "products.json")));
+            Start = JsonSerializer.Deserialize<Dictionary<string, uint[][]>>(File.ReadAllText(Path.Combine(dataDir, "start.json")));
+        }
+
+        public static uint NextId() { return ++_next; }
+
+        public static Account Login(string id)
+        {
+            Account a = Accounts.FirstOrDefault(x => x.Id == id);
+            if (a == null)
+            {
+                a = new Account { Id = id, Usn = NextId() };
+                foreach (uint[] m in Start["mails"]) a.Mails.Add(new Mail { MailNo = NextId(), ItemType = m[0], Count = m[1] });
+                Accounts.Add(a);
+            }
+            a.Key = (ulong)new Random().Next(1, int.MaxValue);
+            return a;
+        }
+
+        public static Account ByKey(string id, ulong key)
+        {
+            return Accounts.FirstOrDefault(x => x.Id == id && x.Key == key);
+        }
+
+        public static Character ByCsn(uint csn)
+        {
+            return Accounts.SelectMany(a => a.Chars).FirstOrDefault(c => c.Csn == csn);
+        }
+
+        public static Account OwnerOf(uint csn)
+        {
+            return Accounts.FirstOrDefault(a => a.Chars.Any(c => c.Csn == csn));
+        }
+
+        public static bool NameTaken(string name)
+        {
+            return Accounts.SelectMany(a => a.Chars).Any(c => c.Name == name);
+        }
+
+        public static ItemInfo NewItem(uint itemType, uint count)
+        {
+            return Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100 });
+        }
+
+        public static ItemInfo Item(Character c, uint itemType)
+        {
+            return c.Items.FirstOrDefault(i => i.itemType == itemType);
+        }
+
+        /// <summary>Adds count of itemType: a currency or stackable item adds to its stack. Returns the item as it now is.</summary>
+        public static ItemInfo Give(Character c, uint itemType, uint count)
+        {
+            ItemInfo have = itemType >= 900000 && itemType < 1000000 ? Item(c, itemType) : null;
+            if (have != null)
+            {
+                have.stackCount += count;
+                return have;
+            }
+            ItemInfo item = NewItem(itemType, count);
+            c.Items.Add(item);
+            return item;
+        }
+
+        /// <summary>Takes count of a currency; false (and nothing taken) when there is too little.</summary>
+        public static bool Pay(Character c, uint itemType, uint count)
+        {
+            ItemInfo have = Item(c, itemType);
+            if (count == 0) return true;
+            if (have == null || have.stackCount < count) return false;
+            have.stackCount -= count;
+            return true;
+        }
+    }
+}

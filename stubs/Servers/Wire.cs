@@ -1,0 +1,219 @@
+// Stand-in for the game's servers: the TCP side. Frames as AppProtoParser reads them (12-byte
+// big-endian header: length incl. header, sequence, message id, room number, checksum 0; then
+// the protobuf body by MessageSerializer). A message id maps to its type by name.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using obritia.MessageId;
+
+namespace Servers
+{
+    /// <summary>One received or sent message: its id, room number and body.</summary>
+    public class Frame
+    {
+        public ushort Seq;
+        public MessageId Id;
+        public ushort RoomNo;
+        public object Body;
+        public byte[] Raw;
+    }
+
+    public static class Wire
+    {
+        public static readonly MessageSerializer Serializer = new MessageSerializer();
+
+        // Ids whose type the name alone doesn't give.
+        static readonly Dictionary<string, string> TypeOverrides = new Dictionary<string, string>
+        {
+            { "LOGIN_BY_KEY_ANS", "obritia.Login.LoginAns" },
+            { "COMM_FRIEND_RECOMMEND_FRIEND_REQ", "obritia.Comm.FriendRecommendReq" },
+            { "COMM_FRIEND_RECOMMEND_FRIEND_ANS", "obritia.Comm.FriendRecommendAns" },
+        };
+
+        static readonly Dictionary<string, Type> ByKey = typeof(MessageSerializer).Assembly.GetTypes()
+            .Where(t => t.Namespace != null && t.Namespace.StartsWith("obritia.") && !t.IsNested && !t.IsEnum)
+            .GroupBy(t => t.Namespace + "|" + t.Name.ToUpperInvariant())
+            .ToDictionary(g => g.Key, g => g.First());
+
+        /// <summary>
+        /// LOGIN_REQ -> obritia.Login.LoginReq: the id without underscores matches a type's name,
+        /// COMM_* first in obritia.Comm, GAME_* also without its prefix. Null when none matches.
+        /// </summary>
+        public static Type TypeOf(MessageId id)
+        {
+            string name = id.ToString();
+            if (TypeOverrides.TryGetValue(name, out string full))
+                return typeof(MessageSerializer).Assembly.GetType(full);
+            var names = new List<string> { name };
+            if (name.StartsWith("COMM_")) names.Insert(0, name.Substring(5));
+            if (name.StartsWith("GAME_")) names.Add(name.Substring(5));
+            string[] spaces = name.StartsWith("COMM_")
+                ? new[] { "obritia.Comm", "obritia.Game", "obritia.Login", "obritia.Shop", "obritia.Common" }
+                : new[] { "obritia.Game", "obritia.Login", "obritia.Shop", "obritia.Comm", "obritia.Common" };
+            foreach (string ns in spaces)
+                foreach (string n in names)
+                    if (ByKey.TryGetValue(ns + "|" + n.Replace("_", ""), out Type t))
+                        return t;
+            return null;
+        }
+
+        public static MessageId? IdOf(string name)
+        {
+            return Enum.TryParse(name, out MessageId id) ? id : (MessageId?)null;
+        }
+
+        public static byte[] Encode(Frame f)
+        {
+            var body = new MemoryStream();
+            if (f.Raw != null) body.Write(f.Raw, 0, f.Raw.Length);
+            else if (f.Body != null) Serializer.Serialize(body, f.Body);
+            int len = 12 + (int)body.Length;
+            var buf = new byte[len];
+            Put(buf, 0, len);
+            Put(buf, 2, f.Seq);
+            Put(buf, 4, (int)f.Id);
+            Put(buf, 6, f.RoomNo);
+            body.Position = 0;
+            body.Read(buf, 12, (int)body.Length);
+            return buf;
+        }
+
+        static void Put(byte[] b, int at, int v)
+        {
+            b[at] = (byte)(v >> 8);
+            b[at + 1] = (byte)v;
+        }
+
+        /// <summary>Reads one frame; null at the end of the stream. The body stays undecoded when its type is unknown.</summary>
+        public static Frame Read(Stream s)
+        {
+            var head = new byte[12];
+            if (!ReadAll(s, head)) return null;
+            int len = ((head[0] << 8) | head[1]) & ~0x4000;
+            var body = new byte[Math.Max(0, len - 12)];
+            if (!ReadAll(s, body)) return null;
+            var f = new Frame
+            {
+                Seq = (ushort)((head[2] << 8) | head[3]),
+                Id = (MessageId)((head[4] << 8) | head[5]),
+                RoomNo = (ushort)((head[6] << 8) | head[7]),
+                Raw = body,
+            };
+            Type t = TypeOf(f.Id);
+            if (t != null) f.Body = Serializer.Deserialize(new MemoryStream(body), null, t);
+            return f;
+        }
+
+        static bool ReadAll(Stream s, byte[] buf)
+        {
+            int off = 0;
+            while (off < buf.Length)
+            {
+                int n = s.Read(buf, off, buf.Length - off);
+                if (n <= 0) return false;
+                off += n;
+            }
+            return true;
+        }
+    }
+
+    /// <summary>One client connection; handlers answer through it and may push notifications.</summary>
+    public class Session
+    {
+        public Account Account;
+        public ushort RoomNo;
+        public uint StageIndex;
+        public bool Closed;
+        readonly Stream _stream;
+        readonly object _lock = new object();
+
+        public Session(Stream stream) { _stream = stream; }
+
+        public void Send(MessageId id, object body, ushort seq = 0)
+        {
+            byte[] bytes = Wire.Encode(new Frame { Id = id, Body = body, Raw = body as byte[], Seq = seq, RoomNo = RoomNo });
+            try
+            {
+                lock (_lock) _stream.Write(bytes, 0, bytes.Length);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                Closed = true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A TCP server: each request frame goes to the handler registered for its type; a request
+    /// with no handler gets the answer type of its *_ANS id, built by Answers.Make.
+    /// </summary>
+    public class TcpServer
+    {
+        public delegate object Handler(Session s, object req);
+
+        readonly string _name;
+        readonly int _port;
+        readonly Dictionary<Type, Handler> _handlers = new Dictionary<Type, Handler>();
+
+        public TcpServer(string name, int port) { _name = name; _port = port; }
+
+        public void On<T>(Func<Session, T, object> handler)
+        {
+            _handlers[typeof(T)] = (s, r) => handler(s, (T)r);
+        }
+
+        public void Start()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, _port);
+            listener.Start();
+            Console.WriteLine("{0} server on 127.0.0.1:{1}", _name, _port);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient c = listener.AcceptTcpClient();
+                    new Thread(() => Serve(c)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        void Serve(TcpClient c)
+        {
+            c.NoDelay = true;
+            var session = new Session(c.GetStream());
+            try
+            {
+                Frame f;
+                while ((f = Wire.Read(c.GetStream())) != null)
+                {
+                    string name = f.Id.ToString();
+                    if (f.Body == null || !name.EndsWith("_REQ")) continue;
+                    session.RoomNo = f.RoomNo;
+                    // A keep-alive comes back as it went.
+                    bool echo = name.EndsWith("KEEP_ALIVE_REQ");
+                    MessageId? ansId = echo ? f.Id : Wire.IdOf(name.Substring(0, name.Length - 3) + "ANS");
+                    object ans;
+                    lock (Store.Lock)
+                    {
+                        ans = _handlers.TryGetValue(f.Body.GetType(), out Handler h) ? h(session, f.Body)
+                            : echo ? f.Raw
+                            : ansId.HasValue && Wire.TypeOf(ansId.Value) != null ? Answers.Echo(Answers.Make(Wire.TypeOf(ansId.Value)), f.Body) : null;
+                    }
+                    if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
+                }
+            }
+            catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException)
+            {
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("{0} server: {1}", _name, e);
+            }
+            c.Close();
+        }
+    }
+}
