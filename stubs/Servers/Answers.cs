@@ -40,15 +40,22 @@ namespace Servers
             return (T)Set(Make(typeof(T)), values);
         }
 
-        /// <summary>Sets o's members named as values' properties; a member o lacks is skipped.</summary>
+        /// <summary>Sets o's members named as values' properties; a member o lacks, or a null value, is skipped.</summary>
         public static object Set(object o, object values)
         {
             if (values == null) return o;
             foreach (PropertyInfo p in values.GetType().GetProperties())
             {
                 FieldInfo f = o.GetType().GetField(p.Name);
-                if (f == null) continue;
-                f.SetValue(o, Convert(p.GetValue(values), f.FieldType));
+                if (f == null || p.GetValue(values) == null) continue;
+                try
+                {
+                    f.SetValue(o, Convert(p.GetValue(values), f.FieldType));
+                }
+                catch (Exception e) when (e is InvalidCastException || e is ArgumentException || e is FormatException || e is OverflowException)
+                {
+                    Console.WriteLine("servers: {0}.{1} left unset ({2})", o.GetType().Name, f.Name, e.Message);
+                }
             }
             return o;
         }
@@ -59,9 +66,17 @@ namespace Servers
             return o?.GetType().GetField(name)?.GetValue(o);
         }
 
-        /// <summary>Copies the request's members into same-named members of the answer (iid, csn, itemType, ...).</summary>
-        public static object Echo(object ans, object req)
+        /// <summary>
+        /// Copies the request's members into same-named members of the answer (iid, csn, itemType, ...),
+        /// and gives rest, restGold and restGem the account's currency as it is (nothing is spent).
+        /// </summary>
+        public static object Echo(object ans, object req, Account a)
         {
+            if (a != null)
+            {
+                bool gem = Get(req, "useGem") is bool b && b;
+                Set(ans, new { rest = Store.Rest(a, gem ? Store.Gem : Store.Gold), restGold = Store.Rest(a, Store.Gold), restGem = Store.Rest(a, Store.Gem) });
+            }
             foreach (FieldInfo rf in req.GetType().GetFields())
             {
                 FieldInfo af = ans.GetType().GetField(rf.Name);

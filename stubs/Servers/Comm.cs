@@ -1,5 +1,6 @@
 // Stand-in for the game's community server: log-in, friends, chat, character details and the
 // guild, from the accounts kept in Store; any other request gets its answer type with errorCode OK.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using obritia.Comm;
@@ -77,6 +78,41 @@ namespace Servers
                 foreach (Session o in Online.ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
+            server.On<ChatReq2>((s, req) =>
+            {
+                Character me = s.Account.Selected;
+                var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
+                foreach (Session o in Online.Where(o => o == s || o.Account?.Selected?.Csn == req.targetCsn).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                s.Send(MessageId.COMM_CHAT_ANS, Answers.Msg<ChatAns>());
+                return null;
+            });
+            // An invitation goes on to the invited character; its answer (accept or not) back to the sender.
+            server.On<InviteCharReq>((s, req) =>
+            {
+                Session target = Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == req.targetCsn);
+                if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = Answers.Error("NOT_CONNECTED_USER") });
+                target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
+                return Answers.Msg<InviteCharAns>();
+            });
+            server.On<InviteCharNoti>((s, noti) =>
+            {
+                Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == noti.senderCsn)?.Send(MessageId.COMM_INVITE_CHAR_NOTI, noti);
+                return null;
+            });
+            server.On<obritia.Game.RankRangeReq>((s, req) =>
+            {
+                var ranked = Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(c => c.Level).ThenBy(c => c.Csn).ToList();
+                var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
+                {
+                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.Level * 100, guildName = c.Owner.GuildName ?? "",
+                })).ToList();
+                var mine = infos.FirstOrDefault(r => r.csn == s.Account?.Selected?.Csn.ToString());
+                return Answers.Msg<obritia.Game.RankRangeAns>(new
+                {
+                    infos = infos.Skip((int)Math.Max(1, req.startRank) - 1).Take((int)Math.Max(1, req.endRank - Math.Max(1, req.startRank) + 1)).ToList(),
+                    myRank = mine, req.reqMyRank, totalCount = infos.Count,
+                });
+            });
             server.On<ChangeChatChannelReq>((s, req) => Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 }));
             server.On<CommChangeCharReq>((s, req) =>
             {
@@ -109,10 +145,10 @@ namespace Servers
                 return Answers.Msg<CreateGuildAns>(new { errorCode = ErrorCode.E_ALREADY_EXIST_GUILD_NAME });
             if (req.dupCheckOnly) return Answers.Msg<CreateGuildAns>();
             uint currency = req.useGem ? Store.Gem : Store.Gold;
-            if (!Store.Pay(a.Selected, currency, req.useGem ? 500u : 100000u))
+            if (!Store.Pay(a, currency, req.useGem ? 500u : 100000u))
                 return Answers.Msg<CreateGuildAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
             a.GuildName = req.guildName;
-            var ans = Answers.Msg<CreateGuildAns>(new { rest = Store.Item(a.Selected, currency).stackCount, req.useGem });
+            var ans = Answers.Msg<CreateGuildAns>(new { rest = Store.Rest(a, currency), req.useGem });
             SetGuild(a, ans.guildInfo, ans.guildMemberInfo);
             return ans;
         }

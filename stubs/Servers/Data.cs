@@ -29,7 +29,7 @@ namespace Servers
             _mobs = JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "mobs.json"))).RootElement.EnumerateArray().ToList();
         }
 
-        static IEnumerable<TableRow> Rows(string table)
+        public static IEnumerable<TableRow> Rows(string table)
         {
             return Tables.TryGetValue(table, out List<TableRow> rows) ? rows : Enumerable.Empty<TableRow>();
         }

@@ -15,6 +15,8 @@ namespace Servers
     public static class Game
     {
         static uint _roomNo = 100;
+        // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
+        static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 2, 5100002 } };
 
         public static TcpServer Server(int port)
         {
@@ -68,7 +70,7 @@ namespace Servers
                 if (item == null) return Answers.Msg<RemoveItemAns>(new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
                 c.Items.Remove(item);
                 Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel));
-                return Answers.Msg<RemoveItemAns>(new { restGold = Store.Item(c, Store.Gold).stackCount });
+                return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
             });
             server.On<MailListReq>((s, req) => Answers.Msg<MailListAns>(new
             {
@@ -82,7 +84,101 @@ namespace Servers
                 ItemInfo item = Store.Give(s.Account.Selected, m.ItemType, m.Count);
                 return Answers.Msg<RecvMailAns>(new { itemInfo = item, mailCount = s.Account.Mails.Count });
             });
+            server.On<BuyClassReq>((s, req) =>
+            {
+                Account a = s.Account;
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (!Unlocks.ContainsKey(req.classType)) return Answers.Msg<BuyClassAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Store.Pay(a, currency, req.useGem ? 300u : 50000u)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
+                a.Wallet.Add(Store.NewItem(Unlocks[req.classType], 1));
+                return Answers.Msg<BuyClassAns>(new { rest = Store.Rest(a, currency), unlockItemType = Unlocks[req.classType], baseSlotCount = 5 });
+            });
+            server.On<InvenExpandReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                TableRow row = Data.Rows("InvenExpandCostTable").FirstOrDefault(r => c.InvenSize < r.U("curSize"));
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (row == null) return Answers.Msg<InvenExpandAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "costGem" : "costGold"))) return Answers.Msg<InvenExpandAns>(new { errorCode = NotEnough(currency) });
+                c.InvenSize = row.U("curSize");
+                return Answers.Msg<InvenExpandAns>(new { expandSize = c.InvenSize, rest = Store.Rest(c.Owner, currency), req.useGem });
+            });
+            server.On<ResurrectReq>((s, req) =>
+            {
+                Account a = s.Account;
+                if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
+                return Answers.Msg<ResurrectAns>(new { rest = Store.Rest(a, req.useGem ? Store.Gem : Store.Gold), resultHp = 1000, resultMp = 100 });
+            });
+            server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? 5u : 500u,
+                i => i.prefixType = 1, Answers.Msg<IdentifyItemAns>(new { req.useGem })));
+            server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
+                i => i.enchantLevel++, Answers.Msg<EnchantItemAns>(new { req.useGem })));
+            server.On<RepairItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                var items = c.Items.Where(i => req.repairAll ? i.durability < i.maxDurability : req.iids.Select(x => (ulong)x).Contains(i.iid)).ToList();
+                if (!Store.Pay(c.Owner, Store.Gold, 10 * (uint)items.Count)) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                items.ForEach(i => i.durability = i.maxDurability);
+                return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, "WEARING", Answers.Msg<WearItemAns>()));
+            server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, "ITEM_STATUS_NORMAL", Answers.Msg<UnwearItemAns>()));
+            server.On<EquipSkillReq>((s, req) =>
+            {
+                foreach (SkillInfo k in s.Account.Selected.Skills.Where(k => k.skillIndex == req.skillIndex))
+                    k.status = (SkillStatus)Enum.Parse(typeof(SkillStatus), "SKILL_STATUS_EQUIPPED");
+                return Answers.Msg<EquipSkillAns>();
+            });
+            server.On<EquipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = req.iidItem, Answers.Msg<EquipRuneAns>()));
+            server.On<UnequipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = 0,
+                Answers.Msg<UnequipRuneAns>(new { restGold = Store.Rest(s.Account, Store.Gold) })));
+            server.On<UnlockRuneSlotReq>((s, req) =>
+            {
+                Account a = s.Account;
+                RuneInfo slot = a.Selected.Runes.FirstOrDefault(r => r.setNo == req.setNo && r.slotNo == req.slotNo);
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (slot != null && !Store.Pay(a, currency, req.useGem ? slot.unlockGemCost : slot.unlockGoldCost))
+                    return Answers.Msg<UnlockRuneSlotAns>(new { errorCode = NotEnough(currency) });
+                return Rune(a.Selected, req.setNo, req.slotNo, r => r.slotStatus = RuneInfo.SlotStatus.SLOT_STATUS_OPENED,
+                    Answers.Msg<UnlockRuneSlotAns>(new { restGold = Store.Rest(a, Store.Gold), restGem = Store.Rest(a, Store.Gem), req.useGem }));
+            });
+            server.On<ChangeRuneSetReq>((s, req) =>
+            {
+                s.Account.Selected.RuneSetNo = req.setNo;
+                return Answers.Msg<ChangeRuneSetAns>();
+            });
             return server;
+        }
+
+        static ErrorCode NotEnough(uint currency)
+        {
+            return currency == Store.Gold ? ErrorCode.COMMON_NOT_ENOUGH_GOLD : ErrorCode.COMMON_NOT_ENOUGH_GEM;
+        }
+
+        /// <summary>Pays for a change to one of the character's items, makes it, and answers the item and the rest of the currency.</summary>
+        static object Improve(Character c, ulong iid, uint currency, uint cost, Action<ItemInfo> change, object ans)
+        {
+            ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
+            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            if (!Store.Pay(c.Owner, currency, cost)) return Answers.Set(ans, new { errorCode = NotEnough(currency) });
+            change(item);
+            return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, rest = Store.Rest(c.Owner, currency), cost });
+        }
+
+        static object Status(Character c, ulong iid, string status, object ans)
+        {
+            ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
+            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), status);
+            return ans;
+        }
+
+        static object Rune(Character c, uint setNo, uint slotNo, Action<RuneInfo> change, object ans)
+        {
+            RuneInfo slot = c.Runes.FirstOrDefault(r => r.setNo == setNo && r.slotNo == slotNo);
+            if (slot == null) return Answers.Set(ans, new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+            change(slot);
+            return ans;
         }
 
         static CharBriefInfo Brief(Character c)
@@ -96,10 +192,11 @@ namespace Servers
 
         static CharListAns CharList(Account a)
         {
-            var locked = new uint[] { 3, 4, 5 }.Where(t => a.Chars.All(c => c.ClassType != t));
+            var locked = Unlocks.Keys.Where(t => a.Wallet.All(i => i.itemType != Unlocks[t]));
             return Answers.Msg<CharListAns>(new
             {
                 chars = a.Chars.Select(Brief).ToList(),
+                userItems = a.Wallet,
                 unlockInfos = locked.Select(t => Answers.Msg<CharListAns.ClassUnlockInfo>(new { classType = t, goldPrice = 50000, gemPrice = 300, levelByGoldUnlock = 20 })).ToList(),
             });
         }
@@ -113,11 +210,18 @@ namespace Servers
                 return Answers.Msg<CreateCharAns>(new { errorCode = ErrorCode.E_CHAR_NAME_DUPLICATED });
             if (req.dupCheckOnly)
                 return Answers.Msg<CreateCharAns>();
-            var c = new Character { Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo, Level = Math.Max(1, req.level), Exp = req.exp };
+            var c = new Character { Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo, Level = Math.Max(1, req.level), Exp = req.exp };
             foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
             foreach (uint[] w in Store.Start["weapons"].Where(w => w[0] == c.ClassType))
-                c.Equipped.Add(Store.Give(c, w[1], 1).iid);
+                Equip(c, Store.Give(c, w[1], 1).iid, true, Answers.Msg<EquipItemAns>());
             c.Skills.AddRange(Data.AutoLearnSkills(c.ClassType));
+            for (uint set = 1; set <= 2; set++)
+                for (uint slot = 1; slot <= 4; slot++)
+                    c.Runes.Add(Answers.Msg<RuneInfo>(new
+                    {
+                        setNo = set, slotNo = slot, minLevel = slot * 5, unlockGoldCost = slot * 5000, unlockGemCost = slot * 20,
+                        slotStatus = slot <= 2 ? RuneInfo.SlotStatus.SLOT_STATUS_OPENED : RuneInfo.SlotStatus.SLOT_STATUS_LOCKED,
+                    }));
             a.Chars.Add(c);
             a.NewUser = false;
             return Answers.Msg<CreateCharAns>(new { info = Brief(c), exp = c.Exp, invenSize = c.InvenSize });
@@ -125,7 +229,7 @@ namespace Servers
 
         static CharacterTotalInfo Total(Account a, Character c)
         {
-            var total = Answers.Msg<CharacterTotalInfo>(new { items = c.Items, skills = c.Skills, stages = c.Stages, runeSetNo = c.RuneSetNo });
+            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages = c.Stages, runeSetNo = c.RuneSetNo });
             Answers.Set(total.simpleInfo, new
             {
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
@@ -146,7 +250,7 @@ namespace Servers
             {
                 req.type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
                 players = new List<CharacterTotalInfo> { Total(a, c) }, teamId = new List<uint> { 1 }, ready = new List<bool> { true },
-                restEnergy = Store.Item(c, Store.Energy)?.stackCount ?? 0, restGem = Store.Item(c, Store.Gem)?.stackCount ?? 0,
+                restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem),
                 mobInfos = Data.Mobs(req.levelIndex),
             });
             Answers.Set(ans.villageContext, new
@@ -159,9 +263,9 @@ namespace Servers
             if (!village && stage != null)
             {
                 uint cost = ans.priceContext.campaignNormalEnergy;
-                if (!Store.Pay(c, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = Answers.Error("COMMON_NOT_ENOUGH_ENERGY") });
+                if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = Answers.Error("COMMON_NOT_ENOUGH_ENERGY") });
                 ans.costEnergy = cost;
-                ans.restEnergy = Store.Item(c, Store.Energy).stackCount;
+                ans.restEnergy = Store.Rest(a, Store.Energy);
             }
             s.RoomNo = (ushort)roomNo;
             s.StageIndex = stage == null ? 0 : req.levelIndex;
@@ -209,12 +313,12 @@ namespace Servers
             uint priceType = p["priceItemType"].GetUInt32(), price = p["price"].GetUInt32();
             if (req.iapId.Length > 0 || p["flags"].GetString().Contains("C"))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = Answers.Error("INVALID_RECEIPT"), req.orderId });
-            if (!Store.Pay(c, priceType, price))
-                return Answers.Msg<ProductBuyAns>(new { errorCode = priceType == Store.Gold ? ErrorCode.COMMON_NOT_ENOUGH_GOLD : ErrorCode.COMMON_NOT_ENOUGH_GEM });
+            if (!Store.Pay(c.Owner, priceType, price))
+                return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
             ItemInfo bought = Store.Give(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
             return Answers.Msg<ProductBuyAns>(new
             {
-                items = new[] { bought, Store.Item(c, priceType) }, priceItemType = priceType, rest = Store.Item(c, priceType).stackCount, productInfo = Product(p),
+                items = new[] { bought, Store.Item(c, priceType) }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),
             });
         }
 
@@ -225,11 +329,11 @@ namespace Servers
             TableRow row = Data.Skill(req.skillIndex, level);
             uint currency = req.useGem ? Store.Gem : Store.Gold;
             if (row == null) return Answers.Msg<BuySkillAns>(new { errorCode = Answers.Error("NOT_EXIST_SKILL") });
-            if (!Store.Pay(c, currency, row.U(req.useGem ? "priceGem" : "priceGold")))
-                return Answers.Msg<BuySkillAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
+            if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "priceGem" : "priceGold")))
+                return Answers.Msg<BuySkillAns>(new { errorCode = NotEnough(currency) });
             if (have == null) c.Skills.Add(Answers.Msg<SkillInfo>(new { req.skillIndex, skillLevel = level }));
             else have.skillLevel = level;
-            return Answers.Msg<BuySkillAns>(new { rest = Store.Item(c, currency).stackCount });
+            return Answers.Msg<BuySkillAns>(new { rest = Store.Rest(c.Owner, currency) });
         }
 
         static object Equip(Character c, ulong iid, bool on, object ans)
@@ -238,6 +342,7 @@ namespace Servers
             if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
             if (on) c.Equipped.Add(iid);
             else c.Equipped.Remove(iid);
+            item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), on ? "ITEM_STATUS_EQUIPPED" : "ITEM_STATUS_NORMAL");
             return Answers.Set(ans, new { iid, itemInfo = item });
         }
     }

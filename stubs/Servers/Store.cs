@@ -12,12 +12,14 @@ namespace Servers
 {
     public class Character
     {
+        public Account Owner;
         public uint Csn, ClassType, Level = 1, Exp, SlotNo, InvenSize = 30, RuneSetNo = 1;
         public string Name;
         public List<ItemInfo> Items = new List<ItemInfo>();
         public List<SkillInfo> Skills = new List<SkillInfo>();
         public List<StageInfo> Stages = new List<StageInfo>();
         public List<ulong> Equipped = new List<ulong>();
+        public List<RuneInfo> Runes = new List<RuneInfo>();   // two sets of four slots
     }
 
     public class Mail
@@ -32,6 +34,7 @@ namespace Servers
         public ulong Key;
         public bool NewUser = true;
         public List<Character> Chars = new List<Character>();
+        public List<ItemInfo> Wallet = new List<ItemInfo>();   // currencies and class unlock items, shared by the characters
         public Character Selected;
         public List<Mail> Mails = new List<Mail>();
         public List<uint> Friends = new List<uint>();   // csn of each friend
@@ -71,6 +74,7 @@ namespace Servers
             if (a == null)
             {
                 a = new Account { Id = id, Usn = NextId() };
+                foreach (uint[] it in Start["wallet"]) a.Wallet.Add(NewItem(it[0], it[1]));
                 foreach (uint[] m in Start["mails"]) a.Mails.Add(new Mail { MailNo = NextId(), ItemType = m[0], Count = m[1] });
                 Accounts.Add(a);
             }
@@ -103,33 +107,44 @@ namespace Servers
             return Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100 });
         }
 
-        public static ItemInfo Item(Character c, uint itemType)
+        static bool InWallet(uint itemType)
         {
-            return c.Items.FirstOrDefault(i => i.itemType == itemType);
+            return itemType == Gold || itemType == Gem || itemType == Energy || itemType / 100000 == 51;
         }
 
-        /// <summary>Adds count of itemType: a currency or stackable item adds to its stack. Returns the item as it now is.</summary>
+        /// <summary>The character's item of that type (a currency: the account's).</summary>
+        public static ItemInfo Item(Character c, uint itemType)
+        {
+            return (InWallet(itemType) ? c.Owner.Wallet : c.Items).FirstOrDefault(i => i.itemType == itemType);
+        }
+
+        /// <summary>Adds count of itemType: a currency or other stackable item adds to its stack. Returns the item as it now is.</summary>
         public static ItemInfo Give(Character c, uint itemType, uint count)
         {
-            ItemInfo have = itemType >= 900000 && itemType < 1000000 ? Item(c, itemType) : null;
+            ItemInfo have = itemType >= 900000 && itemType < 1000000 || InWallet(itemType) ? Item(c, itemType) : null;
             if (have != null)
             {
                 have.stackCount += count;
                 return have;
             }
             ItemInfo item = NewItem(itemType, count);
-            c.Items.Add(item);
+            (InWallet(itemType) ? c.Owner.Wallet : c.Items).Add(item);
             return item;
         }
 
-        /// <summary>Takes count of a currency; false (and nothing taken) when there is too little.</summary>
-        public static bool Pay(Character c, uint itemType, uint count)
+        /// <summary>Takes count of an account's currency; false (and nothing taken) when there is too little.</summary>
+        public static bool Pay(Account a, uint itemType, uint count)
         {
-            ItemInfo have = Item(c, itemType);
+            ItemInfo have = a.Wallet.FirstOrDefault(i => i.itemType == itemType);
             if (count == 0) return true;
             if (have == null || have.stackCount < count) return false;
             have.stackCount -= count;
             return true;
+        }
+
+        public static uint Rest(Account a, uint itemType)
+        {
+            return a.Wallet.FirstOrDefault(i => i.itemType == itemType)?.stackCount ?? 0;
         }
     }
 }

@@ -191,17 +191,17 @@ namespace Servers
                 while ((f = Wire.Read(c.GetStream())) != null)
                 {
                     string name = f.Id.ToString();
-                    if (f.Body == null || !name.EndsWith("_REQ")) continue;
+                    if (f.Body == null || !name.EndsWith("_REQ") && !_handlers.ContainsKey(f.Body.GetType())) continue;
                     session.RoomNo = f.RoomNo;
                     // A keep-alive comes back as it went.
                     bool echo = name.EndsWith("KEEP_ALIVE_REQ");
-                    MessageId? ansId = echo ? f.Id : Wire.IdOf(name.Substring(0, name.Length - 3) + "ANS");
+                    MessageId? ansId = echo ? f.Id : name.EndsWith("_REQ") ? Wire.IdOf(name.Substring(0, name.Length - 3) + "ANS") : null;
                     object ans;
                     lock (Store.Lock)
                     {
                         ans = _handlers.TryGetValue(f.Body.GetType(), out Handler h) ? h(session, f.Body)
                             : echo ? f.Raw
-                            : ansId.HasValue && Wire.TypeOf(ansId.Value) != null ? Answers.Echo(Answers.Make(Wire.TypeOf(ansId.Value)), f.Body) : null;
+                            : ansId.HasValue && Wire.TypeOf(ansId.Value) != null ? Answers.Echo(Answers.Make(Wire.TypeOf(ansId.Value)), f.Body, session.Account) : null;
                     }
                     if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
                 }
