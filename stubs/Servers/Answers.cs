@@ -100,6 +100,7 @@ namespace Servers
                 foreach (object e in (IEnumerable)v) list.Add(Convert(e, to.GetGenericArguments()[0]));
                 return list;
             }
+            if (IsMessage(to)) return Set(Make(to), v);   // an anonymous object: the message's members by name
             if (to.IsEnum) return Enum.ToObject(to, System.Convert.ToInt64(v is Enum ? System.Convert.ToInt64(v) : v));
             if (to == typeof(string)) return v.ToString();
             if (v is string s && to != typeof(string)) return to.IsValueType ? Activator.CreateInstance(to) : null;

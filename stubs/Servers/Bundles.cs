@@ -1,7 +1,9 @@
 // Stand-in for the game's CDN: the asset bundles, built at start from 002_Tutorial/Data.
-// Each folder of Data is one bundle (a zip archive, one entry per asset). A .json file that names
+// Each folder of Data is one bundle (a zip archive, one entry per asset), listed in assetlist.txt
+// (/work/helpers/contracts.md). A .json file that names
 // a "table" becomes the protobuf bytes of that obritia.Client message, in an entry named as the
-// file without its extension (what getGameData asks for); any other file goes in as it is.
+// file without its extension (what getGameData asks for); any other file goes in as it is (a
+// GameObject asset: one prefabs.txt line; a scene: an empty entry named after it).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +17,7 @@ namespace Servers
 {
     public class Bundles
     {
-        public const string ListFile = "assetlist.json";
+        public const string ListFile = "assetlist.txt";
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {
@@ -28,7 +30,8 @@ namespace Servers
 
         public Bundles(string dataDir)
         {
-            var list = new List<object>();
+            // The list core's AssetBundleManager reads: one bundle a line, "<file> <version> <size> <asset> ...".
+            var list = new StringBuilder();
             foreach (string dir in Directory.GetDirectories(dataDir).OrderBy(d => d))
             {
                 string name = Path.GetFileName(dir);
@@ -58,9 +61,9 @@ namespace Servers
                     }
                 }
                 _files[name + ".zip"] = zip.ToArray();
-                list.Add(new { name, file = name + ".zip", version = 1, size = zip.Length, assets });
+                list.AppendFormat("{0}.zip 1 {1} {2}\n", name, zip.Length, string.Join(" ", assets));
             }
-            _files[ListFile] = JsonSerializer.SerializeToUtf8Bytes(new { bundles = list });
+            _files[ListFile] = Encoding.UTF8.GetBytes(list.ToString());
         }
 
         public byte[] Get(string file)

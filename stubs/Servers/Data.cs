@@ -26,7 +26,16 @@ namespace Servers
             foreach (string file in Directory.GetFiles(Path.Combine(dataDir, "tables"), "*.json"))
                 Tables[Path.GetFileNameWithoutExtension(file)] = JsonDocument.Parse(File.ReadAllText(file)).RootElement
                     .GetProperty("records").EnumerateArray().Select(r => new TableRow { Json = r }).ToList();
+            // Data/achievements.json: the achievements and the missions, read as the tables "achievements" and "missions".
+            Tables["achievements"] = Rows(dataDir, "achievements");
+            Tables["missions"] = Rows(dataDir, "missions");
             _mobs = JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "mobs.json"))).RootElement.EnumerateArray().ToList();
+        }
+
+        static List<TableRow> Rows(string dataDir, string list)
+        {
+            return JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "achievements.json"))).RootElement
+                .GetProperty(list).EnumerateArray().Select(r => new TableRow { Json = r }).ToList();
         }
 
         public static IEnumerable<TableRow> Rows(string table)
@@ -49,6 +58,12 @@ namespace Servers
         {
             return Rows("SkillDataTable_Active").Concat(Rows("SkillDataTable_Passive"))
                 .FirstOrDefault(r => r.U("skillIndex") == skillIndex && r.U("skillLevel") == level);
+        }
+
+        /// <summary>An item of which one holds a stack (ItemDataTable's maxStackSize over 1).</summary>
+        public static bool Stackable(uint itemType)
+        {
+            return Rows("ItemDataTable").Any(r => r.U("itemType") == itemType && r.U("maxStackSize") > 1);
         }
 
         public static List<SkillInfo> AutoLearnSkills(uint classType)

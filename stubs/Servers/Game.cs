@@ -16,7 +16,7 @@ namespace Servers
     {
         static uint _roomNo = 100;
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
-        static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 2, 5100002 } };
+        static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
 
         public static TcpServer Server(int port)
         {
@@ -147,7 +147,47 @@ namespace Servers
                 s.Account.Selected.RuneSetNo = req.setNo;
                 return Answers.Msg<ChangeRuneSetAns>();
             });
+            server.On<AchivListReq>((s, req) => Answers.Msg<AchivListAns>(new
+            {
+                achivInfos = Data.Rows("achievements").Select(x => Goal(s.Account, x, "a" + x.U("type") + "." + x.U("level"))).ToList(),
+                missionInfos = Data.Rows("missions").Select(x => Goal(s.Account, x, "m" + x.U("missionId"))).ToList(),
+            }));
+            server.On<AchivRewardReq>((s, req) => Reward(s.Account, Data.Rows("achievements")
+                .FirstOrDefault(x => x.U("type") == req.achivType && x.U("level") == req.achivLevel), "a" + req.achivType + "." + req.achivLevel, Answers.Msg<AchivRewardAns>()));
+            server.On<MissionRewardReq>((s, req) => Reward(s.Account, Data.Rows("missions")
+                .FirstOrDefault(x => x.U("missionId") == req.missionId), "m" + req.missionId, Answers.Msg<MissionRewardAns>()));
             return server;
+        }
+
+        /// <summary>How far the account is towards an achievement or mission: "what" names the count (level, stages, friends).</summary>
+        static uint Progress(Account a, TableRow goal)
+        {
+            Character c = a.Selected;
+            switch (goal.Json.GetProperty("what").GetString())
+            {
+                case "level": return c?.Level ?? 0;
+                case "stages": return (uint)(c?.Stages.Count ?? 0);
+                default: return (uint)a.Friends.Count;
+            }
+        }
+
+        static object Goal(Account a, TableRow x, string key)
+        {
+            return new
+            {
+                type = x.U("type"), level = x.U("level"), missionId = x.U("missionId"), achivType = x.U("achivType"),
+                curPoint = Math.Min(Progress(a, x), x.U("goalPoint")), goalPoint = x.U("goalPoint"), rewarded = a.Rewarded.Contains(key),
+                rewardItemInfo = Store.NewItem(x.U("rewardItemType"), x.U("rewardCount")),
+            };
+        }
+
+        static object Reward(Account a, TableRow x, string key, object ans)
+        {
+            if (x == null || a.Rewarded.Contains(key) || Progress(a, x) < x.U("goalPoint"))
+                return Answers.Set(ans, new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+            a.Rewarded.Add(key);
+            ItemInfo item = Store.Give(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
+            return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
         }
 
         static ErrorCode NotEnough(uint currency)

@@ -43,6 +43,7 @@ namespace Servers
         public string GuildName;
         public string GuildNotice = "";
         public List<TutorialInfo> Tutorials = new List<TutorialInfo>();
+        public HashSet<string> Rewarded = new HashSet<string>();   // achievements and missions rewarded
     }
 
     public static class Store
@@ -121,7 +122,7 @@ namespace Servers
         /// <summary>Adds count of itemType: a currency or other stackable item adds to its stack. Returns the item as it now is.</summary>
         public static ItemInfo Give(Character c, uint itemType, uint count)
         {
-            ItemInfo have = itemType >= 900000 && itemType < 1000000 || InWallet(itemType) ? Item(c, itemType) : null;
+            ItemInfo have = InWallet(itemType) || Data.Stackable(itemType) ? Item(c, itemType) : null;
             if (have != null)
             {
                 have.stackCount += count;
