@@ -147,6 +147,51 @@ namespace Servers
                 s.Account.Selected.RuneSetNo = req.setNo;
                 return Answers.Msg<ChangeRuneSetAns>();
             });
+            // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level.
+            server.On<CraftListReq>((s, req) => Answers.Msg<CraftListAns>(new
+            {
+                recipes = Recipes().Select((r, i) => new
+                {
+                    slotNo = i + 1, recipeNo = r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
+                }).ToList(),
+                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600f,
+            }));
+            server.On<CraftReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
+                if (r == null) return Answers.Msg<CraftAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
+                return Answers.Msg<CraftAns>(new { itemInfo = Store.Give(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems.
+            server.On<RouletteReq>((s, req) =>
+            {
+                Account a = s.Account;
+                if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
+                return Answers.Msg<RouletteAns>(new { itemInfo = Store.Give(a.Selected, Store.Start["items"][0][0], 1), posIndex = 0, rest = Store.Rest(a, Store.Gem) });
+            });
+            // No other player comes: the match is this player's own room, as its host.
+            server.On<SoloMatchReq>((s, req) =>
+            {
+                s.SendAfter("SOLO_MATCH_NOTI", Answers.Msg<SoloMatchNoti>(new { roomNo = s.RoomNo }));
+                return Answers.Msg<SoloMatchAns>();
+            });
+            server.On<GuildMatchReq>((s, req) =>
+            {
+                s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
+                return null;
+            });
+            server.On<HiveSelectedCharInfoReq>((s, req) =>
+            {
+                Account a = Store.Accounts.FirstOrDefault(x => x.Id == req.id);
+                Character c = a?.Selected ?? a?.Chars.FirstOrDefault();
+                return Answers.Msg<HiveSelectedCharInfoAns>(new
+                {
+                    charCount = a?.Chars.Count ?? 0, charName = c?.Name, classType = c?.ClassType, level = c?.Level,
+                    gold = a == null ? 0 : Store.Rest(a, Store.Gold), gem = a == null ? 0 : Store.Rest(a, Store.Gem),
+                });
+            });
             server.On<AchivListReq>((s, req) => Answers.Msg<AchivListAns>(new
             {
                 achivInfos = Data.Rows("achievements").Select(x => Goal(s.Account, x, "a" + x.U("type") + "." + x.U("level"))).ToList(),
@@ -188,6 +233,11 @@ namespace Servers
             a.Rewarded.Add(key);
             ItemInfo item = Store.Give(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
             return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
+        }
+
+        static IEnumerable<TableRow> Recipes()
+        {
+            return Data.Rows("ItemDataTable").Where(r => r.U("category") >= 1 && r.U("category") <= 10);
         }
 
         static ErrorCode NotEnough(uint currency)

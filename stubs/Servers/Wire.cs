@@ -131,7 +131,22 @@ namespace Servers
         readonly Stream _stream;
         readonly object _lock = new object();
 
+        readonly List<Frame> _later = new List<Frame>();
+
         public Session(Stream stream) { _stream = stream; }
+
+        /// <summary>A notification that goes out after the answer to the request being handled.</summary>
+        public void SendAfter(string id, object body)
+        {
+            MessageId? known = Wire.IdOf(id);
+            if (known.HasValue) _later.Add(new Frame { Id = known.Value, Body = body });
+        }
+
+        public void Flush()
+        {
+            foreach (Frame f in _later) Send(f.Id, f.Body);
+            _later.Clear();
+        }
 
         public void Send(MessageId id, object body, ushort seq = 0)
         {
@@ -204,6 +219,7 @@ namespace Servers
                             : ansId.HasValue && Wire.TypeOf(ansId.Value) != null ? Answers.Echo(Answers.Make(Wire.TypeOf(ansId.Value)), f.Body, session.Account) : null;
                     }
                     if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
+                    session.Flush();
                 }
             }
             catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException)
