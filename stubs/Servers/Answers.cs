@@ -9,9 +9,17 @@ namespace Servers
 {
     public static class Answers
     {
+        // Nested messages whose presence the client reads as news (a reward, a set bonus, a match's
+        // timings): left out unless a handler sets them.
+        static readonly HashSet<string> Optional = new HashSet<string>
+        {
+            "challengeRewardItem", "setItemInfo", "deathMatchContext", "awakenBossInfo", "enemyGuildRankInfo",
+            "guildRankReward", "userRankReward", "villagePos", "dcTicketInfo",
+        };
+
         /// <summary>
         /// A new message of type t: errorCode is OK (0), nested messages are there (empty), so the
-        /// client can read their members; lists stay empty.
+        /// client can read their members, but for the Optional ones; lists stay empty.
         /// </summary>
         public static object Make(Type t)
         {
@@ -23,7 +31,7 @@ namespace Servers
             object o = Activator.CreateInstance(t);
             if (depth > 3) return o;
             foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance))
-                if (f.GetValue(o) == null && IsMessage(f.FieldType) && f.FieldType != t)
+                if (f.GetValue(o) == null && IsMessage(f.FieldType) && f.FieldType != t && !Optional.Contains(f.Name))
                     f.SetValue(o, Make(f.FieldType, depth + 1));
             return o;
         }

@@ -357,6 +357,9 @@ namespace Servers
                 ans.costEnergy = cost;
                 ans.restEnergy = Store.Rest(a, Store.Energy);
             }
+            if (stage == null) ans.stageContext = null;
+            if (req.deathMatchContext != null)
+                ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
             s.RoomNo = (ushort)roomNo;
             s.StageIndex = stage == null ? 0 : req.levelIndex;
             return ans;
@@ -377,9 +380,7 @@ namespace Servers
                 c.Stages.Add(info);
             }
             if (info != null) info.grade = Math.Max(info.grade, req.rank);
-            var ans = Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
-            ans.challengeRewardItem = null;
-            return ans;
+            return Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
         }
 
         static ProductInfo Product(Dictionary<string, JsonElement> p)
