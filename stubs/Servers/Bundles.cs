@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -57,11 +58,15 @@ namespace Servers
                             }
                         }
                         assets.Add(Path.GetFileNameWithoutExtension(file));
-                        using (Stream s = archive.CreateEntry(entry).Open()) s.Write(bytes, 0, bytes.Length);
+                        ZipArchiveEntry ze = archive.CreateEntry(entry);
+                        ze.LastWriteTime = new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero);
+                        using (Stream s = ze.Open()) s.Write(bytes, 0, bytes.Length);
                     }
                 }
                 _files[name + ".zip"] = zip.ToArray();
-                list.AppendFormat("{0}.zip 1 {1} {2}\n", name, zip.Length, string.Join(" ", assets));
+                // The version follows the content, so a client fetches a bundle again once its data changed.
+                int version = BitConverter.ToInt32(SHA256.HashData(_files[name + ".zip"]), 0) & int.MaxValue;
+                list.AppendFormat("{0}.zip {1} {2} {3}\n", name, version, zip.Length, string.Join(" ", assets));
             }
             _files[ListFile] = Encoding.UTF8.GetBytes(list.ToString());
         }
