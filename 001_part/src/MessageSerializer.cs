@@ -1710,7 +1710,7 @@ public sealed partial class MessageSerializer : TypeModel
         }
     }
 
-    // Reads the fields of a message into `value` (a new one when null), adding list and array items; unknown
+    // Reads the fields of a message into `value` (a new one when null), adding list items; unknown
     // fields are skipped. With no source it returns the blank value (the key probe above).
     T Read<T>(T value, ProtoReader source) where T : class, new()
     {
@@ -1722,18 +1722,9 @@ public sealed partial class MessageSerializer : TypeModel
         while ((tag = source.ReadFieldHeader()) > 0)
         {
             if (!fields.TryGetValue(tag, out field)) { source.SkipField(); continue; }
-            Type type = field.FieldType, element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
-            object item = ReadField(element ?? type, source);
-            if (element == null) field.SetValue(value, item);
-            else if (!type.IsArray) ((IList)field.GetValue(value)).Add(item);
-            else
-            {
-                var old = (Array)field.GetValue(value) ?? Array.CreateInstance(element, 0);
-                var grown = Array.CreateInstance(element, old.Length + 1);
-                old.CopyTo(grown, 0);
-                grown.SetValue(item, old.Length);
-                field.SetValue(value, grown);
-            }
+            var list = field.GetValue(value) as IList;
+            object item = ReadField(list == null ? field.FieldType : field.FieldType.GetGenericArguments()[0], source);
+            if (list == null) field.SetValue(value, item); else list.Add(item);
         }
         return value;
     }

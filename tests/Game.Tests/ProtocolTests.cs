@@ -60,19 +60,6 @@ public class ProtocolTests
     }
 
     [Fact]
-    public void ArrayFieldsGetOneItemPerFieldRead()
-    {
-        var recipe = new RecipeInfo { recipeNo = 5, materials = new[] { new ItemInfo { itemType = 11, stackCount = 2 }, new ItemInfo { itemType = 12, status = ItemStatus.EQUIPED } } };
-
-        var back = RoundTrip(recipe);
-
-        Assert.Equal(new[] { 11u, 12u }, Array.ConvertAll(back.materials, m => m.itemType));
-        Assert.Equal(2u, back.materials[0].stackCount);
-        Assert.Equal(ItemStatus.ITEM_STATUS_EQUIPPED, back.materials[1].status);
-        Assert.Null(RoundTrip(new RecipeInfo()).materials);
-    }
-
-    [Fact]
     public void EveryTypeHasTheKeyOfItsSwitchCaseAndOthersNone()
     {
         var model = new MessageSerializer();

@@ -253,7 +253,11 @@ namespace obritia.Comm
         [ProtoMember(4)] public uint senderServerNo;
         [ProtoMember(5)] public uint targetCsn;
     }
-    [ProtoContract] public class InviteCharAns { }
+    [ProtoContract] public class InviteCharAns
+    {
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
+        [ProtoMember(2)] public Common.FriendInfo guestInfo;
+    }
     [ProtoContract] public class FriendPointReq
     {
         [ProtoMember(1)] public uint friendCsn;

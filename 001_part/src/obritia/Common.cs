@@ -207,7 +207,7 @@ namespace obritia.Common
     {
         [ProtoMember(1)] public uint goldCost;
         [ProtoMember(2)] public ItemInfo itemInfo;
-        [ProtoMember(3)] public ItemInfo[] materials;
+        [ProtoMember(3)] public List<ItemInfo> materials = new List<ItemInfo>();
         [ProtoMember(4)] public uint maxOptionCount;
         [ProtoMember(5)] public uint recipeNo;
         [ProtoMember(6)] public uint slotNo;
@@ -226,7 +226,7 @@ namespace obritia.Common
         [ProtoMember(3)] public uint jewelItemType;
         [ProtoMember(4)] public int maxVal;
         [ProtoMember(5)] public int minVal;
-        [ProtoMember(6)] public int optionNo;
+        [ProtoMember(6)] public uint optionNo;
         [ProtoMember(7)] public uint showType;
         [ProtoMember(8)] public int val;
     }

@@ -498,6 +498,10 @@ namespace obritia.Game
         [ProtoMember(4)] public List<bool> isRedTeam = new List<bool>();
         [ProtoMember(5)] public List<uint> objectIds = new List<uint>();
         [ProtoMember(6)] public bool timer;
+        [ProtoMember(7)] public uint restEnergy;
+        [ProtoMember(8)] public BossRaidBossInfo awakenBossInfo;
+        [ProtoMember(9)] public List<Common.MobInfo> mobInfos = new List<Common.MobInfo>();
+        [ProtoMember(10)] public uint restSummonStone;
     }
     [ProtoContract] public class StartGameNoti
     {
@@ -541,7 +545,10 @@ namespace obritia.Game
         }
         [ProtoMember(1)] public List<ChangeOptionReq.OptionInfo> options = new List<ChangeOptionReq.OptionInfo>();
     }
-    [ProtoContract] public class ChangeOptionAns { }
+    [ProtoContract] public class ChangeOptionAns
+    {
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
+    }
     [ProtoContract] public class LoadSceneCompleteReq
     {
         [ProtoMember(1)] public uint objectId;
@@ -1072,7 +1079,13 @@ namespace obritia.Game
         [ProtoMember(1)] public uint itemType;
         [ProtoMember(2)] public uint stackCount;
     }
-    [ProtoContract] public class BuyItemAns { }
+    [ProtoContract] public class BuyItemAns
+    {
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
+        [ProtoMember(2)] public bool isGem;
+        [ProtoMember(3)] public uint rest;
+        [ProtoMember(4)] public Common.ItemInfo itemInfo;
+    }
     [ProtoContract] public class CraftListReq
     {
         [ProtoMember(1)] public bool gemRefresh;
@@ -1592,7 +1605,7 @@ namespace obritia.Game
     [ProtoContract] public class LevelupBlessRewardListReq { }
     [ProtoContract] public class LevelupBlessRewardListAns
     {
-        [ProtoMember(1)] public uint buyItem;
+        [ProtoMember(1)] public bool buyItem;
         [ProtoMember(2)] public Common.ErrorCode errorCode;
         [ProtoMember(3)] public List<LevelupBlessRewardInfo> rewards = new List<LevelupBlessRewardInfo>();
     }
@@ -1952,7 +1965,7 @@ namespace obritia.Game
     {
         [ProtoMember(1)] public uint level;
         [ProtoMember(2)] public LevelupBlessReceipt receipt;
-        [ProtoMember(3)] public uint value;
+        [ProtoMember(3)] public string value = "";
     }
     public enum MatchType
     {

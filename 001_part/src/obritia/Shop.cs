@@ -170,7 +170,7 @@ namespace obritia.Shop
         }
         [ProtoMember(1)] public List<Common.ItemInfo> bonusItems = new List<Common.ItemInfo>();
         [ProtoMember(2)] public uint classType;
-        [ProtoMember(3)] public List<string> flags = new List<string>();
+        [ProtoMember(3)] public string flags = "";
         [ProtoMember(4)] public uint gachaMileage;
         [ProtoMember(5)] public List<Common.ItemInfo> gachaRewardItemInfos = new List<Common.ItemInfo>();
         [ProtoMember(6)] public List<uint> gachaRewardItems = new List<uint>();
@@ -182,6 +182,6 @@ namespace obritia.Shop
         [ProtoMember(12)] public string productCode = "";
         [ProtoMember(13)] public uint salePer;
         [ProtoMember(14)] public uint sortOrder;
-        [ProtoMember(15)] public double stackCount;
+        [ProtoMember(15)] public uint stackCount;
     }
 }
