@@ -343,7 +343,7 @@ namespace obritia.Game
         [ProtoContract] public class TargetInfo
         {
             [ProtoMember(1)] public float attackRotation;
-            [ProtoMember(2)] public uint critical;
+            [ProtoMember(2)] public bool critical;
             [ProtoMember(3)] public bool dead;
             [ProtoMember(4)] public bool gotoHitState;
             [ProtoMember(5)] public uint hpDelta;
