@@ -60,12 +60,17 @@ public class ProtocolTests
     }
 
     [Fact]
-    public void EveryTypeHasTheKeyOfItsSwitchCaseAndOthersNone()
+    public void TypesOutsideTheSwitchAreRejectedAndUnknownFieldsSkipped()
     {
         var model = new MessageSerializer();
         Assert.True(model.IsDefined(typeof(obritia.MessageId.MessageId)));
         Assert.True(model.IsDefined(typeof(obritia.Game.StageDropData.DropBoxInfo)));
         Assert.False(model.IsDefined(typeof(ProtocolTests)));
         Assert.Throws<InvalidOperationException>(() => model.Serialize(new MemoryStream(), new ProtocolTests()));
+
+        var stream = new MemoryStream();
+        model.Serialize(stream, new LoginAns { userName = "kim", serverList = new ServerListAns() });
+        stream.Position = 0;
+        Assert.IsType<LogoutAns>(model.Deserialize(stream, null, typeof(LogoutAns)));
     }
 }
