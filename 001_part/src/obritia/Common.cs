@@ -131,7 +131,7 @@ namespace obritia.Common
         [ProtoMember(2)] public uint skillLevel;
         [ProtoMember(3)] public SkillStatus status;
     }
-    public enum NoticeType {  }
+    public enum NoticeType { }
     [ProtoContract] public class MailInfo
     {
         public enum MailType
@@ -193,7 +193,7 @@ namespace obritia.Common
     }
     [ProtoContract] public class MissionInfo
     {
-        public enum MissionType {  }
+        public enum MissionType { }
         [ProtoMember(1)] public uint achivType;
         [ProtoMember(2)] public uint arg1;
         [ProtoMember(3)] public uint arg2;

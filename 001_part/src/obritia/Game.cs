@@ -620,7 +620,7 @@ namespace obritia.Game
             [ProtoMember(5)] public uint totalPoint;
             [ProtoMember(6)] public uint winLosePoint;
         }
-        public enum StarPointType {  }
+        public enum StarPointType { }
         [ProtoMember(1)] public List<Common.ItemInfo> avatarItems = new List<Common.ItemInfo>();
         [ProtoMember(2)] public List<DeathMatchRecord> deathMatchRecs = new List<DeathMatchRecord>();
         [ProtoMember(3)] public DeathMatchEndNoti.EndType endType;
@@ -1356,7 +1356,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class BlockNoti
     {
-        public enum Reason {  }
+        public enum Reason { }
     }
     [ProtoContract] public class ChangeItemOptionInfoReq
     {
@@ -1904,7 +1904,7 @@ namespace obritia.Game
         [ProtoMember(4)] public float maxHp;
         [ProtoMember(5)] public MoveCommand move;
     }
-    public enum ActionFeedback {  }
+    public enum ActionFeedback { }
     [ProtoContract] public class RankInfo
     {
         [ProtoMember(1)] public uint addPoint;

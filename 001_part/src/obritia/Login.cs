@@ -80,6 +80,6 @@ namespace obritia.Login
     }
     [ProtoContract] public class BanNoti
     {
-        public enum Reason {  }
+        public enum Reason { }
     }
 }

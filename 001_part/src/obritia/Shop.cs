@@ -152,7 +152,7 @@ namespace obritia.Shop
     [ProtoContract] public class TestGetItemAns { }
     [ProtoContract] public class Transaction
     {
-        public enum State {  }
+        public enum State { }
     }
     [ProtoContract] public class ProductInfo
     {
