@@ -109,8 +109,11 @@ namespace UnityEngine
         }
         internal void ActiveChanged(bool nowActive)
         {
-            foreach (Component c in components.ToArray()) if (!c.destroyed) { if (nowActive) c.Activated(); else c.Deactivated(); }
-            foreach (Transform c in t.children.ToArray()) if (c.go.activeSelfField) c.go.ActiveChanged(nowActive);
+            // A message that changes the activity again ends this pass.
+            foreach (Component c in components.ToArray())
+                if (!c.destroyed && activeInHierarchy == nowActive) { if (nowActive) c.Activated(); else c.Deactivated(); }
+            foreach (Transform c in t.children.ToArray())
+                if (c.go.activeSelfField && activeInHierarchy == nowActive) c.go.ActiveChanged(nowActive);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
