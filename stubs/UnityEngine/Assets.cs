@@ -43,7 +43,6 @@ namespace UnityEngine
         static readonly string[] textExtensions = { ".txt", ".xml", ".bytes", ".json", ".csv", ".html", ".htm", ".yaml" };
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type type)
         {
             string key = path + "|" + type.FullName;
@@ -53,13 +52,8 @@ namespace UnityEngine
             if (o != null) loaded[key] = o;
             return o;
         }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            return new ResourceRequest { asset = Load(path, type), isDone = true };
-        }
+        public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { asset = Load(path), isDone = true }; }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
-        public static void UnloadAsset(Object asset) { }
         internal static void Clear() { loaded.Clear(); prefabs = null; }
 
         static Object Find(string path, Type type)
@@ -147,7 +141,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get; internal set; }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -182,13 +175,11 @@ namespace UnityEngine
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return FromBytes(File.ReadAllBytes(path));
         }
-        public static AssetBundle LoadFromMemory(byte[] binary) { return FromBytes(binary); }
         public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return FromBytes(binary); }
         public static AssetBundleCreateRequest CreateFromMemory(byte[] binary)
         {
             return new AssetBundleCreateRequest { assetBundle = FromBytes(binary), isDone = true };
         }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return CreateFromMemory(binary); }
 
         string Entry(string name)
         {
@@ -196,11 +187,7 @@ namespace UnityEngine
             return entries.Keys.FirstOrDefault(k => string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(Path.GetFileName(k), name, StringComparison.OrdinalIgnoreCase));
         }
-        public bool Contains(string name) { return Entry(name) != null; }
-        public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
-
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type)
         {
             string entry = Entry(name);
@@ -212,15 +199,11 @@ namespace UnityEngine
             if (o != null) loaded[key] = o;
             return o;
         }
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
-            Object a = LoadAsset(name, type);
-            return new AssetBundleRequest { asset = a, allAssets = a == null ? new Object[0] : new[] { a }, isDone = true };
+            return new AssetBundleRequest { asset = LoadAsset(name, type), isDone = true };
         }
         public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-        public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets(Type type)
         {
             return entries.Keys.ToArray().Select(k => LoadAsset(k, type)).Where(o => o != null && type.IsInstanceOfType(o)).ToArray();
@@ -282,7 +265,7 @@ namespace UnityEngine
         }
 
         /// <summary>The address a URL is sent to.</summary>
-        public static string Map(string url)
+        internal static string Map(string url)
         {
             string b = Environment.GetEnvironmentVariable("GAME_HTTP_BASE");
             if (string.IsNullOrEmpty(b)) b = "http://127.0.0.1:18080";
@@ -299,11 +282,11 @@ namespace UnityEngine
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture { get { return tex ?? (tex = new Texture2D(2, 2) { name = url }); } }
         public AssetBundle assetBundle { get { return bundle ?? (bundle = AssetBundle.FromBytes(bytes)); } }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
         public void Dispose() { }
     }
 
-    /// <summary>Kept in $GAME_DATA_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line.</summary>
+    /// <summary>Kept in $GAME_DATA_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line
+    /// (type i or s; tabs, newlines and backslashes escaped).</summary>
     public static class PlayerPrefs
     {
         static Dictionary<string, object> prefs;
@@ -320,9 +303,8 @@ namespace UnityEngine
                 {
                     string[] p = l.Split(new[] { '\t' }, 3);
                     if (p.Length < 3) continue;
-                    string key = Unescape(p[0]), v = Unescape(p[2]);
-                    prefs[key] = p[1] == "i" ? int.Parse(v, CultureInfo.InvariantCulture)
-                        : p[1] == "f" ? (object)float.Parse(v, CultureInfo.InvariantCulture) : v;
+                    string v = Unescape(p[2]);
+                    prefs[Unescape(p[0])] = p[1] == "i" ? (object)int.Parse(v, CultureInfo.InvariantCulture) : v;
                 }
             return prefs;
         }
@@ -343,24 +325,16 @@ namespace UnityEngine
         {
             var sb = new StringBuilder();
             foreach (var p in All())
-            {
-                string type = p.Value is int ? "i" : p.Value is float ? "f" : "s";
-                string v = p.Value is float ? ((float)p.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(p.Value, CultureInfo.InvariantCulture);
-                sb.Append(Escape(p.Key)).Append('\t').Append(type).Append('\t').Append(Escape(v)).Append('\n');
-            }
+                sb.Append(Escape(p.Key)).Append(p.Value is int ? "\ti\t" : "\ts\t")
+                  .Append(Escape(Convert.ToString(p.Value, CultureInfo.InvariantCulture))).Append('\n');
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, sb.ToString());
         }
         static void Set(string key, object value) { All()[key] = value; Save(); }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { object v; return All().TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { object v; return All().TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { object v; return All().TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
         public static bool HasKey(string key) { return All().ContainsKey(key); }
         public static void DeleteKey(string key) { if (All().Remove(key)) Save(); }

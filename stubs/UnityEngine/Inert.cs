@@ -11,7 +11,6 @@ namespace UnityEngine
 {
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
     public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
 
     public class AnimationClip : Object
@@ -20,18 +19,15 @@ namespace UnityEngine
         float len = 1f;
         /// <summary>A blank clip lasts one second.</summary>
         public float length { get { return len; } set { len = value; } }
-        public float frameRate = 30f;
         public WrapMode wrapMode;
-        public bool legacy = true;
         public void AddEvent(AnimationEvent evt) { events.Add(evt); }
     }
 
     public sealed class AnimationEvent
     {
-        public string functionName, stringParameter;
-        public float floatParameter, time;
+        public string functionName;
+        public float time;
         public int intParameter;
-        public Object objectReferenceParameter;
     }
 
     public sealed class AnimationState
@@ -43,7 +39,6 @@ namespace UnityEngine
         public float time, speed = 1f, weight;
         public int layer;
         public WrapMode wrapMode;
-        public AnimationBlendMode blendMode;
         public bool enabled { get { return enabledField; } set { enabledField = value; } }
         public float length { get { return clip.length; } }
         public float normalizedTime { get { return length > 0 ? time / length : 0f; } set { time = value * length; } }
@@ -51,17 +46,13 @@ namespace UnityEngine
         public void AddMixingTransform(Transform mix, bool recursive) { }
         public void RemoveMixingTransform(Transform mix) { }
     }
-    public enum AnimationBlendMode { Blend, Additive }
 
     public class Animation : Behaviour, IEnumerable
     {
         readonly List<AnimationState> states = new List<AnimationState>();
         readonly Queue<string> queued = new Queue<string>();
         AnimationClip defaultClip;
-        public bool playAutomatically = true;
-        public WrapMode wrapMode;
         public AnimationCullingType cullingType;
-        public bool animatePhysics;
 
         // A blank animation's default clip is a blank clip named after its object.
         public AnimationClip clip
@@ -84,12 +75,10 @@ namespace UnityEngine
             states.Add(new AnimationState { owner = this, name = newName, clip = clip, wrapMode = clip.wrapMode });
             if (defaultClip == null) defaultClip = clip;
         }
-        public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
         public AnimationClip GetClip(string name) { AnimationState s = Find(name); return s == null ? null : s.clip; }
         public int GetClipCount() { return states.Count; }
 
         public bool Play() { return Play(clip.name); }
-        public bool Play(PlayMode mode) { return Play(clip.name, mode); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
         public bool Play(string animation, PlayMode mode)
         {
@@ -101,20 +90,17 @@ namespace UnityEngine
             s.weight = 1f;
             return true;
         }
-        public void CrossFade(string animation) { Play(animation); }
         public void CrossFade(string animation, float fadeLength) { Play(animation); }
         public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
         public AnimationState CrossFadeQueued(string animation) { return PlayQueued(animation); }
         public AnimationState CrossFadeQueued(string animation, float fadeLength) { return PlayQueued(animation); }
-        public AnimationState CrossFadeQueued(string animation, float fadeLength, QueueMode queue) { return PlayQueued(animation); }
-        public AnimationState PlayQueued(string animation)
+        AnimationState PlayQueued(string animation)
         {
             if (isPlaying) queued.Enqueue(animation);
             else Play(animation);
             return State(animation);
         }
         public void Stop() { queued.Clear(); foreach (AnimationState s in states) { s.enabledField = false; s.time = 0; } }
-        public void Stop(string name) { AnimationState s = Find(name); if (s != null) { s.enabledField = false; s.time = 0; } }
         public bool isPlaying { get { return states.Any(s => s.enabledField); } }
         public bool IsPlaying(string name) { AnimationState s = Find(name); return s != null && s.enabledField; }
         public void Sample() { }
@@ -131,7 +117,7 @@ namespace UnityEngine
                 foreach (AnimationEvent e in s.clip.events.ToArray())
                     if (e.time > from && e.time <= s.time || (from == 0f && e.time == 0f)) Fire(e);
                 if (s.time < len || destroyed) continue;
-                WrapMode w = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
+                WrapMode w = s.wrapMode != WrapMode.Default ? s.wrapMode : s.clip.wrapMode;
                 if (w == WrapMode.Loop || w == WrapMode.PingPong) s.time = len > 0 ? s.time % len : 0f;
                 else if (w == WrapMode.ClampForever) s.time = len;
                 else { s.enabledField = false; s.time = 0f; }
@@ -146,9 +132,7 @@ namespace UnityEngine
                 var m = Engine.FindMethod(b.GetType(), e.functionName, 1);
                 if (m == null) { m = Engine.FindMethod(b.GetType(), e.functionName, 0); if (m != null) Engine.Invoke(b, m, null); continue; }
                 Type p = m.GetParameters()[0].ParameterType;
-                object arg = p == typeof(int) ? e.intParameter : p == typeof(float) ? e.floatParameter : p == typeof(string) ? e.stringParameter
-                    : p == typeof(AnimationEvent) ? (object)e : e.objectReferenceParameter;
-                Engine.Invoke(b, m, arg);
+                Engine.Invoke(b, m, p == typeof(AnimationEvent) ? (object)e : p == typeof(int) ? (object)e.intParameter : null);
             }
         }
     }
@@ -157,14 +141,10 @@ namespace UnityEngine
     {
         Material mat;
         Material[] mats;
-        public bool enabled = true, castShadows, receiveShadows;
-        public int sortingOrder;
+        public bool enabled = true;
         public Material material { get { return mat ?? (mat = new Material { name = name }); } set { mat = value; mats = null; } }
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return mats ?? new[] { material }; } set { mats = value; mat = value != null && value.Length > 0 ? value[0] : null; } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
     public class MeshRenderer : Renderer { }
     public class ParticleRenderer : Renderer { }
@@ -193,17 +173,13 @@ namespace UnityEngine
         public Texture mainTexture { get { return Get<Texture>("_MainTex", null); } set { props["_MainTex"] = value; } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return Get("_MainTex_ST", Vector2.one); } set { props["_MainTex_ST"] = value; } }
-        public int renderQueue;
         public bool HasProperty(string n) { return true; }
         public void SetFloat(string n, float v) { props[n] = v; }
         public float GetFloat(string n) { return Get(n, 0f); }
         public void SetColor(string n, Color c) { props[n] = c; }
         public Color GetColor(string n) { return Get(n, Color.white); }
-        public void SetTexture(string n, Texture t) { props[n] = t; }
-        public Texture GetTexture(string n) { return Get<Texture>(n, null); }
         public void SetTextureOffset(string n, Vector2 o) { props[n + "_Offset"] = o; }
-        public Vector2 GetTextureOffset(string n) { return Get(n + "_Offset", Vector2.zero); }
-        public void SetTextureScale(string n, Vector2 s) { props[n + "_ST"] = s; }
+        Vector2 GetTextureOffset(string n) { return Get(n + "_Offset", Vector2.zero); }
     }
 
     public class Texture : Object
@@ -215,17 +191,8 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
-        public void Apply() { }
     }
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-        public static RenderTexture active;
-        public bool Create() { return true; }
-        public void Release() { }
-    }
-    public class Mesh : Object { }
+    public class RenderTexture : Texture { }
 
     public static class Graphics
     {
@@ -238,39 +205,28 @@ namespace UnityEngine
     {
         public static Color color;
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     public static class RenderSettings
     {
         public static bool fog;
         public static Color ambientLight, fogColor;
-        public static float fogStartDistance, fogEndDistance = 300f, fogDensity;
+        public static float fogStartDistance, fogEndDistance = 300f;
     }
 
     public static class QualitySettings
     {
-        static int level = 3;
-        public static void DecreaseLevel(bool applyExpensiveChanges) { if (level > 0) level--; }
-        public static void IncreaseLevel(bool applyExpensiveChanges) { if (level < 5) level++; }
-        public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { level = index; }
+        public static void DecreaseLevel(bool applyExpensiveChanges) { }
     }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>Conversions use real projection math on the fixed screen (Screen.width x Screen.height).</summary>
     public class Camera : Behaviour
     {
         float aspectSet = -1f;
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f, depth;
+        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f;
         public bool orthographic;
         public int cullingMask = -1;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public RenderTexture targetTexture;
-        public Rect rect = new Rect(0, 0, 1, 1);
 
         public static Camera main
         {
@@ -279,11 +235,8 @@ namespace UnityEngine
                 return Engine.FindObjects(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
             }
         }
-        public static Camera[] allCameras { get { return Engine.FindObjects(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray(); } }
         public float aspect { get { return aspectSet > 0 ? aspectSet : (float)Screen.width / Screen.height; } set { aspectSet = value; } }
         public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
-        public void Render() { }
 
         // Half the view's extent at distance 1 (perspective) or in world units (orthographic).
         Vector2 Half(float z)
@@ -303,37 +256,29 @@ namespace UnityEngine
             Vector3 v = WorldToViewportPoint(p);
             return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 v)
+        Vector3 ViewportToWorldPoint(Vector3 v)
         {
             Vector2 h = Half(v.z);
             var l = new Vector3((v.x - 0.5f) * 2f * h.x, (v.y - 0.5f) * 2f * h.y, v.z);
             return transform.position + transform.rotation * l;
         }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / Screen.width, p.y / Screen.height, p.z)); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-        public Ray ViewportPointToRay(Vector3 v)
+        public Ray ScreenPointToRay(Vector3 p)
         {
-            Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
-            Vector3 far = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane + 1f));
+            Vector3 near = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
+            Vector3 far = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane + 1f));
             return new Ray(orthographic ? near : transform.position, far - near);
         }
-        public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
-    }
+    public class AudioListener : Behaviour { }
 
-    public enum LightType { Spot, Directional, Point }
     public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
     public class Light : Behaviour
     {
-        public float intensity = 1f, range = 10f, spotAngle = 30f;
+        public float intensity = 1f, range = 10f;
         public Color color = Color.white;
         public LightRenderMode renderMode;
-        public LightType type = LightType.Point;
         public int cullingMask = -1;
     }
 
@@ -349,30 +294,24 @@ namespace UnityEngine
         float started = float.NegativeInfinity;
         bool playing;
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, spatialBlend, maxDistance = 500f, minDistance = 1f, dopplerLevel = 1f, spread, panStereo;
-        public bool playOnAwake = true, loop, mute;
-        public float time { get { return isPlaying ? (Time.time - started) % Math.Max(clip == null ? 1f : clip.length, 1e-3f) : 0f; } set { started = Time.time - value; } }
+        public float volume = 1f, pitch = 1f, spatialBlend, maxDistance = 500f, minDistance = 1f, dopplerLevel = 1f, spread;
+        public bool playOnAwake = true;
+        public float time { get { return isPlaying ? Time.time - started : 0f; } set { started = Time.time - value; } }
         public bool isPlaying
         {
-            get { return playing && clip != null && (loop || Time.time - started < clip.length / Math.Max(Math.Abs(pitch), 1e-3f)); }
+            get { return playing && clip != null && Time.time - started < clip.length / Math.Max(Math.Abs(pitch), 1e-3f); }
         }
         public void Play() { playing = true; started = Time.time; }
-        public void Play(ulong delay) { Play(); }
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
     }
 
     public class ParticleSystem : Component
     {
         bool playing;
-        public bool enableEmission = true, loop = true, playOnAwake = true;
-        public float duration = 5f, startDelay, startLifetime = 5f, startSize = 1f, startSpeed = 5f, time, playbackSpeed = 1f, emissionRate = 10f;
-        public Color startColor = Color.white;
+        public bool enableEmission = true;
+        public float duration = 5f, startDelay, startLifetime = 5f, startSize = 1f, time;
         public bool isPlaying { get { return playing && gameObject.activeInHierarchy; } }
-        public bool isStopped { get { return !playing; } }
-        public int particleCount { get { return 0; } }
         IEnumerable<ParticleSystem> Systems(bool withChildren)
         {
             return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -381,20 +320,15 @@ namespace UnityEngine
         public void Play(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.playing = true; }
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.playing = false; }
-        public void Pause() { playing = false; }
         public void Clear() { Clear(true); }
         public void Clear(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.time = 0; }
-        public void Simulate(float t) { time = t; }
-        public void Emit(int count) { }
     }
 
     public class ParticleEmitter : Component
     {
         public bool emit = true, enabled = true;
-        public float minEnergy = 1f, maxEnergy = 1f, minSize = 1f, maxSize = 1f;
-        public int particleCount { get { return 0; } }
+        public float maxEnergy = 1f;
         public void Emit() { }
-        public void Emit(int count) { }
         public void ClearParticles() { }
     }
 
@@ -404,18 +338,13 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
-
     /// <summary>A fixed landscape screen, 1280 x 720.</summary>
     public static class Screen
     {
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
-        public static float dpi { get { return 160f; } }
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
-        public static bool fullScreen = true;
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
     public static class SystemInfo
@@ -429,7 +358,6 @@ namespace UnityEngine
         }
         public static string operatingSystem { get { return "Android OS 6.0.1 / API-23"; } }
         public static int systemMemorySize { get { return 2048; } }
-        public static int graphicsMemorySize { get { return 512; } }
         public static bool supportsImageEffects { get { return true; } }
         public static bool supportsRenderTextures { get { return true; } }
     }
@@ -437,8 +365,8 @@ namespace UnityEngine
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public struct Touch
     {
-        public int fingerId, tapCount;
-        public Vector2 position, deltaPosition;
+        public int fingerId;
+        public Vector2 position;
         public float deltaTime;
         public TouchPhase phase;
     }
@@ -450,16 +378,9 @@ namespace UnityEngine
         /// <summary>The touches of the current frame; the start sets them.</summary>
         public static readonly List<Touch> SimulatedTouches = new List<Touch>();
         public static int touchCount { get { return SimulatedTouches.Count; } }
-        public static Touch[] touches { get { return SimulatedTouches.ToArray(); } }
         public static Touch GetTouch(int index) { return SimulatedTouches[index]; }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static bool multiTouchEnabled = true;
         public static IMECompositionMode imeCompositionMode;
     }
 
@@ -473,7 +394,6 @@ namespace UnityEngine
             Debug.Log("PlayFullScreenMovie: " + path);
             return false;
         }
-        public static void Vibrate() { }
     }
 
     /// <summary>Java calls return defaults (a blank object for an object, "" for a string).</summary>
@@ -482,9 +402,6 @@ namespace UnityEngine
         public AndroidJavaObject(string className, params object[] args) { }
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return Blank<T>(); }
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return Blank<T>(); }
-        public T Get<T>(string fieldName) { return Blank<T>(); }
         public T GetStatic<T>(string fieldName) { return Blank<T>(); }
         static T Blank<T>()
         {
@@ -505,17 +422,13 @@ namespace UnityEngine
         sealed class LocalUser : ILocalUser
         {
             public bool authenticated { get { return false; } }
-            public string id { get { return "0"; } }
-            public string userName { get { return ""; } }
             public void Authenticate(Action<bool> callback) { if (callback != null) callback(false); }
         }
         static readonly ILocalUser user = new LocalUser();
         public static ILocalUser localUser { get { return user; } }
         public static void ShowAchievementsUI() { }
-        public static void ShowLeaderboardUI() { }
         public static void LoadAchievements(Action<IAchievement[]> callback) { if (callback != null) callback(new IAchievement[0]); }
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { if (callback != null) callback(false); }
-        public static void ReportScore(long score, string board, Action<bool> callback) { if (callback != null) callback(false); }
     }
 }
 
@@ -524,14 +437,11 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         bool authenticated { get; }
-        string id { get; }
-        string userName { get; }
         void Authenticate(Action<bool> callback);
     }
     public interface IAchievement
     {
-        string id { get; set; }
-        double percentCompleted { get; set; }
+        string id { get; }
         bool completed { get; }
     }
 }

@@ -50,38 +50,31 @@ namespace UnityEngine
             }
         }
     }
-    public class MeshCollider : Collider { }
-
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public class CharacterController : Collider
     {
-        public Vector3 center, velocity;
-        public float radius = 0.5f, height = 2f, slopeLimit = 45f, stepOffset = 0.3f;
-        public bool isGrounded { get { return true; } }
+        public Vector3 center;
+        public float radius = 0.5f, height = 2f;
         internal override Bounds Local { get { return new Bounds(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f)); } }
         public CollisionFlags Move(Vector3 motion)
         {
             transform.position += motion;
-            velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
             return CollisionFlags.None;
         }
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return true; }
     }
 
     public class ControllerColliderHit
     {
-        public CharacterController controller;
         public Collider collider;
-        public Vector3 point, normal, moveDirection;
+        public Vector3 normal;
         public float moveLength;
         public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public struct RaycastHit
     {
-        public Vector3 point, normal;
+        public Vector3 point;
         public float distance;
         public Collider collider;
         public Transform transform { get { return collider == null ? null : collider.transform; } }
@@ -89,10 +82,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        const int DefaultRaycastLayers = ~4, AllLayers = -1;
 
         static IEnumerable<Collider> Colliders(int layerMask)
         {
@@ -101,14 +91,9 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction) { RaycastHit h; return Raycast(origin, direction, out h, Mathf.Infinity, DefaultRaycastLayers); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { RaycastHit h; return Raycast(origin, direction, out h, maxDistance, DefaultRaycastLayers); }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { RaycastHit h; return Raycast(origin, direction, out h, maxDistance, layerMask); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(origin, direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers); }
-        public static bool Raycast(Ray ray) { RaycastHit h; return Raycast(ray.origin, ray.direction, out h, Mathf.Infinity, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, float maxDistance, int layerMask) { RaycastHit h; return Raycast(ray.origin, ray.direction, out h, maxDistance, layerMask); }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray.origin, ray.direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -127,7 +112,6 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds;
                 float near = 0f, far = maxDistance;
-                int axisHit = -1;
                 bool miss = false;
                 for (int a = 0; a < 3 && !miss; a++)
                 {
@@ -136,14 +120,12 @@ namespace UnityEngine
                     if (Math.Abs(v) < 1e-10f) { miss = o < lo || o > hi; continue; }
                     float t1 = (lo - o) / v, t2 = (hi - o) / v;
                     if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-                    if (t1 > near) { near = t1; axisHit = a; }
+                    near = Math.Max(near, t1);
                     far = Math.Min(far, t2);
                     miss = near > far;
                 }
                 if (miss) continue;
-                Vector3 n = -d;
-                if (axisHit >= 0) n = axisHit == 0 ? new Vector3(-Math.Sign(d.x), 0, 0) : axisHit == 1 ? new Vector3(0, -Math.Sign(d.y), 0) : new Vector3(0, 0, -Math.Sign(d.z));
-                hits.Add(new RaycastHit { collider = c, distance = near, point = origin + d * near, normal = n });
+                hits.Add(new RaycastHit { collider = c, distance = near, point = origin + d * near });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
