@@ -132,7 +132,8 @@ public class UIManager : MonoBehaviour
 
 	/// <summary>
 	/// A tap on obj as a touch screen gives it: PRESS, then TAP on release, each to the pointer
-	/// listeners and to the control. False when obj holds no control or input is locked.
+	/// listeners and to the control (dropped while input is locked). False when neither obj nor a
+	/// parent holds a control.
 	/// </summary>
 	public static bool Tap(GameObject obj)
 	{
@@ -143,7 +144,7 @@ public class UIManager : MonoBehaviour
 		if (mgr.blockInput)
 		{
 			Debug.Log("UIManager: input is locked, tap on " + Engine.PathOf(obj) + " dropped");
-			return false;
+			return true;
 		}
 		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.PRESS);
 		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.TAP);
@@ -153,13 +154,13 @@ public class UIManager : MonoBehaviour
 	/// <summary>Typing value into the text field on obj. False when obj holds none.</summary>
 	public static bool Type(GameObject obj, string value)
 	{
-		UITextField field = obj == null ? null : obj.GetComponent<UITextField>();
+		UITextField field = obj == null ? null : obj.GetComponentInParent<UITextField>();
 		if (field == null || !obj.activeInHierarchy)
 			return false;
 		if (instance.blockInput)
 		{
 			Debug.Log("UIManager: input is locked, typing into " + Engine.PathOf(obj) + " dropped");
-			return false;
+			return true;
 		}
 		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.PRESS);
 		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.TAP);
@@ -167,14 +168,20 @@ public class UIManager : MonoBehaviour
 		return true;
 	}
 
+	// The control on obj or, as a touch on a label hits the control around it, on its nearest parent.
 	static IUIObject FindControl(GameObject obj)
 	{
 		if (obj == null || !obj.activeInHierarchy)
 			return null;
-		Component c = obj.GetComponent<ControlBase>();
-		if (c == null)
-			c = obj.GetComponent<AutoSpriteControlBase>();
-		return c as IUIObject;
+		for (Transform t = obj.transform; t != null; t = t.parent)
+		{
+			Component c = t.GetComponent<ControlBase>();
+			if (c == null)
+				c = t.GetComponent<AutoSpriteControlBase>();
+			if (c != null)
+				return c as IUIObject;
+		}
+		return null;
 	}
 
 	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt)
