@@ -129,6 +129,8 @@ namespace SecureTypeForUnity
 
 		public static implicit operator SecureFloat(float v) { return new SecureFloat(v); }
 
+		public static implicit operator SecureFloat(SecureInt v) { return new SecureFloat(v.Value); }
+
 		public static implicit operator float(SecureFloat v) { return v.Value; }
 
 		public static explicit operator SecureTypeBase(SecureFloat v) { return new SecureTypeBase(v.Value); }

@@ -171,6 +171,26 @@ public class UIScrollList : MonoBehaviour
 		ScrollPosition = range > 0f ? y / range : 0f;
 	}
 
+	/// <summary>Snaps the list to the item nearest to the current scroll position.</summary>
+	public void CalcSnapItem()
+	{
+		float target = m_scrollPos * UnviewableArea;
+		float y = 0f;
+		int best = -1;
+		float bestDist = float.MaxValue;
+		for (int i = 0; i < m_items.Count; i++)
+		{
+			if (Mathf.Abs(y - target) < bestDist)
+			{
+				bestDist = Mathf.Abs(y - target);
+				best = i;
+			}
+			y += ItemExtent(m_items[i]);
+		}
+		if (best >= 0)
+			ScrollToItem(best);
+	}
+
 	public void ScrollToItem(IUIListObject item, float scrollTime)
 	{
 		ScrollToItem(m_items.IndexOf(item), scrollTime);
