@@ -1,7 +1,8 @@
 // Stand-in for SEPNetClient, the game's packet socket library: a real TCP client (and UDP for
 // in-room traffic) using the frame of shared/DESIGN.md, which the servers stand-in shares:
 // a 12-byte big-endian header (total length including the header, sequence, message id, room
-// number, 4-byte checksum written as 0), then the protobuf body. Connecting and receiving run on
+// number, 4-byte checksum written as 0), then the protobuf body; a message over 16383 bytes is
+// split over frames flagged 0x4000. Connecting and receiving run on
 // background threads; received packets wait in a queue until RecvPacket takes them.
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,10 @@ public class SEPNetClient
 	public delegate void OnClosed();
 
 	const int HeaderSize = 12;
+	// A frame is at most MaxFrame bytes long. A longer message goes in several frames, each but
+	// the last with SplitFlag set in its length (AppProtoParser.cs), and is joined on receipt.
+	const int MaxFrame = 0x3FFF;
+	const int SplitFlag = 0x4000;
 
 	readonly object m_lock = new object();
 	readonly Queue<KeyValuePair<ushort, MemoryStream>> m_received = new Queue<KeyValuePair<ushort, MemoryStream>>();
@@ -91,15 +96,23 @@ public class SEPNetClient
 		{
 			NetworkStream s = tcp.GetStream();
 			byte[] header = new byte[HeaderSize];
+			MemoryStream parts = new MemoryStream();
 			while (ReadFully(s, header, HeaderSize))
 			{
-				int length = ReadUShort(header, 0) & 0x3FFF;
+				int length = ReadUShort(header, 0);
+				if ((length & SplitFlag) == 0 && length > MaxFrame)
+					break;
+				length &= MaxFrame;
 				if (length < HeaderSize)
 					break;
 				byte[] body = new byte[length - HeaderSize];
 				if (!ReadFully(s, body, body.Length))
 					break;
-				Enqueue(ReadUShort(header, 4), body, body.Length);
+				parts.Write(body, 0, body.Length);
+				if ((ReadUShort(header, 0) & SplitFlag) != 0)
+					continue;
+				Enqueue(ReadUShort(header, 4), parts.GetBuffer(), (int)parts.Length);
+				parts.SetLength(0);
 			}
 		}
 		catch (Exception)
@@ -198,30 +211,35 @@ public class SEPNetClient
 	/// </summary>
 	public bool SendPacket(ushort msgId, uint room, byte[] buffer, ushort length, bool udp, bool encrypt)
 	{
-		int total = HeaderSize + length;
-		if (total > 0x3FFF)
-			return false;
-		byte[] frame = new byte[total];
 		lock (m_lock)
 		{
 			if (!m_connected)
 				return false;
-			WriteUShort(frame, 0, total);
-			WriteUShort(frame, 2, m_seq++);
-			WriteUShort(frame, 4, msgId);
-			WriteUShort(frame, 6, (int)room);
-			Buffer.BlockCopy(buffer, 0, frame, HeaderSize, length);
-			try
+			int offset = 0;
+			do
 			{
-				if (udp && m_udp != null)
-					m_udp.Send(frame, frame.Length);
-				else
-					m_stream.Write(frame, 0, frame.Length);
+				int part = Math.Min(length - offset, MaxFrame - HeaderSize);
+				bool more = offset + part < length;
+				byte[] frame = new byte[HeaderSize + part];
+				WriteUShort(frame, 0, frame.Length | (more ? SplitFlag : 0));
+				WriteUShort(frame, 2, m_seq++);
+				WriteUShort(frame, 4, msgId);
+				WriteUShort(frame, 6, (int)room);
+				Buffer.BlockCopy(buffer, offset, frame, HeaderSize, part);
+				try
+				{
+					if (udp && m_udp != null && length <= MaxFrame - HeaderSize)
+						m_udp.Send(frame, frame.Length);
+					else
+						m_stream.Write(frame, 0, frame.Length);
+				}
+				catch (Exception)
+				{
+					return false;
+				}
+				offset += part;
 			}
-			catch (Exception)
-			{
-				return false;
-			}
+			while (offset < length);
 			m_lastSend = DateTime.Now;
 		}
 		return true;
@@ -277,7 +295,7 @@ public class SEPNetClient
 				byte[] d = udp.Receive(ref from);
 				if (d.Length < HeaderSize)
 					continue;
-				int length = Math.Min(ReadUShort(d, 0) & 0x3FFF, d.Length);
+				int length = Math.Min(ReadUShort(d, 0) & MaxFrame, d.Length);
 				if (length < HeaderSize)
 					continue;
 				byte[] body = new byte[length - HeaderSize];

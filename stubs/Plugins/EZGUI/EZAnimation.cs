@@ -333,7 +333,7 @@ public class EZAnimator : MonoBehaviour
 
 	void Update()
 	{
-		float dt = Time.deltaTime;
+		float dt = Time.unscaledDeltaTime;
 		foreach (EZAnimation anim in m_anims.ToArray())
 		{
 			if (m_anims.Contains(anim) && anim.Step(dt))
