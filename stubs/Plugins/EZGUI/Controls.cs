@@ -7,7 +7,6 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
 {
 	public string text;
 	public SpriteText spriteText;
-	public object data;
 
 	public EZInputDelegate inputDelegate;
 	public EZValueChangedDelegate changeDelegate;
@@ -18,12 +17,6 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
 	static AutoSpriteControlBase()
 	{
 		UIManager.RegisterStartHooks();
-	}
-
-	public object Data
-	{
-		get { return data; }
-		set { data = value; }
 	}
 
 	public virtual string Text
@@ -64,11 +57,6 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
 
 	public virtual void UpdateCollider()
 	{
-	}
-
-	public virtual void SetInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate = del;
 	}
 
 	public virtual void AddInputDelegate(EZInputDelegate del)
