@@ -29,7 +29,7 @@ public class ControlBase : MonoBehaviour, IUIObject
 
 	public virtual string Text
 	{
-		get { return text; }
+		get { return spriteText != null ? spriteText.Text : text; }
 		set
 		{
 			text = value;

@@ -21,7 +21,7 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
 
 	public virtual string Text
 	{
-		get { return text; }
+		get { return spriteText != null ? spriteText.Text : text; }
 		set
 		{
 			text = value;

@@ -163,11 +163,11 @@ public class SpriteText : MonoBehaviour
 		m_totalHeight = lines * characterSize;
 	}
 
-	/// <summary>For the start's `screen`: the text go's label shows, or null when it shows none.</summary>
+	/// <summary>For the start's `screen`: the text go's label shows, or null when it shows none (or an empty one).</summary>
 	internal static string ShownText(GameObject go)
 	{
 		SpriteText st = go.GetComponent<SpriteText>();
-		if (st == null || !st.enabled || st.m_hidden)
+		if (st == null || !st.enabled || st.m_hidden || string.IsNullOrEmpty(st.text))
 			return null;
 		return st.text;
 	}

@@ -207,9 +207,10 @@ public class UIListItemContainer : ControlBase, IUIListObject
 		get { return spriteText; }
 	}
 
+	/// <summary>The list the item stands in: the one it was added to, else the one above it.</summary>
 	public UIScrollList GetScrollList()
 	{
-		return m_list;
+		return m_list != null ? m_list : GetComponentInParent<UIScrollList>();
 	}
 
 	/// <summary>Looks the item's label up again among its children after they changed.</summary>
