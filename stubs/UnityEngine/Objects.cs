@@ -109,17 +109,27 @@ namespace UnityEngine
         }
         internal void ActiveChanged(bool nowActive)
         {
-            foreach (Component c in components.ToArray()) if (!c.destroyed) { if (nowActive) c.Activated(); else c.Deactivated(); }
-            foreach (Transform c in t.children.ToArray()) if (c.go.activeSelfField) c.go.ActiveChanged(nowActive);
+            // A message that changes the activity again ends this pass.
+            foreach (Component c in components.ToArray())
+                if (!c.destroyed && activeInHierarchy == nowActive) { if (nowActive) c.Activated(); else c.Deactivated(); }
+            foreach (Transform c in t.children.ToArray())
+                if (c.go.activeSelfField && activeInHierarchy == nowActive) c.go.ActiveChanged(nowActive);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
+            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent asking for invalid type " + type.Name);
+                return null;
+            }
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { r.m_Type0, r.m_Type1 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
-            var c = (Component)Activator.CreateInstance(type, true);
+            Component c;
+            try { c = (Component)Activator.CreateInstance(type, true); }
+            catch (System.Reflection.TargetInvocationException e) { Engine.LogException(e.InnerException); return null; }
             c.go = this;
             components.Add(c);
             Engine.Added(c);
