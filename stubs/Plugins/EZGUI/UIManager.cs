@@ -132,22 +132,17 @@ public class UIManager : MonoBehaviour
 
 	/// <summary>
 	/// A tap on obj as a touch screen gives it: PRESS, then TAP on release, each to the pointer
-	/// listeners and to the control (dropped while input is locked). False when neither obj nor a
-	/// parent holds a control.
+	/// listeners and then to the control on obj or a parent (not to the control while input is
+	/// locked). False when there is neither a control nor a listener to take it.
 	/// </summary>
 	public static bool Tap(GameObject obj)
 	{
 		IUIObject ctrl = FindControl(obj);
-		if (ctrl == null)
-			return false;
 		UIManager mgr = instance;
-		if (mgr.blockInput)
-		{
-			Debug.Log("UIManager: input is locked, tap on " + Engine.PathOf(obj) + " dropped");
-			return true;
-		}
-		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.PRESS);
-		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.TAP);
+		if (ctrl == null && mgr.m_mouseTouchListeners == null)
+			return false;
+		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.PRESS, obj);
+		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.TAP, obj);
 		return true;
 	}
 
@@ -157,14 +152,12 @@ public class UIManager : MonoBehaviour
 		UITextField field = obj == null ? null : obj.GetComponentInParent<UITextField>();
 		if (field == null || !obj.activeInHierarchy)
 			return false;
+		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.PRESS, obj);
+		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.TAP, obj);
 		if (instance.blockInput)
-		{
 			Debug.Log("UIManager: input is locked, typing into " + Engine.PathOf(obj) + " dropped");
-			return true;
-		}
-		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.PRESS);
-		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.TAP);
-		field.TypeText(value);
+		else
+			field.TypeText(value);
 		return true;
 	}
 
@@ -184,8 +177,10 @@ public class UIManager : MonoBehaviour
 		return null;
 	}
 
-	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt)
+	// One pointer event: to the screen-touch listeners, then (unless input is locked) to ctrl.
+	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt, GameObject touched)
 	{
+		bool locked = blockInput;
 		POINTER_INFO ptr = new POINTER_INFO();
 		ptr.type = POINTER_INFO.POINTER_TYPE.TOUCHPAD;
 		ptr.evt = evt;
@@ -195,7 +190,11 @@ public class UIManager : MonoBehaviour
 		ptr.rayDepth = uiCameras[0].rayDepth;
 		if (m_mouseTouchListeners != null)
 			m_mouseTouchListeners(ptr);
-		if (ctrl.gameObject != null && ctrl.gameObject.activeInHierarchy)
+		if (ctrl == null)
+			return;
+		if (locked)
+			Debug.Log("UIManager: input is locked, " + evt + " on " + Engine.PathOf(touched) + " reaches no control");
+		else if (ctrl.gameObject != null && ctrl.gameObject.activeInHierarchy)
 			ctrl.OnInput(ptr);
 	}
 
