@@ -38,10 +38,14 @@ public class SEPNetClient
 
 	/// <summary>
 	/// Starts connecting to ip:port; onConnected is called from the connecting thread when the
-	/// attempt ends, and onClosed once the connection is lost or closed.
+	/// attempt ends, and onClosed (on the thread that next asks IsConnected, RecvPacket or calls
+	/// Close) once the connection is lost or closed.
 	/// </summary>
 	public bool AsyncConnect(string ip, ushort port, OnConnected onConnected, OnClosed onClosed)
 	{
+		// A connection still standing is dropped without a report: the caller moves on.
+		lock (m_lock)
+			m_onClosed = null;
 		Close();
 		TcpClient tcp = new TcpClient();
 		tcp.NoDelay = true;
