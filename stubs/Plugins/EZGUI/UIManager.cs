@@ -132,53 +132,55 @@ public class UIManager : MonoBehaviour
 
 	/// <summary>
 	/// A tap on obj as a touch screen gives it: PRESS, then TAP on release, each to the pointer
-	/// listeners and to the control. False when obj holds no control or input is locked.
+	/// listeners and then to the control on obj or a parent (not to the control while input is
+	/// locked). False when there is neither a control nor a listener to take it.
 	/// </summary>
 	public static bool Tap(GameObject obj)
 	{
 		IUIObject ctrl = FindControl(obj);
-		if (ctrl == null)
-			return false;
 		UIManager mgr = instance;
-		if (mgr.blockInput)
-		{
-			Debug.Log("UIManager: input is locked, tap on " + Engine.PathOf(obj) + " dropped");
+		if (ctrl == null && mgr.m_mouseTouchListeners == null)
 			return false;
-		}
-		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.PRESS);
-		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.TAP);
+		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.PRESS, obj);
+		mgr.Deliver(ctrl, POINTER_INFO.INPUT_EVENT.TAP, obj);
 		return true;
 	}
 
 	/// <summary>Typing value into the text field on obj. False when obj holds none.</summary>
 	public static bool Type(GameObject obj, string value)
 	{
-		UITextField field = obj == null ? null : obj.GetComponent<UITextField>();
+		UITextField field = obj == null ? null : obj.GetComponentInParent<UITextField>();
 		if (field == null || !obj.activeInHierarchy)
 			return false;
+		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.PRESS, obj);
+		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.TAP, obj);
 		if (instance.blockInput)
-		{
 			Debug.Log("UIManager: input is locked, typing into " + Engine.PathOf(obj) + " dropped");
-			return false;
-		}
-		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.PRESS);
-		instance.Deliver(field, POINTER_INFO.INPUT_EVENT.TAP);
-		field.TypeText(value);
+		else
+			field.TypeText(value);
 		return true;
 	}
 
+	// The control on obj or, as a touch on a label hits the control around it, on its nearest parent.
 	static IUIObject FindControl(GameObject obj)
 	{
 		if (obj == null || !obj.activeInHierarchy)
 			return null;
-		Component c = obj.GetComponent<ControlBase>();
-		if (c == null)
-			c = obj.GetComponent<AutoSpriteControlBase>();
-		return c as IUIObject;
+		for (Transform t = obj.transform; t != null; t = t.parent)
+		{
+			Component c = t.GetComponent<ControlBase>();
+			if (c == null)
+				c = t.GetComponent<AutoSpriteControlBase>();
+			if (c != null)
+				return c as IUIObject;
+		}
+		return null;
 	}
 
-	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt)
+	// One pointer event: to the screen-touch listeners, then (unless input is locked) to ctrl.
+	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt, GameObject touched)
 	{
+		bool locked = blockInput;
 		POINTER_INFO ptr = new POINTER_INFO();
 		ptr.type = POINTER_INFO.POINTER_TYPE.TOUCHPAD;
 		ptr.evt = evt;
@@ -188,7 +190,11 @@ public class UIManager : MonoBehaviour
 		ptr.rayDepth = uiCameras[0].rayDepth;
 		if (m_mouseTouchListeners != null)
 			m_mouseTouchListeners(ptr);
-		if (ctrl.gameObject != null && ctrl.gameObject.activeInHierarchy)
+		if (ctrl == null)
+			return;
+		if (locked)
+			Debug.Log("UIManager: input is locked, " + evt + " on " + Engine.PathOf(touched) + " reaches no control");
+		else if (ctrl.gameObject != null && ctrl.gameObject.activeInHierarchy)
 			ctrl.OnInput(ptr);
 	}
 

@@ -171,6 +171,26 @@ public class UIScrollList : MonoBehaviour
 		ScrollPosition = range > 0f ? y / range : 0f;
 	}
 
+	/// <summary>Snaps the list to the item nearest to the current scroll position.</summary>
+	public void CalcSnapItem()
+	{
+		float target = m_scrollPos * UnviewableArea;
+		float y = 0f;
+		int best = -1;
+		float bestDist = float.MaxValue;
+		for (int i = 0; i < m_items.Count; i++)
+		{
+			if (Mathf.Abs(y - target) < bestDist)
+			{
+				bestDist = Mathf.Abs(y - target);
+				best = i;
+			}
+			y += ItemExtent(m_items[i]);
+		}
+		if (best >= 0)
+			ScrollToItem(best);
+	}
+
 	public void ScrollToItem(IUIListObject item, float scrollTime)
 	{
 		ScrollToItem(m_items.IndexOf(item), scrollTime);
@@ -187,9 +207,10 @@ public class UIListItemContainer : ControlBase, IUIListObject
 		get { return spriteText; }
 	}
 
+	/// <summary>The list the item stands in: the one it was added to, else the one above it.</summary>
 	public UIScrollList GetScrollList()
 	{
-		return m_list;
+		return m_list != null ? m_list : GetComponentInParent<UIScrollList>();
 	}
 
 	/// <summary>Looks the item's label up again among its children after they changed.</summary>
