@@ -131,7 +131,7 @@ public class AudioManager : MonoBehaviour
 	/// Looks up the tagged source only when none is cached. The 0.5 target is never reached,
 	/// because a null clip ends ChangeBGM after the fade-out.
 	/// </summary>
-	public void StopBackGroundMusic(float fadeoutTime)
+	public void StopBackGroundMusic(float fadeoutTime = 0f)
 	{
 		if( null == _levelAmbientSource )
 		{

@@ -26,12 +26,12 @@ public class HiveUtil
 		if( currency == "KRW" && TorchStringTable.Instance.GetLangId() == Lang.Kr )
 		{
 			currencySymbol = "₩";
-			return iapInfo.amount * 1.1f;
+			return (float)(iapInfo.amount * 1.1f);
 		}
 		else if( TorchStringTable.Instance.GetLangId() == Lang.Ru )
 		{
 			currencySymbol = "₽";
-			return iapInfo.amount * 1.18f;
+			return (float)(iapInfo.amount * 1.18f);
 		}
 		else if( TorchStringTable.Instance.GetLangId() == Lang.Jp )
 		{

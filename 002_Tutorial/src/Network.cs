@@ -937,7 +937,7 @@ public class Network : MonoBehaviour
             if(skill == null)
                 return ;
 
-            TorchCharacterController.SkillBuffContext singleSkillBuff = skill._skillCategory == TorchPCSkillMgr.CATEGORY.TYPE_MELEE ? skill._meleeContext._skillBuff : skill._projContext._skillBuff ;
+            TorchCharacterController.SkillBuffContext singleSkillBuff = skill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee ? skill._meleeContext._skillBuff : skill._projContext._skillBuff ;
             
             pcCon.ApplySkillBuffState( singleSkillBuff, !singleSkillBuff.IsHeal(), true );
 
@@ -959,7 +959,7 @@ public class Network : MonoBehaviour
             TorchPCSkillMgr.Skill skill = controller.GetSkill(req.skillIndex);
             if( skill == null ) return;
 
-            controller.ApplySkillBuffState( skill._skillCategory == TorchPCSkillMgr.CATEGORY.TYPE_MELEE ? skill._meleeContext._skillBuff : skill._projContext._skillBuff, true, true );
+            controller.ApplySkillBuffState( skill._skillCategory == TorchPCSkillMgr.SkillCategory.e_Melee ? skill._meleeContext._skillBuff : skill._projContext._skillBuff, true, true );
         }
     }
 
@@ -1075,7 +1075,7 @@ public class Network : MonoBehaviour
             var monCont = cont as TorchMobAIController;
             if( monCont != null )
             {
-                monCont.aiState = _info.aiState;
+                monCont.aiState = ( TorchMobAIController.AIState )_info.aiState;
 
                 if ( obj.gameObject.layer == TorchCharacterController.charMobLayer )
                 {
@@ -1328,7 +1328,7 @@ public class Network : MonoBehaviour
                                     info.hpDelta,
                                     info.critical,
                                     TorchCharacterController.DamageType.Damage_None,
-                                    info.showEffect ? TorchCharacterController.DebuffType.DEBUFF_POISON : TorchCharacterController.DebuffType.DEBUFF_NONE,
+                                    info.showEffect ? TorchCharacterController.DebuffType.Debuff_Poison : TorchCharacterController.DebuffType.Debuff_None,
                                     ( int )info.resultHp
                                     );
             }
@@ -2882,7 +2882,7 @@ public class Network : MonoBehaviour
                     }
 
                     // flags = AP 재화교환
-                    if( noti.products[0].flags == "P" && noti.products[0].limitCount == 0 )
+                    if( noti.products[0].flags.Contains( "P" ) && noti.products[0].limitCount == 0 )
                     {
                         // 아무 동작 않함.
                     }
@@ -3099,7 +3099,7 @@ public class Network : MonoBehaviour
     /// forceReliable keeps a hit on TCP even when UDP is up. Only local PC hits carry the current
     /// skill sequence; others send 0.
     /// </summary>
-    public bool SendHitReq(TorchCharacterController attacker, TorchCharacterController target, uint skillIndex, uint comboIndex, uint hitDetectIndex, float attackRotation, bool isCritical, float chargeRatio, Vector3 ringOutPos, uint ringOutObjId = 0, bool isAirHit = false, bool isGotoHitState = true, bool isPushBack = true, bool forceReliable = false)
+    public bool SendHitReq(TorchCharacterController attacker, TorchCharacterController target, uint skillIndex, uint comboIndex, uint hitDetectIndex, float attackRotation, bool isCritical = false, float chargeRatio = 0f, Vector3 ringOutPos = default(Vector3), uint ringOutObjId = 0, bool isAirHit = false, bool isGotoHitState = true, bool isPushBack = true, bool forceReliable = false)
     {
         if( sock.IsConnected() && _roomContext.roomNo_ != 0 && _roomContext.objectId_ != 0 )
         {
@@ -3175,7 +3175,7 @@ public class Network : MonoBehaviour
         return false;
     }
 
-    public bool SendUseObject( uint targetObjectId, uint actionIndex )
+    public bool SendUseObject( uint targetObjectId, uint actionIndex = 0 )
     {
         if( sock.IsConnected() && _roomContext.roomNo_ != 0 && _roomContext.objectId_ != 0 )
         {

@@ -124,7 +124,7 @@ public class NoticeManager : MonoBehaviour
     /// <summary>
     /// Duration is the seconds the message stays fully shown before fading out.
     /// </summary>
-    public void QueueMessage(string title, NoticeType type, float duration = 2f) {
+    public void QueueMessage(string title, NoticeType type = NoticeType.e_Etc, float duration = 2f) {
         this._messages.Add(new TextMessageItem(title, type, duration));
     }
     

@@ -348,7 +348,7 @@ public class PurchaseManager : MonoBehaviour
 				ErrorDialog.ShowConnectionFailed(null);
 				yield break;
 			case RPCContext.RPCError.TIMEOUT:
-				ErrorDialog.ShowCommonError((ErrorCode)ErrorCode.NotConnectableServer, () => SceneManager.Instance.moveToCharScene());
+				ErrorDialog.ShowCommonError((ErrorCode)ErrorCode.NotConnectableServer, SceneManager.Instance.moveToCharScene);
 				yield break;
 		}
 
@@ -517,7 +517,7 @@ public class PurchaseManager : MonoBehaviour
                         var itemData = JDItemTable.GetItemData (itType);
                         // The box plays its epic variant if any granted item is epic grade or
                         // above.
-                        if ((int)itemData.grade >= (int)TorchItemDef.Grade.epic) 
+                        if ((int)itemData.grade >= (int)TorchItemDef.ItemData.Grade.EPIC) 
                             {
                             epic = true;
                             break;

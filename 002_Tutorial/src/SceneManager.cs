@@ -695,7 +695,7 @@ public class SceneManager : MonoBehaviour
         }
         
         // The menu tab follows the current guild match setting, not the match type passed in.
-        string deathMatchMenuName = ( false == JDConfig.Instance.IsGuildMatch() ) ? "DEATHMATCH_TAB_PERSONAL" : "DEATHMATCH_TAB_GUILD";
+        string deathMatchMenuName = ( false == DeathMatchContext.Instance.IsGuildLadderMatch ) ? "DEATHMATCH_TAB_PERSONAL" : "DEATHMATCH_TAB_GUILD";
         rpc = new RPCContext();
         
         yield return StartCoroutine( ( gameServerType == obritia.Common.GameServerType.GAME_DEATHMATCH ) ? 
@@ -2290,7 +2290,7 @@ public class SceneManager : MonoBehaviour
     }
     
     // in World
-    public static void PlaceLocalPCForUI(Transform placeholder, bool isAvatar = false)
+    public static void PlaceLocalPCForUI(Transform placeholder = null, bool isAvatar = false)
     {
         SceneManager sm = SceneManager.Instance;
         if (sm == null)

@@ -20,7 +20,7 @@ public class TorchEffectQuality : MonoBehaviour
 	/// Low setting always gives Low. Boss raid or PVP always gives Low. Otherwise, remote
 	/// characters get one level below local on high; on medium, remote gets Low.
 	/// </summary>
-	public void DecideQuality(bool isLocalPC)
+	public void DecideQuality(bool isLocalPC = false)
 	{
 		TorchQualitySetting.Quality qualitySetting = TorchQualitySetting.Instance.GetCurrSetting();
 		

@@ -57,10 +57,10 @@ public class TutorialManager : MonoBehaviour
     {
         return JDConfig.Instance._levelIndex != 0 &&
                (
-                   (JDGameData.GetSelCharClassType() == (uint)GameDefine.CLASS_TYPE.WARRIOR) ||
-                   (JDGameData.GetSelCharClassType() == (uint)GameDefine.CLASS_TYPE.KNIGHT) ||
-                   (JDGameData.GetSelCharClassType() == (uint)GameDefine.CLASS_TYPE.HUNTER) ||
-                   (JDGameData.GetSelCharClassType() == (uint)GameDefine.CLASS_TYPE.SORCERER)
+                   (JDGameData.GetSelCharClassType() == (uint)TorchRaceContext.eRaceID.e_Warrior) ||
+                   (JDGameData.GetSelCharClassType() == (uint)TorchRaceContext.eRaceID.e_Savage) ||
+                   (JDGameData.GetSelCharClassType() == (uint)TorchRaceContext.eRaceID.e_DevilHunter) ||
+                   (JDGameData.GetSelCharClassType() == (uint)TorchRaceContext.eRaceID.e_Shaman)
                );
     }
 

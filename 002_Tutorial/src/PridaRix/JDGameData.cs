@@ -824,7 +824,7 @@ namespace PridaRix
 		/// When saveData is true, the save data is updated before the model. A failed Equip or Wear
 		/// aborts before any visual change. Only a cloth change returns true.
 		/// </summary>
-		public static bool ChangeParts(ItemInfo itemInfo, bool saveData, Transform localPc = null)
+		public static bool ChangeParts(ItemInfo itemInfo, bool saveData = true, Transform localPc = null)
 		{
 			if (null == localPc)
 				localPc = ObjectManager.Instance.GetLocalPC();
@@ -901,7 +901,7 @@ namespace PridaRix
 			return (result);
 		}
 
-		public static void UnequipParts(ItemInfo itemInfo, bool saveData, Transform localPc = null)
+		public static void UnequipParts(ItemInfo itemInfo, bool saveData = true, Transform localPc = null)
 		{
 			if (null == localPc)
 				localPc = ObjectManager.Instance.GetLocalPC();
@@ -1950,6 +1950,13 @@ namespace PridaRix
 					_selCharData.runeSetNo = value;
 			}
 		}
+
+		// The items of an evolve: the target first, then its materials.
+		public static List<ItemInfo> Evolve = new List<ItemInfo>();
+
+		public static void ClearEvolve() { Evolve.Clear(); }
+
+		public static void AddEvolve(ItemInfo item) { Evolve.Add(item); }
 
 		public static uint MailCount
 		{
