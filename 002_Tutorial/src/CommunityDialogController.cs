@@ -1708,7 +1708,7 @@ public class CommunityDialogController : MonoBehaviour, CommClient.IUIObject
         myinfo.classType = JDGameData.GetSelCharClassType();
         myinfo.csn = JDGameData.GetSelCharNo();
         myinfo.gameServerNo = Network.Instance.GameServerNo;
-        myinfo.gameType = (uint)GameType.GS_LOBBY;
+        myinfo.gameType = (uint)JDConfig.Instance._roomType;
         myinfo.guildMemberInfo = ans.guildMemberInfo;
         myinfo.level = JDGameData.Level;
         myinfo.online = true;

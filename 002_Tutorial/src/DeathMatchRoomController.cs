@@ -107,7 +107,7 @@ public class DeathMatchRoomController : MatchRoomController
 			CharPanel cp;
 			uint oi = pc.player.instanceInfo.objectId;
 			// Any team id other than TEAM_BLUE is placed on the red side.
-			if (pc.teamId == (uint)TeamType.TEAM_BLUE) {
+			if (pc.teamId == (uint)TorchCharacterController.TeamID.e_BlueTeam) {
 				cp = this._charPanels[bip++];
 			} else {
 				cp = this._charPanels[rcp++];
@@ -278,7 +278,7 @@ public class DeathMatchRoomController : MatchRoomController
 		foreach (KeyValuePair<uint, CharPanel> kvp in this._objIDToCharPanel)
 		{
 			Network.PlayerContext pc = kvp.Value.PlayerInfo;
-			if (pc.teamId == (uint)TeamType.TEAM_BLUE) {
+			if (pc.teamId == (uint)TorchCharacterController.TeamID.e_BlueTeam) {
 				blueCount++;
 			} else {
 				redCount++;
@@ -383,7 +383,7 @@ public class DeathMatchRoomController : MatchRoomController
 			Network.PlayerContext pi = Network.Instance._roomContext.GetPlayer(objectId);
 			// isRedTeam is read by the same index as objectIds, so the two lists must have the
 			// same length and order.
-			pi.teamId = (uint)(isRedTeam[idx] ? TeamType.TEAM_RED : TeamType.TEAM_BLUE);
+			pi.teamId = (uint)(isRedTeam[idx] ? TorchCharacterController.TeamID.e_RedTeam : TorchCharacterController.TeamID.e_BlueTeam);
 			idx++;
 		}
 		// Panels are rebuilt because team changes move players between the two halves.
@@ -581,7 +581,7 @@ public class DeathMatchRoomController : MatchRoomController
 		foreach (KeyValuePair<uint, CharPanel> kvp in this._objIDToCharPanel) {
 			Network.PlayerContext pi = kvp.Value.PlayerInfo;
 
-			if (pi.teamId == (uint)TeamType.TEAM_BLUE) {
+			if (pi.teamId == (uint)TorchCharacterController.TeamID.e_BlueTeam) {
 				bluePlayers++;
 			} else {
 				redPlayers++;
@@ -756,7 +756,7 @@ public class DeathMatchRoomController : MatchRoomController
 			foreach (KeyValuePair<uint, CharPanel> kvp in this._objIDToCharPanel)
 			{
 				CharPanel cp = kvp.Value;
-				if (cp.PlayerInfo.teamId == (uint)TeamType.TEAM_RED) {
+				if (cp.PlayerInfo.teamId == (uint)TorchCharacterController.TeamID.e_RedTeam) {
 					redTeamCount++;
 				} else {
 					blueTeamCount++;

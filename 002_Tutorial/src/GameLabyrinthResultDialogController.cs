@@ -102,7 +102,7 @@ public class GameLabyrinthResultDialogController : UIStackContent {
 		TorchPCLocalController localPcCtrl = ObjectManager.Instance.GetLocalPCController();
 		if (null != localPcCtrl && localPcCtrl.IsAutoControl())
 		{
-			TorchPCAvatarLocal avatarCtrl = localPcCtrl.gameObject.GetOrAddComponent<TorchPCAvatarLocal>();
+			TorchPCAvatarLocal avatarCtrl = UnityUtil.GetOrAddComponent<TorchPCAvatarLocal>(localPcCtrl.gameObject);
 			if (null != avatarCtrl)
 			{
 				avatarCtrl.ActivateAvatarAI(false);

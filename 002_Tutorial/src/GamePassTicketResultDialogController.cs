@@ -148,7 +148,7 @@ public class GamePassTicketResultDialogController : MonoBehaviour {
     // At max level the bar is drawn full at 100.0%, labelled max-1 to max, and the range is read
     // for max-1.
     if (lvCurr == maxLV) {
-      if (PridaRix.JDLevelUpTable.GetExp(lvCurr - 1, out exp0, out exp1) == false) {
+      if (PridaRix.JDLevelUpTable.GetExp(lvCurr - 1, ref exp0, ref exp1) == false) {
         return;
       }
 
@@ -161,7 +161,7 @@ public class GamePassTicketResultDialogController : MonoBehaviour {
       expAnim = System.String.Format("{0:0.0}%", 100.0f);
     }
     else {
-      if (PridaRix.JDLevelUpTable.GetExp(lvCurr, out exp0, out exp1) == false) {
+      if (PridaRix.JDLevelUpTable.GetExp(lvCurr, ref exp0, ref exp1) == false) {
         return;
       }
 

@@ -65,7 +65,7 @@ public class GameSingleResultDialogController : GameResultDialogControllerBase
         TorchStringTable table = TorchStringTable.Instance;
 
         _retryButton.Text = table.GetString("result_retry", true);
-        int energyCost = (int)StageController.getEnergyCost(StageController._last_difficulty);
+        int energyCost = (int)StageController.getEnergyCost((obritia.Common.SectionType)StageController._last_difficulty);
         UIUtility.SetTextWithIconOnLeft(_enterNextPriceValue, energyCost);
 
         TorchPCLocalController pc =

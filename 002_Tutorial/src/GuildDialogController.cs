@@ -247,7 +247,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 	
 	private void Show(bool active, TabType tab = TabType.TYPE_GUILD)
 	{
-		CommClient.CommClient communityclient = CommClient.CommClient.Instance;
+		CommClient.CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return;
 
@@ -272,7 +272,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			
 			_currTab = tab;
 			
-			StartCoroutine(CommClient.CommClient.Instance.Process_UpdateGuildMemberList());
+			StartCoroutine(CommClient.Instance.Process_UpdateGuildMemberList());
 			// For a guild member, the rebuild happens when the member-list update calls back into
 			// UpdateGuildMemberList. Without a guild, no callback arrives, so the refresh has to
 			// be done here.
@@ -455,7 +455,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 
 	private void RefreshGuildEmblem()
 	{
-		CommClient.CommClient communityclient = CommClient.CommClient.Instance;
+		CommClient.CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return;
 
@@ -504,7 +504,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 	
 	private void RefreshGuildInfo(int memberTotalCount)
 	{
-		CommClient.CommClient communityclient = CommClient.CommClient.Instance;
+		CommClient.CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return;
 
@@ -653,7 +653,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 	//guild memberlist
 	private int RefrshGuildMemberInfo()
 	{
-		CommClient.CommClient communityclient = CommClient.CommClient.Instance;
+		CommClient.CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return 0;
 
@@ -743,7 +743,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 				if (result.Equals(PopupMenuResult.RESULT_WHISPER.ToString()))
 				{
 					ChattingController.ShowChatting(obritia.Comm.ChatType.CHAT_TYPE_WHISPER);
-					CommClient.CommClient.Instance.SelectWhisperTarget(fi.csn, fi.charName, fi.langId);
+					CommClient.Instance.SelectWhisperTarget(fi.csn, fi.charName, fi.langId);
 				}
 				else if (result.Equals(PopupMenuResult.RESULT_CHARINFO.ToString()))
 				{
@@ -788,7 +788,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_AcceptInviteGuildReq(rpc, cont.InfoGuild.gsn, isAccept));
+		yield return StartCoroutine(CommClient.Instance.RPC_AcceptInviteGuildReq(rpc, cont.InfoGuild.gsn, isAccept));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		_inTransaction = false;
@@ -802,7 +802,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		
 		if (true)
 		{
-			AcceptInviteGuildAns ans = CommClient.CommClient.Instance.Deserialize <AcceptInviteGuildAns> (rpc._ans);
+			AcceptInviteGuildAns ans = CommClient.Instance.Deserialize <AcceptInviteGuildAns> (rpc._ans);
 			
 			if (ans.errorCode != ErrorCode.NoError)
 			{
@@ -824,10 +824,10 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			}
 			
 			JDGameData.SetGuildInfo (ans.guildInfo, ans.guildMemberInfo);
-			CommClient.CommClient.Instance.AcceptInviteGuild(cont.InfoGuild, isAccept);
+			CommClient.Instance.AcceptInviteGuild(cont.InfoGuild, isAccept);
 			
 			if (isAccept)
-				yield return StartCoroutine(CommClient.CommClient.Instance.Process_UpdateGuildMemberList());
+				yield return StartCoroutine(CommClient.Instance.Process_UpdateGuildMemberList());
 		}
 	}
 	
@@ -873,7 +873,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_DeleteGuildMemberReq(rpc, cont.InfoFriend.csn));
+		yield return StartCoroutine(CommClient.Instance.RPC_DeleteGuildMemberReq(rpc, cont.InfoFriend.csn));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		_inTransaction = false;
@@ -885,7 +885,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		
 		if (true)
 		{
-			DeleteGuildMemberAns ans = CommClient.CommClient.Instance.Deserialize <DeleteGuildMemberAns> (rpc._ans);
+			DeleteGuildMemberAns ans = CommClient.Instance.Deserialize <DeleteGuildMemberAns> (rpc._ans);
 			
 			if (ans.errorCode != ErrorCode.NoError)
 			{
@@ -895,7 +895,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			
 			// Only the affected row is removed here. A full refresh would also rebuild the member
 			// count.
-			CommClient.CommClient.Instance.DeleteGuildMember (cont.InfoFriend);
+			CommClient.Instance.DeleteGuildMember (cont.InfoFriend);
 			_tgMemberList.RemoveItem(cont);
 			_tgMemberList.RepositionItems();
 		}
@@ -959,7 +959,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_ChangeGuildMemberAuthLevelReq(rpc, csn, authLevel));
+		yield return StartCoroutine(CommClient.Instance.RPC_ChangeGuildMemberAuthLevelReq(rpc, csn, authLevel));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		_inTransaction = false;
@@ -972,7 +972,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		if (true)
 		{
 			// The answer is read as AcceptInviteGuildAns. Only its errorCode is used.
-			AcceptInviteGuildAns ans = CommClient.CommClient.Instance.Deserialize <AcceptInviteGuildAns> (rpc._ans);
+			AcceptInviteGuildAns ans = CommClient.Instance.Deserialize <AcceptInviteGuildAns> (rpc._ans);
 
          if (ans.errorCode != ErrorCode.NoError)
          {
@@ -980,7 +980,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
          }
          else
          {
-            yield return StartCoroutine(CommClient.CommClient.Instance.Process_UpdateGuildMemberList());
+            yield return StartCoroutine(CommClient.Instance.Process_UpdateGuildMemberList());
          }
 		}
 	}
@@ -1072,7 +1072,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_DeleteGuildMemberReq(rpc, csn));
+		yield return StartCoroutine(CommClient.Instance.RPC_DeleteGuildMemberReq(rpc, csn));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		_inTransaction = false;
@@ -1084,7 +1084,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		
 		if (true)
 		{
-			DeleteGuildMemberAns ans = CommClient.CommClient.Instance.Deserialize <DeleteGuildMemberAns> (rpc._ans);
+			DeleteGuildMemberAns ans = CommClient.Instance.Deserialize <DeleteGuildMemberAns> (rpc._ans);
 			
 			if (ans.errorCode != ErrorCode.NoError)
 			{
@@ -1098,7 +1098,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			RefreshTab();
 			ChattingController.NotifyChatting(false, true, false);
 			
-			CommClient.CommClient.Instance.ClearGuildMemberList();
+			CommClient.Instance.ClearGuildMemberList();
 			DialogBackground.ShowOKDialog("notice", isDismiss ? "comm_guild_dismiss_success" : "comm_guild_out_success", guildName);
 		}
 	}
@@ -1295,7 +1295,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		RPCContext rpc = new RPCContext();
 		// The last argument asks the create call to run only as a name check. Its third and fourth
 		// arguments are passed in the opposite combination by Process_CreateGuild.
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_CreateGuildReq(rpc, _gcNameField.Text, false, true));
+		yield return StartCoroutine(CommClient.Instance.RPC_CreateGuildReq(rpc, _gcNameField.Text, false, true));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		_inTransaction = false;
@@ -1315,7 +1315,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		
 		if (true)
 		{
-			CreateGuildAns ans = CommClient.CommClient.Instance.Deserialize <CreateGuildAns> (rpc._ans);
+			CreateGuildAns ans = CommClient.Instance.Deserialize <CreateGuildAns> (rpc._ans);
 			
 			// A duplicate name is reported in the dialog's own text instead of in a popup, and the
 			// check flag stays false.
@@ -1346,7 +1346,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_CreateGuildReq(rpc, _gcNameField.Text, useGem, false));
+		yield return StartCoroutine(CommClient.Instance.RPC_CreateGuildReq(rpc, _gcNameField.Text, useGem, false));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		_inTransaction = false;
@@ -1358,7 +1358,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		
 		if (true)
 		{
-			CreateGuildAns ans = CommClient.CommClient.Instance.Deserialize <CreateGuildAns> (rpc._ans);
+			CreateGuildAns ans = CommClient.Instance.Deserialize <CreateGuildAns> (rpc._ans);
 			
 			if (ans.errorCode != ErrorCode.NoError)
 			{
@@ -1386,15 +1386,15 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			friendInfo.classType = JDGameData.GetSelCharClassType ();
 			friendInfo.csn = JDGameData.GetSelCharNo();
 			friendInfo.gameServerNo = Network.Instance.GameServerNo;
-			friendInfo.gameType = (uint)GameType.GAME_TYPE_GUILD_MENU;
+			friendInfo.gameType = (uint)JDConfig.Instance._roomType;
 			friendInfo.guildMemberInfo = ans.guildMemberInfo;
 			friendInfo.level = JDGameData.Level;
 			friendInfo.online = true;
 			friendInfo.restTime = 0;
 			friendInfo.usn = AccountManager.Instance.USN;
 			
-			CommClient.CommClient.Instance.AddGuildMember(friendInfo);
-			CommClient.CommClient.Instance.ClearGuildsReqList();
+			CommClient.Instance.AddGuildMember(friendInfo);
+			CommClient.Instance.ClearGuildsReqList();
 			
 			// The server's remaining balance replaces the local value for whichever currency was
 			// spent.
@@ -1426,7 +1426,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_AttendGuildReq(rpc));
+		yield return StartCoroutine(CommClient.Instance.RPC_AttendGuildReq(rpc));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		
@@ -1453,7 +1453,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			UIUtility.SetButtonEnabled (_tgAttendanceButton, false);
 			_tempGuildAttendance = true;
 
-			yield return StartCoroutine(CommClient.CommClient.Instance.Process_UpdateGuildMemberList());
+			yield return StartCoroutine(CommClient.Instance.Process_UpdateGuildMemberList());
 		}
 	}
 	
@@ -1470,7 +1470,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_RewardGuildAttendanceReq(rpc));
+		yield return StartCoroutine(CommClient.Instance.RPC_RewardGuildAttendanceReq(rpc));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		
@@ -1497,7 +1497,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			UIUtility.SetButtonEnabled (_tgAttendanceRewardButton, false);
 			_tempGuildAttendanceReward = true;
 			
-			yield return StartCoroutine(CommClient.CommClient.Instance.Process_UpdateGuildMemberList());
+			yield return StartCoroutine(CommClient.Instance.Process_UpdateGuildMemberList());
 		}
 	}
 	
@@ -1515,7 +1515,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_GuildAttendanceRewardListReq(rpc));
+		yield return StartCoroutine(CommClient.Instance.RPC_GuildAttendanceRewardListReq(rpc));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		
@@ -1553,7 +1553,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			return;
 
 		_attendanceRewardDialogContent._titleKey = "guil_check_reward_description";
-		DialogBackground db = _attendanceRewardDialogContent.Show(null);
+		DialogBackground db = _attendanceRewardDialogContent.Show((DialogBackground.DialogCallback)null);
 
 		_ardCountTitle.Text = ts.GetString("guil_check_member");
 		_ardRewardTitle.Text = ts.GetString("guil_check_reward");
@@ -1623,7 +1623,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_GuildNotice(rpc, notice));
+		yield return StartCoroutine(CommClient.Instance.RPC_GuildNotice(rpc, notice));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		
@@ -1748,7 +1748,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_GuildTowerJoinFlagReq(rpc, onOff));
+		yield return StartCoroutine(CommClient.Instance.RPC_GuildTowerJoinFlagReq(rpc, onOff));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		
@@ -2224,7 +2224,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		TorchSpinner.Instance.ShowSpinner(true);
 		
 		RPCContext rpc = new RPCContext();
-		yield return StartCoroutine(CommClient.CommClient.Instance.RPC_ChangeGuildEmblemReq(rpc, emblemIconType, emblemIconColor, emblemBGColor));
+		yield return StartCoroutine(CommClient.Instance.RPC_ChangeGuildEmblemReq(rpc, emblemIconType, emblemIconColor, emblemBGColor));
 		
 		TorchSpinner.Instance.ShowSpinner(false);
 		

@@ -181,7 +181,7 @@ public class InGameTowerCharacterHPController : MonoBehaviour
 				}
 				else
 				{
-					GSDefine.GSTrace.d("failed to load prefab :: Game_TowerCharacterHP");
+					Debug.LogError("failed to load prefab :: Game_TowerCharacterHP");
 				}
 			}
 
@@ -190,7 +190,7 @@ public class InGameTowerCharacterHPController : MonoBehaviour
 		}
 		else
 		{
-			GSDefine.GSTrace.d("not found UIStackManager::singleton");
+			Debug.LogError("not found UIStackManager::singleton");
 		}
 		return null;
 	}

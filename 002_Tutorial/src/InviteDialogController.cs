@@ -93,13 +93,13 @@
 		}
 	
 		void OnDestroy() {
-			if(null != CommClient.CommClient.Instance) {
-				CommClient.CommClient.Instance.RemoveView(this);
+			if(null != CommClient.Instance) {
+				CommClient.Instance.RemoveView(this);
 			}
 		}
 	
 		private void show(DialogBackground db, int available = 0, bool guildOnly = false) {
-			CommClient.CommClient c = CommClient.CommClient.Instance;
+			CommClient.CommClient c = CommClient.Instance;
 			TorchStringTable tst = TorchStringTable.Instance;
 	
 			_db = db;
@@ -179,9 +179,9 @@
 			int total = 0;
 			int available = 0;
 			if(_isFriendTab) {
-				infoList = CommClient.CommClient.Instance.GetFriendsList();
+				infoList = CommClient.Instance.GetFriendsList();
 			} else {
-				infoList = CommClient.CommClient.Instance.GetGuildMemberList();
+				infoList = CommClient.Instance.GetGuildMemberList();
 			}
 	
 			if(null != infoList) {
@@ -266,7 +266,7 @@
 		}
 	
 		private void triggerCommUpdate() {
-			StartCoroutine(CommClient.CommClient.Instance.Process_UpdateFriendGuildList());
+			StartCoroutine(CommClient.Instance.Process_UpdateFriendGuildList());
 		}
 	
 		private void onTabFriend() {
@@ -284,7 +284,7 @@
 	
 		// true: close dialog
 		private bool close(bool commit) {
-			CommClient.CommClient c = CommClient.CommClient.Instance;
+			CommClient.CommClient c = CommClient.Instance;
 			if(commit) {
 				// Committing with nothing selected shows a notice and keeps the dialog open.
 				if(0 == _selected.Count) {

@@ -82,7 +82,7 @@ public class OneOnOneRoomController : OneOnOneMatchController
 
             switch (JDConfig.Instance._levelIndex)
             {
-                case (int)XmlDataMap.DataResMapType.SkyArenaMap:
+                case 2004:
                     mapName = stringTable.GetString("map_title_skyarena", true);
                     break;
 
@@ -111,7 +111,7 @@ public class OneOnOneRoomController : OneOnOneMatchController
         int halfcount = _charPanels.Length / 2;
         int redIndex = halfcount;
         uint host_object_id = roomCtxt.hostObjectId_;
-        _currAssigned = (int)MATCH_DEFINES.RoomDefines.SelfIndex;
+        _currAssigned = 1;
 
         _objIDToCharPanel.Clear();
         foreach (Network.PlayerContext player in roomCtxt.players_)
@@ -119,7 +119,7 @@ public class OneOnOneRoomController : OneOnOneMatchController
             CharPanel target;
             uint object_id = player.player.instanceInfo.objectId;
 
-            if (player.teamId == (uint)MATCH_DEFINES.TeamIDs.TeamBlue)
+            if (player.teamId == (uint)TorchCharacterController.TeamID.e_BlueTeam)
                 target = _charPanels[blueIndex++];
             else
                 target = _charPanels[redIndex++];

@@ -532,7 +532,7 @@ public class ResultDialogController : MonoBehaviour {
             // If no stage record exists yet for this stage and section, a grade-0 record is built
             // from the stage table and stored, so the first-clear checks below apply to it.
             if (null == selCharStage) {
-                var stageContext = StageTable.Instance.GetStageContext((int)JDConfig.Instance._stageNo, Network.Instance._roomContext.sectionType_);
+                var stageContext = StageTable.Instance.GetStageContext((int)JDConfig.Instance._stageNo, (StageTable.Difficulty)Network.Instance._roomContext.sectionType_);
                 if (null == stageContext) {
                     yield break;
                 }
