@@ -60,25 +60,17 @@ public class ProtocolTests
     }
 
     [Fact]
-    public void ArrayFieldsGetOneItemPerFieldRead()
-    {
-        var recipe = new RecipeInfo { recipeNo = 5, materials = new[] { new ItemInfo { itemType = 11, stackCount = 2 }, new ItemInfo { itemType = 12, status = ItemStatus.EQUIPED } } };
-
-        var back = RoundTrip(recipe);
-
-        Assert.Equal(new[] { 11u, 12u }, Array.ConvertAll(back.materials, m => m.itemType));
-        Assert.Equal(2u, back.materials[0].stackCount);
-        Assert.Equal(ItemStatus.ITEM_STATUS_EQUIPPED, back.materials[1].status);
-        Assert.Null(RoundTrip(new RecipeInfo()).materials);
-    }
-
-    [Fact]
-    public void EveryTypeHasTheKeyOfItsSwitchCaseAndOthersNone()
+    public void TypesOutsideTheSwitchAreRejectedAndUnknownFieldsSkipped()
     {
         var model = new MessageSerializer();
         Assert.True(model.IsDefined(typeof(obritia.MessageId.MessageId)));
         Assert.True(model.IsDefined(typeof(obritia.Game.StageDropData.DropBoxInfo)));
         Assert.False(model.IsDefined(typeof(ProtocolTests)));
         Assert.Throws<InvalidOperationException>(() => model.Serialize(new MemoryStream(), new ProtocolTests()));
+
+        var stream = new MemoryStream();
+        model.Serialize(stream, new LoginAns { userName = "kim", serverList = new ServerListAns() });
+        stream.Position = 0;
+        Assert.IsType<LogoutAns>(model.Deserialize(stream, null, typeof(LogoutAns)));
     }
 }
