@@ -131,7 +131,7 @@ public class AudioManager : MonoBehaviour
 	/// Looks up the tagged source only when none is cached. The 0.5 target is never reached,
 	/// because a null clip ends ChangeBGM after the fade-out.
 	/// </summary>
-	public void StopBackGroundMusic(float fadeoutTime = 0f)
+	public void StopBackGroundMusic(float fadeoutTime = 0.5f)
 	{
 		if( null == _levelAmbientSource )
 		{
@@ -288,7 +288,7 @@ public class AudioManager : MonoBehaviour
     /// Custom distances apply only when both are positive; the default -1 selects the pool
     /// distances. Distances are set on every play because sources are reused.
     /// </summary>
-    public void Play3DSound(AudioClip clip, Vector3 position, float volume, float pitch
+    public void Play3DSound(AudioClip clip, Vector3 position, float volume = 1f, float pitch = 1f
                             , float customMinDist = -1f, float customMaxDist = -1f
         )
     {

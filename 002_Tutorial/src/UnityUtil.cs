@@ -353,22 +353,22 @@ public static class UnityExpand
 		t.transform.localPosition = new Vector3(t.transform.localPosition.x, t.transform.localPosition.y, z);
 	}
 
-	public static T GetComponentInCache<T>(this Component com, bool no_error = true) where T : Component
+	public static T GetComponentInCache<T>(this Component com, bool recursivelyFind = true) where T : Component
 	{
 		if (com == null)
 		{
 			return null;
 		}
-		return MonobehaviourSingleton<UnityComponentFinder>.Instance.GetComponent<T>(com.gameObject, no_error);
+		return MonobehaviourSingleton<UnityComponentFinder>.Instance.GetComponent<T>(com.gameObject, recursivelyFind);
 	}
 
-	public static T GetComponentInCache<T>(this GameObject com, bool no_error = true) where T : Component
+	public static T GetComponentInCache<T>(this GameObject com, bool recursivelyFind = true) where T : Component
 	{
 		if (com == null)
 		{
 			return null;
 		}
-		return MonobehaviourSingleton<UnityComponentFinder>.Instance.GetComponent<T>(com, no_error);
+		return MonobehaviourSingleton<UnityComponentFinder>.Instance.GetComponent<T>(com, recursivelyFind);
 	}
 
 	public static Transform FindChildWithHided(this Transform t, string name)

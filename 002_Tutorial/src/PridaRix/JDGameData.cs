@@ -2321,7 +2321,7 @@ namespace PridaRix
 			return _returnRewardContext;
 		}
 
-		public static bool IsNewItemCategory(TorchItemDef.ItemCategory[] i_arCategory)
+		public static bool IsNewItemCategory(params TorchItemDef.ItemCategory[] i_arCategory)
 		{
 			foreach (TorchItemDef.ItemCategory cateEntry in i_arCategory)
 			{
