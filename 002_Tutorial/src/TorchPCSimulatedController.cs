@@ -7,13 +7,9 @@ using obritia.Game;
 using obritia.Common;
 using obritia.Client;
 using ItemData = TorchItemDef.ItemData;
-using ElementalOption = TorchItemDef.ItemData.ElementalOption;
 using DamageType = TorchCharacterController.DamageType;
 using DebuffType = TorchCharacterController.DebuffType;
 
-using SelectTargetType = TorchSkillManager.SelectTargetType;
-using TargetRangeType = TorchSkillManager.TargetRangeType;
-using CostType = TorchSkillManager.CostType;
 
 using ChargeSkillType = TorchPCSkillMgr.ChargeSkillType;
 using SkillCategory = TorchPCSkillMgr.SkillCategory;
@@ -1447,7 +1443,7 @@ public class TorchPCSimulatedController : TorchCharacterController
                 } else {
                     isAvailableInRange = Random.Range(0, 100) < 50;
                 }
-            } else if (SkillPurpose.e_Attack == skill._skillPurpose && distToTarget < skill._skillPurposeArg) {
+            } else if (SkillPurpose.e_DamageDeal == skill._skillPurpose && distToTarget < skill._skillPurposeArg) {
                 isAvailableInRange = true;
             } else if (SkillPurpose.e_Evade == skill._skillPurpose) {
                 Collider[] cols = Physics.OverlapSphere(transform.position, 7f/*ATTACK_HITDETECT_DISTANCE*/);
@@ -3319,7 +3315,7 @@ public class TorchPCSimulatedController : TorchCharacterController
             return false;
         }
 
-		if (DebuffType.e_None != attr._debuffContext._debuffType) {
+		if (DebuffType.Debuff_None != attr._debuffContext._debuffType) {
 			_debuffAttackContext.attacker = attacker;
 			_debuffAttackContext.damage = 0;
 			_debuffAttackContext.attr = attr;
