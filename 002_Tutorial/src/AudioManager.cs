@@ -245,7 +245,7 @@ public class AudioManager : MonoBehaviour
     /////////////////////////////////////////////////////////////////////
     //2D SOUND
     /////////////////////////////////////////////////////////////////////
-    public void Play2DSound(AudioClip clip, float volume, float pitch   )
+    public void Play2DSound(AudioClip clip, float volume = 1f, float pitch = 1f)
 	{
 		if(_SFXMute || _SFXVolume == VolumeType.TYPE_OFF)
 			return;
