@@ -247,7 +247,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 	
 	private void Show(bool active, TabType tab = TabType.TYPE_GUILD)
 	{
-		CommClient.CommClient communityclient = CommClient.Instance;
+		CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return;
 
@@ -455,7 +455,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 
 	private void RefreshGuildEmblem()
 	{
-		CommClient.CommClient communityclient = CommClient.Instance;
+		CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return;
 
@@ -504,7 +504,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 	
 	private void RefreshGuildInfo(int memberTotalCount)
 	{
-		CommClient.CommClient communityclient = CommClient.Instance;
+		CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return;
 
@@ -653,7 +653,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 	//guild memberlist
 	private int RefrshGuildMemberInfo()
 	{
-		CommClient.CommClient communityclient = CommClient.Instance;
+		CommClient communityclient = CommClient.Instance;
 		if (communityclient == null)
 			return 0;
 

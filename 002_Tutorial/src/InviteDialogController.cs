@@ -99,7 +99,7 @@
 		}
 	
 		private void show(DialogBackground db, int available = 0, bool guildOnly = false) {
-			CommClient.CommClient c = CommClient.Instance;
+			CommClient c = CommClient.Instance;
 			TorchStringTable tst = TorchStringTable.Instance;
 	
 			_db = db;
@@ -284,7 +284,7 @@
 	
 		// true: close dialog
 		private bool close(bool commit) {
-			CommClient.CommClient c = CommClient.Instance;
+			CommClient c = CommClient.Instance;
 			if(commit) {
 				// Committing with nothing selected shows a notice and keeps the dialog open.
 				if(0 == _selected.Count) {
