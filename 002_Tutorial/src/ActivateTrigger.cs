@@ -1,16 +1,23 @@
 using UnityEngine;
 
 /// <summary>
-/// A trigger area that fires when the local player walks into it (the way-points the map
-/// indicator follows); the server can also set it off (Network's trigger notice).
+/// A trigger of the level (a way point, a generator) that fires when the local PC walks into it,
+/// or when the server names it (Network's TriggerNoti).
 /// </summary>
 public class ActivateTrigger : TorchTrigger
 {
 	void OnTriggerEnter(Collider other)
 	{
-		if (other.transform != ObjectManager.Instance.GetLocalPC())
+		if (!TriggerEnable())
 			return;
 
-		ForcelySetTriggered();
+		if (!_localOnlyTrigger && JDConfig.Instance.IsServerControl())
+			return;
+
+		if (null == other.GetComponent<TorchPCLocalController>())
+			return;
+
+		_triggered = true;
+		triggerActions();
 	}
 }
