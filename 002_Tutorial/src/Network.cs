@@ -1075,7 +1075,9 @@ public class Network : MonoBehaviour
             var monCont = cont as TorchMobAIController;
             if( monCont != null )
             {
-                monCont.aiState = ( TorchMobAIController.AIState )_info.aiState;
+                monCont.aiState = _info.aiState == AIState.CHASE ? TorchMobAIController.AIState.AckEnemy_Chase_Run
+                                : _info.aiState == AIState.ATTACK ? TorchMobAIController.AIState.AckEnemy_Attack
+                                : TorchMobAIController.AIState.Idle;
 
                 if ( obj.gameObject.layer == TorchCharacterController.charMobLayer )
                 {
