@@ -323,7 +323,7 @@ public class DialogBackground : UIStackContent
                                                           button.transform, true, 0, margin_list);
         } else {
 			valueIcon.gameObject.SetActive(true);
-		    info.SetIconSprite(valueIcon);
+		    info.SetIconSprite((AtlasMappedSprite)valueIcon);
 
 			valueText.gameObject.SetActive(true);
 		    valueText.SetColor(info.GetTextColor(_InfoTypeColor));

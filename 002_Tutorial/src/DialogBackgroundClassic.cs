@@ -59,7 +59,7 @@ public class DialogBackgroundClassic : DialogBackground
 		}
 		
 		valueIcon.gameObject.SetActive(true);
-	    info.SetIconSprite(valueIcon);
+	    info.SetIconSprite((AtlasMappedSprite)valueIcon);
 		
 		valueText.gameObject.SetActive(true);
 	    valueText.SetColor(info.GetTextColor(_InfoTypeColor));

@@ -243,7 +243,7 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
     }
     this.gameObject.SetActive(false);
     GameObject.Destroy(this.gameObject);
-    PridaRix.JDConfig.Instance.SetMenuPhase(true, false);
+    JDConfig.Instance.SetMenuPhase(true, false);
     Resources.UnloadUnusedAssets();
     System.GC.Collect();
   }
@@ -385,8 +385,8 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
 
     UIUtility.SetButtonEnabled(this._closeButton, false);
 
-		PC.TorchPCLocalController pcLocal = 
-			ObjectManager.Instance.GetLocalPC().GetComponent<PC.TorchPCLocalController>();
+		TorchPCLocalController pcLocal = 
+			ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
 		if (pcLocal != null) {
 			pcLocal.EnableInvincible(pcLocal, false);
 		}
@@ -401,8 +401,8 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
 
     UIUtility.SetButtonEnabled(this._retryButton, false);
 
-		PC.TorchPCLocalController pcLocal = 
-			ObjectManager.Instance.GetLocalPC().GetComponent<PC.TorchPCLocalController>();
+		TorchPCLocalController pcLocal = 
+			ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
 		if (pcLocal != null) {
 			pcLocal.EnableInvincible(pcLocal, false);
 		}

@@ -470,7 +470,7 @@ public partial class InventoryController : BottomMenuController
 		}
 
 		TorchItemDef.ItemData itemData = JDItemTable.GetItemData(itemInfo.itemType);
-		if(null == itemData || false == itemData.IsEquipable() || (TorchItemDef.ItemData.ClassType.NONE != itemData.req.classReq && (uint)itemData.req.classReq != JDGameData.GetSelCharClassType())) {
+		if(null == itemData || false == itemData.IsEquipable() || (TorchItemDef.CharClass.NB != itemData.req.classReq && (uint)itemData.req.classReq != JDGameData.GetSelCharClassType())) {
 			return false;
 		}
 

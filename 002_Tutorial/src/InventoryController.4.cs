@@ -234,72 +234,11 @@ public partial class InventoryController : BottomMenuController
 
     /// <summary>
     /// Fetches evolve costs for the item, then opens the evolve dialog; confirming with a count
-    /// starts processEvolveItem.
+    /// starts processEvolveItem. StartEvolveUIFromOtherUi holds that flow.
     /// </summary>
     IEnumerator processGetEvolveItemInfo(ItemInfo itemInfo)
     {
-        RPCContext rpc = new RPCContext();
-        rpc.AutoReconnect = false;
-        yield return StartCoroutine(Network.Instance.RPC_GetEvolveItemInfoReq(rpc, itemInfo.iid, itemInfo.itemType, itemInfo.itemLevel));
-        TorchSpinner.Instance.ShowSpinner(false);
-
-        if (ErrorDialog.CheckDefaultError(rpc._errorCode, SceneManager.Instance.moveToCharScene, true))
-        {
-            yield break;
-        }
-
-        GetEvolveItemInfoAns ans = Network.Instance.Deserialize<GetEvolveItemInfoAns>(rpc._ans);
-
-        if (rpc._reconnected)
-        {
-            reloadInven(true, true);
-        }
-
-        if (ans.errorCode != 0)
-        {
-            ErrorDialog.ShowCommonError(ans.errorCode);
-            yield break;
-        }
-
-        // Only the first entry of evolveInfos is used; an empty list would throw here.
-        GetEvolveItemInfoRecv evolveInfo = ans.evolveInfos[0];
-        _inTransaction = false;
-
-        ItemDetailDialogController.ShowDetailForEvolve(itemInfo, evolveInfo, delegate(DialogController ctrl, DialogController.Result result)
-        {
-            // The evolve list must hold the target plus at least one material before the upgrade
-            // is sent.
-            if (result == DialogController.Result.Ok && PridaRix.JDGameData.Evolve.Count >= 2)
-            {
-                ItemDetailDialogController dlg = (ItemDetailDialogController)ctrl;
-                int evolveCount = dlg.evolveCount;
-                if (0 < evolveCount)
-                {
-                    List<ItemInfo> materials = new List<ItemInfo>();
-                    for (int i = 0; i < PridaRix.JDGameData.Evolve.Count; ++i)
-                    {
-                        ItemInfo newItem = PridaRix.JDGameData.Evolve[i];
-                        if (newItem.iid != itemInfo.iid)
-                            materials.Add(newItem);
-                    }
-                    // The list is rebuilt so the target item is first and each other entry follows
-                    // in its previous order.
-                    PridaRix.JDGameData.ClearEvolve();
-                    PridaRix.JDGameData.AddEvolve(itemInfo);
-                    foreach (ItemInfo item in materials)
-                    {
-                        PridaRix.JDGameData.AddEvolve(item);
-                    }
-                    _inTransaction = true;
-                    // Stone amounts are per upgrade, so they are multiplied by the chosen count,
-                    // e.g. 2 stones times 3 gives 6.
-                    StartCoroutine(processEvolveItem(itemInfo, evolveInfo.subStone * evolveCount, evolveInfo.subSpecialStone * evolveCount, false));
-                    return true;
-                }
-            }
-
-            return false;
-        });
+        return StartEvolveUIFromOtherUi(itemInfo);
     }
 
     /// <summary>

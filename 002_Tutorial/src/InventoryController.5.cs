@@ -212,7 +212,7 @@ public partial class InventoryController : BottomMenuController
 		
 		public virtual void Clear()
 		{
-			GradeBackground.TileIndex		= (int)(ItemGrade.Common);
+			GradeBackground.TileIndex		= (int)(TorchItemDef.ItemData.Grade.NORMAL);
 			ClearPrevIcon(IconPlaceholder);
 		}
 	}
@@ -386,7 +386,7 @@ public partial class InventoryController : BottomMenuController
 
 		public void Clear()
 		{
-			GradeBackground.TileIndex		= (int)(ItemGrade.Common);
+			GradeBackground.TileIndex		= (int)(TorchItemDef.ItemData.Grade.NORMAL);
 			ClearPrevIcon(IconPlaceholder);
 		}
 
@@ -421,7 +421,7 @@ public partial class InventoryController : BottomMenuController
 			foreach( obritia.Common.ItemOption option in options )
 			{
 				int					uiIndex				= -1;
-				if( option.index == (UInt32)StatType.DynamicSocketed )
+				if( option.index == (UInt32)TorchItemDef.ItemData.OptionName.JEWEL_SOCKET )
 				{
 					uiIndex							= 0;
 				}

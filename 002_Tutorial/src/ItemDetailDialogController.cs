@@ -827,7 +827,7 @@ public class ItemDetailDialogController : DialogController
 				listItem.InitAsInherentRange(o, 0);
 			}
 		}
-		public static int FillOptionList(GameObject prefab, UIScrollList list, List<ItemOption> options, List<ItemOption> withOptions = null, bool forOptionChange = false, int option_number = 0, int option_show_type = 0, bool clear_list = true)
+		public static int FillOptionList(GameObject prefab, UIScrollList list, List<ItemOption> options, List<ItemOption> withOptions = null, bool forOptionChange = false, uint option_number = 0, int option_show_type = 0, bool clear_list = true)
 		{
 			if (clear_list)
 				list.ClearList(true);

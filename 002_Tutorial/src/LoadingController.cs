@@ -440,7 +440,7 @@ public class LoadingController : MonoBehaviour
 			RPCContext rpc = new RPCContext();
 			yield return StartCoroutine(Network.Instance.RPC_StartGameReq(rpc, false));
 			// On failure the page is not hidden and the error dialog is shown over it.
-			if (ErrorCode.OK != rpc._errorCode || 0 != rpc._userErrorCode)
+			if (RPCContext.RPCError.OK != rpc._errorCode || 0 != rpc._userErrorCode)
 			{
 				obritia.Game.StartGameAns buyAns
 					= (obritia.Game.StartGameAns)rpc.Data;

@@ -35,11 +35,11 @@ public class LoadingMultiController : LoadingController
 
 			switch (info.objectType)
 			{
-			case (int)CharacterData.CharacterJob.Berserker:
-			case (int)CharacterData.CharacterJob.Heavy:
-			case (int)CharacterData.CharacterJob.Rogue:
-			case (int)CharacterData.CharacterJob.Sorceress:
-			case (int)CharacterData.CharacterJob.Cleric:
+			case (int)TorchItemDef.CharClass.Warrior:
+			case (int)TorchItemDef.CharClass.Kunoichi:
+			case (int)TorchItemDef.CharClass.DevilHunter:
+			case (int)TorchItemDef.CharClass.Shaman:
+			case (int)TorchItemDef.CharClass.Savage:
 				Portrait.SetActive(true);
 				// Indexes classFaces by job number minus 1, so the array order must match the job
 				// enum starting from 1.
@@ -161,7 +161,7 @@ public class LoadingMultiController : LoadingController
 	/// </summary>
 	private void initPlayersDeathMatch()
 	{
-		// Green team players fill even slots 0,2,4 and others fill odd slots 1,3,5. More players
+		// Blue team players fill even slots 0,2,4 and others fill odd slots 1,3,5. More players
 		// on one side than slots throws IndexOutOfRange.
 		int friendlies = 0, competitors = 1;
 		uint myObjectID = ObjectManager.Instance.GetLocalPCObjectId();
@@ -172,7 +172,7 @@ public class LoadingMultiController : LoadingController
 			PlayerPortrait portrait;
 			uint objectID = pc.player.instanceInfo.objectId;
 			
-			if (pc.teamId == (uint)RoomTeamId.RTI_GREEN)
+			if (pc.teamId == (uint)TorchCharacterController.TeamID.e_BlueTeam)
 			{
 				portrait = _players[friendlies];
 				friendlies += 2;

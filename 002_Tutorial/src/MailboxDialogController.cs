@@ -654,7 +654,7 @@ public class MailboxDialogController : MonoBehaviour
                 if (null != gachaController)
                 {
                   // Grades at EPIC or above get the epic variant of the animation.
-                  bool epic = ((int)recvitemData.grade >= (int)Pribenia.Table.ItemGrade.EPIC);
+                  bool epic = ((int)recvitemData.grade >= (int)TorchItemDef.ItemData.Grade.EPIC);
 
                   StartCoroutine(gachaController.ShowEffect(epic));
                   // Waits frame by frame until the gacha animation stops.

@@ -313,14 +313,14 @@ public class MailboxListItem : UIListItemContainer
 
         // A mail without a gift shows the delete face and hides the count. A gift whose type is
         // missing from the item table still shows the count, but no icon is placed.
-        if (_info.giftType == (int)GuidTypes.AE_NULL)
+        if (_info.giftType == 0)
         {
             _deleteFace.SetActive(true);
             _stackCount.gameObject.SetActive(false);
         }
         else
         {
-            TorchItemDef.ItemData itemData = (_info.giftType == (int)GuidTypes.AE_NULL) ? null : PridaRix.JDItemTable.GetItemData(_info.giftType);
+            TorchItemDef.ItemData itemData = (_info.giftType == 0) ? null : PridaRix.JDItemTable.GetItemData(_info.giftType);
             _deleteFace.SetActive(false);
             _stackCount.gameObject.SetActive(true);
             _stackCount.Text = _info.giftCount.ToString();

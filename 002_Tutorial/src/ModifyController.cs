@@ -1253,10 +1253,10 @@ public class ModifyController : BottomMenuController {
     private                 SlotButtonPanel                _selectedBP;
     private                 SlotButtonPanel                _separateBP;
     /// <summary>
-    /// Read once when the controller is created. It is the gem reward shown in the ancient-jewel
-    /// removal dialog.
+    /// The gem reward shown in the ancient-jewel removal dialog; no table of the program gives it,
+    /// so the dialog shows 0.
     /// </summary>
-    private                 int            ancient_jewel_unequip_reward    = QueueStringTable.Value((int)eQueueValueIndex.QV_JEWEL_REMOVAL_REWARD);
+    private                 int            ancient_jewel_unequip_reward    = 0;
     private                 DialogBackground    _tempDB;
 
     // Jewel procedure
@@ -1666,7 +1666,7 @@ public class ModifyController : BottomMenuController {
         
         _sortedInven.Clear();
         _mappedInven.Clear();
-        CharacterData   charData            = JDGameData.GetSelectedCharData();
+        JDSaveData_v1.PerCharData charData = JDGameData.GetSelectedCharData();
 
         foreach (ItemInfo itemInfo in charData.items) {
             TorchItemDef.ItemData              itemData      = JDItemTable.GetItemData(itemInfo.itemType);

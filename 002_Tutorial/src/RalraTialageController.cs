@@ -1096,7 +1096,7 @@ public class RalraTialageController : UIStackContent
 
         foreach (OpEvent e in JDGameData.OpEvents)
         {
-            switch (e.sectionType)
+            switch ((EventSection)e.sectionType)
             {
                 case EventSection.EVENT_SECTION_DAILY_QUEST:
                     bossEvent = e;

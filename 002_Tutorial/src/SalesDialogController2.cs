@@ -455,7 +455,7 @@ public class SalesDialogController2 : DialogController
 
             // For any error other than ALREADY_BOUGHT, the product's stored info is refreshed. The
             // village notifier updates only if that call reports a change.
-            if (ans.errorCode != (int)ErrorCode.ALREADY_BOUGHT)
+            if (ans.errorCode != ErrorCode.ALREADY_BOUGHT)
             {
                 if (InGameSalesManager.Instance.UpdateProductInfo(product))
                 {

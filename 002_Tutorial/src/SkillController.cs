@@ -863,7 +863,7 @@ public class SkillController : BottomMenuController {
 				_passiveDirty = true;
 			}
 			TileButtonHandler.StateInfo[] states = _heroTabButton._stateInfo;
-			if ((ulong)PridaRix.JDGameData.Level < JDConfig.SKILL_HERO_OPEN_LEVEL) {
+			if ((long)PridaRix.JDGameData.Level < JDConfig.SKILL_HERO_OPEN_LEVEL) {
 				_heroTabLockedIcon.SetActive (true);
 				states[0].TextColor = Color.gray;
 			}
@@ -1848,7 +1848,7 @@ public class SkillController : BottomMenuController {
 			// Runes below grade SS can be combined.
 			UIUtility.SetButtonEnabled (this._combineRuneButton,
 			                            this._selectedIP.ItemData.grade
-			                            < TorchItemDef.ItemData.ItemGrade.ITEM_GRADE_SS);
+			                            < TorchItemDef.ItemData.Grade.ANCIENT);
 			UIUtility.SetButtonEnabled (this._infoButton, true);
 		} else {
 			if (this._runeSetHasBlank) {

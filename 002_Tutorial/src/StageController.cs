@@ -1585,7 +1585,7 @@ public class StageController : BottomMenuController, Network.IRoomHandler
         _startDB._ContentHeight = 504.0f;
         _startDB._ButtonInfos = new DialogBackground.ButtonInfo[]{
             new DialogBackground.ButtonInfo(st.GetString("close"), DialogBackground.RESULT_BACK, true, 0.0f),
-            new DialogBackground.ButtonInfo(st.GetString("game_start"), DialogBackground.RESULT_YES, true, 0.0f, DialogBackground.InfoIconType.TYPE_ENERGY, getEnergyCost(_difficulty).ToString()),
+            new DialogBackground.ButtonInfo(st.GetString("game_start"), DialogBackground.RESULT_YES, true, 0.0f, DialogBackground.InfoIconType.TYPE_ENERGY, getEnergyCost((obritia.Common.SectionType)_difficulty).ToString()),
             new DialogBackground.ButtonInfo(st.GetString("use_pass_ticket"), USE_PASS_TICKET, true, 0.0f, DialogBackground.InfoIconType.TYPE_PASSTICKET, "1/" + JDGameData.PassTicket),
 			new DialogBackground.ButtonInfo(st.GetString("use_pass_ticket_five"), USE_PASS_TICKET_FIVE, true, 0.0f, DialogBackground.InfoIconType.TYPE_PASSTICKET, "5/" + JDGameData.PassTicket),
                                                                         };
@@ -1620,7 +1620,7 @@ public class StageController : BottomMenuController, Network.IRoomHandler
 				if (SceneManager.Instance.IsInTransaction || _selectedPoint == null)
 					return;
 
-				int energysCost = getEnergyCost(_difficulty) * nPassCountTemp;
+				int energysCost = getEnergyCost((obritia.Common.SectionType)_difficulty) * nPassCountTemp;
 				if (energysCost > JDGameData.Energy)
 				{
 					DialogBackground.DEFAULT_CALLBACK(db);
@@ -1694,7 +1694,7 @@ public class StageController : BottomMenuController, Network.IRoomHandler
 
 	static public bool CheckEnterSingleStageDisable(DialogBackground db, StageTable.Difficulty difficulty, delay_func energy_charge_callback = null)
     {		
-        if (getEnergyCost(difficulty) > JDGameData.Energy)
+        if (getEnergyCost((obritia.Common.SectionType)difficulty) > JDGameData.Energy)
         {
             if (db != null)
 				DialogBackground.DEFAULT_CALLBACK(db);
@@ -2124,7 +2124,7 @@ public class StageController : BottomMenuController, Network.IRoomHandler
 			return;
         }
 
-        _startDB._ButtonInfos[1].InfoText = getEnergyCost(_difficulty).ToString();
+        _startDB._ButtonInfos[1].InfoText = getEnergyCost((obritia.Common.SectionType)_difficulty).ToString();
 		_startDB.Apply();
 	}
 
@@ -2603,7 +2603,7 @@ public class StageController : BottomMenuController, Network.IRoomHandler
 
 	public static void ShowStage(bool withAnim = true)
 	{
-		TopMenuController.PushBottomMenu<StageController>("Menu_Stage", "UISTACK_STAGE", withAnim ? null : (ctrl) =>
+		TopMenuController.PushBottomMenu<StageController>("Menu_Stage", "UISTACK_STAGE", withAnim ? (TopMenuController.BottomMenuModifier<StageController>)null : (ctrl) =>
 		{
 			ctrl._supressAnim = true;
 		}, 450.0f);

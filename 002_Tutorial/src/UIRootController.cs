@@ -6,7 +6,7 @@ using Pathfinding;
 
 using UnityEngine;
 [AddComponentMenu("Game/InGame/UI Root Controller")]
-public class UIRootController : MonoBehaviour
+public class UIRootController : PanelInGameControllerBase
 {
     private const int DEFAULT_POOL_SIZE = 6;
     private const int DEFAULT_SMALL_POOL_SIZE = 3;
@@ -194,7 +194,6 @@ public class UIRootController : MonoBehaviour
 
     public InGameChallengeHUD _chalHud;
 
-    public SpriteText _resurrectTime;
     public SpriteText _btnTimer;
 
     public TileButtonHandler _btnPause;
