@@ -285,7 +285,7 @@ namespace UnityEngine
         public void Dispose() { }
     }
 
-    /// <summary>Kept in $GAME_DATA_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line
+    /// <summary>Kept in $GAME_PERSISTENT_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line
     /// (type i or s; tabs, newlines and backslashes escaped).</summary>
     public static class PlayerPrefs
     {
