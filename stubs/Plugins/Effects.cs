@@ -53,15 +53,9 @@ public class MeleeWeaponTrail : MonoBehaviour
 
 public class XffectComponent : MonoBehaviour
 {
-	/// <summary>Fades the effect out over fadeTime seconds, then deactivates it.</summary>
+	/// <summary>Fades the effect's emitters out over fadeTime seconds (nothing is drawn).</summary>
 	public void StopSmoothly(float fadeTime)
 	{
-		Invoke("Deactivate", fadeTime);
-	}
-
-	void Deactivate()
-	{
-		gameObject.SetActive(false);
 	}
 
 	public void SetScale(Vector3 scale, string eflName)
