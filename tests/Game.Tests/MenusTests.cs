@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using obritia.Common;
+using UnityEngine;
+using Xunit;
+
+public class MenusTests
+{
+    [Fact]
+    public void InstantEvolveMaterialPriceTakesTheServersUnitPriceElseTheBuiltInRatio()
+    {
+        var table = new Dictionary<uint, double> { { 3020000u, 2.5 } };
+
+        // The server's unit price wins over the built-in ratio, rounded up for the whole count.
+        Assert.Equal(8, InventoryController.InstantEvolveMaterialCashPrice(3020000u, 3, table));
+        // Without a server price the built-in ratio applies: 0.1 gem a stone, 25 stones cost 3.
+        Assert.Equal(3, InventoryController.InstantEvolveMaterialCashPrice(3010000u, 25, table));
+        // An item the table and the built-in list don't know costs one gem each.
+        Assert.Equal(4, InventoryController.InstantEvolveMaterialCashPrice(1234u, 4, table));
+    }
+
+    [Fact]
+    public void InstantCombinePriceChargesTheMissingPercentByGradeAndMoreAboveLevel65()
+    {
+        int basePrice = PriceTable.fusionExpGem / 100;
+        // 62.2% done leaves 37.8, charged as 38 points of the magic grade's base price.
+        Assert.Equal(38 * basePrice, CombineController.InstantCombineExpPrice(62.2f, TorchItemDef.ItemData.Grade.MAGIC, 65));
+        // One level above 65 adds 30% of it, rounded up.
+        int gemValue = 38 * basePrice;
+        Assert.Equal(gemValue + (int)Math.Ceiling(gemValue * 0.3), CombineController.InstantCombineExpPrice(62.2f, TorchItemDef.ItemData.Grade.MAGIC, 66));
+        // A full gauge costs nothing.
+        Assert.Equal(0, CombineController.InstantCombineExpPrice(120f, TorchItemDef.ItemData.Grade.LEGEND, 80));
+    }
+
+    [Fact]
+    public void DailyChecksHoldForTheDayOrForGood()
+    {
+        string key = Guid.NewGuid().ToString("N");
+
+        // The repair warning form: unchecked the first time, and checked from then on today.
+        Assert.False(UIUtility.GetDailyChecked(key + "warn", true, true));
+        Assert.True(UIUtility.GetDailyChecked(key + "warn", true, true));
+
+        // The sell confirmation form: reading does not check it; ticking the box does, for today.
+        Assert.False(UIUtility.GetDailyChecked(key + "sell", false, true));
+        Assert.False(UIUtility.GetDailyChecked(key + "sell", false, true));
+        UIUtility.MakeDailyChecked(key + "sell", true);
+        Assert.True(UIUtility.GetDailyChecked(key + "sell", false, true));
+
+        // A flag made for good counts as checked by either reading.
+        UIUtility.MakeDailyChecked(key + "tab", false);
+        Assert.True(UIUtility.GetDailyChecked(key + "tab", false, false));
+        Assert.True(UIUtility.GetDailyChecked(key + "tab", false, true));
+    }
+
+    [Fact]
+    public void ItemLockIsKeptPerItem()
+    {
+        ulong iid = (ulong)DateTime.Now.Ticks;
+        Assert.False(UIUtility.IsItemLock(iid));
+        UIUtility.SetItemLock(iid, true);
+        Assert.True(UIUtility.IsItemLock(iid));
+        Assert.False(UIUtility.IsItemLock(iid + 1));
+        UIUtility.SetItemLock(iid, false);
+        Assert.False(UIUtility.IsItemLock(iid));
+    }
+
+    [Fact]
+    public void ItemPanelReportsItsSelectionAndShowsItsFusionShare()
+    {
+        var row = new GameObject("row").AddComponent<InvenItemListItemContainer>();
+        row.Top = new InvenItemListItemContainer.InvenItemInfo();
+        row.Bottom = new InvenItemListItemContainer.InvenItemInfo();
+        row.Top.MagicText = new GameObject("magic").AddComponent<SpriteText>();
+        row.Init(false);
+
+        var clicks = new List<InvenItemListItemContainer.InvenItemInfo>();
+        row.ClickHandler += (container, clicked) => { Assert.Same(row, container); clicks.Add(clicked); };
+
+        // An empty panel can't be selected.
+        row.Top.Select();
+        Assert.Empty(clicks);
+
+        var item = new ItemInfo { iid = 7, itemLevel = 9, stackCount = 1 };
+        row.Top.Show(item, new TorchItemDef.ItemData());
+        row.Top.Select();
+        Assert.Equal(new[] { row.Top }, clicks);
+        Assert.True(row.Top.Selected);
+        Assert.True(row.Top.Contains(item));
+
+        // Fusion into a level 10 item with factor 4: one level below counts half of 25%.
+        row.Top.ShowMagic(4, 10);
+        Assert.Equal("13%", row.Top.MagicText.Text);
+        row.Top.ShowMagic(4, 9);
+        Assert.Equal("25%", row.Top.MagicText.Text);
+
+        row.ClearSelect();
+        Assert.False(row.Top.Selected);
+        row.Top.Clear();
+        Assert.Null(row.Top.ItemInfo);
+    }
+}
