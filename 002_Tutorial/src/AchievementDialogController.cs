@@ -33,9 +33,9 @@ public class AchievementDialogController : MonoBehaviour
 		if (uim == null)
 			return null;
 
-		GameObject obj = uim.ObjectByTag("UISTACK_ACHIEVEMENT");
+		GameObject obj = uim.ObjectByTag(UIConst.Menu.STACK_TAG_ACHIEVEMENT);
 		if (obj == null)
-			obj = uim.InstantiateWithCachedPrefab("Dialog_Achievement");
+			obj = uim.InstantiateWithCachedPrefab(UIConst.Menu.PREFAB_NAME_ACHIEVEMENT);
 		else
 			uim.RemoveByObject(obj);
 
@@ -44,6 +44,8 @@ public class AchievementDialogController : MonoBehaviour
 		db._TitleText.Text = TorchStringTable.Instance.GetString("top_achievement");
 		db._ContentText.Text = string.Empty;
 		db._ContentRoot = ctrl.gameObject;
+		db._ContentWidth = UIConst.Menu.ACHIEVEMENT_DIALOG_WIDTH;
+		db._ContentHeight = UIConst.Menu.ACHIEVEMENT_DIALOG_HEIGHT;
 		db._ButtonInfos = new DialogBackground.ButtonInfo[]
 		{
 			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("close"), DialogBackground.RESULT_BACK, true)
