@@ -206,8 +206,8 @@ public class InvenItemListItemContainer : UIListItemContainer
 		}
 	}
 
-	public InvenItemInfo Top = new InvenItemInfo();
-	public InvenItemInfo Bottom = new InvenItemInfo();
+	public InvenItemInfo Top;
+	public InvenItemInfo Bottom;
 
 	public ClickCallback ClickHandler;
 

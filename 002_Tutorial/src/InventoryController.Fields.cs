@@ -12,16 +12,16 @@ using UnityEngine;
 public partial class InventoryController : BottomMenuController
 {
 	// Equipment slots.
-	public SlotInfo _weaponSlot = new SlotInfo();
-	public SlotInfo _helmetSlot = new SlotInfo();
-	public SlotInfo _armorSlot = new SlotInfo();
-	public SlotInfo _glovesSlot = new SlotInfo();
-	public SlotInfo _shoesSlot = new SlotInfo();
-	public SlotInfo _necklaceSlot = new SlotInfo();
-	public SlotInfo _ringSlot = new SlotInfo();
-	public SlotInfo _amuletSlot = new SlotInfo();
-	public SlotInfo _sealSlot = new SlotInfo();
-	public SlotInfo _wingSlot = new SlotInfo();
+	public SlotInfo _weaponSlot;
+	public SlotInfo _helmetSlot;
+	public SlotInfo _armorSlot;
+	public SlotInfo _glovesSlot;
+	public SlotInfo _shoesSlot;
+	public SlotInfo _necklaceSlot;
+	public SlotInfo _ringSlot;
+	public SlotInfo _amuletSlot;
+	public SlotInfo _sealSlot;
+	public SlotInfo _wingSlot;
 	public SpriteText _levelSlot;
 	public Transform _slotSelectedFrame;
 
@@ -83,15 +83,15 @@ public partial class InventoryController : BottomMenuController
 	public AutoSimpleSprite _identifyIconGrade;
 	public Transform _identifyIconPlaceholder;
 	public DialogBackgroundHelper _breakDialogContent;
-	public ItemInfoPanel _breakFromItem = new ItemInfoPanel();
+	public ItemInfoPanel _breakFromItem;
 	public ItemIcon[] _breakResultMaterials;
 	public ItemIcon[] _breakExtraMaterials;
 
 	// Evolve dialog.
 	public DialogBackgroundHelper _evolveDialogContent;
 	public DialogBackgroundHelper _evolveInstantMaterialContent;
-	public ItemInfoPanel _evolveFromItem = new ItemInfoPanel();
-	public ItemInfoPanel _evolveToItem = new ItemInfoPanel();
+	public ItemInfoPanel _evolveFromItem;
+	public ItemInfoPanel _evolveToItem;
 	public EvolveDescription[] _evolveDescs;
 	public MaterialInfo[] _evolveMaterials;
 	public GameObject _evolveMaterialDescPanel;
