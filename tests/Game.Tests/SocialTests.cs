@@ -10,7 +10,8 @@ public class SocialTests
         Engine.Reset();
     }
 
-    // Tutorial job: a named bubbles step shows the scene's bubble group and ends when the screen is tapped.
+    // Tutorial job: a named bubbles step shows the scene's bubble group, holding the other controls' input,
+    // and ends when the screen is tapped.
     [Fact]
     public void NamedBubblesStepShowsItsGroupUntilTheScreenIsTapped()
     {
@@ -19,7 +20,6 @@ public class SocialTests
         SpeechBubbleDialogController bubble = new GameObject("Bubble").AddComponent<SpeechBubbleDialogController>();
         bubble.gameObject.SetActive(false);
         button.dialogs = new[] { bubble };
-        button.blockInput = false;
         GameObject screen = new GameObject("Screen");
         screen.AddComponent<UIButton>();
 
@@ -28,6 +28,7 @@ public class SocialTests
 
         Assert.Equal(ActionState.Doing, step.state);
         Assert.True(bubble.gameObject.activeSelf);
+        Assert.True(UIManager.instance.blockInput);
         Assert.True(step.Update());
 
         UIManager.Tap(screen);
