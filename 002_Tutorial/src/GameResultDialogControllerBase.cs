@@ -243,7 +243,7 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
     }
     this.gameObject.SetActive(false);
     GameObject.Destroy(this.gameObject);
-    PridaRix.JDConfig.Instance.SetMenuPhase(true, false);
+    JDConfig.Instance.SetMenuPhase(true, false);
     Resources.UnloadUnusedAssets();
     System.GC.Collect();
   }
@@ -327,7 +327,7 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
     string expAnim;
 
     if (lvCurr == maxLV) {
-      if (PridaRix.JDLevelUpTable.GetExp(lvCurr - 1u, out exp0, out exp1) == false) {
+      if (PridaRix.JDLevelUpTable.GetExp(lvCurr - 1u, ref exp0, ref exp1) == false) {
         return;
       }
 
@@ -341,7 +341,7 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
     }
     else {
 
-      if (PridaRix.JDLevelUpTable.GetExp(lvCurr, out exp0, out exp1) == false) {
+      if (PridaRix.JDLevelUpTable.GetExp(lvCurr, ref exp0, ref exp1) == false) {
         return;
       }
 
@@ -385,8 +385,8 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
 
     UIUtility.SetButtonEnabled(this._closeButton, false);
 
-		PC.TorchPCLocalController pcLocal = 
-			ObjectManager.Instance.GetLocalPC().GetComponent<PC.TorchPCLocalController>();
+		TorchPCLocalController pcLocal = 
+			ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
 		if (pcLocal != null) {
 			pcLocal.EnableInvincible(pcLocal, false);
 		}
@@ -401,8 +401,8 @@ public abstract class GameResultDialogControllerBase : UIStackContent {
 
     UIUtility.SetButtonEnabled(this._retryButton, false);
 
-		PC.TorchPCLocalController pcLocal = 
-			ObjectManager.Instance.GetLocalPC().GetComponent<PC.TorchPCLocalController>();
+		TorchPCLocalController pcLocal = 
+			ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
 		if (pcLocal != null) {
 			pcLocal.EnableInvincible(pcLocal, false);
 		}

@@ -3,13 +3,11 @@ using UnityEngine;
 using obritia.Common;
 using obritia.Game;
 using obritia.Shop;
-using obritia.Util;
 
 using PridaRix;
 using System.Collections;
 using System.Collections.Generic;
 
-using UIUtility = PridaRix.UIUtility;
 
 public partial class InventoryController : BottomMenuController
 {
@@ -472,7 +470,7 @@ public partial class InventoryController : BottomMenuController
 		}
 
 		TorchItemDef.ItemData itemData = JDItemTable.GetItemData(itemInfo.itemType);
-		if(null == itemData || false == itemData.IsEquipable() || (TorchItemDef.ItemData.ClassType.NONE != itemData.req.classReq && (uint)itemData.req.classReq != JDGameData.GetSelCharClassType())) {
+		if(null == itemData || false == itemData.IsEquipable() || (TorchItemDef.CharClass.NB != itemData.req.classReq && (uint)itemData.req.classReq != JDGameData.GetSelCharClassType())) {
 			return false;
 		}
 

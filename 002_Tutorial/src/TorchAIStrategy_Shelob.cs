@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using obritia.DataBase;
 
 /// <summary>
 /// Boss that leaps onto the player with attack04 and, on death, is replaced by a queen object
@@ -173,7 +172,7 @@ public class TorchAIStrategy_Shelob : TorchAIStrategy
         }
         else
         {
-            _spawnedQueen = ObjectManager.Instance.SpawnObject((uint)eJDMONSTER.eJDMONSTER_ShelobQueen, transform.position, transform.rotation, 0/*client*/, _aiController.aiContext._currEnchantType);
+            _spawnedQueen = ObjectManager.Instance.SpawnObject((uint)TorchRaceContext.eRaceID.e_ShelobQueen, transform.position, transform.rotation, 0/*client*/, _aiController.aiContext._currEnchantType);
         }
 
         if (null != _spawnedQueen)

@@ -1,0 +1,440 @@
+// Stand-in for the game's game server (one for every game-server type): one small handler per
+// request that the answer needs, built from the request and the account kept in Store; any other
+// request gets its answer type with errorCode OK (TcpServer). No game logic beyond the answers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using obritia.Common;
+using obritia.Game;
+using obritia.Login;
+using obritia.Shop;
+
+namespace Servers
+{
+    public static class Game
+    {
+        static uint _roomNo = 100;
+        // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
+        static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
+
+        public static TcpServer Server(int port)
+        {
+            var server = new TcpServer("game", port);
+            server.On<LoginByKeyReq>((s, req) =>
+            {
+                s.Account = Store.ByKey(req.id, req.key) ?? Store.Login(req.id);
+                return Login.Answer(s.Account);
+            });
+            server.On<ServerListReq>((s, req) => Answers.Msg<ServerListAns>(new { Login.Answer(s.Account).serverList.servers }));
+            server.On<CharListReq>((s, req) => CharList(s.Account));
+            server.On<CreateCharReq>((s, req) => CreateChar(s.Account, req));
+            server.On<DeleteCharReq>((s, req) =>
+            {
+                s.Account.Chars.RemoveAll(c => c.Csn == req.charNo);
+                return Answers.Msg<DeleteCharAns>();
+            });
+            server.On<CharSelectReq>((s, req) =>
+            {
+                s.Account.Selected = s.Account.Chars.FirstOrDefault(c => c.Csn == req.csn);
+                if (s.Account.Selected == null) return Answers.Msg<CharSelectAns>(new { errorCode = Answers.Error("NOT_EXIST_CHAR") });
+                return Answers.Msg<CharSelectAns>(new { charData = Total(s.Account, s.Account.Selected) });
+            });
+            server.On<TutorialInfoReq>((s, req) => Answers.Msg<TutorialInfoAns>(new { tutorialInfos = s.Account.Tutorials }));
+            server.On<TutorialReq>((s, req) =>
+            {
+                s.Account.Tutorials.RemoveAll(t => t.seq == req.seq);
+                s.Account.Tutorials.Add(Answers.Msg<TutorialInfo>(new { csn = s.Account.Selected.Csn, req.seq, trigger_num = req.triggerNum }));
+                return Answers.Msg<TutorialAns>();
+            });
+            server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
+            server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
+            server.On<EndStageReq>((s, req) => EndStage(s, req));
+            server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
+            {
+                products = Store.Products.Where(p => !p.ContainsKey("classType") || p["classType"].GetUInt32() == req.classType).Select(Product).ToList(),
+                friendPoint = s.Account.FriendPoint,
+            }));
+            server.On<ProductBuyCheckReq>((s, req) => Answers.Msg<ProductBuyCheckAns>(new
+            {
+                errorCode = Store.Products.Any(p => p["productCode"].GetString() == req.productCode) ? ErrorCode.OK : Answers.Error("NOT_EXIST_PRODUCT"),
+            }));
+            server.On<ProductBuyReq>((s, req) => Buy(s.Account.Selected, req));
+            server.On<BuySkillReq>((s, req) => BuySkill(s.Account.Selected, req));
+            server.On<EquipItemReq>((s, req) => Equip(s.Account.Selected, req.iid, true, Answers.Msg<EquipItemAns>()));
+            server.On<UnequipItemReq>((s, req) => Equip(s.Account.Selected, req.iid, false, Answers.Msg<UnequipItemAns>()));
+            server.On<RemoveItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<RemoveItemAns>(new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+                c.Items.Remove(item);
+                Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel));
+                return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
+            });
+            server.On<MailListReq>((s, req) => Answers.Msg<MailListAns>(new
+            {
+                mails = s.Account.Mails.Select(m => Answers.Msg<MailInfo>(new { mailNo = m.MailNo, csn = s.Account.Selected?.Csn ?? 0, giftType = m.ItemType, giftCount = m.Count })).ToList(),
+            }));
+            server.On<RecvMailReq>((s, req) =>
+            {
+                Mail m = s.Account.Mails.FirstOrDefault(x => x.MailNo == req.mailNo);
+                if (m == null) return Answers.Msg<RecvMailAns>(new { errorCode = Answers.Error("NOT_EXIST_MAIL") });
+                s.Account.Mails.Remove(m);
+                ItemInfo item = Store.Give(s.Account.Selected, m.ItemType, m.Count);
+                return Answers.Msg<RecvMailAns>(new { itemInfo = item, mailCount = s.Account.Mails.Count });
+            });
+            server.On<BuyClassReq>((s, req) =>
+            {
+                Account a = s.Account;
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (!Unlocks.ContainsKey(req.classType)) return Answers.Msg<BuyClassAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Store.Pay(a, currency, req.useGem ? 300u : 50000u)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
+                a.Wallet.Add(Store.NewItem(Unlocks[req.classType], 1));
+                return Answers.Msg<BuyClassAns>(new { rest = Store.Rest(a, currency), unlockItemType = Unlocks[req.classType], baseSlotCount = 5 });
+            });
+            server.On<InvenExpandReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                TableRow row = Data.Rows("InvenExpandCostTable").FirstOrDefault(r => c.InvenSize < r.U("curSize"));
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (row == null) return Answers.Msg<InvenExpandAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "costGem" : "costGold"))) return Answers.Msg<InvenExpandAns>(new { errorCode = NotEnough(currency) });
+                c.InvenSize = row.U("curSize");
+                return Answers.Msg<InvenExpandAns>(new { expandSize = c.InvenSize, rest = Store.Rest(c.Owner, currency), req.useGem });
+            });
+            server.On<ResurrectReq>((s, req) =>
+            {
+                Account a = s.Account;
+                if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
+                return Answers.Msg<ResurrectAns>(new { rest = Store.Rest(a, req.useGem ? Store.Gem : Store.Gold), resultHp = 1000, resultMp = 100 });
+            });
+            server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? 5u : 500u,
+                i => i.prefixType = 1, Answers.Msg<IdentifyItemAns>(new { req.useGem })));
+            server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
+                i => i.enchantLevel++, Answers.Msg<EnchantItemAns>(new { req.useGem })));
+            server.On<RepairItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                var items = c.Items.Where(i => req.repairAll ? i.durability < i.maxDurability : req.iids.Select(x => (ulong)x).Contains(i.iid)).ToList();
+                if (!Store.Pay(c.Owner, Store.Gold, 10 * (uint)items.Count)) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                items.ForEach(i => i.durability = i.maxDurability);
+                return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, "WEARING", Answers.Msg<WearItemAns>()));
+            server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, "ITEM_STATUS_NORMAL", Answers.Msg<UnwearItemAns>()));
+            server.On<EquipSkillReq>((s, req) =>
+            {
+                foreach (SkillInfo k in s.Account.Selected.Skills.Where(k => k.skillIndex == req.skillIndex))
+                    k.status = (SkillStatus)Enum.Parse(typeof(SkillStatus), "SKILL_STATUS_EQUIPPED");
+                return Answers.Msg<EquipSkillAns>();
+            });
+            server.On<EquipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = req.iidItem, Answers.Msg<EquipRuneAns>()));
+            server.On<UnequipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = 0,
+                Answers.Msg<UnequipRuneAns>(new { restGold = Store.Rest(s.Account, Store.Gold) })));
+            server.On<UnlockRuneSlotReq>((s, req) =>
+            {
+                Account a = s.Account;
+                RuneInfo slot = a.Selected.Runes.FirstOrDefault(r => r.setNo == req.setNo && r.slotNo == req.slotNo);
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (slot != null && !Store.Pay(a, currency, req.useGem ? slot.unlockGemCost : slot.unlockGoldCost))
+                    return Answers.Msg<UnlockRuneSlotAns>(new { errorCode = NotEnough(currency) });
+                return Rune(a.Selected, req.setNo, req.slotNo, r => r.slotStatus = RuneInfo.SlotStatus.SLOT_STATUS_OPENED,
+                    Answers.Msg<UnlockRuneSlotAns>(new { restGold = Store.Rest(a, Store.Gold), restGem = Store.Rest(a, Store.Gem), req.useGem }));
+            });
+            server.On<ChangeRuneSetReq>((s, req) =>
+            {
+                s.Account.Selected.RuneSetNo = req.setNo;
+                return Answers.Msg<ChangeRuneSetAns>();
+            });
+            // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level.
+            server.On<CraftListReq>((s, req) => Answers.Msg<CraftListAns>(new
+            {
+                recipes = Recipes().Select((r, i) => new
+                {
+                    slotNo = i + 1, recipeNo = r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
+                }).ToList(),
+                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600f,
+            }));
+            server.On<CraftReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
+                if (r == null) return Answers.Msg<CraftAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
+                return Answers.Msg<CraftAns>(new { itemInfo = Store.Give(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems.
+            server.On<RouletteReq>((s, req) =>
+            {
+                Account a = s.Account;
+                if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
+                return Answers.Msg<RouletteAns>(new { itemInfo = Store.Give(a.Selected, Store.Start["items"][0][0], 1), posIndex = 0, rest = Store.Rest(a, Store.Gem) });
+            });
+            // No other player comes: the match is this player's own room, as its host.
+            server.On<SoloMatchReq>((s, req) =>
+            {
+                s.SendAfter("SOLO_MATCH_NOTI", Answers.Msg<SoloMatchNoti>(new { roomNo = s.RoomNo }));
+                return Answers.Msg<SoloMatchAns>();
+            });
+            server.On<GuildMatchReq>((s, req) =>
+            {
+                s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
+                return null;
+            });
+            server.On<HiveSelectedCharInfoReq>((s, req) =>
+            {
+                Account a = Store.Accounts.FirstOrDefault(x => x.Id == req.id);
+                Character c = a?.Selected ?? a?.Chars.FirstOrDefault();
+                return Answers.Msg<HiveSelectedCharInfoAns>(new
+                {
+                    charCount = a?.Chars.Count ?? 0, charName = c?.Name, classType = c?.ClassType, level = c?.Level,
+                    gold = a == null ? 0 : Store.Rest(a, Store.Gold), gem = a == null ? 0 : Store.Rest(a, Store.Gem),
+                });
+            });
+            server.On<AchivListReq>((s, req) => Answers.Msg<AchivListAns>(new
+            {
+                achivInfos = Data.Rows("achievements").Select(x => Goal(s.Account, x, "a" + x.U("type") + "." + x.U("level"))).ToList(),
+                missionInfos = Data.Rows("missions").Select(x => Goal(s.Account, x, "m" + x.U("missionId"))).ToList(),
+            }));
+            server.On<AchivRewardReq>((s, req) => Reward(s.Account, Data.Rows("achievements")
+                .FirstOrDefault(x => x.U("type") == req.achivType && x.U("level") == req.achivLevel), "a" + req.achivType + "." + req.achivLevel, Answers.Msg<AchivRewardAns>()));
+            server.On<MissionRewardReq>((s, req) => Reward(s.Account, Data.Rows("missions")
+                .FirstOrDefault(x => x.U("missionId") == req.missionId), "m" + req.missionId, Answers.Msg<MissionRewardAns>()));
+            return server;
+        }
+
+        /// <summary>How far the account is towards an achievement or mission: "what" names the count (level, stages, friends).</summary>
+        static uint Progress(Account a, TableRow goal)
+        {
+            Character c = a.Selected;
+            switch (goal.Json.GetProperty("what").GetString())
+            {
+                case "level": return c?.Level ?? 0;
+                case "stages": return (uint)(c?.Stages.Count ?? 0);
+                default: return (uint)a.Friends.Count;
+            }
+        }
+
+        static object Goal(Account a, TableRow x, string key)
+        {
+            return new
+            {
+                type = x.U("type"), level = x.U("level"), missionId = x.U("missionId"), achivType = x.U("achivType"),
+                curPoint = Math.Min(Progress(a, x), x.U("goalPoint")), goalPoint = x.U("goalPoint"), rewarded = a.Rewarded.Contains(key),
+                rewardItemInfo = Store.NewItem(x.U("rewardItemType"), x.U("rewardCount")),
+            };
+        }
+
+        static object Reward(Account a, TableRow x, string key, object ans)
+        {
+            if (x == null || a.Rewarded.Contains(key) || Progress(a, x) < x.U("goalPoint"))
+                return Answers.Set(ans, new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+            a.Rewarded.Add(key);
+            ItemInfo item = Store.Give(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
+            return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
+        }
+
+        static IEnumerable<TableRow> Recipes()
+        {
+            return Data.Rows("ItemDataTable").Where(r => r.U("category") >= 1 && r.U("category") <= 10);
+        }
+
+        static ErrorCode NotEnough(uint currency)
+        {
+            return currency == Store.Gold ? ErrorCode.COMMON_NOT_ENOUGH_GOLD : ErrorCode.COMMON_NOT_ENOUGH_GEM;
+        }
+
+        /// <summary>Pays for a change to one of the character's items, makes it, and answers the item and the rest of the currency.</summary>
+        static object Improve(Character c, ulong iid, uint currency, uint cost, Action<ItemInfo> change, object ans)
+        {
+            ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
+            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            if (!Store.Pay(c.Owner, currency, cost)) return Answers.Set(ans, new { errorCode = NotEnough(currency) });
+            change(item);
+            return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, rest = Store.Rest(c.Owner, currency), cost });
+        }
+
+        static object Status(Character c, ulong iid, string status, object ans)
+        {
+            ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
+            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), status);
+            return ans;
+        }
+
+        static object Rune(Character c, uint setNo, uint slotNo, Action<RuneInfo> change, object ans)
+        {
+            RuneInfo slot = c.Runes.FirstOrDefault(r => r.setNo == setNo && r.slotNo == slotNo);
+            if (slot == null) return Answers.Set(ans, new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+            change(slot);
+            return ans;
+        }
+
+        static CharBriefInfo Brief(Character c)
+        {
+            return Answers.Msg<CharBriefInfo>(new
+            {
+                csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, langId = Lang.e_En,
+                euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList(),
+            });
+        }
+
+        static CharListAns CharList(Account a)
+        {
+            var locked = Unlocks.Keys.Where(t => a.Wallet.All(i => i.itemType != Unlocks[t]));
+            return Answers.Msg<CharListAns>(new
+            {
+                chars = a.Chars.Select(Brief).ToList(),
+                userItems = a.Wallet,
+                unlockInfos = locked.Select(t => Answers.Msg<CharListAns.ClassUnlockInfo>(new { classType = t, goldPrice = 50000, gemPrice = 300, levelByGoldUnlock = 20 })).ToList(),
+            });
+        }
+
+        static CreateCharAns CreateChar(Account a, CreateCharReq req)
+        {
+            string name = (req.charName ?? "").Trim();
+            if (name.Length < 2 || name.Length > 12 || !name.All(char.IsLetterOrDigit))
+                return Answers.Msg<CreateCharAns>(new { errorCode = ErrorCode.E_INVALID_NAME });
+            if (Store.NameTaken(name))
+                return Answers.Msg<CreateCharAns>(new { errorCode = ErrorCode.E_CHAR_NAME_DUPLICATED });
+            if (req.dupCheckOnly)
+                return Answers.Msg<CreateCharAns>();
+            var c = new Character { Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo, Level = Math.Max(1, req.level), Exp = req.exp };
+            foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
+            foreach (uint[] w in Store.Start["weapons"].Where(w => w[0] == c.ClassType))
+                Equip(c, Store.Give(c, w[1], 1).iid, true, Answers.Msg<EquipItemAns>());
+            c.Skills.AddRange(Data.AutoLearnSkills(c.ClassType));
+            for (uint set = 1; set <= 2; set++)
+                for (uint slot = 1; slot <= 4; slot++)
+                    c.Runes.Add(Answers.Msg<RuneInfo>(new
+                    {
+                        setNo = set, slotNo = slot, minLevel = slot * 5, unlockGoldCost = slot * 5000, unlockGemCost = slot * 20,
+                        slotStatus = slot <= 2 ? RuneInfo.SlotStatus.SLOT_STATUS_OPENED : RuneInfo.SlotStatus.SLOT_STATUS_LOCKED,
+                    }));
+            a.Chars.Add(c);
+            a.NewUser = false;
+            return Answers.Msg<CreateCharAns>(new { info = Brief(c), exp = c.Exp, invenSize = c.InvenSize });
+        }
+
+        static CharacterTotalInfo Total(Account a, Character c)
+        {
+            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages = c.Stages, runeSetNo = c.RuneSetNo });
+            Answers.Set(total.simpleInfo, new
+            {
+                usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
+                slotNo = c.SlotNo, invenSize = c.InvenSize, langId = Lang.e_En, guildName = a.GuildName ?? "",
+            });
+            Answers.Set(total.instanceInfo, new { objectId = c.Csn, curHp = 1000, curMp = 100, maxHp = 1000 });
+            return total;
+        }
+
+        static EnterRoomAns EnterRoom(Session s, EnterRoomReq req)
+        {
+            Account a = s.Account;
+            Character c = a.Selected;
+            bool village = (int)req.type == 0;
+            uint roomNo = village ? 1 : ++_roomNo;
+            TableRow stage = village ? null : Data.Stage(req.levelIndex);
+            var ans = Answers.Msg<EnterRoomAns>(new
+            {
+                req.type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
+                players = new List<CharacterTotalInfo> { Total(a, c) }, teamId = new List<uint> { 1 }, ready = new List<bool> { true },
+                restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem),
+                mobInfos = Data.Mobs(req.levelIndex),
+            });
+            Answers.Set(ans.villageContext, new
+            {
+                mailCount = a.Mails.Count, craftOpenLevel = 5, dailyDungeonOpenLevel = 8, bossRaidOpenLevel = 20, guildCreateLevel = 10,
+                dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
+                runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
+            });
+            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
+            if (!village && stage != null)
+            {
+                uint cost = ans.priceContext.campaignNormalEnergy;
+                if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = Answers.Error("COMMON_NOT_ENOUGH_ENERGY") });
+                ans.costEnergy = cost;
+                ans.restEnergy = Store.Rest(a, Store.Energy);
+            }
+            if (stage == null) ans.stageContext = null;
+            if (req.deathMatchContext != null)
+                ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
+            s.RoomNo = (ushort)roomNo;
+            s.StageIndex = stage == null ? 0 : req.levelIndex;
+            return ans;
+        }
+
+        static EndStageAns EndStage(Session s, EndStageReq req)
+        {
+            Character c = s.Account.Selected;
+            uint stageIndex = s.StageIndex;
+            var loot = ((System.Collections.IEnumerable)req.lootItems).Cast<object>().Select(l => Answers.Get(l, "itemInfo") as ItemInfo).Where(i => i != null)
+                .Select(i => Store.Give(c, i.itemType, Math.Max(1, i.stackCount))).ToList();
+            c.Exp = Math.Max(c.Exp, req.exp);
+            TableRow stage = Data.Stage(stageIndex);
+            StageInfo info = c.Stages.FirstOrDefault(x => x.stageIndex == stageIndex);
+            if (info == null && stage != null)
+            {
+                info = Answers.Msg<StageInfo>(new { stageIndex, stageNo = stage.U("stageNo"), section = stage.U("section") });
+                c.Stages.Add(info);
+            }
+            if (info != null) info.grade = Math.Max(info.grade, req.rank);
+            return Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+        }
+
+        static ProductInfo Product(Dictionary<string, JsonElement> p)
+        {
+            var info = Answers.Msg<ProductInfo>(new
+            {
+                productCode = p["productCode"].GetString(), productCategory = p["productCategory"].GetUInt32(), itemType = p["itemType"].GetUInt32(),
+                stackCount = p["stackCount"].GetUInt32(), flags = p["flags"].GetString(), sortOrder = p["sortOrder"].GetUInt32(),
+                classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0,
+            });
+            Answers.Set(info.priceInfo, new { priceItemType = p["priceItemType"].GetUInt32(), priceOri = p["price"].GetUInt32(), priceSale = p["price"].GetUInt32() });
+            Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString() });
+            return info;
+        }
+
+        /// <summary>In-game currency only: a store purchase (a receipt, or a product sold for money) answers unpaid.</summary>
+        static ProductBuyAns Buy(Character c, ProductBuyReq req)
+        {
+            Dictionary<string, JsonElement> p = Store.Products.FirstOrDefault(x => x["productCode"].GetString() == req.productCode || (req.iapId.Length > 0 && x["iapId"].GetString() == req.iapId));
+            if (p == null) return Answers.Msg<ProductBuyAns>(new { errorCode = Answers.Error("NOT_EXIST_PRODUCT") });
+            uint priceType = p["priceItemType"].GetUInt32(), price = p["price"].GetUInt32();
+            if (req.iapId.Length > 0 || p["flags"].GetString().Contains("C"))
+                return Answers.Msg<ProductBuyAns>(new { errorCode = Answers.Error("INVALID_RECEIPT"), req.orderId });
+            if (!Store.Pay(c.Owner, priceType, price))
+                return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
+            ItemInfo bought = Store.Give(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
+            return Answers.Msg<ProductBuyAns>(new
+            {
+                items = new[] { bought, Store.Item(c, priceType) }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),
+            });
+        }
+
+        static BuySkillAns BuySkill(Character c, BuySkillReq req)
+        {
+            SkillInfo have = c.Skills.FirstOrDefault(x => x.skillIndex == req.skillIndex);
+            uint level = (have?.skillLevel ?? 0) + 1;
+            TableRow row = Data.Skill(req.skillIndex, level);
+            uint currency = req.useGem ? Store.Gem : Store.Gold;
+            if (row == null) return Answers.Msg<BuySkillAns>(new { errorCode = Answers.Error("NOT_EXIST_SKILL") });
+            if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "priceGem" : "priceGold")))
+                return Answers.Msg<BuySkillAns>(new { errorCode = NotEnough(currency) });
+            if (have == null) c.Skills.Add(Answers.Msg<SkillInfo>(new { req.skillIndex, skillLevel = level }));
+            else have.skillLevel = level;
+            return Answers.Msg<BuySkillAns>(new { rest = Store.Rest(c.Owner, currency) });
+        }
+
+        static object Equip(Character c, ulong iid, bool on, object ans)
+        {
+            ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
+            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            if (on) c.Equipped.Add(iid);
+            else c.Equipped.Remove(iid);
+            item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), on ? "ITEM_STATUS_EQUIPPED" : "ITEM_STATUS_NORMAL");
+            return Answers.Set(ans, new { iid, itemInfo = item });
+        }
+    }
+}
