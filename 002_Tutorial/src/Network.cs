@@ -253,6 +253,7 @@ public class Network : MonoBehaviour
         dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.SKILL_END_REQ, OnMessage_SkillEndReq );
         dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.JUGGERNAUT_CHANGE_NOTI, OnMessage_JuggernautChangeNoti );
         dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.BAN_PLAYER_NOTI, OnMessage_BanPlayerNoti );
+        dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.BLOCK_NOTI, OnMessage_BlockNoti );
         dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.START_GAME_NOTI, OnMessage_StartGameNoti );
         dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.END_GAME_NOTI, OnMessage_EndGameNoti );
         dispatcher_.SetPacketHandler( (ushort)MessageId.MessageId.READY_GAME_NOTI, OnMessage_ReadyGameNoti );
