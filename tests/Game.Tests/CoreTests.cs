@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Sockets;
+using obritia.Common;
+using obritia.Game;
 using System.Threading;
 using obritia.Client;
 using PridaRix;
@@ -179,5 +182,58 @@ public class CoreTests : IDisposable
 
         YokTable.DestroyInstance();
         Assert.Equal("oh **** it, ****ED, fine", YokTable.Instance.ScreenYok("oh darn it, DARNED, fine"));
+    }
+
+    static string ServersData()
+    {
+        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+        {
+            string p = Path.Combine(d.FullName, "002_Tutorial", "Data");
+            if (Directory.Exists(p)) return p;
+        }
+        return null;
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    [Fact]
+    public void LogsInToTheGameServerAndListsTheCharacterItMade()
+    {
+        string data = ServersData();
+        Servers.Store.Load(data);
+        Servers.Data.Load(data);
+        int port = FreePort();
+        Servers.Game.Server(port).Start();
+
+        Engine.CreateObject("UIManager", typeof(UIManager));
+        Engine.CreateObject("StringTable", typeof(TorchStringTable));
+        Engine.CreateObject("LoginClient", typeof(LoginClient));
+        Engine.CreateObject("NetworkManager", typeof(Network));
+        AccountManager.Instance.OnServerLoginOK("core-tester", "token", "core-tester", 77UL);
+        LoginClient.Instance.UpdateServerList(new List<ServerItem> {
+            new ServerItem { serverType = "G", gameServerType = GameServerType.GAME_SERVER, ip = "127.0.0.1", port = (uint)port } });
+
+        var rpc = new RPCContext();
+        rpc.AutoReconnect = false;
+        Run(Network.Instance.RPC_ConnectAndLoginReq(rpc, GameServerType.GAME_SERVER));
+        Assert.Equal(RPCContext.RPCError.OK, rpc._errorCode);
+        Assert.Equal(0u, rpc._userErrorCode);
+
+        rpc = new RPCContext();
+        Run(Network.Instance.RPC_CharCreateReq(rpc, "CoreTester", 1, 1, 1, 0));
+        Assert.Equal(RPCContext.RPCError.OK, rpc._errorCode);
+
+        rpc = new RPCContext();
+        Run(Network.Instance.RPC_CharListReq(rpc));
+        JDSaveData_v1.PerCharData first = AccountManager.Instance.SetCharList(Network.Instance.Deserialize<CharListAns>(rpc._ans));
+        Assert.Equal("CoreTester", first.name);
+        Assert.Equal(1, JDGameData.GetCharCount());
     }
 }
