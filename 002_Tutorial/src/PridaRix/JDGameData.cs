@@ -1951,13 +1951,6 @@ namespace PridaRix
 			}
 		}
 
-		// The items of an evolve: the target first, then its materials.
-		public static List<ItemInfo> Evolve = new List<ItemInfo>();
-
-		public static void ClearEvolve() { Evolve.Clear(); }
-
-		public static void AddEvolve(ItemInfo item) { Evolve.Add(item); }
-
 		public static uint MailCount
 		{
 			get { return _mailCount; }
