@@ -236,4 +236,28 @@ public class CoreTests : IDisposable
         Assert.Equal("CoreTester", first.name);
         Assert.Equal(1, JDGameData.GetCharCount());
     }
+
+    static MemoryStream Message(object message)
+    {
+        return new MemoryStream(Table(message));
+    }
+
+    [Fact]
+    public void AnEnteredRoomClearsTheRoomContextButAFailedRoomChangeKeepsIt()
+    {
+        Engine.CreateObject("NetworkManager", typeof(Network));
+        Network.Instance._roomContext.roomNo_ = 7;
+
+        var ctx = new RPCContext();
+        ctx._ansId = obritia.MessageId.MessageId.CHANGE_ROOM_ANS;
+        ctx.Handler(Message(new ChangeRoomAns { ans = new EnterRoomAns { errorCode = ErrorCode.E_INVALID_NAME } }));
+        Assert.Equal(7u, Network.Instance._roomContext.roomNo_);
+        Assert.Equal(RPCContext.RPCError.OK, ctx._errorCode);
+
+        ctx = new RPCContext();
+        ctx._ansId = obritia.MessageId.MessageId.ENTER_ROOM_ANS;
+        ctx.Handler(Message(new EnterRoomAns { type = RoomType.VILLAGE }));
+        Assert.Equal(0u, Network.Instance._roomContext.roomNo_);
+        Assert.NotNull(ctx._ans);
+    }
 }
