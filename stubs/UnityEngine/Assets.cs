@@ -8,6 +8,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -76,7 +77,8 @@ namespace UnityEngine
         internal static Object Blank(Type type, string name)
         {
             if (type.IsAbstract || type == typeof(Object) || type == typeof(GameObject) || type == typeof(TextAsset)
-                || typeof(Component).IsAssignableFrom(type) || type.Assembly != typeof(Object).Assembly) return null;
+                || typeof(Component).IsAssignableFrom(type) || type.Assembly != typeof(Object).Assembly
+                || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;

@@ -127,6 +127,7 @@ namespace UnityEngine
             Component c;
             try { c = (Component)Activator.CreateInstance(type, true); }
             catch (System.Reflection.TargetInvocationException e) { Engine.LogException(e.InnerException); return null; }
+            catch (MissingMethodException e) { Engine.LogException(e); return null; }
             c.go = this;
             components.Add(c);
             Engine.Added(c);
