@@ -343,7 +343,7 @@ namespace obritia.Game
         [ProtoContract] public class TargetInfo
         {
             [ProtoMember(1)] public float attackRotation;
-            [ProtoMember(2)] public uint critical;
+            [ProtoMember(2)] public bool critical;
             [ProtoMember(3)] public bool dead;
             [ProtoMember(4)] public bool gotoHitState;
             [ProtoMember(5)] public uint hpDelta;
@@ -498,6 +498,10 @@ namespace obritia.Game
         [ProtoMember(4)] public List<bool> isRedTeam = new List<bool>();
         [ProtoMember(5)] public List<uint> objectIds = new List<uint>();
         [ProtoMember(6)] public bool timer;
+        [ProtoMember(7)] public uint restEnergy;
+        [ProtoMember(8)] public BossRaidBossInfo awakenBossInfo;
+        [ProtoMember(9)] public List<Common.MobInfo> mobInfos = new List<Common.MobInfo>();
+        [ProtoMember(10)] public uint restSummonStone;
     }
     [ProtoContract] public class StartGameNoti
     {
@@ -541,7 +545,10 @@ namespace obritia.Game
         }
         [ProtoMember(1)] public List<ChangeOptionReq.OptionInfo> options = new List<ChangeOptionReq.OptionInfo>();
     }
-    [ProtoContract] public class ChangeOptionAns { }
+    [ProtoContract] public class ChangeOptionAns
+    {
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
+    }
     [ProtoContract] public class LoadSceneCompleteReq
     {
         [ProtoMember(1)] public uint objectId;
@@ -613,7 +620,7 @@ namespace obritia.Game
             [ProtoMember(5)] public uint totalPoint;
             [ProtoMember(6)] public uint winLosePoint;
         }
-        public enum StarPointType {  }
+        public enum StarPointType { }
         [ProtoMember(1)] public List<Common.ItemInfo> avatarItems = new List<Common.ItemInfo>();
         [ProtoMember(2)] public List<DeathMatchRecord> deathMatchRecs = new List<DeathMatchRecord>();
         [ProtoMember(3)] public DeathMatchEndNoti.EndType endType;
@@ -1072,7 +1079,13 @@ namespace obritia.Game
         [ProtoMember(1)] public uint itemType;
         [ProtoMember(2)] public uint stackCount;
     }
-    [ProtoContract] public class BuyItemAns { }
+    [ProtoContract] public class BuyItemAns
+    {
+        [ProtoMember(1)] public Common.ErrorCode errorCode;
+        [ProtoMember(2)] public bool isGem;
+        [ProtoMember(3)] public uint rest;
+        [ProtoMember(4)] public Common.ItemInfo itemInfo;
+    }
     [ProtoContract] public class CraftListReq
     {
         [ProtoMember(1)] public bool gemRefresh;
@@ -1343,7 +1356,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class BlockNoti
     {
-        public enum Reason {  }
+        public enum Reason { }
     }
     [ProtoContract] public class ChangeItemOptionInfoReq
     {
@@ -1592,7 +1605,7 @@ namespace obritia.Game
     [ProtoContract] public class LevelupBlessRewardListReq { }
     [ProtoContract] public class LevelupBlessRewardListAns
     {
-        [ProtoMember(1)] public uint buyItem;
+        [ProtoMember(1)] public bool buyItem;
         [ProtoMember(2)] public Common.ErrorCode errorCode;
         [ProtoMember(3)] public List<LevelupBlessRewardInfo> rewards = new List<LevelupBlessRewardInfo>();
     }
@@ -1891,7 +1904,7 @@ namespace obritia.Game
         [ProtoMember(4)] public float maxHp;
         [ProtoMember(5)] public MoveCommand move;
     }
-    public enum ActionFeedback {  }
+    public enum ActionFeedback { }
     [ProtoContract] public class RankInfo
     {
         [ProtoMember(1)] public uint addPoint;
@@ -1952,7 +1965,7 @@ namespace obritia.Game
     {
         [ProtoMember(1)] public uint level;
         [ProtoMember(2)] public LevelupBlessReceipt receipt;
-        [ProtoMember(3)] public uint value;
+        [ProtoMember(3)] public string value = "";
     }
     public enum MatchType
     {
