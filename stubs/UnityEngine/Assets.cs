@@ -8,6 +8,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -76,7 +77,8 @@ namespace UnityEngine
         internal static Object Blank(Type type, string name)
         {
             if (type.IsAbstract || type == typeof(Object) || type == typeof(GameObject) || type == typeof(TextAsset)
-                || typeof(Component).IsAssignableFrom(type) || type.Assembly != typeof(Object).Assembly) return null;
+                || typeof(Component).IsAssignableFrom(type) || type.Assembly != typeof(Object).Assembly
+                || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;
@@ -285,7 +287,7 @@ namespace UnityEngine
         public void Dispose() { }
     }
 
-    /// <summary>Kept in $GAME_DATA_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line
+    /// <summary>Kept in $GAME_PERSISTENT_DIR/PlayerPrefs.txt (Application.persistentDataPath), one "key\ttype\tvalue" a line
     /// (type i or s; tabs, newlines and backslashes escaped).</summary>
     public static class PlayerPrefs
     {
