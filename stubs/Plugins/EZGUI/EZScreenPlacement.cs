@@ -32,8 +32,9 @@ public class EZScreenPlacement : MonoBehaviour
 	{
 		get
 		{
-			if (m_renderCamera == null && UIManager.instance.uiCameras.Length > 0)
-				m_renderCamera = UIManager.instance.uiCameras[0].camera;
+			UIManager mgr = UIManager.instance;
+			if (m_renderCamera == null && mgr.uiCameras != null && mgr.uiCameras.Length > 0)
+				m_renderCamera = mgr.uiCameras[0].camera;
 			return m_renderCamera;
 		}
 		set { m_renderCamera = value; }

@@ -35,6 +35,7 @@ public class UIManager : MonoBehaviour
 				DontDestroyOnLoad(go);
 				s_instance = go.AddComponent<UIManager>();
 			}
+			s_instance.EnsureCamera();
 			return s_instance;
 		}
 	}
@@ -47,15 +48,24 @@ public class UIManager : MonoBehaviour
 	void Awake()
 	{
 		s_instance = this;
-		if (uiCameras == null || uiCameras.Length == 0)
-		{
-			GameObject cam = new GameObject("UICamera");
-			cam.transform.parent = transform;
-			EZCameraSettings settings = new EZCameraSettings();
-			settings.camera = cam.AddComponent<Camera>();
-			settings.mask = rayMask;
-			uiCameras = new EZCameraSettings[] { settings };
-		}
+	}
+
+	void Start()
+	{
+		EnsureCamera();
+	}
+
+	// A UI manager that was given no UI camera gets one of its own.
+	void EnsureCamera()
+	{
+		if (uiCameras != null && uiCameras.Length > 0)
+			return;
+		GameObject cam = new GameObject("UICamera");
+		cam.transform.parent = transform;
+		EZCameraSettings settings = new EZCameraSettings();
+		settings.camera = cam.AddComponent<Camera>();
+		settings.mask = rayMask;
+		uiCameras = new EZCameraSettings[] { settings };
 	}
 
 	void OnDestroy()
@@ -181,6 +191,7 @@ public class UIManager : MonoBehaviour
 	void Deliver(IUIObject ctrl, POINTER_INFO.INPUT_EVENT evt, GameObject touched)
 	{
 		bool locked = blockInput;
+		EnsureCamera();
 		POINTER_INFO ptr = new POINTER_INFO();
 		ptr.type = POINTER_INFO.POINTER_TYPE.TOUCHPAD;
 		ptr.evt = evt;
