@@ -4,6 +4,7 @@ using obritia.Common;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class MenusTests
 {
     [Fact]
