@@ -25,14 +25,6 @@ public class TutorialSkipController : MonoBehaviour
 			_instance = null;
 	}
 
-	/// <summary>
-	/// The tap on the skip control itself.
-	/// </summary>
-	void OnSkipButton()
-	{
-		ToggleSkipPopUp();
-	}
-
 	public void ToggleSkipPopUp()
 	{
 		if (null != _popup)
