@@ -1,0 +1,81 @@
+using System.IO;
+using obritia.Common;
+using TorchItemDef;
+using UnityEngine;
+using Xunit;
+using eRaceID = TorchRaceContext.eRaceID;
+
+[Collection("Engine")]
+public class GameplayTests
+{
+    public GameplayTests()
+    {
+        Engine.Reset();
+        string dir = Path.Combine(Path.GetTempPath(), "gameplay-tests-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllLines(Path.Combine(dir, "prefabs.txt"), new[] {
+            "NetworkManager: Network",
+            "Orc_Sword: TorchMobAIController, TorchAIStrategy_Grunt, Animation, CharacterController, AudioSource, Seeker",
+        });
+        Engine.ResourcesPath = dir;
+        Engine.RegisterScene("stage", () => { });
+        Engine.Boot("stage");
+    }
+
+    // A race that no pool or class prefab stands for spawns nothing; a new stage forgets the last
+    // stage's mob prefabs.
+    [Fact]
+    public void UnknownOrUnloadedRaceSpawnsNothing()
+    {
+        Assert.Null(ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Krogoth, Vector3.zero, Quaternion.identity));
+
+        TorchRaceContext.Instance.SetMobPrefab(eRaceID.e_Krogoth, new GameObject("Krogoth").transform);
+        Assert.NotNull(TorchRaceContext.Instance.GetRacePrefab((uint)eRaceID.e_Krogoth));
+        TorchRaceContext.Instance.UnloadAllPrefab(true);
+        Assert.Null(TorchRaceContext.Instance.GetRacePrefab((uint)eRaceID.e_Krogoth));
+    }
+
+    // A character's stats come from its class's level-up row: class 1 (Warrior) at level 10 has
+    // 300 + 9 * 90 HP and 80 + 9 * 5 MP, its mana stops at the class's cap, and class 2 (Kunoichi)
+    // is the frailer melee class.
+    [Fact]
+    public void CharacterStatsFollowTheClassLevelUpRow()
+    {
+        CharStatBuilder stat = new CharStatBuilder();
+        stat.SetChar((uint)eRaceID.e_Warrior, 10);
+        stat.Recalculate();
+        Assert.Equal(1110f, stat.MaxHP);
+        Assert.Equal(125f, stat.MaxMP);
+
+        stat.SetChar((uint)eRaceID.e_Warrior, 20);
+        stat.Recalculate();
+        Assert.Equal(150f, stat.MaxMP);
+
+        stat.SetChar((uint)eRaceID.e_Kunoichi, 10);
+        stat.Recalculate();
+        Assert.True(stat.MaxHP < 1110f);
+        Assert.True(TorchRaceContext.IsUserMeeleRace(eRaceID.e_Kunoichi));
+        Assert.False(TorchRaceContext.IsUserMeeleRace(eRaceID.e_Shaman));
+    }
+
+    // The inventory's equipment slots (Weapon to Seal) hold the clothes, the accessories and the
+    // wing; jewels and runes are not worn there.
+    [Fact]
+    public void EquipmentSlotsHoldClothesAndAccessoriesButNotJewels()
+    {
+        foreach (ItemCategory c in new[] { ItemCategory.Cloth_Hair, ItemCategory.Cloth_Body, ItemCategory.Cloth_Gloves, ItemCategory.Cloth_Boots })
+        {
+            Assert.True(ItemData.IsCloth(c));
+            Assert.InRange(c, ItemCategory.Weapon, ItemCategory.Seal);
+        }
+        foreach (ItemCategory c in new[] { ItemCategory.Amulet, ItemCategory.Ring, ItemCategory.Talisman, ItemCategory.Wing, ItemCategory.Seal })
+        {
+            Assert.True(ItemData.IsAccessory(c));
+            Assert.InRange(c, ItemCategory.Weapon, ItemCategory.Seal);
+        }
+        Assert.True(ItemData.IsJewel(ItemCategory.Jewel_Diamond));
+        Assert.False(ItemData.IsJewel(ItemCategory.Rune));
+        Assert.False(ItemData.IsCloth(ItemCategory.Weapon));
+        Assert.True(ItemCategory.Jewel_Garnet > ItemCategory.Seal);
+    }
+}
