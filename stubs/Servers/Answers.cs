@@ -114,11 +114,5 @@ namespace Servers
             if (v is string s && to != typeof(string)) return to.IsValueType ? Activator.CreateInstance(to) : null;
             return System.Convert.ChangeType(v is Enum ? System.Convert.ToInt64(v) : v, to);
         }
-
-        /// <summary>The error code named so in obritia.Common.ErrorCode (0 when the enum lacks it).</summary>
-        public static obritia.Common.ErrorCode Error(string name)
-        {
-            return Enum.TryParse(name, out obritia.Common.ErrorCode e) ? e : 0;
-        }
     }
 }

@@ -38,7 +38,7 @@ namespace Servers
             server.On<CreateFriendReq>((s, req) =>
             {
                 Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = Answers.Error("NOT_EXIST_CHAR") });
+                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 Account other = Store.OwnerOf(c.Csn);
                 if (s.Account.Selected != null && !other.FriendRequests.Contains(s.Account.Selected.Csn)) other.FriendRequests.Add(s.Account.Selected.Csn);
                 return Answers.Msg<CreateFriendAns>();
@@ -63,7 +63,7 @@ namespace Servers
             server.On<CharDetailReq>((s, req) =>
             {
                 Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = Answers.Error("NOT_EXIST_CHAR") });
+                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 return Answers.Msg<CharDetailAns>(new
                 {
                     charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList() }),
@@ -90,7 +90,7 @@ namespace Servers
             server.On<InviteCharReq>((s, req) =>
             {
                 Session target = Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == req.targetCsn);
-                if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = Answers.Error("NOT_CONNECTED_USER") });
+                if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
                 target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
                 return Answers.Msg<InviteCharAns>();
             });

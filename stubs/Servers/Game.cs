@@ -37,7 +37,7 @@ namespace Servers
             server.On<CharSelectReq>((s, req) =>
             {
                 s.Account.Selected = s.Account.Chars.FirstOrDefault(c => c.Csn == req.csn);
-                if (s.Account.Selected == null) return Answers.Msg<CharSelectAns>(new { errorCode = Answers.Error("NOT_EXIST_CHAR") });
+                if (s.Account.Selected == null) return Answers.Msg<CharSelectAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 return Answers.Msg<CharSelectAns>(new { charData = Total(s.Account, s.Account.Selected) });
             });
             server.On<TutorialInfoReq>((s, req) => Answers.Msg<TutorialInfoAns>(new { tutorialInfos = s.Account.Tutorials }));
@@ -57,7 +57,7 @@ namespace Servers
             }));
             server.On<ProductBuyCheckReq>((s, req) => Answers.Msg<ProductBuyCheckAns>(new
             {
-                errorCode = Store.Products.Any(p => p["productCode"].GetString() == req.productCode) ? ErrorCode.OK : Answers.Error("NOT_EXIST_PRODUCT"),
+                errorCode = Store.Products.Any(p => p["productCode"].GetString() == req.productCode) ? ErrorCode.OK : ErrorCode.ProductNoExsit,
             }));
             server.On<ProductBuyReq>((s, req) => Buy(s.Account.Selected, req));
             server.On<BuySkillReq>((s, req) => BuySkill(s.Account.Selected, req));
@@ -67,7 +67,7 @@ namespace Servers
             {
                 Character c = s.Account.Selected;
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
-                if (item == null) return Answers.Msg<RemoveItemAns>(new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+                if (item == null) return Answers.Msg<RemoveItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 c.Items.Remove(item);
                 Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel));
                 return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
@@ -79,7 +79,7 @@ namespace Servers
             server.On<RecvMailReq>((s, req) =>
             {
                 Mail m = s.Account.Mails.FirstOrDefault(x => x.MailNo == req.mailNo);
-                if (m == null) return Answers.Msg<RecvMailAns>(new { errorCode = Answers.Error("NOT_EXIST_MAIL") });
+                if (m == null) return Answers.Msg<RecvMailAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 s.Account.Mails.Remove(m);
                 ItemInfo item = Store.Give(s.Account.Selected, m.ItemType, m.Count);
                 return Answers.Msg<RecvMailAns>(new { itemInfo = item, mailCount = s.Account.Mails.Count });
@@ -88,7 +88,7 @@ namespace Servers
             {
                 Account a = s.Account;
                 uint currency = req.useGem ? Store.Gem : Store.Gold;
-                if (!Unlocks.ContainsKey(req.classType)) return Answers.Msg<BuyClassAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (!Unlocks.ContainsKey(req.classType)) return Answers.Msg<BuyClassAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(a, currency, req.useGem ? 300u : 50000u)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
                 a.Wallet.Add(Store.NewItem(Unlocks[req.classType], 1));
                 return Answers.Msg<BuyClassAns>(new { rest = Store.Rest(a, currency), unlockItemType = Unlocks[req.classType], baseSlotCount = 5 });
@@ -98,7 +98,7 @@ namespace Servers
                 Character c = s.Account.Selected;
                 TableRow row = Data.Rows("InvenExpandCostTable").FirstOrDefault(r => c.InvenSize < r.U("curSize"));
                 uint currency = req.useGem ? Store.Gem : Store.Gold;
-                if (row == null) return Answers.Msg<InvenExpandAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (row == null) return Answers.Msg<InvenExpandAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "costGem" : "costGold"))) return Answers.Msg<InvenExpandAns>(new { errorCode = NotEnough(currency) });
                 c.InvenSize = row.U("curSize");
                 return Answers.Msg<InvenExpandAns>(new { expandSize = c.InvenSize, rest = Store.Rest(c.Owner, currency), req.useGem });
@@ -160,7 +160,7 @@ namespace Servers
             {
                 Character c = s.Account.Selected;
                 TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
-                if (r == null) return Answers.Msg<CraftAns>(new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                if (r == null) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Give(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
@@ -229,7 +229,7 @@ namespace Servers
         static object Reward(Account a, TableRow x, string key, object ans)
         {
             if (x == null || a.Rewarded.Contains(key) || Progress(a, x) < x.U("goalPoint"))
-                return Answers.Set(ans, new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+                return Answers.Set(ans, new { errorCode = ErrorCode.INVALID_REQUEST });
             a.Rewarded.Add(key);
             ItemInfo item = Store.Give(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
             return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
@@ -249,7 +249,7 @@ namespace Servers
         static object Improve(Character c, ulong iid, uint currency, uint cost, Action<ItemInfo> change, object ans)
         {
             ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
-            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             if (!Store.Pay(c.Owner, currency, cost)) return Answers.Set(ans, new { errorCode = NotEnough(currency) });
             change(item);
             return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, rest = Store.Rest(c.Owner, currency), cost });
@@ -258,7 +258,7 @@ namespace Servers
         static object Status(Character c, ulong iid, string status, object ans)
         {
             ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
-            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), status);
             return ans;
         }
@@ -266,7 +266,7 @@ namespace Servers
         static object Rune(Character c, uint setNo, uint slotNo, Action<RuneInfo> change, object ans)
         {
             RuneInfo slot = c.Runes.FirstOrDefault(r => r.setNo == setNo && r.slotNo == slotNo);
-            if (slot == null) return Answers.Set(ans, new { errorCode = Answers.Error("E_CONTENT_CLOSED") });
+            if (slot == null) return Answers.Set(ans, new { errorCode = ErrorCode.INVALID_REQUEST });
             change(slot);
             return ans;
         }
@@ -353,7 +353,7 @@ namespace Servers
             if (!village && stage != null)
             {
                 uint cost = ans.priceContext.campaignNormalEnergy;
-                if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = Answers.Error("COMMON_NOT_ENOUGH_ENERGY") });
+                if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
                 ans.costEnergy = cost;
                 ans.restEnergy = Store.Rest(a, Store.Energy);
             }
@@ -400,10 +400,10 @@ namespace Servers
         static ProductBuyAns Buy(Character c, ProductBuyReq req)
         {
             Dictionary<string, JsonElement> p = Store.Products.FirstOrDefault(x => x["productCode"].GetString() == req.productCode || (req.iapId.Length > 0 && x["iapId"].GetString() == req.iapId));
-            if (p == null) return Answers.Msg<ProductBuyAns>(new { errorCode = Answers.Error("NOT_EXIST_PRODUCT") });
+            if (p == null) return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.ProductNoExsit });
             uint priceType = p["priceItemType"].GetUInt32(), price = p["price"].GetUInt32();
             if (req.iapId.Length > 0 || p["flags"].GetString().Contains("C"))
-                return Answers.Msg<ProductBuyAns>(new { errorCode = Answers.Error("INVALID_RECEIPT"), req.orderId });
+                return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.FailedBuyProduct, req.orderId });
             if (!Store.Pay(c.Owner, priceType, price))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
             ItemInfo bought = Store.Give(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
@@ -419,7 +419,7 @@ namespace Servers
             uint level = (have?.skillLevel ?? 0) + 1;
             TableRow row = Data.Skill(req.skillIndex, level);
             uint currency = req.useGem ? Store.Gem : Store.Gold;
-            if (row == null) return Answers.Msg<BuySkillAns>(new { errorCode = Answers.Error("NOT_EXIST_SKILL") });
+            if (row == null) return Answers.Msg<BuySkillAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "priceGem" : "priceGold")))
                 return Answers.Msg<BuySkillAns>(new { errorCode = NotEnough(currency) });
             if (have == null) c.Skills.Add(Answers.Msg<SkillInfo>(new { req.skillIndex, skillLevel = level }));
@@ -430,7 +430,7 @@ namespace Servers
         static object Equip(Character c, ulong iid, bool on, object ans)
         {
             ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
-            if (item == null) return Answers.Set(ans, new { errorCode = Answers.Error("NOT_EXIST_ITEM") });
+            if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             if (on) c.Equipped.Add(iid);
             else c.Equipped.Remove(iid);
             item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), on ? "ITEM_STATUS_EQUIPPED" : "ITEM_STATUS_NORMAL");

@@ -2,6 +2,7 @@
 // answer names this machine's game server (for every game-server type) and community server.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using obritia.Common;
 using obritia.Login;
 
@@ -19,7 +20,7 @@ namespace Servers
         public static LoginAns Answer(Account a)
         {
             var servers = new List<ServerItem>();
-            foreach (GameServerType t in Enum.GetValues(typeof(GameServerType)))
+            foreach (GameServerType t in Enum.GetValues(typeof(GameServerType)).Cast<GameServerType>().Distinct())
                 servers.Add(Answers.Msg<ServerItem>(new { serverType = "G", gameServerType = t, ip = "127.0.0.1", port = Store.GamePort, serverNo = 1, maxUser = 1000, curUser = 1 }));
             servers.Add(Answers.Msg<ServerItem>(new { serverType = "C", ip = "127.0.0.1", port = Store.CommPort, serverNo = 1, maxUser = 1000, curUser = 1 }));
             var ans = Answers.Msg<LoginAns>(new

@@ -12,6 +12,7 @@ namespace Servers
     {
         public static int Main(string[] args)
         {
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
             string data = Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Find("002_Tutorial/Data");
             if (data == null)
             {

@@ -39,47 +39,81 @@ namespace Servers
             .GroupBy(t => t.Namespace + "|" + t.Name.ToUpperInvariant())
             .ToDictionary(g => g.Key, g => g.First());
 
+        /// <summary>Every name of an id: some ids are spelled two ways (ENTER_ROOM_ANS, MESSAGE_ID_ENTER_ROOM_ANS).</summary>
+        public static IEnumerable<string> Names(MessageId id)
+        {
+            if ((int)id == 69 && !NamesOf.ContainsKey(id)) return new[] { "LOGIN_ANS" };
+            return NamesOf.TryGetValue(id, out string[] names) ? names : new[] { id.ToString() };
+        }
+
+        static readonly Dictionary<MessageId, string[]> NamesOf = Enum.GetNames(typeof(MessageId))
+            .GroupBy(n => (MessageId)Enum.Parse(typeof(MessageId), n)).ToDictionary(g => g.Key, g => g.ToArray());
+
         /// <summary>
-        /// LOGIN_REQ -> obritia.Login.LoginReq: the id without underscores matches a type's name,
-        /// COMM_* first in obritia.Comm, GAME_* also without its prefix. Null when none matches.
+        /// LOGIN_REQ -> obritia.Login.LoginReq: a name of the id without underscores matches a type's
+        /// name, COMM_* first in obritia.Comm, GAME_* also without its prefix. Null when none matches.
         /// </summary>
         public static Type TypeOf(MessageId id)
         {
-            string name = id.ToString();
-            if (TypeOverrides.TryGetValue(name, out string full))
-                return typeof(MessageSerializer).Assembly.GetType(full);
-            var names = new List<string> { name };
-            if (name.StartsWith("COMM_")) names.Insert(0, name.Substring(5));
-            if (name.StartsWith("GAME_")) names.Add(name.Substring(5));
-            string[] spaces = name.StartsWith("COMM_")
-                ? new[] { "obritia.Comm", "obritia.Game", "obritia.Login", "obritia.Shop", "obritia.Common" }
-                : new[] { "obritia.Game", "obritia.Login", "obritia.Shop", "obritia.Comm", "obritia.Common" };
-            foreach (string ns in spaces)
-                foreach (string n in names)
-                    if (ByKey.TryGetValue(ns + "|" + n.Replace("_", ""), out Type t))
-                        return t;
+            foreach (string name in Names(id))
+            {
+                if (TypeOverrides.TryGetValue(name, out string full))
+                    return typeof(MessageSerializer).Assembly.GetType(full);
+                var names = new List<string> { name };
+                if (name.StartsWith("COMM_")) names.Insert(0, name.Substring(5));
+                if (name.StartsWith("GAME_")) names.Add(name.Substring(5));
+                string[] spaces = name.StartsWith("COMM_")
+                    ? new[] { "obritia.Comm", "obritia.Game", "obritia.Login", "obritia.Shop", "obritia.Common" }
+                    : new[] { "obritia.Game", "obritia.Login", "obritia.Shop", "obritia.Comm", "obritia.Common" };
+                foreach (string ns in spaces)
+                    foreach (string n in names)
+                        if (ByKey.TryGetValue(ns + "|" + n.Replace("_", ""), out Type t))
+                            return t;
+            }
             return null;
+        }
+
+        /// <summary>The id a request is answered with: its name with _ANS for _REQ.</summary>
+        public static MessageId? AnswerOf(MessageId id)
+        {
+            return Names(id).Where(n => n.EndsWith("_REQ")).Select(n => IdOf(n.Substring(0, n.Length - 3) + "ANS")).FirstOrDefault(a => a.HasValue);
         }
 
         public static MessageId? IdOf(string name)
         {
+            if (name == "LOGIN_ANS") return (MessageId)69;   // the number LoginClient waits for, not named in MessageId
             return Enum.TryParse(name, out MessageId id) ? id : (MessageId?)null;
         }
 
+        const int MaxFrame = 0x3FFF, Split = 0x4000;
+
+        /// <summary>
+        /// The frames of a message: a body longer than one frame holds goes in pieces, each with the
+        /// same header fields and, but for the last, the split bit in its length (AppProtoParser).
+        /// </summary>
         public static byte[] Encode(Frame f)
         {
             var body = new MemoryStream();
             if (f.Raw != null) body.Write(f.Raw, 0, f.Raw.Length);
             else if (f.Body != null) Serializer.Serialize(body, f.Body);
-            int len = 12 + (int)body.Length;
-            var buf = new byte[len];
-            Put(buf, 0, len);
-            Put(buf, 2, f.Seq);
-            Put(buf, 4, (int)f.Id);
-            Put(buf, 6, f.RoomNo);
-            body.Position = 0;
-            body.Read(buf, 12, (int)body.Length);
-            return buf;
+            byte[] b = body.ToArray();
+            var frames = new MemoryStream();
+            int off = 0;
+            do
+            {
+                int n = Math.Min(b.Length - off, MaxFrame - 12);
+                bool more = off + n < b.Length;
+                var head = new byte[12];
+                Put(head, 0, (12 + n) | (more ? Split : 0));
+                Put(head, 2, f.Seq);
+                Put(head, 4, (int)f.Id);
+                Put(head, 6, f.RoomNo);
+                frames.Write(head, 0, 12);
+                frames.Write(b, off, n);
+                off += n;
+            }
+            while (off < b.Length);
+            return frames.ToArray();
         }
 
         static void Put(byte[] b, int at, int v)
@@ -88,23 +122,30 @@ namespace Servers
             b[at + 1] = (byte)v;
         }
 
-        /// <summary>Reads one frame; null at the end of the stream. The body stays undecoded when its type is unknown.</summary>
+        /// <summary>Reads one message, joining split frames; null at the end of the stream. The body stays undecoded when its type is unknown.</summary>
         public static Frame Read(Stream s)
         {
             var head = new byte[12];
-            if (!ReadAll(s, head)) return null;
-            int len = ((head[0] << 8) | head[1]) & ~0x4000;
-            var body = new byte[Math.Max(0, len - 12)];
-            if (!ReadAll(s, body)) return null;
+            var body = new MemoryStream();
+            int len;
+            do
+            {
+                if (!ReadAll(s, head)) return null;
+                len = (head[0] << 8) | head[1];
+                var part = new byte[Math.Max(0, (len & MaxFrame) - 12)];
+                if (!ReadAll(s, part)) return null;
+                body.Write(part, 0, part.Length);
+            }
+            while ((len & Split) != 0);
             var f = new Frame
             {
                 Seq = (ushort)((head[2] << 8) | head[3]),
                 Id = (MessageId)((head[4] << 8) | head[5]),
                 RoomNo = (ushort)((head[6] << 8) | head[7]),
-                Raw = body,
+                Raw = body.ToArray(),
             };
             Type t = TypeOf(f.Id);
-            if (t != null) f.Body = Serializer.Deserialize(new MemoryStream(body), null, t);
+            if (t != null) f.Body = Serializer.Deserialize(new MemoryStream(f.Raw), null, t);
             return f;
         }
 
@@ -205,12 +246,12 @@ namespace Servers
                 Frame f;
                 while ((f = Wire.Read(c.GetStream())) != null)
                 {
-                    string name = f.Id.ToString();
-                    if (f.Body == null || !name.EndsWith("_REQ") && !_handlers.ContainsKey(f.Body.GetType())) continue;
+                    bool request = Wire.Names(f.Id).Any(n => n.EndsWith("_REQ"));
+                    if (f.Body == null || !request && !_handlers.ContainsKey(f.Body.GetType())) continue;
                     session.RoomNo = f.RoomNo;
                     // A keep-alive comes back as it went.
-                    bool echo = name.EndsWith("KEEP_ALIVE_REQ");
-                    MessageId? ansId = echo ? f.Id : name.EndsWith("_REQ") ? Wire.IdOf(name.Substring(0, name.Length - 3) + "ANS") : null;
+                    bool echo = Wire.Names(f.Id).Any(n => n.EndsWith("KEEP_ALIVE_REQ"));
+                    MessageId? ansId = echo ? f.Id : Wire.AnswerOf(f.Id);
                     object ans;
                     lock (Store.Lock)
                     {
