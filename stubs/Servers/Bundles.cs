@@ -12,6 +12,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
 namespace Servers
@@ -24,6 +25,7 @@ namespace Servers
         {
             IncludeFields = true,
             PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate,
+            UnmappedMemberHandling = JsonUnmappedMemberHandling.Disallow,   // a member the type lacks is a slip in the data
             Converters = { new JsonStringEnumConverter() },
         };
 
@@ -79,9 +81,11 @@ namespace Servers
         /// <summary>The JSON of a table message (its "table" names the obritia.Client type) as protobuf bytes.</summary>
         public static byte[] Table(byte[] json)
         {
-            string typeName = JsonDocument.Parse(json).RootElement.GetProperty("table").GetString();
+            JsonObject node = JsonNode.Parse(json).AsObject();
+            string typeName = node["table"].GetValue<string>();
+            node.Remove("table");
             Type t = typeof(MessageSerializer).Assembly.GetType("obritia.Client." + typeName, true);
-            object table = JsonSerializer.Deserialize(json, t, Options);
+            object table = node.Deserialize(t, Options);
             var ms = new MemoryStream();
             Wire.Serializer.Serialize(ms, table);
             return ms.ToArray();
