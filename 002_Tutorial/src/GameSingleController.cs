@@ -1,7 +1,6 @@
 using UnityEngine;
-using CommClient;
 
-public class GameSingleController : GameCommonController, IUIObject {
+public class GameSingleController : GameCommonController, CommClient.IUIObject {
   // ragebar
   public AutoSimpleSprite     _rageGaugeBG;
   /// <summary>
@@ -171,14 +170,14 @@ public class GameSingleController : GameCommonController, IUIObject {
 	/// OnDestroy.
 	/// </summary>
 	private void Awake() {
-    CommClient.CommClient   client  = CommClient.CommClient.Instance;
+    CommClient   client  = CommClient.Instance;
     if (client != null) {
 		  client.AddView(this);
     }
 	}
 
 	private void OnDestroy() {
-    CommClient.CommClient   client  = CommClient.CommClient.Instance;
+    CommClient   client  = CommClient.Instance;
     if (client != null) {
 		  client.RemoveView(this);
     }
@@ -193,7 +192,7 @@ public class GameSingleController : GameCommonController, IUIObject {
 
   private void onAutoButton() {
     // Auto control can be toggled only in normal single play, and only when a local PC exists.
-    if (!PridaRix.JDConfig.Instance.IsSingleNormal()) {
+    if (!JDConfig.Instance.IsSingleNormal()) {
       return;
     }
 
@@ -201,7 +200,7 @@ public class GameSingleController : GameCommonController, IUIObject {
     if (mobj == null) {
       return;
     }
-    PC.TorchPCLocalController   local = mobj.GetComponent<PC.TorchPCLocalController>();
+    TorchPCLocalController   local = mobj.GetComponent<TorchPCLocalController>();
 
     local.ToggleAutoControl();
     if (local.IsAutoControl()) {

@@ -7,8 +7,6 @@ using obritia.Common;
 using obritia.Game;
 using obritia.Client;
 using obritia.Shop;
-using obritia.Personal;
-using obritia.GameObjects;
 
 
 public class SceneManager : MonoBehaviour
@@ -697,7 +695,7 @@ public class SceneManager : MonoBehaviour
         }
         
         // The menu tab follows the current guild match setting, not the match type passed in.
-        string deathMatchMenuName = ( false == JDConfig.Instance.IsGuildMatch() ) ? "DEATHMATCH_TAB_PERSONAL" : "DEATHMATCH_TAB_GUILD";
+        string deathMatchMenuName = ( false == DeathMatchContext.Instance.IsGuildLadderMatch ) ? "DEATHMATCH_TAB_PERSONAL" : "DEATHMATCH_TAB_GUILD";
         rpc = new RPCContext();
         
         yield return StartCoroutine( ( gameServerType == obritia.Common.GameServerType.GAME_DEATHMATCH ) ? 
@@ -1855,7 +1853,7 @@ public class SceneManager : MonoBehaviour
             if (rpc2._userErrorCode == 1034)
             {
                 ErrorDialog.ShowNotEnoughStoneError(
-                    obritia.Client.PriceTable.BossRaidAwakenEnterCost,
+                    PriceTable.BossRaidAwakenEnterCost,
                     delegate(DialogBackground db) 
                     {
                         DialogBackground.DEFAULT_CALLBACK(db);
@@ -2047,7 +2045,7 @@ public class SceneManager : MonoBehaviour
     public IEnumerator EnterGameSceneAsync(bool useDefaultGameType = true)
     {
         obritia.Client.TableStageData.Record stageContext = 
-            obritia.Client.StageTable.Instance.GetStageContextByStageIndex(JDConfig.Instance._levelIndex);
+            StageTable.Instance.GetStageContextByStageIndex(JDConfig.Instance._levelIndex);
 		
 		if (null == stageContext ) 
 			yield break;
@@ -2292,7 +2290,7 @@ public class SceneManager : MonoBehaviour
     }
     
     // in World
-    public static void PlaceLocalPCForUI(Transform placeholder, bool isAvatar = false)
+    public static void PlaceLocalPCForUI(Transform placeholder = null, bool isAvatar = false)
     {
         SceneManager sm = SceneManager.Instance;
         if (sm == null)
