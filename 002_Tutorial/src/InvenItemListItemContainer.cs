@@ -154,12 +154,15 @@ public class InvenItemListItemContainer : UIListItemContainer
 		}
 
 		/// <summary>
-		/// Selects this panel as a tap on it would, and reports it through the row's ClickHandler.
+		/// Selects this panel as a tap on it would (a row holds one selection), and reports it through
+		/// the row's ClickHandler.
 		/// </summary>
 		public void Select()
 		{
 			if (_itemInfo == null)
 				return;
+			if (Parent != null)
+				Parent.ClearSelect();
 			Selected = true;
 			if (Parent != null && Parent._showInfoLayer)
 				setActive(InfoLayer, true);

@@ -95,8 +95,14 @@ public class MenusTests
         row.Top.ShowMagic(4, 9);
         Assert.Equal("25%", row.Top.MagicText.Text);
 
-        row.ClearSelect();
+        // A row keeps one selection: selecting the bottom panel drops the top one.
+        row.Bottom.Show(new ItemInfo { iid = 8 }, new TorchItemDef.ItemData());
+        row.Bottom.Select();
         Assert.False(row.Top.Selected);
+        Assert.True(row.Bottom.Selected);
+
+        row.ClearSelect();
+        Assert.False(row.Bottom.Selected);
         row.Top.Clear();
         Assert.Null(row.Top.ItemInfo);
     }
