@@ -14,12 +14,45 @@ public class GameplayTests
         string dir = Path.Combine(Path.GetTempPath(), "gameplay-tests-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         File.WriteAllLines(Path.Combine(dir, "prefabs.txt"), new[] {
+            "Config: JDConfig",
             "NetworkManager: Network",
+            "PC_Warrior: TorchPCLocalController, Animation, CharacterController, AudioListener, AudioSource",
             "Orc_Sword: TorchMobAIController, TorchAIStrategy_Grunt, Animation, CharacterController, AudioSource, Seeker",
         });
         Engine.ResourcesPath = dir;
         Engine.RegisterScene("stage", () => { });
         Engine.Boot("stage");
+    }
+
+    // A stage's characters: the local player comes from its class's prefab, and the pool built from
+    // a mob race's prefab spawns each mob with the stats of the mob table for its level; a destroyed mob goes back to the pool and the next spawn reuses it.
+    [Fact]
+    public void MobSpawnsFromItsRacePoolWithTableStatsAndGoesBackToThePool()
+    {
+        MobInfo info = new MobInfo();
+        info.mobIndex = (uint)eRaceID.e_Orc_Sword;
+        info.level = 3;
+        info.hp = 250;
+        info.att = 40;
+        info.armor = 5;
+        MobTable.Instance.AddMobInfo(info);
+        GameObjectPoolManager.Instance.CreateMobPool(eRaceID.e_Orc_Sword, Resources.Load("Orc_Sword") as GameObject, 1);
+        Transform pc = ObjectManager.Instance.SpawnLocalPC((uint)eRaceID.e_Warrior, 0, Vector3.zero, Quaternion.identity);
+        Assert.Equal(eRaceID.e_Warrior, pc.GetComponent<TorchPCLocalController>().GetObjectType());
+
+        Transform mob = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, new Vector3(0, 0, 2), Quaternion.identity);
+        TorchMobAIController ai = mob.GetComponent<TorchMobAIController>();
+        ai.Level = 3;
+        Engine.RunFrames(2);
+
+        Assert.Equal(eRaceID.e_Orc_Sword, ai.GetObjectType());
+        Assert.Equal(250f, (float)ai._currHP);
+        Assert.Same(mob, ObjectManager.Instance.FindObject(ai.GetObjectId()));
+
+        Assert.True(ObjectManager.Instance.DestroyObject(ai.GetObjectId()));
+        Assert.Null(ObjectManager.Instance.FindObject(ai.GetObjectId()));
+        Transform again = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, Vector3.zero, Quaternion.identity);
+        Assert.Same(mob, again);
     }
 
     // A race that no pool or class prefab stands for spawns nothing; a new stage forgets the last
