@@ -110,7 +110,8 @@ public class TorchRaceContext
 	public RacePrefab GetRacePrefab(eRaceID raceId)
 	{
 		RacePrefab racePrefab;
-		if (_prefabs.TryGetValue(raceId, out racePrefab))
+		// a prefab unloaded since (a new scene's UnloadUnusedAssets) reads as null and is loaded again
+		if (_prefabs.TryGetValue(raceId, out racePrefab) && (racePrefab.racePrefab_Local != null || racePrefab.racePrefab_Simulated != null))
 			return racePrefab;
 
 		if (!IsPCRace(raceId))
