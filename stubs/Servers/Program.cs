@@ -1,7 +1,7 @@
 // Stand-in for the game's servers: a plain console program on 127.0.0.1 (see README).
 // HTTP (CDN and address look-up), the login server, one game server for every game-server type,
 // the community server. Ports: SERVERS_HTTP_PORT (18080), SERVERS_LOGIN_PORT (10000),
-// SERVERS_GAME_PORT (10001), SERVERS_COMM_PORT (10002); data: GAME_DATA_DIR (002_Tutorial/Data).
+// SERVERS_GAME_PORT (10001), SERVERS_COMM_PORT (10002); data: SERVERS_DATA_DIR (002_Tutorial/Data).
 using System;
 using System.IO;
 using System.Threading;
@@ -13,10 +13,10 @@ namespace Servers
         public static int Main(string[] args)
         {
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-            string data = Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Find("002_Tutorial/Data");
+            string data = Environment.GetEnvironmentVariable("SERVERS_DATA_DIR") ?? Find("002_Tutorial/Data");
             if (data == null)
             {
-                Console.Error.WriteLine("servers: 002_Tutorial/Data not found (set GAME_DATA_DIR)");
+                Console.Error.WriteLine("servers: 002_Tutorial/Data not found (set SERVERS_DATA_DIR)");
                 return 1;
             }
             // --resources: writes the text assets that Resources loads as bytes from their JSON.
