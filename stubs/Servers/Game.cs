@@ -171,6 +171,21 @@ namespace Servers
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<RouletteAns>(new { itemInfo = Store.Give(a.Selected, Store.Start["items"][0][0], 1), posIndex = 0, rest = Store.Rest(a, Store.Gem) });
             });
+            // A started game is playing at once; the players are this player alone.
+            server.On<StartGameReq>((s, req) =>
+            {
+                Account a = s.Account;
+                s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                {
+                    success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
+                    restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
+                }));
+                return Answers.Msg<StartGameAns>(new { req.timer, objectIds = new[] { a.Selected.Csn }, avatars = new[] { Total(a, a.Selected) }, isRedTeam = new[] { false } });
+            });
+            server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
+            {
+                ans = Answers.Msg<EnterRoomAns>(new { type = s.RoomType, roomNo = s.RoomNo, hostObjectId = s.Account.Selected.Csn, players = new[] { Total(s.Account, s.Account.Selected) } }),
+            }));
             // No other player comes: the match is this player's own room, as its host.
             server.On<SoloMatchReq>((s, req) =>
             {
@@ -361,6 +376,7 @@ namespace Servers
             if (req.deathMatchContext != null)
                 ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
             s.RoomNo = (ushort)roomNo;
+            s.RoomType = req.type;
             s.StageIndex = stage == null ? 0 : req.levelIndex;
             return ans;
         }

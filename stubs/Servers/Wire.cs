@@ -168,6 +168,7 @@ namespace Servers
         public Account Account;
         public ushort RoomNo;
         public uint StageIndex;
+        public obritia.Game.RoomType RoomType;
         public bool Closed;
         readonly Stream _stream;
         readonly object _lock = new object();
