@@ -171,6 +171,26 @@ namespace Servers
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<RouletteAns>(new { itemInfo = Store.Give(a.Selected, Store.Start["items"][0][0], 1), posIndex = 0, rest = Store.Rest(a, Store.Gem) });
             });
+            // The daily dungeon and the labyrinth: a floor for each stage of StageTable, the player on the first.
+            server.On<DailyDungeonInfoReq>((s, req) =>
+            {
+                if (req.rerun && !Store.Pay(s.Account, Store.Gem, 10)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
+                return Answers.Msg<DailyDungeonInfoAns>(new
+                {
+                    floorInfos = Data.Rows("StageTable").Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
+                    nextFloor = 1, isRerun = req.rerun, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = 86400,
+                    nextSeasonRestTime = 86400, typeRemainSec = 86400, todayMaxPoint = 1000,
+                });
+            });
+            server.On<LabyrinthInfoReq>((s, req) => Answers.Msg<LabyrinthInfoAns>(new
+            {
+                attackableFloorInfos = Data.Rows("StageTable").Select((r, i) => new
+                {
+                    floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
+                    secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = 10,
+                }).ToList(),
+                curFloor = 1, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
+            }));
             // A started game is playing at once; the players are this player alone.
             server.On<StartGameReq>((s, req) =>
             {
