@@ -22,13 +22,14 @@ namespace Servers
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
                 Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
-                SetGuild(s.Account, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(s.Account.Guild, s.Account, ans.guildInfo, ans.guildMemberInfo);
                 return ans;
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
             {
                 friends = s.Account.Friends.Select(Friend).Where(f => f != null).ToList(),
                 friendsReq = s.Account.FriendRequests.Select(Friend).Where(f => f != null).ToList(),
+                guildsReq = Store.Guilds.Where(g => g.Invited.Contains(s.Account.Selected?.Csn ?? 0)).Select(Info).ToList(),
                 friendPoint = s.Account.FriendPoint, maxFriendCount = 50,
             }));
             server.On<FriendRecommendReq>((s, req) => Answers.Msg<FriendRecommendAns>(new
@@ -59,6 +60,14 @@ namespace Servers
                 s.Account.Friends.Remove(req.csn);
                 Store.OwnerOf(req.csn)?.Friends.Remove(s.Account.Selected?.Csn ?? 0);
                 return Answers.Msg<DeleteFriendAns>();
+            });
+            // A friend point sent: both friends get 10.
+            server.On<FriendPointReq>((s, req) =>
+            {
+                if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                Store.OwnerOf(req.friendCsn).FriendPoint += 10;
+                s.Account.FriendPoint += 10;
+                return Answers.Msg<FriendPointAns>(new { rest = s.Account.FriendPoint });
             });
             server.On<CharDetailReq>((s, req) =>
             {
@@ -104,7 +113,7 @@ namespace Servers
                 var ranked = Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(c => c.Level).ThenBy(c => c.Csn).ToList();
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
-                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.Level * 100, guildName = c.Owner.GuildName ?? "",
+                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.Level * 100, guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
                 var mine = infos.FirstOrDefault(r => r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new
@@ -117,23 +126,62 @@ namespace Servers
             server.On<CommChangeCharReq>((s, req) =>
             {
                 var ans = Answers.Msg<CommChangeCharAns>(new { req.channelNo });
-                SetGuild(s.Account, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(s.Account.Guild, s.Account, ans.guildInfo, ans.guildMemberInfo);
                 return ans;
             });
             server.On<GetGuildMemberListReq>((s, req) =>
             {
+                Guild g = Store.Guilds.FirstOrDefault(x => x.Gsn == req.gsn) ?? s.Account.Guild;
                 var ans = Answers.Msg<GetGuildMemberListAns>(new
                 {
                     maxMemberCount = 30,
-                    members = s.Account.GuildName == null ? new List<FriendInfo>() : s.Account.Chars.Select(c => Friend(c.Csn)).ToList(),
+                    members = g == null ? new List<FriendInfo>() : g.Members.Where(m => m.Selected != null).Select(m => Friend(m.Selected.Csn)).ToList(),
                 });
-                SetGuild(s.Account, ans.guildInfo, null);
+                SetGuild(g, null, ans.guildInfo, null);
                 return ans;
             });
             server.On<NoticeGuildReq>((s, req) =>
             {
-                s.Account.GuildNotice = req.notice;
+                if (s.Account.Guild != null) s.Account.Guild.Notice = req.notice;
                 return Answers.Msg<NoticeGuildAns>();
+            });
+            server.On<ChangeGuildMarkReq>((s, req) =>
+            {
+                if (s.Account.Guild != null) Answers.Set(s.Account.Guild, new { MarkType = req.markType, MarkColor = req.markColor, MarkBGColor = req.markBGColor });
+                return Answers.Msg<ChangeGuildMarkAns>();
+            });
+            // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
+            server.On<InviteGuildMemberReq>((s, req) =>
+            {
+                Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
+                if (c == null || s.Account.Guild == null) return Answers.Msg<InviteGuildMemberAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (!s.Account.Guild.Invited.Contains(c.Csn)) s.Account.Guild.Invited.Add(c.Csn);
+                return Answers.Msg<InviteGuildMemberAns>();
+            });
+            server.On<AcceptInviteGuildReq>((s, req) =>
+            {
+                Account a = s.Account;
+                Guild g = Store.Guilds.FirstOrDefault(x => x.Gsn == req.gsn && x.Invited.Contains(a.Selected?.Csn ?? 0));
+                if (g == null) return Answers.Msg<AcceptInviteGuildAns>(new { errorCode = ErrorCode.NO_GUILD });
+                g.Invited.Remove(a.Selected.Csn);
+                var ans = Answers.Msg<AcceptInviteGuildAns>();
+                if (!req.accept) return ans;
+                a.Guild?.Members.Remove(a);
+                a.Guild = g;
+                g.Members.Add(a);
+                SetGuild(g, a, ans.guildInfo, ans.guildMemberInfo);
+                return ans;
+            });
+            // A member leaves (their own csn) or is sent away.
+            server.On<DeleteGuildMemberReq>((s, req) =>
+            {
+                Account m = Store.OwnerOf(req.csn);
+                Guild g = s.Account.Guild;
+                if (g == null || m == null || !g.Members.Contains(m)) return Answers.Msg<DeleteGuildMemberAns>(new { errorCode = ErrorCode.NO_GUILD });
+                g.Members.Remove(m);
+                m.Guild = null;
+                if (g.Members.Count == 0) Store.Guilds.Remove(g);
+                return Answers.Msg<DeleteGuildMemberAns>();
             });
             return server;
         }
@@ -141,23 +189,35 @@ namespace Servers
         /// <summary>The guild answer of the game server's CREATE_GUILD_REQ (CommClient hands it on to Network).</summary>
         public static CreateGuildAns CreateGuild(Account a, CreateGuildReq req)
         {
-            if (Store.Accounts.Any(x => x.GuildName == req.guildName))
+            if (Store.Guilds.Any(x => x.Name == req.guildName))
                 return Answers.Msg<CreateGuildAns>(new { errorCode = ErrorCode.E_ALREADY_EXIST_GUILD_NAME });
             if (req.dupCheckOnly) return Answers.Msg<CreateGuildAns>();
             uint currency = req.useGem ? Store.Gem : Store.Gold;
             if (!Store.Pay(a, currency, req.useGem ? 500u : 100000u))
                 return Answers.Msg<CreateGuildAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
-            a.GuildName = req.guildName;
+            var g = new Guild { Gsn = Store.NextId(), Name = req.guildName };
+            g.Members.Add(a);
+            Store.Guilds.Add(g);
+            a.Guild?.Members.Remove(a);
+            a.Guild = g;
             var ans = Answers.Msg<CreateGuildAns>(new { rest = Store.Rest(a, currency), req.useGem });
-            SetGuild(a, ans.guildInfo, ans.guildMemberInfo);
+            SetGuild(g, a, ans.guildInfo, ans.guildMemberInfo);
             return ans;
         }
 
-        static void SetGuild(Account a, GuildInfo info, GuildMemberInfo member)
+        static void SetGuild(Guild g, Account a, GuildInfo info, GuildMemberInfo member)
         {
-            if (a.GuildName == null) return;
-            Answers.Set(info, new { gsn = a.Usn, guildName = a.GuildName, guildLangId = (uint)Lang.e_En });
-            if (member != null) Answers.Set(member, new { gsn = a.Usn, csn = a.Selected?.Csn ?? 0, authLevel = "master" });
+            if (g == null) return;
+            Answers.Set(info, new { gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor });
+            if (member != null && a != null)
+                Answers.Set(member, new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members.FirstOrDefault() == a ? "master" : "member" });
+        }
+
+        static GuildInfo Info(Guild g)
+        {
+            var info = Answers.Msg<GuildInfo>();
+            SetGuild(g, null, info, null);
+            return info;
         }
 
         static FriendInfo Friend(uint csn)

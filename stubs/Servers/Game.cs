@@ -358,7 +358,7 @@ namespace Servers
             Answers.Set(total.simpleInfo, new
             {
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
-                slotNo = c.SlotNo, invenSize = c.InvenSize, langId = Lang.e_En, guildName = a.GuildName ?? "",
+                slotNo = c.SlotNo, invenSize = c.InvenSize, langId = Lang.e_En, guildName = a.Guild?.Name ?? "",
             });
             Answers.Set(total.instanceInfo, new { objectId = c.Csn, curHp = 1000, curMp = 100, maxHp = 1000 });
             return total;

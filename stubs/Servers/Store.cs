@@ -27,6 +27,14 @@ namespace Servers
         public uint MailNo, ItemType, Count;
     }
 
+    public class Guild
+    {
+        public uint Gsn, MarkType, MarkColor, MarkBGColor;
+        public string Name, Notice = "";
+        public List<Account> Members = new List<Account>();
+        public List<uint> Invited = new List<uint>();   // csn of each character invited
+    }
+
     public class Account
     {
         public string Id;
@@ -40,8 +48,7 @@ namespace Servers
         public List<uint> Friends = new List<uint>();   // csn of each friend
         public List<uint> FriendRequests = new List<uint>();
         public uint FriendPoint;
-        public string GuildName;
-        public string GuildNotice = "";
+        public Guild Guild;
         public List<TutorialInfo> Tutorials = new List<TutorialInfo>();
         public HashSet<string> Rewarded = new HashSet<string>();   // achievements and missions rewarded
     }
@@ -53,6 +60,7 @@ namespace Servers
         public static readonly object Lock = new object();
         public static int GamePort, CommPort;
         public static readonly List<Account> Accounts = new List<Account>();
+        public static readonly List<Guild> Guilds = new List<Guild>();
         static uint _next = 1000;
         static ulong _iid = 1;
 
