@@ -254,11 +254,21 @@ namespace Servers
                     bool echo = Wire.Names(f.Id).Any(n => n.EndsWith("KEEP_ALIVE_REQ"));
                     MessageId? ansId = echo ? f.Id : Wire.AnswerOf(f.Id);
                     object ans;
+                    Type ansType = ansId.HasValue ? Wire.TypeOf(ansId.Value) : null;
                     lock (Store.Lock)
                     {
-                        ans = _handlers.TryGetValue(f.Body.GetType(), out Handler h) ? h(session, f.Body)
-                            : echo ? f.Raw
-                            : ansId.HasValue && Wire.TypeOf(ansId.Value) != null ? Answers.Echo(Answers.Make(Wire.TypeOf(ansId.Value)), f.Body, session.Account) : null;
+                        try
+                        {
+                            ans = _handlers.TryGetValue(f.Body.GetType(), out Handler h) ? h(session, f.Body)
+                                : echo ? f.Raw
+                                : ansType != null ? Answers.Echo(Answers.Make(ansType), f.Body, session.Account) : null;
+                        }
+                        catch (Exception e) when (e is NullReferenceException || e is InvalidOperationException || e is ArgumentException)
+                        {
+                            // A request out of turn (no account or character yet): an answer that says so.
+                            Console.WriteLine("{0} server: {1} answered INVALID_REQUEST ({2})", _name, f.Body.GetType().Name, e.Message);
+                            ans = ansType == null ? null : Answers.Set(Answers.Make(ansType), new { errorCode = obritia.Common.ErrorCode.INVALID_REQUEST });
+                        }
                     }
                     if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
                     session.Flush();
