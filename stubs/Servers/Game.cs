@@ -8,6 +8,7 @@ using System.Text.Json;
 using obritia.Common;
 using obritia.Game;
 using obritia.Login;
+using obritia.MessageId;
 using obritia.Shop;
 
 namespace Servers
@@ -15,12 +16,33 @@ namespace Servers
     public static class Game
     {
         static uint _roomNo = 100;
+        static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
 
         public static TcpServer Server(int port)
         {
             var server = new TcpServer("game", port);
+            // The players of a room see each other come, move, talk and go.
+            server.Closed = Leave;
+            server.On<LeaveRoomReq>((s, req) =>
+            {
+                Leave(s);
+                return null;
+            });
+            server.On<MoveReq>((s, req) =>
+            {
+                ToRoom(s, "MOVE_NOTI", Answers.Msg<MoveNoti>(new { req.destPos, req.objectId }));
+                return null;
+            });
+            server.On<obritia.Comm.ChatReq>((s, req) =>
+            {
+                Character me = s.Account.Selected;
+                var noti = Answers.Msg<obritia.Comm.ChatNoti>(new { req.category, req.message, charName = me.Name, csn = me.Csn });
+                ToRoom(s, "CHAT_NOTI", noti);
+                s.SendAfter("CHAT_NOTI", noti);
+                return Answers.Msg<obritia.Comm.ChatAns>();
+            });
             server.On<LoginByKeyReq>((s, req) =>
             {
                 s.Account = Store.ByKey(req.id, req.key) ?? Store.Login(req.id);
@@ -275,6 +297,19 @@ namespace Servers
             return Data.Rows("ItemDataTable").Where(r => r.U("category") >= 1 && r.U("category") <= 10);
         }
 
+        static void ToRoom(Session s, string id, object noti)
+        {
+            MessageId? known = Wire.IdOf(id);
+            if (known.HasValue)
+                foreach (Session o in Sessions.Where(o => o != s && o.Room == s.Room && !o.Closed).ToList()) o.Send(known.Value, noti);
+        }
+
+        static void Leave(Session s)
+        {
+            if (!Sessions.Remove(s) || s.Account?.Selected == null) return;
+            ToRoom(s, "LEAVE_ROOM_NOTI", Answers.Msg<LeaveRoomNoti>(new { objectId = s.Account.Selected.Csn, usn = s.Account.Usn }));
+        }
+
         static ErrorCode NotEnough(uint currency)
         {
             return currency == Store.Gold ? ErrorCode.COMMON_NOT_ENOUGH_GOLD : ErrorCode.COMMON_NOT_ENOUGH_GEM;
@@ -371,10 +406,16 @@ namespace Servers
             bool village = (int)req.type == 0;
             uint roomNo = village ? 1 : ++_roomNo;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
+            Leave(s);
+            s.Room = roomNo;
+            var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
+            players.Insert(0, Total(a, c));
+            ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = 1 }));
+            Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
                 req.type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
-                players = new List<CharacterTotalInfo> { Total(a, c) }, teamId = new List<uint> { 1 }, ready = new List<bool> { true },
+                players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem),
                 mobInfos = Data.Mobs(req.levelIndex),
             });

@@ -167,7 +167,7 @@ namespace Servers
     {
         public Account Account;
         public ushort RoomNo;
-        public uint StageIndex;
+        public uint StageIndex, Room;   // the room entered (EnterRoomReq), its stage
         public obritia.Game.RoomType RoomType;
         public bool Closed;
         readonly Stream _stream;
@@ -217,6 +217,9 @@ namespace Servers
         readonly Dictionary<Type, Handler> _handlers = new Dictionary<Type, Handler>();
 
         public TcpServer(string name, int port) { _name = name; _port = port; }
+
+        /// <summary>Called (under Store.Lock) when a client's connection ends.</summary>
+        public Action<Session> Closed;
 
         public void On<T>(Func<Session, T, object> handler)
         {
@@ -282,6 +285,8 @@ namespace Servers
                 Console.WriteLine("{0} server: {1}", _name, e);
             }
             c.Close();
+            session.Closed = true;
+            lock (Store.Lock) Closed?.Invoke(session);
         }
     }
 }
