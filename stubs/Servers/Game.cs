@@ -67,7 +67,9 @@ namespace Servers
             {
                 s.Account.Tutorials.RemoveAll(t => t.seq == req.seq);
                 s.Account.Tutorials.Add(Answers.Msg<TutorialInfo>(new { csn = s.Account.Selected.Csn, req.seq, trigger_num = req.triggerNum }));
-                return Answers.Msg<TutorialAns>();
+                // A tutorial's reward box holds the first of Data/start.json's items.
+                var items = req.dropBox == 0 ? new List<ItemInfo>() : new List<ItemInfo> { Store.Give(s.Account.Selected, Store.Start["items"][0][0], 1) };
+                return Answers.Msg<TutorialAns>(new { items });
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
             server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
