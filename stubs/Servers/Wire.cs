@@ -42,7 +42,6 @@ namespace Servers
         /// <summary>Every name of an id: some ids are spelled two ways (ENTER_ROOM_ANS, MESSAGE_ID_ENTER_ROOM_ANS).</summary>
         public static IEnumerable<string> Names(MessageId id)
         {
-            if ((int)id == 69 && !NamesOf.ContainsKey(id)) return new[] { "LOGIN_ANS" };
             return NamesOf.TryGetValue(id, out string[] names) ? names : new[] { id.ToString() };
         }
 
@@ -81,7 +80,6 @@ namespace Servers
 
         public static MessageId? IdOf(string name)
         {
-            if (name == "LOGIN_ANS") return (MessageId)69;   // the number LoginClient waits for, not named in MessageId
             return Enum.TryParse(name, out MessageId id) ? id : (MessageId?)null;
         }
 
