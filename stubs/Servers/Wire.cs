@@ -42,7 +42,6 @@ namespace Servers
         /// <summary>Every name of an id: some ids are spelled two ways (ENTER_ROOM_ANS, MESSAGE_ID_ENTER_ROOM_ANS).</summary>
         public static IEnumerable<string> Names(MessageId id)
         {
-            if ((int)id == 69 && !NamesOf.ContainsKey(id)) return new[] { "LOGIN_ANS" };
             return NamesOf.TryGetValue(id, out string[] names) ? names : new[] { id.ToString() };
         }
 
@@ -81,7 +80,6 @@ namespace Servers
 
         public static MessageId? IdOf(string name)
         {
-            if (name == "LOGIN_ANS") return (MessageId)69;   // the number LoginClient waits for, not named in MessageId
             return Enum.TryParse(name, out MessageId id) ? id : (MessageId?)null;
         }
 
@@ -167,7 +165,7 @@ namespace Servers
     {
         public Account Account;
         public ushort RoomNo;
-        public uint StageIndex;
+        public uint StageIndex, Room;   // the room entered (EnterRoomReq), its stage
         public obritia.Game.RoomType RoomType;
         public bool Closed;
         readonly Stream _stream;
@@ -218,6 +216,9 @@ namespace Servers
 
         public TcpServer(string name, int port) { _name = name; _port = port; }
 
+        /// <summary>Called (under Store.Lock) when a client's connection ends.</summary>
+        public Action<Session> Closed;
+
         public void On<T>(Func<Session, T, object> handler)
         {
             _handlers[typeof(T)] = (s, r) => handler(s, (T)r);
@@ -254,11 +255,21 @@ namespace Servers
                     bool echo = Wire.Names(f.Id).Any(n => n.EndsWith("KEEP_ALIVE_REQ"));
                     MessageId? ansId = echo ? f.Id : Wire.AnswerOf(f.Id);
                     object ans;
+                    Type ansType = ansId.HasValue ? Wire.TypeOf(ansId.Value) : null;
                     lock (Store.Lock)
                     {
-                        ans = _handlers.TryGetValue(f.Body.GetType(), out Handler h) ? h(session, f.Body)
-                            : echo ? f.Raw
-                            : ansId.HasValue && Wire.TypeOf(ansId.Value) != null ? Answers.Echo(Answers.Make(Wire.TypeOf(ansId.Value)), f.Body, session.Account) : null;
+                        try
+                        {
+                            ans = _handlers.TryGetValue(f.Body.GetType(), out Handler h) ? h(session, f.Body)
+                                : echo ? f.Raw
+                                : ansType != null ? Answers.Echo(Answers.Make(ansType), f.Body, session.Account) : null;
+                        }
+                        catch (Exception e) when (e is NullReferenceException || e is InvalidOperationException || e is ArgumentException)
+                        {
+                            // A request out of turn (no account or character yet): an answer that says so.
+                            Console.WriteLine("{0} server: {1} answered INVALID_REQUEST ({2})", _name, f.Body.GetType().Name, e.Message);
+                            ans = ansType == null ? null : Answers.Set(Answers.Make(ansType), new { errorCode = obritia.Common.ErrorCode.INVALID_REQUEST });
+                        }
                     }
                     if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
                     session.Flush();
@@ -272,6 +283,8 @@ namespace Servers
                 Console.WriteLine("{0} server: {1}", _name, e);
             }
             c.Close();
+            session.Closed = true;
+            lock (Store.Lock) Closed?.Invoke(session);
         }
     }
 }
