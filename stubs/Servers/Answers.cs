@@ -14,7 +14,7 @@ namespace Servers
         static readonly HashSet<string> Optional = new HashSet<string>
         {
             "challengeRewardItem", "setItemInfo", "deathMatchContext", "awakenBossInfo", "enemyGuildRankInfo",
-            "guildRankReward", "userRankReward", "villagePos", "dcTicketInfo",
+            "guildRankReward", "userRankReward", "villagePos", "dcTicketInfo", "seasonRankReward",
         };
 
         /// <summary>
@@ -113,12 +113,6 @@ namespace Servers
             if (to == typeof(string)) return v.ToString();
             if (v is string s && to != typeof(string)) return to.IsValueType ? Activator.CreateInstance(to) : null;
             return System.Convert.ChangeType(v is Enum ? System.Convert.ToInt64(v) : v, to);
-        }
-
-        /// <summary>The error code named so in obritia.Common.ErrorCode (0 when the enum lacks it).</summary>
-        public static obritia.Common.ErrorCode Error(string name)
-        {
-            return Enum.TryParse(name, out obritia.Common.ErrorCode e) ? e : 0;
         }
     }
 }
