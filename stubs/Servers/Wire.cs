@@ -143,7 +143,14 @@ namespace Servers
                 Raw = body.ToArray(),
             };
             Type t = TypeOf(f.Id);
-            if (t != null) f.Body = Serializer.Deserialize(new MemoryStream(f.Raw), null, t);
+            try
+            {
+                if (t != null) f.Body = Serializer.Deserialize(new MemoryStream(f.Raw), null, t);
+            }
+            catch (Exception e) when (e is ProtoBuf.ProtoException || e is InvalidOperationException || e is EndOfStreamException || e is OverflowException)
+            {
+                Console.WriteLine("servers: {0} not read as {1} ({2})", f.Id, t.Name, e.Message);
+            }
             return f;
         }
 
