@@ -145,12 +145,12 @@ namespace Servers
                 items.ForEach(i => i.durability = i.maxDurability);
                 return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
             });
-            server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, "WEARING", Answers.Msg<WearItemAns>()));
-            server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, "ITEM_STATUS_NORMAL", Answers.Msg<UnwearItemAns>()));
+            server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
+            server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
             server.On<EquipSkillReq>((s, req) =>
             {
                 foreach (SkillInfo k in s.Account.Selected.Skills.Where(k => k.skillIndex == req.skillIndex))
-                    k.status = (SkillStatus)Enum.Parse(typeof(SkillStatus), "SKILL_STATUS_EQUIPPED");
+                    k.status = SkillStatus.SKILL_STATUS_EQUIPPED;
                 return Answers.Msg<EquipSkillAns>();
             });
             server.On<EquipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = req.iidItem, Answers.Msg<EquipRuneAns>()));
@@ -327,11 +327,11 @@ namespace Servers
             return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, rest = Store.Rest(c.Owner, currency), cost });
         }
 
-        static object Status(Character c, ulong iid, string status, object ans)
+        static object Status(Character c, ulong iid, ItemStatus status, object ans)
         {
             ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
             if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
-            item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), status);
+            item.status = status;
             return ans;
         }
 
@@ -512,7 +512,7 @@ namespace Servers
             if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             if (on) c.Equipped.Add(iid);
             else c.Equipped.Remove(iid);
-            item.status = (ItemStatus)Enum.Parse(typeof(ItemStatus), on ? "ITEM_STATUS_EQUIPPED" : "ITEM_STATUS_NORMAL");
+            item.status = on ? ItemStatus.ITEM_STATUS_EQUIPPED : ItemStatus.ITEM_STATUS_NORMAL;
             return Answers.Set(ans, new { iid, itemInfo = item });
         }
     }
