@@ -40,6 +40,7 @@ namespace Servers
             string file = path.Substring(path.LastIndexOf('/') + 1);
             byte[] body = Answer(file);
             ctx.Response.StatusCode = body == null ? 404 : 200;
+            if (body == null) Console.WriteLine("HTTP: {0} not found", path);
             if (body != null) ctx.Response.OutputStream.Write(body, 0, body.Length);
             ctx.Response.Close();
         }
