@@ -241,6 +241,7 @@ namespace Servers
                 while (true)
                 {
                     TcpClient c = listener.AcceptTcpClient();
+                    Console.WriteLine("{0} server: a client connected", _name);
                     new Thread(() => Serve(c)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
