@@ -13,6 +13,8 @@ namespace Servers
     {
         public JsonElement Json;
         public uint U(string name) { return Json.TryGetProperty(name, out JsonElement v) ? v.GetUInt32() : 0; }
+        /// <summary>A stage's room type: the first of its stageTypes.</summary>
+        public uint Type { get { return Json.TryGetProperty("stageTypes", out JsonElement v) && v.GetArrayLength() > 0 ? v[0].GetUInt32() : 0; } }
     }
 
     public static class Data

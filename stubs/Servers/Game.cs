@@ -195,20 +195,20 @@ namespace Servers
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<RouletteAns>(new { itemInfo = Store.Give(a.Selected, Store.Start["items"][0][0], 1), posIndex = 0, rest = Store.Rest(a, Store.Gem) });
             });
-            // The daily dungeon and the labyrinth: a floor for each stage of StageTable, the player on the first.
+            // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the first.
             server.On<DailyDungeonInfoReq>((s, req) =>
             {
                 if (req.rerun && !Store.Pay(s.Account, Store.Gem, 10)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<DailyDungeonInfoAns>(new
                 {
-                    floorInfos = Data.Rows("StageTable").Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
+                    floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
                     nextFloor = 1, isRerun = req.rerun, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = 86400,
                     nextSeasonRestTime = 86400, typeRemainSec = 86400, todayMaxPoint = 1000,
                 });
             });
             server.On<LabyrinthInfoReq>((s, req) => Answers.Msg<LabyrinthInfoAns>(new
             {
-                attackableFloorInfos = Data.Rows("StageTable").Select((r, i) => new
+                attackableFloorInfos = Data.Rows("StageTable").Where(r => r.Type == 12).Select((r, i) => new
                 {
                     floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
                     secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = 10,
@@ -405,9 +405,13 @@ namespace Servers
         {
             Account a = s.Account;
             Character c = a.Selected;
-            bool village = (int)req.type == 0;
-            uint roomNo = village ? 1 : ++_roomNo;
+            bool village = req.type == RoomType.VILLAGE;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
+            // A campaign, crack, daily dungeon or labyrinth stage costs energy.
+            uint cost = stage != null && new uint[] { 2, 3, 11, 12 }.Contains(stage.Type) ? 5u : 0u;
+            if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            // The village is one room; a room named in the request (an invitation) is joined; any other is new.
+            uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
             var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
@@ -418,7 +422,7 @@ namespace Servers
             {
                 req.type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
                 players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
-                restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem),
+                restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex),
             });
             Answers.Set(ans.villageContext, new
@@ -428,13 +432,6 @@ namespace Servers
                 runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
-            if (!village && stage != null)
-            {
-                uint cost = ans.priceContext.campaignNormalEnergy;
-                if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
-                ans.costEnergy = cost;
-                ans.restEnergy = Store.Rest(a, Store.Energy);
-            }
             if (stage == null) ans.stageContext = null;
             if (req.deathMatchContext != null)
                 ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
