@@ -188,12 +188,14 @@ namespace Servers
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Give(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
-            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems.
+            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems; the room sees it spin.
             server.On<RouletteReq>((s, req) =>
             {
                 Account a = s.Account;
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
-                return Answers.Msg<RouletteAns>(new { itemInfo = Store.Give(a.Selected, Store.Start["items"][0][0], 1), posIndex = 0, rest = Store.Rest(a, Store.Gem) });
+                ItemInfo item = Store.Give(a.Selected, Store.Start["items"][0][0], 1);
+                ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = 0 }));
+                return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = 0, rest = Store.Rest(a, Store.Gem) });
             });
             // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the first.
             server.On<DailyDungeonInfoReq>((s, req) =>
