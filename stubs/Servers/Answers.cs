@@ -14,7 +14,7 @@ namespace Servers
         static readonly HashSet<string> Optional = new HashSet<string>
         {
             "challengeRewardItem", "setItemInfo", "deathMatchContext", "awakenBossInfo", "enemyGuildRankInfo",
-            "guildRankReward", "userRankReward", "villagePos", "dcTicketInfo", "seasonRankReward",
+            "guildRankReward", "userRankReward", "villagePos", "dcTicketInfo", "seasonRankReward", "dailyContext", "returnContext", "guildInfo", "guildMemberInfo",
         };
 
         /// <summary>

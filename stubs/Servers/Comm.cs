@@ -22,7 +22,7 @@ namespace Servers
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
                 Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
-                SetGuild(s.Account.Guild, s.Account, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
@@ -126,7 +126,7 @@ namespace Servers
             server.On<CommChangeCharReq>((s, req) =>
             {
                 var ans = Answers.Msg<CommChangeCharAns>(new { req.channelNo });
-                SetGuild(s.Account.Guild, s.Account, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
             });
             server.On<GetGuildMemberListReq>((s, req) =>
@@ -137,7 +137,7 @@ namespace Servers
                     maxMemberCount = 30,
                     members = g == null ? new List<FriendInfo>() : g.Members.Where(m => m.Selected != null).Select(m => Friend(m.Selected.Csn)).ToList(),
                 });
-                SetGuild(g, null, ans.guildInfo, null);
+                SetGuild(g, null, ans);
                 return ans;
             });
             server.On<NoticeGuildReq>((s, req) =>
@@ -169,7 +169,7 @@ namespace Servers
                 a.Guild?.Members.Remove(a);
                 a.Guild = g;
                 g.Members.Add(a);
-                SetGuild(g, a, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(g, a, ans);
                 return ans;
             });
             // A member leaves (their own csn) or is sent away.
@@ -201,23 +201,29 @@ namespace Servers
             a.Guild?.Members.Remove(a);
             a.Guild = g;
             var ans = Answers.Msg<CreateGuildAns>(new { rest = Store.Rest(a, currency), req.useGem });
-            SetGuild(g, a, ans.guildInfo, ans.guildMemberInfo);
+            SetGuild(g, a, ans);
             return ans;
         }
 
-        static void SetGuild(Guild g, Account a, GuildInfo info, GuildMemberInfo member)
+        /// <summary>The answer's guildInfo and guildMemberInfo (the client reads a member info as membership; none without a guild).</summary>
+        static void SetGuild(Guild g, Account a, object ans)
         {
-            if (g == null) return;
-            Answers.Set(info, new { gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor });
-            if (member != null && a != null)
-                Answers.Set(member, new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members.FirstOrDefault() == a ? "master" : "member" });
+            Answers.Set(ans, new { guildInfo = Info(g), guildMemberInfo = Member(g, a) });
         }
 
         static GuildInfo Info(Guild g)
         {
-            var info = Answers.Msg<GuildInfo>();
-            SetGuild(g, null, info, null);
-            return info;
+            return g == null ? null : Answers.Msg<GuildInfo>(new
+            {
+                gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+            });
+        }
+
+        /// <summary>authLevel: "M" the master (who made the guild), "N" a member.</summary>
+        static GuildMemberInfo Member(Guild g, Account a)
+        {
+            return g == null || a == null || !g.Members.Contains(a) ? null
+                : Answers.Msg<GuildMemberInfo>(new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N" });
         }
 
         static FriendInfo Friend(uint csn)
@@ -225,7 +231,11 @@ namespace Servers
             Character c = Store.ByCsn(csn);
             if (c == null) return null;
             bool online = Online.Any(o => o.Account?.Selected == c);
-            return Answers.Msg<FriendInfo>(new { csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, usn = Store.OwnerOf(csn).Usn, gameServerNo = 1 });
+            Account owner = Store.OwnerOf(csn);
+            return Answers.Msg<FriendInfo>(new
+            {
+                csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, usn = owner.Usn, gameServerNo = 1, guildMemberInfo = Member(owner.Guild, owner),
+            });
         }
     }
 }

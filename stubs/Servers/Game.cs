@@ -435,6 +435,18 @@ namespace Servers
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
             if (stage == null) ans.stageContext = null;
+            // The first entry of a day into the village gives that day's reward of the week.
+            if (village && a.DailyDate != DateTime.Today)
+            {
+                a.DailyDate = DateTime.Today;
+                a.DailyDay = a.DailyDay % 7 + 1;
+                uint[] gift = Store.Start["daily"][a.DailyDay - 1];
+                Store.Give(c, gift[0], gift[1]);
+                ans.dailyContext = Answers.Msg<EnterRoomAns.DailyContext>(new
+                {
+                    dailyRewards = Store.Start["daily"].Select(d => Store.NewItem(d[0], d[1])).ToList(), dayCount = a.DailyDay, restDayCount = 7 - a.DailyDay,
+                });
+            }
             if (req.deathMatchContext != null)
                 ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
             s.RoomNo = (ushort)roomNo;

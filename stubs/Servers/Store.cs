@@ -51,6 +51,8 @@ namespace Servers
         public Guild Guild;
         public List<TutorialInfo> Tutorials = new List<TutorialInfo>();
         public HashSet<string> Rewarded = new HashSet<string>();   // achievements and missions rewarded
+        public DateTime DailyDate;   // the day the daily reward was last given
+        public uint DailyDay;        // which day of the week's rewards that was (1 to 7)
     }
 
     public static class Store
@@ -66,7 +68,10 @@ namespace Servers
 
         /// <summary>Products the shop lists: Data/products.json, each {productCode, itemType, stackCount, priceItemType, price, flags}.</summary>
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
-        /// <summary>What a new character holds: Data/start.json, {"items":[[itemType, count], ...], "mails":[[itemType, count], ...]}.</summary>
+        /// <summary>
+        /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType]),
+        /// and the week's daily rewards ("daily"), each [itemType, count].
+        /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
 
         public static void Load(string dataDir)
