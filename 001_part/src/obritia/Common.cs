@@ -329,5 +329,5 @@ namespace obritia.Common
         RANK_GUILD_DEATH_MATCH = 14, RANK_USER_BOSS_RAID = 15, RANK_GUILD_BOSS_RAID = 16
     }
     public enum SectionType { Normal = 1, Hard = 2, VeryHard = 3, Crack = 4, Quest = 5, eSection_Inn = 6 }
-    public enum CharacterClass { e_Striker = 1, e_Rook = 2, e_Magician = 3, e_Dawn = 4 }
+    public enum CharacterClass { e_Rook = 1, e_Striker = 2, e_Magician = 3, e_Dawn = 4 }
 }
