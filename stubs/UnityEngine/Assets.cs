@@ -110,16 +110,46 @@ namespace UnityEngine
             try
             {
                 var go = new GameObject(name.Substring(name.LastIndexOf('/') + 1));
-                foreach (string c in line.Substring(colon + 1).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
+                foreach (var c in Components(line.Substring(colon + 1)))
                 {
-                    Type t = ComponentType(c);
-                    if (t == null) Debug.LogWarning("prefab " + name + ": no component type " + c);
+                    Type t = ComponentType(c.Key);
+                    if (t == null) Debug.LogWarning("prefab " + name + ": no component type " + c.Key);
                     else if (t == typeof(Transform)) continue;
-                    else go.AddComponent(t);
+                    else { Engine.arrayLengths = c.Value; go.AddComponent(t); }
                 }
+                Engine.arrayLengths = null;
                 return go;
             }
             finally { Engine.buildingAsset--; Engine.authoring--; }
+        }
+
+        // "Component(field=3, other=2), Component": each type with the lengths of its serialized arrays and lists.
+        internal static List<KeyValuePair<string, Dictionary<string, int>>> Components(string spec)
+        {
+            var result = new List<KeyValuePair<string, Dictionary<string, int>>>();
+            int depth = 0, start = 0;
+            for (int i = 0; i <= spec.Length; i++)
+            {
+                if (i < spec.Length && spec[i] == '(') depth++;
+                else if (i < spec.Length && spec[i] == ')') depth--;
+                else if (i == spec.Length || (spec[i] == ',' && depth == 0))
+                {
+                    string part = spec.Substring(start, i - start).Trim();
+                    start = i + 1;
+                    if (part.Length == 0) continue;
+                    int open = part.IndexOf('(');
+                    var lengths = new Dictionary<string, int>();
+                    if (open > 0)
+                        foreach (string a in part.Substring(open + 1).TrimEnd(')').Split(','))
+                        {
+                            string[] kv = a.Split('=');
+                            int n;
+                            if (kv.Length == 2 && int.TryParse(kv[1].Trim(), out n)) lengths[kv[0].Trim()] = n;
+                        }
+                    result.Add(new KeyValuePair<string, Dictionary<string, int>>(open > 0 ? part.Substring(0, open).Trim() : part, lengths));
+                }
+            }
+            return result;
         }
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
@@ -234,8 +264,7 @@ namespace UnityEngine
             string s = Encoding.UTF8.GetString(data).Trim();
             int colon = s.IndexOf(':');
             if (colon <= 0 || s.Contains('\n')) return false;
-            string[] comps = s.Substring(colon + 1).Split(',').Select(c => c.Trim()).Where(c => c.Length > 0).ToArray();
-            return comps.All(c => Resources.ComponentType(c) != null);
+            return Resources.Components(s.Substring(colon + 1)).All(c => Resources.ComponentType(c.Key) != null);
         }
     }
 
