@@ -2,6 +2,8 @@
 // truncation as the game reads and sets them (nothing is drawn).
 using UnityEngine;
 
+/// <summary>A sprite is a mesh: it carries a renderer, whose material the game reads.</summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class SpriteRoot : MonoBehaviour
 {
 	public enum ANCHOR_METHOD
