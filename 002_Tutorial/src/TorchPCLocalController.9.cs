@@ -22,7 +22,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 	/// waits until each hit window, damages new targets and applies life drain. It then either
 	/// chains to the next combo or blends back to idle. Only combo 0 charges cooldown and mana.
 	/// </summary>
-	IEnumerator Process_ProcessSkill(int selSkillIndex)
+	IEnumerator ProcessSkillAttack_Melee(int selSkillIndex)
 	{
 		// Cleared first so the flag is never left true from the previous skill if this one bails
 		// out early.
