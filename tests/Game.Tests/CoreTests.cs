@@ -260,4 +260,15 @@ public class CoreTests : IDisposable
         Assert.Equal(0u, Network.Instance._roomContext.roomNo_);
         Assert.NotNull(ctx._ans);
     }
+
+    [Fact]
+    public void ARegionPickedOnTheTitleSetsItsFrontServerAndCdn()
+    {
+        JDGameData.SelectServerUrlLocally(Lang.LANG_SIMPLIFIED_CHINESE);
+        Assert.Equal("da2-zh-front.publisher.example", JDGameData.ServerUrl);
+        Assert.Equal("https://cdn.publisher-cn.example/", JDGameData.CDNUrl);
+
+        JDGameData.SelectServerUrlLocally(Lang.LANG_VIETNAM);
+        Assert.Equal("da2-usa-front.publisher.example", JDGameData.ServerUrl);
+    }
 }
