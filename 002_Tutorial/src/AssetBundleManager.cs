@@ -98,10 +98,10 @@ public class AssetBundleManager : MonoBehaviour
             string[] fields = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             AssetBundleRef abr = new AssetBundleRef();
             abr.name = fields[0];
-            abr.version = fields.Length > 1 ? int.Parse(fields[1]) : 0;
-            abr.size = fields.Length > 2 ? int.Parse(fields[2]) : 0;
-            abr.assets = new string[Math.Max(0, fields.Length - 3)];
-            Array.Copy(fields, Math.Min(3, fields.Length), abr.assets, 0, abr.assets.Length);
+            abr.version = int.Parse(fields[1]);
+            abr.size = int.Parse(fields[2]);
+            abr.assets = new string[fields.Length - 3];
+            Array.Copy(fields, 3, abr.assets, 0, abr.assets.Length);
 
             _bundles.Add(abr);
             foreach (string asset in abr.assets)
