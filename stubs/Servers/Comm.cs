@@ -98,7 +98,9 @@ namespace Servers
             // An invitation goes on to the invited character; its answer (accept or not) back to the sender.
             server.On<InviteCharReq>((s, req) =>
             {
-                Session target = Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == req.targetCsn);
+                // A random invitation (no target) goes to any other character online.
+                Session target = Online.FirstOrDefault(o => !o.Closed && o != s && o.Account?.Selected != null
+                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn));
                 if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
                 target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
                 return Answers.Msg<InviteCharAns>();
