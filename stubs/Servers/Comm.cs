@@ -16,6 +16,7 @@ namespace Servers
         public static TcpServer Server(int port)
         {
             var server = new TcpServer("community", port);
+            server.Closed = s => Online.Remove(s);
             server.On<CommLoginReq>((s, req) =>
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
@@ -83,7 +84,6 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                Online.RemoveAll(o => o.Closed);
                 foreach (Session o in Online.ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
