@@ -26,6 +26,12 @@ namespace Servers
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
             });
+            // The client reports its character's level here (it counts levels from experience itself).
+            server.On<SetOnlineStateReq>((s, req) =>
+            {
+                if (s.Account?.Selected != null && req.level > 0) s.Account.Selected.Level = req.level;
+                return null;
+            });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
             {
                 friends = s.Account.Friends.Select(Friend).Where(f => f != null).ToList(),
