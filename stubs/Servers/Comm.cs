@@ -20,6 +20,7 @@ namespace Servers
             server.On<CommLoginReq>((s, req) =>
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
+                s.Account.Selected = Store.ByCsn(req.csn) ?? s.Account.Selected;
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
                 Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
@@ -133,6 +134,7 @@ namespace Servers
             server.On<ChangeChatChannelReq>((s, req) => Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 }));
             server.On<CommChangeCharReq>((s, req) =>
             {
+                s.Account.Selected = s.Account.Chars.FirstOrDefault(c => c.Csn == req.csn) ?? s.Account.Selected;
                 var ans = Answers.Msg<CommChangeCharAns>(new { req.channelNo });
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
