@@ -217,6 +217,12 @@ namespace Servers
                 }).ToList(),
                 curFloor = 1, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
             }));
+            // Level-up blessings open with the blessing package, sold for money only (unpaid here): the list is to look at.
+            server.On<LevelupBlessRewardListReq>((s, req) => Answers.Msg<LevelupBlessRewardListAns>(new
+            {
+                rewards = new uint[] { 10, 20, 30 }.Select(level => new { level, value = 100, receipt = LevelupBlessReceipt.LEVELUP_BLESS_AVAILABLE }).ToList(),
+            }));
+            server.On<LevelupBlessRewardReq>((s, req) => Answers.Msg<LevelupBlessRewardAns>(new { errorCode = ErrorCode.INVALID_REQUEST }));
             // A started game is playing at once; the players are this player alone.
             server.On<StartGameReq>((s, req) =>
             {
