@@ -217,6 +217,21 @@ namespace Servers
                 }).ToList(),
                 curFloor = 1, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
             }));
+            // The same reward tiers for every ranking: the first, the top ten, everyone.
+            server.On<RankRewardListReq>((s, req) =>
+            {
+                var ans = Answers.Msg<RankRewardListAns>();
+                Answers.Set(ans.rewards, new
+                {
+                    rewards = new[]
+                    {
+                        new { percent = false, rankMax = 1u, rewardItem = new[] { Store.NewItem(Store.Gem, 100) } },
+                        new { percent = false, rankMax = 10u, rewardItem = new[] { Store.NewItem(Store.Gem, 50) } },
+                        new { percent = true, rankMax = 100u, rewardItem = new[] { Store.NewItem(Store.Gold, 1000) } },
+                    },
+                });
+                return ans;
+            });
             // Level-up blessings open with the blessing package, sold for money only (unpaid here): the list is to look at.
             server.On<LevelupBlessRewardListReq>((s, req) => Answers.Msg<LevelupBlessRewardListAns>(new
             {
