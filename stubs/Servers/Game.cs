@@ -96,6 +96,15 @@ namespace Servers
                 Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel));
                 return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
             });
+            // A broken item gives 100 gold a level.
+            server.On<BreakItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<BreakItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                c.Items.Remove(item);
+                return Answers.Msg<BreakItemAns>(new { resultItems = new[] { Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel)) } });
+            });
             server.On<MailListReq>((s, req) => Answers.Msg<MailListAns>(new
             {
                 mails = s.Account.Mails.Select(m => Answers.Msg<MailInfo>(new { mailNo = m.MailNo, csn = s.Account.Selected?.Csn ?? 0, giftType = m.ItemType, giftCount = m.Count })).ToList(),
