@@ -68,7 +68,7 @@ namespace Servers
                 s.Account.Tutorials.RemoveAll(t => t.seq == req.seq);
                 s.Account.Tutorials.Add(Answers.Msg<TutorialInfo>(new { csn = s.Account.Selected.Csn, req.seq, trigger_num = req.triggerNum }));
                 // A tutorial's reward box holds the first of Data/start.json's items.
-                var items = req.dropBox == 0 ? new List<ItemInfo>() : new List<ItemInfo> { Store.Give(s.Account.Selected, Store.Start["items"][0][0], 1) };
+                var items = req.dropBox == 0 ? new List<ItemInfo>() : new List<ItemInfo> { Store.Gain(s.Account.Selected, Store.Start["items"][0][0], 1) };
                 return Answers.Msg<TutorialAns>(new { items });
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
@@ -103,7 +103,7 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 if (item == null) return Answers.Msg<BreakItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 c.Items.Remove(item);
-                return Answers.Msg<BreakItemAns>(new { resultItems = new[] { Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel)) } });
+                return Answers.Msg<BreakItemAns>(new { resultItems = new[] { Store.Gain(c, Store.Gold, 100 * Math.Max(1, item.itemLevel)) } });
             });
             server.On<MailListReq>((s, req) => Answers.Msg<MailListAns>(new
             {
@@ -114,7 +114,7 @@ namespace Servers
                 Mail m = s.Account.Mails.FirstOrDefault(x => x.MailNo == req.mailNo);
                 if (m == null) return Answers.Msg<RecvMailAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 s.Account.Mails.Remove(m);
-                ItemInfo item = Store.Give(s.Account.Selected, m.ItemType, m.Count);
+                ItemInfo item = Store.Gain(s.Account.Selected, m.ItemType, m.Count);
                 return Answers.Msg<RecvMailAns>(new { itemInfo = item, mailCount = s.Account.Mails.Count });
             });
             server.On<BuyClassReq>((s, req) =>
@@ -195,14 +195,14 @@ namespace Servers
                 TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
                 if (r == null) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
-                return Answers.Msg<CraftAns>(new { itemInfo = Store.Give(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
+                return Answers.Msg<CraftAns>(new { itemInfo = Store.Gain(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
             // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems; the room sees it spin.
             server.On<RouletteReq>((s, req) =>
             {
                 Account a = s.Account;
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
-                ItemInfo item = Store.Give(a.Selected, Store.Start["items"][0][0], 1);
+                ItemInfo item = Store.Gain(a.Selected, Store.Start["items"][0][0], 1);
                 ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = 0 }));
                 return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = 0, rest = Store.Rest(a, Store.Gem) });
             });
@@ -322,7 +322,7 @@ namespace Servers
             if (x == null || a.Rewarded.Contains(key) || Progress(a, x) < x.U("goalPoint"))
                 return Answers.Set(ans, new { errorCode = ErrorCode.INVALID_REQUEST });
             a.Rewarded.Add(key);
-            ItemInfo item = Store.Give(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
+            ItemInfo item = Store.Gain(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
             return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
         }
 
@@ -490,7 +490,7 @@ namespace Servers
             Character c = s.Account.Selected;
             uint stageIndex = s.StageIndex;
             var loot = ((System.Collections.IEnumerable)req.lootItems).Cast<object>().Select(l => Answers.Get(l, "itemInfo") as ItemInfo).Where(i => i != null)
-                .Select(i => Store.Give(c, i.itemType, Math.Max(1, i.stackCount))).ToList();
+                .Select(i => Store.Gain(c, i.itemType, Math.Max(1, i.stackCount))).ToList();
             c.Exp = Math.Max(c.Exp, req.exp);
             TableRow stage = Data.Stage(stageIndex);
             StageInfo info = c.Stages.FirstOrDefault(x => x.stageIndex == stageIndex);
@@ -526,10 +526,10 @@ namespace Servers
                 return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.FailedBuyProduct, req.orderId });
             if (!Store.Pay(c.Owner, priceType, price))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
-            ItemInfo bought = Store.Give(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
+            ItemInfo bought = Store.Gain(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
             return Answers.Msg<ProductBuyAns>(new
             {
-                items = new[] { bought, Store.Item(c, priceType) }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),
+                items = new[] { bought }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),
             });
         }
 

@@ -146,6 +146,17 @@ namespace Servers
             return item;
         }
 
+        /// <summary>
+        /// Gives as Give does, and answers what was gained: for a stack, the item with the count given
+        /// (the client adds it to its stack, JDGameData.AddSelCharItem).
+        /// </summary>
+        public static ItemInfo Gain(Character c, uint itemType, uint count)
+        {
+            ItemInfo item = Give(c, itemType, count);
+            if (item.stackCount == count) return item;
+            return Answers.Msg<ItemInfo>(new { item.iid, item.itemType, stackCount = count, item.itemLevel, item.durability, item.maxDurability });
+        }
+
         /// <summary>Takes count of an account's currency; false (and nothing taken) when there is too little.</summary>
         public static bool Pay(Account a, uint itemType, uint count)
         {
