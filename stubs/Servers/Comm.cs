@@ -16,14 +16,22 @@ namespace Servers
         public static TcpServer Server(int port)
         {
             var server = new TcpServer("community", port);
+            server.Closed = s => Online.Remove(s);
             server.On<CommLoginReq>((s, req) =>
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
+                s.Account.Selected = Store.ByCsn(req.csn) ?? s.Account.Selected;
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
                 Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
+            });
+            // The client reports its character's level here (it counts levels from experience itself).
+            server.On<SetOnlineStateReq>((s, req) =>
+            {
+                if (s.Account?.Selected != null && req.level > 0) s.Account.Selected.Level = req.level;
+                return null;
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
             {
@@ -83,7 +91,6 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                Online.RemoveAll(o => o.Closed);
                 foreach (Session o in Online.ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
@@ -98,7 +105,9 @@ namespace Servers
             // An invitation goes on to the invited character; its answer (accept or not) back to the sender.
             server.On<InviteCharReq>((s, req) =>
             {
-                Session target = Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == req.targetCsn);
+                // A random invitation (no target) goes to any other character online.
+                Session target = Online.FirstOrDefault(o => !o.Closed && o != s && o.Account?.Selected != null
+                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn));
                 if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
                 target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
                 return Answers.Msg<InviteCharAns>();
@@ -125,6 +134,7 @@ namespace Servers
             server.On<ChangeChatChannelReq>((s, req) => Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 }));
             server.On<CommChangeCharReq>((s, req) =>
             {
+                s.Account.Selected = s.Account.Chars.FirstOrDefault(c => c.Csn == req.csn) ?? s.Account.Selected;
                 var ans = Answers.Msg<CommChangeCharAns>(new { req.channelNo });
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
