@@ -26,15 +26,59 @@ namespace Start
         /// <summary>The scenes the code loads by name, with their root scripts.</summary>
         public static void RegisterScenes()
         {
-            Engine.RegisterScene(UIConst.Scene.LOGO, () => UIRoot(Content(UIConst.Menu.STACK_TAG_LOGO, typeof(LogoController))));
+            Engine.RegisterScene(UIConst.Scene.LOGO, () =>
+            {
+                UIStackManager.StackInfo logo = Content(UIConst.Menu.STACK_TAG_LOGO, typeof(LogoController));
+                // The music player is an object of its own in the scene, kept for the scenes that follow.
+                logo.Obj.GetComponent<LogoController>()._bgmPlayer = Engine.CreateObject("BgmPlayer", typeof(AudioSource)).transform;
+                UIRoot(false, logo);
+            });
+            Engine.RegisterScene(UIConst.Scene.INTRO, () =>
+            {
+                Level(1, typeof(ProtoLevelSceneHandler));
+                MainCamera();
+                UIRoot(true, Content("UISTACK_INTRO", typeof(IntroSceneHandler)), Content("UISTACK_GCOMMON", typeof(GameSingleController)));
+            });
+            Engine.RegisterScene(UIConst.Scene.CHAR, () => { UIRoot(false); Engine.CreateObject("CharSceneHandler", typeof(CharSceneHandler)); });
+            Engine.RegisterScene(UIConst.Scene.VILLAGE, () =>
+            {
+                Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
+                MainCamera();
+                UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
+            });
+            Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
+            Engine.RegisterScene(UIConst.Scene.BOSSRAID, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
+            // The game scenes: the common one holds the camera, the handlers and the HUD; the stage scene,
+            // named by the stage table and loaded on top of it, holds the level.
+            Engine.RegisterScene(UIConst.Scene.GAMECOMMON, () =>
+            {
+                Engine.RegisterScene(JDConfig.Instance._sceneName, () => Level(JDConfig.Instance._levelIndex, typeof(ProtoLevelSceneHandler)));
+                MainCamera();
+                Engine.CreateObject("TutorialSkipController", typeof(TutorialSkipController));
+                UIRoot(true, Content("UISTACK_GCOMMON", typeof(GameSingleController)));
+            });
         }
 
-        /// <summary>The scene's interface: the UI manager, its camera and the camera's UI stack,
-        /// which pushes the scene's own contents (StaticStackInfo) when it wakes.</summary>
-        static UIStackManager UIRoot(params UIStackManager.StackInfo[] contents)
+        /// <summary>The level: LevelRoot with the level's config on a child named by its index, and the
+        /// scene's handlers.</summary>
+        static void Level(uint index, params Type[] handlers)
+        {
+            GameObject root = Engine.CreateObject("LevelRoot");
+            Engine.CreateObject(index.ToString(), typeof(TorchLevelConfig)).transform.parent = root.transform;
+            Engine.CreateObject("SceneHandler", handlers);
+        }
+
+        static void MainCamera()
+        {
+            Engine.CreateObject("Main Camera", typeof(Camera), typeof(AudioListener), typeof(IsometricCameraController)).tag = "MainCamera";
+        }
+
+        /// <summary>The scene's interface: the UI manager, its camera (with the game's HUD root in game
+        /// scenes) and the camera's UI stack, which pushes the scene's own contents when it wakes.</summary>
+        static UIStackManager UIRoot(bool hud, params UIStackManager.StackInfo[] contents)
         {
             GameObject root = Engine.CreateObject("UIManager", typeof(UIManager));
-            GameObject cam = Engine.CreateObject("UICamera", typeof(Camera));
+            GameObject cam = Engine.CreateObject("UICamera", hud ? new[] { typeof(Camera), typeof(UIRootController) } : new[] { typeof(Camera) });
             cam.transform.parent = root.transform;
             root.GetComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = cam.GetComponent<Camera>() } };
             GameObject stack = Engine.CreateObject("UIStack", typeof(UIStackManager));
@@ -50,6 +94,12 @@ namespace Start
         static UIStackManager.StackInfo Content(string tag, Type script)
         {
             return new UIStackManager.StackInfo { Tag = tag, Obj = Engine.CreateObject(script.Name, script), PrefabName = "" };
+        }
+
+        /// <summary>A content the UI stack makes from a prefab when it wakes.</summary>
+        static UIStackManager.StackInfo Prefab(string tag, string prefab)
+        {
+            return new UIStackManager.StackInfo { Tag = tag, PrefabName = prefab };
         }
     }
 }
