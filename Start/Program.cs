@@ -63,7 +63,7 @@ namespace Start
         /// scene's handlers.</summary>
         static void Level(uint index, params Type[] handlers)
         {
-            GameObject root = Engine.CreateObject("LevelRoot");
+            GameObject root = Engine.CreateObject("LevelRoot", typeof(TorchLightSetting));
             Engine.CreateObject(index.ToString(), typeof(TorchLevelConfig)).transform.parent = root.transform;
             Engine.CreateObject("SceneHandler", handlers);
         }
