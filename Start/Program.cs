@@ -26,6 +26,7 @@ namespace Start
         /// <summary>The scenes the code loads by name, with their root scripts.</summary>
         public static void RegisterScenes()
         {
+            Engine.SceneFallback = name => () => Level(JDConfig.Instance._levelIndex, typeof(ProtoLevelSceneHandler));
             Engine.RegisterScene(UIConst.Scene.LOGO, () =>
             {
                 UIStackManager.StackInfo logo = Content(UIConst.Menu.STACK_TAG_LOGO, typeof(LogoController));
@@ -48,11 +49,10 @@ namespace Start
             });
             Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
             Engine.RegisterScene(UIConst.Scene.BOSSRAID, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
-            // The game scenes: the common one holds the camera, the handlers and the HUD; the stage scene,
-            // named by the stage table and loaded on top of it, holds the level.
+            // The game scenes: the common one holds the camera and the HUD; each stage scene, named by the
+            // stage table and loaded on top of it, holds its level.
             Engine.RegisterScene(UIConst.Scene.GAMECOMMON, () =>
             {
-                Engine.RegisterScene(JDConfig.Instance._sceneName, () => Level(JDConfig.Instance._levelIndex, typeof(ProtoLevelSceneHandler)));
                 MainCamera();
                 Engine.CreateObject("TutorialSkipController", typeof(TutorialSkipController));
                 UIRoot(true, Content("UISTACK_GCOMMON", typeof(GameSingleController)));

@@ -102,7 +102,7 @@ public class StartTests : IDisposable
         Command("text Menu_Char(Clone)/_cdNameField Tester");
         Command("send Menu_Char(Clone) onCheckDupButton");
         Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
-        Command("send Menu_Char(Clone) processCreateChar");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDGameData.GetCharCount() == 1, "the character created");
 
         Command("send Menu_Char(Clone) onStartButton");
