@@ -45,6 +45,8 @@ namespace Start
             {
                 Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
                 MainCamera();
+                Engine.CreateObject("CampaignPortal", typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType =
+                    VillagePortalController.PortalType.TYPE_CAMPAIGN;
                 UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
             });
             Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
