@@ -84,7 +84,8 @@ namespace UnityEngine
             return o;
         }
 
-        // prefabs.txt: one line a prefab, "Name: Component, Component" (the name may hold the Resources path).
+        // prefabs.txt: one line a prefab, "Name: Component, Component" (the name may hold the Resources path;
+        // "Name@8" puts the object on layer 8).
         static Dictionary<string, string> Prefabs()
         {
             if (prefabs != null && prefabsFrom == Engine.ResourcesPath) return prefabs;
@@ -95,7 +96,7 @@ namespace UnityEngine
                 foreach (string l in File.ReadAllLines(file))
                 {
                     int colon = l.IndexOf(':');
-                    if (colon > 0 && !l.TrimStart().StartsWith("#")) prefabs[l.Substring(0, colon).Trim()] = l;
+                    if (colon > 0 && !l.TrimStart().StartsWith("#")) prefabs[l.Substring(0, colon).Split('@')[0].Trim()] = l;
                 }
             return prefabs;
         }
@@ -103,30 +104,32 @@ namespace UnityEngine
         /// <summary>Builds the prefab asset a "Name: Component, Component" line describes.</summary>
         internal static GameObject Prefab(string line)
         {
-            int colon = line.IndexOf(':');
-            string name = line.Substring(0, colon).Trim();
+            int colon = line.IndexOf(':'), layer;
+            string[] head = line.Substring(0, colon).Split('@');
+            string name = head[0].Trim();
             Engine.buildingAsset++;
             Engine.authoring++;
             try
             {
                 var go = new GameObject(name.Substring(name.LastIndexOf('/') + 1));
+                if (head.Length > 1 && int.TryParse(head[1].Trim(), out layer)) go.layer = layer;
                 foreach (var c in Components(line.Substring(colon + 1)))
                 {
                     Type t = ComponentType(c.Key);
                     if (t == null) Debug.LogWarning("prefab " + name + ": no component type " + c.Key);
                     else if (t == typeof(Transform)) continue;
-                    else { Engine.arrayLengths = c.Value; go.AddComponent(t); }
+                    else { Engine.fieldSettings = c.Value; go.AddComponent(t); }
                 }
-                Engine.arrayLengths = null;
+                Engine.fieldSettings = null;
                 return go;
             }
             finally { Engine.buildingAsset--; Engine.authoring--; }
         }
 
-        // "Component(field=3, other=2), Component": each type with the lengths of its serialized arrays and lists.
-        internal static List<KeyValuePair<string, Dictionary<string, int>>> Components(string spec)
+        // "Component(path=value, path=value), Component": each type with what the line sets in its fields.
+        internal static List<KeyValuePair<string, Dictionary<string, string>>> Components(string spec)
         {
-            var result = new List<KeyValuePair<string, Dictionary<string, int>>>();
+            var result = new List<KeyValuePair<string, Dictionary<string, string>>>();
             int depth = 0, start = 0;
             for (int i = 0; i <= spec.Length; i++)
             {
@@ -138,15 +141,14 @@ namespace UnityEngine
                     start = i + 1;
                     if (part.Length == 0) continue;
                     int open = part.IndexOf('(');
-                    var lengths = new Dictionary<string, int>();
+                    var settings = new Dictionary<string, string>();
                     if (open > 0)
                         foreach (string a in part.Substring(open + 1).TrimEnd(')').Split(','))
                         {
-                            string[] kv = a.Split('=');
-                            int n;
-                            if (kv.Length == 2 && int.TryParse(kv[1].Trim(), out n)) lengths[kv[0].Trim()] = n;
+                            int eq = a.IndexOf('=');
+                            if (eq > 0) settings[a.Substring(0, eq).Trim()] = a.Substring(eq + 1).Trim();
                         }
-                    result.Add(new KeyValuePair<string, Dictionary<string, int>>(open > 0 ? part.Substring(0, open).Trim() : part, lengths));
+                    result.Add(new KeyValuePair<string, Dictionary<string, string>>(open > 0 ? part.Substring(0, open).Trim() : part, settings));
                 }
             }
             return result;
@@ -260,7 +262,7 @@ namespace UnityEngine
 
         static bool IsPrefabLine(byte[] data)
         {
-            if (data.Length > 4096 || data.Any(b => b == 0)) return false;
+            if (data.Length > 65536 || data.Any(b => b == 0)) return false;
             string s = Encoding.UTF8.GetString(data).Trim();
             int colon = s.IndexOf(':');
             if (colon <= 0 || s.Contains('\n')) return false;
