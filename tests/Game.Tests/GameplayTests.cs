@@ -46,6 +46,9 @@ public class GameplayTests
         PridaRix.JDGameData.CreateChar(1, CharClass.Warrior, "hero", Lang.e_Ko, 1, 30);
         PridaRix.JDGameData.SelectChar(1);
         PridaRix.JDGameData.GetSelectedCharData().skills.Add(new SkillInfo { skillIndex = 1, skillLevel = 1, status = SkillStatus.E_EQUIPPED });
+        // The prefabs' layers, which the hit and floor queries mask by.
+        (Resources.Load("PC_Warrior") as GameObject).layer = TorchCharacterController.charPCLayer;
+        (Resources.Load("Orc_Sword") as GameObject).layer = TorchCharacterController.charMobLayer;
         Engine.RegisterScene("stage", BuildStage);
         Engine.Boot("stage");
 
@@ -81,7 +84,7 @@ public class GameplayTests
             Assert.NotNull(warrior);
             Assert.True(warrior.IsInited());
 
-            MobTable.Instance.AddMobInfo(new MobInfo { mobIndex = (uint)eRaceID.e_Orc_Sword, level = 1, hp = 150, att = 10, armor = 10, baseArmor = 90 });
+            MobTable.Instance.AddMobInfo(new MobInfo { mobIndex = (uint)eRaceID.e_Orc_Sword, level = 1, hp = 20, att = 10, armor = 10, baseArmor = 90 });
             GameObjectPoolManager.Instance.CreateMobPool(eRaceID.e_Orc_Sword, Resources.Load("Orc_Sword") as GameObject, 1);
             Transform mob = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, warrior.transform.position + warrior.transform.forward * 1.5f, Quaternion.identity);
             TorchMobAIController orc = mob.GetComponent<TorchMobAIController>();
@@ -92,6 +95,8 @@ public class GameplayTests
             UIManager.Tap(button.GetComponent<InGameSkillButtonController>().SkillButton.gameObject);
             Engine.RunFrames(5);
             Assert.Equal(TorchCharacterController.eCharState.e_SkillAttack_Melee, warrior._charState);
+            Engine.RunFrames(15);
+            Assert.InRange((float)orc._currHP, 1f, 19f);
             for (int i = 0; i < 10 && orc._charState != TorchCharacterController.eCharState.e_Dead; i++)
             {
                 Engine.RunFrames(20);
@@ -112,7 +117,7 @@ public class GameplayTests
     }
 
     // The scene as the stage and the game-common scene hold it: the cameras, the HUD (its prefabs
-    // with the children it reads), the level with one trigger queue, the start point.
+    // with the children it reads), the level with one trigger queue, the start point, the ground.
     static void BuildStage()
     {
         GameObject cam = Engine.CreateObject("Main Camera", typeof(Camera), typeof(IsometricCameraController));
@@ -138,6 +143,10 @@ public class GameplayTests
         queue._endResult = Engine.CreateObject("Result", typeof(TorchGameResult)).GetComponent<TorchGameResult>();
         level.GetComponent<TorchLevelConfig>()._triggerQueueList = new[] { queue };
         Engine.CreateObject("starting_point");
+        GameObject ground = Engine.CreateObject("Ground", typeof(BoxCollider));
+        ground.layer = TorchCharacterController.bgLayer;
+        ground.GetComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+        ground.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
         Engine.CreateObject("ProtoLevelSceneHandler", typeof(ProtoLevelSceneHandler));
     }
 
