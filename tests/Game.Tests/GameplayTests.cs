@@ -23,7 +23,7 @@ public class GameplayTests
         File.WriteAllLines(Path.Combine(dir, "prefabs.txt"), File.ReadAllLines(Path.Combine(repo, "002_Tutorial", "Resources", "prefabs.txt")));
         File.AppendAllLines(Path.Combine(dir, "prefabs.txt"), new[] {
             "PC_Warrior: TorchPCLocalController, Animation, CharacterController, AudioListener, AudioSource",
-            "Orc_Sword: TorchMobAIController, TorchAIStrategy_Grunt, Animation, CharacterController, AudioSource, Seeker",
+            "Orc_Sword: TorchMobAIController, TorchAIStrategy_Grunt, Animation, CharacterController, AudioSource, Seeker, RootMotionComputer",
             "PCSkill_Warrior: TorchPCActiveSkill",
             "Game_Input_Warrior: InGameInputController",
             "_Common/Gold/gold_DropMesh: TorchItemBehaviour_Gold, SphereCollider",
