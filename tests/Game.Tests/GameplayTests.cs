@@ -33,8 +33,8 @@ public class GameplayTests
         Engine.Boot("stage");
     }
 
-    // The fight: in a stage started offline, the local warrior's melee skill, pressed on its
-    // button, hits the mob in front of it until it dies; the mob's drop box falls to the ground and
+    // The fight: in a stage started offline, the orc in front of the local warrior attacks him;
+    // the warrior's melee skill, pressed on its button, hits the orc until it dies; the mob's drop box falls to the ground and
     // the warrior picks its gold up.
     [Fact]
     public void MeleeSkillFromItsButtonKillsTheMobAndItsDropIsPickedUp()
@@ -48,7 +48,13 @@ public class GameplayTests
         PridaRix.JDGameData.GetSelectedCharData().skills.Add(new SkillInfo { skillIndex = 1, skillLevel = 1, status = SkillStatus.E_EQUIPPED });
         // The prefabs' layers, which the hit and floor queries mask by.
         (Resources.Load("PC_Warrior") as GameObject).layer = TorchCharacterController.charPCLayer;
-        (Resources.Load("Orc_Sword") as GameObject).layer = TorchCharacterController.charMobLayer;
+        GameObject orcPrefab = Resources.Load("Orc_Sword") as GameObject;
+        orcPrefab.layer = TorchCharacterController.charMobLayer;
+        (Resources.Load("PC_Warrior") as GameObject).GetComponent<TorchPCLocalController>()._damageSounds = new[] { new AudioClip() };
+        // The orc's one attack: a swing that hits within 3 units 0.2 s into its clip.
+        var swing = Fill(new TorchMobAIController.HitDetectContext { detectTime = 0.2f, hitDamage = 100, hitRadii = 3f, hitDetectorOffset = Vector3.forward });
+        orcPrefab.GetComponent<TorchMobAIController>().aiContext.normalAttacks = new[] { Fill(new TorchMobAIController.AttackContext {
+            attackAnim = new AnimationClip { name = "orc_attack" }, attackAnimPlayRate = 1f, attackType = TorchMobAIController.AIAttackType.Melee, maxDist = 3f, attackDelay = 0.5f, hitDetects = new[] { swing } }) };
         Engine.RegisterScene("stage", BuildStage);
         Engine.Boot("stage");
 
@@ -85,12 +91,15 @@ public class GameplayTests
             Assert.True(warrior.IsInited());
 
             MobTable.Instance.AddMobInfo(new MobInfo { mobIndex = (uint)eRaceID.e_Orc_Sword, level = 1, hp = 20, att = 10, armor = 10, baseArmor = 90 });
+            typeof(MobTable).GetField("_tableMobDebuff", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(MobTable.Instance, new Dictionary<string, obritia.Client.TableSkillData_MobDebuff.Record>());
             GameObjectPoolManager.Instance.CreateMobPool(eRaceID.e_Orc_Sword, Resources.Load("Orc_Sword") as GameObject, 1);
             Transform mob = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, warrior.transform.position + warrior.transform.forward * 1.5f, Quaternion.identity);
             TorchMobAIController orc = mob.GetComponent<TorchMobAIController>();
             orc.Level = 1;
             orc.AddItemDropList(7);
-            Engine.RunFrames(5);
+            float fullHp = warrior._currHP;
+            Engine.RunSeconds(2f);
+            Assert.True(warrior._currHP < fullHp);
 
             UIManager.Tap(button.GetComponent<InGameSkillButtonController>().SkillButton.gameObject);
             Engine.RunFrames(5);
@@ -179,13 +188,15 @@ public class GameplayTests
         return type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
     }
 
-    // What Unity's serializer gives a script's data: every nested [Serializable] object and array made.
+    // What Unity's serializer gives a script's data: "" for strings, every nested [Serializable]
+    // object and array made.
     static T Fill<T>(T o, int depth = 0)
     {
         foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type t = f.FieldType;
             object v = f.GetValue(o);
+            if (t == typeof(string) && v == null) f.SetValue(o, "");
             if (t.IsValueType || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t)) continue;
             if (v == null && t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
             else if (v == null && t.IsGenericType) v = Activator.CreateInstance(t);
