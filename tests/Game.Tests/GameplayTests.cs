@@ -33,11 +33,11 @@ public class GameplayTests
         Engine.Boot("stage");
     }
 
-    // The fight: in a stage started offline, the orc in front of the local warrior attacks him;
-    // the warrior's melee skill, pressed on its button, hits the orc until it dies; the mob's drop box falls to the ground and
-    // the warrior picks its gold up.
+    // The fight: in a stage started offline, the orc in front of the local warrior strikes him;
+    // his melee skill, pressed on its button, hits the orc until it dies; its drop box falls to
+    // the ground and the warrior picks its gold up.
     [Fact]
-    public void MeleeSkillFromItsButtonKillsTheMobAndItsDropIsPickedUp()
+    public void OrcAndWarriorFightUntilTheOrcDiesAndItsGoldIsPickedUp()
     {
         PridaRix.JDGameData.IntroPlayed = true;
         JDConfig.Instance._levelIndex = 2;
