@@ -16,14 +16,22 @@ namespace Servers
         public static TcpServer Server(int port)
         {
             var server = new TcpServer("community", port);
+            server.Closed = s => Online.Remove(s);
             server.On<CommLoginReq>((s, req) =>
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
+                s.Account.Selected = Store.ByCsn(req.csn) ?? s.Account.Selected;
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
                 Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
-                SetGuild(s.Account.Guild, s.Account, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
+            });
+            // The client reports its character's level here (it counts levels from experience itself).
+            server.On<SetOnlineStateReq>((s, req) =>
+            {
+                if (s.Account?.Selected != null && req.level > 0) s.Account.Selected.Level = req.level;
+                return null;
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
             {
@@ -83,7 +91,6 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                Online.RemoveAll(o => o.Closed);
                 foreach (Session o in Online.ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
@@ -98,7 +105,9 @@ namespace Servers
             // An invitation goes on to the invited character; its answer (accept or not) back to the sender.
             server.On<InviteCharReq>((s, req) =>
             {
-                Session target = Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == req.targetCsn);
+                // A random invitation (no target) goes to any other character online.
+                Session target = Online.FirstOrDefault(o => !o.Closed && o != s && o.Account?.Selected != null
+                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn));
                 if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
                 target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
                 return Answers.Msg<InviteCharAns>();
@@ -125,8 +134,9 @@ namespace Servers
             server.On<ChangeChatChannelReq>((s, req) => Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 }));
             server.On<CommChangeCharReq>((s, req) =>
             {
+                s.Account.Selected = s.Account.Chars.FirstOrDefault(c => c.Csn == req.csn) ?? s.Account.Selected;
                 var ans = Answers.Msg<CommChangeCharAns>(new { req.channelNo });
-                SetGuild(s.Account.Guild, s.Account, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
             });
             server.On<GetGuildMemberListReq>((s, req) =>
@@ -137,7 +147,7 @@ namespace Servers
                     maxMemberCount = 30,
                     members = g == null ? new List<FriendInfo>() : g.Members.Where(m => m.Selected != null).Select(m => Friend(m.Selected.Csn)).ToList(),
                 });
-                SetGuild(g, null, ans.guildInfo, null);
+                SetGuild(g, null, ans);
                 return ans;
             });
             server.On<NoticeGuildReq>((s, req) =>
@@ -169,7 +179,7 @@ namespace Servers
                 a.Guild?.Members.Remove(a);
                 a.Guild = g;
                 g.Members.Add(a);
-                SetGuild(g, a, ans.guildInfo, ans.guildMemberInfo);
+                SetGuild(g, a, ans);
                 return ans;
             });
             // A member leaves (their own csn) or is sent away.
@@ -201,23 +211,29 @@ namespace Servers
             a.Guild?.Members.Remove(a);
             a.Guild = g;
             var ans = Answers.Msg<CreateGuildAns>(new { rest = Store.Rest(a, currency), req.useGem });
-            SetGuild(g, a, ans.guildInfo, ans.guildMemberInfo);
+            SetGuild(g, a, ans);
             return ans;
         }
 
-        static void SetGuild(Guild g, Account a, GuildInfo info, GuildMemberInfo member)
+        /// <summary>The answer's guildInfo and guildMemberInfo (the client reads a member info as membership; none without a guild).</summary>
+        static void SetGuild(Guild g, Account a, object ans)
         {
-            if (g == null) return;
-            Answers.Set(info, new { gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor });
-            if (member != null && a != null)
-                Answers.Set(member, new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members.FirstOrDefault() == a ? "master" : "member" });
+            Answers.Set(ans, new { guildInfo = Info(g), guildMemberInfo = Member(g, a) });
         }
 
         static GuildInfo Info(Guild g)
         {
-            var info = Answers.Msg<GuildInfo>();
-            SetGuild(g, null, info, null);
-            return info;
+            return g == null ? null : Answers.Msg<GuildInfo>(new
+            {
+                gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+            });
+        }
+
+        /// <summary>authLevel: "M" the master (who made the guild), "N" a member.</summary>
+        static GuildMemberInfo Member(Guild g, Account a)
+        {
+            return g == null || a == null || !g.Members.Contains(a) ? null
+                : Answers.Msg<GuildMemberInfo>(new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N" });
         }
 
         static FriendInfo Friend(uint csn)
@@ -225,7 +241,11 @@ namespace Servers
             Character c = Store.ByCsn(csn);
             if (c == null) return null;
             bool online = Online.Any(o => o.Account?.Selected == c);
-            return Answers.Msg<FriendInfo>(new { csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, usn = Store.OwnerOf(csn).Usn, gameServerNo = 1 });
+            Account owner = Store.OwnerOf(csn);
+            return Answers.Msg<FriendInfo>(new
+            {
+                csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, usn = owner.Usn, gameServerNo = 1, guildMemberInfo = Member(owner.Guild, owner),
+            });
         }
     }
 }
