@@ -75,13 +75,14 @@ namespace Start
             Engine.CreateObject("Main Camera", typeof(Camera), typeof(AudioListener), typeof(IsometricCameraController)).tag = "MainCamera";
         }
 
-        /// <summary>The scene's interface: the UI manager, its camera (with the game's HUD root in game
-        /// scenes) and the camera's UI stack, which pushes the scene's own contents when it wakes.</summary>
+        /// <summary>The scene's interface: the UI manager, its camera (with the game's HUD root and pause
+        /// menu in game scenes) and the camera's UI stack, which pushes the scene's own contents when it wakes.</summary>
         static UIStackManager UIRoot(bool hud, params UIStackManager.StackInfo[] contents)
         {
             GameObject root = Engine.CreateObject("UIManager", typeof(UIManager));
             GameObject cam = Engine.CreateObject("UICamera", hud ? new[] { typeof(Camera), typeof(UIRootController) } : new[] { typeof(Camera) });
             cam.transform.parent = root.transform;
+            if (hud) Engine.CreateObject("UI_PauseMenu", typeof(PauseMenuController)).transform.parent = cam.transform;
             root.GetComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = cam.GetComponent<Camera>() } };
             GameObject stack = Engine.CreateObject("UIStack", typeof(UIStackManager));
             stack.transform.parent = cam.transform;
