@@ -82,6 +82,42 @@ namespace UnityEngine
 
     public static class Physics
     {
+        static HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+        // Trigger messages, once a frame after FixedUpdate: a trigger and a character controller whose boxes
+        // overlap get OnTriggerEnter (the first frame), OnTriggerStay (after), OnTriggerExit (when they part),
+        // each object's scripts with the other collider.
+        internal static void Triggers()
+        {
+            Collider[] all = Colliders(AllLayers).ToArray();
+            var now = new HashSet<KeyValuePair<Collider, Collider>>();
+            foreach (Collider a in all)
+            {
+                if (!(a is CharacterController)) continue;
+                Bounds ab = a.bounds;
+                foreach (Collider b in all)
+                {
+                    if (b == a || b.gameObject == a.gameObject || !(a.isTrigger || b.isTrigger)) continue;
+                    if (b is CharacterController && now.Contains(new KeyValuePair<Collider, Collider>(b, a))) continue;
+                    Bounds bb = b.bounds;
+                    if (ab.min.x > bb.max.x || bb.min.x > ab.max.x || ab.min.y > bb.max.y || bb.min.y > ab.max.y
+                        || ab.min.z > bb.max.z || bb.min.z > ab.max.z) continue;
+                    now.Add(new KeyValuePair<Collider, Collider>(a, b));
+                }
+            }
+            HashSet<KeyValuePair<Collider, Collider>> before = touching;
+            touching = now;
+            foreach (var p in now.ToArray()) Both(p, before.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var p in before)
+                if (!now.Contains(p) && p.Key && p.Value && p.Key.enabled && p.Value.enabled
+                    && p.Key.gameObject.activeInHierarchy && p.Value.gameObject.activeInHierarchy) Both(p, "OnTriggerExit");
+        }
+        static void Both(KeyValuePair<Collider, Collider> p, string message)
+        {
+            if (p.Key && p.Value) Engine.SendMessage(p.Key.gameObject, message, p.Value, SendMessageOptions.DontRequireReceiver);
+            if (p.Key && p.Value) Engine.SendMessage(p.Value.gameObject, message, p.Key, SendMessageOptions.DontRequireReceiver);
+        }
+
         const int DefaultRaycastLayers = ~4, AllLayers = -1;
 
         static IEnumerable<Collider> Colliders(int layerMask)
