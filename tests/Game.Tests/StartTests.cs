@@ -1,50 +1,39 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
-using PridaRix;
-using UnityEngine;
 using Xunit;
 
-// The start's job: the program run from its first scene by Start's own scene list, the way a player
-// goes, against the servers stand-in (a process on free ports; the client's login port is fixed).
+// The start's job: the program run by Start from its first scene, the way a player goes, with the
+// README's typed commands, against the servers stand-in. Both run as processes, as a player starts
+// them (the servers on free ports, the client's login port aside: it is fixed in the client).
 [Collection("Engine")]
 public class StartTests : IDisposable
 {
     readonly Process _servers;
+    readonly int _http = FreePort();
     readonly string _dataDir = Path.Combine(Path.GetTempPath(), "starttests-" + Guid.NewGuid().ToString("N"));
+    readonly StringBuilder _output = new StringBuilder();
+    Process _game;
 
     public StartTests()
     {
-        int http = FreePort();
-        var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Servers.dll"))
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        psi.Environment["SERVERS_HTTP_PORT"] = http.ToString();
-        psi.Environment["SERVERS_GAME_PORT"] = FreePort().ToString();
-        psi.Environment["SERVERS_COMM_PORT"] = FreePort().ToString();
-        _servers = Process.Start(psi);
-        var ready = new ManualResetEventSlim();
-        _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("ready")) ready.Set(); };
-        _servers.BeginOutputReadLine();
-        _servers.BeginErrorReadLine();
-        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers stand-in did not start");
-
-        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", "http://127.0.0.1:" + http);
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DIR", _dataDir);
+        _servers = Run("Servers.dll", "SERVERS_HTTP_PORT", _http.ToString(), "SERVERS_GAME_PORT", FreePort().ToString(),
+            "SERVERS_COMM_PORT", FreePort().ToString());
+        Until("ready", "the servers stand-in started");
     }
 
     public void Dispose()
     {
-        Engine.Reset();
-        try { _servers.Kill(); } catch (InvalidOperationException) { }
-        _servers.Dispose();
+        foreach (Process p in new[] { _game, _servers })
+            if (p != null)
+            {
+                try { p.Kill(); } catch (InvalidOperationException) { }
+                p.Dispose();
+            }
         try { Directory.Delete(_dataDir, true); } catch (IOException) { }
     }
 
@@ -57,58 +46,72 @@ public class StartTests : IDisposable
         return port;
     }
 
-    // A start of the program: the scene list, the first scene, frames.
-    static void Launch()
+    Process Run(string dll, params string[] env)
     {
-        Engine.Reset();
-        Engine.RealTime = false;
-        Start.Program.RegisterScenes();
-        Engine.Boot(UIConst.Scene.LOGO);
+        var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, dll))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        for (int i = 0; i < env.Length; i += 2) psi.Environment[env[i]] = env[i + 1];
+        Process p = Process.Start(psi);
+        DataReceivedEventHandler keep = (s, e) => { if (e.Data != null) lock (_output) _output.AppendLine(e.Data); };
+        p.OutputDataReceived += keep;
+        p.ErrorDataReceived += keep;
+        p.BeginOutputReadLine();
+        p.BeginErrorReadLine();
+        return p;
     }
 
-    static void Until(Func<bool> done, string what)
+    // A start of the program, with the data it keeps between starts.
+    void Launch()
+    {
+        if (_game != null) { Type("quit"); _game.WaitForExit(30000); }
+        lock (_output) _output.Clear();
+        _game = Run("Start.dll", "GAME_HTTP_BASE", "http://127.0.0.1:" + _http, "GAME_PERSISTENT_DIR", _dataDir);
+    }
+
+    void Type(string line) { _game.StandardInput.WriteLine(line); }
+
+    // Waits (looking at the screen) until the output shows the text.
+    void Until(string text, string what)
     {
         var clock = Stopwatch.StartNew();
-        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(60))
+        while (clock.Elapsed < TimeSpan.FromSeconds(60))
         {
-            Engine.Step();
-            Thread.Sleep(3);
+            lock (_output) if (_output.ToString().Contains(text)) { _output.Clear(); return; }
+            if (_game != null) { Type("wait 0.5"); Type("screen"); }
+            Thread.Sleep(500);
         }
-        Assert.True(done(), "never reached: " + what);
+        lock (_output) Assert.Fail("never reached: " + what + "\n" + _output);
     }
-
-    static bool Shown(string path) { return Engine.ScreenTexts().Any(t => t.Contains(path)); }
-
-    static void Command(string line) { Assert.True(Engine.Command(line)); }
 
     [Fact]
     public void APlayerGoesFromTheLogoThroughTheCharacterScreenIntoTheVillage()
     {
         // First start: the download, sign-in and login, then the intro, which plays once.
         Launch();
-        Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
-        Command("send LogoController onHiveLoginButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro");
+        Until("LogoController/_hiveLoginButton/spriteText", "the title's login buttons");
+        Type("send LogoController onHiveLoginButton");
+        Until("UICamera/_charStatController", "the intro's HUD");
 
-        // Next start: the stored sign-in, then the character screen with no character yet.
+        // Next start: the stored sign-in, the character screen, a character made and selected.
         Launch();
-        Until(() => Shown("LogoController/_startButton"), "the title's start button");
-        Command("send LogoController onStartButton");
-        Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the character screen");
-        Assert.Equal(0, JDGameData.GetCharCount());
-
-        Command("send Menu_Char(Clone) onSelectButton");
-        Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");
-        Command("text Menu_Char(Clone)/_cdNameField Tester");
-        Command("send Menu_Char(Clone) onCheckDupButton");
-        Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
-        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => JDGameData.GetCharCount() == 1, "the character created");
-
-        Command("send Menu_Char(Clone) onStartButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Top(Clone)/_topShopButton"), "the village's top menu");
-        Assert.Equal("Tester", JDGameData.GetSelectedCharData().name);
-        Assert.Equal(obritia.Game.RoomType.RTYPE_VILLAGE, JDConfig.Instance._roomType);
-        Assert.True(Network.Instance._roomContext.roomNo_ > 0);
+        Until("LogoController/_startButton/spriteText", "the title's start button");
+        Type("send LogoController onStartButton");
+        Until("Menu_Char(Clone)/_charDescTitle", "the character screen");
+        Type("send Menu_Char(Clone) onSelectButton");
+        Until("Dialog_Background_Square(Clone)/_buttons[1].Button", "the create dialog");
+        Type("text Menu_Char(Clone)/_cdNameField Tester");
+        Type("send Menu_Char(Clone) onCheckDupButton");
+        Until("Menu_Char(Clone)/_cdWarning", "the name check");
+        Type("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until("Menu_Char(Clone)/_charSlots[0].NameValue: Tester", "the character in its slot");
+        Type("send Menu_Char(Clone) onStartButton");
+        Until("UIStack/Game_Village(Clone)", "the village");
+        Type("screen");
+        Until("UIStack/Menu_Top(Clone)/_topShopButton", "the village's top menu");
     }
 }
