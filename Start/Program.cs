@@ -36,15 +36,15 @@ namespace Start
             });
             Engine.RegisterScene(UIConst.Scene.INTRO, () =>
             {
-                Level(1, typeof(ProtoLevelSceneHandler));
                 MainCamera();
+                Level(1, typeof(ProtoLevelSceneHandler));
                 UIRoot(true, Content("UISTACK_INTRO", typeof(IntroSceneHandler)), Content("UISTACK_GCOMMON", typeof(GameSingleController)));
             });
             Engine.RegisterScene(UIConst.Scene.CHAR, () => { UIRoot(false); Engine.CreateObject("CharSceneHandler", typeof(CharSceneHandler)); });
             Engine.RegisterScene(UIConst.Scene.VILLAGE, () =>
             {
-                Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
                 MainCamera();
+                Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
                 Engine.CreateObject("CampaignPortal", typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType =
                     VillagePortalController.PortalType.TYPE_CAMPAIGN;
                 UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
