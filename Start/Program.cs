@@ -45,8 +45,9 @@ namespace Start
             {
                 MainCamera();
                 Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
-                Engine.CreateObject("CampaignPortal", typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType =
-                    VillagePortalController.PortalType.TYPE_CAMPAIGN;
+                Portal("CampaignPortal", VillagePortalController.PortalType.TYPE_CAMPAIGN);
+                Portal("VersusPortal", VillagePortalController.PortalType.TYPE_VERSUS);
+                Portal("BossRaidPortal", VillagePortalController.PortalType.TYPE_BOSSRAID);
                 UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
             });
             Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
@@ -68,6 +69,12 @@ namespace Start
             GameObject root = Engine.CreateObject("LevelRoot", typeof(TorchLightSetting));
             Engine.CreateObject(index.ToString(), typeof(TorchLevelConfig)).transform.parent = root.transform;
             Engine.CreateObject("SceneHandler", handlers);
+        }
+
+        /// <summary>A village portal (its NPC's enter button calls MakeEnter).</summary>
+        static void Portal(string name, VillagePortalController.PortalType type)
+        {
+            Engine.CreateObject(name, typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType = type;
         }
 
         static void MainCamera()
