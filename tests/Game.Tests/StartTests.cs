@@ -23,7 +23,7 @@ public class StartTests : IDisposable
     {
         _servers = Run("Servers.dll", "SERVERS_HTTP_PORT", _http.ToString(), "SERVERS_GAME_PORT", FreePort().ToString(),
             "SERVERS_COMM_PORT", FreePort().ToString());
-        Until("ready", "the servers stand-in started");
+        Until("servers stand-in ready", "the servers stand-in started (the login port 10000 must be free)");
     }
 
     public void Dispose()
@@ -79,7 +79,7 @@ public class StartTests : IDisposable
     void Until(string text, string what)
     {
         var clock = Stopwatch.StartNew();
-        while (clock.Elapsed < TimeSpan.FromSeconds(60))
+        while (clock.Elapsed < TimeSpan.FromSeconds(60) && !_servers.HasExited)
         {
             lock (_output) if (_output.ToString().Contains(text)) { _output.Clear(); return; }
             if (_game != null) { Type("wait 0.5"); Type("screen"); }
