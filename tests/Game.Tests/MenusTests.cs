@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using obritia.Common;
 using UnityEngine;
 using Xunit;
@@ -105,5 +106,46 @@ public class MenusTests
         Assert.False(row.Bottom.Selected);
         row.Top.Clear();
         Assert.Null(row.Top.ItemInfo);
+    }
+
+    // The menus' jobs, opened in the village by the handlers a player taps, after a real login
+    // against the servers stand-in.
+
+    /// <summary>Into the village, past the helper's welcome lines (a touch counts after half a second).</summary>
+    static void InTheVillage()
+    {
+        Playthrough.IntoVillage("Menus");
+        Playthrough.Until(() => Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"), "the village's welcome");
+        while (Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"))
+        {
+            Thread.Sleep(600);
+            Playthrough.Command("send UI_ScenarioDialog(Clone) OnBackgroundTouch");
+            Engine.RunFrames(3);
+        }
+    }
+
+    [Fact]
+    public void TheVipShortcutShowsTheLevelAndTheGemsToTheNextFromTheVipTable()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage();
+            Playthrough.Command("send Game_Village(Clone) onVIPShortcut");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_VIP(Clone)/_vipCurrLevel: VIP 0"), "the VIP dialog");
+            Assert.True(Playthrough.Shown("Dialog_VIP(Clone)/_vipNextLevel: VIP 1"));
+            Assert.True(Playthrough.Shown("Dialog_VIP(Clone)/_vipGaugeValue: 0/" + VIPTable.Instance.GetRecord(1).minAccumGem));
+        }
+    }
+
+    [Fact]
+    public void TheMailboxShortcutAsksTheServerForTheMailAndCountsIt()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage();
+            Playthrough.Command("send Game_Village(Clone) onMailboxShortcut");
+            // The servers stand-in greets a new character with two mails.
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Mailbox(Clone)/_capacityText: 2/50"), "the mailbox with the server's mail");
+        }
     }
 }

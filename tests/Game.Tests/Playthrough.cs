@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PridaRix;
+using UnityEngine;
+using Xunit;
+
+// The program played from its first scene by Start's own scene list, the way a player goes, against
+// the servers stand-in (a process on free ports; the client's login port is fixed): shared by the
+// tests that need a player in the game.
+public sealed class Playthrough : IDisposable
+{
+    readonly Process _servers;
+    readonly string _dataDir = Path.Combine(Path.GetTempPath(), "playthrough-" + Guid.NewGuid().ToString("N"));
+
+    public Playthrough()
+    {
+        int http = FreePort();
+        var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Servers.dll"))
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        psi.Environment["SERVERS_HTTP_PORT"] = http.ToString();
+        psi.Environment["SERVERS_GAME_PORT"] = FreePort().ToString();
+        psi.Environment["SERVERS_COMM_PORT"] = FreePort().ToString();
+        _servers = Process.Start(psi);
+        var ready = new ManualResetEventSlim();
+        _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("ready")) ready.Set(); };
+        _servers.BeginOutputReadLine();
+        _servers.BeginErrorReadLine();
+        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers stand-in did not start");
+
+        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", "http://127.0.0.1:" + http);
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DIR", _dataDir);
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        // What the reset's OnDestroy calls made (DeathMatchContext unregisters from Network.Instance)
+        // stays out of the engine's lists: a fresh start needs a fresh network manager.
+        Network.DestroyInstance();
+        try { _servers.Kill(); } catch (InvalidOperationException) { }
+        _servers.Dispose();
+        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// <summary>A start of the program: the scene list, the first scene, frames. The game's clock keeps to
+    /// the wall clock, so that its network timeouts last as long as the servers take.</summary>
+    public static void Launch()
+    {
+        Engine.Reset();
+        Engine.RealTime = true;
+        Start.Program.RegisterScenes();
+        Engine.Boot(UIConst.Scene.LOGO);
+    }
+
+    public static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(60))
+        {
+            Engine.Step();
+            Thread.Sleep(3);
+        }
+        Assert.True(done(), "never reached: " + what);
+    }
+
+    public static bool Shown(string path) { return Engine.ScreenTexts().Any(t => t.Contains(path)); }
+
+    public static void Command(string line) { Assert.True(Engine.Command(line)); }
+
+    /// <summary>The first start (download, sign-in, login, the intro once), the next start with the
+    /// stored sign-in, a character made on the character screen, and into the village.</summary>
+    public static void IntoVillage(string name)
+    {
+        Launch();
+        Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
+        Command("send LogoController onHiveLoginButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro");
+
+        Launch();
+        Until(() => Shown("LogoController/_startButton"), "the title's start button");
+        Command("send LogoController onStartButton");
+        Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the character screen");
+        Assert.Equal(0, JDGameData.GetCharCount());
+
+        Command("send Menu_Char(Clone) onSelectButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");
+        Command("text Menu_Char(Clone)/_cdNameField " + name);
+        Command("send Menu_Char(Clone) onCheckDupButton");
+        Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => JDGameData.GetCharCount() == 1, "the character created");
+
+        Command("send Menu_Char(Clone) onStartButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Top(Clone)/_topShopButton"), "the village's top menu");
+    }
+}
