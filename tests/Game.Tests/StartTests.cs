@@ -1,23 +1,117 @@
 using System;
-using PridaRix;
-using UnityEngine;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
-// The start's job: the program run from its first scene by Start's own scene list, the way a player
-// goes, against the servers stand-in.
+// The start's job: the program run by Start from its first scene, the way a player goes, with the
+// README's typed commands, against the servers stand-in. Both run as processes, as a player starts
+// them (the servers on free ports, the client's login port aside: it is fixed in the client).
 [Collection("Engine")]
 public class StartTests : IDisposable
 {
-    readonly Playthrough _play = new Playthrough();
+    readonly Process _servers;
+    readonly int _http = FreePort();
+    readonly string _dataDir = Path.Combine(Path.GetTempPath(), "starttests-" + Guid.NewGuid().ToString("N"));
+    readonly StringBuilder _output = new StringBuilder();
+    Process _game;
 
-    public void Dispose() { _play.Dispose(); }
+    public StartTests()
+    {
+        _servers = Run("Servers.dll", "SERVERS_HTTP_PORT", _http.ToString(), "SERVERS_GAME_PORT", FreePort().ToString(),
+            "SERVERS_COMM_PORT", FreePort().ToString());
+        Until("ready", "the servers stand-in started");
+    }
+
+    public void Dispose()
+    {
+        foreach (Process p in new[] { _game, _servers })
+            if (p != null)
+            {
+                try { p.Kill(); } catch (InvalidOperationException) { }
+                p.Dispose();
+            }
+        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    Process Run(string dll, params string[] env)
+    {
+        var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, dll))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        for (int i = 0; i < env.Length; i += 2) psi.Environment[env[i]] = env[i + 1];
+        Process p = Process.Start(psi);
+        DataReceivedEventHandler keep = (s, e) => { if (e.Data != null) lock (_output) _output.AppendLine(e.Data); };
+        p.OutputDataReceived += keep;
+        p.ErrorDataReceived += keep;
+        p.BeginOutputReadLine();
+        p.BeginErrorReadLine();
+        return p;
+    }
+
+    // A start of the program, with the data it keeps between starts.
+    void Launch()
+    {
+        if (_game != null) { Type("quit"); _game.WaitForExit(30000); }
+        lock (_output) _output.Clear();
+        _game = Run("Start.dll", "GAME_HTTP_BASE", "http://127.0.0.1:" + _http, "GAME_PERSISTENT_DIR", _dataDir);
+    }
+
+    void Type(string line) { _game.StandardInput.WriteLine(line); }
+
+    // Waits (looking at the screen) until the output shows the text.
+    void Until(string text, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed < TimeSpan.FromSeconds(60))
+        {
+            lock (_output) if (_output.ToString().Contains(text)) { _output.Clear(); return; }
+            if (_game != null) { Type("wait 0.5"); Type("screen"); }
+            Thread.Sleep(500);
+        }
+        lock (_output) Assert.Fail("never reached: " + what + "\n" + _output);
+    }
 
     [Fact]
     public void APlayerGoesFromTheLogoThroughTheCharacterScreenIntoTheVillage()
     {
-        Playthrough.IntoVillage("Tester");
-        Assert.Equal("Tester", JDGameData.GetSelectedCharData().name);
-        Assert.Equal(obritia.Game.RoomType.RTYPE_VILLAGE, JDConfig.Instance._roomType);
-        Assert.True(Network.Instance._roomContext.roomNo_ > 0);
+        // First start: the download, sign-in and login, then the intro, which plays once.
+        Launch();
+        Until("LogoController/_hiveLoginButton/spriteText", "the title's login buttons");
+        Type("send LogoController onHiveLoginButton");
+        Until("UICamera/_charStatController", "the intro's HUD");
+
+        // Next start: the stored sign-in, the character screen, a character made and selected.
+        Launch();
+        Until("LogoController/_startButton/spriteText", "the title's start button");
+        Type("send LogoController onStartButton");
+        Until("Menu_Char(Clone)/_charDescTitle", "the character screen");
+        Type("send Menu_Char(Clone) onSelectButton");
+        Until("Dialog_Background_Square(Clone)/_buttons[1].Button", "the create dialog");
+        Type("text Menu_Char(Clone)/_cdNameField Tester");
+        Type("send Menu_Char(Clone) onCheckDupButton");
+        Until("Menu_Char(Clone)/_cdWarning", "the name check");
+        Type("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until("Menu_Char(Clone)/_charSlots[0].NameValue: Tester", "the character in its slot");
+        Type("send Menu_Char(Clone) onStartButton");
+        Until("UIStack/Game_Village(Clone)", "the village");
+        Type("screen");
+        Until("UIStack/Menu_Top(Clone)/_topShopButton", "the village's top menu");
     }
 }
