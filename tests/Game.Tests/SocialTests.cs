@@ -1,6 +1,9 @@
+using System.Threading;
+using PridaRix;
 using Tutorial;
 using UnityEngine;
 using Xunit;
+using static SocialPlay;
 
 [Collection("Engine")]
 public class SocialTests
@@ -89,5 +92,83 @@ public class SocialTests
 
         Assert.True(clock.IsTimeExpired());
         Assert.Equal(0f, clock.GetRestTime());
+    }
+}
+
+// The social jobs after a real login: one player brought into the village against the servers stand-in
+// (SocialPlay), each job opened through the handler a player's tap calls, and closed again.
+// A second login in one test process fails for now (needs-core.md), so these run only in a process of
+// their own: SOCIAL_LOGIN_TESTS=1 dotnet test tests/Game.Tests --filter SocialJobsTests.
+[Collection("Engine")]
+public class SocialJobsTests : IClassFixture<SocialPlay>
+{
+    // Tutorial: the village's first tutorial, read on the way in (SocialPlay), is cleared.
+    [LoginFact]
+    public void VillageTutorialIsClearedOnceRead()
+    {
+        Assert.True(Tutorial.Tutorial.IsCleared(1));
+    }
+
+    // Chat: a line sent from the chat panel goes through the community server and comes back to the
+    // village's recent-chat strip with its sender's name.
+    [LoginFact]
+    public void ChatLineGoesThroughTheCommunityServerAndShowsWithItsSender()
+    {
+        Command("send Menu_Top(Clone) onButtonChat");
+        Until(() => Shown("Menu_Chatting(Clone)/_chatChannelButton/spriteText: CH. 1"), "the chat panel on channel 1");
+        Command("text Menu_Chatting(Clone)/_chatContentField hello all");
+        Command("send Menu_Chatting(Clone) onChatSendButton");
+        Until(() => Shown("_recentChatting/_balloon/_text: hello all") && Shown("_recentChatting/_senderName: Player"), "the line back from the server");
+        BackToVillage();
+    }
+
+    // Friends: the community dialog's name search shows that character's details from the server.
+    [LoginFact]
+    public void CommunitySearchShowsTheCharactersDetails()
+    {
+        Command("send Game_Village(Clone) onCommunityShortcut");
+        Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+        Command("text Dialog_Community(Clone)/_tabFindField Player");
+        Command("send Dialog_Community(Clone) onSearchName");
+        Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_levelValue: Lv. 1"), "the character's details");
+        BackToVillage();
+    }
+
+    // Guild: the create dialog's name check goes to the server, and a free name clears the check notice.
+    [LoginFact]
+    public void GuildCreateDialogChecksAFreeNameWithTheServer()
+    {
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildAction");
+        Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
+        Command("text Dialog_Guild(Clone)/_gcNameField Knights");
+        Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
+        Until(() => !Shown("_gcCheckDupText"), "the name checked");
+        BackToVillage();
+    }
+
+    // Settings: the chat switch is sent to the community server when the dialog closes, and its answer kept.
+    [LoginFact]
+    public void ChatSwitchIsSavedOnTheServerWhenSettingsClose()
+    {
+        foreach (bool on in new[] { false, true })
+        {
+            Command("send Menu_Top(Clone) onButtonSetting");
+            Until(() => Shown("Dialog_Setting(Clone)/_taAccountInfo"), "the settings");
+            Command("send Dialog_Setting(Clone) " + (on ? "onTCCOnButton" : "onTCCOffButton"));
+            Command("tap Dialog_Background_Square(Clone)/_buttons[0].Button");
+            Until(() => !Shown("Dialog_Setting(Clone)"), "the settings closed");
+            Assert.Equal(on, JDGameData.Settings_ShowChat);
+        }
+        BackToVillage();
+    }
+}
+
+public sealed class LoginFactAttribute : FactAttribute
+{
+    public LoginFactAttribute()
+    {
+        if (System.Environment.GetEnvironmentVariable("SOCIAL_LOGIN_TESTS") != "1") Skip = "needs a test process of its own (SOCIAL_LOGIN_TESTS=1)";
     }
 }
