@@ -128,13 +128,15 @@ public sealed class SocialPlay : IDisposable
         Engine.Boot(UIConst.Scene.LOGO);
     }
 
+    /// <summary>Runs frames until done; about a third of real time passes a frame, so that the program's
+    /// answer timeouts, counted in game time, still leave the servers time to answer.</summary>
     public static void Until(Func<bool> done, string what)
     {
         var clock = Stopwatch.StartNew();
         while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30))
         {
             Engine.Step();
-            Thread.Sleep(3);
+            Thread.Sleep(10);
         }
         Assert.True(done(), "never reached: " + what + "\n" + string.Join("\n", Engine.ScreenTexts()));
     }

@@ -97,13 +97,11 @@ public class SocialTests
 
 // The social jobs after a real login: one player brought into the village against the servers stand-in
 // (SocialPlay), each job opened through the handler a player's tap calls, and closed again.
-// A second login in one test process fails for now (needs-core.md), so these run only in a process of
-// their own: SOCIAL_LOGIN_TESTS=1 dotnet test tests/Game.Tests --filter SocialJobsTests.
 [Collection("Engine")]
 public class SocialJobsTests : IClassFixture<SocialPlay>
 {
     // Tutorial: the village's first tutorial, read on the way in (SocialPlay), is cleared.
-    [LoginFact]
+    [Fact]
     public void VillageTutorialIsClearedOnceRead()
     {
         Assert.True(Tutorial.Tutorial.IsCleared(1));
@@ -111,7 +109,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
 
     // Chat: a line sent from the chat panel goes through the community server and comes back to the
     // village's recent-chat strip with its sender's name.
-    [LoginFact]
+    [Fact]
     public void ChatLineGoesThroughTheCommunityServerAndShowsWithItsSender()
     {
         Command("send Menu_Top(Clone) onButtonChat");
@@ -123,7 +121,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     }
 
     // Friends: the community dialog's name search shows that character's details from the server.
-    [LoginFact]
+    [Fact]
     public void CommunitySearchShowsTheCharactersDetails()
     {
         Command("send Game_Village(Clone) onCommunityShortcut");
@@ -135,7 +133,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     }
 
     // Guild: the create dialog's name check goes to the server, and a free name clears the check notice.
-    [LoginFact]
+    [Fact]
     public void GuildCreateDialogChecksAFreeNameWithTheServer()
     {
         Command("send Game_Village(Clone) onGuildShortcut");
@@ -149,7 +147,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     }
 
     // Settings: the chat switch is sent to the community server when the dialog closes, and its answer kept.
-    [LoginFact]
+    [Fact]
     public void ChatSwitchIsSavedOnTheServerWhenSettingsClose()
     {
         foreach (bool on in new[] { false, true })
@@ -162,13 +160,5 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.Equal(on, JDGameData.Settings_ShowChat);
         }
         BackToVillage();
-    }
-}
-
-public sealed class LoginFactAttribute : FactAttribute
-{
-    public LoginFactAttribute()
-    {
-        if (System.Environment.GetEnvironmentVariable("SOCIAL_LOGIN_TESTS") != "1") Skip = "needs a test process of its own (SOCIAL_LOGIN_TESTS=1)";
     }
 }
