@@ -404,7 +404,12 @@ namespace Servers
                 return Answers.Msg<CreateCharAns>(new { errorCode = ErrorCode.E_CHAR_NAME_DUPLICATED });
             if (req.dupCheckOnly)
                 return Answers.Msg<CreateCharAns>();
-            var c = new Character { Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo, Level = Math.Max(1, req.level), Exp = req.exp };
+            uint[] start = Store.Start["level"][0];
+            var c = new Character
+            {
+                Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo,
+                Level = Math.Max(start[0], req.level), Exp = Math.Max(start[1], req.exp),
+            };
             foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
             foreach (uint[] w in Store.Start["weapons"].Where(w => w[0] == c.ClassType))
                 Equip(c, Store.Give(c, w[1], 1).iid, true, Answers.Msg<EquipItemAns>());

@@ -69,8 +69,9 @@ namespace Servers
         /// <summary>Products the shop lists: Data/products.json, each {productCode, itemType, stackCount, priceItemType, price, flags}.</summary>
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
         /// <summary>
-        /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType]),
-        /// and the week's daily rewards ("daily"), each [itemType, count].
+        /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType],
+        /// "level": [level, exp], the experience the client counts that level from), and the week's daily rewards ("daily"),
+        /// each [itemType, count].
         /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
 
