@@ -470,6 +470,14 @@ namespace Servers
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
             if (stage == null) ans.stageContext = null;
+            // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
+            if (village)
+                foreach (var p in Store.Products.Where(p => p.ContainsKey("sale")))
+                    s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
+                    {
+                        appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
+                        cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
+                    }));
             // The first entry of a day into the village gives that day's reward of the week.
             if (village && a.DailyDate != DateTime.Today)
             {

@@ -66,12 +66,12 @@ namespace Servers
         static uint _next = 1000;
         static ulong _iid = 1;
 
-        /// <summary>Products the shop lists: Data/products.json, each {productCode, itemType, stackCount, priceItemType, price, flags}.</summary>
+        /// <summary>Products the shop lists: Data/products.json, each {productCode, itemType, stackCount, priceItemType, price, flags, iapId, sale?}.</summary>
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
         /// <summary>
         /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType],
         /// "level": [level, exp], the experience the client counts that level from), and the week's daily rewards ("daily"),
-        /// each [itemType, count].
+        /// each [itemType, count] (a wallet counter may add its maximum).
         /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
 
@@ -89,7 +89,7 @@ namespace Servers
             if (a == null)
             {
                 a = new Account { Id = id, Usn = NextId() };
-                foreach (uint[] it in Start["wallet"]) a.Wallet.Add(NewItem(it[0], it[1]));
+                foreach (uint[] it in Start["wallet"]) a.Wallet.Add(Answers.Set(NewItem(it[0], it[1]), new { maxCount = it.Length > 2 ? it[2] : 0 }) as ItemInfo);
                 foreach (uint[] m in Start["mails"]) a.Mails.Add(new Mail { MailNo = NextId(), ItemType = m[0], Count = m[1] });
                 Accounts.Add(a);
             }
@@ -124,7 +124,7 @@ namespace Servers
 
         static bool InWallet(uint itemType)
         {
-            return itemType == Gold || itemType == Gem || itemType == Energy || itemType / 100000 == 51;
+            return itemType / 100 == 9000 || itemType / 100000 == 51;   // the account's counters (gold, gem, energy, tickets) and class unlocks
         }
 
         /// <summary>The character's item of that type (a currency: the account's).</summary>

@@ -250,11 +250,12 @@ namespace Servers
         void Serve(TcpClient c)
         {
             c.NoDelay = true;
-            var session = new Session(c.GetStream());
+            Stream stream = c.GetStream();
+            var session = new Session(stream);
             try
             {
                 Frame f;
-                while ((f = Wire.Read(c.GetStream())) != null)
+                while ((f = Wire.Read(stream)) != null)
                 {
                     bool request = Wire.Names(f.Id).Any(n => n.EndsWith("_REQ"));
                     if (f.Body == null || !request && !_handlers.ContainsKey(f.Body.GetType())) continue;
