@@ -404,7 +404,12 @@ namespace Servers
                 return Answers.Msg<CreateCharAns>(new { errorCode = ErrorCode.E_CHAR_NAME_DUPLICATED });
             if (req.dupCheckOnly)
                 return Answers.Msg<CreateCharAns>();
-            var c = new Character { Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo, Level = Math.Max(1, req.level), Exp = req.exp };
+            uint[] start = Store.Start["level"][0];
+            var c = new Character
+            {
+                Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo,
+                Level = Math.Max(start[0], req.level), Exp = Math.Max(start[1], req.exp),
+            };
             foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
             foreach (uint[] w in Store.Start["weapons"].Where(w => w[0] == c.ClassType))
                 Equip(c, Store.Give(c, w[1], 1).iid, true, Answers.Msg<EquipItemAns>());
@@ -465,6 +470,14 @@ namespace Servers
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
             if (stage == null) ans.stageContext = null;
+            // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
+            if (village)
+                foreach (var p in Store.Products.Where(p => p.ContainsKey("sale")))
+                    s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
+                    {
+                        appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
+                        cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
+                    }));
             // The first entry of a day into the village gives that day's reward of the week.
             if (village && a.DailyDate != DateTime.Today)
             {
