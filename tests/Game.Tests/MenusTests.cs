@@ -112,9 +112,9 @@ public class MenusTests
     // against the servers stand-in.
 
     /// <summary>Into the village, past the helper's welcome lines (a touch counts after half a second).</summary>
-    static void InTheVillage()
+    static void InTheVillage(string name)
     {
-        Playthrough.IntoVillage("Menus");
+        Playthrough.IntoVillage(name);
         Playthrough.Until(() => Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"), "the village's welcome");
         while (Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"))
         {
@@ -129,7 +129,7 @@ public class MenusTests
     {
         using (new Playthrough())
         {
-            InTheVillage();
+            InTheVillage("MenusVip");
             Playthrough.Command("send Game_Village(Clone) onVIPShortcut");
             Playthrough.Until(() => Playthrough.Shown("Dialog_VIP(Clone)/_vipCurrLevel: VIP 0"), "the VIP dialog");
             Assert.True(Playthrough.Shown("Dialog_VIP(Clone)/_vipNextLevel: VIP 1"));
@@ -142,7 +142,7 @@ public class MenusTests
     {
         using (new Playthrough())
         {
-            InTheVillage();
+            InTheVillage("MenusMail");
             Playthrough.Command("send Game_Village(Clone) onMailboxShortcut");
             // The servers stand-in greets a new character with two mails.
             Playthrough.Until(() => Playthrough.Shown("Dialog_Mailbox(Clone)/_capacityText: 2/50"), "the mailbox with the server's mail");

@@ -10,15 +10,27 @@ using UnityEngine;
 using Xunit;
 
 // The program played from its first scene by Start's own scene list, the way a player goes, against
-// the servers stand-in (a process on free ports; the client's login port is fixed): shared by the
-// tests that need a player in the game.
+// the servers stand-in: shared by the tests that need a player in the game. One servers stand-in (a
+// process on free ports; the client's login port is fixed) serves the whole test run, as the program
+// meets one set of servers: each playthrough is a new device (its own data), so a new account.
 public sealed class Playthrough : IDisposable
 {
-    readonly Process _servers;
-    readonly string _dataDir = Path.Combine(Path.GetTempPath(), "playthrough-" + Guid.NewGuid().ToString("N"));
+    static Process _servers;
+    /// <summary>The servers stand-in's HTTP address (GAME_HTTP_BASE).</summary>
+    public static string HttpBase { get; private set; }
+    /// <summary>The device's data folder (GAME_PERSISTENT_DIR).</summary>
+    public readonly string DataDir = Path.Combine(Path.GetTempPath(), "playthrough-" + Guid.NewGuid().ToString("N"));
 
     public Playthrough()
     {
+        StartServers();
+        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", HttpBase);
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DIR", DataDir);
+    }
+
+    public static void StartServers()
+    {
+        if (_servers != null && !_servers.HasExited) return;
         int http = FreePort();
         var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Servers.dll"))
         {
@@ -31,24 +43,18 @@ public sealed class Playthrough : IDisposable
         psi.Environment["SERVERS_COMM_PORT"] = FreePort().ToString();
         _servers = Process.Start(psi);
         var ready = new ManualResetEventSlim();
-        _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("ready")) ready.Set(); };
+        _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("servers stand-in ready")) ready.Set(); };
         _servers.BeginOutputReadLine();
         _servers.BeginErrorReadLine();
-        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers stand-in did not start");
-
-        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", "http://127.0.0.1:" + http);
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DIR", _dataDir);
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { _servers.Kill(); } catch (InvalidOperationException) { } };
+        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers stand-in did not start (the login port 10000 must be free)");
+        HttpBase = "http://127.0.0.1:" + http;
     }
 
     public void Dispose()
     {
         Engine.Reset();
-        // What the reset's OnDestroy calls made (DeathMatchContext unregisters from Network.Instance)
-        // stays out of the engine's lists: a fresh start needs a fresh network manager.
-        Network.DestroyInstance();
-        try { _servers.Kill(); } catch (InvalidOperationException) { }
-        _servers.Dispose();
-        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
+        try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }
 
     static int FreePort()

@@ -9,45 +9,20 @@ using PridaRix;
 using UnityEngine;
 using Xunit;
 
-// The social tests' player: the servers stand-in started as a process (game and community servers
+// The social tests' player: the servers stand-in of Playthrough (game and community servers
 // on free ports; the client's login port is fixed), and the program run from its first scene by
 // Start's scene list into the village with a new character, the way StartTests goes, reading the
 // village's first tutorial on the way.
 public sealed class SocialPlay : IDisposable
 {
-    // One servers stand-in for all the tests (as the program meets one set of servers), stopped when the tests end.
-    static Process _servers;
-    static int _http;
     readonly string _dataDir = Path.Combine(Path.GetTempPath(), "socialtests-" + Guid.NewGuid().ToString("N"));
-
-    static void StartServers()
-    {
-        if (_servers != null && !_servers.HasExited) return;
-        var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Servers.dll"))
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        _http = FreePort();
-        psi.Environment["SERVERS_HTTP_PORT"] = _http.ToString();
-        psi.Environment["SERVERS_GAME_PORT"] = FreePort().ToString();
-        psi.Environment["SERVERS_COMM_PORT"] = FreePort().ToString();
-        _servers = Process.Start(psi);
-        var ready = new ManualResetEventSlim();
-        _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("ready")) ready.Set(); };
-        _servers.BeginOutputReadLine();
-        _servers.BeginErrorReadLine();
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { _servers.Kill(); } catch (InvalidOperationException) { } };
-        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers stand-in did not start");
-    }
 
     public SocialPlay() : this("Player") { }
 
     SocialPlay(string charName)
     {
-        StartServers();
-        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", "http://127.0.0.1:" + _http);
+        Playthrough.StartServers();
+        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", Playthrough.HttpBase);
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DIR", _dataDir);
         try { Enter(charName); }
         catch { Dispose(); throw; }
@@ -109,15 +84,6 @@ public sealed class SocialPlay : IDisposable
     {
         Engine.Reset();
         try { Directory.Delete(_dataDir, true); } catch (IOException) { }
-    }
-
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
     }
 
     static void Launch()

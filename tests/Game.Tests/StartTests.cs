@@ -1,49 +1,28 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
 
 // The start's job: the program run by Start from its first scene, the way a player goes, with the
-// README's typed commands, against the servers stand-in. Both run as processes, as a player starts
-// them (the servers on free ports, the client's login port aside: it is fixed in the client).
+// README's typed commands, against the servers stand-in (Playthrough's). Both run as processes, as a
+// player starts them.
 [Collection("Engine")]
 public class StartTests : IDisposable
 {
-    readonly Process _servers;
-    readonly int _http = FreePort();
-    readonly string _dataDir = Path.Combine(Path.GetTempPath(), "starttests-" + Guid.NewGuid().ToString("N"));
+    readonly Playthrough _play = new Playthrough();
     readonly StringBuilder _output = new StringBuilder();
     Process _game;
 
-    public StartTests()
-    {
-        _servers = Run("Servers.dll", "SERVERS_HTTP_PORT", _http.ToString(), "SERVERS_GAME_PORT", FreePort().ToString(),
-            "SERVERS_COMM_PORT", FreePort().ToString());
-        Until("servers stand-in ready", "the servers stand-in started (the login port 10000 must be free)");
-    }
-
     public void Dispose()
     {
-        foreach (Process p in new[] { _game, _servers })
-            if (p != null)
-            {
-                try { p.Kill(); } catch (InvalidOperationException) { }
-                p.Dispose();
-            }
-        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
-    }
-
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
+        if (_game != null)
+        {
+            try { _game.Kill(); } catch (InvalidOperationException) { }
+            _game.Dispose();
+        }
+        _play.Dispose();
     }
 
     Process Run(string dll, params string[] env)
@@ -70,7 +49,7 @@ public class StartTests : IDisposable
     {
         if (_game != null) { Type("quit"); _game.WaitForExit(30000); }
         lock (_output) _output.Clear();
-        _game = Run("Start.dll", "GAME_HTTP_BASE", "http://127.0.0.1:" + _http, "GAME_PERSISTENT_DIR", _dataDir);
+        _game = Run("Start.dll", "GAME_HTTP_BASE", Playthrough.HttpBase, "GAME_PERSISTENT_DIR", _play.DataDir);
     }
 
     void Type(string line) { _game.StandardInput.WriteLine(line); }
@@ -79,7 +58,7 @@ public class StartTests : IDisposable
     void Until(string text, string what)
     {
         var clock = Stopwatch.StartNew();
-        while (clock.Elapsed < TimeSpan.FromSeconds(60) && !_servers.HasExited)
+        while (clock.Elapsed < TimeSpan.FromSeconds(60))
         {
             lock (_output) if (_output.ToString().Contains(text)) { _output.Clear(); return; }
             if (_game != null) { Type("wait 0.5"); Type("screen"); }
@@ -105,7 +84,6 @@ public class StartTests : IDisposable
         Type("send Menu_Char(Clone) onSelectButton");
         Until("Dialog_Background_Square(Clone)/_buttons[1].Button", "the create dialog");
         Type("text Menu_Char(Clone)/_cdNameField Tester");
-        Type("send Menu_Char(Clone) onCheckDupButton");
         Until("Menu_Char(Clone)/_cdWarning", "the name check");
         Type("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until("Menu_Char(Clone)/_charSlots[0].NameValue: Tester", "the character in its slot");
