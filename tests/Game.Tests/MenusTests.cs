@@ -138,14 +138,19 @@ public class MenusTests
     }
 
     [Fact]
-    public void TheMailboxShortcutAsksTheServerForTheMailAndCountsIt()
+    public void TheMailboxListsTheServersMailAndReceivingAllAddsItsGems()
     {
         using (new Playthrough())
         {
             InTheVillage("MenusMail");
             Playthrough.Command("send Game_Village(Clone) onMailboxShortcut");
-            // The servers stand-in greets a new character with two mails.
+            // The servers stand-in greets a new account with two mails (Data/start.json), one of 20 gems.
             Playthrough.Until(() => Playthrough.Shown("Dialog_Mailbox(Clone)/_capacityText: 2/50"), "the mailbox with the server's mail");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+
+            Playthrough.Command("send Dialog_Mailbox(Clone) onReceiveAllButton");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Mailbox(Clone)/_capacityText: 0/50"), "the mail received");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 120"));
         }
     }
 }
