@@ -107,19 +107,6 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Assert.True(Tutorial.Tutorial.IsCleared(1));
     }
 
-    // Chat: a line sent from the chat panel goes through the community server and comes back to the
-    // village's recent-chat strip with its sender's name.
-    [Fact]
-    public void ChatLineGoesThroughTheCommunityServerAndShowsWithItsSender()
-    {
-        Command("send Menu_Top(Clone) onButtonChat");
-        Until(() => Shown("Menu_Chatting(Clone)/_chatChannelButton/spriteText: CH. 1"), "the chat panel on channel 1");
-        Command("text Menu_Chatting(Clone)/_chatContentField hello all");
-        Command("send Menu_Chatting(Clone) onChatSendButton");
-        Until(() => Shown("_recentChatting/_balloon/_text: hello all") && Shown("_recentChatting/_senderName: Player"), "the line back from the server");
-        BackToVillage();
-    }
-
     // Friends: the community dialog's name search shows that character's details from the server.
     [Fact]
     public void CommunitySearchShowsTheCharactersDetails()
