@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using obritia.Common;
 using UnityEngine;
@@ -151,6 +153,35 @@ public class MenusTests
             Playthrough.Command("send Dialog_Mailbox(Clone) onReceiveAllButton");
             Playthrough.Until(() => Playthrough.Shown("Dialog_Mailbox(Clone)/_capacityText: 0/50"), "the mail received");
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 120"));
+        }
+    }
+
+    [Fact]
+    public void TheItemBibleShortcutListsTheTablesItemsOfTheFirstTab()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage("MenusBible");
+            Playthrough.Command("send Game_Village(Clone) onItemBibleShortcut");
+            // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
+            Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
+            Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
+        }
+    }
+
+    [Fact]
+    public void TheWorkshopShortcutAsksTheServerForTheCraftListAndShowsItsRefreshTime()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage("MenusCraft");
+            // The workshop asks the server at most every five seconds, counted from the program's start
+            // (CraftController.processUpdateCraftList); a player takes longer than that to get here.
+            Playthrough.Until(() => Time.time >= 5f, "five seconds after the start");
+            Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftRefreshValue: "), "the workshop");
+            Playthrough.Until(() => Engine.ScreenTexts().Any(
+                t => Regex.IsMatch(t, "Menu_Craft\\(Clone\\)/_craftRefreshValue: \\d\\d:\\d\\d$")), "the craft list's refresh time");
         }
     }
 }

@@ -46,9 +46,16 @@ public sealed class Playthrough : IDisposable
         _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("servers stand-in ready")) ready.Set(); };
         _servers.BeginOutputReadLine();
         _servers.BeginErrorReadLine();
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { _servers.Kill(); } catch (InvalidOperationException) { } };
         Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers stand-in did not start (the login port 10000 must be free)");
         HttpBase = "http://127.0.0.1:" + http;
+    }
+
+    public static void StopServers()
+    {
+        if (_servers == null) return;
+        try { _servers.Kill(); } catch (InvalidOperationException) { }
+        _servers.Dispose();
+        _servers = null;
     }
 
     public void Dispose()
@@ -117,5 +124,16 @@ public sealed class Playthrough : IDisposable
 
         Command("send Menu_Char(Clone) onStartButton");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Top(Clone)/_topShopButton"), "the village's top menu");
+    }
+}
+
+// The engine's tests run one class after another (the engine is static); when they are done, the
+// run's servers stand-in stops.
+[CollectionDefinition("Engine")]
+public class EngineCollection : ICollectionFixture<EngineCollection.ServersStop>
+{
+    public sealed class ServersStop : IDisposable
+    {
+        public void Dispose() { Playthrough.StopServers(); }
     }
 }
