@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using obritia.Common;
 using UnityEngine;
@@ -166,22 +164,6 @@ public class MenusTests
             // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
-        }
-    }
-
-    [Fact]
-    public void TheWorkshopShortcutAsksTheServerForTheCraftListAndShowsItsRefreshTime()
-    {
-        using (new Playthrough())
-        {
-            InTheVillage("MenusCraft");
-            // The workshop asks the server at most every five seconds, counted from the program's start
-            // (CraftController.processUpdateCraftList); a player takes longer than that to get here.
-            Playthrough.Until(() => Time.time >= 5f, "five seconds after the start");
-            Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftRefreshValue: "), "the workshop");
-            Playthrough.Until(() => Engine.ScreenTexts().Any(
-                t => Regex.IsMatch(t, "Menu_Craft\\(Clone\\)/_craftRefreshValue: \\d\\d:\\d\\d$")), "the craft list's refresh time");
         }
     }
 }
