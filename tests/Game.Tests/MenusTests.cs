@@ -153,4 +153,17 @@ public class MenusTests
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 120"));
         }
     }
+
+    [Fact]
+    public void TheItemBibleShortcutListsTheTablesItemsOfTheFirstTab()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage("MenusBible");
+            Playthrough.Command("send Game_Village(Clone) onItemBibleShortcut");
+            // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
+            Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
+            Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
+        }
+    }
 }
