@@ -107,6 +107,13 @@ public sealed class SocialPlay : IDisposable
         Assert.True(done(), "never reached: " + what + "\n" + string.Join("\n", Engine.ScreenTexts()));
     }
 
+    /// <summary>Types into a field once the interface takes input again (a dialog locks it while it opens).</summary>
+    public static void Type(string field, string value)
+    {
+        Until(() => !UIManager.instance.blockInput, "input unlocked");
+        Command("text " + field + " " + value);
+    }
+
     public static bool Shown(string text) { return Engine.ScreenTexts().Any(t => t.Contains(text)); }
 
     public static void Command(string line) { Assert.True(Engine.Command(line), line); }

@@ -113,9 +113,9 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     {
         Command("send Game_Village(Clone) onCommunityShortcut");
         Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
-        Command("text Dialog_Community(Clone)/_tabFindField Player");
+        Type("Dialog_Community(Clone)/_tabFindField", "Player");
         Command("send Dialog_Community(Clone) onSearchName");
-        Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_levelValue: Lv. 1"), "the character's details");
+        Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_classNameValue: Warrior"), "the character's details");
         BackToVillage();
     }
 
@@ -127,7 +127,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildAction");
         Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
-        Command("text Dialog_Guild(Clone)/_gcNameField Knights");
+        Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
         Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
         Until(() => !Shown("_gcCheckDupText"), "the name checked");
         BackToVillage();
