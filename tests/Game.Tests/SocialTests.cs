@@ -130,6 +130,17 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
+    // Labyrinth: the village's dungeon dialog opens the labyrinth, which shows the floor's first-clear
+    // reward and the fairy dust store from the server's LabyrinthInfoAns.
+    [Fact]
+    public void LabyrinthOpensWithTheServersInfo()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && Shown("Menu_Labyrinth(Clone)/_fairyDustStockInfo: 0/1000"), "the labyrinth's info");
+        BackToVillage();
+    }
+
     // Guild: the create dialog's name check goes to the server, and a free name clears the check notice.
     [Fact]
     public void GuildCreateDialogChecksAFreeNameWithTheServer()
