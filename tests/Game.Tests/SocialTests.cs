@@ -113,9 +113,31 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     {
         Command("send Game_Village(Clone) onCommunityShortcut");
         Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
-        Command("text Dialog_Community(Clone)/_tabFindField Player");
+        Type("Dialog_Community(Clone)/_tabFindField", "Player");
         Command("send Dialog_Community(Clone) onSearchName");
-        Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_levelValue: Lv. 1"), "the character's details");
+        Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_classNameValue: Warrior"), "the character's details");
+        BackToVillage();
+    }
+
+    // Daily dungeon: the village's dungeon dialog opens the daily dungeon, which shows the floor and the
+    // day's points from the server's DailyDungeonInfoAns.
+    [Fact]
+    public void DailyDungeonOpensWithTheServersInfo()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonDaily");
+        Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
+        BackToVillage();
+    }
+
+    // Labyrinth: the village's dungeon dialog opens the labyrinth, which shows the floor's first-clear
+    // reward and the fairy dust store from the server's LabyrinthInfoAns.
+    [Fact]
+    public void LabyrinthOpensWithTheServersInfo()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && Shown("Menu_Labyrinth(Clone)/_fairyDustStockInfo: 0/1000"), "the labyrinth's info");
         BackToVillage();
     }
 
@@ -127,7 +149,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildAction");
         Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
-        Command("text Dialog_Guild(Clone)/_gcNameField Knights");
+        Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
         Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
         Until(() => !Shown("_gcCheckDupText"), "the name checked");
         BackToVillage();
