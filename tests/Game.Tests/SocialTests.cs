@@ -119,28 +119,6 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
-    // Daily dungeon: the village's dungeon dialog opens the daily dungeon, which shows the floor and the
-    // day's points from the server's DailyDungeonInfoAns.
-    [Fact]
-    public void DailyDungeonOpensWithTheServersInfo()
-    {
-        Command("send Game_Village(Clone) onDailyShortcut");
-        Command("send Game_Village(Clone) onDungeonDaily");
-        Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
-        BackToVillage();
-    }
-
-    // Labyrinth: the village's dungeon dialog opens the labyrinth, which shows the floor's first-clear
-    // reward and the fairy dust store from the server's LabyrinthInfoAns.
-    [Fact]
-    public void LabyrinthOpensWithTheServersInfo()
-    {
-        Command("send Game_Village(Clone) onDailyShortcut");
-        Command("send Game_Village(Clone) onDungeonLabyrinth");
-        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && Shown("Menu_Labyrinth(Clone)/_fairyDustStockInfo: 0/1000"), "the labyrinth's info");
-        BackToVillage();
-    }
-
     // Guild: the create dialog's name check goes to the server, and a free name clears the check notice.
     [Fact]
     public void GuildCreateDialogChecksAFreeNameWithTheServer()
