@@ -9,44 +9,24 @@ using PridaRix;
 using UnityEngine;
 using Xunit;
 
-// The social tests' player: the servers stand-in of Playthrough (game and community servers
-// on free ports; the client's login port is fixed), and the program run from its first scene by
-// Start's scene list into the village with a new character, the way StartTests goes, reading the
+// The social tests' player: Playthrough's player in the village with a new character, reading the
 // village's first tutorial on the way.
 public sealed class SocialPlay : IDisposable
 {
-    readonly string _dataDir = Path.Combine(Path.GetTempPath(), "socialtests-" + Guid.NewGuid().ToString("N"));
+    readonly Playthrough _play;
 
     public SocialPlay() : this("Player") { }
 
     SocialPlay(string charName)
     {
-        Playthrough.StartServers();
-        Environment.SetEnvironmentVariable("GAME_HTTP_BASE", Playthrough.HttpBase);
-        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DIR", _dataDir);
+        _play = new Playthrough();
         try { Enter(charName); }
         catch { Dispose(); throw; }
     }
 
     void Enter(string charName)
     {
-        // First start plays the intro; the next one goes to the character screen, where the character is made.
-        Launch();
-        Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
-        Command("send LogoController onHiveLoginButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro");
-        Launch();
-        Until(() => Shown("LogoController/_startButton"), "the title's start button");
-        Command("send LogoController onStartButton");
-        Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the character screen");
-        Command("send Menu_Char(Clone) onSelectButton");
-        Command("text Menu_Char(Clone)/_cdNameField " + charName);
-        Command("send Menu_Char(Clone) onCheckDupButton");
-        Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
-        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => JDGameData.GetCharCount() == 1, "the character created");
-        Command("send Menu_Char(Clone) onStartButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Top(Clone)/_topShopButton"), "the village");
+        Playthrough.IntoVillage(charName);
 
         // The tutorial job: the village's first tutorial says its lines in turn, each read by a tap.
         Until(() => Shown("UI_ScenarioDialog(Clone)/_desc: Welcome to the village."), "the tutorial's first line");
@@ -80,19 +60,7 @@ public sealed class SocialPlay : IDisposable
         Assert.False(Shown("UI_ScenarioDialog(Clone)/_desc"));
     }
 
-    public void Dispose()
-    {
-        Engine.Reset();
-        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
-    }
-
-    static void Launch()
-    {
-        Engine.Reset();
-        Engine.RealTime = false;
-        Start.Program.RegisterScenes();
-        Engine.Boot(UIConst.Scene.LOGO);
-    }
+    public void Dispose() { _play.Dispose(); }
 
     /// <summary>Runs frames until done; about a third of real time passes a frame, so that the program's
     /// answer timeouts, counted in game time, still leave the servers time to answer.</summary>
