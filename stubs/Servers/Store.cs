@@ -79,6 +79,9 @@ namespace Servers
         {
             Products = JsonSerializer.Deserialize<List<Dictionary<string, JsonElement>>>(File.ReadAllText(Path.Combine(dataDir, "products.json")));
             Start = JsonSerializer.Deserialize<Dictionary<string, uint[][]>>(File.ReadAllText(Path.Combine(dataDir, "start.json")));
+            // SERVERS_START_LEVEL ("level,exp") starts new characters at another level than start.json's.
+            string level = Environment.GetEnvironmentVariable("SERVERS_START_LEVEL");
+            if (!string.IsNullOrEmpty(level)) Start["level"] = new[] { level.Split(',').Select(uint.Parse).ToArray() };
         }
 
         public static uint NextId() { return ++_next; }

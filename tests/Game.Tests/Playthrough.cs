@@ -41,6 +41,8 @@ public sealed class Playthrough : IDisposable
         psi.Environment["SERVERS_HTTP_PORT"] = http.ToString();
         psi.Environment["SERVERS_GAME_PORT"] = FreePort().ToString();
         psi.Environment["SERVERS_COMM_PORT"] = FreePort().ToString();
+        // Characters start at level 30, past the level gates of the menus and modes the tests open.
+        psi.Environment["SERVERS_START_LEVEL"] = "30,1193960";
         _servers = Process.Start(psi);
         var ready = new ManualResetEventSlim();
         _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("servers stand-in ready")) ready.Set(); };
