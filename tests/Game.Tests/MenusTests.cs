@@ -166,4 +166,19 @@ public class MenusTests
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
         }
     }
+    [Fact]
+    public void TheAchievementsListTheServersGoalsAndAReachedOneGivesItsReward()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage("MenusAchiv");
+            Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
+            // Data/achievements.json: the first type is reaching level 5, for 10 gems; a level-30 character has.
+            string row = "Dialog_Achievement(Clone)/_list/_itemPrefab(Clone)";
+            Playthrough.Until(() => Playthrough.Shown(row + "/_leftItemPanel.RewardIcons[0].Stat: 10"), "the achievements' list");
+
+            Playthrough.Command("send " + row + " onItemIconButtonL1");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 110"), "the reward's gems");
+        }
+    }
 }
