@@ -12,6 +12,8 @@ namespace Servers
     public static class Comm
     {
         static readonly List<Session> Online = new List<Session>();
+        // A guild's price: within a new character's start gold (Data/start.json).
+        const uint GuildGold = 10000, GuildGem = 500;
 
         public static TcpServer Server(int port)
         {
@@ -23,7 +25,7 @@ namespace Servers
                 s.Account.Selected = Store.ByCsn(req.csn) ?? s.Account.Selected;
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
-                Answers.Set(ans.priceContext, new { createGuildGold = 100000, createGuildGem = 500 });
+                Answers.Set(ans.priceContext, new { createGuildGold = GuildGold, createGuildGem = GuildGem });
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
             });
@@ -91,14 +93,16 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                foreach (Session o in Online.ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                foreach (Session o in Online.Where(o => o != s).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
             server.On<ChatReq2>((s, req) =>
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                foreach (Session o in Online.Where(o => o == s || o.Account?.Selected?.Csn == req.targetCsn).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                // The sender shows its own line itself; a whisper goes to its target, a guild line to the other members.
+                foreach (Session o in Online.Where(o => o != s && (req.category == ChatType.GUILD ? o.Account?.Guild != null && o.Account.Guild == s.Account.Guild
+                    : o.Account?.Selected?.Csn == req.targetCsn)).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 s.Send(MessageId.COMM_CHAT_ANS, Answers.Msg<ChatAns>());
                 return null;
             });
@@ -203,7 +207,7 @@ namespace Servers
                 return Answers.Msg<CreateGuildAns>(new { errorCode = ErrorCode.E_ALREADY_EXIST_GUILD_NAME });
             if (req.dupCheckOnly) return Answers.Msg<CreateGuildAns>();
             uint currency = req.useGem ? Store.Gem : Store.Gold;
-            if (!Store.Pay(a, currency, req.useGem ? 500u : 100000u))
+            if (!Store.Pay(a, currency, req.useGem ? GuildGem : GuildGold))
                 return Answers.Msg<CreateGuildAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
             var g = new Guild { Gsn = Store.NextId(), Name = req.guildName };
             g.Members.Add(a);

@@ -6,19 +6,28 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using PridaRix;
+using obritia.Comm;
+using obritia.MessageId;
 using UnityEngine;
 using Xunit;
 
 // The social tests' player: Playthrough's player in the village with a new character, reading the
-// village's first tutorial on the way.
+// village's first tutorial on the way; before it, another device's walk makes the other player, Buddy.
 public sealed class SocialPlay : IDisposable
 {
     readonly Playthrough _play;
+    /// <summary>The other player's character.</summary>
+    public uint BuddyCsn;
 
     public SocialPlay() : this("Player") { }
 
     SocialPlay(string charName)
     {
+        using (new Playthrough())
+        {
+            Playthrough.IntoVillage("Buddy");
+            BuddyCsn = JDGameData.GetSelCharNo();
+        }
         _play = new Playthrough();
         try { Enter(charName); }
         catch { Dispose(); throw; }
@@ -85,4 +94,36 @@ public sealed class SocialPlay : IDisposable
     public static bool Shown(string text) { return Engine.ScreenTexts().Any(t => t.Contains(text)); }
 
     public static void Command(string line) { Assert.True(Engine.Command(line), line); }
+}
+
+/// <summary>The other player on the community server, its client's connection there as its CommClient
+/// logs in (the engine runs one client): what it sends, and what the server sends it.</summary>
+public sealed class OtherPlayer : IDisposable
+{
+    readonly TcpClient _tcp = new TcpClient();
+    readonly Servers.Session _session;
+
+    public OtherPlayer(uint csn)
+    {
+        _tcp.Connect(IPAddress.Loopback, Playthrough.CommPort);
+        _tcp.ReceiveTimeout = 30000;
+        _session = new Servers.Session(_tcp.GetStream());
+        Send(MessageId.COMM_LOGIN_REQ, new CommLoginReq { csn = csn, channelNo = 1 });
+        Read<CommLoginAns>();
+    }
+
+    public void Send(MessageId id, object body) { _session.Send(id, body); }
+
+    /// <summary>The next message of type T the server sends (those before it are passed over).</summary>
+    public T Read<T>()
+    {
+        for (;;)
+        {
+            Servers.Frame f = Servers.Wire.Read(_tcp.GetStream());
+            Assert.NotNull(f);
+            if (f.Body is T) return (T)f.Body;
+        }
+    }
+
+    public void Dispose() { _tcp.Dispose(); }
 }

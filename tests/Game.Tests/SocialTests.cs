@@ -1,4 +1,6 @@
 using System.Threading;
+using obritia.Comm;
+using obritia.MessageId;
 using PridaRix;
 using Tutorial;
 using UnityEngine;
@@ -100,6 +102,37 @@ public class SocialTests
 [Collection("Engine")]
 public class SocialJobsTests : IClassFixture<SocialPlay>
 {
+    readonly SocialPlay _play;
+
+    public SocialJobsTests(SocialPlay play) { _play = play; }
+
+    // Chat: a line said on the channel reaches the other player; the other's whisper shows, and is answered.
+    [Fact]
+    public void ChatAndWhisperGoThroughTheCommunityServer()
+    {
+        using (var buddy = new OtherPlayer(_play.BuddyCsn))
+        {
+            Command("send Menu_Top(Clone) onButtonChat");
+            Until(() => Shown("Menu_Chatting(Clone)/_chatSendButton"), "the chat");
+            Engine.RunSeconds(3f);   // the chat takes a line each 3 seconds
+            Type("Menu_Chatting(Clone)/_chatContentField", "hello");
+            Command("send Menu_Chatting(Clone) onChatSendButton");
+            Until(() => Shown("_chatList/_chatItemPrefab(Clone)/_leftChatting/_text: hello"), "the line said");
+            Assert.Equal("hello", buddy.Read<ChatNoti>().message);
+
+            buddy.Send(MessageId.COMM_CHAT_REQ_2, new ChatReq2 { category = ChatType.PRIVATE, targetCsn = JDGameData.GetSelCharNo(), message = "psst" });
+            Command("send Menu_Chatting(Clone) onChatWhisperButton");
+            Until(() => Shown("_chatItemPrefab(Clone)/_rightChatting/_text: psst"), "the whisper");
+            Engine.RunSeconds(3f);   // the chat takes a line each 3 seconds
+            Type("Menu_Chatting(Clone)/_chatContentField", "hi Buddy");
+            Command("send Menu_Chatting(Clone) onChatSendButton");
+            ChatNoti whisper = buddy.Read<ChatNoti>();
+            Assert.Equal(ChatType.PRIVATE, whisper.category);
+            Assert.Equal("hi Buddy", whisper.message);
+        }
+        BackToVillage();
+    }
+
     // Tutorial: the village's first tutorial, read on the way in (SocialPlay), is cleared.
     [Fact]
     public void VillageTutorialIsClearedOnceRead()
