@@ -84,6 +84,14 @@ public sealed class SocialPlay : IDisposable
         Assert.True(done(), "never reached: " + what + "\n" + string.Join("\n", Engine.ScreenTexts()));
     }
 
+    /// <summary>Taps a button of the open dialog with that title (the village's sales offer may be open beneath it).</summary>
+    public static void TapDialog(string title, int button)
+    {
+        DialogBackground db = UnityEngine.Object.FindObjectsOfType(typeof(DialogBackground)).Cast<DialogBackground>()
+            .Last(d => d.gameObject.activeInHierarchy && d._TitleText.Text == title);
+        Assert.True(Engine.Tap(db._buttons[button].Button.gameObject));
+    }
+
     /// <summary>Types into a field once the interface takes input again (a dialog locks it while it opens).</summary>
     public static void Type(string field, string value)
     {

@@ -140,6 +140,50 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Assert.True(Tutorial.Tutorial.IsCleared(1));
     }
 
+    // Friends and inspect: a recommended player's details, and a friend request sent from them; the other's
+    // request accepted, a friend point sent to the new friend, and the friend deleted.
+    [Fact]
+    public void FriendsAreRequestedAcceptedGivenAPointAndDeleted()
+    {
+        using (var buddy = new OtherPlayer(_play.BuddyCsn))
+        {
+            Command("send Game_Village(Clone) onCommunityShortcut");
+            Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+            Command("send Dialog_Community(Clone) onTabManage");
+            Until(() => Shown("_tmRecommendItemPrefab(Clone)/_charName: Buddy"), "the recommended player");
+            Command("send Dialog_Community(Clone)/_tmRecommendList/_tmRecommendItemPrefab(Clone) onRecommendClick");
+            Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Buddy"), "the player's details");
+            Command("send Dialog_CharDetail(Clone) onFriendButton");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Notice"), "the request sent");
+            buddy.Send(MessageId.COMM_GET_FRIENDS_LIST_REQ, new GetFriendsListReq());
+            Assert.Contains(buddy.Read<GetFriendsListAns>().friendsReq, f => f.charName == "Player");
+            TapDialog("Notice", 0);
+            BackToVillage();
+
+            buddy.Send(MessageId.COMM_CREATE_FRIEND_REQ, new CreateFriendReq { charName = "Player" });
+            buddy.Read<CreateFriendAns>();
+            Engine.RunSeconds(5f);   // the friend list is asked for at most each 5 seconds
+            Command("send Game_Village(Clone) onCommunityShortcut");
+            Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+            Command("send Dialog_Community(Clone) onTabManage");
+            Until(() => Shown("_tmRequestItemPrefab(Clone)/_charName: Buddy"), "the other's request");
+            Command("send Dialog_Community(Clone)/_tmRequestList/_tmRequestItemPrefab(Clone) onRequestYesClick");
+            Command("send Dialog_Community(Clone) onTabFriend");
+            Until(() => Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy"), "the new friend");
+            Command("send Dialog_Community(Clone)/_tfFriendList/_tfFriendItemPrefab(Clone) onHeartClick");
+            Until(() => Shown("Dialog_Community(Clone)/_titleHeartCount: 10"), "the friend point");
+
+            Command("send Dialog_Community(Clone)/_tfFriendList/_tfFriendItemPrefab(Clone) onFriendInfoClick");
+            Command("tap Dialog_Community(Clone)/_dialogPopup/_menuButtons[2]");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Comm quick remove friend"), "the delete dialog");
+            TapDialog("Comm quick remove friend", 1);
+            Until(() => CommClient.Instance.GetFriendsList().Count == 0 && !Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy"), "the friend deleted");
+            buddy.Send(MessageId.COMM_GET_FRIENDS_LIST_REQ, new GetFriendsListReq());
+            Assert.Empty(buddy.Read<GetFriendsListAns>().friends);
+        }
+        BackToVillage();
+    }
+
     // Friends: the community dialog's name search shows that character's details from the server.
     [Fact]
     public void CommunitySearchShowsTheCharactersDetails()
