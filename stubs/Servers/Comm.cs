@@ -44,7 +44,8 @@ namespace Servers
             }));
             server.On<FriendRecommendReq>((s, req) => Answers.Msg<FriendRecommendAns>(new
             {
-                friends = Store.Accounts.Where(a => a != s.Account).SelectMany(a => a.Chars).Take(10).Select(c => Friend(c.Csn)).ToList(),
+                // the newest players first
+                friends = Store.Accounts.Where(a => a != s.Account).Reverse().SelectMany(a => a.Chars).Take(10).Select(c => Friend(c.Csn)).ToList(),
             }));
             server.On<CreateFriendReq>((s, req) =>
             {
