@@ -90,6 +90,7 @@ namespace Start
             GameObject cam = Engine.CreateObject("UICamera", hud ? new[] { typeof(Camera), typeof(UIRootController) } : new[] { typeof(Camera) });
             cam.transform.parent = root.transform;
             if (hud) Engine.CreateObject("UI_PauseMenu", typeof(PauseMenuController)).transform.parent = cam.transform;
+            if (hud) HudPrefabs(cam.GetComponent<UIRootController>());
             root.GetComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = cam.GetComponent<Camera>() } };
             GameObject stack = Engine.CreateObject("UIStack", typeof(UIStackManager));
             stack.transform.parent = cam.transform;
@@ -98,6 +99,19 @@ namespace Start
             foreach (UIStackManager.StackInfo info in contents)
                 if (info.Obj != null) info.Obj.transform.parent = stack.transform;
             return manager;
+        }
+
+        /// <summary>The parts of the HUD's prefabs and art (blank) that it reads: a mob's HP bar has its background
+        /// as first child; an indicator is a sprite, the map's holds its arrow sprite as first child.</summary>
+        static void HudPrefabs(UIRootController ui)
+        {
+            Engine.CreateObject("Bg").transform.parent = ui._mobHPPrefab;
+            foreach (Transform t in new[] { ui._enemyIndicatorPrefab, ui._friendIndicatorPrefab, ui._juggernautIndicatorPrefab })
+                t.gameObject.AddComponent<SimpleSprite>();
+            Engine.CreateObject("Arrow", typeof(SimpleSprite)).transform.parent = ui._mapIndicatorPrefab;
+            // A tile animation plays on its object's sprite.
+            foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))
+                if (h.GetComponent<TileContent>() == null) h.gameObject.AddComponent<AutoSimpleSprite>();
         }
 
         /// <summary>A content the scene holds on its UI stack under the tag.</summary>

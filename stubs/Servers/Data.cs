@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: what the server side reads of 002_Tutorial/Data (the game
-// tables' rows, as JSON, and mobs.json: the mobs of each stage).
+// tables' rows, as JSON, mobs.json: the mobs of each stage, drops.json: the drop boxes of each stage).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,7 +20,7 @@ namespace Servers
     public static class Data
     {
         static readonly Dictionary<string, List<TableRow>> Tables = new Dictionary<string, List<TableRow>>();
-        static List<JsonElement> _mobs = new List<JsonElement>();
+        static List<JsonElement> _mobs = new List<JsonElement>(), _drops = new List<JsonElement>();
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
 
         public static void Load(string dataDir)
@@ -32,6 +32,7 @@ namespace Servers
             Tables["achievements"] = Rows(dataDir, "achievements");
             Tables["missions"] = Rows(dataDir, "missions");
             _mobs = JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "mobs.json"))).RootElement.EnumerateArray().ToList();
+            _drops = JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "drops.json"))).RootElement.EnumerateArray().ToList();
         }
 
         static List<TableRow> Rows(string dataDir, string list)
@@ -56,6 +57,19 @@ namespace Servers
                 .Select(m => m.Deserialize<MobInfo>(Options)).ToList();
         }
 
+        /// <summary>Data/drops.json: a stage's drop boxes (a box id, its items as [itemType, count]), numbered from 1.</summary>
+        public static obritia.Game.StageDropData Drops(uint stageIndex)
+        {
+            var data = new obritia.Game.StageDropData();
+            foreach (JsonElement d in _drops.Where(d => d.GetProperty("stageIndex").GetUInt32() == stageIndex))
+            {
+                var box = new obritia.Game.StageDropData.DropBoxInfo { index = data.dropBoxInfos.Count + 1, dropBoxId = d.GetProperty("dropBoxId").GetInt32() };
+                foreach (JsonElement it in d.GetProperty("items").EnumerateArray()) box.items.Add(Store.NewItem(it[0].GetUInt32(), it[1].GetUInt32()));
+                data.dropBoxInfos.Add(box);
+            }
+            return data;
+        }
+
         public static TableRow Skill(uint skillIndex, uint level)
         {
             return Rows("SkillDataTable_Active").Concat(Rows("SkillDataTable_Passive"))
@@ -71,7 +85,9 @@ namespace Servers
         public static List<SkillInfo> AutoLearnSkills(uint classType)
         {
             return Rows("SkillDataTable_Active").Where(r => r.U("classType") == classType && r.U("autoLearn") > 0)
-                .Select(r => Answers.Msg<SkillInfo>(new { skillIndex = r.U("skillIndex"), skillLevel = r.U("skillLevel") })).ToList();
+                .Select(r => Answers.Msg<SkillInfo>(new { skillIndex = r.U("skillIndex"), skillLevel = r.U("skillLevel"),
+                    // on the skill buttons (groups 1 to 4)
+                    status = r.U("skillGroup") <= 4 ? SkillStatus.SKILL_STATUS_EQUIPPED : SkillStatus.SKILL_STATUS_NONE })).ToList();
         }
     }
 }

@@ -470,6 +470,7 @@ namespace Servers
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
             if (stage == null) ans.stageContext = null;
+            else ans.stageContext.dropData = Data.Drops(req.levelIndex);
             // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
             if (village)
                 foreach (var p in Store.Products.Where(p => p.ContainsKey("sale")))

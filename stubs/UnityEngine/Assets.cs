@@ -101,17 +101,19 @@ namespace UnityEngine
             return prefabs;
         }
 
-        /// <summary>Builds the prefab asset a "Name: Component, Component" line describes.</summary>
-        internal static GameObject Prefab(string line)
+        /// <summary>Builds the prefab asset a "Name: Component, Component" line describes (or, for a scene being
+        /// loaded, the scene object).</summary>
+        internal static GameObject Prefab(string line, bool inScene = false)
         {
             int colon = line.IndexOf(':'), layer;
             string[] head = line.Substring(0, colon).Split('@');
             string name = head[0].Trim();
-            Engine.buildingAsset++;
+            Engine.buildingAsset += inScene ? 0 : 1;
             Engine.authoring++;
             try
             {
                 var go = new GameObject(name.Substring(name.LastIndexOf('/') + 1));
+                if (inScene) Engine.ToScene(go);
                 if (head.Length > 1 && int.TryParse(head[1].Trim(), out layer)) go.layer = layer;
                 foreach (var c in Components(line.Substring(colon + 1)))
                 {
@@ -123,7 +125,7 @@ namespace UnityEngine
                 Engine.fieldSettings = null;
                 return go;
             }
-            finally { Engine.buildingAsset--; Engine.authoring--; }
+            finally { Engine.buildingAsset -= inScene ? 0 : 1; Engine.authoring--; }
         }
 
         // "Component(path=value, path=value), Component": each type with what the line sets in its fields.
@@ -188,8 +190,12 @@ namespace UnityEngine
         readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
+        // The bundles loaded and not unloaded: a scene they hold can be loaded by name.
+        internal static readonly List<AssetBundle> open = new List<AssetBundle>();
+
         AssetBundle(byte[] zip)
         {
+            open.Add(this);
             using (var archive = new ZipArchive(new MemoryStream(zip), ZipArchiveMode.Read))
                 foreach (ZipArchiveEntry e in archive.Entries)
                 {
@@ -247,7 +253,15 @@ namespace UnityEngine
             if (unloadAllLoadedObjects) foreach (Object o in loaded.Values) if (o) Engine.DestroyNow(o);
             loaded.Clear();
             entries.Clear();
+            open.Remove(this);
             destroyed = true;
+        }
+
+        /// <summary>The text of a scene a loaded bundle holds (its entry "name.scene"), or null.</summary>
+        internal static string Scene(string name)
+        {
+            AssetBundle b = open.FirstOrDefault(a => a.entries.ContainsKey(name + ".scene"));
+            return b == null ? null : Encoding.UTF8.GetString(b.entries[name + ".scene"]);
         }
 
         Object Make(string entry, Type type)

@@ -61,7 +61,7 @@ namespace UnityEngine
             set { defaultClip = value; if (value != null && Find(value.name) == null) AddClip(value, value.name); }
         }
         AnimationState Find(string name) { return states.FirstOrDefault(s => s.name == name); }
-        // A blank scene's animation has no clips: a state asked for by name gets a blank clip of that name.
+        // A blank scene's animation has no clips: a state or clip asked for by name gets a blank clip of that name.
         AnimationState State(string name)
         {
             AnimationState s = Find(name);
@@ -75,7 +75,7 @@ namespace UnityEngine
             states.Add(new AnimationState { owner = this, name = newName, clip = clip, wrapMode = clip.wrapMode });
             if (defaultClip == null) defaultClip = clip;
         }
-        public AnimationClip GetClip(string name) { AnimationState s = Find(name); return s == null ? null : s.clip; }
+        public AnimationClip GetClip(string name) { return State(name).clip; }
         public int GetClipCount() { return states.Count; }
 
         public bool Play() { return Play(clip.name); }
