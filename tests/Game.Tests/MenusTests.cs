@@ -112,7 +112,7 @@ public class MenusTests
     // against the servers stand-in.
 
     /// <summary>Into the village, past the helper's welcome lines (a touch counts after half a second).</summary>
-    static void InTheVillage(string name)
+    internal static void InTheVillage(string name)
     {
         Playthrough.IntoVillage(name);
         Playthrough.Until(() => Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"), "the village's welcome");

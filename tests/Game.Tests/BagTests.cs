@@ -1,0 +1,78 @@
+using System.Linq;
+using obritia.Common;
+using PridaRix;
+using UnityEngine;
+using Xunit;
+using static Playthrough;
+
+// The bag's jobs, as a player does them in the village: the top bar's Bag, an item tapped in the list,
+// the bag's buttons, against the servers stand-in. A new character holds Data/start.json's items.
+[Collection("Engine")]
+public class BagTests
+{
+    static InventoryController Bag { get { return Object.FindObjectOfType(typeof(InventoryController)) as InventoryController; } }
+
+    static void OpenBag(string name)
+    {
+        MenusTests.InTheVillage(name);
+        Command("send Menu_Top(Clone) onButtonInven");
+        // The bag slides in with the input locked.
+        Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag");
+    }
+
+    /// <summary>Taps the bag's panel that shows an item of this type.</summary>
+    static InvenItemListItemContainer.InvenItemInfo Tap(uint itemType)
+    {
+        var panel = Bag.GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom })
+            .First(p => p.ItemInfo != null && p.ItemInfo.itemType == itemType);
+        Assert.True(Engine.Tap(panel.Panel.gameObject));
+        Engine.RunFrames(2);
+        return panel;
+    }
+
+    /// <summary>Taps a button of the shown dialog with this title (a sales popup may be open beside it).</summary>
+    static void TapDialog(string titleKey, int button)
+    {
+        string title = TorchStringTable.Instance.GetString(titleKey);
+        Until(() => Object.FindObjectsOfType(typeof(DialogBackground)).Cast<DialogBackground>().Any(d => d._TitleText.Text == title), "the dialog " + title);
+        DialogBackground db = Object.FindObjectsOfType(typeof(DialogBackground)).Cast<DialogBackground>().Last(d => d._TitleText.Text == title);
+        Assert.True(Engine.Tap(db._buttons[button].Button.gameObject));
+    }
+
+    [Fact]
+    public void TheBagEquipsLocksSortsShowsDetailsAndExpands()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagEquip");
+            // Equip: the helmet goes to its slot with the server's answer.
+            Tap(200101);
+            Command("send Menu_Inventory(Clone) OnButtonEquip");
+            Until(() => Bag._helmetSlot.Info != null && Bag._helmetSlot.Info.itemType == 200101, "the helmet in its slot");
+            Assert.Equal(ItemStatus.EQUIPED, JDGameData.GetSelCharItem(Bag._helmetSlot.Info.iid).status);
+
+            // Lock (kept on the device): the chest's panel shows the lock, and the chest can't be sold.
+            var chest = Tap(300101);
+            Command("send Menu_Inventory(Clone) OnButtonLock");
+            Assert.True(chest.LockMark.activeSelf);
+            Assert.False(Bag._sellButton.controlIsEnabled);
+
+            // Sort: the first press lists the weapons only.
+            Command("send Menu_Inventory(Clone) OnButtonSort");
+            Engine.RunFrames(2);
+            Assert.DoesNotContain(Bag.GetComponentsInChildren<InvenItemListItemContainer>(), r => r.Top.ItemInfo != null && r.Top.ItemInfo.itemType == 1700000);
+
+            // Details: the stat panel opens.
+            Command("send Menu_Inventory(Clone) OnDetailButton");
+            Assert.True(Bag._statPanel.activeSelf);
+
+            // Expand, as the full bag's error offers it: 50 gems buy InvenExpandCostTable's next size, once confirmed.
+            Assert.True(TopMenuController.ShowInvenExpandDialog());
+            TapDialog("inven_dialog_expand_title", 1);
+            Engine.RunFrames(2);
+            TapDialog("inven_dialog_expand_title", 1);
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]8/40"), "the bag expanded");
+            Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
+        }
+    }
+}
