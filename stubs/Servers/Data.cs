@@ -68,6 +68,12 @@ namespace Servers
             return Rows("ItemDataTable").Any(r => r.U("itemType") == itemType && r.U("maxStackSize") > 1);
         }
 
+        /// <summary>Weapons, armour and accessories (ItemDataTable's categories 1 to 10).</summary>
+        public static bool Equipment(uint itemType)
+        {
+            return Rows("ItemDataTable").Any(r => r.U("itemType") == itemType && r.U("category") >= 1 && r.U("category") <= 10);
+        }
+
         public static List<SkillInfo> AutoLearnSkills(uint classType)
         {
             return Rows("SkillDataTable_Active").Where(r => r.U("classType") == classType && r.U("autoLearn") > 0)

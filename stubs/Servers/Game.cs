@@ -328,7 +328,7 @@ namespace Servers
 
         static IEnumerable<TableRow> Recipes()
         {
-            return Data.Rows("ItemDataTable").Where(r => r.U("category") >= 1 && r.U("category") <= 10);
+            return Data.Rows("ItemDataTable").Where(r => Data.Equipment(r.U("itemType")));
         }
 
         static void ToRoom(Session s, string id, object noti)

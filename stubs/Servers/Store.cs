@@ -122,7 +122,9 @@ namespace Servers
 
         public static ItemInfo NewItem(uint itemType, uint count)
         {
-            return Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100 });
+            // Equipment enchants up to +10.
+            return Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100,
+                maxEnchantLevel = Data.Equipment(itemType) ? 10 : 0 });
         }
 
         static bool InWallet(uint itemType)

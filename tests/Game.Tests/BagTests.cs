@@ -75,4 +75,27 @@ public class BagTests
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
         }
     }
+
+    [Fact]
+    public void TheBagSellsAnItemAndEnchantsAnother()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagSell");
+            // Sell: the server takes the mana potions and answers the gold the character now has.
+            Tap(1800000);
+            Command("send Menu_Inventory(Clone) OnButtonSell");
+            Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]7/30"), "the potions sold");
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
+
+            // Enchant: the helmet goes to the enchant menu; a maximum enchant for gems comes back from the server.
+            Tap(200101);
+            Command("send Menu_Inventory(Clone) OnButtonEnchant");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")), "the enchant menu");
+            Command("send Menu_Modify(Clone) OnButtonEnchantMax");
+            TapDialog("modify_dialog_enchant_maximum_title", 1);
+            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 0, "the helmet enchanted");
+        }
+    }
 }
