@@ -10,8 +10,12 @@ using Xunit;
 using eRaceID = TorchRaceContext.eRaceID;
 
 [Collection("Engine")]
-public class GameplayTests
+public class GameplayTests : IDisposable
 {
+    // The program's own Resources come back for the tests that follow.
+    readonly string _resources = Engine.ResourcesPath;
+    public void Dispose() { Engine.ResourcesPath = _resources; }
+
     public GameplayTests()
     {
         Engine.Reset();
