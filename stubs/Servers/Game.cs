@@ -162,9 +162,15 @@ namespace Servers
                     k.status = SkillStatus.SKILL_STATUS_EQUIPPED;
                 return Answers.Msg<EquipSkillAns>();
             });
-            server.On<EquipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = req.iidItem, Answers.Msg<EquipRuneAns>()));
-            server.On<UnequipRuneReq>((s, req) => Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = 0,
-                Answers.Msg<UnequipRuneAns>(new { restGold = Store.Rest(s.Account, Store.Gold) })));
+            // Putting a rune on or off answers its set as it then stands (the client keeps the set bonus).
+            server.On<EquipRuneReq>((s, req) => Answers.Set(Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = req.iidItem, Answers.Msg<EquipRuneAns>()),
+                new { setItemInfo = RuneSet(s.Account.Selected, req.iidItem) }));
+            server.On<UnequipRuneReq>((s, req) =>
+            {
+                ulong iid = s.Account.Selected.Runes.FirstOrDefault(r => r.setNo == req.setNo && r.slotNo == req.slotNo)?.runeIid ?? 0;
+                return Answers.Set(Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = 0, Answers.Msg<UnequipRuneAns>()),
+                    new { restGold = Store.Rest(s.Account, Store.Gold), setItemInfo = RuneSet(s.Account.Selected, iid) });
+            });
             server.On<UnlockRuneSlotReq>((s, req) =>
             {
                 Account a = s.Account;
@@ -373,6 +379,14 @@ namespace Servers
             if (slot == null) return Answers.Set(ans, new { errorCode = ErrorCode.INVALID_REQUEST });
             change(slot);
             return ans;
+        }
+
+        /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on.</summary>
+        static SetItemInfo RuneSet(Character c, ulong iid)
+        {
+            Func<ulong, uint> setOf = id => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == c.Items.FirstOrDefault(i => i.iid == id)?.itemType)?.U("setId") ?? 0;
+            uint setId = setOf(iid);
+            return Answers.Msg<SetItemInfo>(new { setId, pieceCount = (uint)c.Runes.Count(r => r.runeIid != 0 && setOf(r.runeIid) == setId) });
         }
 
         static CharBriefInfo Brief(Character c)

@@ -122,7 +122,11 @@ namespace Servers
 
         public static ItemInfo NewItem(uint itemType, uint count)
         {
-            return Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100 });
+            var item = Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100 });
+            // A rune (item category 25) carries one option, as the client shows it: attack by its grade.
+            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
+            if (row != null && row.U("category") == 25) item.options.Add(Answers.Msg<ItemOption>(new { index = 1, val = 10 * (row.U("grade") + 1) }));
+            return item;
         }
 
         static bool InWallet(uint itemType)

@@ -6,12 +6,20 @@ using UnityEngine;
 public class UIScrollList : MonoBehaviour
 {
 	public Vector2 viewableArea;
+	/// <summary>The item prefabs the list is authored with: each is added once the list wakes.</summary>
+	public GameObject[] prefabItems;
 
 	protected readonly List<IUIListObject> m_items = new List<IUIListObject>();
 	protected float m_scrollPos;
 	protected float m_contentExtent;
 	protected bool m_controlIsEnabled = true;
 	protected IUIListObject m_selected;
+
+	void Awake()
+	{
+		foreach (GameObject prefab in prefabItems ?? new GameObject[0])
+			CreateItem(prefab);
+	}
 
 	public int Count
 	{
