@@ -16,6 +16,7 @@ namespace Servers
     public static class Game
     {
         static uint _roomNo = 100;
+        const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
@@ -187,7 +188,8 @@ namespace Servers
                 return Answers.Msg<ChangeRuneSetAns>();
             });
             // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level.
-            server.On<CraftListReq>((s, req) => Answers.Msg<CraftListAns>(new
+            server.On<CraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, CraftRefreshGem)
+                ? Answers.Msg<CraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<CraftListAns>(new
             {
                 recipes = Recipes().Select((r, i) => new
                 {
@@ -202,6 +204,44 @@ namespace Servers
                 if (r == null) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Gain(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            // The rune shop sells each rune of ItemDataTable (category 25) for 10 gems a grade above common; the list lasts an hour.
+            server.On<RuneCraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, RuneRefreshGem)
+                ? Answers.Msg<RuneCraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<RuneCraftListAns>(new
+            {
+                recipes = RuneRecipes().Select((r, i) => new
+                {
+                    craftSlotNo = i + 1, recipeNo = r.U("itemType"), itemInfo = Store.NewItem(r.U("itemType"), 1), materials = new[] { Store.NewItem(Store.Gem, 10 * (r.U("grade") + 1)) },
+                }).ToList(),
+                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600, openTime = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+            }));
+            server.On<RuneCraftReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                TableRow r = RuneRecipes().ElementAtOrDefault((int)req.slotNo - 1);
+                if (r == null) return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gem, 10 * (r.U("grade") + 1))) return Answers.Msg<RuneCraftAns>(new { errorCode = NotEnough(Store.Gem) });
+                ItemInfo rune = Store.Gain(c, r.U("itemType"), 1);
+                return Answers.Msg<RuneCraftAns>(new { itemInfo = rune, setItemInfo = RuneSet(c, rune.iid), changedItems = new[] { Store.Item(c, Store.Gem) } });
+            });
+            // Fusing runes: each rune of at least its level fills a quarter of the next level (exp in percent), for 100 gold a level.
+            server.On<FusionRuneInfoReq>((s, req) =>
+            {
+                ItemInfo rune = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (rune == null) return Answers.Msg<FusionRuneInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                return Answers.Msg<FusionRuneInfoAns>(new { itemInfo = rune, needGold = 100 * rune.itemLevel, needPieceFactor = 4 });
+            });
+            server.On<FusionRuneReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo rune = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                var mats = c.Items.Where(i => req.matiids.Contains(i.iid) && i != rune).ToList();
+                if (rune == null || mats.Count == 0) return Answers.Msg<FusionRuneAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, 100 * rune.itemLevel)) return Answers.Msg<FusionRuneAns>(new { errorCode = NotEnough(Store.Gold) });
+                mats.ForEach(m => c.Items.Remove(m));
+                rune.exp += (uint)mats.Sum(m => m.itemLevel >= rune.itemLevel ? 25 : 12);
+                for (; rune.exp >= 100; rune.exp -= 100) rune.itemLevel++;
+                return Answers.Msg<FusionRuneAns>(new { resultItem = rune, setItemInfo = RuneSet(c, rune.iid), restGold = Store.Rest(c.Owner, Store.Gold) });
             });
             // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems; the room sees it spin.
             server.On<RouletteReq>((s, req) =>
@@ -381,6 +421,11 @@ namespace Servers
             return ans;
         }
 
+        static IEnumerable<TableRow> RuneRecipes()
+        {
+            return Data.Rows("ItemDataTable").Where(r => r.U("category") == 25);
+        }
+
         /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on.</summary>
         static SetItemInfo RuneSet(Character c, ulong iid)
         {
@@ -482,7 +527,7 @@ namespace Servers
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
             });
-            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
+            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
             if (stage == null) ans.stageContext = null;
             // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
             if (village)

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using obritia.Common;
+using PridaRix;
 using UnityEngine;
 using Xunit;
 
@@ -164,6 +166,67 @@ public class MenusTests
             // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
+        }
+    }
+
+    /// <summary>Into the village, past the welcome and the sales popup the village opens with (closed by its button).</summary>
+    static void PastTheSalesPopup(string name)
+    {
+        InTheVillage(name);
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_dialogTip"), "the sales popup");
+        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Playthrough.Until(() => !Playthrough.Shown("Dialog_Sales(Clone)"), "the sales popup closed");
+    }
+
+    [Fact]
+    public void TheSkillMenuLearnsAndEquipsASkillPutsOnARuneAndListsTheRuneShop()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusSkill");
+            Playthrough.Command("send Menu_Top(Clone) onButtonSkill");
+            Playthrough.Until(() => Playthrough.Shown("_activeSkillGroups[0].RootSkill.SkillButton/spriteText: 0/2"), "the skill menu");
+
+            // The warrior's skill 12 costs 200 gold at level 1 (SkillDataTable_Active); learning it offers to equip it.
+            // (taps count once the menu's opening animation gives input back)
+            Playthrough.Until(() => Engine.Command("tap Menu_Skill(Clone)/_activeSkillGroups[0].RootSkill.SkillButton")
+                && Playthrough.Shown("Menu_Skill(Clone)/_learnGoldPrice: 200"), "the skill selected");
+            Playthrough.Command("send Menu_Skill(Clone) OnLearnGold");
+            Playthrough.Until(() => Playthrough.Shown("_activeSkillGroups[0].RootSkill.SkillButton/spriteText: 1/2"), "the skill learned");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10800"));
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => JDGameData.GetSelCharSkill(12).status == SkillStatus.SKILL_STATUS_EQUIPPED, "the skill equipped");
+
+            // The rune tab: the start's rune goes into the first open slot and shows its option.
+            Playthrough.Command("send Menu_Skill(Clone) OnHeroTab");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Skill(Clone)/_invenSizeValue"), "the rune tab");
+            Playthrough.Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
+            Playthrough.Command("send Menu_Skill(Clone) onRuneEquipButton");
+            Playthrough.Until(() => Playthrough.Shown("_heroRuneSlots[0].OptionText: Min attack +20"), "the rune put on");
+
+            // The rune shop lists the table's rune for 20 gems.
+            Playthrough.Command("send Menu_Skill(Clone) onRuneShopButton");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_RuneShop(Clone)/_productPanels[0]._buyPrice: 20"), "the rune shop's list");
+        }
+    }
+
+    [Fact]
+    public void TheWorkshopCraftsTheFirstRecipeForItsGold()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusCraft");
+            // The workshop asks for its list at most every 5 s of the game's clock: no player is there sooner.
+            Playthrough.Until(() => Time.time > 5f, "5 s in the game");
+            Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
+            Playthrough.Command("send Menu_Craft(Clone) onCraftEntry1");
+            Playthrough.Command("send Menu_Craft(Clone) onButtonCraft");
+            // The first recipe is the level 1 short sword, for 100 gold.
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_cdItemName: [#B4B4B4]Short Sword"), "the craft dialog");
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the sword crafted");
+            Assert.Equal(2, JDGameData.GetSelectedCharData().items.Count(i => i.itemType == 100101));
         }
     }
 }
