@@ -164,6 +164,22 @@ namespace Servers
                 if (s.Account.Guild != null) Answers.Set(s.Account.Guild, new { MarkType = req.markType, MarkColor = req.markColor, MarkBGColor = req.markBGColor });
                 return Answers.Msg<ChangeGuildMarkAns>();
             });
+            // Attendance: a member's day is kept; the guild's reward tier is how many members came that day,
+            // and claiming it leaves the reward in the mail.
+            server.On<AttendanceGuildReq>((s, req) =>
+            {
+                if (s.Account.Guild == null) return Answers.Msg<AttendanceGuildAns>(new { errorCode = ErrorCode.NO_GUILD });
+                s.Account.GuildAttendTime = Now();
+                return Answers.Msg<AttendanceGuildAns>();
+            });
+            server.On<AttendanceGuildRewardReq>((s, req) =>
+            {
+                uint tier = s.Account.Guild == null ? 0 : Attended(s.Account.Guild);
+                if (tier == 0) return Answers.Msg<AttendanceGuildRewardAns>(new { errorCode = ErrorCode.NO_GUILD });
+                s.Account.GuildRewardTime = Now();
+                s.Account.Mails.Add(new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier });
+                return Answers.Msg<AttendanceGuildRewardAns>();
+            });
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
             {
@@ -229,7 +245,7 @@ namespace Servers
         {
             return g == null ? null : Answers.Msg<GuildInfo>(new
             {
-                gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                attendanceReward = Attended(g), gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
             });
         }
 
@@ -237,7 +253,18 @@ namespace Servers
         static GuildMemberInfo Member(Guild g, Account a)
         {
             return g == null || a == null || !g.Members.Contains(a) ? null
-                : Answers.Msg<GuildMemberInfo>(new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N" });
+                : Answers.Msg<GuildMemberInfo>(new
+                {
+                    gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N", attendanceTime = a.GuildAttendTime, rewardRecvTime = a.GuildRewardTime,
+                });
+        }
+
+        static uint Now() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+
+        /// <summary>How many of the guild's members came today.</summary>
+        static uint Attended(Guild g)
+        {
+            return (uint)g.Members.Count(m => m.GuildAttendTime / 86400 == Now() / 86400);
         }
 
         static FriendInfo Friend(uint csn)

@@ -49,6 +49,7 @@ namespace Servers
         public List<uint> FriendRequests = new List<uint>();
         public uint FriendPoint;
         public Guild Guild;
+        public uint GuildAttendTime, GuildRewardTime;   // when this account last came to its guild, and last took the guild's reward
         public List<TutorialInfo> Tutorials = new List<TutorialInfo>();
         public HashSet<string> Rewarded = new HashSet<string>();   // achievements and missions rewarded
         public DateTime DailyDate;   // the day the daily reward was last given

@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Threading;
+using obritia.Common;
 using obritia.Comm;
 using obritia.MessageId;
 using PridaRix;
@@ -196,17 +198,70 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
-    // Guild: the create dialog's name check goes to the server, and a free name clears the check notice.
+    // Guild: a free name checked and the guild bought with gold; the other player invited from their details
+    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved.
     [Fact]
-    public void GuildCreateDialogChecksAFreeNameWithTheServer()
+    public void GuildIsCreatedJoinedNoticedAttendedAndGivenAnEmblem()
     {
-        Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
-        Command("send Dialog_Guild(Clone) OnGuildAction");
-        Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
-        Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
-        Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-        Until(() => !Shown("_gcCheckDupText"), "the name checked");
+        using (var buddy = new OtherPlayer(_play.BuddyCsn))
+        {
+            Command("send Game_Village(Clone) onGuildShortcut");
+            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
+            Command("send Dialog_Guild(Clone) OnGuildAction");
+            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
+            Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
+            Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
+            Until(() => !Shown("_gcCheckDupText"), "the name checked");
+            TapDialog("Comm guild create title", 1);
+            Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild created");
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 1000"));
+            TapDialog("Comm guild create title", 0);
+            BackToVillage();
+
+            Command("send Game_Village(Clone) onCommunityShortcut");
+            Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+            Type("Dialog_Community(Clone)/_tabFindField", "Buddy");
+            Command("send Dialog_Community(Clone) onSearchName");
+            Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Buddy"), "the player's details");
+            Command("send Dialog_CharDetail(Clone) onGuildButton");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Notice"), "the invitation sent");
+            TapDialog("Notice", 0);
+            BackToVillage();
+            buddy.Send(MessageId.COMM_GET_FRIENDS_LIST_REQ, new GetFriendsListReq());
+            uint gsn = Assert.Single(buddy.Read<GetFriendsListAns>().guildsReq).gsn;
+            buddy.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = gsn, accept = true });
+            buddy.Read<AcceptInviteGuildAns>();
+
+            Command("send Game_Village(Clone) onGuildShortcut");
+            Until(() => Shown("_tgMemberItemPrefab(Clone)/_charName: Buddy") && Shown("Dialog_Guild(Clone)/_tgMemberCount: 2/30"), "the new member");
+            Command("send Dialog_Guild(Clone) OnTabNotice");
+            Type("Dialog_Guild(Clone)/_tnNoticeTextField", "Meet at noon");
+            Command("send Dialog_Guild(Clone) OnNoticeSave");
+            Until(() => Shown("Dialog_Guild(Clone)/_tnNotice: Meet at noon"), "the notice saved");
+
+            GuildDialogController guild = Object.FindObjectOfType(typeof(GuildDialogController)) as GuildDialogController;
+            Command("send Dialog_Guild(Clone) OnTabGuild");
+            Engine.RunSeconds(1f);   // the member list is asked for at most each second
+            Command("send Dialog_Guild(Clone) OnAttendGuild");
+            Until(() => Shown("_tgMemberItemPrefab(Clone)/_charDesc: Guild check true") && guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance");
+            Engine.RunSeconds(1f);
+            Command("send Dialog_Guild(Clone) OnRewardGuildAttendance");
+            Until(() => !guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance reward");
+
+            Command("send Dialog_Guild(Clone) OnEmblemEditDialog");
+            Until(() => guild._emblemEditDialogContent.activeInHierarchy && !UIManager.instance.blockInput, "the emblem editor");
+            Command("tap Dialog_Guild(Clone)/_bgColorPanel[2]");
+            Assert.True(guild._eedSaveButton.controlIsEnabled);
+            Command("send Dialog_Guild(Clone) OnEmblemSave");
+            Until(() => !guild._emblemEditDialogContent.activeInHierarchy, "the emblem saved");
+
+            buddy.Send(MessageId.COMM_GET_GUILD_MEMBER_LIST_REQ, new GetGuildMemberListReq { gsn = gsn });
+            GetGuildMemberListAns list = buddy.Read<GetGuildMemberListAns>();
+            Assert.Equal("Meet at noon", list.guildInfo.notice);
+            Assert.Equal(1u, list.guildInfo.markBGColor);
+            GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
+            Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
+        }
         BackToVillage();
     }
 
