@@ -109,16 +109,17 @@ namespace Servers
             // An invitation goes on to the invited character; its answer (accept or not) back to the sender.
             server.On<InviteCharReq>((s, req) =>
             {
-                // A random invitation (no target) goes to any other character online.
-                Session target = Online.FirstOrDefault(o => !o.Closed && o != s && o.Account?.Selected != null
-                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn));
-                if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
-                target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
+                // A random invitation (no target) goes to any other character online; a named one to each
+                // connection of that character, as a whisper does.
+                var targets = Online.Where(o => !o.Closed && o != s && o.Account?.Selected != null
+                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn)).Take(req.targetCsn == 0 ? 1 : int.MaxValue).ToList();
+                if (targets.Count == 0) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
+                foreach (Session o in targets) o.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
                 return Answers.Msg<InviteCharAns>();
             });
             server.On<InviteCharNoti>((s, noti) =>
             {
-                Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == noti.senderCsn)?.Send(MessageId.COMM_INVITE_CHAR_NOTI, noti);
+                foreach (Session o in Online.Where(o => !o.Closed && o.Account?.Selected?.Csn == noti.senderCsn).ToList()) o.Send(MessageId.COMM_INVITE_CHAR_NOTI, noti);
                 return null;
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>

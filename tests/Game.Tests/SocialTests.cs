@@ -265,6 +265,28 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
+    // Game invites: the other player's invitation shows who sends it, and denying it answers them.
+    [Fact]
+    public void GameInvitationIsShownAndDenied()
+    {
+        using (var buddy = new OtherPlayer(_play.BuddyCsn))
+        {
+            buddy.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
+            {
+                senderCsn = _play.BuddyCsn, senderName = "Buddy", senderServerNo = 1, targetCsn = JDGameData.GetSelCharNo(),
+                gameType = (uint)obritia.Game.RoomType.BossRaidType, roomNo = 5,
+            });
+            buddy.Read<InviteCharAns>();
+            Until(() => Shown("Dialog_GameInvite(Clone)/_txtCharName: Buddy"), "the invitation");
+            TapDialog("Common game invitation", 0);
+            InviteCharNoti answer = buddy.Read<InviteCharNoti>();
+            Assert.False(answer.accept);
+            Assert.Equal(JDGameData.GetSelCharNo(), answer.targetCsn);
+            Assert.False(Shown("Dialog_GameInvite(Clone)"));
+        }
+        BackToVillage();
+    }
+
     // Settings: the chat switch is sent to the community server when the dialog closes, and its answer kept.
     [Fact]
     public void ChatSwitchIsSavedOnTheServerWhenSettingsClose()
