@@ -287,9 +287,10 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
-    // Settings: the chat switch is sent to the community server when the dialog closes, and its answer kept.
+    // Settings: the chat switch is sent to the community server when the dialog closes, and its answer kept;
+    // a sound level is kept in the prefs, and the credits open.
     [Fact]
-    public void ChatSwitchIsSavedOnTheServerWhenSettingsClose()
+    public void SettingsAreKeptAndTheCreditsOpen()
     {
         foreach (bool on in new[] { false, true })
         {
@@ -300,6 +301,13 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Until(() => !Shown("Dialog_Setting(Clone)"), "the settings closed");
             Assert.Equal(on, JDGameData.Settings_ShowChat);
         }
+
+        Command("send Menu_Top(Clone) onButtonSetting");
+        Until(() => Shown("Dialog_Setting(Clone)/_taAccountInfo"), "the settings");
+        Command("send Dialog_Setting(Clone) onTGBLowButton");
+        Command("send Dialog_Setting(Clone) onTGCreditsButton");
+        Until(() => Shown("_TitleText: Staff Roll"), "the credits");
         BackToVillage();
+        Assert.Equal(AudioManager.VolumeType.TYPE_OFF, JDGameData.Settings_BgSound);
     }
 }
