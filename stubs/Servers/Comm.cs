@@ -110,16 +110,17 @@ namespace Servers
             // An invitation goes on to the invited character; its answer (accept or not) back to the sender.
             server.On<InviteCharReq>((s, req) =>
             {
-                // A random invitation (no target) goes to any other character online.
-                Session target = Online.FirstOrDefault(o => !o.Closed && o != s && o.Account?.Selected != null
-                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn));
-                if (target == null) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
-                target.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
+                // A random invitation (no target) goes to any other character online; a named one to each
+                // connection of that character, as a whisper does.
+                var targets = Online.Where(o => !o.Closed && o != s && o.Account?.Selected != null
+                    && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn)).Take(req.targetCsn == 0 ? 1 : int.MaxValue).ToList();
+                if (targets.Count == 0) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
+                foreach (Session o in targets) o.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
                 return Answers.Msg<InviteCharAns>();
             });
             server.On<InviteCharNoti>((s, noti) =>
             {
-                Online.FirstOrDefault(o => !o.Closed && o.Account?.Selected?.Csn == noti.senderCsn)?.Send(MessageId.COMM_INVITE_CHAR_NOTI, noti);
+                foreach (Session o in Online.Where(o => !o.Closed && o.Account?.Selected?.Csn == noti.senderCsn).ToList()) o.Send(MessageId.COMM_INVITE_CHAR_NOTI, noti);
                 return null;
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>
@@ -164,6 +165,22 @@ namespace Servers
             {
                 if (s.Account.Guild != null) Answers.Set(s.Account.Guild, new { MarkType = req.markType, MarkColor = req.markColor, MarkBGColor = req.markBGColor });
                 return Answers.Msg<ChangeGuildMarkAns>();
+            });
+            // Attendance: a member's day is kept; the guild's reward tier is how many members came that day,
+            // and claiming it leaves the reward in the mail.
+            server.On<AttendanceGuildReq>((s, req) =>
+            {
+                if (s.Account.Guild == null) return Answers.Msg<AttendanceGuildAns>(new { errorCode = ErrorCode.NO_GUILD });
+                s.Account.GuildAttendTime = Now();
+                return Answers.Msg<AttendanceGuildAns>();
+            });
+            server.On<AttendanceGuildRewardReq>((s, req) =>
+            {
+                uint tier = s.Account.Guild == null ? 0 : Attended(s.Account.Guild);
+                if (tier == 0) return Answers.Msg<AttendanceGuildRewardAns>(new { errorCode = ErrorCode.NO_GUILD });
+                s.Account.GuildRewardTime = Now();
+                s.Account.Mails.Add(new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier });
+                return Answers.Msg<AttendanceGuildRewardAns>();
             });
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
@@ -230,7 +247,7 @@ namespace Servers
         {
             return g == null ? null : Answers.Msg<GuildInfo>(new
             {
-                gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                attendanceReward = Attended(g), gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
             });
         }
 
@@ -238,7 +255,18 @@ namespace Servers
         static GuildMemberInfo Member(Guild g, Account a)
         {
             return g == null || a == null || !g.Members.Contains(a) ? null
-                : Answers.Msg<GuildMemberInfo>(new { gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N" });
+                : Answers.Msg<GuildMemberInfo>(new
+                {
+                    gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N", attendanceTime = a.GuildAttendTime, rewardRecvTime = a.GuildRewardTime,
+                });
+        }
+
+        static uint Now() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+
+        /// <summary>How many of the guild's members came today.</summary>
+        static uint Attended(Guild g)
+        {
+            return (uint)g.Members.Count(m => m.GuildAttendTime / 86400 == Now() / 86400);
         }
 
         static FriendInfo Friend(uint csn)
