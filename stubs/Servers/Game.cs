@@ -145,7 +145,7 @@ namespace Servers
             server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? 5u : 500u,
                 i => i.prefixType = 1, Answers.Msg<IdentifyItemAns>(new { req.useGem })));
             server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
-                i => i.enchantLevel++, Answers.Msg<EnchantItemAns>(new { req.useGem })));
+                i => Enchant(s.Account.Selected, i, req.materials), Answers.Msg<EnchantItemAns>(new { req.useGem })));
             server.On<RepairItemReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
@@ -356,7 +356,16 @@ namespace Servers
             if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             if (!Store.Pay(c.Owner, currency, cost)) return Answers.Set(ans, new { errorCode = NotEnough(currency) });
             change(item);
-            return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, rest = Store.Rest(c.Owner, currency), cost });
+            return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, item.exp, rest = Store.Rest(c.Owner, currency), cost });
+        }
+
+        /// <summary>Enchanting uses up the materials and raises the item a level, its exp at least that level's (ItemEnchantLevelExpTable).</summary>
+        static void Enchant(Character c, ItemInfo item, List<ulong> materials)
+        {
+            c.Items.RemoveAll(i => materials.Contains(i.iid));
+            JsonElement exps = Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps");
+            item.enchantLevel++;
+            item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
         }
 
         static object Status(Character c, ulong iid, ItemStatus status, object ans)

@@ -20,10 +20,10 @@ public class BagTests
         Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag");
     }
 
-    /// <summary>Taps the bag's panel that shows an item of this type.</summary>
-    static InvenItemListItemContainer.InvenItemInfo Tap(uint itemType)
+    /// <summary>Taps the panel of the bag (or of another menu's list) that shows an item of this type.</summary>
+    static InvenItemListItemContainer.InvenItemInfo Tap(uint itemType, Component menu = null)
     {
-        var panel = Bag.GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom })
+        var panel = (menu ?? Bag).GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom })
             .First(p => p.ItemInfo != null && p.ItemInfo.itemType == itemType);
         Assert.True(Engine.Tap(panel.Panel.gameObject));
         Engine.RunFrames(2);
@@ -34,7 +34,7 @@ public class BagTests
     static void TapDialog(string titleKey, int button)
     {
         string title = TorchStringTable.Instance.GetString(titleKey);
-        Until(() => Object.FindObjectsOfType(typeof(DialogBackground)).Cast<DialogBackground>().Any(d => d._TitleText.Text == title), "the dialog " + title);
+        Until(() => Object.FindObjectsOfType(typeof(DialogBackground)).Cast<DialogBackground>().Any(d => d._TitleText.Text == title) && !UIManager.instance.blockInput, "the dialog " + title);
         DialogBackground db = Object.FindObjectsOfType(typeof(DialogBackground)).Cast<DialogBackground>().Last(d => d._TitleText.Text == title);
         Assert.True(Engine.Tap(db._buttons[button].Button.gameObject));
     }
@@ -89,13 +89,20 @@ public class BagTests
             Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]7/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
 
-            // Enchant: the helmet goes to the enchant menu; a maximum enchant for gems comes back from the server.
+            // Enchant: the helmet goes to the enchant menu; the chest, tapped in its list, is used up for gold.
             Tap(200101);
             Command("send Menu_Inventory(Clone) OnButtonEnchant");
-            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")), "the enchant menu");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")) && !UIManager.instance.blockInput, "the enchant menu");
+            Tap(300101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Command("send Menu_Modify(Clone) OnButtonEnchantGold");
+            TapDialog("modify_dialog_enchant_normal_title", 1);
+            Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Modify(Clone)/_enchantEnchantText: 1/10"), "the helmet enchanted with the chest");
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 9900"));
+
+            // A maximum enchant for gems comes back from the server.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
-            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 0, "the helmet enchanted");
+            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1, "the helmet enchanted for gems");
         }
     }
 }
