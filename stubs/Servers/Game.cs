@@ -97,6 +97,12 @@ namespace Servers
                 return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
             });
             // A broken item gives 100 gold a level.
+            server.On<BreakItemInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<BreakItemInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                return Answers.Msg<BreakItemInfoAns>(new { resultItems = new[] { Store.NewItem(Store.Gold, 100 * Math.Max(1, item.itemLevel)) } });
+            });
             server.On<BreakItemReq>((s, req) =>
             {
                 Character c = s.Account.Selected;

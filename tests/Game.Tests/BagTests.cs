@@ -57,10 +57,13 @@ public class BagTests
             Assert.True(chest.LockMark.activeSelf);
             Assert.False(Bag._sellButton.controlIsEnabled);
 
-            // Sort: the first press lists the weapons only.
+            // Sort: the first press lists the weapons first, the second the armour.
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
-            Assert.DoesNotContain(Bag.GetComponentsInChildren<InvenItemListItemContainer>(), r => r.Top.ItemInfo != null && r.Top.ItemInfo.itemType == 1700000);
+            Assert.Equal(100101u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
+            Command("send Menu_Inventory(Clone) OnButtonSort");
+            Engine.RunFrames(2);
+            Assert.Equal(200101u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
 
             // Details: the stat panel opens.
             Command("send Menu_Inventory(Clone) OnDetailButton");
@@ -71,13 +74,13 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]8/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]9/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
         }
     }
 
     [Fact]
-    public void TheBagSellsAnItemAndEnchantsAnother()
+    public void TheBagSellsBreaksAndEnchants()
     {
         using (new Playthrough())
         {
@@ -86,8 +89,16 @@ public class BagTests
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]7/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]8/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
+
+            // Break: the epic amulet isn't sold but broken, for what the server says it gives.
+            Tap(700101);
+            Command("send Menu_Inventory(Clone) OnButtonSell");
+            Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
+            Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 100 "), "the break's gold");
+            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11200"));
 
             // Enchant: the helmet goes to the enchant menu; the chest, tapped in its list, is used up for gold.
             Tap(200101);
@@ -97,7 +108,7 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Modify(Clone)/_enchantEnchantText: 1/10"), "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 9900"));
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 10000"));
 
             // A maximum enchant for gems comes back from the server.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
