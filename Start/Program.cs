@@ -77,9 +77,13 @@ namespace Start
             Engine.CreateObject(name, typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType = type;
         }
 
+        /// <summary>The main camera, with its screen overlay; its path objects play its animations (shakes, cinematics).</summary>
         static void MainCamera()
         {
-            Engine.CreateObject("Main Camera", typeof(Camera), typeof(AudioListener), typeof(IsometricCameraController)).tag = "MainCamera";
+            GameObject cam = Engine.CreateObject("Main Camera", typeof(Camera), typeof(AudioListener), typeof(IsometricCameraController), typeof(ScreenOverlay));
+            cam.tag = "MainCamera";
+            IsometricCameraController iso = cam.GetComponent<IsometricCameraController>();
+            foreach (Transform path in new[] { iso._camPathObj_MaxCamera, iso._camPathObj_MaxAdditiveCamera }) path.gameObject.AddComponent<Animation>();
         }
 
         /// <summary>The scene's interface: the UI manager, its camera (with the game's HUD root and pause
@@ -102,10 +106,15 @@ namespace Start
         }
 
         /// <summary>The parts of the HUD's prefabs and art (blank) that it reads: a mob's HP bar has its background
-        /// as first child; an indicator is a sprite, the map's holds its arrow sprite as first child.</summary>
+        /// as first child; an indicator is a sprite, the map's holds its arrow sprite as first child; a hit's damage
+        /// number holds its animation (moving a node) and its damage type sprite.</summary>
         static void HudPrefabs(UIRootController ui)
         {
             Engine.CreateObject("Bg").transform.parent = ui._mobHPPrefab;
+            GameObject damageAnim = Engine.CreateObject("Anim", typeof(Animation));
+            damageAnim.transform.parent = ui._hitDamagePrefab;
+            Engine.CreateObject("Node").transform.parent = damageAnim.transform;
+            Engine.CreateObject("DamageType", typeof(AutoSimpleSprite)).transform.parent = ui._hitDamagePrefab;
             foreach (Transform t in new[] { ui._enemyIndicatorPrefab, ui._friendIndicatorPrefab, ui._juggernautIndicatorPrefab })
                 t.gameObject.AddComponent<SimpleSprite>();
             Engine.CreateObject("Arrow", typeof(SimpleSprite)).transform.parent = ui._mapIndicatorPrefab;

@@ -457,7 +457,7 @@ namespace Servers
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
-                req.type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
+                req.type, roomNo, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
                 players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex),
@@ -471,6 +471,8 @@ namespace Servers
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50 });
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);
+            // The stand-in calculates no character stats: the client keeps those it calculates itself.
+            if (stage != null) ans.stageContext.pcStats = null;
             // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
             if (village)
                 foreach (var p in Store.Products.Where(p => p.ContainsKey("sale")))

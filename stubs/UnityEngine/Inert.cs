@@ -165,7 +165,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public Shader shader;
-        public Material() { }
+        public Material() { shader = new Shader(); }   // a material always has its shader
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; foreach (var p in source.props) props[p.Key] = p.Value; name = source.name; }
         T Get<T>(string n, T otherwise) { object v; return props.TryGetValue(n, out v) && v is T ? (T)v : otherwise; }
