@@ -76,7 +76,7 @@ namespace UnityEngine
             if (defaultClip == null) defaultClip = clip;
         }
         public AnimationClip GetClip(string name) { return State(name).clip; }
-        public int GetClipCount() { return states.Count; }
+        public int GetClipCount() { return Clips().Count; }
 
         public bool Play() { return Play(clip.name); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
@@ -104,7 +104,9 @@ namespace UnityEngine
         public bool isPlaying { get { return states.Any(s => s.enabledField); } }
         public bool IsPlaying(string name) { AnimationState s = Find(name); return s != null && s.enabledField; }
         public void Sample() { }
-        public IEnumerator GetEnumerator() { return states.ToList().GetEnumerator(); }
+        public IEnumerator GetEnumerator() { return Clips().ToList().GetEnumerator(); }
+        // The states, the default clip's among them (reading it adds it).
+        List<AnimationState> Clips() { AnimationClip made = clip; return states; }
 
         // Advances each playing state; events fire at their time; a clip that isn't looped ends at its length.
         internal void Tick(float dt)

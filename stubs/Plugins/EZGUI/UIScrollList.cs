@@ -6,12 +6,20 @@ using UnityEngine;
 public class UIScrollList : MonoBehaviour
 {
 	public Vector2 viewableArea;
+	/// <summary>Items the scene holds, added to the list when it wakes.</summary>
+	public GameObject[] sceneItems;
 
 	protected readonly List<IUIListObject> m_items = new List<IUIListObject>();
 	protected float m_scrollPos;
 	protected float m_contentExtent;
 	protected bool m_controlIsEnabled = true;
 	protected IUIListObject m_selected;
+
+	protected virtual void Awake()
+	{
+		foreach (GameObject item in sceneItems ?? new GameObject[0])
+			AddItem(item);
+	}
 
 	public int Count
 	{
