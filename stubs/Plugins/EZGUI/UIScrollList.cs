@@ -15,7 +15,7 @@ public class UIScrollList : MonoBehaviour
 	protected bool m_controlIsEnabled = true;
 	protected IUIListObject m_selected;
 
-	void Awake()
+	protected virtual void Awake()
 	{
 		foreach (GameObject prefab in prefabItems ?? new GameObject[0])
 			CreateItem(prefab);
