@@ -582,10 +582,12 @@ namespace Servers
             {
                 productCode = p["productCode"].GetString(), productCategory = p["productCategory"].GetUInt32(), itemType = p["itemType"].GetUInt32(),
                 stackCount = p["stackCount"].GetUInt32(), flags = p["flags"].GetString(), sortOrder = p["sortOrder"].GetUInt32(),
-                classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0,
+                classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0, limitCount = p.ContainsKey("limitCount") ? p["limitCount"].GetUInt32() : 0,
             });
             Answers.Set(info.priceInfo, new { priceItemType = p["priceItemType"].GetUInt32(), priceOri = p["price"].GetUInt32(), priceSale = p["price"].GetUInt32() });
-            Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString() });
+            // A store price only for a product sold in the store (an iapId): one priced in the game's currency has none.
+            if (p["iapId"].GetString().Length == 0) info.iapPriceInfo = null;
+            else Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString(), dollarPrice = p.ContainsKey("dollarPrice") ? p["dollarPrice"].GetSingle() : 0 });
             return info;
         }
 

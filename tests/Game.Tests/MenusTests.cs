@@ -245,4 +245,21 @@ public class MenusTests
             Assert.Equal(2, JDGameData.GetSelectedCharData().items.Count(i => i.itemType == 100101));
         }
     }
+
+    [Fact]
+    public void TheShopsGoldTabSellsGoldForGems()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusShop");
+            Playthrough.Command("send Menu_Top(Clone) onButtonGold");
+            // Data/products.json's G_GOLD_01: 10000 gold for 10 gems (the day's first entry gave 1000 gold).
+            string row = "Menu_Shop(Clone)/_itemList/_itemPrefab(Clone)";
+            Playthrough.Until(() => Playthrough.Shown(row + "/_buyPrice: 10"), "the gold tab's product");
+            Playthrough.Command("send " + row + " onBuyButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 21000"), "the gold bought");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90"));
+        }
+    }
 }
