@@ -74,6 +74,12 @@ namespace Servers
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
             server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
+            // The village's sales behind a button (appearType 7) come once its scene is loaded: the entry's answer clears them.
+            server.On<LoadSceneCompleteReq>((s, req) =>
+            {
+                if (s.RoomType == RoomType.VILLAGE) Sales(s, true);
+                return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
+            });
             server.On<EndStageReq>((s, req) => EndStage(s, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
@@ -528,16 +534,9 @@ namespace Servers
                 runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);
-            // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
-            if (village)
-                foreach (var p in Store.Products.Where(p => p.ContainsKey("sale")))
-                    s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
-                    {
-                        appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
-                        cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
-                    }));
             // The first entry of a day into the village gives that day's reward of the week.
             if (village && a.DailyDate != DateTime.Today)
             {
@@ -556,6 +555,18 @@ namespace Servers
             s.RoomType = req.type;
             s.StageIndex = stage == null ? 0 : req.levelIndex;
             return ans;
+        }
+
+        /// <summary>The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 7 one behind
+        /// a village button, 10 an event, 11 the level-up blessing).</summary>
+        static void Sales(Session s, bool hidden)
+        {
+            foreach (var p in Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() == 7) == hidden))
+                s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
+                {
+                    appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
+                    cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
+                }));
         }
 
         static EndStageAns EndStage(Session s, EndStageReq req)

@@ -262,4 +262,26 @@ public class MenusTests
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90"));
         }
     }
+
+    [Fact]
+    public void TheVillagesSaleButtonShowsItsSaleWhoseStorePurchaseIsCheckedAndPaidOnlyThroughTheStore()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusSales");
+            // Data/products.json's H_SALE_01 (appearType 7) waits behind the first sale button: 500 gems for US$4.99, once.
+            Playthrough.Command("send Game_Village(Clone) onSalesButton0");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_timedSaleEntry.CurrPrice: US$4.99"), "the sale");
+            Assert.True(Playthrough.Shown("Dialog_Sales(Clone)/_normalProductName: Gem chest"));
+
+            // The servers check the product, then the store asks for the money: unpaid, nothing is bought.
+            Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
+            Engine.RunSeconds(1f);
+            // Paid at the store (the test's own call), the receipt goes to the servers, which take no store receipt.
+            C2SModule.MakeNextPurchasePaidForTest("sales-order");
+            Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("FailedBuyProduct")), "the servers' refusal");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+        }
+    }
 }
