@@ -74,7 +74,7 @@ namespace Servers
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
             server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
-            // The village's sales behind a button (appearType 7) come once its scene is loaded: the entry's answer clears them.
+            // The village's sales but its popups come once its scene is loaded (the entry's answer clears those behind a button).
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
                 if (s.RoomType == RoomType.VILLAGE) Sales(s, true);
@@ -558,10 +558,10 @@ namespace Servers
         }
 
         /// <summary>The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 7 one behind
-        /// a village button, 10 an event, 11 the level-up blessing).</summary>
-        static void Sales(Session s, bool hidden)
+        /// a village button, 10 an event, 11 the level-up blessing); the popups on entry, the others once the scene is loaded.</summary>
+        static void Sales(Session s, bool loaded)
         {
-            foreach (var p in Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() == 7) == hidden))
+            foreach (var p in Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() >= 7) == loaded))
                 s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
                 {
                     appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),

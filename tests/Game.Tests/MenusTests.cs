@@ -284,4 +284,27 @@ public class MenusTests
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
         }
     }
+
+    [Fact]
+    public void TheGrowthShortcutListsTheBlessingsRewardsAndSellsItOnlyThroughTheStore()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusGrowth");
+            // Data/products.json's L_BLESS_01 (appearType 11) has the village ask the servers for the blessing's rewards.
+            Playthrough.Command("send Game_Village(Clone) onGrowthShortcut");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Growth(Clone)/_iapPrice: US$9.99"), "the growth dialog");
+            Assert.Equal(3, Engine.ScreenTexts().Count(t => t.Contains("Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone)/_stackCount: 100")));
+
+            // Not bought, a reward is only to look at.
+            Playthrough.Command("send Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone) onActionButton");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: 100 gems at level 10"), "the reward's view");
+
+            // Paid at the store (the test's own call) after the servers' check, the receipt is refused: nothing is bought.
+            C2SModule.MakeNextPurchasePaidForTest("growth-order");
+            Playthrough.Command("send Dialog_Growth(Clone) onBuyButton");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("FailedBuyProduct")), "the servers' refusal");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+        }
+    }
 }
