@@ -83,7 +83,9 @@ namespace Servers
             server.On<EndStageReq>((s, req) => EndStage(s, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
-                products = Store.Products.Where(p => !p.ContainsKey("classType") || p["classType"].GetUInt32() == req.classType).Select(Product).ToList(),
+                // The avatar menu's list holds the avatar products (flag "A"), the shop's the others.
+                products = Store.Products.Where(p => (!p.ContainsKey("classType") || p["classType"].GetUInt32() == req.classType)
+                    && p["flags"].GetString().Contains("A") == req.reqAvatar).Select(Product).ToList(),
                 friendPoint = s.Account.FriendPoint,
             }));
             server.On<ProductBuyCheckReq>((s, req) => Answers.Msg<ProductBuyCheckAns>(new
@@ -153,6 +155,17 @@ namespace Servers
                 i => i.prefixType = 1, Answers.Msg<IdentifyItemAns>(new { req.useGem })));
             server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
                 i => i.enchantLevel++, Answers.Msg<EnchantItemAns>(new { req.useGem })));
+            // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
+            // AvatarEnchantTable's row for its level.
+            server.On<EnchantAvatarReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo avatar = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow row = Data.Rows("AvatarEnchantTable").ElementAtOrDefault((int)(avatar?.enchantLevel ?? 0));
+                if (row == null) return Answers.Msg<EnchantAvatarAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                return Answers.Set(Improve(c, req.iid, req.useGem ? Store.Gem : Store.Gold, row.U(req.useGem ? "levelUpGem" : "levelUpGold"),
+                    i => { i.enchantLevel++; i.exp += row.U("levelUpPoint"); }, Answers.Msg<EnchantAvatarAns>(new { req.useGem })), new { avatar.exp });
+            });
             server.On<RepairItemReq>((s, req) =>
             {
                 Character c = s.Account.Selected;

@@ -307,4 +307,33 @@ public class MenusTests
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
         }
     }
+
+    [Fact]
+    public void TheAvatarMenuBuysACostumePutsItOnAndEnchantsIt()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusAvatar");
+            Playthrough.Command("send Game_Village(Clone) onAvatarShortcut");
+            // Data/products.json's A_COSTUME_01: the festival costume for 50 gems.
+            string row = "Menu_Avatar(Clone)/_invenList/_invenPrefab(Clone)";
+            Playthrough.Until(() => Playthrough.Shown(row + "/_buyPrice: 50"), "the avatar products");
+            Playthrough.Command("send " + row + " onBuyButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_boughtText"), "the costume bought");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
+
+            // Past the purchase's notice, the menu offers to put it on.
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+            Playthrough.Until(() => Playthrough.Shown("_TitleText: " + TorchStringTable.Instance.GetString("costume_equip_confirm_title")), "the offer to put it on");
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => JDGameData.GetSelectedCharData().items.Any(i => i.itemType == 1200101 && i.status == ItemStatus.WEARING), "the costume on");
+
+            // A gem enchant costs AvatarEnchantTable's 10 gems for the first level.
+            Playthrough.Command("send " + row + " onEnchantGemButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 40"));
+        }
+    }
 }
