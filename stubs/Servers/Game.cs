@@ -74,10 +74,18 @@ namespace Servers
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
             server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
+            // The village's sales but its popups come once its scene is loaded (the entry's answer clears those behind a button).
+            server.On<LoadSceneCompleteReq>((s, req) =>
+            {
+                if (s.RoomType == RoomType.VILLAGE) Sales(s, true);
+                return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
+            });
             server.On<EndStageReq>((s, req) => EndStage(s, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
-                products = Store.Products.Where(p => !p.ContainsKey("classType") || p["classType"].GetUInt32() == req.classType).Select(Product).ToList(),
+                // The avatar menu's list holds the avatar products (flag "A"), the shop's the others.
+                products = Store.Products.Where(p => (!p.ContainsKey("classType") || p["classType"].GetUInt32() == req.classType)
+                    && p["flags"].GetString().Contains("A") == req.reqAvatar).Select(Product).ToList(),
                 friendPoint = s.Account.FriendPoint,
             }));
             server.On<ProductBuyCheckReq>((s, req) => Answers.Msg<ProductBuyCheckAns>(new
@@ -153,6 +161,17 @@ namespace Servers
                 i => i.prefixType = 1, Answers.Msg<IdentifyItemAns>(new { req.useGem })));
             server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
                 i => Enchant(s.Account.Selected, i, req.materials), Answers.Msg<EnchantItemAns>(new { req.useGem })));
+            // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
+            // AvatarEnchantTable's row for its level.
+            server.On<EnchantAvatarReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo avatar = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow row = Data.Rows("AvatarEnchantTable").ElementAtOrDefault((int)(avatar?.enchantLevel ?? 0));
+                if (row == null) return Answers.Msg<EnchantAvatarAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                return Answers.Set(Improve(c, req.iid, req.useGem ? Store.Gem : Store.Gold, row.U(req.useGem ? "levelUpGem" : "levelUpGold"),
+                    i => { i.enchantLevel++; i.exp += row.U("levelUpPoint"); }, Answers.Msg<EnchantAvatarAns>(new { req.useGem })), new { avatar.exp });
+            });
             server.On<RepairItemReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
@@ -543,18 +562,11 @@ namespace Servers
                 runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);
             // The stand-in calculates no character stats: the client keeps those it calculates itself.
             if (stage != null) ans.stageContext.pcStats = null;
-            // The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 10 an event).
-            if (village)
-                foreach (var p in Store.Products.Where(p => p.ContainsKey("sale")))
-                    s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
-                    {
-                        appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
-                        cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
-                    }));
             // The first entry of a day into the village gives that day's reward of the week.
             if (village && a.DailyDate != DateTime.Today)
             {
@@ -573,6 +585,18 @@ namespace Servers
             s.RoomType = req.type;
             s.StageIndex = stage == null ? 0 : req.levelIndex;
             return ans;
+        }
+
+        /// <summary>The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 7 one behind
+        /// a village button, 10 an event, 11 the level-up blessing); the popups on entry, the others once the scene is loaded.</summary>
+        static void Sales(Session s, bool loaded)
+        {
+            foreach (var p in Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() >= 7) == loaded))
+                s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
+                {
+                    appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
+                    cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
+                }));
         }
 
         static EndStageAns EndStage(Session s, EndStageReq req)
@@ -599,10 +623,12 @@ namespace Servers
             {
                 productCode = p["productCode"].GetString(), productCategory = p["productCategory"].GetUInt32(), itemType = p["itemType"].GetUInt32(),
                 stackCount = p["stackCount"].GetUInt32(), flags = p["flags"].GetString(), sortOrder = p["sortOrder"].GetUInt32(),
-                classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0,
+                classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0, limitCount = p.ContainsKey("limitCount") ? p["limitCount"].GetUInt32() : 0,
             });
             Answers.Set(info.priceInfo, new { priceItemType = p["priceItemType"].GetUInt32(), priceOri = p["price"].GetUInt32(), priceSale = p["price"].GetUInt32() });
-            Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString() });
+            // A store price only for a product sold in the store (an iapId): one priced in the game's currency has none.
+            if (p["iapId"].GetString().Length == 0) info.iapPriceInfo = null;
+            else Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString(), dollarPrice = p.ContainsKey("dollarPrice") ? p["dollarPrice"].GetSingle() : 0 });
             return info;
         }
 

@@ -245,4 +245,95 @@ public class MenusTests
             Assert.Equal(2, JDGameData.GetSelectedCharData().items.Count(i => i.itemType == 100101));
         }
     }
+
+    [Fact]
+    public void TheShopsGoldTabSellsGoldForGems()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusShop");
+            Playthrough.Command("send Menu_Top(Clone) onButtonGold");
+            // Data/products.json's G_GOLD_01: 10000 gold for 10 gems (the day's first entry gave 1000 gold).
+            string row = "Menu_Shop(Clone)/_itemList/_itemPrefab(Clone)";
+            Playthrough.Until(() => Playthrough.Shown(row + "/_buyPrice: 10"), "the gold tab's product");
+            Playthrough.Command("send " + row + " onBuyButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 21000"), "the gold bought");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90"));
+        }
+    }
+
+    [Fact]
+    public void TheVillagesSaleButtonShowsItsSaleWhoseStorePurchaseIsCheckedAndPaidOnlyThroughTheStore()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusSales");
+            // Data/products.json's H_SALE_01 (appearType 7) waits behind the first sale button: 500 gems for US$4.99, once.
+            Playthrough.Command("send Game_Village(Clone) onSalesButton0");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_timedSaleEntry.CurrPrice: US$4.99"), "the sale");
+            Assert.True(Playthrough.Shown("Dialog_Sales(Clone)/_normalProductName: Gem chest"));
+
+            // The servers check the product, then the store asks for the money: unpaid, nothing is bought.
+            Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
+            Engine.RunSeconds(1f);
+            // Paid at the store (the test's own call), the receipt goes to the servers, which take no store receipt.
+            C2SModule.MakeNextPurchasePaidForTest("sales-order");
+            Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("FailedBuyProduct")), "the servers' refusal");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+        }
+    }
+
+    [Fact]
+    public void TheGrowthShortcutListsTheBlessingsRewardsAndSellsItOnlyThroughTheStore()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusGrowth");
+            // Data/products.json's L_BLESS_01 (appearType 11) has the village ask the servers for the blessing's rewards.
+            Playthrough.Command("send Game_Village(Clone) onGrowthShortcut");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Growth(Clone)/_iapPrice: US$9.99"), "the growth dialog");
+            Assert.Equal(3, Engine.ScreenTexts().Count(t => t.Contains("Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone)/_stackCount: 100")));
+
+            // Not bought, a reward is only to look at.
+            Playthrough.Command("send Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone) onActionButton");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: 100 gems at level 10"), "the reward's view");
+
+            // Paid at the store (the test's own call) after the servers' check, the receipt is refused: nothing is bought.
+            C2SModule.MakeNextPurchasePaidForTest("growth-order");
+            Playthrough.Command("send Dialog_Growth(Clone) onBuyButton");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("FailedBuyProduct")), "the servers' refusal");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+        }
+    }
+
+    [Fact]
+    public void TheAvatarMenuBuysACostumePutsItOnAndEnchantsIt()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusAvatar");
+            Playthrough.Command("send Game_Village(Clone) onAvatarShortcut");
+            // Data/products.json's A_COSTUME_01: the festival costume for 50 gems.
+            string row = "Menu_Avatar(Clone)/_invenList/_invenPrefab(Clone)";
+            Playthrough.Until(() => Playthrough.Shown(row + "/_buyPrice: 50"), "the avatar products");
+            Playthrough.Command("send " + row + " onBuyButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_boughtText"), "the costume bought");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
+
+            // Past the purchase's notice, the menu offers to put it on.
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+            Playthrough.Until(() => Playthrough.Shown("_TitleText: " + TorchStringTable.Instance.GetString("costume_equip_confirm_title")), "the offer to put it on");
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => JDGameData.GetSelectedCharData().items.Any(i => i.itemType == 1200101 && i.status == ItemStatus.WEARING), "the costume on");
+
+            // A gem enchant costs AvatarEnchantTable's 10 gems for the first level.
+            Playthrough.Command("send " + row + " onEnchantGemButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 40"));
+        }
+    }
 }
