@@ -58,7 +58,15 @@ namespace Start
             {
                 MainCamera();
                 Engine.CreateObject("TutorialSkipController", typeof(TutorialSkipController));
-                UIRoot(true, Content("UISTACK_GCOMMON", typeof(GameSingleController)));
+                UIStackManager stack = UIRoot(true, Content("UISTACK_GCOMMON", typeof(GameSingleController)));
+                // The HUD's prefabs hold what its code takes: a mob bar's background, the indicators' sprites.
+                UIRootController hud = stack.transform.parent.GetComponent<UIRootController>();
+                Engine.CreateObject("Bg").transform.parent = hud._mobHPPrefab;
+                Engine.CreateObject("Sprite", typeof(SimpleSprite)).transform.parent = hud._mapIndicatorPrefab;
+                foreach (Transform t in new[] { hud._enemyIndicatorPrefab, hud._friendIndicatorPrefab, hud._juggernautIndicatorPrefab })
+                    t.gameObject.AddComponent<SimpleSprite>();
+                foreach (InGameCharStatController stat in new[] { hud._charStatController, hud._pvpMyStatController, hud._pvpEnemyStatController })
+                    stat.RageFlushAnimation.gameObject.AddComponent<AutoSimpleSprite>();
             });
         }
 

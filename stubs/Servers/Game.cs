@@ -73,7 +73,7 @@ namespace Servers
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
             server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
-            server.On<EndStageReq>((s, req) => EndStage(s, req));
+            server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
                 products = Store.Products.Where(p => !p.ContainsKey("classType") || p["classType"].GetUInt32() == req.classType).Select(Product).ToList(),
@@ -514,6 +514,29 @@ namespace Servers
             }
             if (info != null) info.grade = Math.Max(info.grade, req.rank);
             return Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+        }
+
+        /// <summary>
+        /// A daily dungeon, labyrinth or tower floor ends with the room's end noti: cleared, with the floor's round and
+        /// 100 gold; given up, round 0 (back to the mode's menu). Other rooms: null.
+        /// </summary>
+        static EndStageAns EndRoom(Session s, EndStageReq req)
+        {
+            bool clear = req.endType == EndStageReq.EndType.Clear;
+            var rewards = clear ? new[] { Store.Gain(s.Account.Selected, Store.Gold, 100) } : null;
+            if (s.RoomType == RoomType.GUILD_TOWER)
+                s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp = 1000, endHp = clear ? 1000 : 0, maxHp = 1000 }));
+            else if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH)
+            {
+                uint floor = (uint)Data.Rows("StageTable").Where(r => r.Type == (uint)s.RoomType).ToList().FindIndex(r => r.U("stageIndex") == s.StageIndex) + 1;
+                s.SendAfter("END_GAME_NOTI", Answers.Msg<EndGameNoti>(new
+                {
+                    endType = clear ? EndGameNoti.EndType.ENDTYPE_KILLGUEST : 0, roundNo = clear ? floor : 0, rewards,
+                    dailyDungeonCtx = new { dungeonType = 1, floor, point = clear ? 100 : 0, nextFloor = floor + 1 },
+                }));
+            }
+            else return null;
+            return Answers.Msg<EndStageAns>();
         }
 
         static ProductInfo Product(Dictionary<string, JsonElement> p)

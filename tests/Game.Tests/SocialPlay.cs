@@ -17,7 +17,7 @@ public sealed class SocialPlay : IDisposable
 
     public SocialPlay() : this("Player") { }
 
-    SocialPlay(string charName)
+    public SocialPlay(string charName)
     {
         _play = new Playthrough();
         try { Enter(charName); }
