@@ -19,6 +19,11 @@ namespace Servers
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
+        // A match request names its kind; the room answered is the mode's own: an AI match, a team death match, the one-on-one menu.
+        static readonly Dictionary<RoomType, RoomType> MatchRooms = new Dictionary<RoomType, RoomType>
+        {
+            { RoomType.DEATH_AI, RoomType.PVP_Avatar }, { RoomType.GUILD, RoomType.PVP_Old }, { RoomType.ONE_TO_ONE_ENTER, RoomType.PVP_Solo_Menu },
+        };
 
         public static TcpServer Server(int port)
         {
@@ -247,20 +252,33 @@ namespace Servers
                 rewards = new uint[] { 10, 20, 30 }.Select(level => new { level, value = 100, receipt = LevelupBlessReceipt.LEVELUP_BLESS_AVAILABLE }).ToList(),
             }));
             server.On<LevelupBlessRewardReq>((s, req) => Answers.Msg<LevelupBlessRewardAns>(new { errorCode = ErrorCode.INVALID_REQUEST }));
-            // A started game is playing at once; the players are this player alone.
+            // A started game is playing at once; the players are this player alone, and in an AI match an avatar of
+            // the player's character at the difficulty asked, on the red team.
             server.On<StartGameReq>((s, req) =>
             {
                 Account a = s.Account;
+                var avatars = new List<CharacterTotalInfo>();
+                if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
+                avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
                 }));
-                return Answers.Msg<StartGameAns>(new { req.timer, objectIds = new[] { a.Selected.Csn }, avatars = new[] { Total(a, a.Selected) }, isRedTeam = new[] { false } });
+                return Answers.Msg<StartGameAns>(new
+                {
+                    req.timer, objectIds = new[] { a.Selected.Csn }, avatars, avatarGrades = avatars.Select(x => s.AvatarGrade).ToList(),
+                    isRedTeam = new[] { avatars.Count > 0 },   // by player, and in an AI match by avatar too: its one avatar
+                });
             });
             server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
             {
                 ans = Answers.Msg<EnterRoomAns>(new { type = s.RoomType, roomNo = s.RoomNo, hostObjectId = s.Account.Selected.Csn, players = new[] { Total(s.Account, s.Account.Selected) } }),
+            }));
+            // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open.
+            server.On<DeathMatchTimeReq>((s, req) => Answers.Msg<DeathMatchTimeAns>(new
+            {
+                dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = 86400,
             }));
             // No other player comes: the match is this player's own room, as its host.
             server.On<SoloMatchReq>((s, req) =>
@@ -443,6 +461,7 @@ namespace Servers
             Account a = s.Account;
             Character c = a.Selected;
             bool village = req.type == RoomType.VILLAGE;
+            RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
             uint cost = stage != null && new uint[] { 2, 3, 11, 12 }.Contains(stage.Type) ? 5u : 0u;
@@ -457,8 +476,9 @@ namespace Servers
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
-                req.type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
+                type, roomNo, stageIndex = req.levelIndex, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
                 players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
+                deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex),
             });
@@ -490,10 +510,21 @@ namespace Servers
                     dailyRewards = Store.Start["daily"].Select(d => Store.NewItem(d[0], d[1])).ToList(), dayCount = a.DailyDay, restDayCount = 7 - a.DailyDay,
                 });
             }
+            // The boss raid's bosses: one for each boss-raid stage of StageTable, its first mob (Data/mobs.json).
+            Answers.Set(ans.bossRaidInfo, new
+            {
+                restTime = 86400f, seasonNo = 1,
+                bossInfos = Data.Rows("StageTable").Where(r => r.Type == 4).Select(r => new { r, m = Data.Mobs(r.U("stageIndex")).First() }).Select(x => new
+                {
+                    stageIndex = x.r.U("stageIndex"), mobType = x.m.mobIndex, bossLevel = x.m.level, bossHp = x.m.hp, reqLevel = 20, recommendLevel = x.m.level,
+                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = 5, killTimeInSec = 600, rewards = new[] { Store.NewItem(Store.Gold, 1000) },
+                }).ToList(),
+            });
             if (req.deathMatchContext != null)
                 ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
             s.RoomNo = (ushort)roomNo;
-            s.RoomType = req.type;
+            s.RoomType = type;
+            s.AvatarGrade = req.deathMatchContext?.avatarDifficulty ?? 0;
             s.StageIndex = stage == null ? 0 : req.levelIndex;
             return ans;
         }

@@ -172,7 +172,7 @@ namespace Servers
     {
         public Account Account;
         public ushort RoomNo;
-        public uint StageIndex, Room;   // the room entered (EnterRoomReq), its stage
+        public uint StageIndex, Room, AvatarGrade;   // the room entered (EnterRoomReq), its stage, an AI match's difficulty
         public obritia.Game.RoomType RoomType;
         public bool Closed;
         readonly Stream _stream;
