@@ -32,4 +32,76 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "back in the daily dungeon's menu");
         BackToVillage();
     }
+
+    // Labyrinth: its info from LabyrinthInfoAns, a reap and the battle log answered, then a floor entered,
+    // paused and given up, back to the labyrinth's menu.
+    [Fact]
+    public void LabyrinthReapsLogsAndAFloorIsGivenUp()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && Shown("Menu_Labyrinth(Clone)/_fairyDustStockInfo: 0/1000"), "the labyrinth's info");
+        Command("send Menu_Labyrinth(Clone) onReapButton");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_materialCount: 0"), "the reap");
+        // The log button waits for the reap's answer, as a player's second tap would.
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[0].Button/spriteText: OK") || !Engine.Command("send Menu_Labyrinth(Clone) onLogButton"), "no battles in the log");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Command("send Menu_Labyrinth(Clone) onEnterButton");
+        Until(() => JDConfig.Instance.IsLabyrinth() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
+        Command("send UI_PauseMenu OnPause");
+        Until(() => JDConfig.Instance.MenuPhase, "paused");
+        Command("send Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000"), "back in the labyrinth's menu");
+        BackToVillage();
+    }
+
+    // Boss raid: the village's shortcut opens the raid lobby with the server's bosses, whose list makes a
+    // public room (EnterRoom BOSSRAID) with this player in it.
+    [Fact]
+    public void BossRaidListMakesARoom()
+    {
+        Command("send Game_Village(Clone) onBossraidShortcut");
+        Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the boss raid lobby");
+        Command("send Menu_BossRaid(Clone) onBossList");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
+        Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_BossRaidRoom(Clone)/_roomTitle") && Shown("Lv. 20") && Shown("_charPanels[0].NameValue: Moder"), "the raid room");
+        Leave();
+    }
+
+    // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns; the personal
+    // ladder's start makes a death-match room (EnterRoom) with this player in it.
+    [Fact]
+    public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Dialog_Versus(Clone)/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
+        Assert.True(Shown("Dialog_Versus(Clone)/_cdRewardEasy: 1"));
+        BackToVillage();
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
+        Command("send Menu_DeathMatch(Clone) onStartButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        Leave();
+    }
+
+    /// <summary>Backs out of a mode's lobby scene until the village's top menu is the nearest content.</summary>
+    static void Leave()
+    {
+        Until(() =>
+        {
+            if (Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton")) return true;
+            // A room asks before it is left.
+            if (Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: Exit")) Engine.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            else if (!Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
+            Engine.RunFrames(30);
+            return false;
+        }, "back in the village");
+        BackToVillage();
+    }
 }

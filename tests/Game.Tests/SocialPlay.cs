@@ -17,7 +17,7 @@ public sealed class SocialPlay : IDisposable
 
     public SocialPlay() : this("Player") { }
 
-    public SocialPlay(string charName)
+    internal SocialPlay(string charName)
     {
         _play = new Playthrough();
         try { Enter(charName); }
