@@ -16,8 +16,8 @@ public sealed class ModesPlay : System.IDisposable
 public class ModesTests : IClassFixture<ModesPlay>
 {
     // Daily dungeon: the village's dungeon dialog opens it with the server's DailyDungeonInfoAns; its floor
-    // starts (EnterRoom, then StartGame once loaded), the pause menu's exit gives the floor up, and the
-    // result leads back to the village.
+    // starts (EnterRoom, then StartGame once loaded); the resurrect dialog a death shows buys a resurrection
+    // for gems (ResurrectAns), and the pause menu's exit gives the floor up, back to the daily dungeon's menu.
     [Fact]
     public void DailyDungeonFloorStartsPausesAndIsGivenUp()
     {
@@ -26,6 +26,10 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
         Command("send Menu_Daily(Clone) onStartNext");
         Until(() => JDConfig.Instance.IsDailyDungeon() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
+        uint gems = JDGameData.Gem;
+        Assert.True(GameDailyDungeonResurrectDialogController.ShowResurrect());
+        Command("send Game_Dialog_DailyDungeon_Resurrect(Clone) onResurrectButton");
+        Until(() => JDGameData.Gem == gems - 10 && !JDConfig.Instance.MenuPhase, "the resurrection paid");
         Command("send UI_PauseMenu OnPause");
         Until(() => JDConfig.Instance.MenuPhase, "paused");
         Command("send Game_Dialog_DailyDungeon_Resurrect(Clone) onExit");
