@@ -21,11 +21,12 @@ public sealed class SocialPlay : IDisposable
 
     public SocialPlay() : this("Player") { }
 
-    SocialPlay(string charName)
+    internal SocialPlay(string charName)
     {
         using (new Playthrough())
         {
-            Playthrough.IntoVillage("Buddy");
+            // (a name is taken once a run of the servers: another fixture's other player takes its own)
+            Playthrough.IntoVillage(charName == "Player" ? "Buddy" : charName + "Pal");
             BuddyCsn = JDGameData.GetSelCharNo();
         }
         _play = new Playthrough();
