@@ -161,6 +161,33 @@ namespace Servers
                 items.ForEach(i => i.durability = i.maxDurability);
                 return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
             });
+            // A jewel goes into an empty socket (option 34) and gives it its option; out again, it comes back but for
+            // JewelEquipCostTable's chance of failing (a gem removal never fails). Both by the jewel's level, the end of its name.
+            server.On<EquipJewelReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo jewel = c.Items.FirstOrDefault(i => i.iid == req.iidJewel && i.options.Count > 0);
+                ItemOption socket = c.Items.FirstOrDefault(i => i.iid == req.iidItem)?.options.FirstOrDefault(o => o.optionNo == req.optionNo && o.index == 34);
+                if (jewel == null || socket == null) return Answers.Msg<EquipJewelAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, JewelCost(jewel.itemType).U("goldEquip"))) return Answers.Msg<EquipJewelAns>(new { errorCode = NotEnough(Store.Gold) });
+                c.Items.Remove(jewel);
+                Answers.Set(socket, new { jewel.options[0].index, jewel.options[0].val, jewelItemType = jewel.itemType });
+                return Answers.Msg<EquipJewelAns>(new { itemInfo = c.Items.First(i => i.iid == req.iidItem), rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            server.On<UnequipJewelReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                ItemOption socket = item?.options.FirstOrDefault(o => o.optionNo == req.optionNo && o.jewelItemType == req.jewelItemType && o.jewelItemType != 0);
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (socket == null) return Answers.Msg<UnequipJewelAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                TableRow cost = JewelCost(socket.jewelItemType);
+                if (!Store.Pay(c.Owner, currency, cost.U(req.useGem ? "gemUnequip" : "goldUnequip"))) return Answers.Msg<UnequipJewelAns>(new { errorCode = NotEnough(currency) });
+                bool success = req.useGem || new Random().NextDouble() >= cost.Json.GetProperty("failProb").GetDouble();
+                ItemInfo jewel = success ? Store.Gain(c, socket.jewelItemType, 1) : null;
+                Answers.Set(socket, new { index = 34, val = 0, jewelItemType = 0 });
+                return Answers.Msg<UnequipJewelAns>(new { itemInfo = item, jewelItemInfo = jewel, rest = Store.Rest(c.Owner, currency), success, req.useGem });
+            });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
             server.On<EquipSkillReq>((s, req) =>
@@ -418,6 +445,15 @@ namespace Servers
             JsonElement exps = Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps");
             item.enchantLevel++;
             item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
+        }
+
+        /// <summary>JewelEquipCostTable's row for a jewel's level: the number at the end of its itemName, 1 to the last row.</summary>
+        static TableRow JewelCost(uint jewelType)
+        {
+            string name = Data.Rows("ItemDataTable").First(r => r.U("itemType") == jewelType).Json.GetProperty("itemName").GetString();
+            uint.TryParse(name.Substring(name.LastIndexOf('_') + 1), out uint level);
+            List<TableRow> rows = Data.Rows("JewelEquipCostTable").ToList();
+            return rows[(int)Math.Min(Math.Max(level, 1), rows.Count) - 1];
         }
 
         static object Status(Character c, ulong iid, ItemStatus status, object ans)

@@ -126,9 +126,11 @@ namespace Servers
             // Equipment enchants up to +10.
             var item = Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100,
                 maxEnchantLevel = Data.Equipment(itemType) ? 10 : 0 });
-            // A rune (item category 25) carries one option, as the client shows it: attack by its grade.
+            // A jewel or a rune (item categories 14 to 25) carries one option, as the client shows it: attack by its grade.
             TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
-            if (row != null && row.U("category") == 25) item.options.Add(Answers.Msg<ItemOption>(new { index = 1, val = 10 * (row.U("grade") + 1) }));
+            if (row != null && row.U("category") >= 14 && row.U("category") <= 25) item.options.Add(Answers.Msg<ItemOption>(new { index = 1, val = 10 * (row.U("grade") + 1) }));
+            // Equipment of magic grade and above has an empty jewel socket (option 34).
+            if (row != null && Data.Equipment(itemType) && row.U("grade") >= 1) item.options.Add(Answers.Msg<ItemOption>(new { index = 34, optionNo = 1 }));
             return item;
         }
 

@@ -74,7 +74,7 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]9/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]10/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
         }
     }
@@ -89,7 +89,7 @@ public class BagTests
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]8/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]9/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
@@ -114,6 +114,27 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
             Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1, "the helmet enchanted for gems");
+        }
+    }
+
+    [Fact]
+    public void AJewelGoesIntoTheSocketAndOut()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagJewel");
+            // The magic chest has an empty socket: its jewel menu lists the garnet, which goes in for gold.
+            Tap(300101);
+            Command("send Menu_Inventory(Clone) OnButtonJewel");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_jewel_title")) && !UIManager.instance.blockInput, "the jewel menu");
+            Tap(1500101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Command("send Menu_Modify(Clone) OnButtonEquip");
+            Until(() => JDGameData.GetSelCharItem(1500101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10000")
+                && Shown("_jewelSlotButtons[0]._equipButton/spriteText: " + TorchStringTable.Instance.GetString("min_attack", true)), "the garnet in the socket");
+            // Taken out again, protected, for gems.
+            Command("send Menu_Modify(Clone) OnButtonSlot1");
+            TapDialog("modify_jewel_separate_title", 2);
+            Until(() => JDGameData.GetSelCharItem(1500101u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the garnet back");
         }
     }
 }
