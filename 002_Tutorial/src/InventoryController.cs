@@ -453,7 +453,7 @@ public partial class InventoryController : BottomMenuController
             }
 
             UIUtility.SetButtonEnabled(_infoButton, itemData.IsEquipable() || itemData.IsJewel());
-            UIUtility.SetButtonEnabled(_optionButton, itemData.IsEquipable() && !isEpicPlus);
+            UIUtility.SetButtonEnabled(_optionButton, itemData.IsEquipable() && isEpicPlus);
 
             // Combining is considered only for evolvable accessories, weapons and clothing,
             // excluding wings, and only for grades from Magic through Ancient.

@@ -17,6 +17,7 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
@@ -187,6 +188,28 @@ namespace Servers
                 ItemInfo jewel = success ? Store.Gain(c, socket.jewelItemType, 1) : null;
                 Answers.Set(socket, new { index = 34, val = 0, jewelItemType = 0 });
                 return Answers.Msg<UnequipJewelAns>(new { itemInfo = item, jewelItemInfo = jewel, rest = Store.Rest(c.Owner, currency), success, req.useGem });
+            });
+            // New options for an item of epic grade or above: its attack (option 1) rolls anew between 1 and 10 a grade, for 10 gems
+            // a grade or an option ticket; sockets and jewels stay.
+            server.On<ChangeItemOptionInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null || Grade(item.itemType) < 3) return Answers.Msg<ChangeItemOptionInfoAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                var options = item.options.Where(o => o.index == 34 || o.jewelItemType != 0).ToList();
+                options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, minVal = 1, maxVal = 10 * (Grade(item.itemType) + 1) }));
+                return Answers.Msg<ChangeItemOptionInfoAns>(new { options, priceGem = 10 * Grade(item.itemType), priceTicke = 1 });
+            });
+            server.On<ChangeItemOptionReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid), ticket = Store.Item(c, OptionTicket);
+                if (item == null || Grade(item.itemType) < 3) return Answers.Msg<ChangeItemOptionAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                if (req.useGem ? !Store.Pay(c.Owner, Store.Gem, 10 * Grade(item.itemType)) : (ticket?.stackCount ?? 0) == 0)
+                    return Answers.Msg<ChangeItemOptionAns>(new { errorCode = (uint)NotEnough(Store.Gem) });
+                if (!req.useGem) ticket.stackCount--;
+                item.options.RemoveAll(o => o.index != 34 && o.jewelItemType == 0);
+                item.options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, val = new Random().Next(1, 10 * (int)Grade(item.itemType) + 11) }));
+                return Answers.Msg<ChangeItemOptionAns>(new { itemInfo = item, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0, req.useGem });
             });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
@@ -445,6 +468,12 @@ namespace Servers
             JsonElement exps = Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps");
             item.enchantLevel++;
             item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
+        }
+
+        /// <summary>An item's grade in ItemDataTable (0 normal to 5 ancient).</summary>
+        static uint Grade(uint itemType)
+        {
+            return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType)?.U("grade") ?? 0;
         }
 
         /// <summary>JewelEquipCostTable's row for a jewel's level: the number at the end of its itemName, 1 to the last row.</summary>

@@ -137,4 +137,23 @@ public class BagTests
             Until(() => JDGameData.GetSelCharItem(1500101u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the garnet back");
         }
     }
+
+    [Fact]
+    public void TheEpicAmuletGetsNewOptions()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagOption");
+            // Options change on epic items and above: the dialog lists what the server says they may become.
+            Tap(700101);
+            Assert.True(Bag._optionButton.controlIsEnabled);
+            Command("send Menu_Inventory(Clone) OnButtonOption");
+            // New ones for 30 gems, once confirmed.
+            TapDialog("inven_option", 2);
+            Engine.RunFrames(2);
+            TapDialog("inven_option", 1);
+            Until(() => Shown("OptionResultAfter/_optionItemPrefab(Clone)/StatTitle: " + TorchStringTable.Instance.GetString("min_attack", true))
+                && Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the amulet's new options");
+        }
+    }
 }
