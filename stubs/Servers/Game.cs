@@ -211,6 +211,35 @@ namespace Servers
                 item.options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, val = new Random().Next(1, 10 * (int)Grade(item.itemType) + 11) }));
                 return Answers.Msg<ChangeItemOptionAns>(new { itemInfo = item, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0, req.useGem });
             });
+            // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
+            // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade.
+            server.On<EvolveItemInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow to = item == null ? null : EvolvesTo(item.itemType);
+                if (to == null) return Answers.Msg<EvolveItemInfoAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                return Answers.Msg<EvolveItemInfoAns>(new
+                {
+                    itemInfo = Store.NewItem(to.U("itemType"), 1), reqItemInfos = new[] { Store.NewItem(Stone(item.itemType), 1) },
+                    needGold = 1000 * Grade(item.itemType), successRate100 = 100, maxSuccessRate100 = 100,
+                });
+            });
+            server.On<EvolveItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow to = item == null ? null : EvolvesTo(item.itemType);
+                ItemInfo stone = to == null ? null : Store.Item(c, Stone(item.itemType));
+                if (stone == null || stone.stackCount == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, 1000 * Grade(item.itemType))) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                stone.stackCount--;
+                ItemInfo made = Store.NewItem(to.U("itemType"), 1);
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, enchantLevel = 0 });
+                return Answers.Msg<EvolveItemAns>(new
+                {
+                    itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
+                });
+            });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
             server.On<EquipSkillReq>((s, req) =>
@@ -474,6 +503,20 @@ namespace Servers
         static uint Grade(uint itemType)
         {
             return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType)?.U("grade") ?? 0;
+        }
+
+        /// <summary>The item an item evolves into: of its category and class, the lowest grade above its own.</summary>
+        static TableRow EvolvesTo(uint itemType)
+        {
+            TableRow from = Data.Rows("ItemDataTable").First(r => r.U("itemType") == itemType);
+            return Data.Rows("ItemDataTable").Where(r => r.U("category") == from.U("category") && r.U("classType") == from.U("classType") && r.U("grade") > from.U("grade"))
+                .OrderBy(r => r.U("grade")).FirstOrDefault();
+        }
+
+        /// <summary>The stone (ItemDataTable's category 31) of an item's grade.</summary>
+        static uint Stone(uint itemType)
+        {
+            return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("category") == 31 && r.U("grade") == Grade(itemType))?.U("itemType") ?? 0;
         }
 
         /// <summary>JewelEquipCostTable's row for a jewel's level: the number at the end of its itemName, 1 to the last row.</summary>

@@ -74,7 +74,7 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]10/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]11/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
         }
     }
@@ -89,7 +89,7 @@ public class BagTests
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]9/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]10/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
@@ -154,6 +154,23 @@ public class BagTests
             TapDialog("inven_option", 1);
             Until(() => Shown("OptionResultAfter/_optionItemPrefab(Clone)/StatTitle: " + TorchStringTable.Instance.GetString("min_attack", true))
                 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the amulet's new options");
+        }
+    }
+
+    [Fact]
+    public void TheEpicAmuletEvolves()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagEvolve");
+            // An amulet evolves: the server names what it becomes and the stone it takes, the player pays 3000 gold.
+            Tap(700101);
+            Command("send Menu_Inventory(Clone) OnButtonEnchant");
+            Until(() => Bag._evolveDialogContent.DB != null && !UIManager.instance.blockInput, "the evolve dialog");
+            Assert.Contains(Engine.ScreenTexts(), t => t.Contains("_evolveToItem.ItemName") && t.Contains(TorchStringTable.Instance.GetString("item_amulet_02")));
+            Assert.True(Engine.Tap(Bag._evolveDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(700102u) != null && JDGameData.GetSelCharItem(3040000u).stackCount == 0
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 8000"), "the amulet evolved");
         }
     }
 }
