@@ -888,7 +888,7 @@ public class CombineController : BottomMenuController
 
             && !UIUtility.IsItemLock(itemInfo.iid)
 
-            && !(_itemInfo.itemLevel - 2 > itemInfo.itemLevel)
+            && !(_itemInfo.itemLevel > itemInfo.itemLevel + 2)
 
             ;
     }

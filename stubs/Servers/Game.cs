@@ -240,6 +240,31 @@ namespace Servers
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
                 });
             });
+            // Fusing items: one item of the same category and grade fills the fusion and raises the item a level, for a stone
+            // of its grade and 100 gold a level.
+            server.On<FusionItemInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<FusionItemInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                return Answers.Msg<FusionItemInfoAns>(new
+                {
+                    itemInfo = Answers.Set(Store.NewItem(item.itemType, 1), new { itemLevel = item.itemLevel + 1 }), needGold = 100 * item.itemLevel, needPieceFactor = 1,
+                    reqItemInfos = new[] { Store.NewItem(Stone(item.itemType), 1) },
+                });
+            });
+            server.On<FusionItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                var mats = c.Items.Where(i => req.matiids.Contains(i.iid) && i != item).ToList();
+                ItemInfo stone = item == null ? null : Store.Item(c, Stone(item.itemType));
+                if (mats.Count == 0 || stone == null || stone.stackCount == 0) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, 100 * item.itemLevel)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                mats.ForEach(m => c.Items.Remove(m));
+                stone.stackCount--;
+                item.itemLevel++;
+                return Answers.Msg<FusionItemAns>(new { itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone } });
+            });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
             server.On<EquipSkillReq>((s, req) =>

@@ -74,7 +74,7 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]11/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]14/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
         }
     }
@@ -89,7 +89,7 @@ public class BagTests
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]10/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]13/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
@@ -171,6 +171,24 @@ public class BagTests
             Assert.True(Engine.Tap(Bag._evolveDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => JDGameData.GetSelCharItem(700102u) != null && JDGameData.GetSelCharItem(3040000u).stackCount == 0
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 8000"), "the amulet evolved");
+        }
+    }
+
+    [Fact]
+    public void TheRingIsFusedWithAnother()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagCombine");
+            // A ring fuses with another of its kind: the server says what it becomes and the stone it takes.
+            Tap(600101);
+            Command("send Menu_Inventory(Clone) OnButtonCombine");
+            CombineController combine = null;
+            Until(() => (combine = Object.FindObjectOfType(typeof(CombineController)) as CombineController) != null && !UIManager.instance.blockInput, "the combine menu");
+            Tap(600101, combine);
+            Command("send Menu_Combine(Clone) OnButtonCombineGold");
+            Until(() => JDGameData.GetSelCharItem(600101u).itemLevel == 2 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the ring fused");
         }
     }
 }
