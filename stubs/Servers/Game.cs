@@ -17,6 +17,7 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
@@ -184,6 +185,109 @@ namespace Servers
                 if (!Store.Pay(c.Owner, Store.Gold, 10 * (uint)items.Count)) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
                 items.ForEach(i => i.durability = i.maxDurability);
                 return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            // A jewel goes into an empty socket (option 34) and gives it its option; out again, it comes back but for
+            // JewelEquipCostTable's chance of failing (a gem removal never fails). Both by the jewel's level, the end of its name.
+            server.On<EquipJewelReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo jewel = c.Items.FirstOrDefault(i => i.iid == req.iidJewel && i.options.Count > 0);
+                ItemOption socket = c.Items.FirstOrDefault(i => i.iid == req.iidItem)?.options.FirstOrDefault(o => o.optionNo == req.optionNo && o.index == 34);
+                if (jewel == null || socket == null) return Answers.Msg<EquipJewelAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, JewelCost(jewel.itemType).U("goldEquip"))) return Answers.Msg<EquipJewelAns>(new { errorCode = NotEnough(Store.Gold) });
+                c.Items.Remove(jewel);
+                Answers.Set(socket, new { jewel.options[0].index, jewel.options[0].val, jewelItemType = jewel.itemType });
+                return Answers.Msg<EquipJewelAns>(new { itemInfo = c.Items.First(i => i.iid == req.iidItem), rest = Store.Rest(c.Owner, Store.Gold) });
+            });
+            server.On<UnequipJewelReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                ItemOption socket = item?.options.FirstOrDefault(o => o.optionNo == req.optionNo && o.jewelItemType == req.jewelItemType && o.jewelItemType != 0);
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (socket == null) return Answers.Msg<UnequipJewelAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                TableRow cost = JewelCost(socket.jewelItemType);
+                if (!Store.Pay(c.Owner, currency, cost.U(req.useGem ? "gemUnequip" : "goldUnequip"))) return Answers.Msg<UnequipJewelAns>(new { errorCode = NotEnough(currency) });
+                bool success = req.useGem || new Random().NextDouble() >= cost.Json.GetProperty("failProb").GetDouble();
+                ItemInfo jewel = success ? Store.Gain(c, socket.jewelItemType, 1) : null;
+                Answers.Set(socket, new { index = 34, val = 0, jewelItemType = 0 });
+                return Answers.Msg<UnequipJewelAns>(new { itemInfo = item, jewelItemInfo = jewel, rest = Store.Rest(c.Owner, currency), success, req.useGem });
+            });
+            // New options for an item of epic grade or above: its attack (option 1) rolls anew between 1 and 10 a grade, for 10 gems
+            // a grade or an option ticket; sockets and jewels stay.
+            server.On<ChangeItemOptionInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null || Grade(item.itemType) < 3) return Answers.Msg<ChangeItemOptionInfoAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                var options = item.options.Where(o => o.index == 34 || o.jewelItemType != 0).ToList();
+                options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, minVal = 1, maxVal = 10 * (Grade(item.itemType) + 1) }));
+                return Answers.Msg<ChangeItemOptionInfoAns>(new { options, priceGem = 10 * Grade(item.itemType), priceTicke = 1 });
+            });
+            server.On<ChangeItemOptionReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid), ticket = Store.Item(c, OptionTicket);
+                if (item == null || Grade(item.itemType) < 3) return Answers.Msg<ChangeItemOptionAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                if (req.useGem ? !Store.Pay(c.Owner, Store.Gem, 10 * Grade(item.itemType)) : (ticket?.stackCount ?? 0) == 0)
+                    return Answers.Msg<ChangeItemOptionAns>(new { errorCode = (uint)NotEnough(Store.Gem) });
+                if (!req.useGem) ticket.stackCount--;
+                item.options.RemoveAll(o => o.index != 34 && o.jewelItemType == 0);
+                item.options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, val = new Random().Next(1, 10 * (int)Grade(item.itemType) + 11) }));
+                return Answers.Msg<ChangeItemOptionAns>(new { itemInfo = item, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0, req.useGem });
+            });
+            // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
+            // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade.
+            server.On<EvolveItemInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow to = item == null ? null : EvolvesTo(item.itemType);
+                if (to == null) return Answers.Msg<EvolveItemInfoAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                return Answers.Msg<EvolveItemInfoAns>(new
+                {
+                    itemInfo = Store.NewItem(to.U("itemType"), 1), reqItemInfos = new[] { Store.NewItem(Stone(item.itemType), 1) },
+                    needGold = 1000 * Grade(item.itemType), successRate100 = 100, maxSuccessRate100 = 100,
+                });
+            });
+            server.On<EvolveItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow to = item == null ? null : EvolvesTo(item.itemType);
+                ItemInfo stone = to == null ? null : Store.Item(c, Stone(item.itemType));
+                if (stone == null || stone.stackCount == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, 1000 * Grade(item.itemType))) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                stone.stackCount--;
+                ItemInfo made = Store.NewItem(to.U("itemType"), 1);
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, enchantLevel = 0 });
+                return Answers.Msg<EvolveItemAns>(new
+                {
+                    itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
+                });
+            });
+            // Fusing items: one item of the same category and grade fills the fusion and raises the item a level, for a stone
+            // of its grade and 100 gold a level.
+            server.On<FusionItemInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<FusionItemInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                return Answers.Msg<FusionItemInfoAns>(new
+                {
+                    itemInfo = Answers.Set(Store.NewItem(item.itemType, 1), new { itemLevel = item.itemLevel + 1 }), needGold = 100 * item.itemLevel, needPieceFactor = 1,
+                    reqItemInfos = new[] { Store.NewItem(Stone(item.itemType), 1) },
+                });
+            });
+            server.On<FusionItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                var mats = c.Items.Where(i => req.matiids.Contains(i.iid) && i != item).ToList();
+                ItemInfo stone = item == null ? null : Store.Item(c, Stone(item.itemType));
+                if (mats.Count == 0 || stone == null || stone.stackCount == 0) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, 100 * item.itemLevel)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                mats.ForEach(m => c.Items.Remove(m));
+                stone.stackCount--;
+                item.itemLevel++;
+                return Answers.Msg<FusionItemAns>(new { itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone } });
             });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
@@ -455,6 +559,35 @@ namespace Servers
             JsonElement exps = Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps");
             item.enchantLevel++;
             item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
+        }
+
+        /// <summary>An item's grade in ItemDataTable (0 normal to 5 ancient).</summary>
+        static uint Grade(uint itemType)
+        {
+            return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType)?.U("grade") ?? 0;
+        }
+
+        /// <summary>The item an item evolves into: of its category and class, the lowest grade above its own.</summary>
+        static TableRow EvolvesTo(uint itemType)
+        {
+            TableRow from = Data.Rows("ItemDataTable").First(r => r.U("itemType") == itemType);
+            return Data.Rows("ItemDataTable").Where(r => r.U("category") == from.U("category") && r.U("classType") == from.U("classType") && r.U("grade") > from.U("grade"))
+                .OrderBy(r => r.U("grade")).FirstOrDefault();
+        }
+
+        /// <summary>The stone (ItemDataTable's category 31) of an item's grade.</summary>
+        static uint Stone(uint itemType)
+        {
+            return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("category") == 31 && r.U("grade") == Grade(itemType))?.U("itemType") ?? 0;
+        }
+
+        /// <summary>JewelEquipCostTable's row for a jewel's level: the number at the end of its itemName, 1 to the last row.</summary>
+        static TableRow JewelCost(uint jewelType)
+        {
+            string name = Data.Rows("ItemDataTable").First(r => r.U("itemType") == jewelType).Json.GetProperty("itemName").GetString();
+            uint.TryParse(name.Substring(name.LastIndexOf('_') + 1), out uint level);
+            List<TableRow> rows = Data.Rows("JewelEquipCostTable").ToList();
+            return rows[(int)Math.Min(Math.Max(level, 1), rows.Count) - 1];
         }
 
         static object Status(Character c, ulong iid, ItemStatus status, object ans)
