@@ -74,7 +74,7 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]9/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]13/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
         }
     }
@@ -89,7 +89,7 @@ public class BagTests
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]8/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]12/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.

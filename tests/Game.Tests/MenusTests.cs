@@ -223,6 +223,30 @@ public class MenusTests
             // The rune shop lists the table's rune for 20 gems.
             Playthrough.Command("send Menu_Skill(Clone) onRuneShopButton");
             Playthrough.Until(() => Playthrough.Shown("Dialog_RuneShop(Clone)/_productPanels[0]._buyPrice: 20"), "the rune shop's list");
+            // Bought past the gem confirm: the gems drop by 20 and the new rune goes into the rune bag.
+            // (the shop's own frame is a classic dialog too: the confirm on top of it is found by its title)
+            Playthrough.Command("send Dialog_RuneShop(Clone) onBuyButton0");
+            Playthrough.Until(() => !UIManager.instance.blockInput, "the gem confirm");
+            SocialPlay.TapDialog(TorchStringTable.Instance.GetString("skill_rune_buy_title"), 1);
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 80"), "the rune bought");
+            Assert.True(Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: [#00A500]Rune of Power"));
+            Assert.Equal(5u, JDGameData.CurRuneInvenSize);
+
+            // Combining: a rune of the bag takes the other four (a quarter each, FusionRuneInfoAns) for 100 gold a level.
+            foreach (string title in new[] { TorchStringTable.Instance.GetString("mail_received_item_title"), "" })
+            {
+                Playthrough.Until(() => !UIManager.instance.blockInput, "input back");
+                SocialPlay.TapDialog(title, 0);
+            }
+            Playthrough.Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Bottom.Panel");
+            Playthrough.Command("send Menu_Skill(Clone) onRuneCombineButton");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Combine(Clone)") && !UIManager.instance.blockInput, "the combine menu");
+            foreach (var panel in UnityEngine.Object.FindObjectOfType<CombineController>().GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom }).Where(p => p.ItemInfo != null))
+                Assert.True(Engine.Tap(panel.Panel.gameObject));
+            Playthrough.Command("send Menu_Combine(Clone) OnButtonCombineGold");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10700")
+                && Playthrough.Shown("Dialog_ItemDetail(Clone)/_detailRight.ItemName: [#00A500]Rune of Power"), "the runes combined");
+            Assert.Equal(2u, JDGameData.GetSelectedCharData().items.Single(i => i.itemType == 1100101 && i.itemLevel > 1).itemLevel);
         }
     }
 
@@ -334,6 +358,10 @@ public class MenusTests
             Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted");
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 40"));
+
+            // The equip button on the worn costume takes it off.
+            Playthrough.Command("send Menu_Avatar(Clone) OnButtonEquip");
+            Playthrough.Until(() => JDGameData.GetSelectedCharData().items.Single(i => i.itemType == 1200101).status == ItemStatus.IDLE, "the costume off");
         }
     }
 }
