@@ -23,16 +23,18 @@ namespace Servers
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
                 s.Account.Selected = Store.ByCsn(req.csn) ?? s.Account.Selected;
+                s.GameInvite = req.gameInviteOnOff;
                 if (!Online.Contains(s)) Online.Add(s);
                 var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
                 Answers.Set(ans.priceContext, new { createGuildGold = GuildGold, createGuildGem = GuildGem });
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
             });
-            // The client reports its character's level here (it counts levels from experience itself).
+            // The client reports its character's level here (it counts levels from experience itself), and whether it takes game invitations.
             server.On<SetOnlineStateReq>((s, req) =>
             {
                 if (s.Account?.Selected != null && req.level > 0) s.Account.Selected.Level = req.level;
+                s.GameInvite = req.availGameInvite;
                 return null;
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
@@ -274,10 +276,12 @@ namespace Servers
             Character c = Store.ByCsn(csn);
             if (c == null) return null;
             bool online = Online.Any(o => o.Account?.Selected == c);
+            // a friend takes invitations as their own client last said
+            bool availGameInvite = Online.Any(o => o.Account?.Selected == c && o.GameInvite);
             Account owner = Store.OwnerOf(csn);
             return Answers.Msg<FriendInfo>(new
             {
-                csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, usn = owner.Usn, gameServerNo = 1, guildMemberInfo = Member(owner.Guild, owner),
+                csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, availGameInvite, usn = owner.Usn, gameServerNo = 1, guildMemberInfo = Member(owner.Guild, owner),
             });
         }
     }

@@ -175,6 +175,7 @@ namespace Servers
         public uint StageIndex, Room, AvatarGrade;   // the room entered (EnterRoomReq), its stage, an AI match's difficulty
         public obritia.Game.RoomType RoomType;
         public bool Closed;
+        public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
         readonly Stream _stream;
         readonly object _lock = new object();
 

@@ -1,3 +1,5 @@
+using obritia.Comm;
+using obritia.MessageId;
 using PridaRix;
 using UnityEngine;
 using Xunit;
@@ -7,6 +9,8 @@ using static SocialPlay;
 public sealed class ModesPlay : System.IDisposable
 {
     readonly SocialPlay _play = new SocialPlay("Moder");
+    /// <summary>The other player's character, ModerPal.</summary>
+    public uint PalCsn { get { return _play.BuddyCsn; } }
     public void Dispose() { _play.Dispose(); }
 }
 
@@ -15,6 +19,10 @@ public sealed class ModesPlay : System.IDisposable
 [Collection("Engine")]
 public class ModesTests : IClassFixture<ModesPlay>
 {
+    readonly ModesPlay _play;
+
+    public ModesTests(ModesPlay play) { _play = play; }
+
     // Daily dungeon: the village's dungeon dialog opens it with the server's DailyDungeonInfoAns; its floor
     // starts (EnterRoom, then StartGame once loaded); the resurrect dialog a death shows buys a resurrection
     // for gems (ResurrectAns), and the pause menu's exit gives the floor up, back to the daily dungeon's menu.
@@ -60,9 +68,10 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Boss raid: the village's shortcut opens the raid lobby with the server's bosses, whose list makes a
-    // public room (EnterRoom BOSSRAID) with this player in it.
+    // public room (EnterRoom BOSSRAID) with this player in it; the room's invite button lists a friend, and
+    // the invitation to this room reaches them.
     [Fact]
-    public void BossRaidListMakesARoom()
+    public void BossRaidListMakesARoomAndInvitesAFriend()
     {
         Command("send Game_Village(Clone) onBossraidShortcut");
         Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the boss raid lobby");
@@ -72,6 +81,26 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_BossRaidRoom(Clone)/_roomTitle") && Shown("Lv. 20") && Shown("_charPanels[0].NameValue: Moder"), "the raid room");
+
+        using (var pal = new OtherPlayer(_play.PalCsn))
+        {
+            pal.Send(MessageId.COMM_CREATE_FRIEND_REQ, new CreateFriendReq { charName = "Moder" });
+            pal.Read<CreateFriendAns>();
+            using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))   // the request accepted as the community dialog does
+            {
+                me.Send(MessageId.COMM_ACCEPT_FRIEND_REQ, new AcceptFriendReq { csn = _play.PalCsn, accept = true });
+                me.Read<AcceptFriendAns>();
+            }
+            Engine.RunSeconds(5f);   // the friend list is asked for at most each 5 seconds
+            Command("send Menu_BossRaidRoom(Clone) onInviteButton");
+            Until(() => Shown("_inviteItemPrefab(Clone)/_charName: ModerPal") && !UIManager.instance.blockInput, "the friend to invite");
+            Command("send Dialog_Invite(Clone)/_inviteList/_inviteItemPrefab(Clone) onInviteClick");
+            TapDialog("Invite title", 1);
+            InviteCharReq invite = pal.Read<InviteCharReq>();
+            Assert.Equal(Network.Instance._roomContext.roomNo_, invite.roomNo);
+            Assert.Equal((uint)obritia.Game.RoomType.BossRaidType, invite.gameType);
+            Assert.Equal("Moder", invite.senderName);
+        }
         Leave();
     }
 

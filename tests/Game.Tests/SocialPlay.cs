@@ -117,7 +117,7 @@ public sealed class OtherPlayer : IDisposable
         _tcp.Connect(IPAddress.Loopback, Playthrough.CommPort);
         _tcp.ReceiveTimeout = 30000;
         _session = new Servers.Session(_tcp.GetStream());
-        Send(MessageId.COMM_LOGIN_REQ, new CommLoginReq { csn = csn, channelNo = 1 });
+        Send(MessageId.COMM_LOGIN_REQ, new CommLoginReq { csn = csn, channelNo = 1, gameInviteOnOff = true });
         Read<CommLoginAns>();
     }
 
