@@ -17,6 +17,7 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
@@ -163,8 +164,9 @@ namespace Servers
                 if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<ResurrectAns>(new { rest = Store.Rest(a, req.useGem ? Store.Gem : Store.Gold), resultHp = 1000, resultMp = 100 });
             });
-            server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? 5u : 500u,
-                i => i.prefixType = 1, Answers.Msg<IdentifyItemAns>(new { req.useGem })));
+            // Identifying takes an identify scroll (900010), or gems, and makes the item what it is (Identified).
+            server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : IdentifyScroll, req.useGem ? IdentifyGem : 1u,
+                i => Identify(s.Account.Selected, i), Answers.Msg<IdentifyItemAns>(new { req.useGem })));
             server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
                 i => Enchant(s.Account.Selected, i, req.materials), Answers.Msg<EnchantItemAns>(new { req.useGem })));
             // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
@@ -182,7 +184,7 @@ namespace Servers
             {
                 Character c = s.Account.Selected;
                 var items = c.Items.Where(i => req.repairAll ? i.durability < i.maxDurability : req.iids.Select(x => (ulong)x).Contains(i.iid)).ToList();
-                if (!Store.Pay(c.Owner, Store.Gold, 10 * (uint)items.Count)) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                if (!Store.Pay(c.Owner, Store.Gold, 10 * (uint)items.Sum(i => i.maxDurability - i.durability))) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
                 items.ForEach(i => i.durability = i.maxDurability);
                 return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
             });
@@ -561,6 +563,21 @@ namespace Servers
             item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
         }
 
+        /// <summary>
+        /// An unidentified weapon (1900001, ItemData.IsUnidentifiedWeapon) becomes a weapon of the character's class, other
+        /// unidentified items clothes (categories 2 to 5, of no class or its class): of those the character may wear, the highest in level.
+        /// </summary>
+        static void Identify(Character c, ItemInfo item)
+        {
+            bool weapon = item.itemType == 1900001;
+            TableRow row = Data.Rows("ItemDataTable").Where(r => (weapon ? r.U("category") == 1 && r.U("classType") == c.ClassType
+                : r.U("category") >= 2 && r.U("category") <= 5 && (r.U("classType") == 0 || r.U("classType") == c.ClassType)) && r.U("itemLevelReq") <= c.Level)
+                .OrderBy(r => r.U("itemLevel")).Last();
+            ItemInfo real = Store.NewItem(row.U("itemType"), 1);
+            Answers.Set(item, new { real.itemType, real.maxEnchantLevel, status = ItemStatus.ITEM_STATUS_NORMAL, prefixType = 1 });
+            item.options = real.options;
+        }
+
         /// <summary>An item's grade in ItemDataTable (0 normal to 5 ancient).</summary>
         static uint Grade(uint itemType)
         {
@@ -656,7 +673,7 @@ namespace Servers
             };
             foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
             foreach (uint[] w in Store.Start["weapons"].Where(w => w[0] == c.ClassType))
-                Equip(c, Store.Give(c, w[1], 1).iid, true, Answers.Msg<EquipItemAns>());
+                Equip(c, ((ItemInfo)Answers.Set(Store.Give(c, w[1], 1), new { durability = w[2] })).iid, true, Answers.Msg<EquipItemAns>());
             c.Skills.AddRange(Data.AutoLearnSkills(c.ClassType));
             for (uint set = 1; set <= 2; set++)
                 for (uint slot = 1; slot <= 4; slot++)
@@ -714,7 +731,7 @@ namespace Servers
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
             });
-            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);

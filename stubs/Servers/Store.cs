@@ -70,7 +70,7 @@ namespace Servers
         /// <summary>Products the shop lists: Data/products.json, each {productCode, itemType, stackCount, priceItemType, price, flags, iapId, sale?}.</summary>
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
         /// <summary>
-        /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType],
+        /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType, durability],
         /// "level": [level, exp], the experience the client counts that level from), and the week's daily rewards ("daily"),
         /// each [itemType, count] (a wallet counter may add its maximum).
         /// </summary>
@@ -129,6 +129,8 @@ namespace Servers
             // A jewel or a rune (item categories 14 to 25) carries one option, as the client shows it: attack by its grade.
             TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
             if (row != null && row.U("category") >= 14 && row.U("category") <= 25) item.options.Add(Answers.Msg<ItemOption>(new { index = 1, val = 10 * (row.U("grade") + 1) }));
+            // An unidentified item (category 26) is known only once identified.
+            if (row != null && row.U("category") == 26) item.status = ItemStatus.ITEM_STATUS_UNIDENTIFIED;
             // Equipment of magic grade and above has an empty jewel socket (option 34).
             if (row != null && Data.Equipment(itemType) && row.U("grade") >= 1) item.options.Add(Answers.Msg<ItemOption>(new { index = 34, optionNo = 1 }));
             return item;

@@ -51,6 +51,14 @@ public class BagTests
             Until(() => Bag._helmetSlot.Info != null && Bag._helmetSlot.Info.itemType == 200101, "the helmet in its slot");
             Assert.Equal(ItemStatus.EQUIPED, JDGameData.GetSelCharItem(Bag._helmetSlot.Info.iid).status);
 
+            // Identify, for gems with no scroll: the unidentified weapon becomes the best sword the character may wear.
+            Tap(1900001);
+            Command("send Menu_Inventory(Clone) OnButtonEquip");
+            Until(() => Bag._identifyDialogContent.DB != null && !UIManager.instance.blockInput, "the identify dialog");
+            Assert.True(Engine.Tap(Bag._identifyDialogContent.DB._buttons[1].Button.gameObject));
+            TapDialog("identify", 1);
+            Until(() => JDGameData.GetSelCharItem(10141199u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the weapon identified");
+
             // Lock (kept on the device): the chest's panel shows the lock, and the chest can't be sold.
             var chest = Tap(300101);
             Command("send Menu_Inventory(Clone) OnButtonLock");
@@ -60,7 +68,7 @@ public class BagTests
             // Sort: the first press lists the weapons first, the second the armour.
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
-            Assert.Equal(100101u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
+            Assert.Equal(10141199u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
             Assert.Equal(200101u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
@@ -74,8 +82,13 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]18/40"), "the bag expanded");
-            Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]19/40"), "the bag expanded");
+            Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 45"));
+
+            // Repair all: the worn starting sword is mended, 10 gold a point.
+            Command("send Menu_Inventory(Clone) OnButtonRepairAll");
+            TapDialog("inven_dialog_repair_all_title", 1);
+            Until(() => JDGameData.GetSelCharItem(100101u).durability == 100 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10600"), "the sword repaired");
         }
     }
 
@@ -89,7 +102,7 @@ public class BagTests
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]17/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]18/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
