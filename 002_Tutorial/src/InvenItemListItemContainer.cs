@@ -120,7 +120,7 @@ public class InvenItemListItemContainer : UIListItemContainer
 			setActive(EquippedMark, _itemInfo.status == ItemStatus.EQUIPED);
 			setActive(LockMark, UIUtility.IsItemLock(_itemInfo.iid));
 			setActive(NewMark, PridaRix.JDGameData.IsNewItem(_itemInfo.iid));
-			ApplyRepair();
+			showRepairMark();
 		}
 
 		/// <summary>
@@ -147,7 +147,15 @@ public class InvenItemListItemContainer : UIListItemContainer
 			Show(itemInfo, itemData);
 		}
 
+		/// <summary>The server repaired the item (its answer carries none): it is at full durability again.</summary>
 		public void ApplyRepair()
+		{
+			if (_itemInfo != null)
+				_itemInfo.durability = _itemInfo.maxDurability;
+			showRepairMark();
+		}
+
+		void showRepairMark()
 		{
 			setActive(RepairMark, _itemInfo != null && _itemData != null && _itemData.IsEquipable()
 			          && _itemInfo.durability < _itemInfo.maxDurability);

@@ -136,12 +136,9 @@ public partial class InventoryController : BottomMenuController
 					{
 						InvenItemForSort invenItem;
 						// Ids that are missing from the mapped inventory are skipped; the server
-						// result still applies to them. The answer carries no items: a repaired one is at full durability.
+						// result still applies to them.
 						if (_mappedInven.TryGetValue(iid, out invenItem))
-						{
-							invenItem.itemInfo.durability = invenItem.itemInfo.maxDurability;
 							invenItem.panel.ApplyRepair();
-						}
 					}
 					rebuildRepairs();
 					refreshEquipped(true);
