@@ -672,7 +672,9 @@ namespace Servers
 
         static CharacterTotalInfo Total(Account a, Character c)
         {
-            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages = c.Stages, runeSetNo = c.RuneSetNo });
+            // The crack stages of StageTable are open: a stage info with only their index and end time.
+            var stages = c.Stages.Concat(Data.Rows("StageTable").Where(r => r.Type == 3).Select(r => Answers.Msg<StageInfo>(new { stageIndex = r.U("stageIndex"), endTime = CrackEnd() }))).ToList();
+            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo });
             Answers.Set(total.simpleInfo, new
             {
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
@@ -681,6 +683,9 @@ namespace Servers
             Answers.Set(total.instanceInfo, new { objectId = c.Csn, curHp = 1000, curMp = 100, maxHp = 1000 });
             return total;
         }
+
+        /// <summary>A crack stays open for a day from whenever it is asked about.</summary>
+        static uint CrackEnd() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400; }
 
         static EnterRoomAns EnterRoom(Session s, EnterRoomReq req)
         {
@@ -706,7 +711,7 @@ namespace Servers
                 players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
                 deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
-                mobInfos = Data.Mobs(req.levelIndex),
+                mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
             });
             Answers.Set(ans.villageContext, new
             {
@@ -782,12 +787,12 @@ namespace Servers
         }
 
         /// <summary>
-        /// A daily dungeon, labyrinth or tower floor ends with the room's end noti: cleared, with the floor's round and
+        /// A daily dungeon, labyrinth, crack or tower floor ends with the room's end noti: cleared, with the floor's round and
         /// 100 gold; given up, round 0 (back to the mode's menu). Other rooms: null.
         /// </summary>
         static EndStageAns EndRoom(Session s, EndStageReq req)
         {
-            if (s.RoomType != RoomType.GUILD_TOWER && s.RoomType != RoomType.DAILY && s.RoomType != RoomType.LABYRINTH) return null;
+            if (s.RoomType != RoomType.GUILD_TOWER && s.RoomType != RoomType.DAILY && s.RoomType != RoomType.LABYRINTH && s.RoomType != RoomType.Crack) return null;
             bool clear = req.endType == EndStageReq.EndType.Clear;
             var rewards = clear ? new[] { Store.Gain(s.Account.Selected, Store.Gold, 100) } : null;
             if (s.RoomType == RoomType.GUILD_TOWER)

@@ -94,6 +94,23 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Crack: the stand-in keeps the crack stages open, so the stage menu shows the crack point; its tap makes the crack
+    // room (EnterRoomAns), whose start dialog starts it (StartGameAns); the floor loads, is paused and given up.
+    [Fact]
+    public void CrackPointMakesARoomWhoseFloorStartsAndIsGivenUp()
+    {
+        Command("send CampaignPortal MakeEnter");
+        Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null && !UIManager.instance.blockInput, "the crack point");
+        Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput, "the crack room");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => JDConfig.Instance.IsCrack() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
+        Command("send UI_PauseMenu OnPause");
+        Until(() => JDConfig.Instance.MenuPhase, "paused");
+        Command("send Game_Dialog_Crack_Resurrect(Clone) onExit");
+        Leave();
+    }
+
     /// <summary>Backs out of a mode's lobby scene until the village's top menu is the nearest content.</summary>
     static void Leave()
     {

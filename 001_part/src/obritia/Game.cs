@@ -1762,7 +1762,7 @@ namespace obritia.Game
     {
         NONE = 0, None = 0, RTYPE_NONE = 0, VILLAGE = 1, Village = 1, RTYPE_VILLAGE = 1, Multi_Village = 1,
         Single_Normal = 2, RT_SINGLE_STAGE = 2, RTYPE_STAGE = 2, ROOM_TYPE_SINGLE = 2, Multi_Crack = 3,
-        CrackRoomType = 3, Crack = 3, RTYPE_CRACK = 3, Multi_BossRaid = 4, BossRaidType = 4,
+        CrackRoomType = 3, Crack = 3, RTYPE_CRACK = 3, Crack2 = 3, Multi_BossRaid = 4, BossRaidType = 4,
         RT_BOSS_RAID = 4, ROOM_TYPE_BOSSRAID = 4, BOSSRAID = 4, RTYPE_BOSSRAID = 4, Multi_BossRaid_Menu = 5,
         RTYPE_BOSSRAID_MENU = 5, PVP_Old = 6, DeathMatchType = 6, DeathMatch = 6, RT_DEATH_MATCH = 6,
         RTYPE_DEATHMATCH = 6, DEATHMATCH = 6, GUILD = 7, GUILD_DEATHMATCH = 7, PVP_Solo = 8,
@@ -1776,7 +1776,7 @@ namespace obritia.Game
         SubQuest = 32, EventQuest = 33, ROOM_TYPE_COUPLE = 34, ROOM_TYPE_FRIEND = 35, ROOM_TYPE_PUBLIC = 36,
         ROOM_TYPE_RAID = 37, ROOM_TYPE_PROWLING = 38, RANDOM = 39, RT_BOSS_RAID_BATTLE = 40,
         RT_ETERNAL_HELL = 41, RT_BOSS_RAID_DEATHMATCH = 42, RT_BOSS_RAID_DOMINATE = 43, RDUNGEON = 44,
-        ROOM_TYPE_QUICK = 45, Crack2 = 46, DEATH_AI = 47, ONE_TO_ONE_ENTER = 48
+        ROOM_TYPE_QUICK = 45, DEATH_AI = 47, ONE_TO_ONE_ENTER = 48
     }
     [ProtoContract] public class CharacterTotalInfo
     {
