@@ -102,12 +102,13 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send CampaignPortal MakeEnter");
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null && !UIManager.instance.blockInput, "the crack point");
         Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
-        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput, "the crack room");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput && Shown("23:59:"), "the crack room, open a day");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => JDConfig.Instance.IsCrack() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
         Command("send UI_PauseMenu OnPause");
         Until(() => JDConfig.Instance.MenuPhase, "paused");
         Command("send Game_Dialog_Crack_Resurrect(Clone) onExit");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null, "back in the stage menu");
         Leave();
     }
 
