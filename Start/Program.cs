@@ -118,6 +118,8 @@ namespace Start
             foreach (Transform t in new[] { ui._enemyIndicatorPrefab, ui._friendIndicatorPrefab, ui._juggernautIndicatorPrefab })
                 t.gameObject.AddComponent<SimpleSprite>();
             Engine.CreateObject("Arrow", typeof(SimpleSprite)).transform.parent = ui._mapIndicatorPrefab;
+            ui._partyPCNamePrefab.gameObject.AddComponent<SpriteText>();
+            ui._netStatPrefab.gameObject.AddComponent<AutoSimpleSprite>();
             // A tile animation plays on its object's sprite.
             foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))
                 if (h.GetComponent<TileContent>() == null) h.gameObject.AddComponent<AutoSimpleSprite>();

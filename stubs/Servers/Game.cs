@@ -84,6 +84,11 @@ namespace Servers
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
                 if (s.RoomType == RoomType.VILLAGE) Sales(s, true);
+                // An AI match's scene shows its player (blue) and the avatars (red) its start made.
+                if (s.RoomType == RoomType.PVP_Avatar) return Answers.Msg<LoadSceneCompleteAns>(new
+                {
+                    infos = s.Avatars.Prepend(Total(s.Account, s.Account.Selected)).Select(x => x.instanceInfo).ToList(), teamIds = s.Avatars.Select(x => 2u).Prepend(3u).ToList(),
+                });
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
@@ -435,7 +440,8 @@ namespace Servers
                 var avatars = new List<CharacterTotalInfo>();
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
-                s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                s.Avatars = avatars;
+                if (avatars.Count == 0) s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },

@@ -174,6 +174,7 @@ namespace Servers
         public ushort RoomNo;
         public uint StageIndex, Room, AvatarGrade;   // the room entered (EnterRoomReq), its stage, an AI match's difficulty
         public obritia.Game.RoomType RoomType;
+        public List<obritia.Game.CharacterTotalInfo> Avatars = new List<obritia.Game.CharacterTotalInfo>();   // an AI match's opponents (StartGameReq)
         public bool Closed;
         readonly Stream _stream;
         readonly object _lock = new object();

@@ -83,6 +83,10 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Village(Clone) onVersusShortcut");
         Until(() => Shown("Dialog_Versus(Clone)/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
         Assert.True(Shown("Dialog_Versus(Clone)/_cdRewardEasy: 1"));
+        Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => JDConfig.Instance.IsPVP_Avatar() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPC() != null
+            && GameObject.FindObjectOfType<TorchPCAvatarSimulated>() != null, "the AI match loaded, its opponent spawned");
         BackToVillage();
         Command("send Game_Village(Clone) onVersusShortcut");
         Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
