@@ -433,7 +433,7 @@ namespace Servers
             }));
             server.On<LevelupBlessRewardReq>((s, req) => Answers.Msg<LevelupBlessRewardAns>(new { errorCode = ErrorCode.INVALID_REQUEST }));
             // A started game is playing at once; the players are this player alone, and in an AI match an avatar of
-            // the player's character at the difficulty asked, on the red team.
+            // the player's character at the difficulty asked, on the red team (whose match has no one else to notify).
             server.On<StartGameReq>((s, req) =>
             {
                 Account a = s.Account;

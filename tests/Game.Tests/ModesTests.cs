@@ -75,7 +75,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
-    // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns; the personal
+    // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
+    // the match with the player and its avatar opponent, and the pause menu's give-up leaves it; the personal
     // ladder's start makes a death-match room (EnterRoom) with this player in it.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
@@ -87,6 +88,12 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDConfig.Instance.IsPVP_Avatar() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPC() != null
             && GameObject.FindObjectOfType<TorchPCAvatarSimulated>() != null, "the AI match loaded, its opponent spawned");
+        Command("send UI_PauseMenu OnPause");
+        Until(() => JDConfig.Instance.MenuPhase, "paused");
+        Command("send Game_Dialog_Death_Resurrect(Clone) onGiveUpButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the give-up's confirm");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
         Command("send Game_Village(Clone) onVersusShortcut");
         Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
