@@ -85,6 +85,11 @@ namespace Servers
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
                 if (s.RoomType == RoomType.VILLAGE) Sales(s, true);
+                // An AI match's scene shows its player (blue) and the avatars (red) its start made.
+                if (s.RoomType == RoomType.PVP_Avatar) return Answers.Msg<LoadSceneCompleteAns>(new
+                {
+                    infos = s.Avatars.Prepend(Total(s.Account, s.Account.Selected)).Select(x => x.instanceInfo).ToList(), teamIds = s.Avatars.Select(x => 2u).Prepend(3u).ToList(),
+                });
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
@@ -430,14 +435,15 @@ namespace Servers
             }));
             server.On<LevelupBlessRewardReq>((s, req) => Answers.Msg<LevelupBlessRewardAns>(new { errorCode = ErrorCode.INVALID_REQUEST }));
             // A started game is playing at once; the players are this player alone, and in an AI match an avatar of
-            // the player's character at the difficulty asked, on the red team.
+            // the player's character at the difficulty asked, on the red team (whose match has no one else to notify).
             server.On<StartGameReq>((s, req) =>
             {
                 Account a = s.Account;
                 var avatars = new List<CharacterTotalInfo>();
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
-                s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                s.Avatars = avatars;
+                if (avatars.Count == 0) s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },

@@ -174,6 +174,7 @@ namespace Servers
         public ushort RoomNo;
         public uint StageIndex, Room, AvatarGrade;   // the room entered (EnterRoomReq), its stage, an AI match's difficulty
         public obritia.Game.RoomType RoomType;
+        public List<obritia.Game.CharacterTotalInfo> Avatars = new List<obritia.Game.CharacterTotalInfo>();   // an AI match's opponents (StartGameReq)
         public bool Closed;
         public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
         readonly Stream _stream;
