@@ -15,15 +15,17 @@ public sealed class ModesPlay : System.IDisposable
 [Collection("Engine")]
 public class ModesTests : IClassFixture<ModesPlay>
 {
-    // Daily dungeon: the village's dungeon dialog opens it with the server's DailyDungeonInfoAns; its floor
-    // starts (EnterRoom, then StartGame once loaded); the resurrect dialog a death shows buys a resurrection
-    // for gems (ResurrectAns), and the pause menu's exit gives the floor up, back to the daily dungeon's menu.
+    // Daily dungeon: the village's dungeon dialog opens it with the server's DailyDungeonInfoAns and the
+    // ranking's first page (RankRangeAns, this player's own rank below it); its floor starts (EnterRoom, then
+    // StartGame once loaded); the resurrect dialog a death shows buys a resurrection for gems (ResurrectAns),
+    // and the pause menu's exit gives the floor up, back to the daily dungeon's menu.
     [Fact]
     public void DailyDungeonFloorStartsPausesAndIsGivenUp()
     {
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonDaily");
         Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
+        Until(() => Shown("Menu_Daily(Clone)/_rankItems[5].NameValue: Moder") && Shown("Menu_Daily(Clone)/_rankItems[0].RankValue: 1"), "the ranking's first page");
         Command("send Menu_Daily(Clone) onStartNext");
         Until(() => JDConfig.Instance.IsDailyDungeon() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
         uint gems = JDGameData.Gem;
