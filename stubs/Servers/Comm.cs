@@ -228,6 +228,7 @@ namespace Servers
             if (!Store.Pay(a, currency, req.useGem ? GuildGem : GuildGold))
                 return Answers.Msg<CreateGuildAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
             var g = new Guild { Gsn = Store.NextId(), Name = req.guildName };
+            g.Towers[0].defender = a.Selected.Name;   // the master guards the tower's floor
             g.Members.Add(a);
             Store.Guilds.Add(g);
             a.Guild?.Members.Remove(a);

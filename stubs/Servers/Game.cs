@@ -406,6 +406,44 @@ namespace Servers
                 }).ToList(),
                 curFloor = 1, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
             }));
+            // A guild's tower: its floors shown to its members, who give the items of a level's cost
+            // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor.
+            server.On<GuildTowerInfoReq>((s, req) => s.Account.Guild == null ? Answers.Msg<GuildTowerInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB })
+                : Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = 5 }));
+            server.On<UpgradeGuildTowerReq>((s, req) =>
+            {
+                GuildTowerInfo t = s.Account.Guild?.Towers.FirstOrDefault(x => x.floor == req.floor);
+                TableRow cost = Data.Rows("GuildTowerUpgradeCost").FirstOrDefault(r => t != null && r.U("level") == t.level);
+                var mats = new[] { (req.mat1, req.mat1Count), (req.mat2, req.mat2Count), (req.mat3, req.mat3Count) };
+                if (cost == null || t.level != req.level || mats.Any(m => m.Item2 != 0 && (Store.Item(s.Account.Selected, m.Item1)?.stackCount ?? 0) < m.Item2))
+                    return Answers.Msg<UpgradeGuildTowerAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                foreach (var m in mats.Where(m => m.Item2 != 0)) Store.Item(s.Account.Selected, m.Item1).stackCount -= m.Item2;
+                t.mat1Cnt += req.mat1Count; t.mat2Cnt += req.mat2Count; t.mat3Cnt += req.mat3Count;
+                if (t.mat1Cnt >= cost.U("itemType1_Count") && t.mat2Cnt >= cost.U("itemType2_Count") && t.mat3Cnt >= cost.U("itemType3_Count"))
+                {
+                    t.level++;
+                    t.mat1Cnt = t.mat2Cnt = t.mat3Cnt = 0;
+                }
+                return Answers.Msg<UpgradeGuildTowerAns>(new
+                {
+                    t.level, restItemInfos = mats.Where(m => m.Item2 != 0).Select(m => Store.Item(s.Account.Selected, m.Item1)).ToList(),
+                });
+            });
+            server.On<RepairGuildTowerReq>((s, req) =>
+            {
+                GuildTowerInfo t = s.Account.Guild?.Towers.FirstOrDefault(x => x.floor == req.floor);
+                TableRow cost = Data.Rows("GuildTowerUpgradeCost").FirstOrDefault(r => t != null && r.U("level") == t.level);
+                if (cost == null || t.status != 2 || (req.useGem && !Store.Pay(s.Account, Store.Gem, cost.U("repair_sol"))))
+                    return Answers.Msg<RepairGuildTowerAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (req.useGem) t.gemRecoverCount++;
+                else t.towerRecoverCount++;
+                t.status = 0;
+                t.hp = t.maxHp;
+                return Answers.Msg<RepairGuildTowerAns>(new
+                {
+                    t.gemRecoverCount, t.towerRecoverCount, t.status, resultLevel = t.level, restGem = Store.Rest(s.Account, Store.Gem),
+                });
+            });
             // The same reward tiers for every ranking: the first, the top ten, everyone.
             server.On<RankRewardListReq>((s, req) =>
             {

@@ -263,6 +263,25 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
         }
         BackToVillage();
+
+        // The guild's tower: its lobby shows the ranking, its start the floors (GuildTowerInfoAns); its
+        // management gives gold toward the first floor's next level (UpgradeGuildTowerAns).
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildTowerEnter");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights") && !UIManager.instance.blockInput, "the tower's ranking");
+        Command("send Menu_GuildTower(Clone) OnStartButton");
+        Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
+        BackToVillage();
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildTowerManage");
+        Until(() => Shown("Dialog_GuildTowerUpgrade(Clone)/_towerLevelValue: Lv.1") && !UIManager.instance.blockInput, "the tower's management");
+        Command("send Dialog_GuildTowerUpgrade(Clone) OnItemPlus_01");
+        Command("send Dialog_GuildTowerUpgrade(Clone) OnUpgradeTower");
+        TapDialog("Victory tower upgrade confirm title", 1);
+        Until(() => Shown("_upgradeItems[0]._upgradeCurrentCost: 1000") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 0"), "the gold given");
+        BackToVillage();
     }
 
     // Game invites: the other player's invitation shows who sends it, and denying it answers them.
