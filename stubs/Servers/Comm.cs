@@ -228,7 +228,8 @@ namespace Servers
             if (!Store.Pay(a, currency, req.useGem ? GuildGem : GuildGold))
                 return Answers.Msg<CreateGuildAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_ENOUGH_GOLD });
             var g = new Guild { Gsn = Store.NextId(), Name = req.guildName };
-            g.Towers[0].defender = a.Selected.Name;   // the master guards the tower's floor
+            g.Towers[0].defender = a.Selected.Name;   // the master guards the tower's floor, a tower stage
+            g.Towers[0].stageIndex = Data.Rows("StageTable").FirstOrDefault(r => r.Type == (uint)obritia.Game.RoomType.GUILD_TOWER)?.U("stageIndex") ?? 0;
             g.Members.Add(a);
             Store.Guilds.Add(g);
             a.Guild?.Members.Remove(a);
