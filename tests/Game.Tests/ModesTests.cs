@@ -75,8 +75,19 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void BossRaidListMakesARoomAndInvitesAFriend()
     {
+        // A tap while the village's own request runs is dropped (RalraTialageController._inTransaction): a player taps again.
+        var tapped = System.Diagnostics.Stopwatch.StartNew();
         Command("send Game_Village(Clone) onBossraidShortcut");
-        Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the boss raid lobby");
+        Until(() =>
+        {
+            if (Shown("Menu_BossRaid(Clone)/_buttonBossListTitle")) return true;
+            if (tapped.Elapsed.TotalSeconds > 5 && Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel)
+            {
+                Engine.Command("send Game_Village(Clone) onBossraidShortcut");
+                tapped.Restart();
+            }
+            return false;
+        }, "the boss raid lobby");
         Command("send Menu_BossRaid(Clone) onBossList");
         Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
         Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
