@@ -194,22 +194,13 @@ public class CoreTests : IDisposable
         return null;
     }
 
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
     [Fact]
     public void LogsInToTheGameServerAndListsTheCharacterItMade()
     {
         string data = ServersData();
         Servers.Store.Load(data);
         Servers.Data.Load(data);
-        int port = FreePort();
+        int port = Playthrough.FreePort();
         Servers.Game.Server(port).Start();
 
         Engine.CreateObject("UIManager", typeof(UIManager));

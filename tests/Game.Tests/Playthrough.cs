@@ -68,7 +68,7 @@ public sealed class Playthrough : IDisposable
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
