@@ -20,6 +20,8 @@ public sealed class Playthrough : IDisposable
     public static string HttpBase { get; private set; }
     /// <summary>The community server's port.</summary>
     public static int CommPort { get; private set; }
+    /// <summary>The game server's port.</summary>
+    public static int GamePort { get; private set; }
     /// <summary>The device's data folder (GAME_PERSISTENT_DIR).</summary>
     public readonly string DataDir = Path.Combine(Path.GetTempPath(), "playthrough-" + Guid.NewGuid().ToString("N"));
 
@@ -41,7 +43,7 @@ public sealed class Playthrough : IDisposable
             UseShellExecute = false,
         };
         psi.Environment["SERVERS_HTTP_PORT"] = http.ToString();
-        psi.Environment["SERVERS_GAME_PORT"] = FreePort().ToString();
+        psi.Environment["SERVERS_GAME_PORT"] = (GamePort = FreePort()).ToString();
         psi.Environment["SERVERS_COMM_PORT"] = (CommPort = FreePort()).ToString();
         // Characters start at level 30, past the level gates of the menus and modes the tests open.
         psi.Environment["SERVERS_START_LEVEL"] = "30,1193960";

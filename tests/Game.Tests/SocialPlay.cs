@@ -106,19 +106,37 @@ public sealed class SocialPlay : IDisposable
 }
 
 /// <summary>The other player on the community server, its client's connection there as its CommClient
-/// logs in (the engine runs one client): what it sends, and what the server sends it.</summary>
+/// logs in, or on the game server as its Network does (the engine runs one client): what it sends, and
+/// what the server sends it.</summary>
 public sealed class OtherPlayer : IDisposable
 {
     readonly TcpClient _tcp = new TcpClient();
     readonly Servers.Session _session;
+    /// <summary>On the game server: the character made and selected.</summary>
+    public readonly uint Csn;
 
-    public OtherPlayer(uint csn)
+    public OtherPlayer(uint csn) : this(Playthrough.CommPort)
     {
-        _tcp.Connect(IPAddress.Loopback, Playthrough.CommPort);
-        _tcp.ReceiveTimeout = 30000;
-        _session = new Servers.Session(_tcp.GetStream());
         Send(MessageId.COMM_LOGIN_REQ, new CommLoginReq { csn = csn, channelNo = 1, gameInviteOnOff = true });
         Read<CommLoginAns>();
+    }
+
+    /// <summary>A new account on the game server, with a character of that name and class selected.</summary>
+    public OtherPlayer(string charName, uint classType) : this(Playthrough.GamePort)
+    {
+        Send(MessageId.LOGIN_BY_KEY_REQ, new obritia.Login.LoginByKeyReq { id = charName });
+        Read<obritia.Login.LoginAns>();
+        Send(MessageId.CREATE_CHAR_REQ, new obritia.Game.CreateCharReq { charName = charName, classType = classType, slotNo = 1 });
+        Csn = Read<obritia.Game.CreateCharAns>().info.csn;
+        Send(MessageId.CHAR_SELECT_REQ, new obritia.Game.CharSelectReq { csn = Csn });
+        Read<obritia.Game.CharSelectAns>();
+    }
+
+    OtherPlayer(int port)
+    {
+        _tcp.Connect(IPAddress.Loopback, port);
+        _tcp.ReceiveTimeout = 30000;
+        _session = new Servers.Session(_tcp.GetStream());
     }
 
     public void Send(MessageId id, object body) { _session.Send(id, body); }
