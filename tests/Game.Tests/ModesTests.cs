@@ -24,7 +24,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     public ModesTests(ModesPlay play) { _play = play; }
 
     // Daily dungeon: the village's dungeon dialog opens it with the server's DailyDungeonInfoAns and the
-    // ranking's first page (RankRangeAns, this player's own rank below it); its floor starts (EnterRoom, then
+    // ranking's first page (RankRangeAns, this player's own rank below it); its reward button lists the
+    // server's rank reward tiers (RankRewardListAns) in a dialog that closes; its floor starts (EnterRoom, then
     // StartGame once loaded); the resurrect dialog a death shows buys a resurrection for gems (ResurrectAns),
     // and the pause menu's exit gives the floor up, back to the daily dungeon's menu.
     [Fact]
@@ -34,6 +35,11 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Village(Clone) onDungeonDaily");
         Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
         Until(() => Shown("Menu_Daily(Clone)/_rankItems[5].NameValue: Moder") && Shown("Menu_Daily(Clone)/_rankItems[0].RankValue: 1"), "the ranking's first page");
+        Command("send Menu_Daily(Clone) onRewardButton");
+        Until(() => Shown("Menu_Daily(Clone)/_rrdRows[1].RankText: 2nd~10") && Shown("Menu_Daily(Clone)/_rrdRows[2].ValuableText: 1000"), "the server's rank reward tiers");
+        DialogBackgroundHelper rewards = GameObject.Find("Menu_Daily(Clone)").GetComponent<DailyDungeonController>()._rankRewardDialogContent;
+        Assert.True(Engine.Tap(rewards.DB._buttons[0].Button.gameObject));
+        Until(() => rewards.DB == null, "the rank reward list closed");
         Command("send Menu_Daily(Clone) onStartNext");
         Until(() => JDConfig.Instance.IsDailyDungeon() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
         uint gems = JDGameData.Gem;
