@@ -83,8 +83,8 @@ public class CommClient : MonoBehaviour
 		
 		_uiObjects.Add(obj);
 
-		// List.Remove removes one entry per call, so the loop repeats until no null is left.
-		while (_uiObjects.Remove(null)) {}
+		// Each view's own Equals is asked: .NET's list comparer checks a null item by reference only.
+		_uiObjects.RemoveAll(o => o.Equals(null));
 	}
 	
 	public void RemoveView(IUIObject obj)

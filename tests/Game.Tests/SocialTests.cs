@@ -265,7 +265,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
-        // its lobby shows the ranking and its start the floors (GuildTowerInfoAns).
+        // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered and given up
+        // shows the result of the server's GuildTowerEndNoti, back to the lobby.
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildTowerManage");
@@ -282,6 +283,15 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights") && !UIManager.instance.blockInput, "the tower's ranking");
         Command("send Menu_GuildTower(Clone) OnStartButton");
         Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
+        Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
+        Until(() => JDConfig.Instance.IsTower() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
+        Command("send UI_PauseMenu OnPause");
+        Until(() => JDConfig.Instance.MenuPhase, "paused");
+        Command("send Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
+        Until(() => Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 1000"), "the tower's result");
+        // The close button takes taps once the result's count ends.
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
+            || (Shown("Game_Dialog_Tower_Result(Clone)") && !Engine.Command("send Game_Dialog_Tower_Result(Clone) onCloseButton")), "back in the tower's lobby");
         BackToVillage();
     }
 
