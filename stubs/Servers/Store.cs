@@ -73,7 +73,7 @@ namespace Servers
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
         /// <summary>
         /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType, durability],
-        /// "level": [level, exp], the experience the client counts that level from), and the week's daily rewards ("daily"),
+        /// "level": [level, exp], the experience the client counts that level from), a death match's seconds ("deathMatch"), and the week's daily rewards ("daily"),
         /// each [itemType, count] (a wallet counter may add its maximum).
         /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
@@ -85,6 +85,9 @@ namespace Servers
             // SERVERS_START_LEVEL ("level,exp") starts new characters at another level than start.json's.
             string level = Environment.GetEnvironmentVariable("SERVERS_START_LEVEL");
             if (!string.IsNullOrEmpty(level)) Start["level"] = new[] { level.Split(',').Select(uint.Parse).ToArray() };
+            // SERVERS_DEATHMATCH_SEC: a death match's length in seconds instead of start.json's "deathMatch".
+            string match = Environment.GetEnvironmentVariable("SERVERS_DEATHMATCH_SEC");
+            if (!string.IsNullOrEmpty(match)) Start["deathMatch"] = new[] { new[] { uint.Parse(match) } };
         }
 
         public static uint NextId() { return ++_next; }

@@ -144,6 +144,15 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        // The host's start counts down, the server starts the match, ends it when its time runs out (the time as the
+        // servers stand-in is set, a draw: it saw no kills), the result shows its points, and its close goes back to the lobby.
+        Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+        Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+        Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
+        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10"), "the match's result");
+        Assert.True(Shown("_pointWin: Death rank point win +10") && Shown("_pointUser: Death rank point user +0"));
+        Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
         Leave();
     }
 
