@@ -577,11 +577,11 @@ namespace Servers
         /// <summary>
         /// A death-match room's start: the host's timed start (the client's countdown of the room's startCountDownSec,
         /// EnterRoom's deathMatchContext) begins the match when the countdown has run, a start without a timer at once.
-        /// The room's players get the start (START_GAME_NOTI) and the teams (DEATH_MATCH_INFO_NOTI, all blue as the start's
-        /// answer has them); the match lasts start.json's "deathMatch" seconds (SERVERS_DEATHMATCH_SEC), the time left told
-        /// each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to those still in the room. A team's score is
-        /// the kills of its players the stand-in saw (it plays no combat, so it sees none): the higher wins, equal is a draw.
-        /// Ladder points (kept per character): 20 for a win, 10 for a draw, 0 for a loss, and 2 a kill.
+        /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
+        /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
+        /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
+        /// those still in the room. The scores are the kills the stand-in saw: it computes no hits (HitReq) into damage or
+        /// deaths, so it sees none, and a match ends 0 to 0, a draw: 10 ladder points each (kept per character).
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
         {
@@ -594,33 +594,27 @@ namespace Servers
                 players = Sessions.Where(o => o.Room == room && o.Account?.Selected != null).ToList();
             }
             uint[] ids = players.Select(o => o.Account.Selected.Csn).ToArray();
-            var kills = ids.ToDictionary(id => id, id => 0u);
-            uint blue = (uint)kills.Values.Sum(k => k), red = 0;
             foreach (Session o in players)
             {
-                o.Send(MessageId.START_GAME_NOTI, Answers.Msg<StartGameNoti>(new { success = true, objectIds = ids, isRedTeam = ids.Select(id => false).ToList() }));
-                o.Send(MessageId.DEATH_MATCH_INFO_NOTI, Answers.Msg<DeathMatchInfoNoti>(new
-                {
-                    blueTeam = new { point = blue, userInfos = ids.Select(id => new { objectId = id, killCount = kills[id] }).ToList() }, redTeam = new { point = red },
-                }));
+                if (timer || o != host) o.Send(MessageId.START_GAME_NOTI, Answers.Msg<StartGameNoti>(new { success = true, objectIds = ids, isRedTeam = ids.Select(id => false).ToList() }));
+                o.Send(MessageId.DEATH_MATCH_INFO_NOTI, Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = new { userInfos = ids.Select(id => new { objectId = id }).ToList() } }));
             }
             for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
             {
                 players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
                 await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
             }
-            var winner = blue > red ? DeathMatchEndNoti.Winner.BlueWin : blue < red ? DeathMatchEndNoti.Winner.RedWin : DeathMatchEndNoti.Winner.Draw;
-            uint won = winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == DeathMatchEndNoti.Winner.BlueWin ? 20u : 0u;
+            const uint draw = 10;
             lock (DeathMatches)
             {
                 DeathMatches.Remove(room);
-                foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + won + 2 * kills[id];
+                foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + draw;
             }
             var end = Answers.Msg<DeathMatchEndNoti>(new
             {
-                winner,
-                pointInfos = ids.Select(id => new { objectId = id, winLosePoint = won, killBonusPoint = 2 * kills[id], totalPoint = won + 2 * kills[id] }).ToList(),
-                deathMatchRecs = ids.Select(id => new { objectId = id, kill = kills[id], ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000 }).ToList(),
+                winner = DeathMatchEndNoti.Winner.Draw,
+                pointInfos = ids.Select(id => new { objectId = id, winLosePoint = draw, totalPoint = draw }).ToList(),
+                deathMatchRecs = ids.Select(id => new { objectId = id, ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000 }).ToList(),
             });
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
         }

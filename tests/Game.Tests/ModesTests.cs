@@ -119,7 +119,7 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
     // the match with the player and its avatar opponent, and the pause menu's give-up leaves it; the personal
-    // ladder's start makes a death-match room (EnterRoom) with this player in it.
+    // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start plays a match to its end.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -144,13 +144,13 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
-        // The host's start counts down, the server starts the match, ends it when its time runs out (the time as the
-        // servers stand-in is set, a draw: it saw no kills), the result shows its points, and its close goes back to the lobby.
+        // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
+        // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
         Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
         Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
         Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
         Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10"), "the match's result");
-        Assert.True(Shown("_pointWin: Death rank point win +10") && Shown("_pointUser: Death rank point user +0"));
+        Assert.True(Shown("_pointWin: Death rank point win +10") && Shown("_pointUser: Death rank point user +0") && Shown("_currPoint: 1.0%"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
         Leave();
