@@ -571,7 +571,7 @@ namespace Servers
             return Data.Rows("ItemDataTable").Where(r => Data.Equipment(r.U("itemType")));
         }
 
-        static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun
+        static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
 
         /// <summary>
@@ -588,7 +588,7 @@ namespace Servers
             uint room = host.Room;
             await System.Threading.Tasks.Task.Delay(timer ? 10000 : 0);   // the countdown: EnterRoom's startCountDownSec
             List<Session> players;
-            lock (DeathMatches)
+            lock (Store.Lock)
             {
                 if (host.Room != room || !DeathMatches.Add(room)) return;
                 players = Sessions.Where(o => o.Room == room && o.Account?.Selected != null).ToList();
@@ -605,7 +605,7 @@ namespace Servers
                 await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
             }
             const uint draw = 10;
-            lock (DeathMatches)
+            lock (Store.Lock)
             {
                 DeathMatches.Remove(room);
                 foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + draw;
