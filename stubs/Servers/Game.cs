@@ -18,6 +18,9 @@ namespace Servers
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
+        static Session _soloWaiting;   // the player waiting for a solo match (SoloMatchReq), in its room _soloWaitingRoom
+        static uint _soloWaitingRoom;
+        static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
         const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
@@ -90,6 +93,18 @@ namespace Servers
                 {
                     infos = s.Avatars.Prepend(Total(s.Account, s.Account.Selected)).Select(x => x.instanceInfo).ToList(), teamIds = s.Avatars.Select(x => 2u).Prepend(3u).ToList(),
                 });
+                // A one-on-one's scene shows the players in its room: who was there first (its host) blue, the other red; the
+                // match's info (its teams) follows.
+                if (s.RoomType == RoomType.ONE_TO_ONE)
+                {
+                    var inRoom = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).ToList();
+                    Func<IEnumerable<Session>, object> team = t => new { userInfos = t.Select(o => new { objectId = o.Account.Selected.Csn }).ToList() };
+                    s.SendAfter("DEATH_MATCH_INFO_NOTI", Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = team(inRoom.Take(1)), redTeam = team(inRoom.Skip(1)) }));
+                    return Answers.Msg<LoadSceneCompleteAns>(new
+                    {
+                        infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
+                    });
+                }
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
@@ -481,11 +496,17 @@ namespace Servers
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.Avatars = avatars;
-                if (avatars.Count == 0) s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                var started = Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
-                }));
+                });
+                if (s.RoomType == RoomType.ONE_TO_ONE) SoloHosts[s.Room] = s;
+                if (avatars.Count == 0)
+                {
+                    s.SendAfter("START_GAME_NOTI", started);
+                    ToRoom(s, "START_GAME_NOTI", started);   // and the room's other players
+                }
                 return Answers.Msg<StartGameAns>(new
                 {
                     req.timer, objectIds = new[] { a.Selected.Csn }, avatars, avatarGrades = avatars.Select(x => s.AvatarGrade).ToList(),
@@ -501,11 +522,29 @@ namespace Servers
             {
                 dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = 86400,
             }));
-            // No other player comes: the match is this player's own room, as its host.
+            // Solo match requests are paired: the first waits in its room; the next is matched with it, and both are told
+            // the waiting player's room, the match's (its player the host, the other joins it). A wait ends when its player
+            // leaves that room.
             server.On<SoloMatchReq>((s, req) =>
             {
-                s.SendAfter("SOLO_MATCH_NOTI", Answers.Msg<SoloMatchNoti>(new { roomNo = s.RoomNo }));
+                Session host = _soloWaiting;
+                if (host == null || host == s || host.Closed || host.Room != _soloWaitingRoom)
+                {
+                    _soloWaiting = s;
+                    _soloWaitingRoom = s.Room;
+                    return Answers.Msg<SoloMatchAns>();
+                }
+                _soloWaiting = null;
+                var noti = Answers.Msg<SoloMatchNoti>(new { roomNo = host.Room });
+                host.Send(MessageId.SOLO_MATCH_NOTI, noti);
+                s.SendAfter("SOLO_MATCH_NOTI", noti);
                 return Answers.Msg<SoloMatchAns>();
+            });
+            // A player's ready is told to the others of the room (a one-on-one's host starts the match on it).
+            server.On<ReadyGameReq>((s, req) =>
+            {
+                ToRoom(s, "READY_GAME_NOTI", Answers.Msg<ReadyGameNoti>(new { objectId = s.Account.Selected.Csn, req.ready }));
+                return Answers.Msg<ReadyGameAns>(new { req.ready });
             });
             server.On<GuildMatchReq>((s, req) =>
             {
@@ -581,6 +620,24 @@ namespace Servers
         {
             if (!Sessions.Remove(s) || s.Account?.Selected == null) return;
             ToRoom(s, "LEAVE_ROOM_NOTI", Answers.Msg<LeaveRoomNoti>(new { objectId = s.Account.Selected.Csn, usn = s.Account.Usn }));
+            Forfeit(s);
+        }
+
+        /// <summary>
+        /// A started one-on-one ends when one of its players leaves it: the one who stays wins, a streak of one win (the
+        /// stand-in keeps no ladder). The end's winner is told from the red team's side (the host is blue).
+        /// </summary>
+        static void Forfeit(Session s)
+        {
+            if (!SoloHosts.TryGetValue(s.Room, out Session host)) return;
+            SoloHosts.Remove(s.Room);
+            Session stays = Sessions.FirstOrDefault(o => o.Room == s.Room && !o.Closed && o.Account?.Selected != null);
+            if (stays == null) return;
+            stays.Send(MessageId.DEATH_MATCH_END_NOTI, Answers.Msg<DeathMatchEndNoti>(new
+            {
+                winner = s == host ? DeathMatchEndNoti.Winner.e_Winner : DeathMatchEndNoti.Winner.e_Loser,
+                deathMatchRecs = new[] { new { objectId = stays.Account.Selected.Csn, ladderGrade = 1, ladderStreak = 1 } },
+            }));
         }
 
         static ErrorCode NotEnough(uint currency)
@@ -764,12 +821,15 @@ namespace Servers
             s.Room = roomNo;
             var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
-            ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = 1 }));
+            // A one-on-one room (the menu room its host waits in, or the match's) has its host on the blue team, who joins it on the red.
+            bool oneOnOne = type == RoomType.ONE_TO_ONE || type == RoomType.PVP_Solo_Menu;
+            var teams = players.Select((p, i) => !oneOnOne ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
+            ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
-                type, roomNo, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
-                players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
+                type, roomNo, roomState = RoomState.WAITING, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
+                players, teamId = teams, ready = players.Select(p => true).ToList(),
                 deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
