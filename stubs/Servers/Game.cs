@@ -821,9 +821,8 @@ namespace Servers
             s.Room = roomNo;
             var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
-            // A one-on-one room (the menu room its host waits in, or the match's) has its host on the blue team, who joins it on the red.
-            bool oneOnOne = type == RoomType.ONE_TO_ONE || type == RoomType.PVP_Solo_Menu;
-            var teams = players.Select((p, i) => !oneOnOne ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
+            // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red.
+            var teams = players.Select((p, i) => type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
