@@ -90,6 +90,12 @@ namespace Servers
                 {
                     infos = s.Avatars.Prepend(Total(s.Account, s.Account.Selected)).Select(x => x.instanceInfo).ToList(), teamIds = s.Avatars.Select(x => 2u).Prepend(3u).ToList(),
                 });
+                // A boss raid's scene shows the room's players, one team.
+                if (s.RoomType == RoomType.BOSSRAID) return Answers.Msg<LoadSceneCompleteAns>(new
+                {
+                    infos = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(),
+                    teamIds = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => 1u).ToList(),
+                });
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
@@ -481,7 +487,14 @@ namespace Servers
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.Avatars = avatars;
-                if (avatars.Count == 0) s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
+                var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => o.Account).ToList();
+                if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                {
+                    success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(),
+                    restItems = room.Select(x => new { csn = x.Selected.Csn, restEnergy = Store.Rest(x, Store.Energy) }).ToList(),
+                }));
+                else if (avatars.Count == 0) s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
@@ -491,6 +504,13 @@ namespace Servers
                     req.timer, objectIds = new[] { a.Selected.Csn }, avatars, avatarGrades = avatars.Select(x => s.AvatarGrade).ToList(),
                     isRedTeam = new[] { avatars.Count > 0 },   // by player, and in an AI match by avatar too: its one avatar
                 });
+            });
+            // A player's readiness is kept (EnterRoomAns.ready for who joins later) and told to the room's others.
+            server.On<ReadyGameReq>((s, req) =>
+            {
+                s.Ready = req.ready;
+                ToRoom(s, "READY_GAME_NOTI", Answers.Msg<ReadyGameNoti>(new { objectId = s.Account.Selected.Csn, req.ready }));
+                return Answers.Msg<ReadyGameAns>(new { req.ready });
             });
             server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
             {
@@ -753,6 +773,8 @@ namespace Servers
             Account a = s.Account;
             Character c = a.Selected;
             bool village = req.type == RoomType.VILLAGE;
+            // A room joined by its number (an invitation) is of the stage it was made for.
+            if (!village && req.roomNo != 0) req.levelIndex = Sessions.FirstOrDefault(o => o.Room == req.roomNo)?.StageIndex ?? req.levelIndex;
             RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
@@ -762,14 +784,18 @@ namespace Servers
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
-            var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
+            var others = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).ToList();
+            var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
+            // Who makes a room hosts it, ready; who joins one with players in it (not the village) enters not ready.
+            s.Ready = village || others.Count == 0;
+            uint host = s.Ready ? c.Csn : others[0].Account.Selected.Csn;
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = 1 }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
-                type, roomNo, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
-                players, teamId = players.Select(p => 1u).ToList(), ready = players.Select(p => true).ToList(),
+                type, roomNo, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = host, resurrectLimit = 3,
+                players, teamId = players.Select(p => 1u).ToList(), ready = others.Select(o => o.Ready).Prepend(s.Ready).ToList(),
                 deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,

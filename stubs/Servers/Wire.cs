@@ -177,6 +177,7 @@ namespace Servers
         public List<obritia.Game.CharacterTotalInfo> Avatars = new List<obritia.Game.CharacterTotalInfo>();   // an AI match's opponents (StartGameReq)
         public bool Closed;
         public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
+        public bool Ready;   // ready in its room (EnterRoomReq, ReadyGameReq)
         readonly Stream _stream;
         readonly object _lock = new object();
 

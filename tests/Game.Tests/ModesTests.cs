@@ -117,6 +117,48 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Boss raid from an invitation: the other player's raid room invites this player over the community server;
+    // accepting warps this player into it (both shown), this player's ready reaches the host, and the host's start
+    // brings this player into the raid.
+    [Fact]
+    public void BossRaidInvitationIsAcceptedAndTheRaidStarts()
+    {
+        using (var host = new OtherPlayer("RaidHost", 1))
+        using (var hostComm = new OtherPlayer(host.Csn))
+        {
+            // The host's client: the raid lobby, then a public room of its first boss.
+            host.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.RTYPE_BOSSRAID_MENU, fastEnter = true, isPublic = true });
+            uint stage = host.Read<obritia.Game.EnterRoomAns>().bossRaidInfo.bossInfos[0].stageIndex;
+            host.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, fastEnter = true, isPublic = true, levelIndex = stage });
+            uint roomNo = host.Read<obritia.Game.EnterRoomAns>().roomNo;
+            hostComm.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
+            {
+                senderCsn = host.Csn, senderName = "RaidHost", senderServerNo = 1, targetCsn = JDGameData.GetSelCharNo(),
+                gameType = (uint)obritia.Game.RoomType.BossRaidType, roomNo = roomNo,
+            });
+            hostComm.Read<InviteCharAns>();
+            Until(() => Shown("Dialog_GameInvite(Clone)/_txtCharName: RaidHost"), "the invitation");
+            TapDialog("Common game invitation", 1);
+            Assert.True(hostComm.Read<InviteCharNoti>().accept);
+            Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[1].NameValue: RaidHost"), "in the host's raid room");
+            Assert.Equal(roomNo, Network.Instance._roomContext.roomNo_);
+            host.Read<obritia.Game.EnterRoomNoti>();
+            Command("send Menu_BossRaidRoom(Clone) onReadyButton");
+            Assert.True(host.Read<obritia.Game.ReadyGameNoti>().ready);
+            Until(() => Shown("Menu_BossRaidRoom(Clone)/_readyButton/spriteText: Boss cancel ready"), "ready");
+            host.Send(MessageId.START_GAME_REQ, new obritia.Game.StartGameReq());
+            Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && JDConfig.Instance._levelIndex == stage
+                && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && Shown("_charStatController/CharName: Moder"), "the raid started");
+        }
+        Command("send UI_PauseMenu OnPause");
+        Until(() => JDConfig.Instance.MenuPhase, "paused");
+        Command("send Game_Dialog_Boss_Resurrect(Clone) onExit");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the give-up's confirm");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "back in the raid lobby");
+        Leave();
+    }
+
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
     // the match with the player and its avatar opponent, and the pause menu's give-up leaves it; the personal
     // ladder's start makes a death-match room (EnterRoom) with this player in it.
