@@ -491,7 +491,7 @@ namespace Servers
                 var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => o.Account).ToList();
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
-                    success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(),
+                    success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(), options = s.Options,
                     restItems = room.Select(x => new { csn = x.Selected.Csn, restEnergy = Store.Rest(x, Store.Energy) }).ToList(),
                 }));
                 else if (avatars.Count == 0) s.SendAfter("START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
@@ -511,6 +511,13 @@ namespace Servers
                 s.Ready = req.ready;
                 ToRoom(s, "READY_GAME_NOTI", Answers.Msg<ReadyGameNoti>(new { objectId = s.Account.Selected.Csn, req.ready }));
                 return Answers.Msg<ReadyGameAns>(new { req.ready });
+            });
+            // The host's room options (a boss raid's skip_intro) are told to the room's others and sent again with the start.
+            server.On<ChangeOptionReq>((s, req) =>
+            {
+                s.Options = req.options;
+                ToRoom(s, "GAME_CHANGE_OPTION_NOTI", req);
+                return Answers.Msg<ChangeOptionAns>();
             });
             server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
             {

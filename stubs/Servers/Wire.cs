@@ -178,6 +178,7 @@ namespace Servers
         public bool Closed;
         public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
         public bool Ready;   // ready in its room (EnterRoomReq, ReadyGameReq)
+        public List<obritia.Game.ChangeOptionReq.OptionInfo> Options = new List<obritia.Game.ChangeOptionReq.OptionInfo>();   // its room's options, as host (ChangeOptionReq)
         readonly Stream _stream;
         readonly object _lock = new object();
 

@@ -114,6 +114,21 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.Equal((uint)obritia.Game.RoomType.BossRaidType, invite.gameType);
             Assert.Equal("Moder", invite.senderName);
         }
+        // Another player joins the public room by its number (as from the room list) and readies; this host skips the
+        // intro and starts the raid.
+        using (var guest = new OtherPlayer("RaidGuest", 1))
+        {
+            guest.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, roomNo = Network.Instance._roomContext.roomNo_ });
+            Assert.Equal(JDGameData.GetSelCharNo(), guest.Read<obritia.Game.EnterRoomAns>().hostObjectId);
+            Until(() => Shown("_charPanels[1].NameValue: RaidGuest"), "the other player in the room");
+            guest.Send(MessageId.READY_GAME_REQ, new obritia.Game.ReadyGameReq { ready = true });
+            Until(() => Network.Instance._roomContext.players_.Exists(p => p.player.simpleInfo.name == "RaidGuest" && p.ready), "the other player ready");
+            Command("send Menu_BossRaidRoom(Clone) onSkipIntroButton");
+            Until(() => BossRaidContext.Instance.SkipIntro && !UIManager.instance.blockInput, "the intro skipped");
+            Command("send Menu_BossRaidRoom(Clone) onReadyButton");
+            Assert.Contains(guest.Read<obritia.Game.StartGameNoti>().options, o => o.opName == "skip_intro" && o.val == 1);
+            RaidStartsAndIsGivenUp(JDConfig.Instance._levelIndex);
+        }
         Leave();
     }
 
@@ -147,16 +162,22 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.True(host.Read<obritia.Game.ReadyGameNoti>().ready);
             Until(() => Shown("Menu_BossRaidRoom(Clone)/_readyButton/spriteText: Boss cancel ready"), "ready");
             host.Send(MessageId.START_GAME_REQ, new obritia.Game.StartGameReq());
-            Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && JDConfig.Instance._levelIndex == stage
-                && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && Shown("_charStatController/CharName: Moder"), "the raid started");
+            RaidStartsAndIsGivenUp(stage);
         }
+        Leave();
+    }
+
+    /// <summary>The raid of that stage loads with this player in it; the pause menu gives it up, back to the raid lobby.</summary>
+    static void RaidStartsAndIsGivenUp(uint stage)
+    {
+        Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && JDConfig.Instance._levelIndex == stage
+            && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && Shown("_charStatController/CharName: Moder"), "the raid started");
         Command("send UI_PauseMenu OnPause");
         Until(() => JDConfig.Instance.MenuPhase, "paused");
         Command("send Game_Dialog_Boss_Resurrect(Clone) onExit");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the give-up's confirm");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "back in the raid lobby");
-        Leave();
     }
 
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
