@@ -487,6 +487,7 @@ namespace Servers
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.Avatars = avatars;
+                if (s.RoomType == RoomType.DEATHMATCH) DeathMatch(s, req.timer);
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
                 var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => o.Account).ToList();
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
@@ -595,6 +596,54 @@ namespace Servers
         static IEnumerable<TableRow> Recipes()
         {
             return Data.Rows("ItemDataTable").Where(r => Data.Equipment(r.U("itemType")));
+        }
+
+        static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
+        static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
+
+        /// <summary>
+        /// A death-match room's start: the host's timed start (the client's countdown of the room's startCountDownSec,
+        /// EnterRoom's deathMatchContext) begins the match when the countdown has run, a start without a timer at once.
+        /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
+        /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
+        /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
+        /// those still in the room. The scores are the kills the stand-in saw: it computes no hits (HitReq) into damage or
+        /// deaths, so it sees none, and a match ends 0 to 0, a draw: 10 ladder points each (kept per character).
+        /// </summary>
+        static async void DeathMatch(Session host, bool timer)
+        {
+            uint room = host.Room;
+            await System.Threading.Tasks.Task.Delay(timer ? 10000 : 0);   // the countdown: EnterRoom's startCountDownSec
+            List<Session> players;
+            lock (Store.Lock)
+            {
+                if (host.Room != room || !DeathMatches.Add(room)) return;
+                players = Sessions.Where(o => o.Room == room && o.Account?.Selected != null).ToList();
+            }
+            uint[] ids = players.Select(o => o.Account.Selected.Csn).ToArray();
+            foreach (Session o in players)
+            {
+                if (timer || o != host) o.Send(MessageId.START_GAME_NOTI, Answers.Msg<StartGameNoti>(new { success = true, objectIds = ids, isRedTeam = ids.Select(id => false).ToList() }));
+                o.Send(MessageId.DEATH_MATCH_INFO_NOTI, Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = new { userInfos = ids.Select(id => new { objectId = id }).ToList() } }));
+            }
+            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
+            {
+                players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
+                await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
+            }
+            const uint draw = 10;
+            lock (Store.Lock)
+            {
+                DeathMatches.Remove(room);
+                foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + draw;
+            }
+            var end = Answers.Msg<DeathMatchEndNoti>(new
+            {
+                winner = DeathMatchEndNoti.Winner.Draw,
+                pointInfos = ids.Select(id => new { objectId = id, winLosePoint = draw, totalPoint = draw }).ToList(),
+                deathMatchRecs = ids.Select(id => new { objectId = id, ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000 }).ToList(),
+            });
+            foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
         }
 
         static void ToRoom(Session s, string id, object noti)

@@ -24,7 +24,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     public ModesTests(ModesPlay play) { _play = play; }
 
     // Daily dungeon: the village's dungeon dialog opens it with the server's DailyDungeonInfoAns and the
-    // ranking's first page (RankRangeAns, this player's own rank below it); its floor starts (EnterRoom, then
+    // ranking's first page (RankRangeAns, this player's own rank below it); its reward button lists the
+    // server's rank reward tiers (RankRewardListAns) in a dialog that closes; its floor starts (EnterRoom, then
     // StartGame once loaded); the resurrect dialog a death shows buys a resurrection for gems (ResurrectAns),
     // and the pause menu's exit gives the floor up, back to the daily dungeon's menu.
     [Fact]
@@ -34,6 +35,11 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Village(Clone) onDungeonDaily");
         Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
         Until(() => Shown("Menu_Daily(Clone)/_rankItems[5].NameValue: Moder") && Shown("Menu_Daily(Clone)/_rankItems[0].RankValue: 1"), "the ranking's first page");
+        Command("send Menu_Daily(Clone) onRewardButton");
+        Until(() => Shown("Menu_Daily(Clone)/_rrdRows[1].RankText: 2nd~10") && Shown("Menu_Daily(Clone)/_rrdRows[2].ValuableText: 1000"), "the server's rank reward tiers");
+        DialogBackgroundHelper rewards = GameObject.Find("Menu_Daily(Clone)").GetComponent<DailyDungeonController>()._rankRewardDialogContent;
+        Assert.True(Engine.Tap(rewards.DB._buttons[0].Button.gameObject));
+        Until(() => rewards.DB == null, "the rank reward list closed");
         Command("send Menu_Daily(Clone) onStartNext");
         Until(() => JDConfig.Instance.IsDailyDungeon() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
         uint gems = JDGameData.Gem;
@@ -182,7 +188,7 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
     // the match with the player and its avatar opponent, and the pause menu's give-up leaves it; the personal
-    // ladder's start makes a death-match room (EnterRoom) with this player in it.
+    // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start plays a match to its end.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -207,6 +213,15 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
+        // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
+        Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+        Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+        Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
+        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10"), "the match's result");
+        Assert.True(Shown("_pointWin: Death rank point win +10") && Shown("_pointUser: Death rank point user +0") && Shown("_currPoint: 1.0%"));
+        Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
         Leave();
     }
 
