@@ -105,6 +105,12 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
+                // A boss raid's scene shows the room's players, one team.
+                if (s.RoomType == RoomType.BOSSRAID) return Answers.Msg<LoadSceneCompleteAns>(new
+                {
+                    infos = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(),
+                    teamIds = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => 1u).ToList(),
+                });
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
@@ -497,13 +503,20 @@ namespace Servers
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.Avatars = avatars;
                 if (s.RoomType == RoomType.DEATHMATCH) DeathMatch(s, req.timer);
+                // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
+                var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => o.Account).ToList();
+                if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
+                {
+                    success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(), options = s.Options,
+                    restItems = room.Select(x => new { csn = x.Selected.Csn, restEnergy = Store.Rest(x, Store.Energy) }).ToList(),
+                }));
                 var started = Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
                 });
                 if (s.RoomType == RoomType.ONE_TO_ONE) SoloHosts[s.Room] = s;
-                if (avatars.Count == 0)
+                if (avatars.Count == 0 && s.RoomType != RoomType.BOSSRAID)
                 {
                     s.SendAfter("START_GAME_NOTI", started);
                     if (s.RoomType != RoomType.DEATHMATCH) ToRoom(s, "START_GAME_NOTI", started);   // and the room's other players (a death match's, by DeathMatch)
@@ -513,6 +526,20 @@ namespace Servers
                     req.timer, objectIds = new[] { a.Selected.Csn }, avatars, avatarGrades = avatars.Select(x => s.AvatarGrade).ToList(),
                     isRedTeam = new[] { avatars.Count > 0 },   // by player, and in an AI match by avatar too: its one avatar
                 });
+            });
+            // A player's readiness is kept (EnterRoomAns.ready for who joins later) and told to the room's others (a one-on-one's host starts the match on it).
+            server.On<ReadyGameReq>((s, req) =>
+            {
+                s.Ready = req.ready;
+                ToRoom(s, "READY_GAME_NOTI", Answers.Msg<ReadyGameNoti>(new { objectId = s.Account.Selected.Csn, req.ready }));
+                return Answers.Msg<ReadyGameAns>(new { req.ready });
+            });
+            // The host's room options (a boss raid's skip_intro) are told to the room's others and sent again with the start.
+            server.On<ChangeOptionReq>((s, req) =>
+            {
+                s.Options = req.options;
+                ToRoom(s, "GAME_CHANGE_OPTION_NOTI", req);
+                return Answers.Msg<ChangeOptionAns>();
             });
             server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
             {
@@ -540,12 +567,6 @@ namespace Servers
                 host.Send(MessageId.SOLO_MATCH_NOTI, noti);
                 s.SendAfter("SOLO_MATCH_NOTI", noti);
                 return Answers.Msg<SoloMatchAns>();
-            });
-            // A player's ready is told to the others of the room (a one-on-one's host starts the match on it).
-            server.On<ReadyGameReq>((s, req) =>
-            {
-                ToRoom(s, "READY_GAME_NOTI", Answers.Msg<ReadyGameNoti>(new { objectId = s.Account.Selected.Csn, req.ready }));
-                return Answers.Msg<ReadyGameAns>(new { req.ready });
             });
             server.On<GuildMatchReq>((s, req) =>
             {
@@ -859,6 +880,8 @@ namespace Servers
             Account a = s.Account;
             Character c = a.Selected;
             bool village = req.type == RoomType.VILLAGE;
+            // A room joined by its number (an invitation) is of the stage it was made for.
+            if (!village && req.roomNo != 0) req.levelIndex = Sessions.FirstOrDefault(o => o.Room == req.roomNo)?.StageIndex ?? req.levelIndex;
             RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
@@ -868,16 +891,20 @@ namespace Servers
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
-            var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
+            var others = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).ToList();
+            var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
+            // Who makes a room hosts it, ready; who joins one with players in it (not the village) enters not ready.
+            s.Ready = village || others.Count == 0;
+            uint host = s.Ready ? c.Csn : others[0].Account.Selected.Csn;
             // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red.
             var teams = players.Select((p, i) => type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
-                type, roomNo, roomState = RoomState.WAITING, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = c.Csn, resurrectLimit = 3,
-                players, teamId = teams, ready = players.Select(p => true).ToList(),
+                type, roomNo, roomState = RoomState.WAITING, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = host, resurrectLimit = 3,
+                players, teamId = teams, ready = others.Select(o => o.Ready).Prepend(s.Ready).ToList(),
                 deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,

@@ -177,6 +177,8 @@ namespace Servers
         public List<obritia.Game.CharacterTotalInfo> Avatars = new List<obritia.Game.CharacterTotalInfo>();   // an AI match's opponents (StartGameReq)
         public bool Closed;
         public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
+        public bool Ready;   // ready in its room (EnterRoomReq, ReadyGameReq)
+        public List<obritia.Game.ChangeOptionReq.OptionInfo> Options = new List<obritia.Game.ChangeOptionReq.OptionInfo>();   // its room's options, as host (ChangeOptionReq)
         readonly Stream _stream;
         readonly object _lock = new object();
 
