@@ -515,7 +515,11 @@ namespace Servers
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
                     restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
                 });
-                if (s.RoomType == RoomType.ONE_TO_ONE) SoloHosts[s.Room] = s;
+                if (s.RoomType == RoomType.ONE_TO_ONE)
+                {
+                    SoloHosts[s.Room] = s;
+                    SoloMatch(s);
+                }
                 if (avatars.Count == 0 && s.RoomType != RoomType.BOSSRAID)
                 {
                     s.SendAfter("START_GAME_NOTI", started);
@@ -567,6 +571,18 @@ namespace Servers
                 host.Send(MessageId.SOLO_MATCH_NOTI, noti);
                 s.SendAfter("SOLO_MATCH_NOTI", noti);
                 return Answers.Msg<SoloMatchAns>();
+            });
+            // A win streak a one-on-one ended (SoloRecord) is kept for its price: the gems are paid and the streak is
+            // the player's again, once; a price other than the streak's is refused.
+            server.On<KeepStreakReq>((s, req) =>
+            {
+                uint csn = s.Account.Selected.Csn;
+                if (!BrokenStreaks.TryGetValue(csn, out uint streak) || req.gemPrice != streak * KeepStreakGem)
+                    return Answers.Msg<KeepStreakAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(s.Account, Store.Gem, req.gemPrice)) return Answers.Msg<KeepStreakAns>(new { errorCode = ErrorCode.Game__LADDER_HAS_NOT_ENOUGH_GEM });
+                BrokenStreaks.Remove(csn);
+                SoloStreaks[csn] = streak;
+                return Answers.Msg<KeepStreakAns>(new { streak });
             });
             server.On<GuildMatchReq>((s, req) =>
             {
@@ -694,20 +710,73 @@ namespace Servers
         }
 
         /// <summary>
-        /// A started one-on-one ends when one of its players leaves it: the one who stays wins, a streak of one win (the
-        /// stand-in keeps no ladder). The end's winner is told from the red team's side (the host is blue).
+        /// A started one-on-one ends when one of its players leaves it: the one who stays wins, the one who left loses
+        /// (SoloRecord). The end's winner is told from the red team's side (the host is blue).
         /// </summary>
         static void Forfeit(Session s)
         {
             if (!SoloHosts.TryGetValue(s.Room, out Session host)) return;
             SoloHosts.Remove(s.Room);
+            SoloRecord(s.Account.Selected.Csn, false);
             Session stays = Sessions.FirstOrDefault(o => o.Room == s.Room && !o.Closed && o.Account?.Selected != null);
             if (stays == null) return;
             stays.Send(MessageId.DEATH_MATCH_END_NOTI, Answers.Msg<DeathMatchEndNoti>(new
             {
                 winner = s == host ? DeathMatchEndNoti.Winner.e_Winner : DeathMatchEndNoti.Winner.e_Loser,
-                deathMatchRecs = new[] { new { objectId = stays.Account.Selected.Csn, ladderGrade = 1, ladderStreak = 1 } },
+                deathMatchRecs = new[] { SoloRecord(stays.Account.Selected.Csn, true) },
             }));
+        }
+
+        static readonly Dictionary<uint, uint> SoloStreaks = new Dictionary<uint, uint>();   // a character's one-on-one wins in a row
+        static readonly Dictionary<uint, uint> BrokenStreaks = new Dictionary<uint, uint>();   // the streak a character's last match ended, to keep
+        const uint KeepStreakGem = 10;   // keeping an ended streak: its gems a win of the streak
+
+        /// <summary>
+        /// A one-on-one's end in a character's record: a win adds to its streak; anything else (a loss, a draw) ends it,
+        /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq).
+        /// </summary>
+        static object SoloRecord(uint csn, bool won)
+        {
+            uint streak = SoloStreaks.TryGetValue(csn, out uint had) ? had : 0;
+            BrokenStreaks.Remove(csn);
+            SoloStreaks.Remove(csn);
+            if (won) SoloStreaks[csn] = ++streak;
+            else if (streak > 0) BrokenStreaks[csn] = streak;
+            return new { objectId = csn, ladderGrade = 1, ladderStreak = won ? streak : 0, keepStreakGem = won ? 0 : streak * KeepStreakGem };
+        }
+
+        /// <summary>
+        /// A started one-on-one lasts as a death match (start.json's "deathMatch", SERVERS_DEATHMATCH_SEC), the time left
+        /// told each 5 seconds. If neither player has left by then (Forfeit), it ends a draw: the one with more HP left would
+        /// win, but the stand-in computes no hits (HitReq) into damage, so both have all theirs.
+        /// </summary>
+        static async void SoloMatch(Session host)
+        {
+            uint room = host.Room;
+            Func<bool> playing = () => SoloHosts.TryGetValue(room, out Session h) && h == host;
+            List<Session> players;
+            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
+            {
+                lock (Store.Lock)
+                {
+                    if (!playing()) return;
+                    players = Sessions.Where(o => o.Room == room && !o.Closed).ToList();
+                }
+                players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
+                await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
+            }
+            DeathMatchEndNoti end;
+            lock (Store.Lock)
+            {
+                if (!playing()) return;
+                SoloHosts.Remove(room);
+                players = Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList();
+                end = Answers.Msg<DeathMatchEndNoti>(new
+                {
+                    winner = DeathMatchEndNoti.Winner.e_Draw, deathMatchRecs = players.Select(o => SoloRecord(o.Account.Selected.Csn, false)).ToList(),
+                });
+            }
+            players.ForEach(o => o.Send(MessageId.DEATH_MATCH_END_NOTI, end));
         }
 
         static ErrorCode NotEnough(uint currency)

@@ -229,9 +229,34 @@ public class ModesTests : IClassFixture<ModesPlay>
     // One-on-one ladder: the versus dialog's one-on-one makes this player's room and asks for a match (SoloMatchReq); another
     // player asking too is paired with it (SOLO_MATCH_NOTI), joins this player's room and readies; the room shows both,
     // and its host starts the match (StartGameReq, the other told by START_GAME_NOTI), which loads with the opponent; the
-    // other gives up, so this player wins (DEATH_MATCH_END_NOTI) and the result shows the win streak, then closes.
+    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one. A second match that no one leaves runs
+    // out of time, a draw that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
     [Fact]
     public void OneOnOneLadderPairsTwoPlayersWhoseMatchAGiveUpEnds()
+    {
+        using (OtherPlayer rival = Duel("Duelist"))
+            rival.Send(MessageId.LEAVE_ROOM_REQ, new LeaveRoomReq());   // the other gives up: its pause menu's give-up leaves the room
+        Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Winstreak success"), "the result: won by forfeit");
+        Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
+        Leave();
+        using (OtherPlayer stayer = Duel("Stayer"))
+        {
+            Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Winstreak fail") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
+            var result = UIStackManager.Instance.ObjectByTag("UISTACK_GRESULT").GetComponent<GameOneOnOneResultDialogController>();
+            Until(() => result._winStreakButton.controlIsEnabled, "the keep button");
+            uint gems = JDGameData.Gem;
+            Command("send Game_Dialog_OneOnOne_Result(Clone) OnKeepStreak");
+            Until(() => JDGameData.Gem == gems - 10 && Shown("_streakWinNum: Winstreak success") && !result._winStreakButton.gameObject.activeSelf, "the streak kept");
+            stayer.Send(MessageId.HIVE_SELECTED_CHAR_INFO_REQ, new HiveSelectedCharInfoReq { id = AccountManager.Instance.Id });
+            Assert.Equal(gems - 10, stayer.Read<HiveSelectedCharInfoAns>().gem);   // paid on the server too
+            Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton");
+        }
+        Leave();
+    }
+
+    /// <summary>From the village's versus dialog's one-on-one: asks for a match, pairs a new player with this one in its
+    /// room, and has the other ready, so that the match starts; returns once it has loaded with its opponent.</summary>
+    static OtherPlayer Duel(string name)
     {
         Command("send Game_Village(Clone) onVersusShortcut");
         Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the versus dialog's one-on-one");
@@ -240,27 +265,22 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDConfig.Instance.IsPVP_Solo() && Shown("1on1 searching"), "searching in its own room");
-        using (var rival = new OtherPlayer("Duelist", 1))
-        {
-            var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
-            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, fastEnter = true, levelIndex = 2004, deathMatchContext = toMatch });
-            rival.Read<EnterRoomAns>();
-            rival.Send(MessageId.SOLO_MATCH_REQ, new SoloMatchReq());
-            uint roomNo = rival.Read<SoloMatchNoti>().roomNo;
-            Assert.Equal(Network.Instance._roomContext.roomNo_, roomNo);
-            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, roomNo = roomNo, deathMatchContext = toMatch });
-            Assert.Equal(2, rival.Read<EnterRoomAns>().players.Count);
-            Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: Duelist"), "the room with both");
-            rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
-            rival.Read<ReadyGameAns>();
-            Until(() => JDConfig.Instance.IsPVP_Solo() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.FindObject(rival.Csn) != null
-                && Shown("_pvpMyStatController/CharName: Moder") && Shown("_pvpEnemyStatController/CharName: Duelist"), "the match loaded, its opponent there");
-            Assert.True(rival.Read<StartGameNoti>().success);
-            rival.Send(MessageId.LEAVE_ROOM_REQ, new LeaveRoomReq());   // the other gives up: its pause menu's give-up leaves the room
-        }
-        Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Winstreak success"), "the result: won by forfeit");
-        Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
-        Leave();
+        var rival = new OtherPlayer(name, 1);
+        var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
+        rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, fastEnter = true, levelIndex = 2004, deathMatchContext = toMatch });
+        rival.Read<EnterRoomAns>();
+        rival.Send(MessageId.SOLO_MATCH_REQ, new SoloMatchReq());
+        uint roomNo = rival.Read<SoloMatchNoti>().roomNo;
+        Assert.Equal(Network.Instance._roomContext.roomNo_, roomNo);
+        rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, roomNo = roomNo, deathMatchContext = toMatch });
+        Assert.Equal(2, rival.Read<EnterRoomAns>().players.Count);
+        Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: " + name), "the room with both");
+        rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+        rival.Read<ReadyGameAns>();
+        Until(() => JDConfig.Instance.IsPVP_Solo() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.FindObject(rival.Csn) != null
+            && Shown("_pvpMyStatController/CharName: Moder") && Shown("_pvpEnemyStatController/CharName: " + name), "the match loaded, its opponent there");
+        Assert.True(rival.Read<StartGameNoti>().success);
+        return rival;
     }
 
     // Crack: the stand-in keeps the crack stages open, so the stage menu shows the crack point; its tap makes the crack
