@@ -243,6 +243,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         {
             Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Winstreak fail") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
             var result = UIStackManager.Instance.ObjectByTag("UISTACK_GRESULT").GetComponent<GameOneOnOneResultDialogController>();
+            Assert.Equal(2, result._resultTitle.TileIndex);   // the draw's title (0 a win, 1 a loss)
             Until(() => result._winStreakButton.controlIsEnabled, "the keep button");
             uint gems = JDGameData.Gem;
             Command("send Game_Dialog_OneOnOne_Result(Clone) OnKeepStreak");
