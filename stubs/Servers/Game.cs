@@ -514,10 +514,20 @@ namespace Servers
                     isRedTeam = new[] { avatars.Count > 0 },   // by player, and in an AI match by avatar too: its one avatar
                 });
             });
-            server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
+            // A result's close that stays (ChangeRoomReq, e.g. the guild ladder's) goes back to the room: the player's room again,
+            // waiting, with its players (this player first) and their records, a guild ladder room's on its guild's side (blue).
+            server.On<ChangeRoomReq>((s, req) =>
             {
-                ans = Answers.Msg<EnterRoomAns>(new { type = s.RoomType, roomNo = s.RoomNo, hostObjectId = s.Account.Selected.Csn, players = new[] { Total(s.Account, s.Account.Selected) } }),
-            }));
+                var players = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).OrderBy(o => o != s).Select(o => Total(o.Account, o.Account.Selected)).ToList();
+                return Answers.Msg<ChangeRoomAns>(new
+                {
+                    ans = Answers.Msg<EnterRoomAns>(new
+                    {
+                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = players.Select(p => GuildRooms.Contains(s.Room) ? 3u : 1u).ToList(),
+                        ready = players.Select(p => true).ToList(), deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
+                    }),
+                });
+            });
             // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open.
             server.On<DeathMatchTimeReq>((s, req) => Answers.Msg<DeathMatchTimeAns>(new
             {
@@ -547,6 +557,7 @@ namespace Servers
                 ToRoom(s, "READY_GAME_NOTI", Answers.Msg<ReadyGameNoti>(new { objectId = s.Account.Selected.Csn, req.ready }));
                 return Answers.Msg<ReadyGameAns>(new { req.ready });
             });
+            // A guild match request is answered with the asking player's own room: the stand-in has no other guild's room to pair it with.
             server.On<GuildMatchReq>((s, req) =>
             {
                 s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
@@ -610,6 +621,7 @@ namespace Servers
             return Data.Rows("ItemDataTable").Where(r => Data.Equipment(r.U("itemType")));
         }
 
+        static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
 
@@ -861,6 +873,9 @@ namespace Servers
             bool village = req.type == RoomType.VILLAGE;
             RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
+            // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
+            bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
+            if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
             uint cost = stage != null && new uint[] { 2, 3, 11, 12 }.Contains(stage.Type) ? 5u : 0u;
             if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
@@ -868,10 +883,12 @@ namespace Servers
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
+            if (guildSide) GuildRooms.Add(roomNo);
             var players = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
-            // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red.
-            var teams = players.Select((p, i) => type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
+            // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red; a guild
+            // ladder room is its guild's side, all blue.
+            var teams = players.Select((p, i) => guildSide ? 3u : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new

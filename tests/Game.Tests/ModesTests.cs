@@ -156,10 +156,59 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
         Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
         Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
-        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10"), "the match's result");
+        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
         Assert.True(Shown("_pointWin: Death rank point win +10") && Shown("_pointUser: Death rank point user +0") && Shown("_currPoint: 1.0%"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
+        Leave();
+    }
+
+    // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
+    // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
+    // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end; the
+    // result's close goes back to the room with the guild's side (ChangeRoomReq).
+    [Fact]
+    public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
+    {
+        var made = new RPCContext();
+        SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CreateGuildReq(made, "Moders", false));
+        Until(() => made._ans != null, "the guild made");
+        uint gsn = Network.Instance.Deserialize<CreateGuildAns>(made._ans).guildInfo.gsn;
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusGuild"), "the versus dialog's guild ladder");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the guild ladder's lobby");
+        Command("send Menu_DeathMatch(Clone) onStartButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders") && Shown("_readyButton/spriteText: Pvp guild match button"), "the guild's room");
+        using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
+        using (var mate = new OtherPlayer("Guildmate", 1))
+        using (var mate2 = new OtherPlayer("Guildmate2", 1))
+        {
+            foreach (OtherPlayer o in new[] { mate, mate2 })
+            {
+                me.Send(MessageId.COMM_INVITE_GUILD_MEMBER_REQ, new InviteGuildMemberReq { charName = o == mate ? "Guildmate" : "Guildmate2" });
+                me.Read<InviteGuildMemberAns>();
+                using (var comm = new OtherPlayer(o.Csn))
+                {
+                    comm.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = gsn, accept = true });
+                    comm.Read<AcceptInviteGuildAns>();
+                }
+                var guildLadder = new EnterRoomReq.DeathMatchContext { matchType = MatchType.GUILD };
+                o.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = guildLadder });
+                Assert.Equal(obritia.Common.ErrorCode.NONE, o.Read<EnterRoomAns>().errorCode);
+                o.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+                o.Read<ReadyGameAns>();
+            }
+            Until(() => Shown("_charPanels[2].NameValue: Guildmate2") && Network.Instance._roomContext.GetPlayer(mate2.Csn).ready, "the guild's side, ready");
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Until(() => Shown("_readyButton/spriteText: Death start"), "matched (the guild's own room)");
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+            Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[2].CharName") && ResultShown(), "the match's result, the guild's side");
+            Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
+            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2"), "back in the guild's room");
+        }
         Leave();
     }
 
@@ -216,6 +265,13 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Dialog_Crack_Resurrect(Clone) onExit");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null, "back in the stage menu");
         Leave();
+    }
+
+    /// <summary>A death match's result is shown to its end: its close is enabled once its animations have played.</summary>
+    static bool ResultShown()
+    {
+        GameDeathResultDialogController result = Object.FindObjectOfType<GameDeathResultDialogController>();
+        return result != null && result._closeButton.controlIsEnabled;
     }
 
     /// <summary>Backs out of a mode's lobby scene until the village's top menu is the nearest content.</summary>
