@@ -107,7 +107,7 @@ namespace Start
 
         /// <summary>The parts of the HUD's prefabs and art (blank) that it reads: a mob's HP bar has its background
         /// as first child; an indicator is a sprite, the map's holds its arrow sprite as first child; a hit's damage
-        /// number holds its animation (moving a node) and its damage type sprite.</summary>
+        /// number holds its animation (moving a node) and its damage type sprite; a party member's name is a text mesh.</summary>
         static void HudPrefabs(UIRootController ui)
         {
             Engine.CreateObject("Bg").transform.parent = ui._mobHPPrefab;
@@ -118,7 +118,7 @@ namespace Start
             foreach (Transform t in new[] { ui._enemyIndicatorPrefab, ui._friendIndicatorPrefab, ui._juggernautIndicatorPrefab })
                 t.gameObject.AddComponent<SimpleSprite>();
             Engine.CreateObject("Arrow", typeof(SimpleSprite)).transform.parent = ui._mapIndicatorPrefab;
-            ui._partyPCNamePrefab.gameObject.AddComponent<SpriteText>();
+            ui._partyPCNamePrefab.gameObject.AddComponent<SpriteText>().gameObject.AddComponent<MeshRenderer>();
             ui._netStatPrefab.gameObject.AddComponent<AutoSimpleSprite>();
             // A tile animation plays on its object's sprite.
             foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))

@@ -105,7 +105,8 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
-                // A boss raid's scene shows the room's players, one team.
+                // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
+                if (s.RoomType == RoomType.BOSSRAID) BossRaid(s);
                 if (s.RoomType == RoomType.BOSSRAID) return Answers.Msg<LoadSceneCompleteAns>(new
                 {
                     infos = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(),
@@ -679,6 +680,37 @@ namespace Servers
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
         }
 
+        static readonly Dictionary<uint, uint> RaidBosses = new Dictionary<uint, uint>();   // a started raid's room -> its boss's object id
+
+        /// <summary>
+        /// A boss raid's boss, the first mob of the room's stage (Data/mobs.json), appears to each player whose scene has
+        /// loaded (SPAWN_OBJECT_NOTI, the same object for the room, its HP from the data). The first load starts the raid's
+        /// time limit, start.json's "bossRaid" seconds (SERVERS_BOSSRAID_SEC; EnterRoom's killTimeInSec): when it has run,
+        /// the raid ends failed (BOSS_RAID_END_NOTI with timeout, the boss flees) for those still in the room. The stand-in
+        /// computes no hits into damage, so the boss is never killed and each player's points stay 0.
+        /// </summary>
+        static async void BossRaid(Session s)
+        {
+            uint room = s.Room;
+            MobInfo mob = Data.Mobs(s.StageIndex).First();
+            bool first = !RaidBosses.ContainsKey(room);
+            if (first) RaidBosses[room] = Store.NextId();
+            s.SendAfter("SPAWN_OBJECT_NOTI", Answers.Msg<SpawnObjectNoti>(new
+            {
+                objects = new[] { new { objectType = mob.mobIndex, objectId = RaidBosses[room], mob.level, mob.hp, maxHp = mob.hp } },
+            }));
+            if (!first) return;
+            await System.Threading.Tasks.Task.Delay((int)Store.Start["bossRaid"][0][0] * 1000);
+            List<Session> players;
+            lock (Store.Lock)
+            {
+                RaidBosses.Remove(room);
+                players = Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList();
+            }
+            var end = Answers.Msg<BossRaidEndNoti>(new { timeout = true, records = players.Select(o => new { objectId = o.Account.Selected.Csn, point = 0 }).ToList() });
+            players.ForEach(o => o.Send(MessageId.BOSS_RAID_END_NOTI, end));
+        }
+
         static void ToRoom(Session s, string id, object noti)
         {
             MessageId? known = Wire.IdOf(id);
@@ -940,7 +972,7 @@ namespace Servers
                 bossInfos = Data.Rows("StageTable").Where(r => r.Type == 4).Select(r => new { r, m = Data.Mobs(r.U("stageIndex")).First() }).Select(x => new
                 {
                     stageIndex = x.r.U("stageIndex"), mobType = x.m.mobIndex, bossLevel = x.m.level, bossHp = x.m.hp, reqLevel = 20, recommendLevel = x.m.level,
-                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = 5, killTimeInSec = 600, rewards = new[] { Store.NewItem(Store.Gold, 1000) },
+                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = 5, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, 1000) },
                 }).ToList(),
             });
             if (req.deathMatchContext != null)

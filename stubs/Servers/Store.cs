@@ -88,6 +88,9 @@ namespace Servers
             // SERVERS_DEATHMATCH_SEC: a death match's length in seconds instead of start.json's "deathMatch".
             string match = Environment.GetEnvironmentVariable("SERVERS_DEATHMATCH_SEC");
             if (!string.IsNullOrEmpty(match)) Start["deathMatch"] = new[] { new[] { uint.Parse(match) } };
+            // SERVERS_BOSSRAID_SEC: a boss raid's time limit in seconds instead of start.json's "bossRaid".
+            string raid = Environment.GetEnvironmentVariable("SERVERS_BOSSRAID_SEC");
+            if (!string.IsNullOrEmpty(raid)) Start["bossRaid"] = new[] { new[] { uint.Parse(raid) } };
         }
 
         public static uint NextId() { return ++_next; }

@@ -115,6 +115,7 @@ namespace UnityEngine
                 var go = new GameObject(name.Substring(name.LastIndexOf('/') + 1));
                 if (inScene) Engine.ToScene(go);
                 if (head.Length > 1 && int.TryParse(head[1].Trim(), out layer)) go.layer = layer;
+                if (head.Length > 2) go.tag = head[2].Trim();   // "Name@layer@tag"
                 foreach (var c in Components(line.Substring(colon + 1)))
                 {
                     Type t = ComponentType(c.Key);

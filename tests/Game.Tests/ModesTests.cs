@@ -169,16 +169,25 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.True(host.Read<obritia.Game.ReadyGameNoti>().ready);
             Until(() => Shown("Menu_BossRaidRoom(Clone)/_readyButton/spriteText: Boss cancel ready"), "ready");
             host.Send(MessageId.START_GAME_REQ, new obritia.Game.StartGameReq());
-            RaidStartsAndIsGivenUp(stage);
+            RaidStartsAndIsGivenUp(stage, false);
         }
         Leave();
     }
 
-    /// <summary>The raid of that stage loads with this player in it; the pause menu gives it up, back to the raid lobby.</summary>
-    static void RaidStartsAndIsGivenUp(uint stage)
+    /// <summary>
+    /// The raid of that stage loads with this player in it and the server's boss (its HP from the data); the pause menu
+    /// gives it up, or the server ends it when its time limit has run (the boss flees), back to the raid lobby.
+    /// </summary>
+    static void RaidStartsAndIsGivenUp(uint stage, bool giveUp = true)
     {
         Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && JDConfig.Instance._levelIndex == stage
             && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && Shown("_charStatController/CharName: Moder"), "the raid started");
+        if (!giveUp)
+        {
+            Until(() => BossRaidContext.Instance.BossObject?.GetComponent<TorchMobAIController>()._MaxHP == 20000, "the raid's boss");
+            Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the raid timed out, back in the raid lobby");
+            return;
+        }
         Command("send UI_PauseMenu OnPause");
         Until(() => JDConfig.Instance.MenuPhase, "paused");
         Command("send Game_Dialog_Boss_Resurrect(Clone) onExit");
