@@ -105,7 +105,8 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
-                // A boss raid's scene shows the room's players, one team.
+                // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
+                if (s.RoomType == RoomType.BOSSRAID) BossRaid(s);
                 if (s.RoomType == RoomType.BOSSRAID) return Answers.Msg<LoadSceneCompleteAns>(new
                 {
                     infos = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(),
@@ -545,10 +546,21 @@ namespace Servers
                 ToRoom(s, "GAME_CHANGE_OPTION_NOTI", req);
                 return Answers.Msg<ChangeOptionAns>();
             });
-            server.On<ChangeRoomReq>((s, req) => Answers.Msg<ChangeRoomAns>(new
+            // A result's close that stays (ChangeRoomReq, e.g. the guild ladder's) goes back to the room: the player's room again,
+            // waiting, with its players (this player first) and their records, a guild ladder room's on its guild's side (blue).
+            server.On<ChangeRoomReq>((s, req) =>
             {
-                ans = Answers.Msg<EnterRoomAns>(new { type = s.RoomType, roomNo = s.RoomNo, hostObjectId = s.Account.Selected.Csn, players = new[] { Total(s.Account, s.Account.Selected) } }),
-            }));
+                var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).OrderBy(o => o != s).ToList();
+                var players = room.Select(o => Total(o.Account, o.Account.Selected)).ToList();
+                return Answers.Msg<ChangeRoomAns>(new
+                {
+                    ans = Answers.Msg<EnterRoomAns>(new
+                    {
+                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = players.Select(p => GuildRooms.Contains(s.Room) ? 3u : 1u).ToList(),
+                        ready = room.Select(o => o.Ready).ToList(), deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
+                    }),
+                });
+            });
             // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open.
             server.On<DeathMatchTimeReq>((s, req) => Answers.Msg<DeathMatchTimeAns>(new
             {
@@ -584,6 +596,7 @@ namespace Servers
                 SoloStreaks[csn] = streak;
                 return Answers.Msg<KeepStreakAns>(new { streak });
             });
+            // A guild match request is answered with the asking player's own room: the stand-in has no other guild's room to pair it with.
             server.On<GuildMatchReq>((s, req) =>
             {
                 s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
@@ -647,6 +660,7 @@ namespace Servers
             return Data.Rows("ItemDataTable").Where(r => Data.Equipment(r.U("itemType")));
         }
 
+        static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
 
@@ -693,6 +707,37 @@ namespace Servers
                 deathMatchRecs = ids.Select(id => new { objectId = id, ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000 }).ToList(),
             });
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
+        }
+
+        static readonly Dictionary<uint, uint> RaidBosses = new Dictionary<uint, uint>();   // a started raid's room -> its boss's object id
+
+        /// <summary>
+        /// A boss raid's boss, the first mob of the room's stage (Data/mobs.json), appears to each player whose scene has
+        /// loaded (SPAWN_OBJECT_NOTI, the same object for the room, its HP from the data). The first load starts the raid's
+        /// time limit, start.json's "bossRaid" seconds (SERVERS_BOSSRAID_SEC; EnterRoom's killTimeInSec): when it has run,
+        /// the raid ends failed (BOSS_RAID_END_NOTI with timeout, the boss flees) for those still in the room. The stand-in
+        /// computes no hits into damage, so the boss is never killed and each player's points stay 0.
+        /// </summary>
+        static async void BossRaid(Session s)
+        {
+            uint room = s.Room;
+            MobInfo mob = Data.Mobs(s.StageIndex).First();
+            bool first = !RaidBosses.ContainsKey(room);
+            if (first) RaidBosses[room] = Store.NextId();
+            s.SendAfter("SPAWN_OBJECT_NOTI", Answers.Msg<SpawnObjectNoti>(new
+            {
+                objects = new[] { new { objectType = mob.mobIndex, objectId = RaidBosses[room], mob.level, mob.hp, maxHp = mob.hp } },
+            }));
+            if (!first) return;
+            await System.Threading.Tasks.Task.Delay((int)Store.Start["bossRaid"][0][0] * 1000);
+            List<Session> players;
+            lock (Store.Lock)
+            {
+                RaidBosses.Remove(room);
+                players = Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList();
+            }
+            var end = Answers.Msg<BossRaidEndNoti>(new { timeout = true, records = players.Select(o => new { objectId = o.Account.Selected.Csn, point = 0 }).ToList() });
+            players.ForEach(o => o.Send(MessageId.BOSS_RAID_END_NOTI, end));
         }
 
         static void ToRoom(Session s, string id, object noti)
@@ -953,6 +998,9 @@ namespace Servers
             if (!village && req.roomNo != 0) req.levelIndex = Sessions.FirstOrDefault(o => o.Room == req.roomNo)?.StageIndex ?? req.levelIndex;
             RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
+            // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
+            bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
+            if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
             uint cost = stage != null && new uint[] { 2, 3, 11, 12 }.Contains(stage.Type) ? 5u : 0u;
             if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
@@ -960,14 +1008,16 @@ namespace Servers
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
+            if (guildSide) GuildRooms.Add(roomNo);
             var others = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).ToList();
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
             // Who makes a room hosts it, ready; who joins one with players in it (not the village) enters not ready.
             s.Ready = village || others.Count == 0;
             uint host = s.Ready ? c.Csn : others[0].Account.Selected.Csn;
-            // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red.
-            var teams = players.Select((p, i) => type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
+            // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red; a guild
+            // ladder room is its guild's side, all blue.
+            var teams = players.Select((p, i) => GuildRooms.Contains(roomNo) ? 3u : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
@@ -1009,7 +1059,7 @@ namespace Servers
                 bossInfos = Data.Rows("StageTable").Where(r => r.Type == 4).Select(r => new { r, m = Data.Mobs(r.U("stageIndex")).First() }).Select(x => new
                 {
                     stageIndex = x.r.U("stageIndex"), mobType = x.m.mobIndex, bossLevel = x.m.level, bossHp = x.m.hp, reqLevel = 20, recommendLevel = x.m.level,
-                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = 5, killTimeInSec = 600, rewards = new[] { Store.NewItem(Store.Gold, 1000) },
+                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = 5, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, 1000) },
                 }).ToList(),
             });
             if (req.deathMatchContext != null)
