@@ -97,7 +97,7 @@ namespace Servers
                 // match's info (its teams) follows.
                 if (s.RoomType == RoomType.ONE_TO_ONE)
                 {
-                    var inRoom = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).ToList();
+                    var inRoom = InRoom(s.Room);
                     Func<IEnumerable<Session>, object> team = t => new { userInfos = t.Select(o => new { objectId = o.Account.Selected.Csn }).ToList() };
                     s.SendAfter("DEATH_MATCH_INFO_NOTI", Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = team(inRoom.Take(1)), redTeam = team(inRoom.Skip(1)) }));
                     return Answers.Msg<LoadSceneCompleteAns>(new
@@ -106,12 +106,15 @@ namespace Servers
                     });
                 }
                 // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
-                if (s.RoomType == RoomType.BOSSRAID) BossRaid(s);
-                if (s.RoomType == RoomType.BOSSRAID) return Answers.Msg<LoadSceneCompleteAns>(new
+                if (s.RoomType == RoomType.BOSSRAID)
                 {
-                    infos = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(),
-                    teamIds = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => 1u).ToList(),
-                });
+                    BossRaid(s);
+                    var inRoom = InRoom(s.Room);
+                    return Answers.Msg<LoadSceneCompleteAns>(new
+                    {
+                        infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select(o => 1u).ToList(),
+                    });
+                }
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
@@ -505,7 +508,7 @@ namespace Servers
                 s.Avatars = avatars;
                 if (s.RoomType == RoomType.DEATHMATCH) DeathMatch(s, req.timer);
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
-                var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).Select(o => o.Account).ToList();
+                var room = InRoom(s.Room).Select(o => o.Account).ToList();
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(), options = s.Options,
@@ -550,7 +553,7 @@ namespace Servers
             // waiting, with its players (this player first) and their records, a guild ladder room's on its guild's side (blue).
             server.On<ChangeRoomReq>((s, req) =>
             {
-                var room = Sessions.Where(o => o.Room == s.Room && o.Account?.Selected != null).OrderBy(o => o != s).ToList();
+                var room = InRoom(s.Room).OrderBy(o => o != s).ToList();
                 var players = room.Select(o => Total(o.Account, o.Account.Selected)).ToList();
                 return Answers.Msg<ChangeRoomAns>(new
                 {
@@ -681,7 +684,7 @@ namespace Servers
             lock (Store.Lock)
             {
                 if (host.Room != room || !DeathMatches.Add(room)) return;
-                players = Sessions.Where(o => o.Room == room && o.Account?.Selected != null).ToList();
+                players = InRoom(room);
             }
             uint[] ids = players.Select(o => o.Account.Selected.Csn).ToArray();
             foreach (Session o in players)
@@ -689,11 +692,7 @@ namespace Servers
                 if (timer || o != host) o.Send(MessageId.START_GAME_NOTI, Answers.Msg<StartGameNoti>(new { success = true, objectIds = ids, isRedTeam = ids.Select(id => false).ToList() }));
                 o.Send(MessageId.DEATH_MATCH_INFO_NOTI, Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = new { userInfos = ids.Select(id => new { objectId = id }).ToList() } }));
             }
-            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
-            {
-                players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
-                await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
-            }
+            await Clock(room, () => true);
             const uint draw = 10;
             lock (Store.Lock)
             {
@@ -734,10 +733,33 @@ namespace Servers
             lock (Store.Lock)
             {
                 RaidBosses.Remove(room);
-                players = Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList();
+                players = InRoom(room);
             }
             var end = Answers.Msg<BossRaidEndNoti>(new { timeout = true, records = players.Select(o => new { objectId = o.Account.Selected.Csn, point = 0 }).ToList() });
             players.ForEach(o => o.Send(MessageId.BOSS_RAID_END_NOTI, end));
+        }
+
+        /// <summary>The players in a room.</summary>
+        static List<Session> InRoom(uint room) { return Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList(); }
+
+        /// <summary>
+        /// A match's clock: its length is start.json's "deathMatch" seconds (SERVERS_DEATHMATCH_SEC), the time left told to the
+        /// room's players each 5 seconds (TIME_SYNC_NOTI). False if the match stopped playing before its time ran out.
+        /// </summary>
+        static async System.Threading.Tasks.Task<bool> Clock(uint room, Func<bool> playing)
+        {
+            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
+            {
+                List<Session> players;
+                lock (Store.Lock)
+                {
+                    if (!playing()) return false;
+                    players = InRoom(room);
+                }
+                players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
+                await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
+            }
+            return true;
         }
 
         static void ToRoom(Session s, string id, object noti)
@@ -763,7 +785,7 @@ namespace Servers
             if (!SoloHosts.TryGetValue(s.Room, out Session host)) return;
             SoloHosts.Remove(s.Room);
             SoloRecord(s.Account.Selected.Csn, false);
-            Session stays = Sessions.FirstOrDefault(o => o.Room == s.Room && !o.Closed && o.Account?.Selected != null);
+            Session stays = InRoom(s.Room).FirstOrDefault();
             if (stays == null) return;
             stays.Send(MessageId.DEATH_MATCH_END_NOTI, Answers.Msg<DeathMatchEndNoti>(new
             {
@@ -799,23 +821,14 @@ namespace Servers
         {
             uint room = host.Room;
             Func<bool> playing = () => SoloHosts.TryGetValue(room, out Session h) && h == host;
+            if (!await Clock(room, playing)) return;
             List<Session> players;
-            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
-            {
-                lock (Store.Lock)
-                {
-                    if (!playing()) return;
-                    players = Sessions.Where(o => o.Room == room && !o.Closed).ToList();
-                }
-                players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
-                await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
-            }
             DeathMatchEndNoti end;
             lock (Store.Lock)
             {
                 if (!playing()) return;
                 SoloHosts.Remove(room);
-                players = Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList();
+                players = InRoom(room);
                 end = Answers.Msg<DeathMatchEndNoti>(new
                 {
                     winner = DeathMatchEndNoti.Winner.e_Draw, deathMatchRecs = players.Select(o => SoloRecord(o.Account.Selected.Csn, false)).ToList(),
@@ -1009,7 +1022,7 @@ namespace Servers
             Leave(s);
             s.Room = roomNo;
             if (guildSide) GuildRooms.Add(roomNo);
-            var others = Sessions.Where(o => o.Room == roomNo && o.Account?.Selected != null).ToList();
+            var others = InRoom(roomNo);
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
             // Who makes a room hosts it, ready; who joins one with players in it (not the village) enters not ready.
