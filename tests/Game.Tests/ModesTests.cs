@@ -42,14 +42,12 @@ public class ModesTests : IClassFixture<ModesPlay>
         Assert.True(Engine.Tap(rewards.DB._buttons[0].Button.gameObject));
         Until(() => rewards.DB == null, "the rank reward list closed");
         Command("send Menu_Daily(Clone) onStartNext");
-        Until(() => JDConfig.Instance.IsDailyDungeon() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
+        FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
         uint gems = JDGameData.Gem;
         Assert.True(GameDailyDungeonResurrectDialogController.ShowResurrect());
         Command("send Game_Dialog_DailyDungeon_Resurrect(Clone) onResurrectButton");
         Until(() => JDGameData.Gem == gems - 10 && !JDConfig.Instance.MenuPhase, "the resurrection paid");
-        Command("send UI_PauseMenu OnPause");
-        Until(() => JDConfig.Instance.MenuPhase, "paused");
-        Command("send Game_Dialog_DailyDungeon_Resurrect(Clone) onExit");
+        PauseAnd("Game_Dialog_DailyDungeon_Resurrect(Clone) onExit");
         Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "back in the daily dungeon's menu");
         BackToVillage();
     }
@@ -68,10 +66,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[0].Button/spriteText: OK") || !Engine.Command("send Menu_Labyrinth(Clone) onLogButton"), "no battles in the log");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
         Command("send Menu_Labyrinth(Clone) onEnterButton");
-        Until(() => JDConfig.Instance.IsLabyrinth() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
-        Command("send UI_PauseMenu OnPause");
-        Until(() => JDConfig.Instance.MenuPhase, "paused");
-        Command("send Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
+        FloorStarted(() => JDConfig.Instance.IsLabyrinth());
+        PauseAnd("Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
         Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000"), "back in the labyrinth's menu");
         BackToVillage();
     }
@@ -188,9 +184,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the raid timed out, back in the raid lobby");
             return;
         }
-        Command("send UI_PauseMenu OnPause");
-        Until(() => JDConfig.Instance.MenuPhase, "paused");
-        Command("send Game_Dialog_Boss_Resurrect(Clone) onExit");
+        PauseAnd("Game_Dialog_Boss_Resurrect(Clone) onExit");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the give-up's confirm");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "back in the raid lobby");
@@ -209,9 +203,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDConfig.Instance.IsPVP_Avatar() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPC() != null
             && GameObject.FindObjectOfType<TorchPCAvatarSimulated>() != null, "the AI match loaded, its opponent spawned");
-        Command("send UI_PauseMenu OnPause");
-        Until(() => JDConfig.Instance.MenuPhase, "paused");
-        Command("send Game_Dialog_Death_Resurrect(Clone) onGiveUpButton");
+        PauseAnd("Game_Dialog_Death_Resurrect(Clone) onGiveUpButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the give-up's confirm");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
@@ -352,10 +344,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput && Shown("23:59:"), "the crack room, open a day");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-        Until(() => JDConfig.Instance.IsCrack() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
-        Command("send UI_PauseMenu OnPause");
-        Until(() => JDConfig.Instance.MenuPhase, "paused");
-        Command("send Game_Dialog_Crack_Resurrect(Clone) onExit");
+        FloorStarted(() => JDConfig.Instance.IsCrack());
+        PauseAnd("Game_Dialog_Crack_Resurrect(Clone) onExit");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null, "back in the stage menu");
         Leave();
     }

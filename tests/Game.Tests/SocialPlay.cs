@@ -100,6 +100,20 @@ public sealed class SocialPlay : IDisposable
         Command("text " + field + " " + value);
     }
 
+    /// <summary>Waits until the mode's floor is loaded, out of the village.</summary>
+    public static void FloorStarted(Func<bool> mode)
+    {
+        Until(() => mode() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
+    }
+
+    /// <summary>Pauses the game (the pause menu opens the mode's resurrect dialog), then sends that dialog's give-up.</summary>
+    public static void PauseAnd(string giveUp)
+    {
+        Command("send UI_PauseMenu OnPause");
+        Until(() => JDConfig.Instance.MenuPhase, "paused");
+        Command("send " + giveUp);
+    }
+
     public static bool Shown(string text) { return Engine.ScreenTexts().Any(t => t.Contains(text)); }
 
     public static void Command(string line) { Assert.True(Engine.Command(line), line); }

@@ -284,10 +284,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Command("send Menu_GuildTower(Clone) OnStartButton");
         Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
         Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
-        Until(() => JDConfig.Instance.IsTower() && Application.loadedLevelName != UIConst.Scene.VILLAGE && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the floor started");
-        Command("send UI_PauseMenu OnPause");
-        Until(() => JDConfig.Instance.MenuPhase, "paused");
-        Command("send Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
+        FloorStarted(() => JDConfig.Instance.IsTower());
+        PauseAnd("Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
         Until(() => Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 1000"), "the tower's result");
         // The close button takes taps once the result's count ends.
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
