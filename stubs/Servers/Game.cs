@@ -1,6 +1,7 @@
 // Stand-in for the game's game server (one for every game-server type): one small handler per
 // request that the answer needs, built from the request and the account kept in Store; any other
-// request gets its answer type with errorCode OK (TcpServer). No game logic beyond the answers.
+// request gets its answer type with errorCode OK (TcpServer). Rooms keep their players; matches and raids
+// run on plain timed rules; no combat is computed (hits never become damage), so no one is killed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
