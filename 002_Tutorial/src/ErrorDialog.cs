@@ -411,6 +411,10 @@ public class ErrorDialog : MonoBehaviour
             case ErrorCode.COMMON_INVALID_EMBLEM_LEVEL:
                 return "set_upgrade_fail_message";
         }
+        // A value has several names and ToString() gives any one of them: take the one the table holds.
+        foreach (string name in System.Enum.GetNames(typeof(ErrorCode)))
+            if (System.Enum.Parse(typeof(ErrorCode), name).Equals(error_code) && TorchStringTable.Instance.ContainsKey(name))
+                return name;
         return error_code.ToString();
     }
     

@@ -228,6 +228,13 @@ public class CoreTests : IDisposable
         Assert.Equal(1, JDGameData.GetCharCount());
     }
 
+    [Fact]
+    public void AnErrorCodeShowsTheTextOfWhicheverOfItsNamesTheTableHolds()
+    {
+        Engine.CreateObject("StringTable", typeof(TorchStringTable));
+        Assert.Equal("COMMON_NOT_ENOUGH_GOLD", ErrorDialog.GetStringKeyByErrorCode(ErrorCode.LHS_ERR_GOLD_NOT_ENOUGH));
+    }
+
     static MemoryStream Message(object message)
     {
         return new MemoryStream(Table(message));
