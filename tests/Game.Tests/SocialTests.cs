@@ -211,7 +211,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
             Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-            Until(() => !Shown("_gcCheckDupText"), "the name checked");
+            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
             TapDialog("Comm guild create title", 1);
             Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild created");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 1000"));
