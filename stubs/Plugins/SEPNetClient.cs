@@ -3,7 +3,8 @@
 // a 12-byte big-endian header (total length including the header, sequence, message id, room
 // number, 4-byte checksum written as 0), then the protobuf body; a message over 16383 bytes is
 // split over frames flagged 0x4000. Connecting and receiving run on
-// background threads; received packets wait in a queue until RecvPacket takes them.
+// background threads; received packets wait in a queue until RecvPacket takes them. A host name
+// connects to GAME_HOST_ADDRESS where that setting is given (Addresses).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,8 +66,7 @@ public class SEPNetClient
 		SocketError result = SocketError.Success;
 		try
 		{
-			IPAddress[] addresses = Dns.GetHostAddresses(ip);
-			tcp.Connect(addresses, port);
+			tcp.Connect(Addresses(ip), port);
 			lock (m_lock)
 			{
 				if (m_tcp != tcp)
@@ -92,6 +92,20 @@ public class SEPNetClient
 		}
 		if (onConnected != null)
 			onConnected(result);
+	}
+
+	/// <summary>
+	/// The addresses of the host the code names: a host name stands for GAME_HOST_ADDRESS (an
+	/// address of this machine) where that is set, as GAME_HTTP_BASE does for WWW, so that no name the
+	/// code gives is looked up by real DNS; an IP address, or a name with no setting, is looked up.
+	/// </summary>
+	static IPAddress[] Addresses(string host)
+	{
+		string local = Environment.GetEnvironmentVariable("GAME_HOST_ADDRESS");
+		IPAddress ip;
+		if (!string.IsNullOrEmpty(local) && !IPAddress.TryParse(host, out ip))
+			host = local;
+		return Dns.GetHostAddresses(host);
 	}
 
 	void ReadTcp(TcpClient tcp)

@@ -1086,14 +1086,18 @@ namespace Servers
         }
 
         /// <summary>The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 7 one behind
-        /// a village button, 10 an event, 11 the level-up blessing); the popups on entry, the others once the scene is loaded.</summary>
+        /// a village button, 10 an event, 11 the level-up blessing); the popups on entry, the others once the scene is loaded.
+        /// Products with the same "bundle" are one sale's bundle.</summary>
         static void Sales(Session s, bool loaded)
         {
-            foreach (var p in Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() >= 7) == loaded))
+            var sales = Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() >= 7) == loaded)
+                .GroupBy(p => (p.ContainsKey("bundle") ? p["bundle"] : p["sortOrder"]).GetUInt32()).ToList();
+            // The first of them starts the list anew (the client then drops the event sales it had).
+            foreach (var g in sales)
                 s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
                 {
-                    appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
-                    cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
+                    appearType = g.First()["sale"].GetInt32(), start = g == sales[0], salesIndex = g.Key, sort = g.Key,
+                    cooltimeHours = 24, durationInSec = 86400f, products = g.Select(Product).ToList(),
                 }));
         }
 
@@ -1145,12 +1149,19 @@ namespace Servers
                 productCode = p["productCode"].GetString(), productCategory = p["productCategory"].GetUInt32(), itemType = p["itemType"].GetUInt32(),
                 stackCount = p["stackCount"].GetUInt32(), flags = p["flags"].GetString(), sortOrder = p["sortOrder"].GetUInt32(),
                 classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0, limitCount = p.ContainsKey("limitCount") ? p["limitCount"].GetUInt32() : 0,
+                gachaRewardItems = Gacha(p),
             });
             Answers.Set(info.priceInfo, new { priceItemType = p["priceItemType"].GetUInt32(), priceOri = p["price"].GetUInt32(), priceSale = p["price"].GetUInt32() });
             // A store price only for a product sold in the store (an iapId): one priced in the game's currency has none.
             if (p["iapId"].GetString().Length == 0) info.iapPriceInfo = null;
             else Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString(), dollarPrice = p.ContainsKey("dollarPrice") ? p["dollarPrice"].GetSingle() : 0 });
             return info;
+        }
+
+        /// <summary>A gacha product's possible items (products.json's "gacha"), else none.</summary>
+        static List<uint> Gacha(Dictionary<string, JsonElement> p)
+        {
+            return p.ContainsKey("gacha") ? p["gacha"].EnumerateArray().Select(e => e.GetUInt32()).ToList() : null;
         }
 
         /// <summary>In-game currency only: a store purchase (a receipt, or a product sold for money) answers unpaid.</summary>
@@ -1163,7 +1174,9 @@ namespace Servers
                 return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.FailedBuyProduct, req.orderId });
             if (!Store.Pay(c.Owner, priceType, price))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
-            ItemInfo bought = Store.Gain(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
+            // A gacha product gives one of its items, drawn at random, instead of its box.
+            List<uint> gacha = Gacha(p);
+            ItemInfo bought = gacha == null ? Store.Gain(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32()) : Store.Gain(c, gacha[Random.Shared.Next(gacha.Count)], 1);
             return Answers.Msg<ProductBuyAns>(new
             {
                 items = new[] { bought }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),

@@ -53,8 +53,11 @@ namespace Servers
                 // Hive.CheckSubMissionVersion: not a review build, so the servers come from the look-up.
                 case "version.gvs":
                     return Text("{\"DeviceType\":\"AD\",\"kind\":\"live\",\"version\":\"" + version + "\",\"ServerUrl\":\"127.0.0.1\"}");
-                // Hive.GetServerUrl: this machine is the login server and the CDN.
+                // Hive.GetServerUrl: this machine is the login server and the CDN; with SERVERS_LOOKUP=off, no server
+                // for the device's country (the title offers its regions).
                 case "mcc_check_v2.php":
+                    if (Environment.GetEnvironmentVariable("SERVERS_LOOKUP") == "off")
+                        return Text("<mcc><result_value>0</result_value><result_msg>no server for this country</result_msg></mcc>");
                     return Text("<mcc><result_value>1</result_value><result_msg>OK</result_msg><conn_ip>127.0.0.1</conn_ip>"
                         + "<language>en</language><cloud_url>127.0.0.1</cloud_url>"
                         + string.Format("<cdn_url>http://127.0.0.1:{0}/</cdn_url></mcc>", _port));

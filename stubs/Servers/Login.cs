@@ -28,7 +28,8 @@ namespace Servers
                 id = a.Id, usn = a.Usn, key = a.Key, accessToken = a.Key.ToString(), userName = a.Id, newUser = a.NewUser,
                 serverId = "1", serverNo = 1, availSlotNo = 5, availStage = 45, availLevel = 60,
                 supportLangs = new[] { Lang.e_En, Lang.e_Ko },
-                selectServerList = new[] { new { region = "local", domain = "127.0.0.1" } },
+                // Two servers to change between, both this machine (the second by its name, localhost).
+                selectServerList = new[] { new { region = "server_local", domain = "127.0.0.1" }, new { region = "server_localhost", domain = "localhost" } },
             });
             Answers.Set(ans.serverList, new { servers });
             return ans;
