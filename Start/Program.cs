@@ -32,6 +32,15 @@ namespace Start
                 UIStackManager.StackInfo logo = Content(UIConst.Menu.STACK_TAG_LOGO, typeof(LogoController));
                 // The music player is an object of its own in the scene, kept for the scenes that follow.
                 logo.Obj.GetComponent<LogoController>()._bgmPlayer = Engine.CreateObject("BgmPlayer", typeof(AudioSource)).transform;
+                // The warning a guest sign-in asks to confirm: its texts and its buttons.
+                DialogBackgroundHelper guest = logo.Obj.GetComponent<LogoController>()._guestWarningContent;
+                guest._titleKey = "notice";
+                guest._contentKey = "logo_guest_warning";
+                guest._buttons = new[]
+                {
+                    new DialogBackgroundHelper.ButtonInfo { TextKey = "cancel", Result = DialogBackgroundHelper.ResultType.TYPE_BACK },
+                    new DialogBackgroundHelper.ButtonInfo { TextKey = "ok", Result = DialogBackgroundHelper.ResultType.TYPE_YES },
+                };
                 UIRoot(false, logo);
             });
             Engine.RegisterScene(UIConst.Scene.INTRO, () =>

@@ -1,6 +1,7 @@
 // Stand-in for C2SModule, the C# bridge to the publisher's platform SDK (sign-in, in-app purchase,
-// push, promotion). A plain stand-in: sign-in answers a guest user id kept in PlayerPrefs, every
-// purchase answers unpaid (cancelled) unless a test's own call made the next one paid, and push,
+// push, promotion). A plain stand-in: a guest sign-in answers the device's guest user id, an account
+// sign-in the user id of the device's account, each kept in PlayerPrefs; the sign-in's type is kept until
+// a logout, for the next start's auto sign-in. Every purchase answers unpaid (cancelled) unless a test's own call made the next one paid, and push,
 // promotion and the SDK's own screens answer OK and show nothing. As from the SDK, each result
 // arrives on a later frame, through the common result delegate and the call's completion handler.
 using System;
@@ -45,6 +46,8 @@ public static class C2SModule
 	public delegate void CompletionHandler(Parameter arg, Error error);
 
 	const string GuestIdKey = "C2SModule.guestVid";
+	const string AccountIdKey = "C2SModule.accountVid";
+	const string LoginTypeKey = "C2SModule.loginType";
 
 	static ResultHandler s_resultHandler;
 	static readonly Queue<Action> s_pending = new Queue<Action>();
@@ -97,17 +100,23 @@ public static class C2SModule
 		}
 	}
 
-	// The guest user id of this device: made on the first sign-in and kept in PlayerPrefs.
-	static string GuestId()
+	// A user id of this device (its guest's or its account's, by key): made on the first sign-in and kept in PlayerPrefs.
+	static string UserId(string key)
 	{
-		string vid = PlayerPrefs.GetString(GuestIdKey, string.Empty);
+		string vid = PlayerPrefs.GetString(key, string.Empty);
 		if (vid.Length == 0)
 		{
 			vid = Guid.NewGuid().ToString("N").Substring(0, 16);
-			PlayerPrefs.SetString(GuestIdKey, vid);
+			PlayerPrefs.SetString(key, vid);
 			PlayerPrefs.Save();
 		}
 		return vid;
+	}
+
+	// The user id of the sign-in kept (a guest's or an account's).
+	static string SignedInId()
+	{
+		return UserId(Sns.GetLoginType() == "guest" ? GuestIdKey : AccountIdKey);
 	}
 
 	// Notes the product ids of arg's "pidList" and answers a description (no price: there is no
@@ -176,17 +185,21 @@ public static class C2SModule
 
 	public static class Sns
 	{
-		/// <summary>"guest" once this device has signed in, else null (first session).</summary>
+		/// <summary>The kept sign-in's type: "guest", "platform" (an account), or null (none: a first session, or logged out).</summary>
 		public static string GetLoginType()
 		{
-			return PlayerPrefs.HasKey(GuestIdKey) ? "guest" : null;
+			string type = PlayerPrefs.GetString(LoginTypeKey, string.Empty);
+			return type.Length > 0 ? type : null;
 		}
 
-		/// <summary>Every sign-in (guest or account) answers this device's guest user id.</summary>
+		/// <summary>A guest sign-in (arg's "type" "guest") answers this device's guest user id, any other its account's; the type is kept.</summary>
 		public static bool Login(Parameter arg, out Error err)
 		{
 			err = null;
-			string vid = GuestId();
+			bool guest = arg != null && arg.ContainsKey("type") && "guest".Equals(arg["type"]);
+			PlayerPrefs.SetString(LoginTypeKey, guest ? "guest" : "platform");
+			PlayerPrefs.Save();
+			string vid = SignedInId();
 			Parameter res = new Parameter();
 			res["vid"] = vid;
 			res["uid"] = vid;
@@ -195,9 +208,12 @@ public static class C2SModule
 			return true;
 		}
 
+		/// <summary>Forgets the kept sign-in: the next start signs in anew.</summary>
 		public static bool Logout(Parameter arg, out Error err, CompletionHandler h)
 		{
 			err = null;
+			PlayerPrefs.DeleteKey(LoginTypeKey);
+			PlayerPrefs.Save();
 			Answer(Api.Sns_Logout, new Parameter(), null, h);
 			return true;
 		}
@@ -213,8 +229,8 @@ public static class C2SModule
 			else
 			{
 				Dictionary<string, object> user = new Dictionary<string, object>();
-				user["vid"] = GuestId();
-				user["nickName"] = "Guest_" + GuestId().Substring(0, 8);
+				user["vid"] = SignedInId();
+				user["nickName"] = (GetLoginType() == "guest" ? "Guest_" : "User_") + SignedInId().Substring(0, 8);
 				res["list"] = new List<object> { user };
 			}
 			Answer(Api.Sns_User, res, null);
