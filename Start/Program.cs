@@ -45,9 +45,13 @@ namespace Start
             });
             Engine.RegisterScene(UIConst.Scene.INTRO, () =>
             {
+                // Its level (the boss, the trigger of the cutscene that ends it) is the scene the bundle holds.
                 MainCamera();
-                Level(1, typeof(ProtoLevelSceneHandler));
-                UIRoot(true, Content("UISTACK_INTRO", typeof(IntroSceneHandler)), Content("UISTACK_GCOMMON", typeof(GameSingleController)));
+                UIStackManager.StackInfo intro = Content("UISTACK_INTRO", typeof(IntroSceneHandler));
+                IntroSceneHandler introHandler = intro.Obj.GetComponent<IntroSceneHandler>();
+                introHandler._introScenarioPrefab = ((GameObject)Resources.Load("UI_IntroScenario")).transform;
+                introHandler._debrisEffect.gameObject.AddComponent<FollowParent>();   // the debris follows the PC
+                UIRoot(true, intro, Content("UISTACK_GCOMMON", typeof(GameSingleController)));
             });
             Engine.RegisterScene(UIConst.Scene.CHAR, () => { UIRoot(false); Engine.CreateObject("CharSceneHandler", typeof(CharSceneHandler)); });
             Engine.RegisterScene(UIConst.Scene.VILLAGE, () =>

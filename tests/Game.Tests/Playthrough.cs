@@ -106,19 +106,14 @@ public sealed class Playthrough : IDisposable
 
     public static void Command(string line) { Assert.True(Engine.Command(line)); }
 
-    /// <summary>The first start (download, sign-in, login, the intro once), the next start with the
-    /// stored sign-in, a character made on the character screen, and into the village.</summary>
+    /// <summary>The first start (download, sign-in, login, the intro, which plays once to the character
+    /// screen), a character made on the character screen, and into the village.</summary>
     public static void IntoVillage(string name)
     {
         Launch();
         Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
         Command("send LogoController onHiveLoginButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro");
-
-        Launch();
-        Until(() => Shown("LogoController/_startButton"), "the title's start button");
-        Command("send LogoController onStartButton");
-        Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the character screen");
+        Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the intro, to the character screen");
         Assert.Equal(0, JDGameData.GetCharCount());
 
         Command("send Menu_Char(Clone) onSelectButton");

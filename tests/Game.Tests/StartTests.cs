@@ -70,11 +70,11 @@ public class StartTests : IDisposable
     [Fact]
     public void APlayerGoesFromTheLogoThroughTheCharacterScreenIntoTheVillage()
     {
-        // First start: the download, sign-in and login, then the intro, which plays once.
+        // First start: the download, sign-in and login, then the intro, which plays once, to the character screen.
         Launch();
         Until("LogoController/_hiveLoginButton/spriteText", "the title's login buttons");
         Type("send LogoController onHiveLoginButton");
-        Until("UICamera/_charStatController", "the intro's HUD");
+        Until("Menu_Char(Clone)/_charDescTitle", "the intro's end: the character screen");
 
         // Next start: the stored sign-in, the character screen, a character made and selected.
         Launch();
