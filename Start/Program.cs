@@ -58,9 +58,22 @@ namespace Start
             {
                 MainCamera();
                 Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
-                Portal("CampaignPortal", VillagePortalController.PortalType.TYPE_CAMPAIGN);
-                Portal("VersusPortal", VillagePortalController.PortalType.TYPE_VERSUS);
-                Portal("BossRaidPortal", VillagePortalController.PortalType.TYPE_BOSSRAID);
+                Portal("CampaignPortal", VillagePortalController.PortalType.TYPE_CAMPAIGN, new Vector3(0, 0, -10));
+                Portal("VersusPortal", VillagePortalController.PortalType.TYPE_VERSUS, new Vector3(-10, 0, -10));
+                Portal("BossRaidPortal", VillagePortalController.PortalType.TYPE_BOSSRAID, new Vector3(10, 0, -10));
+                // The roulette: its spins to a slot are its animations; its panel holds its buttons and its luck gauge (a sprite).
+                TownRouletteHandler roulette = Npc("TownRoulette", new Vector3(10, 0, 0), typeof(TownRouletteHandler), typeof(Animation)).GetComponent<TownRouletteHandler>();
+                roulette._rouletteGaugeBar = Engine.CreateObject("_rouletteGaugeBar", typeof(SimpleSprite)).GetComponent<SimpleSprite>();
+                foreach (Component c in new Component[] { roulette._rouletteSpinButton, roulette._rouletteSpinPrice, roulette._rouletteOutButton, roulette._rouletteGaugeBar })
+                    c.transform.parent = roulette._roulettePanel.transform;
+                // The recruit NPC: its mesh plays its clips; its dialog's content holds the heroes' buttons and closes with its
+                // own button, its panel the NPC's name and words.
+                NPCController recruit = Npc("RecruitNPC", new Vector3(-10, 0, 0), typeof(NPCController)).GetComponent<NPCController>();
+                recruit._npcMesh.gameObject.AddComponent<Animation>();
+                recruit._recruitContent._buttons = new[] { new DialogBackgroundHelper.ButtonInfo { TextKey = "close", Result = DialogBackgroundHelper.ResultType.TYPE_BACK } };
+                foreach (Component c in new Component[] { recruit._recruitContentList, recruit._recruitDHButton, recruit._recruitSHButton, recruit._recruitSAButton })
+                    c.transform.parent = recruit._recruitContent.transform;
+                recruit._rdName.transform.parent = recruit._rdDesc.transform.parent = recruit._recruitDescPanel.transform;
                 UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
             });
             Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
@@ -85,9 +98,22 @@ namespace Start
         }
 
         /// <summary>A village portal (its NPC's enter button calls MakeEnter).</summary>
-        static void Portal(string name, VillagePortalController.PortalType type)
+        static void Portal(string name, VillagePortalController.PortalType type, Vector3 at)
         {
-            Engine.CreateObject(name, typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType = type;
+            Npc(name, at, typeof(VillagePortalController)).GetComponent<VillagePortalController>()._portalType = type;
+        }
+
+        /// <summary>A village NPC where the player can walk to it: walking into its trigger shows the village's enter button.</summary>
+        static GameObject Npc(string name, Vector3 at, params Type[] scripts)
+        {
+            GameObject npc = Engine.CreateObject(name, scripts);
+            npc.AddComponent<TriggerDetector>();
+            SphereCollider trigger = npc.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
+            trigger.radius = 2;
+            npc.transform.position = at;
+            npc.GetComponent<VillageNPCBase>().EnterTextKey = "village_npc_enter";
+            return npc;
         }
 
         /// <summary>The main camera, with its screen overlay; its path objects play its animations (shakes, cinematics).</summary>

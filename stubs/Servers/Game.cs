@@ -410,10 +410,14 @@ namespace Servers
                 for (; rune.exp >= 100; rune.exp -= 100) rune.itemLevel++;
                 return Answers.Msg<FusionRuneAns>(new { resultItem = rune, setItemInfo = RuneSet(c, rune.iid), restGold = Store.Rest(c.Owner, Store.Gold) });
             });
-            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems; the room sees it spin.
+            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems (a day's first spin is
+            // free); the room sees it spin. Coming to it (book) tells whether the next spin costs gems.
+            server.On<RouletteBookReq>((s, req) => Answers.Msg<RouletteBookAns>(new { useGem = s.Account.RouletteDate == DateTime.UtcNow.Date }));
             server.On<RouletteReq>((s, req) =>
             {
                 Account a = s.Account;
+                if (!req.useGem && a.RouletteDate == DateTime.UtcNow.Date) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (!req.useGem) a.RouletteDate = DateTime.UtcNow.Date;
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
                 ItemInfo item = Store.Gain(a.Selected, Store.Start["items"][0][0], 1);
                 ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = 0 }));

@@ -56,6 +56,7 @@ namespace Servers
         public HashSet<string> Rewarded = new HashSet<string>();   // achievements and missions rewarded
         public DateTime DailyDate;   // the day the daily reward was last given
         public uint DailyDay;        // which day of the week's rewards that was (1 to 7)
+        public DateTime RouletteDate;   // the day of the last free roulette spin
     }
 
     public static class Store
