@@ -62,12 +62,16 @@ namespace Start
             });
         }
 
-        /// <summary>The level: LevelRoot with the level's config on a child named by its index, and the
-        /// scene's handlers.</summary>
+        /// <summary>The level: LevelRoot with the level's config on a child named by its index, its ground (the floor
+        /// layer, 10, that a walking character keeps to), and the scene's handlers.</summary>
         static void Level(uint index, params Type[] handlers)
         {
             GameObject root = Engine.CreateObject("LevelRoot", typeof(TorchLightSetting));
             Engine.CreateObject(index.ToString(), typeof(TorchLevelConfig)).transform.parent = root.transform;
+            GameObject ground = Engine.CreateObject("Ground", typeof(BoxCollider));
+            ground.layer = TorchCharacterController.bgLayer;
+            ground.GetComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
             Engine.CreateObject("SceneHandler", handlers);
         }
 
@@ -95,6 +99,7 @@ namespace Start
             cam.transform.parent = root.transform;
             if (hud) Engine.CreateObject("UI_PauseMenu", typeof(PauseMenuController)).transform.parent = cam.transform;
             if (hud) HudPrefabs(cam.GetComponent<UIRootController>());
+            if (hud) Joystick(cam.transform);
             root.GetComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = cam.GetComponent<Camera>() } };
             GameObject stack = Engine.CreateObject("UIStack", typeof(UIStackManager));
             stack.transform.parent = cam.transform;
@@ -123,6 +128,17 @@ namespace Start
             // A tile animation plays on its object's sprite.
             foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))
                 if (h.GetComponent<TileContent>() == null) h.gameObject.AddComponent<AutoSimpleSprite>();
+        }
+
+        /// <summary>The on-screen joystick the local player's controller finds by name: its art (blank) two units
+        /// across, and its knob.</summary>
+        static void Joystick(Transform cam)
+        {
+            GameObject joystick = Engine.CreateObject("UI_JoyStick", typeof(SimpleSprite), typeof(JoystickController));
+            joystick.transform.parent = cam;
+            SimpleSprite art = joystick.GetComponent<SimpleSprite>();
+            art.width = art.height = 2f;
+            joystick.GetComponent<JoystickController>()._joystickDir.gameObject.AddComponent<SimpleSprite>();
         }
 
         /// <summary>A content the scene holds on its UI stack under the tag.</summary>

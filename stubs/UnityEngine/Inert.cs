@@ -378,12 +378,14 @@ namespace UnityEngine
 
     public static class Input
     {
-        /// <summary>The touches of the current frame; the start sets them.</summary>
+        /// <summary>The touches of the current frame; the start's `touch` sets them.</summary>
         public static readonly List<Touch> SimulatedTouches = new List<Touch>();
+        /// <summary>The keys held in the current frame, and those pressed in it; the start's `key` sets them.</summary>
+        public static readonly HashSet<KeyCode> SimulatedKeys = new HashSet<KeyCode>(), SimulatedKeysDown = new HashSet<KeyCode>();
         public static int touchCount { get { return SimulatedTouches.Count; } }
         public static Touch GetTouch(int index) { return SimulatedTouches[index]; }
-        public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKey(KeyCode key) { return SimulatedKeys.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return SimulatedKeysDown.Contains(key); }
         public static IMECompositionMode imeCompositionMode;
     }
 
