@@ -58,17 +58,19 @@ namespace Start
             {
                 MainCamera();
                 Level(9, typeof(ProtoLevelSceneHandler), typeof(VillageScene));
-                Portal("CampaignPortal", VillagePortalController.PortalType.TYPE_CAMPAIGN, new Vector3(0, 0, -10));
-                Portal("VersusPortal", VillagePortalController.PortalType.TYPE_VERSUS, new Vector3(-10, 0, -10));
-                Portal("BossRaidPortal", VillagePortalController.PortalType.TYPE_BOSSRAID, new Vector3(10, 0, -10));
+                // The NPCs, seen from where the player comes in: the campaign portal to the left, the versus one below,
+                // the boss raid's up to the right, the roulette up, the recruit NPC to the right.
+                Portal("CampaignPortal", VillagePortalController.PortalType.TYPE_CAMPAIGN, new Vector3(7, 0, -7));
+                Portal("VersusPortal", VillagePortalController.PortalType.TYPE_VERSUS, new Vector3(7, 0, 7));
+                Portal("BossRaidPortal", VillagePortalController.PortalType.TYPE_BOSSRAID, new Vector3(-14, 0, 0));
                 // The roulette: its spins to a slot are its animations; its panel holds its buttons and its luck gauge (a sprite).
-                TownRouletteHandler roulette = Npc("TownRoulette", new Vector3(10, 0, 0), typeof(TownRouletteHandler), typeof(Animation)).GetComponent<TownRouletteHandler>();
+                TownRouletteHandler roulette = Npc("TownRoulette", new Vector3(-7, 0, -7), typeof(TownRouletteHandler), typeof(Animation)).GetComponent<TownRouletteHandler>();
                 roulette._rouletteGaugeBar = Engine.CreateObject("_rouletteGaugeBar", typeof(SimpleSprite)).GetComponent<SimpleSprite>();
                 foreach (Component c in new Component[] { roulette._rouletteSpinButton, roulette._rouletteSpinPrice, roulette._rouletteOutButton, roulette._rouletteGaugeBar })
                     c.transform.parent = roulette._roulettePanel.transform;
                 // The recruit NPC: its mesh plays its clips; its dialog's content holds the heroes' buttons and closes with its
                 // own button, its panel the NPC's name and words.
-                NPCController recruit = Npc("RecruitNPC", new Vector3(-10, 0, 0), typeof(NPCController)).GetComponent<NPCController>();
+                NPCController recruit = Npc("RecruitNPC", new Vector3(-7, 0, 7), typeof(NPCController)).GetComponent<NPCController>();
                 recruit._npcMesh.gameObject.AddComponent<Animation>();
                 recruit._recruitContent._buttons = new[] { new DialogBackgroundHelper.ButtonInfo { TextKey = "close", Result = DialogBackgroundHelper.ResultType.TYPE_BACK } };
                 foreach (Component c in new Component[] { recruit._recruitContentList, recruit._recruitDHButton, recruit._recruitSHButton, recruit._recruitSAButton })

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using PridaRix;
+using UnityEngine;
 using Xunit;
 
 // The start's job: the program run by Start from its first scene, the way a player goes, with the
@@ -91,5 +93,86 @@ public class StartTests : IDisposable
         Until("UIStack/Game_Village(Clone)", "the village");
         Type("screen");
         Until("UIStack/Menu_Top(Clone)/_topShopButton", "the village's top menu");
+    }
+}
+
+// What the start's scenes hold, reached the way a player goes (in this process, through Playthrough): the
+// title's sign-ins and the logout, and the village's NPCs, each walked to with a drag of the joystick (from
+// where the player comes in: the roulette up the screen, the recruit NPC to the right, the campaign portal
+// to the left), then entered by the village's enter button.
+[Collection("Engine")]
+public class StartScenesTests : IDisposable
+{
+    readonly Playthrough _play = new Playthrough();
+    public void Dispose() { _play.Dispose(); }
+
+    // A new device's guest button: the warning's OK signs a guest in, and the sign-in kept is a guest's.
+    [Fact]
+    public void TheGuestButtonSignsAGuestInAfterItsWarning()
+    {
+        Playthrough.Launch();
+        Playthrough.Until(() => Playthrough.Shown("LogoController/_guestLoginButton"), "the title's login buttons");
+        Playthrough.Command("send LogoController onGuestLoginButton");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK"), "the guest warning");
+        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Playthrough.Until(() => Hive.Instance.GuestLogin && Application.loadedLevelName == UIConst.Scene.INTRO, "the guest signed in, the intro");
+        Assert.Equal("guest", C2SModule.Sns.GetLoginType());
+    }
+
+    // The account button signs an account in (not a guest); Settings' logout forgets it: the title offers the login buttons again.
+    [Fact]
+    public void AnAccountLogsOutFromTheSettingsBackToTheLoginButtons()
+    {
+        MenusTests.InTheVillage("Leaver");
+        Assert.False(Hive.Instance.GuestLogin);
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_dialogTip"), "the sales popup");
+        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Playthrough.Until(() => !Playthrough.Shown("Dialog_Sales(Clone)"), "the sales popup closed");
+        Playthrough.Command("send Menu_Top(Clone) onButtonSetting");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)"), "the settings");
+        Playthrough.Command("send Dialog_Setting(Clone) onAccountTab");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)/_taLogOutButton"), "the settings' account tab");
+        Playthrough.Command("send Dialog_Setting(Clone) onTALogoutButton");
+        Playthrough.Until(() => Playthrough.Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
+        Assert.Null(C2SModule.Sns.GetLoginType());
+    }
+
+    /// <summary>Into the village, a drag of the joystick from its area toward (x, y), until the village offers its enter button; entered.</summary>
+    static void WalkAndEnter(string name, string toward)
+    {
+        MenusTests.InTheVillage(name);
+        Playthrough.Command("touch 200 200 " + toward + " 2");
+        Playthrough.Until(() => Playthrough.Shown("Game_Village(Clone)/_npcEnterButton/spriteText: Enter"), "the NPC's enter button");
+        Playthrough.Command("send Game_Village(Clone) onNPCEnter");
+    }
+
+    // The roulette: its free spin pays Data/start.json's first item, which the receive dialog shows; the gems stay.
+    [Fact]
+    public void ThePlayerWalksToTheRouletteAndSpinsIt()
+    {
+        WalkAndEnter("Spinner", "200 320");
+        Playthrough.Until(() => Playthrough.Shown("TownRoulette/_roulettePanel/_rouletteSpinButton/spriteText: Roulette spin"), "the roulette's panel");
+        uint gems = JDGameData.Gem;
+        Playthrough.Command("send TownRoulette onRouletteSpin");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: [#B4B4B4]Health Potion"), "the roulette's pay");
+        Assert.Equal(gems, JDGameData.Gem);
+    }
+
+    // The recruit NPC: its Savage button opens the character screen on the Savage.
+    [Fact]
+    public void ThePlayerWalksToTheRecruitNpcAndReachesTheSavage()
+    {
+        WalkAndEnter("Recruiter", "320 200");
+        Playthrough.Until(() => Playthrough.Shown("_recruitContent/_recruitSAButton/spriteText: Recruit"), "the recruit dialog");
+        Playthrough.Command("send RecruitNPC onRecruitSA");
+        Playthrough.Until(() => Playthrough.Shown("Menu_Char(Clone)/_charDescTitle: Savage"), "the Savage on the character screen");
+    }
+
+    // The campaign portal, walked into, opens the stage menu.
+    [Fact]
+    public void ThePlayerWalksIntoTheCampaignPortalToTheStageMenu()
+    {
+        WalkAndEnter("Walker", "80 200");
+        Playthrough.Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null, "the stage menu");
     }
 }
