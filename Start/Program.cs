@@ -41,6 +41,20 @@ namespace Start
                     new DialogBackgroundHelper.ButtonInfo { TextKey = "cancel", Result = DialogBackgroundHelper.ResultType.TYPE_BACK },
                     new DialogBackgroundHelper.ButtonInfo { TextKey = "ok", Result = DialogBackgroundHelper.ResultType.TYPE_YES },
                 };
+                // The region picker, shown when the address look-up fails: its texts, and a button a region that calls the
+                // title's onServerButtonN.
+                DialogBackgroundHelper regions = logo.Obj.GetComponent<LogoController>()._serverSelectContent;
+                regions._titleKey = "logo_region_title";
+                regions._contentKey = "logo_region_desc";
+                string[] names = { "Korea", "Taiwan", "Japan", "Vietnam", "Global", "China" };
+                for (int i = 0; i < names.Length; i++)
+                {
+                    UIButton region = Engine.CreateObject("Region" + (i + 1), typeof(UIButton)).GetComponent<UIButton>();
+                    region.transform.parent = regions.transform;
+                    region.Text = names[i];
+                    region.scriptWithMethodToInvoke = logo.Obj.GetComponent<LogoController>();
+                    region.methodToInvoke = "onServerButton" + (i + 1);
+                }
                 UIRoot(false, logo);
             });
             Engine.RegisterScene(UIConst.Scene.INTRO, () =>

@@ -211,8 +211,9 @@ public class ShopTests
                 Playthrough.Launch();
                 Playthrough.Until(() => Playthrough.Shown("LogoController/_hiveLoginButton") && UnityEngine.Object.FindObjectOfType<LogoController>()._serverSelectContent.DB != null, "the region picker");
                 Assert.Equal("", JDGameData.ServerUrl);
-                Playthrough.Command("send LogoController onServerButton5");
-                Assert.Equal("da2-eu-front.publisher.example", JDGameData.ServerUrl);
+                Assert.True(Playthrough.Shown("_serverSelectContent/Region5/spriteText: Global"));
+                Playthrough.Command("tap _serverSelectContent/Region5");
+                Playthrough.Until(() => JDGameData.ServerUrl == "da2-eu-front.publisher.example", "the region's server");
                 Playthrough.Command("send LogoController onHiveLoginButton");
                 Playthrough.Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro, past the login");
             }
