@@ -23,6 +23,9 @@ namespace Servers
         static uint _soloWaitingRoom;
         static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
         const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
+        const uint RuneBag = 5300000, RuneDust = 4010000;   // the rune bag's size (its count, JDGameData.MaxRuneInvenSize); the rune material
+        // By a rune's grade: the rune material a broken rune gives, the gold a rune taken off its slot costs (EnterRoomAns.villageContext, RuneTable).
+        static readonly uint[] RuneBreakMats = { 1, 2, 3, 4, 5 }, RuneUnequipGold = { 100, 200, 300, 400, 500 };
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
@@ -189,6 +192,18 @@ namespace Servers
                 c.InvenSize = row.U("curSize");
                 return Answers.Msg<InvenExpandAns>(new { expandSize = c.InvenSize, rest = Store.Rest(c.Owner, currency), req.useGem });
             });
+            // The rune bag grows as the bag does, by InvenExpandCostTable; its size is the count of RuneBag.
+            server.On<RuneInvenExpandReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo bag = Store.Item(c, RuneBag);
+                TableRow row = Data.Rows("InvenExpandCostTable").FirstOrDefault(r => bag != null && bag.stackCount < r.U("curSize"));
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (row == null) return Answers.Msg<RuneInvenExpandAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "costGem" : "costGold"))) return Answers.Msg<RuneInvenExpandAns>(new { errorCode = NotEnough(currency) });
+                bag.stackCount = row.U("curSize");
+                return Answers.Msg<RuneInvenExpandAns>(new { expandSize = bag.stackCount, rest = Store.Rest(c.Owner, currency), req.useGem });
+            });
             server.On<ResurrectReq>((s, req) =>
             {
                 Account a = s.Account;
@@ -336,8 +351,20 @@ namespace Servers
             server.On<UnequipRuneReq>((s, req) =>
             {
                 ulong iid = s.Account.Selected.Runes.FirstOrDefault(r => r.setNo == req.setNo && r.slotNo == req.slotNo)?.runeIid ?? 0;
+                ItemInfo rune = s.Account.Selected.Items.FirstOrDefault(i => i.iid == iid);
+                if (rune != null && !Store.Pay(s.Account, Store.Gold, RuneUnequipGold[Math.Min(Grade(rune.itemType), 4)]))
+                    return Answers.Msg<UnequipRuneAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Set(Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = 0, Answers.Msg<UnequipRuneAns>()),
                     new { restGold = Store.Rest(s.Account, Store.Gold), setItemInfo = RuneSet(s.Account.Selected, iid) });
+            });
+            // A rune of the bag (not in a slot) broken gives the rune material of its grade.
+            server.On<BreakRuneReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo rune = c.Items.FirstOrDefault(i => i.iid == req.iid && c.Runes.All(r => r.runeIid != i.iid));
+                if (rune == null) return Answers.Msg<BreakRuneAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                c.Items.Remove(rune);
+                return Answers.Msg<BreakRuneAns>(new { resultItem = Store.Gain(c, RuneDust, RuneBreakMats[Math.Min(Grade(rune.itemType), 4)]) });
             });
             server.On<UnlockRuneSlotReq>((s, req) =>
             {
@@ -387,6 +414,9 @@ namespace Servers
                 Character c = s.Account.Selected;
                 TableRow r = RuneRecipes().ElementAtOrDefault((int)req.slotNo - 1);
                 if (r == null) return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                // A full rune bag (its runes not in a slot) takes no more: the client offers to expand it.
+                if (c.Items.Count(i => RuneRecipes().Any(x => x.U("itemType") == i.itemType) && c.Runes.All(x => x.runeIid != i.iid)) >= (Store.Item(c, RuneBag)?.stackCount ?? 0))
+                    return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVEN_EXPAND_WARN_EMBLEM_MAIN_ITEM });
                 if (!Store.Pay(c.Owner, Store.Gem, 10 * (r.U("grade") + 1))) return Answers.Msg<RuneCraftAns>(new { errorCode = NotEnough(Store.Gem) });
                 ItemInfo rune = Store.Gain(c, r.U("itemType"), 1);
                 return Answers.Msg<RuneCraftAns>(new { itemInfo = rune, setItemInfo = RuneSet(c, rune.iid), changedItems = new[] { Store.Item(c, Store.Gem) } });
@@ -1046,7 +1076,7 @@ namespace Servers
             {
                 mailCount = a.Mails.Count, craftOpenLevel = 5, dailyDungeonOpenLevel = 8, bossRaidOpenLevel = 20, guildCreateLevel = 10,
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
-                runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
+                runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
             });
             Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
             if (village) Sales(s, false);

@@ -131,6 +131,47 @@ public class BagTests
     }
 
     [Fact]
+    public void ARuneComesOffForItsGoldIsBrokenForDustAndTheRuneBagExpands()
+    {
+        using (new Playthrough())
+        {
+            MenusTests.InTheVillage("BagRune");
+            Command("send Menu_Top(Clone) onButtonSkill");
+            Command("send Menu_Skill(Clone) OnHeroTab");
+            // The rune bag holds the start's five runes of its 20 (Data/start.json's rune bag item).
+            Until(() => Shown("Menu_Skill(Clone)/_invenSizeValue: [#FFFFFF]5/20") && !UIManager.instance.blockInput, "the rune tab");
+            SkillController skill = Object.FindObjectOfType(typeof(SkillController)) as SkillController;
+            Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
+            Command("send Menu_Skill(Clone) onRuneEquipButton");
+            Until(() => JDGameData.CurRuneInvenSize == 4, "the rune put on");
+            // Taken off its slot for the 200 gold the dialog shows for a magic rune.
+            Command("send Menu_Skill(Clone) onRuneSlotButton1");
+            Until(() => skill._unequipDialogContent.DB != null && !UIManager.instance.blockInput, "the unequip dialog");
+            Assert.Contains(Engine.ScreenTexts(), t => t.Contains("_buttons[1].ValueText: 200"));
+            Assert.True(Engine.Tap(skill._unequipDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.CurRuneInvenSize == 5 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10800"), "the rune taken off");
+
+            // Broken: it gives two rune dusts and is gone from the server too.
+            Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
+            Command("send Menu_Skill(Clone) onRuneBreakButton");
+            Until(() => skill._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
+            Assert.True(Engine.Tap(skill._breakDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.CurRuneInvenSize == 4 && Shown("_heroRuneMaterials: 2"), "the rune broken");
+            var select = new RPCContext();
+            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
+            Until(() => select._ans != null, "the character's data");
+            Assert.Equal(4, Network.Instance.Deserialize<obritia.Game.CharSelectAns>(select._ans).charData.items.Count(i => i.itemType == 1100101));
+
+            // Expanded, as the full rune bag's error offers it: 10000 gold buy InvenExpandCostTable's next size, 30.
+            Assert.True(TopMenuController.ShowInvenExpandDialog(true));
+            TapDialog("inven_dialog_expand_title", 1);
+            Engine.RunFrames(2);
+            TapDialog("inven_dialog_expand_title", 1);
+            Until(() => Shown("Menu_Skill(Clone)/_invenSizeValue: [#FFFFFF]4/30") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 800"), "the rune bag expanded");
+        }
+    }
+
+    [Fact]
     public void AJewelGoesIntoTheSocketAndOut()
     {
         using (new Playthrough())
