@@ -213,8 +213,29 @@ namespace Servers
             // Identifying takes an identify scroll (900010), or gems, and makes the item what it is (Identified).
             server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : IdentifyScroll, req.useGem ? IdentifyGem : 1u,
                 i => Identify(s.Account.Selected, i), Answers.Msg<IdentifyItemAns>(new { req.useGem })));
-            server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
-                i => Enchant(s.Account.Selected, i, req.materials), Answers.Msg<EnchantItemAns>(new { req.useGem })));
+            // An enchant costs the materials' gold (ItemEnchantCostTable), or for gems one a 300 of it; each sol (enchantGem) a gem
+            // more. A max enchant fills the item to its maxExp for a gem each 200 exp (PriceTable.enchantGemExp); the client asks it
+            // as a gold one whose cost, its gems, is not the materials' gold.
+            server.On<EnchantItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<EnchantItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                uint gold = (uint)c.Items.Where(i => req.materials.Contains(i.iid)).Sum(i => EnchantGold(i.itemType));
+                bool max = !req.useGem && req.cost != gold;
+                uint gems = max ? (uint)Math.Ceiling(Math.Max(0, item.maxExp - item.exp) / 200) : req.useGem ? (gold + 299) / 300 + req.enchantGem : req.enchantGem;
+                if (req.useGem || max) gold = 0;
+                if (Store.Rest(c.Owner, Store.Gold) < gold || Store.Rest(c.Owner, Store.Gem) < gems)
+                    return Answers.Msg<EnchantItemAns>(new { errorCode = NotEnough(gems > Store.Rest(c.Owner, Store.Gem) ? Store.Gem : Store.Gold) });
+                Store.Pay(c.Owner, Store.Gold, gold);
+                Store.Pay(c.Owner, Store.Gem, gems);
+                if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
+                else Enchant(c, item, req.materials);
+                return Answers.Msg<EnchantItemAns>(new
+                {
+                    item.enchantLevel, item.exp, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                });
+            });
             // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
             // AvatarEnchantTable's row for its level.
             server.On<EnchantAvatarReq>((s, req) =>
@@ -887,9 +908,24 @@ namespace Servers
         static void Enchant(Character c, ItemInfo item, List<ulong> materials)
         {
             c.Items.RemoveAll(i => materials.Contains(i.iid));
-            JsonElement exps = Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps");
+            List<uint> exps = EnchantExps();
             item.enchantLevel++;
-            item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
+            item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.Count) - 1]);
+        }
+
+        /// <summary>The exp of each enchant level (ItemEnchantLevelExpTable).</summary>
+        public static List<uint> EnchantExps()
+        {
+            return Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps").EnumerateArray().Select(e => e.GetUInt32()).ToList();
+        }
+
+        /// <summary>The gold an item used up by an enchant costs: ItemEnchantCostTable's base by its grade's factor, a jewel's by the jewel factor.</summary>
+        static uint EnchantGold(uint itemType)
+        {
+            JsonElement cost = Data.Rows("ItemEnchantCostTable").First().Json;
+            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
+            bool jewel = row != null && row.U("category") >= 14 && row.U("category") <= 24;
+            return cost.GetProperty("baseFactor").GetUInt32() * (jewel ? cost.GetProperty("jewelFactor").GetUInt32() : cost.GetProperty("gradeFactors")[(int)Grade(itemType)].GetUInt32());
         }
 
         /// <summary>

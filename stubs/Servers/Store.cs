@@ -134,6 +134,8 @@ namespace Servers
             // Equipment enchants up to +10.
             var item = Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100,
                 maxEnchantLevel = Data.Equipment(itemType) ? 10 : 0 });
+            // Its maxExp, the exp of its top enchant level (the client's ItemEnchantTable.GetMinExp of maxEnchantLevel).
+            if (item.maxEnchantLevel > 0) item.maxExp = Game.EnchantExps()[Math.Min((int)item.maxEnchantLevel, Game.EnchantExps().Count) - 1];
             // A jewel or a rune (item categories 14 to 25) carries one option, as the client shows it: attack by its grade.
             TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
             if (row != null && row.U("category") >= 14 && row.U("category") <= 25) item.options.Add(Answers.Msg<ItemOption>(new { index = 1, val = 10 * (row.U("grade") + 1) }));

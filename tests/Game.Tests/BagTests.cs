@@ -123,10 +123,10 @@ public class BagTests
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Modify(Clone)/_enchantEnchantText: 1/10"), "the helmet enchanted with the chest");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 10000"));
 
-            // A maximum enchant for gems comes back from the server.
+            // A maximum enchant for gems comes back from the server: from the helmet's 100 exp to its maxExp, 1600, a gem each 200.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
-            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1, "the helmet enchanted for gems");
+            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 92"), "the helmet enchanted for gems");
         }
     }
 
@@ -168,6 +168,44 @@ public class BagTests
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
             Until(() => Shown("Menu_Skill(Clone)/_invenSizeValue: [#FFFFFF]4/30") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 800"), "the rune bag expanded");
+        }
+    }
+
+    [Fact]
+    public void AGemEnchantCostsWhatItShowsAndAMaxOneBeyondTheGemsOffersTheShop()
+    {
+        using (new Playthrough())
+        {
+            MenusTests.PastTheSalesPopup("BagGemEnchant");
+            // 90 of the 100 gems go on gold in the shop (Data/products.json's G_GOLD_01, 10 gems each).
+            Command("send Menu_Top(Clone) onButtonGold");
+            string row = "Menu_Shop(Clone)/_itemList/_itemPrefab(Clone)";
+            for (int gems = 90; gems >= 10; gems -= 10)
+            {
+                Until(() => Shown(row + "/_buyPrice: 10") && !UIManager.instance.blockInput, "the gold tab");
+                Command("send " + row + " onBuyButton");
+                Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+                Until(() => Shown("Menu_Top(Clone)/_gemButton/spriteText: " + gems), "the gold bought");
+            }
+            SocialPlay.BackToVillage();
+            Command("send Menu_Top(Clone) onButtonInven");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag");
+            Tap(200101);
+            Command("send Menu_Inventory(Clone) OnButtonEnchant");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")) && !UIManager.instance.blockInput, "the enchant menu");
+            // The chest's 1200 gold of ItemEnchantCostTable, for gems: one a 300.
+            Tap(300101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Command("send Menu_Modify(Clone) OnButtonEnchantGem");
+            Until(() => Shown("_buttons[1].ValueText: 4") && !UIManager.instance.blockInput, "the gem enchant's price");
+            TapDialog("modify_dialog_enchant_special_title", 1);
+            Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 6"), "the helmet enchanted for 4 gems");
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 101000"));
+
+            // The maximum enchant asks 8 gems, more than the 6 left: the short gems' dialog offers the shop.
+            Command("send Menu_Modify(Clone) OnButtonEnchantMax");
+            TapDialog("modify_dialog_enchant_maximum_title", 1);
+            Until(() => Shown(TorchStringTable.Instance.GetString("common_low_gem_title")), "the short gems' dialog");
+            Assert.Equal(1u, JDGameData.GetSelCharItem(200101u).enchantLevel);
         }
     }
 

@@ -186,7 +186,7 @@ public class MenusTests
     }
 
     /// <summary>Into the village, past the welcome and the sales popup the village opens with (closed by its button).</summary>
-    static void PastTheSalesPopup(string name)
+    internal static void PastTheSalesPopup(string name)
     {
         InTheVillage(name);
         Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_dialogTip"), "the sales popup");
