@@ -143,7 +143,7 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 if (item == null) return Answers.Msg<RemoveItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 c.Items.Remove(item);
-                Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel));
+                Store.Give(c, Store.Gold, SellPrice(item));
                 return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
             });
             // A broken item gives 100 gold a level.
@@ -917,6 +917,24 @@ namespace Servers
         public static List<uint> EnchantExps()
         {
             return Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps").EnumerateArray().Select(e => e.GetUInt32()).ToList();
+        }
+
+        /// <summary>
+        /// What an item sells for, as the client prices it (ItemSellCostTable.GetCost): an unidentified one 100; else the sell cost
+        /// table's row for its level's step (ItemLevelStepTable), its cost by the factors of its category and grade, each of the stack.
+        /// </summary>
+        static uint SellPrice(ItemInfo item)
+        {
+            uint category = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == item.itemType)?.U("category") ?? 0;
+            if (category == 26) return 100 * item.stackCount;
+            uint step = Data.Rows("ItemLevelStepTable").FirstOrDefault(r => r.U("minLevel") <= item.itemLevel && item.itemLevel <= r.U("maxLevel"))?.U("itemLevelStep") ?? 0;
+            List<TableRow> rows = Data.Rows("ItemSellCostTable").ToList();
+            JsonElement rec = rows[(int)Math.Min(step, rows.Count - 1)].Json;
+            string kind = category >= 2 && category <= 5 || category == 9 || category == 10 ? "Cloth" : category >= 6 && category <= 8 ? "Accessary"
+                : category == 27 || category == 28 ? "Potion" : category >= 14 && category <= 24 ? "Jewel" : "Weapon";
+            string grade = new[] { "Normal", "Magic", "Rare", "Epic", "Legend", "Ancient" }[Math.Min(Grade(item.itemType), 5)];
+            float price = rec.GetProperty("factor" + kind).GetSingle() * rec.GetProperty("factor" + grade).GetSingle() * rec.GetProperty("factorCost").GetSingle();
+            return (uint)(price + 0.5f) * item.stackCount;
         }
 
         /// <summary>The gold an item used up by an enchant costs: ItemEnchantCostTable's base by its grade's factor, a jewel's by the jewel factor.</summary>

@@ -98,12 +98,13 @@ public class BagTests
         using (new Playthrough())
         {
             OpenBag("BagSell");
-            // Sell: the server takes the mana potions and answers the gold the character now has.
+            // Sell: the server takes the five mana potions and answers the gold the character now has: ItemSellCostTable's 1 each.
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
+            Assert.Equal("5", Bag._sellDialogContent.DB._buttons[1].ValueText.Text);
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]18/30"), "the potions sold");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
             Tap(700101);
@@ -111,7 +112,7 @@ public class BagTests
             Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
             Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 100 "), "the break's gold");
-            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11200"));
+            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11105"));
 
             // Enchant: the helmet goes to the enchant menu; the chest, tapped in its list, is used up for gold.
             Tap(200101);
@@ -121,7 +122,7 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Modify(Clone)/_enchantEnchantText: 1/10"), "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 10000"));
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 9905"));
 
             // A maximum enchant for gems comes back from the server: from the helmet's 100 exp to its maxExp, 1600, a gem each 200.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
