@@ -19,6 +19,8 @@ namespace Servers
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
+        const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
+        static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
         static Session _soloWaiting;   // the player waiting for a solo match (SoloMatchReq), in its room _soloWaitingRoom
         static uint _soloWaitingRoom;
         static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
@@ -223,7 +225,7 @@ namespace Servers
                 if (item == null) return Answers.Msg<EnchantItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 uint gold = (uint)c.Items.Where(i => req.materials.Contains(i.iid)).Sum(i => EnchantGold(i.itemType));
                 bool max = !req.useGem && req.cost != gold;
-                uint gems = max ? (uint)Math.Ceiling(Math.Max(0, item.maxExp - item.exp) / 200) : req.useGem ? (gold + 299) / 300 + req.enchantGem : req.enchantGem;
+                uint gems = max ? (uint)Math.Ceiling(Math.Max(0, item.maxExp - item.exp) / EnchantGemExp) : req.useGem ? (gold + 299) / 300 + req.enchantGem : req.enchantGem;
                 if (req.useGem || max) gold = 0;
                 if (Store.Rest(c.Owner, Store.Gold) < gold || Store.Rest(c.Owner, Store.Gem) < gems)
                     return Answers.Msg<EnchantItemAns>(new { errorCode = NotEnough(gems > Store.Rest(c.Owner, Store.Gem) ? Store.Gem : Store.Gold) });
@@ -333,8 +335,10 @@ namespace Servers
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
                 });
             });
-            // Fusing items: one item of the same category and grade fills the fusion and raises the item a level, for a stone
-            // of its grade and 100 gold a level.
+            // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
+            // and raises the item a level, for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
+            // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
+            // (StoneGem), the gold (a gem a 1000).
             server.On<FusionItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -351,12 +355,21 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 var mats = c.Items.Where(i => req.matiids.Contains(i.iid) && i != item).ToList();
                 ItemInfo stone = item == null ? null : Store.Item(c, Stone(item.itemType));
-                if (mats.Count == 0 || stone == null || stone.stackCount == 0) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                if (!Store.Pay(c.Owner, Store.Gold, 100 * item.itemLevel)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                uint percent = (uint)mats.Sum(m => m.itemLevel + 1 == item.itemLevel ? 50 : m.itemLevel + 2 == item.itemLevel ? 25 : 100);
+                uint stones = Math.Min(1, stone?.stackCount ?? 0), gold = 100 * (item?.itemLevel ?? 0), golds = Math.Min(gold, Store.Rest(c.Owner, Store.Gold));
+                if (item == null || !req.instantFusion && (percent < 100 || stones == 0)) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (golds < gold && !req.instantFusion) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                uint grade = Grade(item.itemType), gems = !req.instantFusion ? 0 : FusionGems(grade, 100 - Math.Min(percent, 100), item.itemLevel)
+                    + (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gem) });
+                Store.Pay(c.Owner, Store.Gold, golds);
                 mats.ForEach(m => c.Items.Remove(m));
-                stone.stackCount--;
+                if (stone != null) stone.stackCount -= stones;
                 item.itemLevel++;
-                return Answers.Msg<FusionItemAns>(new { itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone } });
+                return Answers.Msg<FusionItemAns>(new
+                {
+                    itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
+                });
             });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
@@ -975,6 +988,16 @@ namespace Servers
                 .OrderBy(r => r.U("grade")).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The gems of a fusion gauge's missing percent (CombineController.InstantCombineExpPrice): a percent of magic grade a
+        /// hundredth of FusionExpGem, rare a twentieth, epic a fifth, legend all of it, others 1; above level 65 30% more a level.
+        /// </summary>
+        static uint FusionGems(uint grade, uint missing, uint level)
+        {
+            uint gems = missing * (grade == 1 ? FusionExpGem / 100 : grade == 2 ? FusionExpGem / 20 : grade == 3 ? FusionExpGem / 5 : grade == 4 ? FusionExpGem : 1);
+            return level > 65 ? gems + (uint)Math.Ceiling(gems * (level - 65) * 0.3) : gems;
+        }
+
         /// <summary>The stone (ItemDataTable's category 31) of an item's grade.</summary>
         static uint Stone(uint itemType)
         {
@@ -1132,7 +1155,7 @@ namespace Servers
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
             });
-            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);

@@ -284,4 +284,30 @@ public class BagTests
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the ring fused");
         }
     }
+
+    [Fact]
+    public void TheRingIsFusedAtOnceForTheGemsOfTheStoneItLacks()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagInstant");
+            // The ring's stone sold (12 gold, ItemSellCostTable's magic grade), the ring fuses at once: the dialog lists the stone
+            // for a gem, the server takes it and the fusion's 100 gold.
+            Tap(3020000);
+            Command("send Menu_Inventory(Clone) OnButtonSell");
+            Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(3020000u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11012"), "the stone sold");
+            Tap(600101);
+            Command("send Menu_Inventory(Clone) OnButtonCombine");
+            CombineController combine = null;
+            Until(() => (combine = Object.FindObjectOfType(typeof(CombineController)) as CombineController) != null && !UIManager.instance.blockInput, "the combine menu");
+            Tap(600101, combine);
+            Command("send Menu_Combine(Clone) OnButtonCombineInstant");
+            Until(() => combine._combineInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant fusion's dialog");
+            Assert.True(Shown("Mat1/gem_count: 1") && Shown("Mat2/gem_count: 0") && combine._combineInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
+            Assert.True(Engine.Tap(combine._combineInstantMaterialContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(600101u).itemLevel == 2 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10912"), "the ring fused at once");
+        }
+    }
 }
