@@ -31,6 +31,7 @@ namespace Servers
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
+        const uint UnlockGold = 5000, UnlockGem = 50;   // a class's unlock, with gold (once a character is level 20) or gems
         // A match request names its kind; the room answered is the mode's own: an AI match, a team death match, the one-on-one menu.
         static readonly Dictionary<RoomType, RoomType> MatchRooms = new Dictionary<RoomType, RoomType>
         {
@@ -180,7 +181,7 @@ namespace Servers
                 Account a = s.Account;
                 uint currency = req.useGem ? Store.Gem : Store.Gold;
                 if (!Unlocks.ContainsKey(req.classType)) return Answers.Msg<BuyClassAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                if (!Store.Pay(a, currency, req.useGem ? 300u : 50000u)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
+                if (!Store.Pay(a, currency, req.useGem ? UnlockGem : UnlockGold)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
                 a.Wallet.Add(Store.NewItem(Unlocks[req.classType], 1));
                 return Answers.Msg<BuyClassAns>(new { rest = Store.Rest(a, currency), unlockItemType = Unlocks[req.classType], baseSlotCount = 5 });
             });
@@ -1058,7 +1059,7 @@ namespace Servers
             {
                 chars = a.Chars.Select(Brief).ToList(),
                 userItems = a.Wallet,
-                unlockInfos = locked.Select(t => Answers.Msg<CharListAns.ClassUnlockInfo>(new { classType = t, goldPrice = 50000, gemPrice = 300, levelByGoldUnlock = 20 })).ToList(),
+                unlockInfos = locked.Select(t => Answers.Msg<CharListAns.ClassUnlockInfo>(new { classType = t, goldPrice = UnlockGold, gemPrice = UnlockGem, levelByGoldUnlock = 20 })).ToList(),
             });
         }
 

@@ -210,6 +210,65 @@ public class BagTests
         }
     }
 
+    // Class unlock: the Savage (CharListAns.unlockInfos) is locked until bought on the character screen; once the answer is in,
+    // the unlock panel gives way to creation, and a Savage is made.
+    static CharController UnlockTheSavage(string button)
+    {
+        Command("send Menu_Char(Clone) onCharSelect4");
+        Until(() => Shown("Menu_Char(Clone)/_unlockGoldPrice: 5000") && !UIManager.instance.blockInput, "the savage's unlock");
+        CharController chars = Object.FindObjectOfType(typeof(CharController)) as CharController;
+        Assert.True(chars._unlockPanel.activeSelf);
+        Command("send Menu_Char(Clone) " + button);
+        return chars;
+    }
+
+    static void MakeTheSavage(CharController chars, string name, int count)
+    {
+        Until(() => !chars._unlockPanel.activeSelf && chars._selectClassButton.gameObject.activeSelf, "the savage unlocked");
+        Command("send Menu_Char(Clone) onSelectButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");
+        Command("text Menu_Char(Clone)/_cdNameField " + name);
+        Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => JDGameData.GetCharCount() == count, "the savage made");
+        Assert.Contains(Engine.ScreenTexts(), t => t.Contains("NameValue: " + name));
+        Assert.Equal(TorchItemDef.CharClass.Savage, (TorchItemDef.CharClass)JDGameData.GetSelectedCharData().classType);
+    }
+
+    [Fact]
+    public void TheSavageIsUnlockedForGemsOnAFreshStartAndForGoldAfterAChangeOfCharacter()
+    {
+        using (new Playthrough())
+        {
+            // A fresh start has no character of level 20 for the gold: 50 gems, once confirmed.
+            Launch();
+            Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
+            Command("send LogoController onHiveLoginButton");
+            Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro");
+            Launch();
+            Until(() => Shown("LogoController/_startButton"), "the title's start button");
+            Command("send LogoController onStartButton");
+            Until(() => Shown("Menu_Char(Clone)/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
+            CharController chars = UnlockTheSavage("onUnlockGemButton");
+            Assert.False(chars._unlockGoldButton.controlIsEnabled);
+            TapDialog("Char_Recruit_popup_title", 1);
+            MakeTheSavage(chars, "GemSavage", 1);
+        }
+        using (new Playthrough())
+        {
+            // From the village, Settings' change of character: the level-30 warrior lets the gold buy it, 5000.
+            MenusTests.PastTheSalesPopup("GoldWarrior");
+            Command("send Menu_Top(Clone) onButtonSetting");
+            Until(() => Shown("Dialog_Setting(Clone)/_taAccountInfo"), "the settings");
+            Command("send Dialog_Setting(Clone) onTAChangeCharButton");
+            Until(() => Shown("Menu_Char(Clone)/_charSlots[0].NameValue: GoldWarrior") && !UIManager.instance.blockInput, "the character screen");
+            Command("send Menu_Char(Clone) onCharSlot2");
+            CharController chars = UnlockTheSavage("onUnlockGoldButton");
+            Until(() => JDGameData.Gold == 6000u, "the gold paid");
+            MakeTheSavage(chars, "GoldSavage", 2);
+        }
+    }
+
     [Fact]
     public void AJewelGoesIntoTheSocketAndOut()
     {
