@@ -25,6 +25,7 @@ namespace Servers
         static uint _soloWaitingRoom;
         static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
         const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
+        const uint SetUpgradeGem = 20, SetUpgradeTicket = 4400101;   // a set item's upgrade: its gems a sub grade, else its tickets
         const uint RuneBag = 5300000, RuneDust = 4010000;   // the rune bag's size (its count, JDGameData.MaxRuneInvenSize); the rune material
         // By a rune's grade: the rune material a broken rune gives, the gold a rune taken off its slot costs (EnterRoomAns.villageContext, RuneTable).
         static readonly uint[] RuneBreakMats = { 1, 2, 3, 4, 5 }, RuneUnequipGold = { 100, 200, 300, 400, 500 };
@@ -306,6 +307,36 @@ namespace Servers
                 item.options.RemoveAll(o => o.index != 34 && o.jewelItemType == 0);
                 item.options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, val = new Random().Next(1, 10 * (int)Grade(item.itemType) + 11) }));
                 return Answers.Msg<ChangeItemOptionAns>(new { itemInfo = item, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0, req.useGem });
+            });
+            // A set item below sub grade 3 is upgraded into its set's item of the same category of the next sub grade, for
+            // SetUpgradeGem gems or a set upgrade ticket (SetUpgradeTicket) a sub grade; it always succeeds.
+            server.On<SetUpgradeInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow to = item == null ? null : SetUpgradesTo(item.itemType);
+                if (to == null) return Answers.Msg<SetUpgradeInfoAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                return Answers.Msg<SetUpgradeInfoAns>(new
+                {
+                    itemInfo = Store.NewItem(to.U("itemType"), 1), needGem = SetUpgradeGem * to.U("subGrade"), needTicket = to.U("subGrade"),
+                    setItemInfo = SetInfo(s.Account.Selected, to.U("setId"), to.U("subGrade")), successRate = 100,
+                });
+            });
+            server.On<SetUpgradeReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid), ticket = Store.Item(c, SetUpgradeTicket);
+                TableRow to = item == null ? null : SetUpgradesTo(item.itemType);
+                if (to == null) return Answers.Msg<SetUpgradeAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                uint need = to.U("subGrade");
+                if (req.useGem ? !Store.Pay(c.Owner, Store.Gem, SetUpgradeGem * need) : (ticket?.stackCount ?? 0) < need)
+                    return Answers.Msg<SetUpgradeAns>(new { errorCode = (uint)NotEnough(Store.Gem) });
+                if (!req.useGem) ticket.stackCount -= need;
+                item.itemType = to.U("itemType");
+                return Answers.Msg<SetUpgradeAns>(new
+                {
+                    itemInfo = item, success = true, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0,
+                    setItemInfos = new[] { SetInfo(c, to.U("setId"), need) },
+                });
             });
             // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
             // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade.
@@ -1035,6 +1066,29 @@ namespace Servers
             return Data.Rows("ItemDataTable").Where(r => r.U("category") == 25);
         }
 
+        /// <summary>A set item's upgrade: the item of its set and category of the next sub grade, below 3; or null.</summary>
+        static TableRow SetUpgradesTo(uint itemType)
+        {
+            TableRow from = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
+            return from == null || from.U("setId") == 0 || from.U("subGrade") >= 3 ? null : Data.Rows("ItemDataTable")
+                .FirstOrDefault(r => r.U("setId") == from.U("setId") && r.U("category") == from.U("category") && r.U("subGrade") == from.U("subGrade") + 1);
+        }
+
+        /// <summary>
+        /// A set of ItemDataTable's setId at a sub grade: its pieces the categories of its items, those the character wears
+        /// counted; with all of them on, its attack (option 1) 10 a sub grade from the first.
+        /// </summary>
+        static SetItemInfo SetInfo(Character c, uint setId, uint subGrade)
+        {
+            var rows = Data.Rows("ItemDataTable").Where(r => r.U("setId") == setId).ToList();
+            uint pieces = (uint)rows.Select(r => r.U("category")).Distinct().Count();
+            return Answers.Msg<SetItemInfo>(new
+            {
+                setId, maxPieceCount = pieces, pieceCount = (uint)c.Items.Count(i => c.Equipped.Contains(i.iid) && rows.Any(r => r.U("itemType") == i.itemType)),
+                options = new[] { new { index = 1, val = 10 * (subGrade + 1) } }, optionsPiece = new[] { pieces },
+            });
+        }
+
         /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on.</summary>
         static SetItemInfo RuneSet(Character c, ulong iid)
         {
@@ -1098,7 +1152,10 @@ namespace Servers
         {
             // The crack stages of StageTable are open: a stage info with only their index and end time.
             var stages = c.Stages.Concat(Data.Rows("StageTable").Where(r => r.Type == 3).Select(r => Answers.Msg<StageInfo>(new { stageIndex = r.U("stageIndex"), endTime = CrackEnd() }))).ToList();
-            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo });
+            // The sets of its set items, each at the best sub grade of its pieces the character holds.
+            var sets = c.Items.Select(i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)).Where(r => r != null && r.U("setId") != 0)
+                .GroupBy(r => r.U("setId")).Select(g => SetInfo(c, g.Key, g.Max(r => r.U("subGrade")))).ToList();
+            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo, setItemInfos = sets });
             Answers.Set(total.simpleInfo, new
             {
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,

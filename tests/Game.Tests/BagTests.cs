@@ -82,7 +82,7 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]19/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]20/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 45"));
 
             // Repair all: the worn starting sword is mended, 10 gold a point.
@@ -103,7 +103,7 @@ public class BagTests
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.Equal("5", Bag._sellDialogContent.DB._buttons[1].ValueText.Text);
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]18/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]19/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
@@ -306,6 +306,27 @@ public class BagTests
             TapDialog("inven_option", 1);
             Until(() => Shown("OptionResultAfter/_optionItemPrefab(Clone)/StatTitle: " + TorchStringTable.Instance.GetString("min_attack", true))
                 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the amulet's new options");
+        }
+    }
+
+    [Fact]
+    public void TheSetRingIsUpgradedFromTheOptionDialogsSetTab()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagSet");
+            // The epic set ring of the start (set 1, sub grade 0): the option dialog's set tab shows its set and what it becomes.
+            Tap(600201);
+            Command("send Menu_Inventory(Clone) OnButtonOption");
+            Until(() => Shown("_optionItemPrefab(Clone)/StatTitle") && !UIManager.instance.blockInput, "the option dialog");
+            Assert.True(Engine.Tap(Object.FindObjectsOfType(typeof(TileButtonHandler)).Cast<TileButtonHandler>().Single(t => t.name == "set_upgrade_tab").gameObject));
+            Until(() => Shown("_buttons[2].ValueText: 20") && Shown(TorchStringTable.Instance.GetString("set_name_1")), "the set tab");
+            // For 20 gems, once confirmed: the ring is its set's next sub grade.
+            TapDialog("inven_option", 2);
+            Engine.RunFrames(2);
+            TapDialog("sub_tab_set_upgrade", 1);
+            Until(() => JDGameData.GetSelCharItem(600202u) != null && JDGameData.GetSelCharItem(600201u) == null
+                && Shown("Menu_Top(Clone)/_gemButton/spriteText: 80"), "the ring upgraded");
         }
     }
 
