@@ -2,6 +2,8 @@
 // DA2_logo, and run frames; scenes are not written, so each scene the code loads by name is
 // registered here with its root scripts, as the scene would hold them.
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 using UnityEngine;
 
 namespace Start
@@ -14,9 +16,19 @@ namespace Start
             RegisterScenes();
             Engine.Boot(UIConst.Scene.LOGO);
             Engine.RunSeconds(1f);
-            string line;
-            while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
+            // The commands are read on a thread of their own: frames keep running while the next is awaited, as a
+            // device's do (with --fast, a frame for each frame's time that passes without one).
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
             {
+                string read;
+                while ((read = Console.ReadLine()) != null) lines.Add(read);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+            while (!Engine.HasQuit && !lines.IsCompleted)
+            {
+                string line;
+                if (!lines.TryTake(out line, Engine.RealTime ? 0 : (int)(Engine.FrameTime * 1000))) { Engine.Step(); continue; }
                 if (!Engine.Command(line)) break;
                 Engine.RunFrames(1);
             }

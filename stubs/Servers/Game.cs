@@ -88,7 +88,18 @@ namespace Servers
             // The village's sales but its popups come once its scene is loaded (the entry's answer clears those behind a button).
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
-                if (s.RoomType == RoomType.VILLAGE) Sales(s, true);
+                // The village's players see each other: the others are told of this one, and it is answered with them.
+                if (s.RoomType == RoomType.VILLAGE)
+                {
+                    Sales(s, true);
+                    Character me = s.Account.Selected;
+                    ToRoom(s, "LOAD_SCENE_COMPLETE_NOTI", Answers.Msg<LoadSceneCompleteNoti>(new { info = Total(s.Account, me).instanceInfo, objectId = me.Csn, teamId = 1u }));
+                    var others = InRoom(s.Room).Where(o => o != s).ToList();
+                    return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(new
+                    {
+                        infos = others.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = others.Select(o => 1u).ToList(),
+                    }), req, s.Account);
+                }
                 // An AI match's scene shows its player (blue) and the avatars (red) its start made.
                 if (s.RoomType == RoomType.PVP_Avatar) return Answers.Msg<LoadSceneCompleteAns>(new
                 {

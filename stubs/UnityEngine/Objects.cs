@@ -70,6 +70,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfField = true, kept, isAsset;
+        /// <summary>The frame it was made or last set active in: a command's path resolves to the latest shown.</summary>
+        internal int shownFrame = Time.frameCount;
         readonly Transform t;
         public int layer;
         public string tag = "Untagged";
@@ -99,6 +101,7 @@ namespace UnityEngine
             if (activeSelfField == value) return;
             bool was = activeInHierarchy;
             activeSelfField = value;
+            if (value) shownFrame = Time.frameCount;
             if (was != activeInHierarchy) ActiveChanged(activeInHierarchy);
         }
         public void SetActiveRecursively(bool state)
@@ -123,9 +126,13 @@ namespace UnityEngine
                 Debug.LogError("AddComponent asking for invalid type " + type.Name);
                 return null;
             }
+            // (a prefab line's settings are for this component, not for those it requires)
+            Dictionary<string, string> settings = Engine.fieldSettings;
+            Engine.fieldSettings = null;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type req in new[] { r.m_Type0, r.m_Type1 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
+            Engine.fieldSettings = settings;
             Component c;
             try { c = (Component)Activator.CreateInstance(type, true); }
             catch (System.Reflection.TargetInvocationException e) { Engine.LogException(e.InnerException); return null; }

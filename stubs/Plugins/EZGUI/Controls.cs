@@ -189,8 +189,8 @@ public class UITextField : AutoSpriteControlBase
 	}
 
 	/// <summary>
-	/// What typing does on a device: the field gets the focus, takes the typed text (cut to
-	/// maxLength, then through the validation delegate) and loses the focus when done.
+	/// What typing does on a device: the field gets the focus, takes the typed text (one character
+	/// an edit, each through the validation delegate, up to maxLength) and loses the focus when done.
 	/// </summary>
 	public void TypeText(string typed)
 	{
@@ -199,14 +199,19 @@ public class UITextField : AutoSpriteControlBase
 		if (m_focusDelegate != null)
 			m_focusDelegate(this, true);
 
-		string s = typed ?? string.Empty;
-		if (maxLength > 0 && s.Length > maxLength)
-			s = s.Substring(0, maxLength);
-		if (m_validationDelegate != null)
-			s = m_validationDelegate(this, s);
-		Text = s;
-		if (changeDelegate != null)
-			changeDelegate(this);
+		// The old text cleared, then a character at a time, as a keyboard types.
+		string value = typed ?? string.Empty;
+		for (int n = -1; n < value.Length; n++)
+		{
+			string s = n < 0 ? string.Empty : Text + value[n];
+			if (maxLength > 0 && s.Length > maxLength)
+				break;
+			if (m_validationDelegate != null)
+				s = m_validationDelegate(this, s);
+			Text = s;
+			if (changeDelegate != null)
+				changeDelegate(this);
+		}
 
 		if (m_focusDelegate != null)
 			m_focusDelegate(this, false);
