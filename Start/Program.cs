@@ -60,6 +60,7 @@ namespace Start
                 Portal("CampaignPortal", VillagePortalController.PortalType.TYPE_CAMPAIGN);
                 Portal("VersusPortal", VillagePortalController.PortalType.TYPE_VERSUS);
                 Portal("BossRaidPortal", VillagePortalController.PortalType.TYPE_BOSSRAID);
+                Engine.CreateObject("TutorialSkipController", typeof(TutorialSkipController));
                 UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
             });
             Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));

@@ -117,9 +117,12 @@ public class InputStartTests
         using (new Playthrough())
         {
             Playthrough.IntoVillage("Skipper");
-            Until(() => Shown("UI_ScenarioDialog(Clone)/_desc: Welcome to the village."), "the tutorial's first line");
+            Until(() => Shown("UI_ScenarioDialog(Clone)/_desc: Welcome to the village.") && !UIManager.instance.blockInput, "the tutorial's first line");
             Command("key Escape");
-            Engine.RunFrames(10);
+            Until(() => Shown("_ContentText: Skip the tutorial?"), "the skip's confirm");
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Until(() => !Shown("Welcome to the village."), "the tutorial skipped");
+            Assert.True(Tutorial.Tutorial.IsCleared(1));
         }
     }
 }
