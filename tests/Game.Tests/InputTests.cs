@@ -7,6 +7,7 @@ using UnityEngine;
 using Xunit;
 using static SocialPlay;
 
+// The input jobs' player (SocialPlay's, a name of its own).
 public sealed class InputPlay : System.IDisposable
 {
     public readonly SocialPlay Play = new SocialPlay("Toucher");
@@ -22,6 +23,7 @@ public class InputTests : IClassFixture<InputPlay>
 
     public InputTests(InputPlay play) { _play = play.Play; }
 
+    /// <summary>Another player's device in the village: the room entered and its scene loaded.</summary>
     static OtherPlayer InTheVillage(string name)
     {
         var other = new OtherPlayer(name, 1);
