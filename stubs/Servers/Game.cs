@@ -1112,7 +1112,11 @@ namespace Servers
                 c.Stages.Add(info);
             }
             if (info != null) info.grade = Math.Max(info.grade, req.rank);
-            return Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+            // A stage's challenge met the first time gives its reward: a hp potion (Data/start.json's first item).
+            var ans = Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+            ans.challengeRewardItem = req.challengeClear && info != null && !info.challengeCleared ? Store.Gain(c, Store.Start["items"][0][0], 1) : null;
+            if (ans.challengeRewardItem != null) info.challengeCleared = true;
+            return ans;
         }
 
         /// <summary>
