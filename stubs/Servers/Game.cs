@@ -18,6 +18,9 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
+        // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
+        const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         static Session _soloWaiting;   // the player waiting for a solo match (SoloMatchReq), in its room _soloWaitingRoom
         static uint _soloWaitingRoom;
@@ -119,6 +122,7 @@ namespace Servers
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
+            server.On<EndStageByPassTicketReq>((s, req) => Sweep(s.Account.Selected, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
                 // The avatar menu's list holds the avatar products (flag "A"), the shop's the others.
@@ -422,7 +426,7 @@ namespace Servers
             // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the first.
             server.On<DailyDungeonInfoReq>((s, req) =>
             {
-                if (req.rerun && !Store.Pay(s.Account, Store.Gem, 10)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (req.rerun && !Store.Pay(s.Account, Store.Gem, RerunGem)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<DailyDungeonInfoAns>(new
                 {
                     floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
@@ -1000,6 +1004,19 @@ namespace Servers
             return total;
         }
 
+        /// <summary>A stage's entry in energy: by its type (campaign by its section), none for the other modes.</summary>
+        static uint EnergyCost(TableRow stage)
+        {
+            switch (stage?.Type)
+            {
+                case 2: return stage.U("section") >= 2 ? HardEnergy : NormalEnergy;   // SectionType: Normal 1, Hard 2
+                case 3: return CrackEnergy;
+                case 11: return DailyEnergy;
+                case 12: return LabyrinthEnergy;
+                default: return 0;
+            }
+        }
+
         /// <summary>A crack stays open for a day from whenever it is asked about.</summary>
         static uint CrackEnd() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400; }
 
@@ -1016,7 +1033,7 @@ namespace Servers
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
-            uint cost = stage != null && new uint[] { 2, 3, 11, 12 }.Contains(stage.Type) ? 5u : 0u;
+            uint cost = EnergyCost(stage);
             if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
             // The village is one room; a room named in the request (an invitation) is joined; any other is new.
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
@@ -1048,7 +1065,11 @@ namespace Servers
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
             });
-            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            Answers.Set(ans.priceContext, new
+            {
+                campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
+                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
+            });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);
@@ -1117,6 +1138,26 @@ namespace Servers
             ans.challengeRewardItem = req.challengeClear && info != null && !info.challengeCleared ? Store.Gain(c, Store.Start["items"][0][0], 1) : null;
             if (ans.challengeRewardItem != null) info.challengeCleared = true;
             return ans;
+        }
+
+        /// <summary>
+        /// A stage cleared before, swept with pass tickets: each ticket costs its entry's energy and brings its drops, as a win's loot;
+        /// the tickets and energy left are the answer's updated items.
+        /// </summary>
+        static EndStageByPassTicketAns Sweep(Character c, EndStageByPassTicketReq req)
+        {
+            ItemInfo tickets = Store.Item(c, PassTicket);
+            if (!c.Stages.Any(x => x.stageIndex == req.levelIndex && x.grade > 0)) return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.FAILED_GENERIC });
+            if (req.usePassticketCount == 0 || (tickets?.stackCount ?? 0) < req.usePassticketCount) return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.STORY_NOMORE_PASSTICKET });
+            if (!Store.Pay(c.Owner, Store.Energy, EnergyCost(Data.Stage(req.levelIndex)) * req.usePassticketCount))
+                return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            tickets.stackCount -= req.usePassticketCount;
+            var won = Enumerable.Range(0, (int)req.usePassticketCount).Select(_ => new
+            {
+                curExp = c.Exp, curLevel = c.Level,
+                lootItems = Data.Drops(req.levelIndex).dropBoxInfos.SelectMany(b => b.items).Select(i => Store.Gain(c, i.itemType, i.stackCount)).ToList(),
+            });
+            return Answers.Msg<EndStageByPassTicketAns>(new { endStageContexts = won.ToList(), updatedItems = new[] { tickets, Store.Item(c, Store.Energy) } });
         }
 
         /// <summary>

@@ -32,6 +32,50 @@ public class StageTests : IClassFixture<StagePlay>
         BackToVillage();
     }
 
+    // Pass tickets: the first stage, once cleared, is swept from its start dialog with one ticket, then with five; each shows the
+    // server's loot (its drop's 25 gold a ticket) and takes the tickets and the entry's energy the answer gives; with no ticket left
+    // the code's own check says so.
+    [Fact]
+    public void ClearedStageIsSweptWithOneAndFiveTickets()
+    {
+        if (JDGameData.GetSelCharStage(1, (uint)StageTable.Difficulty.Normal)?.grade > 0 != true)
+        {
+            WinFirstStage();
+            Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
+            Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "back in the stage menu");
+        }
+        else
+        {
+            Command("send CampaignPortal MakeEnter");
+            Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        }
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[2].ValueText: 1/6") && !UIManager.instance.blockInput, "the stage dialog, six tickets");
+        foreach (uint count in new uint[] { 1, 5 })
+        {
+            uint gold = JDGameData.Gold, energy = JDGameData.Energy, tickets = JDGameData.PassTicket;
+            TapDialog("", count == 1 ? 2 : 3);
+            Until(() => DialogShown("Pass Ticket Reward Title") && Shown("Game_Dialog_Pass_Ticket_Single_Result(Clone)") && !UIManager.instance.blockInput, "the sweep's result");
+            Assert.Equal(tickets - count, JDGameData.PassTicket);
+            Assert.Equal(energy - 5 * count, JDGameData.Energy);
+            Assert.Equal(gold + 25 * count, JDGameData.Gold);
+            TapDialog("Pass Ticket Reward Title", 0);
+            Until(() => !DialogShown("Pass Ticket Reward Title") && !UIManager.instance.blockInput, "the sweep's result closed");
+        }
+        Assert.True(Shown("_buttons[2].ValueText: 1/0"));
+        TapDialog("", 2);
+        Until(() => DialogShown("No pass tickets") && !UIManager.instance.blockInput, "no ticket left");
+        TapDialog("No pass tickets", 0);
+        TapDialog("", 0);
+        Until(() => !UIManager.instance.blockInput, "the stage dialog closed");
+        BackToVillage();
+    }
+
+    static bool DialogShown(string title)
+    {
+        return System.Linq.Enumerable.Any(Object.FindObjectsOfType<DialogBackground>(), d => d.gameObject.activeInHierarchy && d._TitleText.Text == title);
+    }
+
     /// <summary>From the village: the campaign portal, the first stage's start, and the stage fought to its result.</summary>
     static GameSingleResultDialogController WinFirstStage()
     {
