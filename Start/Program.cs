@@ -95,6 +95,7 @@ namespace Start
             cam.transform.parent = root.transform;
             if (hud) Engine.CreateObject("UI_PauseMenu", typeof(PauseMenuController)).transform.parent = cam.transform;
             if (hud) HudPrefabs(cam.GetComponent<UIRootController>());
+            if (hud) Potions(cam.transform);
             root.GetComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = cam.GetComponent<Camera>() } };
             GameObject stack = Engine.CreateObject("UIStack", typeof(UIStackManager));
             stack.transform.parent = cam.transform;
@@ -123,6 +124,21 @@ namespace Start
             // A tile animation plays on its object's sprite.
             foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))
                 if (h.GetComponent<TileContent>() == null) h.gameObject.AddComponent<AutoSimpleSprite>();
+        }
+
+        /// <summary>The HUD's potion buttons, which the local player binds to its potions: AnchorRT/UI_Potion_HP and _MP (the item
+        /// each uses), each with its cool-down text.</summary>
+        static void Potions(Transform hud)
+        {
+            GameObject anchor = Engine.CreateObject("AnchorRT");
+            anchor.transform.parent = hud;
+            foreach (string kind in new[] { "HP", "MP" })
+            {
+                GameObject potion = Engine.CreateObject("UI_Potion_" + kind, typeof(AutoSimpleSprite), typeof(TileButtonHandler), typeof(TorchItemBehaviour_Potion));
+                potion.transform.parent = anchor.transform;
+                potion.GetComponent<TorchItemBehaviour_Potion>()._clientContext.itemId = (int)(kind == "HP" ? TorchItemDef.ItemID.Common_HP_Potion : TorchItemDef.ItemID.Common_MP_Potion);
+                Engine.CreateObject(kind + "Potion_Cool", typeof(SpriteText)).transform.parent = potion.transform;
+            }
         }
 
         /// <summary>A content the scene holds on its UI stack under the tag.</summary>

@@ -1125,6 +1125,12 @@ namespace Servers
             var loot = ((System.Collections.IEnumerable)req.lootItems).Cast<object>().Select(l => Answers.Get(l, "itemInfo") as ItemInfo).Where(i => i != null)
                 .Select(i => Store.Gain(c, i.itemType, Math.Max(1, i.stackCount))).ToList();
             c.Exp = Math.Max(c.Exp, req.exp);
+            // The potions used in the stage come off the character's stacks.
+            foreach (var used in new[] { (type: 1700000u, count: req.hpPotion), (type: 1800000u, count: req.mpPotion) })
+            {
+                ItemInfo potion = Store.Item(c, used.type);
+                if (potion != null) potion.stackCount -= Math.Min(potion.stackCount, used.count);
+            }
             TableRow stage = Data.Stage(stageIndex);
             StageInfo info = c.Stages.FirstOrDefault(x => x.stageIndex == stageIndex);
             if (info == null && stage != null)

@@ -71,6 +71,31 @@ public class StageTests : IClassFixture<StagePlay>
         BackToVillage();
     }
 
+    // Potions: the HUD's health potion, tapped once the stage's mob has hurt the player, heals it and its count drops, on the
+    // button and in the bag; the stage is given up.
+    [Fact]
+    public void PotionUsedInAStageHealsAndItsCountDrops()
+    {
+        Command("send CampaignPortal MakeEnter");
+        Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => CampaignManager.Instance.TotalDamageFrom > 0 && ObjectManager.Instance.GetLocalPC() != null, "the mob's hit on the player");
+        TorchPCLocalController pc = ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
+        uint potions = JDGameData.GetSelCharItem((uint)TorchItemDef.ItemID.Common_HP_Potion).stackCount;
+        int onButton = CampaignManager.Instance.CurHpPotion;
+        Assert.True(Shown("AnchorRT/UI_Potion_HP/spriteText: " + onButton));
+        float hp = pc._currHP;
+        Command("tap AnchorRT/UI_Potion_HP");
+        Until(() => JDGameData.GetSelCharItem((uint)TorchItemDef.ItemID.Common_HP_Potion).stackCount == potions - 1, "the potion used");
+        Assert.True(pc._currHP > hp);
+        Assert.True(Shown("AnchorRT/UI_Potion_HP/spriteText: " + (onButton - 1)));
+        PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        BackToVillage();
+    }
+
     static bool DialogShown(string title)
     {
         return System.Linq.Enumerable.Any(Object.FindObjectsOfType<DialogBackground>(), d => d.gameObject.activeInHierarchy && d._TitleText.Text == title);
