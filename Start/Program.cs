@@ -121,6 +121,7 @@ namespace Start
             Engine.CreateObject("Arrow", typeof(SimpleSprite)).transform.parent = ui._mapIndicatorPrefab;
             ui._partyPCNamePrefab.gameObject.AddComponent<SpriteText>().gameObject.AddComponent<MeshRenderer>();
             ui._netStatPrefab.gameObject.AddComponent<AutoSimpleSprite>();
+            ui._btnAuto.TilesX = 3;   // the auto button's tiles: normal, active, disabled
             // A tile animation plays on its object's sprite.
             foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))
                 if (h.GetComponent<TileContent>() == null) h.gameObject.AddComponent<AutoSimpleSprite>();

@@ -311,14 +311,12 @@ public class DailyDungeonController : BottomMenuController
 			startGetRankRange();
 			refreshDungeonInfo();
 
-			// A paid retry changes both the gem balance and the ranking, so the stat bar is
-			// updated and the ranks are fetched again.
+			// A paid retry changes the gem balance, so the stat bar is updated (the ranks were
+			// fetched above).
 			if (_dungeonInfo.isRerun)
 			{
 				PridaRix.JDGameData.Gem = _dungeonInfo.restGem;
 				TopMenuController.UpdateStat();
-
-				startGetRankRange();
 			}
 
 			yield break;

@@ -72,9 +72,9 @@ public class StageTests : IClassFixture<StagePlay>
     }
 
     // Potions: the HUD's health potion, tapped once the stage's mob has hurt the player, heals it and its count drops, on the
-    // button and in the bag; the stage is given up.
+    // button and in the bag; the auto button switches auto on and off; the stage is given up.
     [Fact]
-    public void PotionUsedInAStageHealsAndItsCountDrops()
+    public void PotionUsedInAStageHealsAndAutoSwitchesOnAndOff()
     {
         Command("send CampaignPortal MakeEnter");
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
@@ -91,6 +91,14 @@ public class StageTests : IClassFixture<StagePlay>
         Until(() => JDGameData.GetSelCharItem((uint)TorchItemDef.ItemID.Common_HP_Potion).stackCount == potions - 1, "the potion used");
         Assert.True(pc._currHP > hp);
         Assert.True(Shown("AnchorRT/UI_Potion_HP/spriteText: " + (onButton - 1)));
+        // The HUD's auto button switches the player's auto control on (its behaviour enabled) and off.
+        foreach (bool on in new[] { true, false })
+        {
+            Command("send UICamera OnBtnAuto");
+            Assert.Equal(on, pc.IsAutoControl());
+            Assert.Equal(on, pc.GetComponent<BehaviorDesigner.Runtime.Behavior>().enabled);
+            Assert.Equal(on ? 1 : 0, UIRootController.Instance._btnAuto.TileIndex);   // its tile: active, normal
+        }
         PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
