@@ -104,7 +104,7 @@ public class StageTests : IClassFixture<StagePlay>
         BackToVillage();
     }
 
-    static bool DialogShown(string title)
+    internal static bool DialogShown(string title)
     {
         return System.Linq.Enumerable.Any(Object.FindObjectsOfType<DialogBackground>(), d => d.gameObject.activeInHierarchy && d._TitleText.Text == title);
     }
@@ -131,5 +131,42 @@ public class StageTests : IClassFixture<StagePlay>
         GameSingleResultDialogController result = null;
         Until(() => (result = GameObject.FindObjectOfType<GameSingleResultDialogController>()) != null && result._closeButton.controlIsEnabled && result._retryButton.controlIsEnabled, "the result shown");
         return result;
+    }
+}
+
+// The dungeons' player: a character of its own (the stages' player spends its energy on them).
+public sealed class DungeonPlay : System.IDisposable
+{
+    readonly SocialPlay _play = new SocialPlay("Delver");
+    public void Dispose() { _play.Dispose(); }
+}
+
+// The daily dungeon's and the labyrinth's floors fought to their end, and the labyrinth's rune shop.
+[Collection("Engine")]
+public class DungeonTests : IClassFixture<DungeonPlay>
+{
+    public DungeonTests(DungeonPlay play) { }
+
+    // The labyrinth's rune shop: its first rune's buy button asks to confirm its gems, and the confirm buys it (RuneCraftReq):
+    // the rune is in the bag, the gems down by its price; the shop's close closes it.
+    [Fact]
+    public void LabyrinthRuneShopSellsARuneForGems()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
+        Command("send Menu_Labyrinth(Clone) onShopButton");
+        RuneShopDialogController shop = null;
+        Until(() => (shop = Object.FindObjectOfType<RuneShopDialogController>()) != null && shop._productPanels[0]._buyPrice.Text.Length > 0 && !UIManager.instance.blockInput, "the rune shop's list");
+        uint gems = JDGameData.Gem, price = uint.Parse(shop._productPanels[0]._buyPrice.Text);
+        int items = JDGameData.GetSelectedCharData().items.Count;
+        Command("send Dialog_RuneShop(Clone) onBuyButton0");
+        Until(() => StageTests.DialogShown("Skill rune buy title") && !UIManager.instance.blockInput, "the buy's confirm");
+        TapDialog("Skill rune buy title", 1);
+        Until(() => JDGameData.Gem == gems - price && JDGameData.GetSelectedCharData().items.Count == items + 1, "the rune bought");
+        Until(() => !UIManager.instance.blockInput && Shown("Dialog_ItemReceive(Clone)"), "the rune received");
+        Assert.True(Engine.Tap(shop.DB._buttons[0].Button.gameObject));   // the shop's close
+        Until(() => shop.DB == null, "the rune shop closed");
+        BackToVillage();
     }
 }
