@@ -109,6 +109,8 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
+                // A daily dungeon's or labyrinth's floor: its mobs appear (Floor).
+                if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH) Floor(s);
                 // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
                 if (s.RoomType == RoomType.BOSSRAID)
                 {
@@ -122,6 +124,11 @@ namespace Servers
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
+            server.On<HitReq>((s, req) =>
+            {
+                Hit(s, req);
+                return null;
+            });
             server.On<EndStageByPassTicketReq>((s, req) => Sweep(s.Account.Selected, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
@@ -713,6 +720,39 @@ namespace Servers
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
         }
 
+        static readonly Dictionary<uint, Dictionary<uint, uint>> FloorMobs = new Dictionary<uint, Dictionary<uint, uint>>();   // a floor's room -> its mobs' HP left
+
+        /// <summary>
+        /// A daily dungeon's or labyrinth's floor: the mobs of its stage (Data/mobs.json) appear in front of the player once its scene
+        /// has loaded (SPAWN_OBJECT_NOTI, their HP from the data).
+        /// </summary>
+        static void Floor(Session s)
+        {
+            var mobs = Data.Mobs(s.StageIndex).Select(m => new { objectType = m.mobIndex, objectId = Store.NextId(), m.level, m.hp, maxHp = m.hp, pos = new { x = 0, z = 30 } }).ToList();
+            FloorMobs[s.Room] = mobs.ToDictionary(m => m.objectId, m => m.hp);
+            s.SendAfter("SPAWN_OBJECT_NOTI", Answers.Msg<SpawnObjectNoti>(new { objects = mobs }));
+        }
+
+        /// <summary>
+        /// A hit on a floor's mobs, by a plain rule (no stats computed): each target hit loses ten HP a level of the player
+        /// (DAMAGE_NOTI, dead at none left); when none of the floor's mobs is left, the floor is cleared (EndFloor).
+        /// </summary>
+        static void Hit(Session s, HitReq req)
+        {
+            if (!FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> mobs)) return;
+            uint damage = 10 * s.Account.Selected.Level;
+            var targets = req.targets.Where(t => mobs.TryGetValue(t.objectId, out uint hp) && hp > 0).Select(t =>
+            {
+                uint hp = mobs[t.objectId] -= Math.Min(mobs[t.objectId], damage);
+                return new { t.objectId, hpDelta = damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
+            }).ToList();
+            if (targets.Count == 0) return;
+            s.SendAfter("DAMAGE_NOTI", Answers.Msg<DamageNoti>(new { req.objectId, req.skillIndex, req.comboIndex, req.hitDetectIndex, attackPos = req.attackerPos, targets }));
+            if (mobs.Values.Any(hp => hp > 0)) return;
+            FloorMobs.Remove(s.Room);
+            EndFloor(s, true);
+        }
+
         static readonly Dictionary<uint, uint> RaidBosses = new Dictionary<uint, uint>();   // a started raid's room -> its boss's object id
 
         /// <summary>
@@ -1173,7 +1213,13 @@ namespace Servers
         static EndStageAns EndRoom(Session s, EndStageReq req)
         {
             if (s.RoomType != RoomType.GUILD_TOWER && s.RoomType != RoomType.DAILY && s.RoomType != RoomType.LABYRINTH && s.RoomType != RoomType.Crack) return null;
-            bool clear = req.endType == EndStageReq.EndType.Clear;
+            EndFloor(s, req.endType == EndStageReq.EndType.Clear);
+            return Answers.Msg<EndStageAns>();
+        }
+
+        /// <summary>A floor's end noti: cleared (its round, 100 gold) or given up (round 0).</summary>
+        static void EndFloor(Session s, bool clear)
+        {
             var rewards = clear ? new[] { Store.Gain(s.Account.Selected, Store.Gold, 100) } : null;
             if (s.RoomType == RoomType.GUILD_TOWER)
                 s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp = 1000, endHp = clear ? 1000 : 0, maxHp = 1000 }));
@@ -1186,7 +1232,6 @@ namespace Servers
                     dailyDungeonCtx = new { dungeonType = 1, floor, point = clear ? 100 : 0, nextFloor = floor + 1 },
                 }));
             }
-            return Answers.Msg<EndStageAns>();
         }
 
         static ProductInfo Product(Dictionary<string, JsonElement> p)

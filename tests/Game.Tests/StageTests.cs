@@ -147,6 +147,35 @@ public class DungeonTests : IClassFixture<DungeonPlay>
 {
     public DungeonTests(DungeonPlay play) { }
 
+    // Daily dungeon: its floor (EnterRoom, StartGame once loaded) holds the server's mob; the warrior's skill, tapped until it
+    // dies (HitReq answered by DAMAGE_NOTI), clears the floor (END_GAME_NOTI): the result shows, and its close goes back to the
+    // daily dungeon's menu.
+    [Fact]
+    public void DailyDungeonFloorIsFoughtToItsResult()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonDaily");
+        Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1") && !UIManager.instance.blockInput, "the daily dungeon's info");
+        Command("send Menu_Daily(Clone) onStartNext");
+        FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
+        FightFloor();
+        GameDailyDungeonResultDialogController result = null;
+        Until(() => (result = Object.FindObjectOfType<GameDailyDungeonResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+        Command("send Game_Dialog_DailyDungeon_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Daily(Clone)/_currFloorLevel"), "back in the daily dungeon's menu");
+        BackToVillage();
+    }
+
+    /// <summary>The floor's mob, hit with the first skill until it dies.</summary>
+    static void FightFloor()
+    {
+        Until(() => Object.FindObjectOfType<TorchMobAIController>() != null, "the floor's mob");
+        TorchMobAIController mob = Object.FindObjectOfType<TorchMobAIController>();
+        string skill = Engine.PathOf(Object.FindObjectOfType<InGameInputController>().Skills[0].SkillButton.gameObject);
+        int frame = 0;
+        Until(() => (frame++ % 10 != 0 || Engine.Command("tap " + skill)) && mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob's death");
+    }
+
     // The labyrinth's rune shop: its first rune's buy button asks to confirm its gems, and the confirm buys it (RuneCraftReq):
     // the rune is in the bag, the gems down by its price; the shop's close closes it.
     [Fact]
