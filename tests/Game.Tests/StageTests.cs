@@ -166,6 +166,24 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         BackToVillage();
     }
 
+    // Labyrinth: a floor entered from its menu is fought to its end (a kill, END_GAME_NOTI's ENDTYPE_KILLGUEST, which the
+    // labyrinth reads instead of the round); its result closes back to the labyrinth's menu.
+    [Fact]
+    public void LabyrinthFloorIsFoughtToItsResult()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
+        Command("send Menu_Labyrinth(Clone) onEnterButton");
+        FloorStarted(() => JDConfig.Instance.IsLabyrinth());
+        FightFloor();
+        GameLabyrinthResultDialogController result = null;
+        Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+        Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold"), "back in the labyrinth's menu");
+        BackToVillage();
+    }
+
     /// <summary>The floor's mob, hit with the first skill until it dies.</summary>
     static void FightFloor()
     {
