@@ -1,7 +1,8 @@
 // Stand-in for the game's game server (one for every game-server type): one small handler per
 // request that the answer needs, built from the request and the account kept in Store; any other
 // request gets its answer type with errorCode OK (TcpServer). Rooms keep their players; matches and raids
-// run on plain timed rules; no combat is computed (hits never become damage), so no one is killed.
+// run on plain timed rules; no combat is computed (hits never become damage), so no one is killed, but for a daily
+// dungeon's or labyrinth's floor, whose mobs a player's hits wear down by a plain rule (Hit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
