@@ -1,7 +1,8 @@
 // Stand-in for the game's game server (one for every game-server type): one small handler per
 // request that the answer needs, built from the request and the account kept in Store; any other
 // request gets its answer type with errorCode OK (TcpServer). Rooms keep their players; matches and raids
-// run on plain timed rules; no combat is computed (hits never become damage), so no one is killed.
+// run on plain timed rules; no combat is computed (hits never become damage), so no one is killed, but for a daily
+// dungeon's or labyrinth's floor, whose mobs a player's hits wear down by a plain rule (Hit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,9 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
+        // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
+        const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
@@ -124,6 +128,8 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
+                // A daily dungeon's or labyrinth's floor: its mobs appear (Floor).
+                if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH) Floor(s);
                 // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
                 if (s.RoomType == RoomType.BOSSRAID)
                 {
@@ -137,6 +143,12 @@ namespace Servers
                 return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(), req, s.Account);
             });
             server.On<EndStageReq>((s, req) => EndRoom(s, req) ?? EndStage(s, req));
+            server.On<HitReq>((s, req) =>
+            {
+                Hit(s, req);
+                return null;
+            });
+            server.On<EndStageByPassTicketReq>((s, req) => Sweep(s.Account.Selected, req));
             server.On<ProductListReq>((s, req) => Answers.Msg<ProductListAns>(new
             {
                 // The avatar menu's list holds the avatar products (flag "A"), the shop's the others.
@@ -533,7 +545,7 @@ namespace Servers
             // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the first.
             server.On<DailyDungeonInfoReq>((s, req) =>
             {
-                if (req.rerun && !Store.Pay(s.Account, Store.Gem, 10)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (req.rerun && !Store.Pay(s.Account, Store.Gem, RerunGem)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
                 return Answers.Msg<DailyDungeonInfoAns>(new
                 {
                     floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
@@ -818,6 +830,39 @@ namespace Servers
                 deathMatchRecs = ids.Select(id => new { objectId = id, ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000 }).ToList(),
             });
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
+        }
+
+        static readonly Dictionary<uint, Dictionary<uint, uint>> FloorMobs = new Dictionary<uint, Dictionary<uint, uint>>();   // a floor's room -> its mobs' HP left
+
+        /// <summary>
+        /// A daily dungeon's or labyrinth's floor: the mobs of its stage (Data/mobs.json) appear in front of the player once its scene
+        /// has loaded (SPAWN_OBJECT_NOTI, their HP from the data).
+        /// </summary>
+        static void Floor(Session s)
+        {
+            var mobs = Data.Mobs(s.StageIndex).Select(m => new { objectType = m.mobIndex, objectId = Store.NextId(), m.level, m.hp, maxHp = m.hp, pos = new { x = 0, z = 30 } }).ToList();
+            FloorMobs[s.Room] = mobs.ToDictionary(m => m.objectId, m => m.hp);
+            s.SendAfter("SPAWN_OBJECT_NOTI", Answers.Msg<SpawnObjectNoti>(new { objects = mobs }));
+        }
+
+        /// <summary>
+        /// A hit on a floor's mobs, by a plain rule (no stats computed): each target hit loses ten HP a level of the player
+        /// (DAMAGE_NOTI, dead at none left); when none of the floor's mobs is left, the floor is cleared (EndFloor).
+        /// </summary>
+        static void Hit(Session s, HitReq req)
+        {
+            if (!FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> mobs)) return;
+            uint damage = 10 * s.Account.Selected.Level;
+            var targets = req.targets.Where(t => mobs.TryGetValue(t.objectId, out uint hp) && hp > 0).Select(t =>
+            {
+                uint hp = mobs[t.objectId] -= Math.Min(mobs[t.objectId], damage);
+                return new { t.objectId, hpDelta = damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
+            }).ToList();
+            if (targets.Count == 0) return;
+            s.SendAfter("DAMAGE_NOTI", Answers.Msg<DamageNoti>(new { req.objectId, req.skillIndex, req.comboIndex, req.hitDetectIndex, attackPos = req.attackerPos, targets }));
+            if (mobs.Values.Any(hp => hp > 0)) return;
+            FloorMobs.Remove(s.Room);
+            EndFloor(s, true);
         }
 
         static readonly Dictionary<uint, uint> RaidBosses = new Dictionary<uint, uint>();   // a started raid's room -> its boss's object id
@@ -1180,6 +1225,19 @@ namespace Servers
             return total;
         }
 
+        /// <summary>A stage's entry in energy: by its type (campaign by its section), none for the other modes.</summary>
+        static uint EnergyCost(TableRow stage)
+        {
+            switch (stage?.Type)
+            {
+                case 2: return stage.U("section") >= 2 ? HardEnergy : NormalEnergy;   // SectionType: Normal 1, Hard 2
+                case 3: return CrackEnergy;
+                case 11: return DailyEnergy;
+                case 12: return LabyrinthEnergy;
+                default: return 0;
+            }
+        }
+
         /// <summary>A crack stays open for a day from whenever it is asked about.</summary>
         static uint CrackEnd() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400; }
 
@@ -1196,7 +1254,7 @@ namespace Servers
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
             // A campaign, crack, daily dungeon or labyrinth stage costs energy.
-            uint cost = stage != null && new uint[] { 2, 3, 11, 12 }.Contains(stage.Type) ? 5u : 0u;
+            uint cost = EnergyCost(stage);
             if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
             // The village is one room; a room named in the request (an invitation) is joined; any other is new.
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
@@ -1228,7 +1286,11 @@ namespace Servers
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
             });
-            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            Answers.Set(ans.priceContext, new
+            {
+                campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
+                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
+            });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);
@@ -1288,6 +1350,12 @@ namespace Servers
             var loot = ((System.Collections.IEnumerable)req.lootItems).Cast<object>().Select(l => Answers.Get(l, "itemInfo") as ItemInfo).Where(i => i != null)
                 .Select(i => Store.Gain(c, i.itemType, Math.Max(1, i.stackCount))).ToList();
             c.Exp = Math.Max(c.Exp, req.exp);
+            // The potions used in the stage come off the character's stacks.
+            foreach (var used in new[] { (type: 1700000u, count: req.hpPotion), (type: 1800000u, count: req.mpPotion) })
+            {
+                ItemInfo potion = Store.Item(c, used.type);
+                if (potion != null) potion.stackCount -= Math.Min(potion.stackCount, used.count);
+            }
             TableRow stage = Data.Stage(stageIndex);
             StageInfo info = c.Stages.FirstOrDefault(x => x.stageIndex == stageIndex);
             if (info == null && stage != null)
@@ -1296,7 +1364,31 @@ namespace Servers
                 c.Stages.Add(info);
             }
             if (info != null) info.grade = Math.Max(info.grade, req.rank);
-            return Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+            // A stage's challenge met the first time gives its reward: a hp potion (Data/start.json's first item).
+            var ans = Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+            ans.challengeRewardItem = req.challengeClear && info != null && !info.challengeCleared ? Store.Gain(c, Store.Start["items"][0][0], 1) : null;
+            if (ans.challengeRewardItem != null) info.challengeCleared = true;
+            return ans;
+        }
+
+        /// <summary>
+        /// A stage cleared before, swept with pass tickets: each ticket costs its entry's energy and brings its drops, as a win's loot;
+        /// the tickets and energy left are the answer's updated items.
+        /// </summary>
+        static EndStageByPassTicketAns Sweep(Character c, EndStageByPassTicketReq req)
+        {
+            ItemInfo tickets = Store.Item(c, PassTicket);
+            if (!c.Stages.Any(x => x.stageIndex == req.levelIndex && x.grade > 0)) return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.FAILED_GENERIC });
+            if (req.usePassticketCount == 0 || (tickets?.stackCount ?? 0) < req.usePassticketCount) return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.STORY_NOMORE_PASSTICKET });
+            if (!Store.Pay(c.Owner, Store.Energy, EnergyCost(Data.Stage(req.levelIndex)) * req.usePassticketCount))
+                return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            tickets.stackCount -= req.usePassticketCount;
+            var won = Enumerable.Range(0, (int)req.usePassticketCount).Select(_ => new
+            {
+                curExp = c.Exp, curLevel = c.Level,
+                lootItems = Data.Drops(req.levelIndex).dropBoxInfos.SelectMany(b => b.items).Select(i => Store.Gain(c, i.itemType, i.stackCount)).ToList(),
+            });
+            return Answers.Msg<EndStageByPassTicketAns>(new { endStageContexts = won.ToList(), updatedItems = new[] { tickets, Store.Item(c, Store.Energy) } });
         }
 
         /// <summary>
@@ -1306,7 +1398,13 @@ namespace Servers
         static EndStageAns EndRoom(Session s, EndStageReq req)
         {
             if (s.RoomType != RoomType.GUILD_TOWER && s.RoomType != RoomType.DAILY && s.RoomType != RoomType.LABYRINTH && s.RoomType != RoomType.Crack) return null;
-            bool clear = req.endType == EndStageReq.EndType.Clear;
+            EndFloor(s, req.endType == EndStageReq.EndType.Clear);
+            return Answers.Msg<EndStageAns>();
+        }
+
+        /// <summary>A floor's end noti: cleared (its round, 100 gold) or given up (round 0).</summary>
+        static void EndFloor(Session s, bool clear)
+        {
             var rewards = clear ? new[] { Store.Gain(s.Account.Selected, Store.Gold, 100) } : null;
             if (s.RoomType == RoomType.GUILD_TOWER)
                 s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp = 1000, endHp = clear ? 1000 : 0, maxHp = 1000 }));
@@ -1319,7 +1417,6 @@ namespace Servers
                     dailyDungeonCtx = new { dungeonType = 1, floor, point = clear ? 100 : 0, nextFloor = floor + 1 },
                 }));
             }
-            return Answers.Msg<EndStageAns>();
         }
 
         static ProductInfo Product(Dictionary<string, JsonElement> p)

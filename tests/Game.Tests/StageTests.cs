@@ -1,0 +1,219 @@
+using PridaRix;
+using UnityEngine;
+using Xunit;
+using static SocialPlay;
+
+// The stages' player: a character of its own in the village, as the social tests' player is.
+public sealed class StagePlay : System.IDisposable
+{
+    readonly SocialPlay _play = new SocialPlay("Stager");
+    public void Dispose() { _play.Dispose(); }
+}
+
+// A stage and the dungeon floors played to their end from the village, against the servers stand-in.
+[Collection("Engine")]
+public class StageTests : IClassFixture<StagePlay>
+{
+    public StageTests(StagePlay play) { }
+
+    // A won campaign stage: its result shows the loot and the challenge's reward (the server's answer), its retry starts the
+    // stage again, and the next win's close goes back to the village's stage menu.
+    [Fact]
+    public void WonStageShowsItsRewardsRetriesAndCloses()
+    {
+        GameSingleResultDialogController result = WinFirstStage();
+        Assert.True(result._rewards[0].Assigned && result._rewardPanel.activeSelf);
+        Command("send Game_Dialog_Single_Result(Clone) onRetryButton");
+        Until(() => !GameSingleResultDialogController.Showing() && GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage started again");
+        result = Fight();
+        Assert.False(result._rewards[0].Assigned);   // the challenge is rewarded once
+        Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Stage(Clone)"), "back in the stage menu");
+        BackToVillage();
+    }
+
+    // Pass tickets: the first stage, once cleared, is swept from its start dialog with one ticket, then with five; each shows the
+    // server's loot (its drop's 25 gold a ticket) and takes the tickets and the entry's energy the answer gives; with no ticket left
+    // the code's own check says so.
+    [Fact]
+    public void ClearedStageIsSweptWithOneAndFiveTickets()
+    {
+        if (JDGameData.GetSelCharStage(1, (uint)StageTable.Difficulty.Normal)?.grade > 0 != true)
+        {
+            WinFirstStage();
+            Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
+            Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "back in the stage menu");
+        }
+        else
+        {
+            Command("send CampaignPortal MakeEnter");
+            Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        }
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[2].ValueText: 1/6") && !UIManager.instance.blockInput, "the stage dialog, six tickets");
+        foreach (uint count in new uint[] { 1, 5 })
+        {
+            uint gold = JDGameData.Gold, energy = JDGameData.Energy, tickets = JDGameData.PassTicket;
+            TapDialog("", count == 1 ? 2 : 3);
+            Until(() => DialogShown("Pass Ticket Reward Title") && Shown("Game_Dialog_Pass_Ticket_Single_Result(Clone)") && !UIManager.instance.blockInput, "the sweep's result");
+            Assert.Equal(tickets - count, JDGameData.PassTicket);
+            Assert.Equal(energy - 5 * count, JDGameData.Energy);
+            Assert.Equal(gold + 25 * count, JDGameData.Gold);
+            TapDialog("Pass Ticket Reward Title", 0);
+            Until(() => !DialogShown("Pass Ticket Reward Title") && !UIManager.instance.blockInput, "the sweep's result closed");
+        }
+        Assert.True(Shown("_buttons[2].ValueText: 1/0"));
+        TapDialog("", 2);
+        Until(() => DialogShown("No pass tickets") && !UIManager.instance.blockInput, "no ticket left");
+        TapDialog("No pass tickets", 0);
+        TapDialog("", 0);
+        Until(() => !UIManager.instance.blockInput, "the stage dialog closed");
+        BackToVillage();
+    }
+
+    // Potions: the HUD's health potion, tapped once the stage's mob has hurt the player, heals it and its count drops, on the
+    // button and in the bag; the auto button switches auto on and off; the stage is given up.
+    [Fact]
+    public void PotionUsedInAStageHealsAndAutoSwitchesOnAndOff()
+    {
+        Command("send CampaignPortal MakeEnter");
+        Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => CampaignManager.Instance.TotalDamageFrom > 0 && ObjectManager.Instance.GetLocalPC() != null, "the mob's hit on the player");
+        TorchPCLocalController pc = ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
+        uint potions = JDGameData.GetSelCharItem((uint)TorchItemDef.ItemID.Common_HP_Potion).stackCount;
+        int onButton = CampaignManager.Instance.CurHpPotion;
+        Assert.True(Shown("AnchorRT/UI_Potion_HP/spriteText: " + onButton));
+        float hp = pc._currHP;
+        Command("tap AnchorRT/UI_Potion_HP");
+        Until(() => JDGameData.GetSelCharItem((uint)TorchItemDef.ItemID.Common_HP_Potion).stackCount == potions - 1, "the potion used");
+        Assert.True(pc._currHP > hp);
+        Assert.True(Shown("AnchorRT/UI_Potion_HP/spriteText: " + (onButton - 1)));
+        // The HUD's auto button switches the player's auto control on (its behaviour enabled) and off.
+        foreach (bool on in new[] { true, false })
+        {
+            Command("send UICamera OnBtnAuto");
+            Assert.Equal(on, pc.IsAutoControl());
+            Assert.Equal(on, pc.GetComponent<BehaviorDesigner.Runtime.Behavior>().enabled);
+            Assert.Equal(on ? 1 : 0, UIRootController.Instance._btnAuto.TileIndex);   // its tile: active, normal
+        }
+        PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        BackToVillage();
+    }
+
+    internal static bool DialogShown(string title)
+    {
+        return System.Linq.Enumerable.Any(Object.FindObjectsOfType<DialogBackground>(), d => d.gameObject.activeInHierarchy && d._TitleText.Text == title);
+    }
+
+    /// <summary>From the village: the campaign portal, the first stage's start, and the stage fought to its result.</summary>
+    static GameSingleResultDialogController WinFirstStage()
+    {
+        Command("send CampaignPortal MakeEnter");
+        Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        return Fight();
+    }
+
+    /// <summary>The stage's mob hit with the first skill until it dies; its result shown to its end (close and retry enabled).</summary>
+    static GameSingleResultDialogController Fight()
+    {
+        Until(() => GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage's mob");
+        TorchMobAIController mob = GameObject.FindObjectOfType<TorchMobAIController>();
+        string skill = Engine.PathOf(GameObject.FindObjectOfType<InGameInputController>().Skills[0].SkillButton.gameObject);
+        int frame = 0;
+        Until(() => (frame++ % 10 != 0 || Engine.Command("tap " + skill)) && mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob's death");
+        GameSingleResultDialogController result = null;
+        Until(() => (result = GameObject.FindObjectOfType<GameSingleResultDialogController>()) != null && result._closeButton.controlIsEnabled && result._retryButton.controlIsEnabled, "the result shown");
+        return result;
+    }
+}
+
+// The dungeons' player: a character of its own (the stages' player spends its energy on them).
+public sealed class DungeonPlay : System.IDisposable
+{
+    readonly SocialPlay _play = new SocialPlay("Delver");
+    public void Dispose() { _play.Dispose(); }
+}
+
+// The daily dungeon's and the labyrinth's floors fought to their end, and the labyrinth's rune shop.
+[Collection("Engine")]
+public class DungeonTests : IClassFixture<DungeonPlay>
+{
+    public DungeonTests(DungeonPlay play) { }
+
+    // Daily dungeon: its floor (EnterRoom, StartGame once loaded) holds the server's mob; the warrior's skill, tapped until it
+    // dies (HitReq answered by DAMAGE_NOTI), clears the floor (END_GAME_NOTI): the result shows, and its close goes back to the
+    // daily dungeon's menu.
+    [Fact]
+    public void DailyDungeonFloorIsFoughtToItsResult()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonDaily");
+        Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1") && !UIManager.instance.blockInput, "the daily dungeon's info");
+        Command("send Menu_Daily(Clone) onStartNext");
+        FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
+        FightFloor();
+        GameDailyDungeonResultDialogController result = null;
+        Until(() => (result = Object.FindObjectOfType<GameDailyDungeonResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+        Command("send Game_Dialog_DailyDungeon_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Daily(Clone)/_currFloorLevel"), "back in the daily dungeon's menu");
+        BackToVillage();
+    }
+
+    // Labyrinth: a floor entered from its menu is fought to its end (a kill, END_GAME_NOTI's ENDTYPE_KILLGUEST, which the
+    // labyrinth reads instead of the round); its result closes back to the labyrinth's menu.
+    [Fact]
+    public void LabyrinthFloorIsFoughtToItsResult()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
+        Command("send Menu_Labyrinth(Clone) onEnterButton");
+        FloorStarted(() => JDConfig.Instance.IsLabyrinth());
+        FightFloor();
+        GameLabyrinthResultDialogController result = null;
+        Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+        Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold"), "back in the labyrinth's menu");
+        BackToVillage();
+    }
+
+    /// <summary>The floor's mob, hit with the first skill until it dies.</summary>
+    static void FightFloor()
+    {
+        Until(() => Object.FindObjectOfType<TorchMobAIController>() != null, "the floor's mob");
+        TorchMobAIController mob = Object.FindObjectOfType<TorchMobAIController>();
+        string skill = Engine.PathOf(Object.FindObjectOfType<InGameInputController>().Skills[0].SkillButton.gameObject);
+        int frame = 0;
+        Until(() => (frame++ % 10 != 0 || Engine.Command("tap " + skill)) && mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob's death");
+    }
+
+    // The labyrinth's rune shop: its first rune's buy button asks to confirm its gems, and the confirm buys it (RuneCraftReq):
+    // the rune is in the bag, the gems down by its price; the shop's close closes it.
+    [Fact]
+    public void LabyrinthRuneShopSellsARuneForGems()
+    {
+        Command("send Game_Village(Clone) onDailyShortcut");
+        Command("send Game_Village(Clone) onDungeonLabyrinth");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
+        Command("send Menu_Labyrinth(Clone) onShopButton");
+        RuneShopDialogController shop = null;
+        Until(() => (shop = Object.FindObjectOfType<RuneShopDialogController>()) != null && shop._productPanels[0]._buyPrice.Text.Length > 0 && !UIManager.instance.blockInput, "the rune shop's list");
+        uint gems = JDGameData.Gem, price = uint.Parse(shop._productPanels[0]._buyPrice.Text);
+        int items = JDGameData.GetSelectedCharData().items.Count;
+        Command("send Dialog_RuneShop(Clone) onBuyButton0");
+        Until(() => StageTests.DialogShown("Skill rune buy title") && !UIManager.instance.blockInput, "the buy's confirm");
+        TapDialog("Skill rune buy title", 1);
+        Until(() => JDGameData.Gem == gems - price && JDGameData.GetSelectedCharData().items.Count == items + 1, "the rune bought");
+        Until(() => !UIManager.instance.blockInput && Shown("Dialog_ItemReceive(Clone)"), "the rune received");
+        Assert.True(Engine.Tap(shop.DB._buttons[0].Button.gameObject));   // the shop's close
+        Until(() => shop.DB == null, "the rune shop closed");
+        BackToVillage();
+    }
+}
