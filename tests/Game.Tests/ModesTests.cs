@@ -111,7 +111,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Menu_BossRaidRoom(Clone) onInviteButton");
             Until(() => Shown("_inviteItemPrefab(Clone)/_charName: ModerPal") && !UIManager.instance.blockInput, "the friend to invite");
             Command("send Dialog_Invite(Clone)/_inviteList/_inviteItemPrefab(Clone) onInviteClick");
-            TapDialog("Invite title", 1);
+            TapDialog("Invite", 1);
             InviteCharReq invite = pal.Read<InviteCharReq>();
             Assert.Equal(Network.Instance._roomContext.roomNo_, invite.roomNo);
             Assert.Equal((uint)obritia.Game.RoomType.BossRaidType, invite.gameType);
@@ -156,14 +156,14 @@ public class ModesTests : IClassFixture<ModesPlay>
             });
             hostComm.Read<InviteCharAns>();
             Until(() => Shown("Dialog_GameInvite(Clone)/_txtCharName: RaidHost"), "the invitation");
-            TapDialog("Common game invitation", 1);
+            TapDialog("Game invitation", 1);
             Assert.True(hostComm.Read<InviteCharNoti>().accept);
             Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[1].NameValue: RaidHost"), "in the host's raid room");
             Assert.Equal(roomNo, Network.Instance._roomContext.roomNo_);
             host.Read<obritia.Game.EnterRoomNoti>();
             Command("send Menu_BossRaidRoom(Clone) onReadyButton");
             Assert.True(host.Read<obritia.Game.ReadyGameNoti>().ready);
-            Until(() => Shown("Menu_BossRaidRoom(Clone)/_readyButton/spriteText: Boss cancel ready"), "ready");
+            Until(() => Shown("Menu_BossRaidRoom(Clone)/_readyButton/spriteText: Cancel ready"), "ready");
             host.Send(MessageId.START_GAME_REQ, new obritia.Game.StartGameReq());
             RaidStartsAndIsGivenUp(stage, false);
         }
@@ -221,7 +221,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
         Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
         Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
-        Assert.True(Shown("_pointWin: Death rank point win +10") && Shown("_pointUser: Death rank point user +0") && Shown("_currPoint: 1.0%"));
+        Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
         Leave();
@@ -244,7 +244,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Menu_DeathMatch(Clone) onStartButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders") && Shown("_readyButton/spriteText: Pvp guild match button"), "the guild's room");
+        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders") && Shown("_readyButton/spriteText: Guild match"), "the guild's room");
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
         using (var mate = new OtherPlayer("Guildmate", 1))
         using (var mate2 = new OtherPlayer("Guildmate2", 1))
@@ -266,7 +266,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             }
             Until(() => Shown("_charPanels[2].NameValue: Guildmate2") && Network.Instance._roomContext.GetPlayer(mate2.Csn).ready, "the guild's side, ready");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
-            Until(() => Shown("_readyButton/spriteText: Death start"), "matched (the guild's own room)");
+            Until(() => Shown("_readyButton/spriteText: Start"), "matched (the guild's own room)");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
             Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[2].CharName") && ResultShown(), "the match's result, the guild's side");
@@ -286,18 +286,18 @@ public class ModesTests : IClassFixture<ModesPlay>
     {
         using (OtherPlayer rival = Duel("Duelist"))
             rival.Send(MessageId.LEAVE_ROOM_REQ, new LeaveRoomReq());   // the other gives up: its pause menu's give-up leaves the room
-        Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Winstreak success"), "the result: won by forfeit");
+        Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Win streak: 1"), "the result: won by forfeit");
         Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
         Leave();
         using (OtherPlayer stayer = Duel("Stayer"))
         {
-            Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Winstreak fail") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
+            Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: The win streak ended.") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
             var result = UIStackManager.Instance.ObjectByTag("UISTACK_GRESULT").GetComponent<GameOneOnOneResultDialogController>();
             Assert.Equal(2, result._resultTitle.TileIndex);   // the draw's title (0 a win, 1 a loss)
             Until(() => result._winStreakButton.controlIsEnabled, "the keep button");
             uint gems = JDGameData.Gem;
             Command("send Game_Dialog_OneOnOne_Result(Clone) OnKeepStreak");
-            Until(() => JDGameData.Gem == gems - 10 && Shown("_streakWinNum: Winstreak success") && !result._winStreakButton.gameObject.activeSelf, "the streak kept");
+            Until(() => JDGameData.Gem == gems - 10 && Shown("_streakWinNum: Win streak: ") && !result._winStreakButton.gameObject.activeSelf, "the streak kept");
             stayer.Send(MessageId.HIVE_SELECTED_CHAR_INFO_REQ, new HiveSelectedCharInfoReq { id = AccountManager.Instance.Id });
             Assert.Equal(gems - 10, stayer.Read<HiveSelectedCharInfoAns>().gem);   // paid on the server too
             Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton");

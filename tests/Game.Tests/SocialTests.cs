@@ -177,8 +177,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
 
             Command("send Dialog_Community(Clone)/_tfFriendList/_tfFriendItemPrefab(Clone) onFriendInfoClick");
             Command("tap Dialog_Community(Clone)/_dialogPopup/_menuButtons[2]");
-            Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Comm quick remove friend"), "the delete dialog");
-            TapDialog("Comm quick remove friend", 1);
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Remove friend"), "the delete dialog");
+            TapDialog("Remove friend", 1);
             Until(() => CommClient.Instance.GetFriendsList().Count == 0 && !Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy"), "the friend deleted");
             buddy.Send(MessageId.COMM_GET_FRIENDS_LIST_REQ, new GetFriendsListReq());
             Assert.Empty(buddy.Read<GetFriendsListAns>().friends);
@@ -206,16 +206,16 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         using (var buddy = new OtherPlayer(_play.BuddyCsn))
         {
             Command("send Game_Village(Clone) onGuildShortcut");
-            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
+            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
             Command("send Dialog_Guild(Clone) OnGuildAction");
-            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Comm guild create needcheck"), "the create dialog");
+            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Check the name first."), "the create dialog");
             Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
             Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
-            TapDialog("Comm guild create title", 1);
+            TapDialog("Create a guild", 1);
             Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild created");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 1000"));
-            TapDialog("Comm guild create title", 0);
+            TapDialog("Create a guild", 0);
             BackToVillage();
 
             Command("send Game_Village(Clone) onCommunityShortcut");
@@ -243,7 +243,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Command("send Dialog_Guild(Clone) OnTabGuild");
             Engine.RunSeconds(1f);   // the member list is asked for at most each second
             Command("send Dialog_Guild(Clone) OnAttendGuild");
-            Until(() => Shown("_tgMemberItemPrefab(Clone)/_charDesc: Guild check true") && guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance");
+            Until(() => Shown("_tgMemberItemPrefab(Clone)/_charDesc: Checked in") && guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance");
             Engine.RunSeconds(1f);
             Command("send Dialog_Guild(Clone) OnRewardGuildAttendance");
             Until(() => !guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance reward");
@@ -273,7 +273,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Dialog_GuildTowerUpgrade(Clone)/_towerLevelValue: Lv.1") && !UIManager.instance.blockInput, "the tower's management");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnItemPlus_01");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnUpgradeTower");
-        TapDialog("Victory tower upgrade confirm title", 1);
+        TapDialog("Upgrade", 1);
         Until(() => Shown("_upgradeItems[0]._upgradeCurrentCost: 1000") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 0"), "the gold given");
         BackToVillage();
 
@@ -306,7 +306,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             });
             buddy.Read<InviteCharAns>();
             Until(() => Shown("Dialog_GameInvite(Clone)/_txtCharName: Buddy"), "the invitation");
-            TapDialog("Common game invitation", 0);
+            TapDialog("Game invitation", 0);
             InviteCharNoti answer = buddy.Read<InviteCharNoti>();
             Assert.False(answer.accept);
             Assert.Equal(JDGameData.GetSelCharNo(), answer.targetCsn);
