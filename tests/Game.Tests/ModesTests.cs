@@ -315,7 +315,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Menu_DeathMatch(Clone) onStartButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => JDConfig.Instance.IsPVP_Solo() && Shown("1on1 searching"), "searching in its own room");
+        Until(() => JDConfig.Instance.IsPVP_Solo() && Shown("Looking for an opponent"), "searching in its own room");
         var rival = new OtherPlayer(name, 1);
         var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
         rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, fastEnter = true, levelIndex = 2004, deathMatchContext = toMatch });
