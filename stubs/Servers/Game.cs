@@ -19,13 +19,20 @@ namespace Servers
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
+        const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
+        static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
         static Session _soloWaiting;   // the player waiting for a solo match (SoloMatchReq), in its room _soloWaitingRoom
         static uint _soloWaitingRoom;
         static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
         const uint OptionTicket = 900035;   // an item's new options for a ticket instead of gems
+        const uint SetUpgradeGem = 20, SetUpgradeTicket = 4400101;   // a set item's upgrade: its gems a sub grade, else its tickets
+        const uint RuneBag = 5300000, RuneDust = 4010000;   // the rune bag's size (its count, JDGameData.MaxRuneInvenSize); the rune material
+        // By a rune's grade: the rune material a broken rune gives, the gold a rune taken off its slot costs (EnterRoomAns.villageContext, RuneTable).
+        static readonly uint[] RuneBreakMats = { 1, 2, 3, 4, 5 }, RuneUnequipGold = { 100, 200, 300, 400, 500 };
         static readonly List<Session> Sessions = new List<Session>();
         // Classes a character can be made of only once unlocked (BuyClassReq): class -> unlock item, as ClassUnlockManager reads it.
         static readonly Dictionary<uint, uint> Unlocks = new Dictionary<uint, uint> { { 5, 5100002 } };
+        const uint UnlockGold = 5000, UnlockGem = 50;   // a class's unlock, with gold (once a character is level 20) or gems
         // A match request names its kind; the room answered is the mode's own: an AI match, a team death match, the one-on-one menu.
         static readonly Dictionary<RoomType, RoomType> MatchRooms = new Dictionary<RoomType, RoomType>
         {
@@ -140,7 +147,7 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 if (item == null) return Answers.Msg<RemoveItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 c.Items.Remove(item);
-                Store.Give(c, Store.Gold, 100 * Math.Max(1, item.itemLevel));
+                Store.Give(c, Store.Gold, SellPrice(item));
                 return Answers.Msg<RemoveItemAns>(new { restGold = Store.Rest(c.Owner, Store.Gold) });
             });
             // A broken item gives 100 gold a level.
@@ -175,7 +182,7 @@ namespace Servers
                 Account a = s.Account;
                 uint currency = req.useGem ? Store.Gem : Store.Gold;
                 if (!Unlocks.ContainsKey(req.classType)) return Answers.Msg<BuyClassAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                if (!Store.Pay(a, currency, req.useGem ? 300u : 50000u)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
+                if (!Store.Pay(a, currency, req.useGem ? UnlockGem : UnlockGold)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
                 a.Wallet.Add(Store.NewItem(Unlocks[req.classType], 1));
                 return Answers.Msg<BuyClassAns>(new { rest = Store.Rest(a, currency), unlockItemType = Unlocks[req.classType], baseSlotCount = 5 });
             });
@@ -189,6 +196,18 @@ namespace Servers
                 c.InvenSize = row.U("curSize");
                 return Answers.Msg<InvenExpandAns>(new { expandSize = c.InvenSize, rest = Store.Rest(c.Owner, currency), req.useGem });
             });
+            // The rune bag grows as the bag does, by InvenExpandCostTable; its size is the count of RuneBag.
+            server.On<RuneInvenExpandReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo bag = Store.Item(c, RuneBag);
+                TableRow row = Data.Rows("InvenExpandCostTable").FirstOrDefault(r => bag != null && bag.stackCount < r.U("curSize"));
+                uint currency = req.useGem ? Store.Gem : Store.Gold;
+                if (row == null) return Answers.Msg<RuneInvenExpandAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "costGem" : "costGold"))) return Answers.Msg<RuneInvenExpandAns>(new { errorCode = NotEnough(currency) });
+                bag.stackCount = row.U("curSize");
+                return Answers.Msg<RuneInvenExpandAns>(new { expandSize = bag.stackCount, rest = Store.Rest(c.Owner, currency), req.useGem });
+            });
             server.On<ResurrectReq>((s, req) =>
             {
                 Account a = s.Account;
@@ -198,8 +217,29 @@ namespace Servers
             // Identifying takes an identify scroll (900010), or gems, and makes the item what it is (Identified).
             server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : IdentifyScroll, req.useGem ? IdentifyGem : 1u,
                 i => Identify(s.Account.Selected, i), Answers.Msg<IdentifyItemAns>(new { req.useGem })));
-            server.On<EnchantItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : Store.Gold, req.useGem ? req.enchantGem : req.cost,
-                i => Enchant(s.Account.Selected, i, req.materials), Answers.Msg<EnchantItemAns>(new { req.useGem })));
+            // An enchant costs the materials' gold (ItemEnchantCostTable), or for gems one a 300 of it; each sol (enchantGem) a gem
+            // more. A max enchant fills the item to its maxExp for a gem each 200 exp (PriceTable.enchantGemExp); the client asks it
+            // as a gold one whose cost, its gems, is not the materials' gold.
+            server.On<EnchantItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
+                if (item == null) return Answers.Msg<EnchantItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                uint gold = (uint)c.Items.Where(i => req.materials.Contains(i.iid)).Sum(i => EnchantGold(i.itemType));
+                bool max = !req.useGem && req.cost != gold;
+                uint gems = max ? (uint)Math.Ceiling(Math.Max(0, item.maxExp - item.exp) / EnchantGemExp) : req.useGem ? (gold + 299) / 300 + req.enchantGem : req.enchantGem;
+                if (req.useGem || max) gold = 0;
+                if (Store.Rest(c.Owner, Store.Gold) < gold || Store.Rest(c.Owner, Store.Gem) < gems)
+                    return Answers.Msg<EnchantItemAns>(new { errorCode = NotEnough(gems > Store.Rest(c.Owner, Store.Gem) ? Store.Gem : Store.Gold) });
+                Store.Pay(c.Owner, Store.Gold, gold);
+                Store.Pay(c.Owner, Store.Gem, gems);
+                if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
+                else Enchant(c, item, req.materials);
+                return Answers.Msg<EnchantItemAns>(new
+                {
+                    item.enchantLevel, item.exp, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                });
+            });
             // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
             // AvatarEnchantTable's row for its level.
             server.On<EnchantAvatarReq>((s, req) =>
@@ -268,6 +308,36 @@ namespace Servers
                 item.options.Insert(0, Answers.Msg<ItemOption>(new { index = 1, val = new Random().Next(1, 10 * (int)Grade(item.itemType) + 11) }));
                 return Answers.Msg<ChangeItemOptionAns>(new { itemInfo = item, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0, req.useGem });
             });
+            // A set item below sub grade 3 is upgraded into its set's item of the same category of the next sub grade, for
+            // SetUpgradeGem gems or a set upgrade ticket (SetUpgradeTicket) a sub grade; it always succeeds.
+            server.On<SetUpgradeInfoReq>((s, req) =>
+            {
+                ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
+                TableRow to = item == null ? null : SetUpgradesTo(item.itemType);
+                if (to == null) return Answers.Msg<SetUpgradeInfoAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                return Answers.Msg<SetUpgradeInfoAns>(new
+                {
+                    itemInfo = Store.NewItem(to.U("itemType"), 1), needGem = SetUpgradeGem * to.U("subGrade"), needTicket = to.U("subGrade"),
+                    setItemInfo = SetInfo(s.Account.Selected, to.U("setId"), to.U("subGrade")), successRate = 100,
+                });
+            });
+            server.On<SetUpgradeReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid), ticket = Store.Item(c, SetUpgradeTicket);
+                TableRow to = item == null ? null : SetUpgradesTo(item.itemType);
+                if (to == null) return Answers.Msg<SetUpgradeAns>(new { errorCode = (uint)ErrorCode.INVALID_REQUEST });
+                uint need = to.U("subGrade");
+                if (req.useGem ? !Store.Pay(c.Owner, Store.Gem, SetUpgradeGem * need) : (ticket?.stackCount ?? 0) < need)
+                    return Answers.Msg<SetUpgradeAns>(new { errorCode = (uint)NotEnough(Store.Gem) });
+                if (!req.useGem) ticket.stackCount -= need;
+                item.itemType = to.U("itemType");
+                return Answers.Msg<SetUpgradeAns>(new
+                {
+                    itemInfo = item, success = true, restGem = Store.Rest(c.Owner, Store.Gem), restTicket = ticket?.stackCount ?? 0,
+                    setItemInfos = new[] { SetInfo(c, to.U("setId"), need) },
+                });
+            });
             // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
             // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade.
             server.On<EvolveItemInfoReq>((s, req) =>
@@ -297,8 +367,10 @@ namespace Servers
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
                 });
             });
-            // Fusing items: one item of the same category and grade fills the fusion and raises the item a level, for a stone
-            // of its grade and 100 gold a level.
+            // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
+            // and raises the item a level, for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
+            // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
+            // (StoneGem), the gold (a gem a 1000).
             server.On<FusionItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -315,12 +387,21 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 var mats = c.Items.Where(i => req.matiids.Contains(i.iid) && i != item).ToList();
                 ItemInfo stone = item == null ? null : Store.Item(c, Stone(item.itemType));
-                if (mats.Count == 0 || stone == null || stone.stackCount == 0) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                if (!Store.Pay(c.Owner, Store.Gold, 100 * item.itemLevel)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                uint percent = (uint)mats.Sum(m => m.itemLevel + 1 == item.itemLevel ? 50 : m.itemLevel + 2 == item.itemLevel ? 25 : 100);
+                uint stones = Math.Min(1, stone?.stackCount ?? 0), gold = 100 * (item?.itemLevel ?? 0), golds = Math.Min(gold, Store.Rest(c.Owner, Store.Gold));
+                if (item == null || !req.instantFusion && (percent < 100 || stones == 0)) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (golds < gold && !req.instantFusion) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                uint grade = Grade(item.itemType), gems = !req.instantFusion ? 0 : FusionGems(grade, 100 - Math.Min(percent, 100), item.itemLevel)
+                    + (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gem) });
+                Store.Pay(c.Owner, Store.Gold, golds);
                 mats.ForEach(m => c.Items.Remove(m));
-                stone.stackCount--;
+                if (stone != null) stone.stackCount -= stones;
                 item.itemLevel++;
-                return Answers.Msg<FusionItemAns>(new { itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone } });
+                return Answers.Msg<FusionItemAns>(new
+                {
+                    itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
+                });
             });
             server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
             server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
@@ -336,8 +417,20 @@ namespace Servers
             server.On<UnequipRuneReq>((s, req) =>
             {
                 ulong iid = s.Account.Selected.Runes.FirstOrDefault(r => r.setNo == req.setNo && r.slotNo == req.slotNo)?.runeIid ?? 0;
+                ItemInfo rune = s.Account.Selected.Items.FirstOrDefault(i => i.iid == iid);
+                if (rune != null && !Store.Pay(s.Account, Store.Gold, RuneUnequipGold[Math.Min(Grade(rune.itemType), 4)]))
+                    return Answers.Msg<UnequipRuneAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Set(Rune(s.Account.Selected, req.setNo, req.slotNo, r => r.runeIid = 0, Answers.Msg<UnequipRuneAns>()),
                     new { restGold = Store.Rest(s.Account, Store.Gold), setItemInfo = RuneSet(s.Account.Selected, iid) });
+            });
+            // A rune of the bag (not in a slot) broken gives the rune material of its grade.
+            server.On<BreakRuneReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                ItemInfo rune = c.Items.FirstOrDefault(i => i.iid == req.iid && c.Runes.All(r => r.runeIid != i.iid));
+                if (rune == null) return Answers.Msg<BreakRuneAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                c.Items.Remove(rune);
+                return Answers.Msg<BreakRuneAns>(new { resultItem = Store.Gain(c, RuneDust, RuneBreakMats[Math.Min(Grade(rune.itemType), 4)]) });
             });
             server.On<UnlockRuneSlotReq>((s, req) =>
             {
@@ -387,6 +480,9 @@ namespace Servers
                 Character c = s.Account.Selected;
                 TableRow r = RuneRecipes().ElementAtOrDefault((int)req.slotNo - 1);
                 if (r == null) return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                // A full rune bag (its runes not in a slot) takes no more: the client offers to expand it.
+                if (c.Items.Count(i => RuneRecipes().Any(x => x.U("itemType") == i.itemType) && c.Runes.All(x => x.runeIid != i.iid)) >= (Store.Item(c, RuneBag)?.stackCount ?? 0))
+                    return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVEN_EXPAND_WARN_EMBLEM_MAIN_ITEM });
                 if (!Store.Pay(c.Owner, Store.Gem, 10 * (r.U("grade") + 1))) return Answers.Msg<RuneCraftAns>(new { errorCode = NotEnough(Store.Gem) });
                 ItemInfo rune = Store.Gain(c, r.U("itemType"), 1);
                 return Answers.Msg<RuneCraftAns>(new { itemInfo = rune, setItemInfo = RuneSet(c, rune.iid), changedItems = new[] { Store.Item(c, Store.Gem) } });
@@ -410,10 +506,14 @@ namespace Servers
                 for (; rune.exp >= 100; rune.exp -= 100) rune.itemLevel++;
                 return Answers.Msg<FusionRuneAns>(new { resultItem = rune, setItemInfo = RuneSet(c, rune.iid), restGold = Store.Rest(c.Owner, Store.Gold) });
             });
-            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems; the room sees it spin.
+            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems (a day's first spin is
+            // free); the room sees it spin. Coming to it (book) tells whether the next spin costs gems.
+            server.On<RouletteBookReq>((s, req) => Answers.Msg<RouletteBookAns>(new { useGem = s.Account.RouletteDate == DateTime.UtcNow.Date }));
             server.On<RouletteReq>((s, req) =>
             {
                 Account a = s.Account;
+                if (!req.useGem && a.RouletteDate == DateTime.UtcNow.Date) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (!req.useGem) a.RouletteDate = DateTime.UtcNow.Date;
                 if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
                 ItemInfo item = Store.Gain(a.Selected, Store.Start["items"][0][0], 1);
                 ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = 0 }));
@@ -857,9 +957,42 @@ namespace Servers
         static void Enchant(Character c, ItemInfo item, List<ulong> materials)
         {
             c.Items.RemoveAll(i => materials.Contains(i.iid));
-            JsonElement exps = Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps");
+            List<uint> exps = EnchantExps();
             item.enchantLevel++;
-            item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.GetArrayLength()) - 1].GetUInt32());
+            item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.Count) - 1]);
+        }
+
+        /// <summary>The exp of each enchant level (ItemEnchantLevelExpTable).</summary>
+        public static List<uint> EnchantExps()
+        {
+            return Data.Rows("ItemEnchantLevelExpTable").First().Json.GetProperty("exps").EnumerateArray().Select(e => e.GetUInt32()).ToList();
+        }
+
+        /// <summary>
+        /// What an item sells for, as the client prices it (ItemSellCostTable.GetCost): an unidentified one 100; else the sell cost
+        /// table's row for its level's step (ItemLevelStepTable), its cost by the factors of its category and grade, each of the stack.
+        /// </summary>
+        static uint SellPrice(ItemInfo item)
+        {
+            uint category = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == item.itemType)?.U("category") ?? 0;
+            if (category == 26) return 100 * item.stackCount;
+            uint step = Data.Rows("ItemLevelStepTable").FirstOrDefault(r => r.U("minLevel") <= item.itemLevel && item.itemLevel <= r.U("maxLevel"))?.U("itemLevelStep") ?? 0;
+            List<TableRow> rows = Data.Rows("ItemSellCostTable").ToList();
+            JsonElement rec = rows[(int)Math.Min(step, rows.Count - 1)].Json;
+            string kind = category >= 2 && category <= 5 || category == 9 || category == 10 ? "Cloth" : category >= 6 && category <= 8 ? "Accessary"
+                : category == 27 || category == 28 ? "Potion" : category >= 14 && category <= 24 ? "Jewel" : "Weapon";
+            string grade = new[] { "Normal", "Magic", "Rare", "Epic", "Legend", "Ancient" }[Math.Min(Grade(item.itemType), 5)];
+            float price = rec.GetProperty("factor" + kind).GetSingle() * rec.GetProperty("factor" + grade).GetSingle() * rec.GetProperty("factorCost").GetSingle();
+            return (uint)(price + 0.5f) * item.stackCount;
+        }
+
+        /// <summary>The gold an item used up by an enchant costs: ItemEnchantCostTable's base by its grade's factor, a jewel's by the jewel factor.</summary>
+        static uint EnchantGold(uint itemType)
+        {
+            JsonElement cost = Data.Rows("ItemEnchantCostTable").First().Json;
+            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
+            bool jewel = row != null && row.U("category") >= 14 && row.U("category") <= 24;
+            return cost.GetProperty("baseFactor").GetUInt32() * (jewel ? cost.GetProperty("jewelFactor").GetUInt32() : cost.GetProperty("gradeFactors")[(int)Grade(itemType)].GetUInt32());
         }
 
         /// <summary>
@@ -889,6 +1022,16 @@ namespace Servers
             TableRow from = Data.Rows("ItemDataTable").First(r => r.U("itemType") == itemType);
             return Data.Rows("ItemDataTable").Where(r => r.U("category") == from.U("category") && r.U("classType") == from.U("classType") && r.U("grade") > from.U("grade"))
                 .OrderBy(r => r.U("grade")).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The gems of a fusion gauge's missing percent (CombineController.InstantCombineExpPrice): a percent of magic grade a
+        /// hundredth of FusionExpGem, rare a twentieth, epic a fifth, legend all of it, others 1; above level 65 30% more a level.
+        /// </summary>
+        static uint FusionGems(uint grade, uint missing, uint level)
+        {
+            uint gems = missing * (grade == 1 ? FusionExpGem / 100 : grade == 2 ? FusionExpGem / 20 : grade == 3 ? FusionExpGem / 5 : grade == 4 ? FusionExpGem : 1);
+            return level > 65 ? gems + (uint)Math.Ceiling(gems * (level - 65) * 0.3) : gems;
         }
 
         /// <summary>The stone (ItemDataTable's category 31) of an item's grade.</summary>
@@ -927,6 +1070,29 @@ namespace Servers
             return Data.Rows("ItemDataTable").Where(r => r.U("category") == 25);
         }
 
+        /// <summary>A set item's upgrade: the item of its set and category of the next sub grade, below 3; or null.</summary>
+        static TableRow SetUpgradesTo(uint itemType)
+        {
+            TableRow from = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
+            return from == null || from.U("setId") == 0 || from.U("subGrade") >= 3 ? null : Data.Rows("ItemDataTable")
+                .FirstOrDefault(r => r.U("setId") == from.U("setId") && r.U("category") == from.U("category") && r.U("subGrade") == from.U("subGrade") + 1);
+        }
+
+        /// <summary>
+        /// A set of ItemDataTable's setId at a sub grade: its pieces the categories of its items, those the character wears
+        /// counted; with all of them on, its attack (option 1) 10 a sub grade from the first.
+        /// </summary>
+        static SetItemInfo SetInfo(Character c, uint setId, uint subGrade)
+        {
+            var rows = Data.Rows("ItemDataTable").Where(r => r.U("setId") == setId).ToList();
+            uint pieces = (uint)rows.Select(r => r.U("category")).Distinct().Count();
+            return Answers.Msg<SetItemInfo>(new
+            {
+                setId, maxPieceCount = pieces, pieceCount = (uint)c.Items.Count(i => c.Equipped.Contains(i.iid) && rows.Any(r => r.U("itemType") == i.itemType)),
+                options = new[] { new { index = 1, val = 10 * (subGrade + 1) } }, optionsPiece = new[] { pieces },
+            });
+        }
+
         /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on.</summary>
         static SetItemInfo RuneSet(Character c, ulong iid)
         {
@@ -951,7 +1117,7 @@ namespace Servers
             {
                 chars = a.Chars.Select(Brief).ToList(),
                 userItems = a.Wallet,
-                unlockInfos = locked.Select(t => Answers.Msg<CharListAns.ClassUnlockInfo>(new { classType = t, goldPrice = 50000, gemPrice = 300, levelByGoldUnlock = 20 })).ToList(),
+                unlockInfos = locked.Select(t => Answers.Msg<CharListAns.ClassUnlockInfo>(new { classType = t, goldPrice = UnlockGold, gemPrice = UnlockGem, levelByGoldUnlock = 20 })).ToList(),
             });
         }
 
@@ -990,7 +1156,10 @@ namespace Servers
         {
             // The crack stages of StageTable are open: a stage info with only their index and end time.
             var stages = c.Stages.Concat(Data.Rows("StageTable").Where(r => r.Type == 3).Select(r => Answers.Msg<StageInfo>(new { stageIndex = r.U("stageIndex"), endTime = CrackEnd() }))).ToList();
-            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo });
+            // The sets of its set items, each at the best sub grade of its pieces the character holds.
+            var sets = c.Items.Select(i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)).Where(r => r != null && r.U("setId") != 0)
+                .GroupBy(r => r.U("setId")).Select(g => SetInfo(c, g.Key, g.Max(r => r.U("subGrade")))).ToList();
+            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo, setItemInfos = sets });
             Answers.Set(total.simpleInfo, new
             {
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
@@ -1046,9 +1215,9 @@ namespace Servers
             {
                 mailCount = a.Mails.Count, craftOpenLevel = 5, dailyDungeonOpenLevel = 8, bossRaidOpenLevel = 20, guildCreateLevel = 10,
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
-                runeBreakMatCounts = new uint[] { 1, 2, 3, 4, 5 }, runeUnequipGold = new uint[] { 100, 200, 300, 400, 500 },
+                runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
             });
-            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
+            Answers.Set(ans.priceContext, new { campaignNormalEnergy = 5, campaignHardEnergy = 8, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
             else ans.stageContext.dropData = Data.Drops(req.levelIndex);
@@ -1086,14 +1255,18 @@ namespace Servers
         }
 
         /// <summary>The village shows the sales of products.json: "sale" is the appearType (0 a package that pops up, 7 one behind
-        /// a village button, 10 an event, 11 the level-up blessing); the popups on entry, the others once the scene is loaded.</summary>
+        /// a village button, 10 an event, 11 the level-up blessing); the popups on entry, the others once the scene is loaded.
+        /// Products with the same "bundle" are one sale's bundle.</summary>
         static void Sales(Session s, bool loaded)
         {
-            foreach (var p in Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() >= 7) == loaded))
+            var sales = Store.Products.Where(p => p.ContainsKey("sale") && (p["sale"].GetInt32() >= 7) == loaded)
+                .GroupBy(p => (p.ContainsKey("bundle") ? p["bundle"] : p["sortOrder"]).GetUInt32()).ToList();
+            // The first of them starts the list anew (the client then drops the event sales it had).
+            foreach (var g in sales)
                 s.SendAfter("IN_GAME_SALES_NOTI", Answers.Msg<obritia.Shop.InGameSalesNoti>(new
                 {
-                    appearType = p["sale"].GetInt32(), start = true, salesIndex = p["sortOrder"].GetUInt32(), sort = p["sortOrder"].GetUInt32(),
-                    cooltimeHours = 24, durationInSec = 86400f, products = new[] { Product(p) },
+                    appearType = g.First()["sale"].GetInt32(), start = g == sales[0], salesIndex = g.Key, sort = g.Key,
+                    cooltimeHours = 24, durationInSec = 86400f, products = g.Select(Product).ToList(),
                 }));
         }
 
@@ -1145,12 +1318,19 @@ namespace Servers
                 productCode = p["productCode"].GetString(), productCategory = p["productCategory"].GetUInt32(), itemType = p["itemType"].GetUInt32(),
                 stackCount = p["stackCount"].GetUInt32(), flags = p["flags"].GetString(), sortOrder = p["sortOrder"].GetUInt32(),
                 classType = p.ContainsKey("classType") ? p["classType"].GetUInt32() : 0, limitCount = p.ContainsKey("limitCount") ? p["limitCount"].GetUInt32() : 0,
+                gachaRewardItems = Gacha(p),
             });
             Answers.Set(info.priceInfo, new { priceItemType = p["priceItemType"].GetUInt32(), priceOri = p["price"].GetUInt32(), priceSale = p["price"].GetUInt32() });
             // A store price only for a product sold in the store (an iapId): one priced in the game's currency has none.
             if (p["iapId"].GetString().Length == 0) info.iapPriceInfo = null;
             else Answers.Set(info.iapPriceInfo, new { iapId = p["iapId"].GetString(), dollarPrice = p.ContainsKey("dollarPrice") ? p["dollarPrice"].GetSingle() : 0 });
             return info;
+        }
+
+        /// <summary>A gacha product's possible items (products.json's "gacha"), else none.</summary>
+        static List<uint> Gacha(Dictionary<string, JsonElement> p)
+        {
+            return p.ContainsKey("gacha") ? p["gacha"].EnumerateArray().Select(e => e.GetUInt32()).ToList() : null;
         }
 
         /// <summary>In-game currency only: a store purchase (a receipt, or a product sold for money) answers unpaid.</summary>
@@ -1163,7 +1343,9 @@ namespace Servers
                 return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.FailedBuyProduct, req.orderId });
             if (!Store.Pay(c.Owner, priceType, price))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
-            ItemInfo bought = Store.Gain(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32());
+            // A gacha product gives one of its items, drawn at random, instead of its box.
+            List<uint> gacha = Gacha(p);
+            ItemInfo bought = gacha == null ? Store.Gain(c, p["itemType"].GetUInt32(), p["stackCount"].GetUInt32()) : Store.Gain(c, gacha[Random.Shared.Next(gacha.Count)], 1);
             return Answers.Msg<ProductBuyAns>(new
             {
                 items = new[] { bought }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),
