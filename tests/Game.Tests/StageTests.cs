@@ -55,12 +55,14 @@ public class StageTests : IClassFixture<StagePlay>
         {
             uint gold = JDGameData.Gold, energy = JDGameData.Energy, tickets = JDGameData.PassTicket;
             TapDialog("", count == 1 ? 2 : 3);
-            Until(() => DialogShown("Pass Ticket Reward Title") && Shown("Game_Dialog_Pass_Ticket_Single_Result(Clone)") && !UIManager.instance.blockInput, "the sweep's result");
+            string title = null;   // "Rewards (n)", n the answer's reward entries
+            Until(() => (title = System.Linq.Enumerable.LastOrDefault(System.Linq.Enumerable.Select(Object.FindObjectsOfType<DialogBackground>(), d => d._TitleText.Text), t => t.StartsWith("Rewards ("))) != null
+                && Shown("Game_Dialog_Pass_Ticket_Single_Result(Clone)") && !UIManager.instance.blockInput, "the sweep's result");
             Assert.Equal(tickets - count, JDGameData.PassTicket);
             Assert.Equal(energy - 5 * count, JDGameData.Energy);
             Assert.Equal(gold + 25 * count, JDGameData.Gold);
-            TapDialog("Pass Ticket Reward Title", 0);
-            Until(() => !DialogShown("Pass Ticket Reward Title") && !UIManager.instance.blockInput, "the sweep's result closed");
+            TapDialog(title, 0);
+            Until(() => !DialogShown(title) && !UIManager.instance.blockInput, "the sweep's result closed");
         }
         Assert.True(Shown("_buttons[2].ValueText: 1/0"));
         TapDialog("", 2);
@@ -208,8 +210,8 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         uint gems = JDGameData.Gem, price = uint.Parse(shop._productPanels[0]._buyPrice.Text);
         int items = JDGameData.GetSelectedCharData().items.Count;
         Command("send Dialog_RuneShop(Clone) onBuyButton0");
-        Until(() => StageTests.DialogShown("Skill rune buy title") && !UIManager.instance.blockInput, "the buy's confirm");
-        TapDialog("Skill rune buy title", 1);
+        Until(() => StageTests.DialogShown("Buy runes") && !UIManager.instance.blockInput, "the buy's confirm");
+        TapDialog("Buy runes", 1);
         Until(() => JDGameData.Gem == gems - price && JDGameData.GetSelectedCharData().items.Count == items + 1, "the rune bought");
         Until(() => !UIManager.instance.blockInput && Shown("Dialog_ItemReceive(Clone)"), "the rune received");
         Assert.True(Engine.Tap(shop.DB._buttons[0].Button.gameObject));   // the shop's close

@@ -151,7 +151,7 @@ public class StartScenesTests : IDisposable
     public void ThePlayerWalksToTheRouletteAndSpinsIt()
     {
         WalkAndEnter("Spinner", "200 320");
-        Playthrough.Until(() => Playthrough.Shown("TownRoulette/_roulettePanel/_rouletteSpinButton/spriteText: Roulette spin"), "the roulette's panel");
+        Playthrough.Until(() => Playthrough.Shown("TownRoulette/_roulettePanel/_rouletteSpinButton/spriteText: Spin"), "the roulette's panel");
         uint gems = JDGameData.Gem;
         Playthrough.Command("send TownRoulette onRouletteSpin");
         Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: [#B4B4B4]Health Potion"), "the roulette's pay");
