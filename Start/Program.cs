@@ -67,6 +67,9 @@ namespace Start
                     region.scriptWithMethodToInvoke = logo.Obj.GetComponent<LogoController>();
                     region.methodToInvoke = "onServerButton" + (i + 1);
                 }
+                // A dialog's content waits hidden in the scene until its dialog shows it.
+                guest.gameObject.SetActive(false);
+                regions.gameObject.SetActive(false);
                 UIRoot(false, logo);
             });
             Engine.RegisterScene(UIConst.Scene.INTRO, () =>
