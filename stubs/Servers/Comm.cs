@@ -24,8 +24,9 @@ namespace Servers
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
                 s.Account.Selected = Store.ByCsn(req.csn) ?? s.Account.Selected;
                 s.GameInvite = req.gameInviteOnOff;
+                s.Channel = req.channelNo == 0 ? 1 : req.channelNo;
                 if (!Online.Contains(s)) Online.Add(s);
-                var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = req.channelNo == 0 ? 1 : req.channelNo });
+                var ans = Answers.Msg<CommLoginAns>(new { serverNo = 1, channelNo = s.Channel });
                 Answers.Set(ans.priceContext, new { createGuildGold = GuildGold, createGuildGem = GuildGem });
                 SetGuild(s.Account.Guild, s.Account, ans);
                 return ans;
@@ -96,7 +97,8 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                foreach (Session o in Online.Where(o => o != s).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                // a line goes to the others on the sender's channel
+                foreach (Session o in Online.Where(o => o != s && o.Channel == s.Channel).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
             server.On<ChatReq2>((s, req) =>
@@ -139,7 +141,11 @@ namespace Servers
                     myRank = mine, req.reqMyRank, totalCount = infos.Count,
                 });
             });
-            server.On<ChangeChatChannelReq>((s, req) => Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 }));
+            server.On<ChangeChatChannelReq>((s, req) =>
+            {
+                s.Channel = req.channelNo;
+                return Answers.Msg<ChangeChatChannelAns>(new { req.channelNo, serverNo = 1 });
+            });
             server.On<CommChangeCharReq>((s, req) =>
             {
                 s.Account.Selected = s.Account.Chars.FirstOrDefault(c => c.Csn == req.csn) ?? s.Account.Selected;
@@ -206,6 +212,21 @@ namespace Servers
                 SetGuild(g, a, ans);
                 return ans;
             });
+            // The master hands the guild on (the new master first among the members) or makes a vice master.
+            server.On<ChangeGuildMemberAuthLevelReq>((s, req) =>
+            {
+                Account m = Store.OwnerOf(req.csn);
+                Guild g = s.Account.Guild;
+                if (g == null || m == null || !g.Members.Contains(m) || g.Members[0] != s.Account) return Answers.Msg<AcceptInviteGuildAns>(new { errorCode = ErrorCode.NO_GUILD });
+                g.Vices.Remove(m);
+                if (req.authLevel == "V") g.Vices.Add(m);
+                else if (req.authLevel == "M")
+                {
+                    g.Members.Remove(m);
+                    g.Members.Insert(0, m);
+                }
+                return Answers.Msg<AcceptInviteGuildAns>();   // the client reads its answer so
+            });
             // A member leaves (their own csn) or is sent away.
             server.On<DeleteGuildMemberReq>((s, req) =>
             {
@@ -213,6 +234,7 @@ namespace Servers
                 Guild g = s.Account.Guild;
                 if (g == null || m == null || !g.Members.Contains(m)) return Answers.Msg<DeleteGuildMemberAns>(new { errorCode = ErrorCode.NO_GUILD });
                 g.Members.Remove(m);
+                g.Vices.Remove(m);
                 m.Guild = null;
                 if (g.Members.Count == 0) Store.Guilds.Remove(g);
                 return Answers.Msg<DeleteGuildMemberAns>();
@@ -255,13 +277,13 @@ namespace Servers
             });
         }
 
-        /// <summary>authLevel: "M" the master (who made the guild), "N" a member.</summary>
+        /// <summary>authLevel: "M" the master (who made the guild, or was handed it), "V" a vice master, "N" a member.</summary>
         static GuildMemberInfo Member(Guild g, Account a)
         {
             return g == null || a == null || !g.Members.Contains(a) ? null
                 : Answers.Msg<GuildMemberInfo>(new
                 {
-                    gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : "N", attendanceTime = a.GuildAttendTime, rewardRecvTime = a.GuildRewardTime,
+                    gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : g.Vices.Contains(a) ? "V" : "N", attendanceTime = a.GuildAttendTime, rewardRecvTime = a.GuildRewardTime,
                 });
         }
 

@@ -510,6 +510,7 @@ namespace Servers
                 if (s.RoomType == RoomType.DEATHMATCH) DeathMatch(s, req.timer);
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
                 var room = InRoom(s.Room).Select(o => o.Account).ToList();
+                OpenRaids.Remove(s.Room);
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(), options = s.Options,
@@ -665,6 +666,7 @@ namespace Servers
         }
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
+        static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
 
@@ -1011,6 +1013,9 @@ namespace Servers
             // A room joined by its number (an invitation) is of the stage it was made for.
             if (!village && req.roomNo != 0) req.levelIndex = Sessions.FirstOrDefault(o => o.Room == req.roomNo)?.StageIndex ?? req.levelIndex;
             RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
+            // A boss raid's quick enter (no number) joins an open public room of that boss where one waits.
+            if (type == RoomType.BOSSRAID && req.fastEnter && req.isPublic && req.roomNo == 0)
+                req.roomNo = Sessions.FirstOrDefault(o => OpenRaids.Contains(o.Room) && o.StageIndex == req.levelIndex && o != s)?.Room ?? 0;
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
@@ -1023,6 +1028,7 @@ namespace Servers
             Leave(s);
             s.Room = roomNo;
             if (guildSide) GuildRooms.Add(roomNo);
+            if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
             players.Insert(0, Total(a, c));
@@ -1124,6 +1130,9 @@ namespace Servers
             if (s.RoomType != RoomType.GUILD_TOWER && s.RoomType != RoomType.DAILY && s.RoomType != RoomType.LABYRINTH && s.RoomType != RoomType.Crack) return null;
             bool clear = req.endType == EndStageReq.EndType.Clear;
             var rewards = clear ? new[] { Store.Gain(s.Account.Selected, Store.Gold, 100) } : null;
+            // A tower floor given up falls (status 2, no hp) until a member repairs it.
+            GuildTowerInfo fallen = clear ? null : s.Account.Guild?.Towers.FirstOrDefault(t => s.RoomType == RoomType.GUILD_TOWER && t.stageIndex == s.StageIndex);
+            if (fallen != null) { fallen.status = 2; fallen.hp = 0; }
             if (s.RoomType == RoomType.GUILD_TOWER)
                 s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp = 1000, endHp = clear ? 1000 : 0, maxHp = 1000 }));
             else

@@ -32,6 +32,7 @@ namespace Servers
         public uint Gsn, MarkType, MarkColor, MarkBGColor;
         public string Name, Notice = "";
         public List<Account> Members = new List<Account>();
+        public List<Account> Vices = new List<Account>();   // the vice masters
         public List<uint> Invited = new List<uint>();   // csn of each character invited
         // The guild's tower: one floor, at level 1 when the guild is made.
         public List<GuildTowerInfo> Towers = new List<GuildTowerInfo> { new GuildTowerInfo { floor = 1, level = 1, hp = 10000, maxHp = 10000 } };

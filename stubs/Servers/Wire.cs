@@ -177,6 +177,7 @@ namespace Servers
         public List<obritia.Game.CharacterTotalInfo> Avatars = new List<obritia.Game.CharacterTotalInfo>();   // an AI match's opponents (StartGameReq)
         public bool Closed;
         public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
+        public uint Channel;   // a community connection's chat channel (CommLoginReq, ChangeChatChannelReq)
         public bool Ready;   // ready in its room (EnterRoomReq, ReadyGameReq)
         public List<obritia.Game.ChangeOptionReq.OptionInfo> Options = new List<obritia.Game.ChangeOptionReq.OptionInfo>();   // its room's options, as host (ChangeOptionReq)
         readonly Stream _stream;
