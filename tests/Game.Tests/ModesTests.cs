@@ -350,6 +350,103 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
+    // (EnterRoom with the number); this player readies, the host starts the match, which ends at its time; the result's
+    // close goes back to the room.
+    [Fact]
+    public void VersusFriendlyRoomIsJoinedByItsNumberAndPlayed()
+    {
+        using (var host = new OtherPlayer("FriendHost", 1))
+        {
+            var friendly = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH_FRIEND };
+            host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, levelIndex = 2002, deathMatchContext = friendly });
+            uint roomNo = host.Read<EnterRoomAns>().roomNo;
+            Command("send Game_Village(Clone) onVersusShortcut");
+            Until(() => Shown("_buttons[1].Button/spriteText: Versus friendly private") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+            Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
+            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
+            Command("text Dialog_Versus(Clone)/_edNumberField " + roomNo);
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Until(() => Shown("_charPanels[0].NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Assert.True(host.Read<ReadyGameNoti>().ready);
+            host.Send(MessageId.START_GAME_REQ, new StartGameReq());
+            Until(() => Network.Instance._roomContext.state_ == RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started");
+            Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal") && ResultShown(), "the match's result");
+            Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
+            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: FriendHost"), "back in the room");
+        }
+        Leave();
+    }
+
+    // Versus, personal ladder: its room's back goes to the personal ladder's lobby, whose rank and season reward lists
+    // show and close, and whose start makes a room again.
+    [Fact]
+    public void PersonalLadderRoomGoesBackToItsLobbyWhoseListsAndStartMakeARoom()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        for (int room = 0; room < 2; room++)
+        {
+            Until(() => Shown("Menu_DeathMatch(Clone)/_titleText: Death title personal") && !UIManager.instance.blockInput, "the personal ladder's lobby");
+            DialogBackgroundHelper lists = GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>()._rankRewardDialogContent;
+            foreach (string list in room == 0 ? new string[0] : new[] { "OnRewardButton", "OnSeasonRewardButton" })
+            {
+                Command("send Menu_DeathMatch(Clone) " + list);
+                Until(() => lists.DB != null && Shown("Menu_DeathMatch(Clone)/_rrdRows[0].ValuableText") && !UIManager.instance.blockInput, "the reward list");
+                Assert.True(Engine.Tap(lists.DB._buttons[0].Button.gameObject));
+                Until(() => lists.DB == null, "the reward list closed");
+            }
+            Command("send Menu_DeathMatch(Clone) onStartButton");
+            Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder") && !UIManager.instance.blockInput, "the death-match room");
+            if (room == 0)
+            {
+                UIStackManager.Instance.TriggerBack();
+                Until(() => Shown("_buttons[1].Button/spriteText: Exit") && !UIManager.instance.blockInput, "the leave's confirm");
+                Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            }
+        }
+        Leave();
+    }
+
+    // Boss raid: the raid list's quick enter joins another player's open public room of that boss (EnterRoom with no number),
+    // which shows both, and its chat tells who entered.
+    [Fact]
+    public void BossRaidQuickEnterJoinsAnOpenPublicRoomWhoseChatTellsTheJoin()
+    {
+        using (var host = new OtherPlayer("OpenHost", 1))
+        {
+            host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.RTYPE_BOSSRAID_MENU, fastEnter = true, isPublic = true });
+            uint stage = host.Read<EnterRoomAns>().bossRaidInfo.bossInfos[0].stageIndex;
+            host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.BOSSRAID, isPublic = true, levelIndex = stage });
+            uint roomNo = host.Read<EnterRoomAns>().roomNo;
+            var tapped = System.Diagnostics.Stopwatch.StartNew();
+            Command("send Game_Village(Clone) onBossraidShortcut");
+            Until(() =>
+            {
+                if (Shown("Menu_BossRaid(Clone)/_buttonBossListTitle")) return true;
+                if (tapped.Elapsed.TotalSeconds > 5 && Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel)
+                {
+                    Engine.Command("send Game_Village(Clone) onBossraidShortcut");
+                    tapped.Restart();
+                }
+                return false;
+            }, "the boss raid lobby");
+            Command("send Menu_BossRaid(Clone) onBossList");
+            Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && !UIManager.instance.blockInput, "the boss list");
+            Command("send Menu_BossRaidList(Clone) onEnterButton");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Until(() => Shown("_charPanels[0].NameValue: OpenHost") && Shown("NameValue: Moder"), "in the open room");
+            Assert.Equal(roomNo, Network.Instance._roomContext.roomNo_);
+            Until(() => Shown("_chatItemPrefab(Clone)") && Shown("OpenHost has entered"), "the join in the room's chat");
+        }
+        Leave();
+    }
+
     /// <summary>A death match's result is shown to its end: its close is enabled once its animations have played.</summary>
     static bool ResultShown()
     {

@@ -338,4 +338,197 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
         Assert.Equal(AudioManager.VolumeType.TYPE_OFF, JDGameData.Settings_BgSound);
     }
+
+    // Chat: a tap on a name in the chat opens its menu, whose info entry shows that player; a line said on another
+    // channel (7) doesn't reach this player's, one said on the same channel does.
+    [Fact]
+    public void ChatNameMenuShowsThePlayerAndALineStaysOnItsChannel()
+    {
+        using (var buddy = new OtherPlayer(_play.BuddyCsn))
+        {
+            Command("send Menu_Top(Clone) onButtonChat");
+            Until(() => Shown("Menu_Chatting(Clone)/_chatSendButton"), "the chat");
+            buddy.Send(MessageId.COMM_CHAT_REQ, new ChatReq { category = ChatType.ALL, message = "on one" });
+            Until(() => Shown("_chatItemPrefab(Clone)/_rightChatting/_text: on one"), "the line on channel 1");
+            ChattingChatItemContainer said = Object.FindObjectsOfType(typeof(ChattingChatItemContainer)).Cast<ChattingChatItemContainer>()
+                .Last(c => c.gameObject.activeInHierarchy && c.GetComponentsInChildren<SpriteText>().Any(t => t.Text == "on one"));
+            said.SendMessage("onClickName");
+            Until(() => Shown("Menu_Chatting(Clone)/_chatUserMenu/_menuButtons[1]/spriteText: Info"), "the name's menu");
+            Command("tap Menu_Chatting(Clone)/_chatUserMenu/_menuButtons[1]");
+            Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Buddy"), "the player's details");
+            BackToVillage();
+
+            buddy.Send(MessageId.COMM_CHANGE_CHAT_CHANNEL_REQ, new ChangeChatChannelReq { channelNo = 7 });
+            buddy.Read<ChangeChatChannelAns>();
+            buddy.Send(MessageId.COMM_CHAT_REQ, new ChatReq { category = ChatType.ALL, message = "on seven" });
+            buddy.Send(MessageId.COMM_CHANGE_CHAT_CHANNEL_REQ, new ChangeChatChannelReq { channelNo = 1 });
+            buddy.Read<ChangeChatChannelAns>();
+            buddy.Send(MessageId.COMM_CHAT_REQ, new ChatReq { category = ChatType.ALL, message = "back on one" });
+            Command("send Menu_Top(Clone) onButtonChat");
+            Until(() => Shown("_chatItemPrefab(Clone)/_rightChatting/_text: back on one"), "the line back on channel 1");
+            Assert.False(Shown("_text: on seven"));
+        }
+        BackToVillage();
+    }
+
+    // Game invites: the received invitation counts its time down and closes at its end.
+    [Fact]
+    public void GameInvitationCountsDownAndClosesAtItsEnd()
+    {
+        using (var buddy = new OtherPlayer(_play.BuddyCsn))
+        {
+            buddy.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
+            {
+                senderCsn = _play.BuddyCsn, senderName = "Buddy", senderServerNo = 1, targetCsn = JDGameData.GetSelCharNo(),
+                gameType = (uint)obritia.Game.RoomType.BossRaidType, roomNo = 5,
+            });
+            buddy.Read<InviteCharAns>();
+            Until(() => Shown("Dialog_GameInvite(Clone)/_txtRestTime: Rest 14 sec"), "the time left counting");
+            Until(() => !Shown("Dialog_GameInvite(Clone)"), "the invitation closed at its end");
+        }
+        BackToVillage();
+    }
+
+    // Mailbox: receiving all of it empties the village's mail count.
+    [Fact]
+    public void MailboxReceiveAllEmptiesTheVillagesCount()
+    {
+        Until(() => Shown("Game_Village(Clone)/_mailboxShortcut.NoticeIcon/_mailboxShortcut.NoticeCount"), "the village's mail count");
+        Command("send Game_Village(Clone) onMailboxShortcut");
+        Until(() => Shown("Dialog_Mailbox(Clone)/_contentList/_contentPrefab(Clone)") && !UIManager.instance.blockInput, "the mails");
+        Command("send Dialog_Mailbox(Clone) onReceiveAllButton");
+        Until(() => Shown("Dialog_Mailbox(Clone)/_capacityText: 0/50"), "the mails received");
+        BackToVillage();
+        Assert.False(Shown("_mailboxShortcut.NoticeCount"));
+        Assert.Equal(0u, JDGameData.MailCount);
+    }
+}
+
+// The guild's master: a character of its own (Ranker), brought into the village as the social tests' player is; its
+// other player, RankerPal, is the member.
+public sealed class GuildRanksPlay : System.IDisposable
+{
+    readonly SocialPlay _play = new SocialPlay("Ranker");
+    public uint PalCsn { get { return _play.BuddyCsn; } }
+    public void Dispose() { _play.Dispose(); }
+}
+
+// The guild master's jobs on a member and on the guild's tower, from the guild dialog.
+[Collection("Engine")]
+public class GuildRanksTests : IClassFixture<GuildRanksPlay>
+{
+    readonly GuildRanksPlay _play;
+
+    public GuildRanksTests(GuildRanksPlay play) { _play = play; }
+
+    /// <summary>This player's guild (made once, by the client's own request), with the other player invited into it.</summary>
+    static uint Guild(OtherPlayer pal)
+    {
+        if (!JDGameData.IsGuildMember())
+        {
+            var made = new RPCContext();
+            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CreateGuildReq(made, "Rankers", false));
+            Until(() => made._ans != null && JDGameData.IsGuildMember(), "the guild made");
+        }
+        uint gsn = JDGameData.GetGuildInfo().gsn;
+        using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
+        {
+            me.Send(MessageId.COMM_INVITE_GUILD_MEMBER_REQ, new InviteGuildMemberReq { charName = "RankerPal" });
+            me.Read<InviteGuildMemberAns>();
+        }
+        pal.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = gsn, accept = true });
+        pal.Read<AcceptInviteGuildAns>();
+        return gsn;
+    }
+
+    /// <summary>The other player's rank as the server lists the guild's members, or null once out of it.</summary>
+    static string RankOf(OtherPlayer pal, uint gsn)
+    {
+        pal.Send(MessageId.COMM_GET_GUILD_MEMBER_LIST_REQ, new GetGuildMemberListReq { gsn = gsn });
+        return pal.Read<GetGuildMemberListAns>().members.FirstOrDefault(m => m.charName == "RankerPal")?.guildMemberInfo.authLevel;
+    }
+
+    /// <summary>Taps the member's row, then the entry of its menu with that text.</summary>
+    static void MemberMenu(string entry)
+    {
+        Engine.RunSeconds(1f);   // the member list is asked for at most each second
+        Command("send Dialog_Guild(Clone) OnTabNotice");
+        Command("send Dialog_Guild(Clone) OnTabGuild");
+        Until(() => Shown("_tgMemberItemPrefab(Clone)/_charName: RankerPal") && !UIManager.instance.blockInput, "the member's row");
+        CommunityItemListContainer row = Object.FindObjectsOfType(typeof(CommunityItemListContainer)).Cast<CommunityItemListContainer>()
+            .Single(c => c.gameObject.activeInHierarchy && c.InfoFriend?.charName == "RankerPal");
+        row.SendMessage("onMemberInfoClick");
+        GuildDialogController guild = Object.FindObjectOfType(typeof(GuildDialogController)) as GuildDialogController;
+        Assert.True(Engine.Tap(guild._tgDialogPopup._menuButtons.Single(b => b.gameObject.activeSelf && b.Text == entry).gameObject));
+    }
+
+    // Guild: the master's menu on a member makes them vice master (ChangeGuildMemberAuthLevelReq), then sends them away
+    // (DeleteGuildMemberReq); the member sees each.
+    [Fact]
+    public void GuildMemberIsMadeViceMasterAndSentAway()
+    {
+        using (var pal = new OtherPlayer(_play.PalCsn))
+        {
+            uint gsn = Guild(pal);
+            Command("send Game_Village(Clone) onGuildShortcut");
+            MemberMenu("Guild guild submaster delegate");
+            Until(() => Shown("_TitleText: Guild guild submaster delegate") && !UIManager.instance.blockInput, "the rank's confirm");
+            TapDialog("Guild guild submaster delegate", 1);
+            Until(() => CommClient.Instance.GetGuildMemberList()?.Any(m => m.charName == "RankerPal" && m.guildMemberInfo.authLevel == "V") == true, "the vice master");
+            Assert.Equal("V", RankOf(pal, gsn));
+
+            MemberMenu("Comm quick remove member");
+            Until(() => Shown("_TitleText: Comm quick remove member") && !UIManager.instance.blockInput, "the send-away's confirm");
+            TapDialog("Comm quick remove member", 1);
+            Until(() => !Shown("_tgMemberItemPrefab(Clone)/_charName: RankerPal"), "the member gone");
+            Assert.Null(RankOf(pal, gsn));
+        }
+        BackToVillage();
+    }
+
+    // Guild tower: a floor another member gave up has fallen; the master's management repairs it (RepairGuildTowerReq),
+    // and the guild dialog's contribution opens the tower's contribution menu.
+    [Fact]
+    public void FallenTowerFloorIsRepairedAndTheContributionOpens()
+    {
+        using (var pal = new OtherPlayer(_play.PalCsn))
+        using (var member = new OtherPlayer("TowerMember", 1))
+        {
+            uint gsn = Guild(pal);
+            using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
+            {
+                me.Send(MessageId.COMM_INVITE_GUILD_MEMBER_REQ, new InviteGuildMemberReq { charName = "TowerMember" });
+                me.Read<InviteGuildMemberAns>();
+            }
+            using (var comm = new OtherPlayer(member.Csn))
+            {
+                comm.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = gsn, accept = true });
+                comm.Read<AcceptInviteGuildAns>();
+            }
+            member.Send(MessageId.GUILD_TOWER_INFO_REQ, new obritia.Game.GuildTowerInfoReq());
+            uint stage = member.Read<obritia.Game.GuildTowerInfoAns>().guildTowerInfos[0].stageIndex;
+            member.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.GUILD_TOWER, levelIndex = stage });
+            member.Read<obritia.Game.EnterRoomAns>();
+            member.Send(MessageId.END_STAGE_REQ, new obritia.Game.EndStageReq { endType = obritia.Game.EndStageReq.EndType.Give });
+            member.Read<obritia.Game.EndStageAns>();
+        }
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildTowerManage");
+        GuildTowerUpgradeDialogController tower = null;
+        Until(() => (tower = Object.FindObjectOfType<GuildTowerUpgradeDialogController>()) != null && tower._towerRestoreButton.controlIsEnabled && !UIManager.instance.blockInput, "the fallen floor");
+        Command("send Dialog_GuildTowerUpgrade(Clone) OnRepairTower");
+        Until(() => Shown("_TitleText: Victory tower repair") && !UIManager.instance.blockInput, "the repair's choices");
+        Command("send Dialog_GuildTowerUpgrade(Clone) OnRepairTowerDefault");
+        Until(() => Shown("_TitleText: Victory tower repair title") && !UIManager.instance.blockInput, "the repair's confirm");
+        TapDialog("Victory tower repair title", 1);
+        Until(() => !tower._towerRestoreButton.controlIsEnabled && !Shown("_TitleText: Victory tower repair"), "the floor repaired");
+        BackToVillage();
+
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildContribute");
+        Until(() => Shown("Menu_GuildTower(Clone)/_titleText: Victory tower contribution title"), "the contribution menu");
+        BackToVillage();
+    }
 }
