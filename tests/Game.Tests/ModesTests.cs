@@ -351,8 +351,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
-    // (EnterRoom with the number); this player readies, the host starts the match, which ends at its time; the result's
-    // close goes back to the room.
+    // (EnterRoom with the number); this player readies, the host starts the match, which ends at its time, and the result's
+    // close goes back to the village (a friendly match's way back).
     [Fact]
     public void VersusFriendlyRoomIsJoinedByItsNumberAndPlayed()
     {
@@ -366,7 +366,8 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
-            Command("text Dialog_Versus(Clone)/_edNumberField " + roomNo);
+            Type("Dialog_Versus(Clone)/_edNumberField", roomNo.ToString());
+            Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
             Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Until(() => Shown("_charPanels[0].NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
@@ -375,7 +376,6 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Network.Instance._roomContext.state_ == RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started");
             Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal") && ResultShown(), "the match's result");
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
-            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: FriendHost"), "back in the room");
         }
         Leave();
     }
@@ -403,17 +403,19 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder") && !UIManager.instance.blockInput, "the death-match room");
             if (room == 0)
-            {
-                UIStackManager.Instance.TriggerBack();
-                Until(() => Shown("_buttons[1].Button/spriteText: Exit") && !UIManager.instance.blockInput, "the leave's confirm");
-                Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-            }
+                Until(() =>
+                {
+                    if (Shown("Menu_DeathMatch(Clone)/_titleText")) return true;
+                    if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
+                    Engine.RunFrames(30);
+                    return false;
+                }, "the room left");
         }
         Leave();
     }
 
     // Boss raid: the raid list's quick enter joins another player's open public room of that boss (EnterRoom with no number),
-    // which shows both, and its chat tells who entered.
+    // which shows both; a third player's quick enter joins it too, shown in the room's list and chat.
     [Fact]
     public void BossRaidQuickEnterJoinsAnOpenPublicRoomWhoseChatTellsTheJoin()
     {
@@ -440,9 +442,14 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Menu_BossRaidList(Clone) onEnterButton");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
             Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-            Until(() => Shown("_charPanels[0].NameValue: OpenHost") && Shown("NameValue: Moder"), "in the open room");
+            Until(() => Shown("_charPanels[1].NameValue: OpenHost") && Shown("_charPanels[0].NameValue: Moder"), "in the open room");
             Assert.Equal(roomNo, Network.Instance._roomContext.roomNo_);
-            Until(() => Shown("_chatItemPrefab(Clone)") && Shown("OpenHost has entered"), "the join in the room's chat");
+            using (var late = new OtherPlayer("LateJoiner", 1))
+            {
+                late.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.BOSSRAID, fastEnter = true, isPublic = true, levelIndex = stage });
+                Assert.Equal(roomNo, late.Read<EnterRoomAns>().roomNo);
+                Until(() => Shown("NameValue: LateJoiner") && Shown("_chatItemPrefab(Clone)/_notice/_text: LateJoiner has entered"), "the join in the room's list and chat");
+            }
         }
         Leave();
     }

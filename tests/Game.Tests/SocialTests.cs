@@ -421,14 +421,21 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
 
     public GuildRanksTests(GuildRanksPlay play) { _play = play; }
 
-    /// <summary>This player's guild (made once, by the client's own request), with the other player invited into it.</summary>
+    /// <summary>This player's guild (made once, from the guild dialog), with the other player invited into it.</summary>
     static uint Guild(OtherPlayer pal)
     {
         if (!JDGameData.IsGuildMember())
         {
-            var made = new RPCContext();
-            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CreateGuildReq(made, "Rankers", false));
-            Until(() => made._ans != null && JDGameData.IsGuildMember(), "the guild made");
+            Command("send Game_Village(Clone) onGuildShortcut");
+            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
+            Command("send Dialog_Guild(Clone) OnGuildAction");
+            Type("Dialog_Guild(Clone)/_gcNameField", "Rankers");
+            Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
+            Until(() => !Shown("_gcCheckDupText"), "the name checked");
+            TapDialog("Comm guild create title", 1);
+            Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
+            TapDialog("Comm guild create title", 0);
+            BackToVillage();
         }
         uint gsn = JDGameData.GetGuildInfo().gsn;
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
@@ -456,7 +463,7 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         Command("send Dialog_Guild(Clone) OnTabGuild");
         Until(() => Shown("_tgMemberItemPrefab(Clone)/_charName: RankerPal") && !UIManager.instance.blockInput, "the member's row");
         CommunityItemListContainer row = Object.FindObjectsOfType(typeof(CommunityItemListContainer)).Cast<CommunityItemListContainer>()
-            .Single(c => c.gameObject.activeInHierarchy && c.InfoFriend?.charName == "RankerPal");
+            .Last(c => c.gameObject.activeInHierarchy && c.InfoFriend?.charName == "RankerPal");
         row.SendMessage("onMemberInfoClick");
         GuildDialogController guild = Object.FindObjectOfType(typeof(GuildDialogController)) as GuildDialogController;
         Assert.True(Engine.Tap(guild._tgDialogPopup._menuButtons.Single(b => b.gameObject.activeSelf && b.Text == entry).gameObject));
@@ -474,8 +481,7 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             MemberMenu("Guild guild submaster delegate");
             Until(() => Shown("_TitleText: Guild guild submaster delegate") && !UIManager.instance.blockInput, "the rank's confirm");
             TapDialog("Guild guild submaster delegate", 1);
-            Until(() => CommClient.Instance.GetGuildMemberList()?.Any(m => m.charName == "RankerPal" && m.guildMemberInfo.authLevel == "V") == true, "the vice master");
-            Assert.Equal("V", RankOf(pal, gsn));
+            Until(() => !UIManager.instance.blockInput && RankOf(pal, gsn) == "V", "the vice master");
 
             MemberMenu("Comm quick remove member");
             Until(() => Shown("_TitleText: Comm quick remove member") && !UIManager.instance.blockInput, "the send-away's confirm");

@@ -1969,7 +1969,7 @@ namespace obritia.Game
     }
     public enum MatchType
     {
-        MATCH_FRIEND = 1, MT_FRIENDLYMATCH = 1, FRIENDLY = 1, ONE_ON_ONE = 1, e_Solo = 2, MT_PERSONAL = 2,
+        MATCH_FRIEND = 1, MT_FRIENDLYMATCH = 1, FRIENDLY = 1, ONE_ON_ONE = 1, e_Solo = 1, MT_PERSONAL = 2,
         PVP_1_1 = 2, e_IndividualLadder = 2, USER_LADDER = 2, MATCH = 2, e_GuildLadder = 3, GUILD = 3, GUILD_LADDER = 3,
         EVENT = 5, SingleBestScore = 6, Crack2 = 7
     }
