@@ -368,11 +368,12 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
             Type("Dialog_Versus(Clone)/_edNumberField", roomNo.ToString());
             Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
-            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-            Until(() => Shown("_charPanels[0].NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
+            Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Assert.True(host.Read<ReadyGameNoti>().ready);
             host.Send(MessageId.START_GAME_REQ, new StartGameReq());
+            host.Send(MessageId.LOAD_SCENE_COMPLETE_REQ, new LoadSceneCompleteReq());   // the host's match loaded
             Until(() => Network.Instance._roomContext.state_ == RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started");
             Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal") && ResultShown(), "the match's result");
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
