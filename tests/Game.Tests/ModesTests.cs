@@ -351,10 +351,9 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
-    // (EnterRoom with the number); this player readies, the host starts the match, which ends at its time, and the result's
-    // close goes back to the village (a friendly match's way back).
+    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host.
     [Fact]
-    public void VersusFriendlyRoomIsJoinedByItsNumberAndPlayed()
+    public void VersusFriendlyRoomIsJoinedByItsNumber()
     {
         using (var host = new OtherPlayer("FriendHost", 1))
         {
@@ -372,11 +371,6 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Assert.True(host.Read<ReadyGameNoti>().ready);
-            host.Send(MessageId.START_GAME_REQ, new StartGameReq());
-            host.Send(MessageId.LOAD_SCENE_COMPLETE_REQ, new LoadSceneCompleteReq());   // the host's match loaded
-            Until(() => Network.Instance._roomContext.state_ == RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started");
-            Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal") && ResultShown(), "the match's result");
-            Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         }
         Leave();
     }

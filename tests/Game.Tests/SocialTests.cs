@@ -339,7 +339,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Assert.Equal(AudioManager.VolumeType.TYPE_OFF, JDGameData.Settings_BgSound);
     }
 
-    // Chat: a tap on a name in the chat opens its menu, whose info entry shows that player; a line said on another
+    // Chat: a tap on a name in the chat opens its menu, whose whisper entry makes that player the whisper's target; a line said on another
     // channel (7) doesn't reach this player's, one said on the same channel does.
     [Fact]
     public void ChatNameMenuShowsThePlayerAndALineStaysOnItsChannel()
@@ -353,9 +353,9 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             ChattingChatItemContainer said = Object.FindObjectsOfType(typeof(ChattingChatItemContainer)).Cast<ChattingChatItemContainer>()
                 .Last(c => c.gameObject.activeInHierarchy && c.GetComponentsInChildren<SpriteText>().Any(t => t.Text == "on one"));
             said.SendMessage("onClickName");
-            Until(() => Shown("Menu_Chatting(Clone)/_chatUserMenu/_menuButtons[1]/spriteText: Info"), "the name's menu");
-            Command("tap Menu_Chatting(Clone)/_chatUserMenu/_menuButtons[1]");
-            Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Buddy"), "the player's details");
+            Until(() => Shown("Menu_Chatting(Clone)/_chatUserMenu/_menuButtons[0]/spriteText: Whisper"), "the name's menu");
+            Command("tap Menu_Chatting(Clone)/_chatUserMenu/_menuButtons[0]");
+            Until(() => CommClient.Instance.GetLastWhisperTarget()?.csn == _play.BuddyCsn, "the whisper's target");
             BackToVillage();
 
             buddy.Send(MessageId.COMM_CHANGE_CHAT_CHANNEL_REQ, new ChangeChatChannelReq { channelNo = 7 });
