@@ -82,7 +82,7 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]19/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]20/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 45"));
 
             // Repair all: the worn starting sword is mended, 10 gold a point.
@@ -98,12 +98,13 @@ public class BagTests
         using (new Playthrough())
         {
             OpenBag("BagSell");
-            // Sell: the server takes the mana potions and answers the gold the character now has.
+            // Sell: the server takes the five mana potions and answers the gold the character now has: ItemSellCostTable's 1 each.
             Tap(1800000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
+            Assert.Equal("5", Bag._sellDialogContent.DB._buttons[1].ValueText.Text);
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]18/30"), "the potions sold");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11100"));
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]19/30"), "the potions sold");
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
             Tap(700101);
@@ -111,7 +112,7 @@ public class BagTests
             Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
             Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 100 "), "the break's gold");
-            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11200"));
+            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11105"));
 
             // Enchant: the helmet goes to the enchant menu; the chest, tapped in its list, is used up for gold.
             Tap(200101);
@@ -121,12 +122,150 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Modify(Clone)/_enchantEnchantText: 1/10"), "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 10000"));
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 9905"));
 
-            // A maximum enchant for gems comes back from the server.
+            // A maximum enchant for gems comes back from the server: from the helmet's 100 exp to its maxExp, 1600, a gem each 200.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
-            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1, "the helmet enchanted for gems");
+            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 92"), "the helmet enchanted for gems");
+        }
+    }
+
+    [Fact]
+    public void ARuneComesOffForItsGoldIsBrokenForDustAndTheRuneBagExpands()
+    {
+        using (new Playthrough())
+        {
+            MenusTests.InTheVillage("BagRune");
+            Command("send Menu_Top(Clone) onButtonSkill");
+            Command("send Menu_Skill(Clone) OnHeroTab");
+            // The rune bag holds the start's five runes of its 20 (Data/start.json's rune bag item).
+            Until(() => Shown("Menu_Skill(Clone)/_invenSizeValue: [#FFFFFF]5/20") && !UIManager.instance.blockInput, "the rune tab");
+            SkillController skill = Object.FindObjectOfType(typeof(SkillController)) as SkillController;
+            Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
+            Command("send Menu_Skill(Clone) onRuneEquipButton");
+            Until(() => JDGameData.CurRuneInvenSize == 4, "the rune put on");
+            // Taken off its slot for the 200 gold the dialog shows for a magic rune.
+            Command("send Menu_Skill(Clone) onRuneSlotButton1");
+            Until(() => skill._unequipDialogContent.DB != null && !UIManager.instance.blockInput, "the unequip dialog");
+            Assert.Contains(Engine.ScreenTexts(), t => t.Contains("_buttons[1].ValueText: 200"));
+            Assert.True(Engine.Tap(skill._unequipDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.CurRuneInvenSize == 5 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10800"), "the rune taken off");
+
+            // Broken: it gives two rune dusts and is gone from the server too.
+            Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
+            Command("send Menu_Skill(Clone) onRuneBreakButton");
+            Until(() => skill._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
+            Assert.True(Engine.Tap(skill._breakDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.CurRuneInvenSize == 4 && Shown("_heroRuneMaterials: 2"), "the rune broken");
+            var select = new RPCContext();
+            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
+            Until(() => select._ans != null, "the character's data");
+            Assert.Equal(4, Network.Instance.Deserialize<obritia.Game.CharSelectAns>(select._ans).charData.items.Count(i => i.itemType == 1100101));
+
+            // Expanded, as the full rune bag's error offers it: 10000 gold buy InvenExpandCostTable's next size, 30.
+            Assert.True(TopMenuController.ShowInvenExpandDialog(true));
+            TapDialog("inven_dialog_expand_title", 1);
+            Engine.RunFrames(2);
+            TapDialog("inven_dialog_expand_title", 1);
+            Until(() => Shown("Menu_Skill(Clone)/_invenSizeValue: [#FFFFFF]4/30") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 800"), "the rune bag expanded");
+        }
+    }
+
+    [Fact]
+    public void AGemEnchantCostsWhatItShowsAndAMaxOneBeyondTheGemsOffersTheShop()
+    {
+        using (new Playthrough())
+        {
+            MenusTests.PastTheSalesPopup("BagGemEnchant");
+            // 90 of the 100 gems go on gold in the shop (Data/products.json's G_GOLD_01, 10 gems each).
+            Command("send Menu_Top(Clone) onButtonGold");
+            string row = "Menu_Shop(Clone)/_itemList/_itemPrefab(Clone)";
+            for (int gems = 90; gems >= 10; gems -= 10)
+            {
+                Until(() => Shown(row + "/_buyPrice: 10") && !UIManager.instance.blockInput, "the gold tab");
+                Command("send " + row + " onBuyButton");
+                Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+                Until(() => Shown("Menu_Top(Clone)/_gemButton/spriteText: " + gems), "the gold bought");
+            }
+            SocialPlay.BackToVillage();
+            Command("send Menu_Top(Clone) onButtonInven");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag");
+            Tap(200101);
+            Command("send Menu_Inventory(Clone) OnButtonEnchant");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")) && !UIManager.instance.blockInput, "the enchant menu");
+            // The chest's 1200 gold of ItemEnchantCostTable, for gems: one a 300.
+            Tap(300101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Command("send Menu_Modify(Clone) OnButtonEnchantGem");
+            Until(() => Shown("_buttons[1].ValueText: 4") && !UIManager.instance.blockInput, "the gem enchant's price");
+            TapDialog("modify_dialog_enchant_special_title", 1);
+            Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 6"), "the helmet enchanted for 4 gems");
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 101000"));
+
+            // The maximum enchant asks 8 gems, more than the 6 left: the short gems' dialog offers the shop.
+            Command("send Menu_Modify(Clone) OnButtonEnchantMax");
+            TapDialog("modify_dialog_enchant_maximum_title", 1);
+            Until(() => Shown(TorchStringTable.Instance.GetString("common_low_gem_title")), "the short gems' dialog");
+            Assert.Equal(1u, JDGameData.GetSelCharItem(200101u).enchantLevel);
+        }
+    }
+
+    // Class unlock: the Savage (CharListAns.unlockInfos) is locked until bought on the character screen; once the answer is in,
+    // the unlock panel gives way to creation, and a Savage is made.
+    static CharController UnlockTheSavage(string button)
+    {
+        Command("send Menu_Char(Clone) onCharSelect4");
+        Until(() => Shown("Menu_Char(Clone)/_unlockGoldPrice: 5000") && !UIManager.instance.blockInput, "the savage's unlock");
+        CharController chars = Object.FindObjectOfType(typeof(CharController)) as CharController;
+        Assert.True(chars._unlockPanel.activeSelf);
+        Command("send Menu_Char(Clone) " + button);
+        return chars;
+    }
+
+    static void MakeTheSavage(CharController chars, string name, int count)
+    {
+        Until(() => !chars._unlockPanel.activeSelf && chars._selectClassButton.gameObject.activeSelf, "the savage unlocked");
+        Command("send Menu_Char(Clone) onSelectButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");
+        Command("text Menu_Char(Clone)/_cdNameField " + name);
+        Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => JDGameData.GetCharCount() == count, "the savage made");
+        Assert.Contains(Engine.ScreenTexts(), t => t.Contains("NameValue: " + name));
+        Assert.Equal(TorchItemDef.CharClass.Savage, (TorchItemDef.CharClass)JDGameData.GetSelectedCharData().classType);
+    }
+
+    [Fact]
+    public void TheSavageIsUnlockedForGemsOnAFreshStartAndForGoldAfterAChangeOfCharacter()
+    {
+        using (new Playthrough())
+        {
+            // A fresh start has no character of level 20 for the gold: 50 gems, once confirmed.
+            Launch();
+            Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
+            Command("send LogoController onHiveLoginButton");
+            Until(() => Application.loadedLevelName == UIConst.Scene.INTRO && JDGameData.IntroPlayed, "the intro");
+            Launch();
+            Until(() => Shown("LogoController/_startButton"), "the title's start button");
+            Command("send LogoController onStartButton");
+            Until(() => Shown("Menu_Char(Clone)/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
+            CharController chars = UnlockTheSavage("onUnlockGemButton");
+            Assert.False(chars._unlockGoldButton.controlIsEnabled);
+            TapDialog("Char_Recruit_popup_title", 1);
+            MakeTheSavage(chars, "GemSavage", 1);
+        }
+        using (new Playthrough())
+        {
+            // From the village, Settings' change of character: the level-30 warrior lets the gold buy it, 5000.
+            MenusTests.PastTheSalesPopup("GoldWarrior");
+            Command("send Menu_Top(Clone) onButtonSetting");
+            Until(() => Shown("Dialog_Setting(Clone)/_taAccountInfo"), "the settings");
+            Command("send Dialog_Setting(Clone) onTAChangeCharButton");
+            Until(() => Shown("Menu_Char(Clone)/_charSlots[0].NameValue: GoldWarrior") && !UIManager.instance.blockInput, "the character screen");
+            Command("send Menu_Char(Clone) onCharSlot2");
+            CharController chars = UnlockTheSavage("onUnlockGoldButton");
+            Until(() => JDGameData.Gold == 6000u, "the gold paid");
+            MakeTheSavage(chars, "GoldSavage", 2);
         }
     }
 
@@ -171,6 +310,27 @@ public class BagTests
     }
 
     [Fact]
+    public void TheSetRingIsUpgradedFromTheOptionDialogsSetTab()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagSet");
+            // The epic set ring of the start (set 1, sub grade 0): the option dialog's set tab shows its set and what it becomes.
+            Tap(600201);
+            Command("send Menu_Inventory(Clone) OnButtonOption");
+            Until(() => Shown("_optionItemPrefab(Clone)/StatTitle") && !UIManager.instance.blockInput, "the option dialog");
+            Assert.True(Engine.Tap(Object.FindObjectsOfType(typeof(TileButtonHandler)).Cast<TileButtonHandler>().Single(t => t.name == "set_upgrade_tab").gameObject));
+            Until(() => Shown("_buttons[2].ValueText: 20") && Shown(TorchStringTable.Instance.GetString("set_name_1")), "the set tab");
+            // For 20 gems, once confirmed: the ring is its set's next sub grade.
+            TapDialog("inven_option", 2);
+            Engine.RunFrames(2);
+            TapDialog("sub_tab_set_upgrade", 1);
+            Until(() => JDGameData.GetSelCharItem(600202u) != null && JDGameData.GetSelCharItem(600201u) == null
+                && Shown("Menu_Top(Clone)/_gemButton/spriteText: 80"), "the ring upgraded");
+        }
+    }
+
+    [Fact]
     public void TheEpicAmuletEvolves()
     {
         using (new Playthrough())
@@ -202,6 +362,32 @@ public class BagTests
             Command("send Menu_Combine(Clone) OnButtonCombineGold");
             Until(() => JDGameData.GetSelCharItem(600101u).itemLevel == 2 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the ring fused");
+        }
+    }
+
+    [Fact]
+    public void TheRingIsFusedAtOnceForTheGemsOfTheStoneItLacks()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagInstant");
+            // The ring's stone sold (12 gold, ItemSellCostTable's magic grade), the ring fuses at once: the dialog lists the stone
+            // for a gem, the server takes it and the fusion's 100 gold.
+            Tap(3020000);
+            Command("send Menu_Inventory(Clone) OnButtonSell");
+            Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(3020000u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11012"), "the stone sold");
+            Tap(600101);
+            Command("send Menu_Inventory(Clone) OnButtonCombine");
+            CombineController combine = null;
+            Until(() => (combine = Object.FindObjectOfType(typeof(CombineController)) as CombineController) != null && !UIManager.instance.blockInput, "the combine menu");
+            Tap(600101, combine);
+            Command("send Menu_Combine(Clone) OnButtonCombineInstant");
+            Until(() => combine._combineInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant fusion's dialog");
+            Assert.True(Shown("Mat1/gem_count: 1") && Shown("Mat2/gem_count: 0") && combine._combineInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
+            Assert.True(Engine.Tap(combine._combineInstantMaterialContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(600101u).itemLevel == 2 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10912"), "the ring fused at once");
         }
     }
 }
