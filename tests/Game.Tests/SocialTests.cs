@@ -431,7 +431,7 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             Command("send Dialog_Guild(Clone) OnGuildAction");
             Type("Dialog_Guild(Clone)/_gcNameField", "Rankers");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-            Until(() => !Shown("_gcCheckDupText"), "the name checked");
+            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
             TapDialog("Comm guild create title", 1);
             Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
             TapDialog("Comm guild create title", 0);
