@@ -350,6 +350,105 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
+    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host.
+    [Fact]
+    public void VersusFriendlyRoomIsJoinedByItsNumber()
+    {
+        using (var host = new OtherPlayer("FriendHost", 1))
+        {
+            var friendly = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH_FRIEND };
+            host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, levelIndex = 2002, deathMatchContext = friendly });
+            uint roomNo = host.Read<EnterRoomAns>().roomNo;
+            Command("send Game_Village(Clone) onVersusShortcut");
+            Until(() => Shown("_buttons[1].Button/spriteText: Versus friendly private") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+            Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
+            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
+            Type("Dialog_Versus(Clone)/_edNumberField", roomNo.ToString());
+            Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
+            Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
+            Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Assert.True(host.Read<ReadyGameNoti>().ready);
+        }
+        Leave();
+    }
+
+    // Versus, personal ladder: its room's back goes to the personal ladder's lobby, whose rank and season reward lists
+    // show and close, and whose start makes a room again.
+    [Fact]
+    public void PersonalLadderRoomGoesBackToItsLobbyWhoseListsAndStartMakeARoom()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        for (int room = 0; room < 2; room++)
+        {
+            Until(() => Shown("Menu_DeathMatch(Clone)/_titleText: Death title personal") && !UIManager.instance.blockInput, "the personal ladder's lobby");
+            DialogBackgroundHelper lists = GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>()._rankRewardDialogContent;
+            foreach (string list in room == 0 ? new string[0] : new[] { "OnRewardButton", "OnSeasonRewardButton" })
+            {
+                Command("send Menu_DeathMatch(Clone) " + list);
+                Until(() => lists.DB != null && Shown("Menu_DeathMatch(Clone)/_rrdRows[0].ValuableText") && !UIManager.instance.blockInput, "the reward list");
+                Assert.True(Engine.Tap(lists.DB._buttons[0].Button.gameObject));
+                Until(() => lists.DB == null, "the reward list closed");
+            }
+            Command("send Menu_DeathMatch(Clone) onStartButton");
+            Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder") && !UIManager.instance.blockInput, "the death-match room");
+            if (room == 0)
+                Until(() =>
+                {
+                    if (Shown("Menu_DeathMatch(Clone)/_titleText")) return true;
+                    if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
+                    Engine.RunFrames(30);
+                    return false;
+                }, "the room left");
+        }
+        Leave();
+    }
+
+    // Boss raid: the raid list's quick enter joins another player's open public room of that boss (EnterRoom with no number),
+    // which shows both; a third player's quick enter joins it too, shown in the room's list and chat.
+    [Fact]
+    public void BossRaidQuickEnterJoinsAnOpenPublicRoomWhoseChatTellsTheJoin()
+    {
+        using (var host = new OtherPlayer("OpenHost", 1))
+        {
+            host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.RTYPE_BOSSRAID_MENU, fastEnter = true, isPublic = true });
+            uint stage = host.Read<EnterRoomAns>().bossRaidInfo.bossInfos[0].stageIndex;
+            host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.BOSSRAID, isPublic = true, levelIndex = stage });
+            uint roomNo = host.Read<EnterRoomAns>().roomNo;
+            var tapped = System.Diagnostics.Stopwatch.StartNew();
+            Command("send Game_Village(Clone) onBossraidShortcut");
+            Until(() =>
+            {
+                if (Shown("Menu_BossRaid(Clone)/_buttonBossListTitle")) return true;
+                if (tapped.Elapsed.TotalSeconds > 5 && Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel)
+                {
+                    Engine.Command("send Game_Village(Clone) onBossraidShortcut");
+                    tapped.Restart();
+                }
+                return false;
+            }, "the boss raid lobby");
+            Command("send Menu_BossRaid(Clone) onBossList");
+            Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && !UIManager.instance.blockInput, "the boss list");
+            Command("send Menu_BossRaidList(Clone) onEnterButton");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Until(() => Shown("_charPanels[1].NameValue: OpenHost") && Shown("_charPanels[0].NameValue: Moder"), "in the open room");
+            Assert.Equal(roomNo, Network.Instance._roomContext.roomNo_);
+            using (var late = new OtherPlayer("LateJoiner", 1))
+            {
+                late.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.BOSSRAID, fastEnter = true, isPublic = true, levelIndex = stage });
+                Assert.Equal(roomNo, late.Read<EnterRoomAns>().roomNo);
+                Until(() => Shown("NameValue: LateJoiner") && Shown("_chatItemPrefab(Clone)/_notice/_text: LateJoiner joined the room."), "the join in the room's list and chat");
+            }
+        }
+        Leave();
+    }
+
     /// <summary>A death match's result is shown to its end: its close is enabled once its animations have played.</summary>
     static bool ResultShown()
     {
