@@ -361,7 +361,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, levelIndex = 2002, deathMatchContext = friendly });
             uint roomNo = host.Read<EnterRoomAns>().roomNo;
             Command("send Game_Village(Clone) onVersusShortcut");
-            Until(() => Shown("_buttons[1].Button/spriteText: Versus friendly private") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+            Until(() => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
             Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
@@ -384,7 +384,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
         for (int room = 0; room < 2; room++)
         {
-            Until(() => Shown("Menu_DeathMatch(Clone)/_titleText: Death title personal") && !UIManager.instance.blockInput, "the personal ladder's lobby");
+            Until(() => Shown("Menu_DeathMatch(Clone)/_titleText: Personal match") && !UIManager.instance.blockInput, "the personal ladder's lobby");
             DialogBackgroundHelper lists = GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>()._rankRewardDialogContent;
             foreach (string list in room == 0 ? new string[0] : new[] { "OnRewardButton", "OnSeasonRewardButton" })
             {

@@ -432,9 +432,9 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             Type("Dialog_Guild(Clone)/_gcNameField", "Rankers");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
             Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
-            TapDialog("Comm guild create title", 1);
+            TapDialog("Create a guild", 1);
             Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
-            TapDialog("Comm guild create title", 0);
+            TapDialog("Create a guild", 0);
             BackToVillage();
         }
         uint gsn = JDGameData.GetGuildInfo().gsn;
@@ -478,14 +478,14 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         {
             uint gsn = Guild(pal);
             Command("send Game_Village(Clone) onGuildShortcut");
-            MemberMenu("Guild guild submaster delegate");
-            Until(() => Shown("_TitleText: Guild guild submaster delegate") && !UIManager.instance.blockInput, "the rank's confirm");
-            TapDialog("Guild guild submaster delegate", 1);
+            MemberMenu("Make sub-master");
+            Until(() => Shown("_TitleText: Make sub-master") && !UIManager.instance.blockInput, "the rank's confirm");
+            TapDialog("Make sub-master", 1);
             Until(() => !UIManager.instance.blockInput && RankOf(pal, gsn) == "V", "the vice master");
 
-            MemberMenu("Comm quick remove member");
-            Until(() => Shown("_TitleText: Comm quick remove member") && !UIManager.instance.blockInput, "the send-away's confirm");
-            TapDialog("Comm quick remove member", 1);
+            MemberMenu("Remove member");
+            Until(() => Shown("_TitleText: Remove member") && !UIManager.instance.blockInput, "the send-away's confirm");
+            TapDialog("Remove member", 1);
             Until(() => !Shown("_tgMemberItemPrefab(Clone)/_charName: RankerPal"), "the member gone");
             Assert.Null(RankOf(pal, gsn));
         }
@@ -524,17 +524,17 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         GuildTowerUpgradeDialogController tower = null;
         Until(() => (tower = Object.FindObjectOfType<GuildTowerUpgradeDialogController>()) != null && tower._towerRestoreButton.controlIsEnabled && !UIManager.instance.blockInput, "the fallen floor");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnRepairTower");
-        Until(() => Shown("_TitleText: Victory tower repair") && !UIManager.instance.blockInput, "the repair's choices");
+        Until(() => Shown("_TitleText: Repair") && !UIManager.instance.blockInput, "the repair's choices");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnRepairTowerDefault");
-        Until(() => Shown("_TitleText: Victory tower repair title") && !UIManager.instance.blockInput, "the repair's confirm");
-        TapDialog("Victory tower repair title", 1);
-        Until(() => !tower._towerRestoreButton.controlIsEnabled && !Shown("_TitleText: Victory tower repair"), "the floor repaired");
+        Until(() => Shown("_TitleText: Repair the tower") && !UIManager.instance.blockInput, "the repair's confirm");
+        TapDialog("Repair the tower", 1);
+        Until(() => !tower._towerRestoreButton.controlIsEnabled && !Shown("_TitleText: Repair"), "the floor repaired");
         BackToVillage();
 
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildContribute");
-        Until(() => Shown("Menu_GuildTower(Clone)/_titleText: Victory tower contribution title"), "the contribution menu");
+        Until(() => Shown("Menu_GuildTower(Clone)/_titleText: Contribution"), "the contribution menu");
         BackToVillage();
     }
 }
