@@ -427,7 +427,7 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         if (!JDGameData.IsGuildMember())
         {
             Command("send Game_Village(Clone) onGuildShortcut");
-            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Comm guild create title"), "the guild dialog");
+            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
             Command("send Dialog_Guild(Clone) OnGuildAction");
             Type("Dialog_Guild(Clone)/_gcNameField", "Rankers");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
