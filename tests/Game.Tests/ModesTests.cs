@@ -72,13 +72,10 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToVillage();
     }
 
-    // Boss raid: the village's shortcut opens the raid lobby with the server's bosses, whose list makes a
-    // public room (EnterRoom BOSSRAID) with this player in it; the room's invite button lists a friend, and
-    // the invitation to this room reaches them.
-    [Fact]
-    public void BossRaidListMakesARoomAndInvitesAFriend()
+    /// <summary>The village's shortcut to the boss raid lobby. A tap while the village's own request runs is dropped
+    /// (RalraTialageController._inTransaction): a player taps again.</summary>
+    static void RaidLobby()
     {
-        // A tap while the village's own request runs is dropped (RalraTialageController._inTransaction): a player taps again.
         var tapped = System.Diagnostics.Stopwatch.StartNew();
         Command("send Game_Village(Clone) onBossraidShortcut");
         Until(() =>
@@ -91,6 +88,15 @@ public class ModesTests : IClassFixture<ModesPlay>
             }
             return false;
         }, "the boss raid lobby");
+    }
+
+    // Boss raid: the village's shortcut opens the raid lobby with the server's bosses, whose list makes a
+    // public room (EnterRoom BOSSRAID) with this player in it; the room's invite button lists a friend, and
+    // the invitation to this room reaches them.
+    [Fact]
+    public void BossRaidListMakesARoomAndInvitesAFriend()
+    {
+        RaidLobby();
         Command("send Menu_BossRaid(Clone) onBossList");
         Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
         Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
@@ -420,18 +426,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             uint stage = host.Read<EnterRoomAns>().bossRaidInfo.bossInfos[0].stageIndex;
             host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.BOSSRAID, isPublic = true, levelIndex = stage });
             uint roomNo = host.Read<EnterRoomAns>().roomNo;
-            var tapped = System.Diagnostics.Stopwatch.StartNew();
-            Command("send Game_Village(Clone) onBossraidShortcut");
-            Until(() =>
-            {
-                if (Shown("Menu_BossRaid(Clone)/_buttonBossListTitle")) return true;
-                if (tapped.Elapsed.TotalSeconds > 5 && Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel)
-                {
-                    Engine.Command("send Game_Village(Clone) onBossraidShortcut");
-                    tapped.Restart();
-                }
-                return false;
-            }, "the boss raid lobby");
+            RaidLobby();
             Command("send Menu_BossRaid(Clone) onBossList");
             Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && !UIManager.instance.blockInput, "the boss list");
             Command("send Menu_BossRaidList(Clone) onEnterButton");
