@@ -293,18 +293,24 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
+    /// <summary>The other player invites this one to a boss raid room.</summary>
+    void InviteFrom(OtherPlayer buddy)
+    {
+        buddy.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
+        {
+            senderCsn = _play.BuddyCsn, senderName = "Buddy", senderServerNo = 1, targetCsn = JDGameData.GetSelCharNo(),
+            gameType = (uint)obritia.Game.RoomType.BossRaidType, roomNo = 5,
+        });
+        buddy.Read<InviteCharAns>();
+    }
+
     // Game invites: the other player's invitation shows who sends it, and denying it answers them.
     [Fact]
     public void GameInvitationIsShownAndDenied()
     {
         using (var buddy = new OtherPlayer(_play.BuddyCsn))
         {
-            buddy.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
-            {
-                senderCsn = _play.BuddyCsn, senderName = "Buddy", senderServerNo = 1, targetCsn = JDGameData.GetSelCharNo(),
-                gameType = (uint)obritia.Game.RoomType.BossRaidType, roomNo = 5,
-            });
-            buddy.Read<InviteCharAns>();
+            InviteFrom(buddy);
             Until(() => Shown("Dialog_GameInvite(Clone)/_txtCharName: Buddy"), "the invitation");
             TapDialog("Game invitation", 0);
             InviteCharNoti answer = buddy.Read<InviteCharNoti>();
@@ -377,12 +383,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     {
         using (var buddy = new OtherPlayer(_play.BuddyCsn))
         {
-            buddy.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
-            {
-                senderCsn = _play.BuddyCsn, senderName = "Buddy", senderServerNo = 1, targetCsn = JDGameData.GetSelCharNo(),
-                gameType = (uint)obritia.Game.RoomType.BossRaidType, roomNo = 5,
-            });
-            buddy.Read<InviteCharAns>();
+            InviteFrom(buddy);
             Until(() => Shown("Dialog_GameInvite(Clone)/_txtRestTime: 14s left"), "the time left counting");
             Until(() => !Shown("Dialog_GameInvite(Clone)"), "the invitation closed at its end");
         }
