@@ -185,6 +185,25 @@ public class MenusTests
         }
     }
 
+    [Fact]
+    public void TheStagesLoadingScreenShowsATipOfItsStageGroup()
+    {
+        using (new Playthrough())
+        {
+            InTheVillage("MenusTip");
+            Playthrough.Command("send CampaignPortal MakeEnter");
+            Playthrough.Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+            Playthrough.Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            // The stage (11xx, the first point on the normal difficulty) has no tips of its own: its group's, single_tip_11xx_<n>, are shown.
+            LoadingController page = null;
+            Playthrough.Until(() => (page = UnityEngine.Object.FindObjectOfType<LoadingController>()) != null && page._tipText.Text != "", "the loading screen's tip");
+            Assert.Equal(11u, JDConfig.Instance._levelIndex / 100);
+            Assert.Contains(page._tipText.Text, Enumerable.Range(0, 2).Select(n => TorchStringTable.Instance.GetString("single_tip_11xx_" + n)));
+        }
+    }
+
     /// <summary>Into the village, past the welcome and the sales popup the village opens with (closed by its button).</summary>
     internal static void PastTheSalesPopup(string name)
     {
