@@ -76,6 +76,7 @@ public class BagTests
             // Details: the stat panel opens.
             Command("send Menu_Inventory(Clone) OnDetailButton");
             Assert.True(Bag._statPanel.activeSelf);
+            Assert.True(Shown("_statList/_statHeaderPrefab(Clone)/spriteText: Basic") && Shown("_statList/_statItemPrefab(Clone)/_title: HP regen per second"));
 
             // Expand, as the full bag's error offers it: 50 gems buy InvenExpandCostTable's next size, once confirmed.
             Assert.True(TopMenuController.ShowInvenExpandDialog());
