@@ -215,6 +215,8 @@ public partial class InventoryController : BottomMenuController
 		else
 		{
 			clearInvenSelected();
+			if (!TopMenuController.HaveBottomMenu())
+				SceneManager.PlaceLocalPCForVillage(true);
 			if (withAnim)
 				StartCoroutine(processHideAnimation());
 			else
