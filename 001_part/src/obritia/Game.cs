@@ -1995,7 +1995,7 @@ namespace obritia.Game
     }
     public enum LevelupBlessReceipt
     {
-        Received = 1, LEVELUP_BLESS_AVAILABLE = 2, BuyOpen = 3, LevelupBlessReceipt_CanGive = 4,
+        Received = 1, LEVELUP_BLESS_AVAILABLE = 2, BuyOpen = 2, LevelupBlessReceipt_CanGive = 2,
         PURCHASE_COMPLETED = 5
     }
 }
