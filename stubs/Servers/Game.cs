@@ -22,6 +22,7 @@ namespace Servers
         // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
+        const uint RouletteGem = 5;   // a spin of the roulette past the day's free one (PriceTable.Roulette_Gem)
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
@@ -190,7 +191,7 @@ namespace Servers
             });
             server.On<MailListReq>((s, req) => Answers.Msg<MailListAns>(new
             {
-                mails = s.Account.Mails.Select(m => Answers.Msg<MailInfo>(new { mailNo = m.MailNo, csn = s.Account.Selected?.Csn ?? 0, giftType = m.ItemType, giftCount = m.Count })).ToList(),
+                mails = s.Account.Mails.Select(m => Answers.Msg<MailInfo>(new { mailNo = m.MailNo, csn = s.Account.Selected?.Csn ?? 0, giftType = m.ItemType, giftCount = m.Count, mailType = m.Type })).ToList(),
             }));
             server.On<RecvMailReq>((s, req) =>
             {
@@ -257,7 +258,7 @@ namespace Servers
                 Store.Pay(c.Owner, Store.Gold, gold);
                 Store.Pay(c.Owner, Store.Gem, gems);
                 if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
-                else Enchant(c, item, req.materials);
+                else Enchant(c, item, req.materials, req.enchantGem);
                 return Answers.Msg<EnchantItemAns>(new
                 {
                     item.enchantLevel, item.exp, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
@@ -278,7 +279,7 @@ namespace Servers
             {
                 Character c = s.Account.Selected;
                 var items = c.Items.Where(i => req.repairAll ? i.durability < i.maxDurability : req.iids.Select(x => (ulong)x).Contains(i.iid)).ToList();
-                if (!Store.Pay(c.Owner, Store.Gold, 10 * (uint)items.Sum(i => i.maxDurability - i.durability))) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                if (!Store.Pay(c.Owner, Store.Gold, (uint)items.Sum(i => RepairPrice(i)))) return Answers.Msg<RepairItemAns>(new { errorCode = NotEnough(Store.Gold) });
                 items.ForEach(i => i.durability = i.maxDurability);
                 return Answers.Msg<RepairItemAns>(new { rest = Store.Rest(c.Owner, Store.Gold) });
             });
@@ -391,7 +392,7 @@ namespace Servers
                 });
             });
             // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
-            // and raises the item a level, for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
+            // and makes the item the next grade's of its category a level higher, for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
             // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
             // (StoneGem), the gold (a gem a 1000).
             server.On<FusionItemInfoReq>((s, req) =>
@@ -400,7 +401,7 @@ namespace Servers
                 if (item == null) return Answers.Msg<FusionItemInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 return Answers.Msg<FusionItemInfoAns>(new
                 {
-                    itemInfo = Answers.Set(Store.NewItem(item.itemType, 1), new { itemLevel = item.itemLevel + 1 }), needGold = 100 * item.itemLevel, needPieceFactor = 1,
+                    itemInfo = Answers.Set(Store.NewItem(FusedTo(item.itemType), 1), new { itemLevel = item.itemLevel + 1 }), needGold = 100 * item.itemLevel, needPieceFactor = 1,
                     reqItemInfos = new[] { Store.NewItem(Stone(item.itemType), 1) },
                 });
             });
@@ -421,6 +422,7 @@ namespace Servers
                 mats.ForEach(m => c.Items.Remove(m));
                 if (stone != null) stone.stackCount -= stones;
                 item.itemLevel++;
+                item.itemType = FusedTo(item.itemType);
                 return Answers.Msg<FusionItemAns>(new
                 {
                     itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -529,18 +531,19 @@ namespace Servers
                 for (; rune.exp >= 100; rune.exp -= 100) rune.itemLevel++;
                 return Answers.Msg<FusionRuneAns>(new { resultItem = rune, setItemInfo = RuneSet(c, rune.iid), restGold = Store.Rest(c.Owner, Store.Gold) });
             });
-            // The roulette gives the first item of Data/start.json's items, one at a time, for 5 gems (a day's first spin is
-            // free); the room sees it spin. Coming to it (book) tells whether the next spin costs gems.
+            // The roulette gives one of its prizes (Data/start.json's roulette, [itemType, count] a slot), the slot drawn, for
+            // RouletteGem gems (a day's first spin is free); the room sees it spin. Coming to it (book) tells whether the next spin costs gems.
             server.On<RouletteBookReq>((s, req) => Answers.Msg<RouletteBookAns>(new { useGem = s.Account.RouletteDate == DateTime.UtcNow.Date }));
             server.On<RouletteReq>((s, req) =>
             {
                 Account a = s.Account;
                 if (!req.useGem && a.RouletteDate == DateTime.UtcNow.Date) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
                 if (!req.useGem) a.RouletteDate = DateTime.UtcNow.Date;
-                if (req.useGem && !Store.Pay(a, Store.Gem, 5)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
-                ItemInfo item = Store.Gain(a.Selected, Store.Start["items"][0][0], 1);
-                ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = 0 }));
-                return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = 0, rest = Store.Rest(a, Store.Gem) });
+                if (req.useGem && !Store.Pay(a, Store.Gem, RouletteGem)) return Answers.Msg<RouletteAns>(new { errorCode = NotEnough(Store.Gem) });
+                uint slot = (uint)Random.Shared.Next(Store.Start["roulette"].Length);
+                ItemInfo item = Store.Gain(a.Selected, Store.Start["roulette"][slot][0], Store.Start["roulette"][slot][1]);
+                ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = slot }));
+                return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = slot, rest = Store.Rest(a, Store.Gem) });
             });
             // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the first.
             server.On<DailyDungeonInfoReq>((s, req) =>
@@ -615,12 +618,17 @@ namespace Servers
                 });
                 return ans;
             });
-            // Level-up blessings open with the blessing package, sold for money only (unpaid here): the list is to look at.
-            server.On<LevelupBlessRewardListReq>((s, req) => Answers.Msg<LevelupBlessRewardListAns>(new
+            // Level-up blessings open with the blessing package (a store purchase, paid only as the store's receipt says): each
+            // reward is taken once, at its level or above, and comes by mail.
+            server.On<LevelupBlessRewardListReq>((s, req) => Answers.Msg<LevelupBlessRewardListAns>(new { buyItem = s.Account.Selected.Blessed, rewards = Blessings(s.Account.Selected) }));
+            server.On<LevelupBlessRewardReq>((s, req) =>
             {
-                rewards = new uint[] { 10, 20, 30 }.Select(level => new { level, value = 100, receipt = LevelupBlessReceipt.LEVELUP_BLESS_AVAILABLE }).ToList(),
-            }));
-            server.On<LevelupBlessRewardReq>((s, req) => Answers.Msg<LevelupBlessRewardAns>(new { errorCode = ErrorCode.INVALID_REQUEST }));
+                Character c = s.Account.Selected;
+                if (!c.Blessed || !BlessLevels.Contains(req.level) || req.level > c.Level || !c.BlessTaken.Add(req.level))
+                    return Answers.Msg<LevelupBlessRewardAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                s.Account.Mails.Add(new Mail { MailNo = Store.NextId(), ItemType = Store.Gem, Count = BlessGems, Type = MailInfo.MailType.MT_LEVELUP_BLESS });
+                return Answers.Msg<LevelupBlessRewardAns>(new { buyItem = true, rewards = Blessings(c) });
+            });
             // A started game is playing at once; the players are this player alone, and in an AI match an avatar of
             // the player's character at the difficulty asked, on the red team (whose match has no one else to notify).
             server.On<StartGameReq>((s, req) =>
@@ -1011,13 +1019,25 @@ namespace Servers
             return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, item.exp, rest = Store.Rest(c.Owner, currency), cost });
         }
 
-        /// <summary>Enchanting uses up the materials and raises the item a level, its exp at least that level's (ItemEnchantLevelExpTable).</summary>
-        static void Enchant(Character c, ItemInfo item, List<ulong> materials)
+        /// <summary>Enchanting uses up the materials: their exp and the sols' (EnchantGemExp each) fill the item up to its maxExp, and its
+        /// level is the levels of ItemEnchantLevelExpTable that exp reaches, up to its maxEnchantLevel (as ModifyController previews it).</summary>
+        static void Enchant(Character c, ItemInfo item, List<ulong> materials, uint sols)
         {
+            uint exp = item.exp + sols * EnchantGemExp + (uint)c.Items.Where(i => materials.Contains(i.iid)).Sum(i => MaterialExp(i));
             c.Items.RemoveAll(i => materials.Contains(i.iid));
-            List<uint> exps = EnchantExps();
-            item.enchantLevel++;
-            item.exp = Math.Max(item.exp, exps[Math.Min((int)item.enchantLevel, exps.Count) - 1]);
+            item.exp = Math.Min(exp, (uint)item.maxExp);
+            item.enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.exp));
+        }
+
+        /// <summary>The exp an item gives as an enchant's material (ItemEnchantTable.GetMaterialExp): ItemEnchantMaterialTable's base by
+        /// its grade's factor (a jewel's by the jewel factor), and of an enchanted one 15% of its exp, 2% more a level above the first, up to 45%.</summary>
+        static uint MaterialExp(ItemInfo item)
+        {
+            JsonElement mat = Data.Rows("ItemEnchantMaterialTable").First().Json;
+            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == item.itemType);
+            bool jewel = row != null && row.U("category") >= 14 && row.U("category") <= 24;
+            uint exp = mat.GetProperty("baseFactor").GetUInt32() * (jewel ? mat.GetProperty("jewelFactor").GetUInt32() : mat.GetProperty("gradeFactors")[(int)Grade(item.itemType)].GetUInt32());
+            return item.enchantLevel == 0 ? exp : exp + (uint)(item.exp * Math.Min(0.15f + (item.enchantLevel - 1f) * 0.02f, 0.45f));
         }
 
         /// <summary>The exp of each enchant level (ItemEnchantLevelExpTable).</summary>
@@ -1042,6 +1062,17 @@ namespace Servers
             string grade = new[] { "Normal", "Magic", "Rare", "Epic", "Legend", "Ancient" }[Math.Min(Grade(item.itemType), 5)];
             float price = rec.GetProperty("factor" + kind).GetSingle() * rec.GetProperty("factor" + grade).GetSingle() * rec.GetProperty("factorCost").GetSingle();
             return (uint)(price + 0.5f) * item.stackCount;
+        }
+
+        /// <summary>What mending an item costs, as the client prices it (ItemRepairCostTable.GetCost): its missing points by its grade's factor
+        /// and the cost factor of the table's row for its level's step (the last row past the table).</summary>
+        static uint RepairPrice(ItemInfo item)
+        {
+            uint step = Data.Rows("ItemLevelStepTable").FirstOrDefault(r => r.U("minLevel") <= item.itemLevel && item.itemLevel <= r.U("maxLevel"))?.U("itemLevelStep") ?? 0;
+            List<TableRow> rows = Data.Rows("ItemRepairCostTable").ToList();
+            JsonElement rec = rows[(int)Math.Min(step, rows.Count - 1)].Json;
+            string grade = new[] { "Normal", "Magic", "Rare", "Epic", "Legend", "Ancient" }[Math.Min(Grade(item.itemType), 5)];
+            return (uint)((item.maxDurability - item.durability) * rec.GetProperty("factor" + grade).GetSingle() * rec.GetProperty("factorCost").GetSingle() + 0.5f);
         }
 
         /// <summary>The gold an item used up by an enchant costs: ItemEnchantCostTable's base by its grade's factor, a jewel's by the jewel factor.</summary>
@@ -1080,6 +1111,14 @@ namespace Servers
             TableRow from = Data.Rows("ItemDataTable").First(r => r.U("itemType") == itemType);
             return Data.Rows("ItemDataTable").Where(r => r.U("category") == from.U("category") && r.U("classType") == from.U("classType") && r.U("grade") > from.U("grade"))
                 .OrderBy(r => r.U("grade")).FirstOrDefault();
+        }
+
+        /// <summary>What a fusion makes of an item, as its preview shows it (CombineController's ShowTo): of its category and class, the next grade.</summary>
+        static uint FusedTo(uint itemType)
+        {
+            TableRow from = Data.Rows("ItemDataTable").First(r => r.U("itemType") == itemType);
+            return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("category") == from.U("category") && r.U("classType") == from.U("classType")
+                && r.U("grade") == from.U("grade") + 1)?.U("itemType") ?? itemType;
         }
 
         /// <summary>
@@ -1295,7 +1334,7 @@ namespace Servers
             Answers.Set(ans.priceContext, new
             {
                 campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
-                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
+                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
             });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
@@ -1428,6 +1467,16 @@ namespace Servers
             }
         }
 
+        static readonly uint[] BlessLevels = { 10, 20, 30 };   // the level-up blessing's rewards, BlessGems each
+        const uint BlessGems = 100;
+
+        /// <summary>The blessing's rewards as they stand: received, to take (bought and the level reached), or not yet.</summary>
+        static List<LevelupBlessRewardInfo> Blessings(Character c)
+        {
+            return BlessLevels.Select(level => Answers.Msg<LevelupBlessRewardInfo>(new { level, value = BlessGems.ToString(), receipt = c.BlessTaken.Contains(level)
+                ? LevelupBlessReceipt.Received : c.Blessed && level <= c.Level ? LevelupBlessReceipt.LEVELUP_BLESS_AVAILABLE : LevelupBlessReceipt.PURCHASE_COMPLETED })).ToList();
+        }
+
         static ProductInfo Product(Dictionary<string, JsonElement> p)
         {
             var info = Answers.Msg<ProductInfo>(new
@@ -1450,14 +1499,19 @@ namespace Servers
             return p.ContainsKey("gacha") ? p["gacha"].EnumerateArray().Select(e => e.GetUInt32()).ToList() : null;
         }
 
-        /// <summary>In-game currency only: a store purchase (a receipt, or a product sold for money) answers unpaid.</summary>
+        /// <summary>A product sold for the game's currency is paid with it; one sold in the store (an iapId) only with the store's receipt
+        /// of its order (what the platform SDK answers a paid purchase, which only a test's own call makes), else it answers unpaid.
+        /// The level-up blessing's package (sale 11) opens the blessing.</summary>
         static ProductBuyAns Buy(Character c, ProductBuyReq req)
         {
             Dictionary<string, JsonElement> p = Store.Products.FirstOrDefault(x => x["productCode"].GetString() == req.productCode || (req.iapId.Length > 0 && x["iapId"].GetString() == req.iapId));
             if (p == null) return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.ProductNoExsit });
             uint priceType = p["priceItemType"].GetUInt32(), price = p["price"].GetUInt32();
-            if (req.iapId.Length > 0 || p["flags"].GetString().Contains("C"))
+            bool store = req.iapId.Length > 0 || p["flags"].GetString().Contains("C");
+            if (store && !Receipt(req, p["iapId"].GetString()))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = ErrorCode.FailedBuyProduct, req.orderId });
+            if (store) priceType = price = 0;
+            if (p.ContainsKey("sale") && p["sale"].GetInt32() == 11) c.Blessed = true;
             if (!Store.Pay(c.Owner, priceType, price))
                 return Answers.Msg<ProductBuyAns>(new { errorCode = NotEnough(priceType) });
             // A gacha product gives one of its items, drawn at random, instead of its box.
@@ -1467,6 +1521,17 @@ namespace Servers
             {
                 items = new[] { bought }, priceItemType = priceType, rest = Store.Rest(c.Owner, priceType), productInfo = Product(p),
             });
+        }
+
+        /// <summary>Whether the request carries the store's receipt of its order for that store product.</summary>
+        static bool Receipt(ProductBuyReq req, string iapId)
+        {
+            try
+            {
+                JsonElement r = JsonDocument.Parse(req.originalData).RootElement;
+                return iapId.Length > 0 && req.orderId.Length > 0 && r.GetProperty("orderId").GetString() == req.orderId && r.GetProperty("productId").GetString() == iapId;
+            }
+            catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException) { return false; }
         }
 
         static BuySkillAns BuySkill(Character c, BuySkillReq req)
@@ -1487,6 +1552,10 @@ namespace Servers
         {
             ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
             if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+            // One item a slot (JDGameData.Equip): what the slot held comes off.
+            Func<ItemInfo, uint> slot = i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)?.U("category") ?? 0;
+            foreach (ItemInfo old in c.Items.Where(i => on && i != item && c.Equipped.Contains(i.iid) && slot(i) == slot(item)).ToList())
+                Equip(c, old.iid, false, ans);
             if (on) c.Equipped.Add(iid);
             else c.Equipped.Remove(iid);
             item.status = on ? ItemStatus.ITEM_STATUS_EQUIPPED : ItemStatus.ITEM_STATUS_NORMAL;

@@ -20,11 +20,14 @@ namespace Servers
         public List<StageInfo> Stages = new List<StageInfo>();
         public List<ulong> Equipped = new List<ulong>();
         public List<RuneInfo> Runes = new List<RuneInfo>();   // two sets of four slots
+        public bool Blessed;   // the level-up blessing's package bought
+        public HashSet<uint> BlessTaken = new HashSet<uint>();   // the blessing's levels whose reward was taken
     }
 
     public class Mail
     {
         public uint MailNo, ItemType, Count;
+        public MailInfo.MailType Type;
     }
 
     public class Guild
@@ -75,7 +78,7 @@ namespace Servers
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
         /// <summary>
         /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType, durability],
-        /// "level": [level, exp], the experience the client counts that level from), a death match's seconds ("deathMatch"), and the week's daily rewards ("daily"),
+        /// "level": [level, exp], the experience the client counts that level from), a death match's seconds ("deathMatch"), the week's daily rewards ("daily") and the roulette's prizes by slot ("roulette"),
         /// each [itemType, count] (a wallet counter may add its maximum).
         /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
