@@ -82,11 +82,12 @@ public class BagTests
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]20/40"), "the bag expanded");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]18/40"), "the bag expanded");
             Assert.True(Shown("Menu_Top(Clone)/_gemButton/spriteText: 45"));
 
-            // Repair all: the worn starting sword is mended, 10 gold a point.
+            // Repair all: the worn starting sword is mended for what the dialog asks, ItemRepairCostTable's 10 gold a point by its normal grade's 1.
             Command("send Menu_Inventory(Clone) OnButtonRepairAll");
+            Until(() => Shown("_buttons[1].ValueText: 400"), "the repair's price");
             TapDialog("inven_dialog_repair_all_title", 1);
             Until(() => JDGameData.GetSelCharItem(100101u).durability == 100 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10600"), "the sword repaired");
         }
@@ -103,7 +104,7 @@ public class BagTests
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.Equal("5", Bag._sellDialogContent.DB._buttons[1].ValueText.Text);
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]19/30"), "the potions sold");
+            Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]17/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
 
             // Break: the epic amulet isn't sold but broken, for what the server says it gives.
@@ -113,21 +114,27 @@ public class BagTests
             Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 100 "), "the break's gold");
             Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11105"));
+            // The gold is no row of the bag (ItemDataTable's hideInven), nor counted against it.
+            Assert.True(Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]16/30"));
 
-            // Enchant: the helmet goes to the enchant menu; the chest, tapped in its list, is used up for gold.
+            // Enchant: the helmet goes to the enchant menu; the chest, tapped in its list, is used up for gold. Its 20 exp
+            // (ItemEnchantMaterialTable's 10 by the magic grade's 2) fall short of the first level's 100, as the dialog shows.
             Tap(200101);
             Command("send Menu_Inventory(Clone) OnButtonEnchant");
             Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")) && !UIManager.instance.blockInput, "the enchant menu");
             Tap(300101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10"));
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
-            Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Modify(Clone)/_enchantEnchantText: 1/10"), "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 9905"));
+            Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
+            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 9905"));
 
-            // A maximum enchant for gems comes back from the server: from the helmet's 100 exp to its maxExp, 1600, a gem each 200.
+            // A maximum enchant for gems: from the helmet's 20 exp to its maxExp, the tenth level's 5600, a gem each 200; then no more is offered.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
-            Until(() => JDGameData.GetSelCharItem(200101u).enchantLevel > 1 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 92"), "the helmet enchanted for gems");
+            Until(() => Shown("Menu_Modify(Clone)/_enchantEnchantText: 10/10") && Shown("Menu_Top(Clone)/_gemButton/spriteText: 72"), "the helmet enchanted for gems");
+            Command("send Menu_Modify(Clone) OnButtonEnchantMax");
+            Until(() => Shown("_ContentText: " + TorchStringTable.Instance.GetString(ErrorDialog.GetStringKeyByErrorCode(ErrorCode.MAX_ENCHANT_LEVEL))), "the top level's error");
         }
     }
 
@@ -202,11 +209,11 @@ public class BagTests
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 6"), "the helmet enchanted for 4 gems");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 101000"));
 
-            // The maximum enchant asks 8 gems, more than the 6 left: the short gems' dialog offers the shop.
+            // The maximum enchant asks 28 gems, more than the 6 left: the short gems' dialog offers the shop.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
             Until(() => Shown(TorchStringTable.Instance.GetString("common_low_gem_title")), "the short gems' dialog");
-            Assert.Equal(1u, JDGameData.GetSelCharItem(200101u).enchantLevel);
+            Assert.Equal(20u, JDGameData.GetSelCharItem(200101u).exp);
         }
     }
 
@@ -359,9 +366,48 @@ public class BagTests
             CombineController combine = null;
             Until(() => (combine = Object.FindObjectOfType(typeof(CombineController)) as CombineController) != null && !UIManager.instance.blockInput, "the combine menu");
             Tap(600101, combine);
+            Until(() => !string.IsNullOrEmpty(combine._toItem.ItemName.Text), "the fusion's preview");
+            string preview = combine._toItem.ItemName.Text;
             Command("send Menu_Combine(Clone) OnButtonCombineGold");
-            Until(() => JDGameData.GetSelCharItem(600101u).itemLevel == 2 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
+            // The magic ring becomes what the preview shows, a ring of the next grade (the silver ring), a level up.
+            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 2 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the ring fused");
+            TorchItemDef.ItemData made = TorchItemManager.Instance.GetItemData(600102u);
+            Assert.Equal(TorchColorTag.ColoredItemCategory(made.grade, made.category), preview);
+        }
+    }
+
+    [Fact]
+    public void TheSetRingTakesTheRingsSlotAndTheClosedBagLetsThePlayerWalkToTheRoulette()
+    {
+        using (new Playthrough())
+        {
+            MenusTests.PastTheSalesPopup("BagSwap");
+            Command("send Menu_Top(Clone) onButtonInven");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag");
+            // The magic ring, then the set ring, into the one ring slot: the first comes off.
+            Tap(600101);
+            Command("send Menu_Inventory(Clone) OnButtonEquip");
+            Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600101, "the ring in its slot");
+            Tap(600201);
+            Command("send Menu_Inventory(Clone) OnButtonEquip");
+            Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600201, "the set ring in its slot");
+            // What the next start reads: the set ring alone is worn.
+            var select = new RPCContext();
+            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
+            Until(() => select._ans != null, "the character's data");
+            var rings = Network.Instance.Deserialize<obritia.Game.CharSelectAns>(select._ans).charData.items.Where(i => i.itemType == 600101 || i.itemType == 600201);
+            Assert.Equal(new uint[] { 600201 }, rings.Where(i => i.status == ItemStatus.EQUIPED).Select(i => i.itemType));
+
+            // Closed by the back key, the bag gives the player back to the village: walked up, the roulette offers its enter button.
+            Until(() => !UIManager.instance.blockInput, "the bag's input");
+            Command("key Escape");
+            // The day's reward shows once the top menu is back on its own; its OK closes it.
+            Until(() => Shown("Dialog_DailyReward(Clone)/_resetText") && !UIManager.instance.blockInput, "the bag closed, the daily reward");
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+            Until(() => !Shown("Dialog_DailyReward(Clone)") && !UIManager.instance.blockInput, "the daily reward closed");
+            Command("touch 200 200 200 320 2");
+            Until(() => Shown("Game_Village(Clone)/_npcEnterButton/spriteText: Enter"), "the roulette's enter button");
         }
     }
 
@@ -386,7 +432,7 @@ public class BagTests
             Until(() => combine._combineInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant fusion's dialog");
             Assert.True(Shown("Mat1/gem_count: 1") && Shown("Mat2/gem_count: 0") && combine._combineInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
             Assert.True(Engine.Tap(combine._combineInstantMaterialContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(600101u).itemLevel == 2 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
+            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 2 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10912"), "the ring fused at once");
         }
     }

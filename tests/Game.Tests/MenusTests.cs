@@ -136,6 +136,9 @@ public class MenusTests
             Playthrough.Until(() => Playthrough.Shown("Dialog_VIP(Clone)/_vipCurrLevel: VIP 0"), "the VIP dialog");
             Assert.True(Playthrough.Shown("Dialog_VIP(Clone)/_vipNextLevel: VIP 1"));
             Assert.True(Playthrough.Shown("Dialog_VIP(Clone)/_vipGaugeValue: 0/" + VIPTable.Instance.GetRecord(1).minAccumGem));
+            // Its VIP-shop link opens the shop's VIP tab, which lists Data/products.json's VIP products.
+            Playthrough.Command("send Dialog_VIP(Clone) onVIPShop");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Shop(Clone)/_itemList/_itemPrefab(Clone)/spriteText: VIP mana chest"), "the VIP tab's products");
         }
     }
 
@@ -261,6 +264,8 @@ public class MenusTests
             Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
             Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
             Playthrough.Command("send Menu_Craft(Clone) onCraftEntry1");
+            // The recipe's panel, its detail shown, ends with the craft's price.
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_startCraftPrice: 100"), "the recipe's panel");
             Playthrough.Command("send Menu_Craft(Clone) onButtonCraft");
             // The first recipe is the level 1 short sword, for 100 gold.
             Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_cdItemName: [#B4B4B4]Short Sword"), "the craft dialog");
@@ -301,11 +306,11 @@ public class MenusTests
             // The servers check the product, then the store asks for the money: unpaid, nothing is bought.
             Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
             Engine.RunSeconds(1f);
-            // Paid at the store (the test's own call), the receipt goes to the servers, which take no store receipt.
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+            // Paid at the store (the test's own call), the store's receipt goes to the servers, which give the 500 gems.
             C2SModule.MakeNextPurchasePaidForTest("sales-order");
             Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
-            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("FailedBuyProduct")), "the servers' refusal");
-            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 600"), "the sale bought");
         }
     }
 
@@ -324,11 +329,15 @@ public class MenusTests
             Playthrough.Command("send Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone) onActionButton");
             Playthrough.Until(() => Playthrough.Shown("_ContentText: 100 gems at level 10"), "the reward's view");
 
-            // Paid at the store (the test's own call) after the servers' check, the receipt is refused: nothing is bought.
+            // Paid at the store (the test's own call) after the servers' check, the store's receipt opens the blessing: the level-30
+            // character takes the level 10 reward, which leaves the list (it comes by mail).
             C2SModule.MakeNextPurchasePaidForTest("growth-order");
             Playthrough.Command("send Dialog_Growth(Clone) onBuyButton");
-            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("FailedBuyProduct")), "the servers' refusal");
-            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 100"));
+            Playthrough.Until(() => Engine.ScreenTexts().Any(t => t.Contains("_contentPrefab(Clone)/_actionButton") && t.EndsWith(": Take")), "the blessing bought");
+            Playthrough.Command("send Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone)#1 onActionButton");
+            Playthrough.Until(() => Playthrough.Shown("_buttons[1].Button/spriteText: Take") && !UIManager.instance.blockInput, "the reward's dialog");
+            SocialPlay.TapDialog(TorchStringTable.Instance.GetString("Levelup_Bless_Reward_Info_Title"), 1);
+            Playthrough.Until(() => Engine.ScreenTexts().Count(t => t.Contains("Dialog_Growth(Clone)/_contentList/_contentPrefab(Clone)/_stackCount: 100")) == 2, "the reward taken");
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using PridaRix;
@@ -146,16 +147,24 @@ public class StartScenesTests : IDisposable
         Playthrough.Command("send Game_Village(Clone) onNPCEnter");
     }
 
-    // The roulette: its free spin pays Data/start.json's first item, which the receive dialog shows; the gems stay.
+    // The roulette: its free spin pays one of its prizes (Data/start.json's roulette), which the receive dialog shows; the gems
+    // stay. The next spin costs what its confirm says, 5 gems.
     [Fact]
     public void ThePlayerWalksToTheRouletteAndSpinsIt()
     {
         WalkAndEnter("Spinner", "200 320");
         Playthrough.Until(() => Playthrough.Shown("TownRoulette/_roulettePanel/_rouletteSpinButton/spriteText: Spin"), "the roulette's panel");
         uint gems = JDGameData.Gem;
+        int items = JDGameData.GetSelectedCharData().items.Sum(i => (int)i.stackCount);
         Playthrough.Command("send TownRoulette onRouletteSpin");
-        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: [#B4B4B4]Health Potion"), "the roulette's pay");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name"), "the roulette's pay");
         Assert.Equal(gems, JDGameData.Gem);
+        Assert.True(JDGameData.GetSelectedCharData().items.Sum(i => (int)i.stackCount) > items);
+        Playthrough.Until(() => !UIManager.instance.blockInput, "the spin's end");
+        Playthrough.Command("send TownRoulette onRouletteSpin");
+        Playthrough.Until(() => Playthrough.Shown("_ContentText: Spin the roulette for 5 gems?") && Playthrough.Shown("_buttons[1].ValueText: 5"), "the spin's price");
+        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name") && JDGameData.Gem == gems - 5, "the paid spin's pay");
     }
 
     // The recruit NPC: its Savage button opens the character screen on the Savage.
