@@ -53,7 +53,7 @@ namespace Servers
             server.On<CreateFriendReq>((s, req) =>
             {
                 Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Account other = Store.OwnerOf(c.Csn);
                 if (s.Account.Selected != null && !other.FriendRequests.Contains(s.Account.Selected.Csn)) other.FriendRequests.Add(s.Account.Selected.Csn);
                 return Answers.Msg<CreateFriendAns>();
@@ -78,7 +78,7 @@ namespace Servers
             // A friend point sent: both friends get 10.
             server.On<FriendPointReq>((s, req) =>
             {
-                if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Store.OwnerOf(req.friendCsn).FriendPoint += 10;
                 s.Account.FriendPoint += 10;
                 return Answers.Msg<FriendPointAns>(new { rest = s.Account.FriendPoint });
@@ -86,7 +86,7 @@ namespace Servers
             server.On<CharDetailReq>((s, req) =>
             {
                 Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 return Answers.Msg<CharDetailAns>(new
                 {
                     charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList() }),
