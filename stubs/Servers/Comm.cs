@@ -187,14 +187,14 @@ namespace Servers
                 uint tier = s.Account.Guild == null ? 0 : Attended(s.Account.Guild);
                 if (tier == 0) return Answers.Msg<AttendanceGuildRewardAns>(new { errorCode = ErrorCode.NO_GUILD });
                 s.Account.GuildRewardTime = Now();
-                s.Account.Mails.Add(new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier });
+                Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
                 return Answers.Msg<AttendanceGuildRewardAns>();
             });
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
             {
                 Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null || s.Account.Guild == null) return Answers.Msg<InviteGuildMemberAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (c == null || s.Account.Guild == null) return Answers.Msg<InviteGuildMemberAns>(new { errorCode = c == null ? ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND : ErrorCode.NO_GUILD });
                 if (!s.Account.Guild.Invited.Contains(c.Csn)) s.Account.Guild.Invited.Add(c.Csn);
                 return Answers.Msg<InviteGuildMemberAns>();
             });
@@ -237,6 +237,8 @@ namespace Servers
                 g.Vices.Remove(m);
                 m.Guild = null;
                 if (g.Members.Count == 0) Store.Guilds.Remove(g);
+                // one sent away is told by a mail (MT_BANGUILD, naming the guild)
+                if (m != s.Account) Game.Post(m, new Mail { MailNo = Store.NextId(), Type = MailInfo.MailType.MT_BANGUILD, Target = g.Name });
                 return Answers.Msg<DeleteGuildMemberAns>();
             });
             return server;

@@ -190,14 +190,18 @@ namespace Servers
             });
             server.On<MailListReq>((s, req) => Answers.Msg<MailListAns>(new
             {
-                mails = s.Account.Mails.Select(m => Answers.Msg<MailInfo>(new { mailNo = m.MailNo, csn = s.Account.Selected?.Csn ?? 0, giftType = m.ItemType, giftCount = m.Count })).ToList(),
+                mails = s.Account.Mails.Select(m => Answers.Msg<MailInfo>(new
+                {
+                    mailNo = m.MailNo, csn = s.Account.Selected?.Csn ?? 0, giftType = m.ItemType, giftCount = m.Count, mailType = m.Type, targetName = m.Target,
+                    restTime = (int)(m.Sent.AddDays(Mail.MailDays) - DateTime.UtcNow).TotalSeconds,
+                })).ToList(),
             }));
             server.On<RecvMailReq>((s, req) =>
             {
                 Mail m = s.Account.Mails.FirstOrDefault(x => x.MailNo == req.mailNo);
                 if (m == null) return Answers.Msg<RecvMailAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 s.Account.Mails.Remove(m);
-                ItemInfo item = Store.Gain(s.Account.Selected, m.ItemType, m.Count);
+                ItemInfo item = m.ItemType == 0 ? new ItemInfo() : Store.Gain(s.Account.Selected, m.ItemType, m.Count);   // a mail without a gift is only deleted
                 return Answers.Msg<RecvMailAns>(new { itemInfo = item, mailCount = s.Account.Mails.Count });
             });
             server.On<BuyClassReq>((s, req) =>
@@ -897,6 +901,17 @@ namespace Servers
             var end = Answers.Msg<BossRaidEndNoti>(new { timeout = true, records = players.Select(o => new { objectId = o.Account.Selected.Csn, point = 0 }).ToList() });
             players.ForEach(o => o.Send(MessageId.BOSS_RAID_END_NOTI, end));
         }
+
+        /// <summary>A mail arrives: the account's game connections are told its new mail count.</summary>
+        public static void Post(Account a, Mail m)
+        {
+            a.Mails.Add(m);
+            foreach (Session o in Sessions.Where(o => o.Account == a && !o.Closed).ToList())
+                o.Send(MessageId.MAIL_COUNT_NOTI, Answers.Msg<MailCountNoti>(new { mailCount = a.Mails.Count }));
+        }
+
+        /// <summary>The room an account's player is in on the game server, 0 if none.</summary>
+        public static uint RoomOf(Account a) { return Sessions.FirstOrDefault(o => o.Account == a && !o.Closed)?.Room ?? 0; }
 
         /// <summary>The players in a room.</summary>
         static List<Session> InRoom(uint room) { return Sessions.Where(o => o.Room == room && !o.Closed && o.Account?.Selected != null).ToList(); }

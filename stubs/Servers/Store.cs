@@ -25,6 +25,10 @@ namespace Servers
     public class Mail
     {
         public uint MailNo, ItemType, Count;
+        public MailInfo.MailType Type = MailInfo.MailType.MT_LOGINBONUS;
+        public string Target = "";   // the name its message shows (a guild's, a friend's)
+        public DateTime Sent = DateTime.UtcNow;   // a mail is kept MailDays days from it
+        public const int MailDays = 7;
     }
 
     public class Guild
