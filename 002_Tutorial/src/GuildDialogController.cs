@@ -1395,6 +1395,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			
 			CommClient.Instance.AddGuildMember(friendInfo);
 			CommClient.Instance.ClearGuildsReqList();
+			StartCoroutine(CommClient.Instance.Process_UpdateGuildMemberList());
 			
 			// The server's remaining balance replaces the local value for whichever currency was
 			// spent.

@@ -129,10 +129,13 @@ namespace Servers
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>
             {
-                var ranked = Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(c => c.Level).ThenBy(c => c.Csn).ToList();
+                // The tower's contribution (RT_Tower_Attack) ranks the guild's members by what they gave it; the others, levels.
+                bool given = req.rankType == (uint)RankType.RT_Tower_Attack;
+                var ranked = (given ? s.Account.Guild?.Members.Select(m => m.Selected).Where(c => c != null) ?? Enumerable.Empty<Character>() : Store.Accounts.SelectMany(a => a.Chars))
+                    .OrderByDescending(c => given ? c.Given : c.Level).ThenBy(c => c.Csn).ToList();
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
-                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.Level * 100, guildName = c.Owner.Guild?.Name ?? "",
+                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = given ? c.Given : c.Level * 100, guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
                 var mine = infos.FirstOrDefault(r => r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new

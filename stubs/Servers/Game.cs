@@ -579,6 +579,7 @@ namespace Servers
                     return Answers.Msg<UpgradeGuildTowerAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 foreach (var m in mats.Where(m => m.Item2 != 0)) Store.Item(s.Account.Selected, m.Item1).stackCount -= m.Item2;
                 t.mat1Cnt += req.mat1Count; t.mat2Cnt += req.mat2Count; t.mat3Cnt += req.mat3Count;
+                s.Account.Selected.Given += req.mat1Count + req.mat2Count + req.mat3Count;
                 if (t.mat1Cnt >= cost.U("itemType1_Count") && t.mat2Cnt >= cost.U("itemType2_Count") && t.mat3Cnt >= cost.U("itemType3_Count"))
                 {
                     t.level++;

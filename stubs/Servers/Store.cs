@@ -14,6 +14,7 @@ namespace Servers
     {
         public Account Owner;
         public uint Csn, ClassType, Level = 1, Exp, SlotNo, InvenSize = 30, RuneSetNo = 1;
+        public uint Given;   // what it gave to its guild's tower (UpgradeGuildTowerReq), its contribution's rank
         public string Name;
         public List<ItemInfo> Items = new List<ItemInfo>();
         public List<SkillInfo> Skills = new List<SkillInfo>();
