@@ -97,8 +97,10 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                // a line goes to the others on the sender's channel
-                foreach (Session o in Online.Where(o => o != s && o.Channel == s.Channel).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                // a line goes to the others on the sender's channel; a room's alert (ALERTED) to the others in the sender's game room
+                uint room = req.category == ChatType.ALERTED ? Game.RoomOf(s.Account) : 0;
+                foreach (Session o in Online.Where(o => o != s && (req.category == ChatType.ALERTED ? room != 0 && Game.RoomOf(o.Account) == room : o.Channel == s.Channel)).ToList())
+                    o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
             server.On<ChatReq2>((s, req) =>

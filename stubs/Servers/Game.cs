@@ -947,7 +947,9 @@ namespace Servers
         static void Leave(Session s)
         {
             if (!Sessions.Remove(s) || s.Account?.Selected == null) return;
-            ToRoom(s, "LEAVE_ROOM_NOTI", Answers.Msg<LeaveRoomNoti>(new { objectId = s.Account.Selected.Csn, usn = s.Account.Usn }));
+            // the room's host after the leave: who entered it first of those who stay
+            uint host = InRoom(s.Room).FirstOrDefault()?.Account.Selected.Csn ?? 0;
+            ToRoom(s, "LEAVE_ROOM_NOTI", Answers.Msg<LeaveRoomNoti>(new { hostObjectId = host, objectId = s.Account.Selected.Csn, usn = s.Account.Usn }));
             Forfeit(s);
         }
 
@@ -1270,6 +1272,8 @@ namespace Servers
             // A boss raid's quick enter (no number) joins an open public room of that boss where one waits.
             if (type == RoomType.BOSSRAID && req.fastEnter && req.isPublic && req.roomNo == 0)
                 req.roomNo = Sessions.FirstOrDefault(o => OpenRaids.Contains(o.Room) && o.StageIndex == req.levelIndex && o != s)?.Room ?? 0;
+            // A number that no room has: the client's message for a room that isn't there.
+            if (!village && req.roomNo != 0 && InRoom(req.roomNo).Count == 0) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.ROOM_NOT_FOUND });
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
