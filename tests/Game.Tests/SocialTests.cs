@@ -198,6 +198,21 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
     }
 
+    // Friends: a search for a name that no one has says the player was not found, and its OK leaves the game running.
+    [Fact]
+    public void CommunitySearchForANameNoOneHasSaysSoAndTheGameGoesOn()
+    {
+        Command("send Game_Village(Clone) onCommunityShortcut");
+        Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+        Type("Dialog_Community(Clone)/_tabFindField", "Nobody");
+        Command("send Dialog_Community(Clone) onSearchName");
+        Until(() => Shown("_ContentText: The player was not found.") && !UIManager.instance.blockInput, "the player not found");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Engine.RunFrames(10);
+        Assert.False(Engine.HasQuit);
+        BackToVillage();
+    }
+
     // Guild: a free name checked and the guild bought with gold; the other player invited from their details
     // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved.
     [Fact]
@@ -214,6 +229,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
             TapDialog("Create a guild", 1);
             Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild created");
+            Until(() => Shown("Dialog_Guild(Clone)/_gbMemberCount: 1/30"), "the guild's size and limit");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 1000"));
             TapDialog("Create a guild", 0);
             BackToVillage();
@@ -245,8 +261,10 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Command("send Dialog_Guild(Clone) OnAttendGuild");
             Until(() => Shown("_tgMemberItemPrefab(Clone)/_charDesc: Checked in") && guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance");
             Engine.RunSeconds(1f);
+            uint mails = JDGameData.MailCount;
             Command("send Dialog_Guild(Clone) OnRewardGuildAttendance");
             Until(() => !guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance reward");
+            Until(() => JDGameData.MailCount == mails + 1, "the reward's mail counted at once");
 
             Command("send Dialog_Guild(Clone) OnEmblemEditDialog");
             Until(() => guild._emblemEditDialogContent.activeInHierarchy && !UIManager.instance.blockInput, "the emblem editor");
@@ -397,6 +415,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Game_Village(Clone)/_mailboxShortcut.NoticeIcon/_mailboxShortcut.NoticeCount"), "the village's mail count");
         Command("send Game_Village(Clone) onMailboxShortcut");
         Until(() => Shown("Dialog_Mailbox(Clone)/_contentList/_contentPrefab(Clone)") && !UIManager.instance.blockInput, "the mails");
+        Assert.True(Shown(": Login bonus") && Shown("_timerText: 6d 23h left"));   // each row's text and time left
         Command("send Dialog_Mailbox(Clone) onReceiveAllButton");
         Until(() => Shown("Dialog_Mailbox(Clone)/_capacityText: 0/50"), "the mails received");
         BackToVillage();
