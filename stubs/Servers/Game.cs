@@ -128,6 +128,15 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
+                // A death match's scene shows the room's players on their sides (DeathMatch): blue, or red.
+                if (s.RoomType == RoomType.DEATHMATCH && Fights.TryGetValue(s.Room, out Fight fight))
+                {
+                    var inRoom = InRoom(s.Room);
+                    return Answers.Msg<LoadSceneCompleteAns>(new
+                    {
+                        infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select(o => fight.Red.Contains(o.Account.Selected.Csn) ? 2u : 3u).ToList(),
+                    });
+                }
                 // A daily dungeon's or labyrinth's floor: its mobs appear (Floor).
                 if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH) Floor(s);
                 // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
@@ -239,7 +248,8 @@ namespace Servers
             {
                 Account a = s.Account;
                 if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
-                return Answers.Msg<ResurrectAns>(new { rest = Store.Rest(a, req.useGem ? Store.Gem : Store.Gold), resultHp = 1000, resultMp = 100 });
+                if (Fights.ContainsKey(s.Room)) FloorMobs[s.Room][a.Selected.Csn] = PlayerHp;   // back in a PvP match at full HP
+                return Answers.Msg<ResurrectAns>(new { rest = Store.Rest(a, req.useGem ? Store.Gem : Store.Gold), resultHp = PlayerHp, resultMp = 100 });
             });
             // Identifying takes an identify scroll (900010), or gems, and makes the item what it is (Identified).
             server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : IdentifyScroll, req.useGem ? IdentifyGem : 1u,
@@ -804,37 +814,49 @@ namespace Servers
         /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
         /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
         /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
-        /// those still in the room. The scores are the kills the stand-in saw: it computes no hits (HitReq) into damage or
-        /// deaths, so it sees none, and a match ends 0 to 0, a draw: 10 ladder points each (kept per character).
+        /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
+        /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
+        /// points each, a draw 10 (kept per character).
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
         {
             uint room = host.Room;
             await System.Threading.Tasks.Task.Delay(timer ? 10000 : 0);   // the countdown: EnterRoom's startCountDownSec
             List<Session> players;
+            Fight fight;
             lock (Store.Lock)
             {
                 if (host.Room != room || !DeathMatches.Add(room)) return;
                 players = InRoom(room);
+                fight = StartFight(room, players, i => !GuildRooms.Contains(room) && i % 2 == 1);
             }
             uint[] ids = players.Select(o => o.Account.Selected.Csn).ToArray();
+            Func<bool, object> side = red => new { userInfos = ids.Where(id => fight.Red.Contains(id) == red).Select(id => new { objectId = id }).ToList() };
             foreach (Session o in players)
             {
-                if (timer || o != host) o.Send(MessageId.START_GAME_NOTI, Answers.Msg<StartGameNoti>(new { success = true, objectIds = ids, isRedTeam = ids.Select(id => false).ToList() }));
-                o.Send(MessageId.DEATH_MATCH_INFO_NOTI, Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = new { userInfos = ids.Select(id => new { objectId = id }).ToList() } }));
+                if (timer || o != host) o.Send(MessageId.START_GAME_NOTI, Answers.Msg<StartGameNoti>(new { success = true, objectIds = ids, isRedTeam = ids.Select(id => fight.Red.Contains(id)).ToList() }));
+                o.Send(MessageId.DEATH_MATCH_INFO_NOTI, Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = side(false), redTeam = side(true) }));
             }
             await Clock(room, () => true);
-            const uint draw = 10;
+            DeathMatchEndNoti.Winner winner;
+            Func<uint, uint> points = null;
             lock (Store.Lock)
             {
                 DeathMatches.Remove(room);
-                foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + draw;
+                EndFight(room, fight);
+                uint blue = fight.Side(false), red = fight.Side(true);
+                winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
+                points = id => winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
+                foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + points(id);
             }
             var end = Answers.Msg<DeathMatchEndNoti>(new
             {
-                winner = DeathMatchEndNoti.Winner.Draw,
-                pointInfos = ids.Select(id => new { objectId = id, winLosePoint = draw, totalPoint = draw }).ToList(),
-                deathMatchRecs = ids.Select(id => new { objectId = id, ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000 }).ToList(),
+                winner,
+                pointInfos = ids.Select(id => new { objectId = id, winLosePoint = points(id), totalPoint = points(id) }).ToList(),
+                deathMatchRecs = ids.Select(id => new
+                {
+                    objectId = id, kill = Fight.Of(fight.Kills, id), death = Fight.Of(fight.Deaths, id), ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000,
+                }).ToList(),
             });
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
         }
@@ -853,40 +875,113 @@ namespace Servers
         }
 
         /// <summary>
-        /// A hit on a floor's mobs, by a plain rule (no stats computed): each target hit loses ten HP a level of the player
-        /// (DAMAGE_NOTI, dead at none left); when none of the floor's mobs is left, the floor is cleared (EndFloor).
+        /// A hit on a floor's mobs, a raid's boss or a PvP room's other players, by a plain rule (no stats computed): each target
+        /// hit loses ten HP a level of the player (DAMAGE_NOTI, dead at none left; a raid's or PvP room's to all its players, a raid's
+        /// with the hitter's points, the damage it has done). A player's death is the hitter's kill (Kill); when none of the floor's
+        /// mobs is left, the floor is cleared (EndFloor), or the raid (RaidCleared).
         /// </summary>
         static void Hit(Session s, HitReq req)
         {
             if (!FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> mobs)) return;
-            uint damage = 10 * s.Account.Selected.Level;
-            var targets = req.targets.Where(t => mobs.TryGetValue(t.objectId, out uint hp) && hp > 0).Select(t =>
+            uint me = s.Account.Selected.Csn, damage = 10 * s.Account.Selected.Level, point = 0;
+            Fights.TryGetValue(s.Room, out Fight fight);
+            bool raid = RaidPoints.TryGetValue(s.Room, out Dictionary<uint, uint> points);
+            var targets = req.targets.Where(t => t.objectId != me && mobs.TryGetValue(t.objectId, out uint hp) && hp > 0).Select(t =>
             {
                 uint hp = mobs[t.objectId] -= Math.Min(mobs[t.objectId], damage);
                 return new { t.objectId, hpDelta = damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
             }).ToList();
             if (targets.Count == 0) return;
-            s.SendAfter("DAMAGE_NOTI", Answers.Msg<DamageNoti>(new { req.objectId, req.skillIndex, req.comboIndex, req.hitDetectIndex, attackPos = req.attackerPos, targets }));
+            if (raid) point = points[me] = (points.TryGetValue(me, out uint had) ? had : 0) + damage * (uint)targets.Count;
+            var noti = Answers.Msg<DamageNoti>(new { req.objectId, req.skillIndex, req.comboIndex, req.hitDetectIndex, attackPos = req.attackerPos, bossRaidPoint = point, targets });
+            s.SendAfter("DAMAGE_NOTI", noti);
+            if (raid || fight != null) ToRoom(s, "DAMAGE_NOTI", noti);
+            if (fight != null)
+            {
+                foreach (var t in targets.Where(t => t.dead)) Kill(s, fight, me, t.objectId);
+                return;
+            }
             if (mobs.Values.Any(hp => hp > 0)) return;
             FloorMobs.Remove(s.Room);
-            EndFloor(s, true);
+            if (raid) RaidCleared(s);
+            else EndFloor(s, true);
+        }
+
+        /// <summary>A PvP room's match: its red side, and each player's kills and deaths (their HP in FloorMobs while it plays).</summary>
+        class Fight
+        {
+            public HashSet<uint> Red = new HashSet<uint>();
+            public Dictionary<uint, uint> Kills = new Dictionary<uint, uint>(), Deaths = new Dictionary<uint, uint>();
+            public static uint Of(Dictionary<uint, uint> counts, uint id) { return counts.TryGetValue(id, out uint n) ? n : 0; }
+            /// <summary>A side's kills.</summary>
+            public uint Side(bool red) { return (uint)Kills.Where(k => Red.Contains(k.Key) == red).Sum(k => k.Value); }
+        }
+
+        static readonly Dictionary<uint, Fight> Fights = new Dictionary<uint, Fight>();   // a PvP room -> its match, while it plays
+        const uint PlayerHp = 1000;   // a player's HP in a room (CharacterInstanceInfo), and again at a resurrection
+
+        /// <summary>A PvP match begins: its players at full HP, those the red side names on it.</summary>
+        static Fight StartFight(uint room, List<Session> players, Func<int, bool> red)
+        {
+            var fight = new Fight();
+            for (int i = 0; i < players.Count; i++) if (red(i)) fight.Red.Add(players[i].Account.Selected.Csn);
+            FloorMobs[room] = players.ToDictionary(o => o.Account.Selected.Csn, o => PlayerHp);
+            return Fights[room] = fight;
+        }
+
+        /// <summary>A PvP match's end: its fight and HP let go; false if it had already ended.</summary>
+        static bool EndFight(uint room, Fight fight)
+        {
+            if (!Fights.TryGetValue(room, out Fight f) || f != fight) return false;
+            Fights.Remove(room);
+            FloorMobs.Remove(room);
+            return true;
+        }
+
+        /// <summary>A player at 0 HP died: the hitter's kill, the room told each side's kills (DEATH_MATCH_KILL_NOTI).</summary>
+        static void Kill(Session s, Fight fight, uint killer, uint victim)
+        {
+            fight.Kills[killer] = Fight.Of(fight.Kills, killer) + 1;
+            fight.Deaths[victim] = Fight.Of(fight.Deaths, victim) + 1;
+            var noti = Answers.Msg<DeathMatchKillNoti>(new { blueTeamPoint = fight.Side(false), redTeamPoint = fight.Side(true) });
+            s.SendAfter("DEATH_MATCH_KILL_NOTI", noti);
+            ToRoom(s, "DEATH_MATCH_KILL_NOTI", noti);
+        }
+
+        /// <summary>A raid's boss has fallen: the raid is cleared (BOSS_RAID_END_NOTI), each player's points the damage it did, highest first.</summary>
+        static void RaidCleared(Session s)
+        {
+            Dictionary<uint, uint> points = RaidPoints[s.Room];
+            RaidBosses.Remove(s.Room);
+            RaidPoints.Remove(s.Room);
+            var records = InRoom(s.Room).Select(o => new { objectId = o.Account.Selected.Csn, point = Fight.Of(points, o.Account.Selected.Csn) }).OrderByDescending(r => r.point).ToList();
+            var end = Answers.Msg<BossRaidEndNoti>(new { records, rewards = records.Select(r => new { }).ToList() });
+            s.SendAfter("BOSS_RAID_END_NOTI", end);
+            ToRoom(s, "BOSS_RAID_END_NOTI", end);
         }
 
         static readonly Dictionary<uint, uint> RaidBosses = new Dictionary<uint, uint>();   // a started raid's room -> its boss's object id
+        static readonly Dictionary<uint, Dictionary<uint, uint>> RaidPoints = new Dictionary<uint, Dictionary<uint, uint>>();   // a started raid's room -> each player's points
 
         /// <summary>
         /// A boss raid's boss, the first mob of the room's stage (Data/mobs.json), appears to each player whose scene has
         /// loaded (SPAWN_OBJECT_NOTI, the same object for the room, its HP from the data). The first load starts the raid's
         /// time limit, start.json's "bossRaid" seconds (SERVERS_BOSSRAID_SEC; EnterRoom's killTimeInSec): when it has run,
-        /// the raid ends failed (BOSS_RAID_END_NOTI with timeout, the boss flees) for those still in the room. The stand-in
-        /// computes no hits into damage, so the boss is never killed and each player's points stay 0.
+        /// the raid ends failed (BOSS_RAID_END_NOTI with timeout, the boss flees) for those still in the room, unless its boss
+        /// has fallen to the players' hits before (Hit, its HP kept as a floor's mobs').
         /// </summary>
         static async void BossRaid(Session s)
         {
             uint room = s.Room;
             MobInfo mob = Data.Mobs(s.StageIndex).First();
             bool first = !RaidBosses.ContainsKey(room);
-            if (first) RaidBosses[room] = Store.NextId();
+            if (first)
+            {
+                RaidBosses[room] = Store.NextId();
+                RaidPoints[room] = new Dictionary<uint, uint>();
+                FloorMobs[room] = new Dictionary<uint, uint> { { RaidBosses[room], mob.hp } };
+            }
+            uint boss = RaidBosses[room];
             s.SendAfter("SPAWN_OBJECT_NOTI", Answers.Msg<SpawnObjectNoti>(new
             {
                 objects = new[] { new { objectType = mob.mobIndex, objectId = RaidBosses[room], mob.level, mob.hp, maxHp = mob.hp } },
@@ -896,7 +991,10 @@ namespace Servers
             List<Session> players;
             lock (Store.Lock)
             {
+                if (!RaidBosses.TryGetValue(room, out uint left) || left != boss) return;   // cleared before its time
                 RaidBosses.Remove(room);
+                RaidPoints.Remove(room);
+                FloorMobs.Remove(room);
                 players = InRoom(room);
             }
             var end = Answers.Msg<BossRaidEndNoti>(new { timeout = true, records = players.Select(o => new { objectId = o.Account.Selected.Csn, point = 0 }).ToList() });
@@ -961,6 +1059,7 @@ namespace Servers
         {
             if (!SoloHosts.TryGetValue(s.Room, out Session host)) return;
             SoloHosts.Remove(s.Room);
+            if (Fights.TryGetValue(s.Room, out Fight fight)) EndFight(s.Room, fight);
             SoloRecord(s.Account.Selected.Csn, false);
             Session stays = InRoom(s.Room).FirstOrDefault();
             if (stays == null) return;
@@ -991,12 +1090,13 @@ namespace Servers
 
         /// <summary>
         /// A started one-on-one lasts as a death match (start.json's "deathMatch", SERVERS_DEATHMATCH_SEC), the time left
-        /// told each 5 seconds. If neither player has left by then (Forfeit), it ends a draw: the one with more HP left would
-        /// win, but the stand-in computes no hits (HitReq) into damage, so both have all theirs.
+        /// told each 5 seconds. If neither player has left by then (Forfeit), the one with more kills (Hit) wins, else a draw.
+        /// Its host is blue, the other red.
         /// </summary>
         static async void SoloMatch(Session host)
         {
             uint room = host.Room;
+            Fight fight = StartFight(room, InRoom(room).OrderBy(o => o != host).ToList(), i => i == 1);
             Func<bool> playing = () => SoloHosts.TryGetValue(room, out Session h) && h == host;
             if (!await Clock(room, playing)) return;
             List<Session> players;
@@ -1005,10 +1105,14 @@ namespace Servers
             {
                 if (!playing()) return;
                 SoloHosts.Remove(room);
+                EndFight(room, fight);
                 players = InRoom(room);
+                uint blue = fight.Side(false), red = fight.Side(true);
+                // the winner is told from the red side's view (Forfeit)
                 end = Answers.Msg<DeathMatchEndNoti>(new
                 {
-                    winner = DeathMatchEndNoti.Winner.e_Draw, deathMatchRecs = players.Select(o => SoloRecord(o.Account.Selected.Csn, false)).ToList(),
+                    winner = red > blue ? DeathMatchEndNoti.Winner.e_Winner : blue > red ? DeathMatchEndNoti.Winner.e_Loser : DeathMatchEndNoti.Winner.e_Draw,
+                    deathMatchRecs = players.Select(o => SoloRecord(o.Account.Selected.Csn, fight.Red.Contains(o.Account.Selected.Csn) ? red > blue : blue > red)).ToList(),
                 });
             }
             players.ForEach(o => o.Send(MessageId.DEATH_MATCH_END_NOTI, end));
@@ -1241,7 +1345,7 @@ namespace Servers
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
                 slotNo = c.SlotNo, invenSize = c.InvenSize, langId = Lang.e_En, guildName = a.Guild?.Name ?? "",
             });
-            Answers.Set(total.instanceInfo, new { objectId = c.Csn, curHp = 1000, curMp = 100, maxHp = 1000 });
+            Answers.Set(total.instanceInfo, new { objectId = c.Csn, curHp = PlayerHp, curMp = 100, maxHp = PlayerHp });
             return total;
         }
 
