@@ -1,3 +1,4 @@
+using System.Linq;
 using obritia.Comm;
 using obritia.Game;
 using obritia.MessageId;
@@ -176,6 +177,46 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Boss raid: another player's leave keeps this player its room's host (LEAVE_ROOM_NOTI names the host), who starts the
+    // raid; the other player's hits (HitReq) fell the boss, and the raid is cleared (BOSS_RAID_END_NOTI) with their points.
+    [Fact]
+    public void BossRaidHostStartsAfterALeaveAndHitsFellTheBoss()
+    {
+        RaidLobby();
+        Command("send Menu_BossRaid(Clone) onBossList");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
+        Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder"), "the raid room");
+        var join = new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, roomNo = Network.Instance._roomContext.roomNo_ };
+        using (var hitter = new OtherPlayer("RaidHitter", 1))
+        {
+            using (var leaver = new OtherPlayer("RaidLeaver", 1))
+            {
+                leaver.Send(MessageId.ENTER_ROOM_REQ, join);
+                leaver.Read<obritia.Game.EnterRoomAns>();
+                Until(() => Shown("NameValue: RaidLeaver"), "the other player in the room");
+                leaver.Send(MessageId.LEAVE_ROOM_REQ, new obritia.Game.LeaveRoomReq());
+            }
+            Until(() => !Shown("NameValue: RaidLeaver"), "the other player gone");
+            Assert.Equal(JDGameData.GetSelCharNo(), Network.Instance._roomContext.hostObjectId_);
+            hitter.Send(MessageId.ENTER_ROOM_REQ, join);
+            hitter.Read<obritia.Game.EnterRoomAns>();
+            hitter.Send(MessageId.READY_GAME_REQ, new obritia.Game.ReadyGameReq { ready = true });
+            Until(() => Network.Instance._roomContext.players_.Exists(p => p.player.simpleInfo.name == "RaidHitter" && p.ready), "the hitter ready");
+            Command("send Menu_BossRaidRoom(Clone) onSkipIntroButton");
+            Until(() => BossRaidContext.Instance.SkipIntro && !UIManager.instance.blockInput, "the intro skipped");
+            Command("send Menu_BossRaidRoom(Clone) onReadyButton");
+            hitter.Read<obritia.Game.StartGameNoti>();
+            Until(() => BossRaidContext.Instance.BossObject != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the raid's boss");
+            uint boss = BossRaidContext.Instance.BossObject.GetComponent<TorchMobAIController>().GetObjectId();
+            Hit(hitter, boss, 70);
+            Until(() => Object.FindObjectOfType<GameBossResultDialogController>() != null && Shown("RaidHitter"), "the raid cleared, its result");
+        }
+        Leave();
+    }
+
     /// <summary>
     /// The raid of that stage loads with this player in it and the server's boss (its HP from the data); the pause menu
     /// gives it up, or the server ends it when its time limit has run (the boss flees), back to the raid lobby.
@@ -311,6 +352,34 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // One-on-one: the pause menu opens the match's dialog with each side's row, whose continue goes on; the other player's hits
+    // (HitReq) bring this player to 0 HP, the other's kill, so when the time runs out this player has lost.
+    [Fact]
+    public void OneOnOnePausesAndAKillDecidesTheMatch()
+    {
+        using (OtherPlayer rival = Duel("Striker"))
+        {
+            Command("send UI_PauseMenu OnPause");
+            Until(() => Shown("_blueEntries[0].CharName: Moder") && Shown("_redEntries[0].CharName: Striker"), "the pause dialog's rows");
+            Command("send Game_Dialog_Death_Resurrect(Clone) onContinue");
+            Until(() => !JDConfig.Instance.MenuPhase, "going on");
+            Hit(rival, JDGameData.GetSelCharNo(), 4);
+            GameOneOnOneResultDialogController result = null;
+            Until(() => (result = Object.FindObjectOfType<GameOneOnOneResultDialogController>()) != null, "the result");
+            Assert.Equal(1, result._resultTitle.TileIndex);   // a loss
+            Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
+        }
+        Leave();
+    }
+
+    /// <summary>The other player's hits on a target, with its first skill as its client sends them (HitReq).</summary>
+    static void Hit(OtherPlayer hitter, uint target, int times)
+    {
+        uint skill = (uint)ObjectManager.Instance.FindObject(hitter.Csn).GetComponent<TorchPCSimulatedController>()._skillList.Keys.First();
+        for (int i = 0; i < times; i++)
+            hitter.Send(MessageId.HIT_REQ, new HitReq { objectId = hitter.Csn, skillIndex = skill, targets = { new HitReq.TargetInfo { objectId = target } } });
+    }
+
     /// <summary>From the village's versus dialog's one-on-one: asks for a match, pairs a new player with this one in its
     /// room, and has the other ready, so that the match starts; returns once it has loaded with its opponent.</summary>
     static OtherPlayer Duel(string name)
@@ -357,7 +426,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
-    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host.
+    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host. The host's start puts this
+    // player on the other side (red); the host's hits (HitReq) bring it to 0 HP, the host's kill, and the host's side wins.
     [Fact]
     public void VersusFriendlyRoomIsJoinedByItsNumber()
     {
@@ -377,7 +447,31 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Assert.True(host.Read<ReadyGameNoti>().ready);
+            host.Send(MessageId.START_GAME_REQ, new StartGameReq());
+            Until(() => DeathMatchHUD.Instance != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.FindObject(host.Csn) != null, "the match, its HUD up");
+            Assert.True(DeathMatchContext.Instance.IsRedTeam);
+            Hit(host, JDGameData.GetSelCharNo(), 4);
+            Until(() => DeathMatchContext.Instance.RedScore == 0 && DeathMatchContext.Instance.BlueScore == 1, "the host's kill");
+            Until(() => ResultShown(), "the match's result");
+            Assert.Equal(0, Object.FindObjectOfType<GameDeathResultDialogController>()._resultTitle.TileIndex);   // red's loss
         }
+        Leave();
+    }
+
+    // Versus, friendly: a number that no room has is answered with the client's message for it, and the game goes on.
+    [Fact]
+    public void VersusNumberThatNoRoomHasIsNotFound()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+        Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
+        Type("Dialog_Versus(Clone)/_edNumberField", "9999");
+        Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: 9999"), "the number typed");
+        Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
+        Until(() => Shown("_ContentText: The room was not found.") && !UIManager.instance.blockInput, "the room not found");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
         Leave();
     }
 
