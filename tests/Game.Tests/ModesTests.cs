@@ -274,6 +274,34 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Versus: the host's start with a player not ready alerts the room's players to get ready (ChatReq ALERTED); the alert
+    // reaches that player, and no one outside the room.
+    [Fact]
+    public void RoomsGetReadyAlertReachesOnlyItsPlayers()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
+        Command("send Menu_DeathMatch(Clone) onStartButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        using (var slow = new OtherPlayer("Slowpoke", 1))
+        using (var slowComm = new OtherPlayer(slow.Csn))
+        using (var outsider = new OtherPlayer(_play.PalCsn))
+        {
+            var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
+            slow.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = toMatch });
+            slow.Read<EnterRoomAns>();
+            Until(() => Shown("NameValue: Slowpoke"), "the other player in the room");
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Assert.Contains("Slowpoke", slowComm.Read<ChatNoti>().message);
+            slowComm.Send(MessageId.COMM_CHAT_REQ_2, new ChatReq2 { category = ChatType.WHISPER, message = "later", targetCsn = _play.PalCsn });
+            Assert.Equal("later", outsider.Read<ChatNoti>().message);   // the alert did not come before it
+        }
+        Leave();
+    }
+
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
     // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end; the
