@@ -294,6 +294,12 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         TapDialog("Upgrade", 1);
         Until(() => Shown("_upgradeItems[0]._upgradeCurrentCost: 1000") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 0"), "the gold given");
         BackToVillage();
+        // The contribution ranks what each member gave.
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildContribute");
+        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's ranking");
+        BackToVillage();
 
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
