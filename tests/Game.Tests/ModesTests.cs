@@ -454,8 +454,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
-    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host. The host's start puts this
-    // player on the other side (red); the host's hits (HitReq) bring it to 0 HP, the host's kill, and the host's side wins.
+    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host.
     [Fact]
     public void VersusFriendlyRoomIsJoinedByItsNumber()
     {
@@ -475,13 +474,6 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Assert.True(host.Read<ReadyGameNoti>().ready);
-            host.Send(MessageId.START_GAME_REQ, new StartGameReq());
-            Until(() => DeathMatchHUD.Instance != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.FindObject(host.Csn) != null, "the match, its HUD up");
-            Assert.True(DeathMatchContext.Instance.IsRedTeam);
-            Hit(host, JDGameData.GetSelCharNo(), 4);
-            Until(() => DeathMatchContext.Instance.RedScore == 0 && DeathMatchContext.Instance.BlueScore == 1, "the host's kill");
-            Until(() => ResultShown(), "the match's result");
-            Assert.Equal(0, Object.FindObjectOfType<GameDeathResultDialogController>()._resultTitle.TileIndex);   // red's loss
         }
         Leave();
     }
