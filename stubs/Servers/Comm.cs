@@ -53,7 +53,7 @@ namespace Servers
             server.On<CreateFriendReq>((s, req) =>
             {
                 Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Account other = Store.OwnerOf(c.Csn);
                 if (s.Account.Selected != null && !other.FriendRequests.Contains(s.Account.Selected.Csn)) other.FriendRequests.Add(s.Account.Selected.Csn);
                 return Answers.Msg<CreateFriendAns>();
@@ -78,7 +78,7 @@ namespace Servers
             // A friend point sent: both friends get 10.
             server.On<FriendPointReq>((s, req) =>
             {
-                if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Store.OwnerOf(req.friendCsn).FriendPoint += 10;
                 s.Account.FriendPoint += 10;
                 return Answers.Msg<FriendPointAns>(new { rest = s.Account.FriendPoint });
@@ -86,7 +86,7 @@ namespace Servers
             server.On<CharDetailReq>((s, req) =>
             {
                 Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 return Answers.Msg<CharDetailAns>(new
                 {
                     charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList() }),
@@ -97,8 +97,10 @@ namespace Servers
             {
                 Character me = s.Account.Selected;
                 var noti = Answers.Msg<ChatNoti>(new { req.category, req.message, charName = me?.Name ?? "", csn = me?.Csn ?? 0 });
-                // a line goes to the others on the sender's channel
-                foreach (Session o in Online.Where(o => o != s && o.Channel == s.Channel).ToList()) o.Send(MessageId.COMM_CHAT_NOTI, noti);
+                // a line goes to the others on the sender's channel; a room's alert (ALERTED) to the others in the sender's game room
+                uint room = req.category == ChatType.ALERTED ? Game.RoomOf(s.Account) : 0;
+                foreach (Session o in Online.Where(o => o != s && (req.category == ChatType.ALERTED ? room != 0 && Game.RoomOf(o.Account) == room : o.Channel == s.Channel)).ToList())
+                    o.Send(MessageId.COMM_CHAT_NOTI, noti);
                 return Answers.Msg<ChatAns>();
             });
             server.On<ChatReq2>((s, req) =>
@@ -129,10 +131,13 @@ namespace Servers
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>
             {
-                var ranked = Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(c => c.Level).ThenBy(c => c.Csn).ToList();
+                // The tower's contribution (RT_Tower_Attack) ranks the guild's members by what they gave it; the others, levels.
+                bool given = req.rankType == (uint)RankType.RT_Tower_Attack;
+                var ranked = (given ? s.Account.Guild?.Members.Select(m => m.Selected).Where(c => c != null) ?? Enumerable.Empty<Character>() : Store.Accounts.SelectMany(a => a.Chars))
+                    .OrderByDescending(c => given ? c.Given : c.Level).ThenBy(c => c.Csn).ToList();
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
-                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.Level * 100, guildName = c.Owner.Guild?.Name ?? "",
+                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = given ? c.Given : c.Level * 100, guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
                 var mine = infos.FirstOrDefault(r => r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new
@@ -187,14 +192,14 @@ namespace Servers
                 uint tier = s.Account.Guild == null ? 0 : Attended(s.Account.Guild);
                 if (tier == 0) return Answers.Msg<AttendanceGuildRewardAns>(new { errorCode = ErrorCode.NO_GUILD });
                 s.Account.GuildRewardTime = Now();
-                s.Account.Mails.Add(new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier });
+                Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
                 return Answers.Msg<AttendanceGuildRewardAns>();
             });
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
             {
                 Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
-                if (c == null || s.Account.Guild == null) return Answers.Msg<InviteGuildMemberAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                if (c == null || s.Account.Guild == null) return Answers.Msg<InviteGuildMemberAns>(new { errorCode = c == null ? ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND : ErrorCode.NO_GUILD });
                 if (!s.Account.Guild.Invited.Contains(c.Csn)) s.Account.Guild.Invited.Add(c.Csn);
                 return Answers.Msg<InviteGuildMemberAns>();
             });
@@ -237,6 +242,8 @@ namespace Servers
                 g.Vices.Remove(m);
                 m.Guild = null;
                 if (g.Members.Count == 0) Store.Guilds.Remove(g);
+                // one sent away is told by a mail (MT_BANGUILD, naming the guild)
+                if (m != s.Account) Game.Post(m, new Mail { MailNo = Store.NextId(), Type = MailInfo.MailType.MT_BANGUILD, Target = g.Name });
                 return Answers.Msg<DeleteGuildMemberAns>();
             });
             return server;

@@ -14,6 +14,7 @@ namespace Servers
     {
         public Account Owner;
         public uint Csn, ClassType, Level = 1, Exp, SlotNo, InvenSize = 30, RuneSetNo = 1;
+        public uint Given;   // what it gave to its guild's tower (UpgradeGuildTowerReq), its contribution's rank
         public string Name;
         public List<ItemInfo> Items = new List<ItemInfo>();
         public List<SkillInfo> Skills = new List<SkillInfo>();
@@ -27,7 +28,10 @@ namespace Servers
     public class Mail
     {
         public uint MailNo, ItemType, Count;
-        public MailInfo.MailType Type;
+        public MailInfo.MailType Type = MailInfo.MailType.MT_LOGINBONUS;
+        public string Target = "";   // the name its message shows (a guild's, a friend's)
+        public DateTime Sent = DateTime.UtcNow;   // a mail is kept MailDays days from it
+        public const int MailDays = 7;
     }
 
     public class Guild

@@ -1,3 +1,4 @@
+using System.Linq;
 using obritia.Comm;
 using obritia.Game;
 using obritia.MessageId;
@@ -176,6 +177,46 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Boss raid: another player's leave keeps this player its room's host (LEAVE_ROOM_NOTI names the host), who starts the
+    // raid; the other player's hits (HitReq) fell the boss, and the raid is cleared (BOSS_RAID_END_NOTI) with their points.
+    [Fact]
+    public void BossRaidHostStartsAfterALeaveAndHitsFellTheBoss()
+    {
+        RaidLobby();
+        Command("send Menu_BossRaid(Clone) onBossList");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
+        Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder"), "the raid room");
+        var join = new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, roomNo = Network.Instance._roomContext.roomNo_ };
+        using (var hitter = new OtherPlayer("RaidHitter", 1))
+        {
+            using (var leaver = new OtherPlayer("RaidLeaver", 1))
+            {
+                leaver.Send(MessageId.ENTER_ROOM_REQ, join);
+                leaver.Read<obritia.Game.EnterRoomAns>();
+                Until(() => Shown("NameValue: RaidLeaver"), "the other player in the room");
+                leaver.Send(MessageId.LEAVE_ROOM_REQ, new obritia.Game.LeaveRoomReq());
+            }
+            Until(() => !Shown("NameValue: RaidLeaver"), "the other player gone");
+            Assert.Equal(JDGameData.GetSelCharNo(), Network.Instance._roomContext.hostObjectId_);
+            hitter.Send(MessageId.ENTER_ROOM_REQ, join);
+            hitter.Read<obritia.Game.EnterRoomAns>();
+            hitter.Send(MessageId.READY_GAME_REQ, new obritia.Game.ReadyGameReq { ready = true });
+            Until(() => Network.Instance._roomContext.players_.Exists(p => p.player.simpleInfo.name == "RaidHitter" && p.ready), "the hitter ready");
+            Command("send Menu_BossRaidRoom(Clone) onSkipIntroButton");
+            Until(() => BossRaidContext.Instance.SkipIntro && !UIManager.instance.blockInput, "the intro skipped");
+            Command("send Menu_BossRaidRoom(Clone) onReadyButton");
+            hitter.Read<obritia.Game.StartGameNoti>();
+            Until(() => BossRaidContext.Instance.BossObject != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the raid's boss");
+            uint boss = BossRaidContext.Instance.BossObject.GetComponent<TorchMobAIController>().GetObjectId();
+            Hit(hitter, boss, 70);
+            Until(() => Object.FindObjectOfType<GameBossResultDialogController>() != null && Shown("RaidHitter"), "the raid cleared, its result");
+        }
+        Leave();
+    }
+
     /// <summary>
     /// The raid of that stage loads with this player in it and the server's boss (its HP from the data); the pause menu
     /// gives it up, or the server ends it when its time limit has run (the boss flees), back to the raid lobby.
@@ -230,6 +271,34 @@ public class ModesTests : IClassFixture<ModesPlay>
         Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
+        Leave();
+    }
+
+    // Versus: the host's start with a player not ready alerts the room's players to get ready (ChatReq ALERTED); the alert
+    // reaches that player, and no one outside the room.
+    [Fact]
+    public void RoomsGetReadyAlertReachesOnlyItsPlayers()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
+        Command("send Menu_DeathMatch(Clone) onStartButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        using (var slow = new OtherPlayer("Slowpoke", 1))
+        using (var slowComm = new OtherPlayer(slow.Csn))
+        using (var outsider = new OtherPlayer(_play.PalCsn))
+        {
+            var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
+            slow.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = toMatch });
+            slow.Read<EnterRoomAns>();
+            Until(() => Shown("NameValue: Slowpoke"), "the other player in the room");
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Assert.Contains("Slowpoke", slowComm.Read<ChatNoti>().message);
+            slowComm.Send(MessageId.COMM_CHAT_REQ_2, new ChatReq2 { category = ChatType.WHISPER, message = "later", targetCsn = _play.PalCsn });
+            Assert.Equal("later", outsider.Read<ChatNoti>().message);   // the alert did not come before it
+        }
         Leave();
     }
 
@@ -311,6 +380,34 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // One-on-one: the pause menu opens the match's dialog with each side's row, whose continue goes on; the other player's hits
+    // (HitReq) bring this player to 0 HP, the other's kill, so when the time runs out this player has lost.
+    [Fact]
+    public void OneOnOnePausesAndAKillDecidesTheMatch()
+    {
+        using (OtherPlayer rival = Duel("Striker"))
+        {
+            Command("send UI_PauseMenu OnPause");
+            Until(() => Shown("_blueEntries[0].CharName: Moder") && Shown("_redEntries[0].CharName: Striker"), "the pause dialog's rows");
+            Command("send Game_Dialog_Death_Resurrect(Clone) onContinue");
+            Until(() => !JDConfig.Instance.MenuPhase, "going on");
+            Hit(rival, JDGameData.GetSelCharNo(), 4);
+            GameOneOnOneResultDialogController result = null;
+            Until(() => (result = Object.FindObjectOfType<GameOneOnOneResultDialogController>()) != null, "the result");
+            Assert.Equal(1, result._resultTitle.TileIndex);   // a loss
+            Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
+        }
+        Leave();
+    }
+
+    /// <summary>The other player's hits on a target, with its first skill as its client sends them (HitReq).</summary>
+    static void Hit(OtherPlayer hitter, uint target, int times)
+    {
+        uint skill = (uint)ObjectManager.Instance.FindObject(hitter.Csn).GetComponent<TorchPCSimulatedController>()._skillList.Keys.First();
+        for (int i = 0; i < times; i++)
+            hitter.Send(MessageId.HIT_REQ, new HitReq { objectId = hitter.Csn, skillIndex = skill, targets = { new HitReq.TargetInfo { objectId = target } } });
+    }
+
     /// <summary>From the village's versus dialog's one-on-one: asks for a match, pairs a new player with this one in its
     /// room, and has the other ready, so that the match starts; returns once it has loaded with its opponent.</summary>
     static OtherPlayer Duel(string name)
@@ -378,6 +475,23 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Assert.True(host.Read<ReadyGameNoti>().ready);
         }
+        Leave();
+    }
+
+    // Versus, friendly: a number that no room has is answered with the client's message for it, and the game goes on.
+    [Fact]
+    public void VersusNumberThatNoRoomHasIsNotFound()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+        Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
+        Type("Dialog_Versus(Clone)/_edNumberField", "9999");
+        Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: 9999"), "the number typed");
+        Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
+        Until(() => Shown("_ContentText: The room was not found.") && !UIManager.instance.blockInput, "the room not found");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
         Leave();
     }
 
