@@ -1770,7 +1770,7 @@ namespace obritia.Game
         PVP_Solo_Menu = 10, RTYPE_ONEONONE_MENU = 10, Daily_Dungeon = 11, DAILY = 11, RT_DAILY_DUNGEON = 11,
         RTYPE_DAILYDUNGEON = 11, Multi_Labyrinth = 12, LABYRINTH = 12, RTYPE_LABYRINTH = 12,
         Multi_Tower = 13, GUILD_TOWER = 13, RTYPE_TOWER_BATTLE = 13, PVP_Juggernaut = 14, PVP_Avatar = 15,
-        TUTO = 16, EVENT1v1 = 17, PVP_IDLE = 18, FRIENDLY_MATCH = 19, DAILY_READY = 20, PVE = 21,
+        TUTO = 16, EVENT1v1 = 17, PVP_IDLE = 18, FRIENDLY_MATCH = 19, DAILY_READY = 20, PVE = 2,
         PVPTeam = 22, RT_SINGLE_ERROR_SHORT = 23, RT_GUERRILLA_ARENA_DEATHMATCH = 24, TRAINING = 25,
         DUEL = 26, EVENT = 27, PlayGround = 28, ProtectTheGold = 29, DefenceBattle = 30, Quest = 31,
         SubQuest = 32, EventQuest = 33, ROOM_TYPE_COUPLE = 34, ROOM_TYPE_FRIEND = 35, ROOM_TYPE_PUBLIC = 36,
