@@ -129,10 +129,11 @@ namespace Servers
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>
             {
-                var ranked = Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(c => c.Level).ThenBy(c => c.Csn).ToList();
+                // Ranked by the points each character played in the ranking's kind (RankType).
+                var ranked = Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(c => c.RankPoints.GetValueOrDefault(req.rankType)).ThenBy(c => c.Csn).ToList();
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
-                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.Level * 100, guildName = c.Owner.Guild?.Name ?? "",
+                    rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = c.RankPoints.GetValueOrDefault(req.rankType), guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
                 var mine = infos.FirstOrDefault(r => r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new

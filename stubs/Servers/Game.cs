@@ -128,8 +128,8 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select((o, i) => i == 0 ? 3u : 2u).ToList(),
                     });
                 }
-                // A daily dungeon's or labyrinth's floor: its mobs appear (Floor).
-                if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH) Floor(s);
+                // A daily dungeon's, labyrinth's or crack's floor: its mobs appear (Floor).
+                if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH || s.RoomType == RoomType.Crack) Floor(s);
                 // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
                 if (s.RoomType == RoomType.BOSSRAID)
                 {
@@ -542,15 +542,20 @@ namespace Servers
                 ToRoom(s, "ROULETTE_NOTI", Answers.Msg<RouletteNoti>(new { itemInfo = item, objectId = a.Selected.Csn, posIndex = 0 }));
                 return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = 0, rest = Store.Rest(a, Store.Gem) });
             });
-            // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the first.
+            // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the floor
+            // after the last it cleared (EndFloor), with its points; a daily dungeon's retry (gems, three a character) plays
+            // the last cleared floor again.
             server.On<DailyDungeonInfoReq>((s, req) =>
             {
+                Character c = s.Account.Selected;
+                if (req.rerun && c.DailyReruns >= 3) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = ErrorCode.ERROR_DAILY_DUNGEON_RETRY_COUNT_EXPIRED });
                 if (req.rerun && !Store.Pay(s.Account, Store.Gem, RerunGem)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (req.rerun) { c.DailyReruns++; c.DailyFloor = Math.Max(1, c.DailyFloor - 1); }
                 return Answers.Msg<DailyDungeonInfoAns>(new
                 {
                     floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
-                    nextFloor = 1, isRerun = req.rerun, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = 86400,
-                    nextSeasonRestTime = 86400, typeRemainSec = 86400, todayMaxPoint = 1000,
+                    nextFloor = c.DailyFloor, isRerun = req.rerun, rerunCount = c.DailyReruns, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = 86400,
+                    nextSeasonRestTime = 86400, typeRemainSec = 86400, todayMaxPoint = DailyMaxPoint, todayPoint = c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON),
                 });
             });
             server.On<LabyrinthInfoReq>((s, req) => Answers.Msg<LabyrinthInfoAns>(new
@@ -560,7 +565,7 @@ namespace Servers
                     floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
                     secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = 10,
                 }).ToList(),
-                curFloor = 1, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
+                curFloor = s.Account.Selected.LabyrinthFloor, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
             }));
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
             // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor.
@@ -1408,10 +1413,25 @@ namespace Servers
             return Answers.Msg<EndStageAns>();
         }
 
-        /// <summary>A floor's end noti: cleared (its round, 100 gold) or given up (round 0).</summary>
+        /// <summary>A labyrinth floor's gold, as its menu shows it (LabyrinthInfoAns): its first clear's on the player's floor (curFloor), a repeat's below it.</summary>
+        static uint LabyrinthGold(int floor, uint curFloor) { return floor < curFloor ? 500u : 1000u; }
+        const uint DailyMaxPoint = 1000;
+
+        /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily
+        /// floor its points, the player on to the next) or given up (round 0).</summary>
         static void EndFloor(Session s, bool clear)
         {
-            var rewards = clear ? new[] { Store.Gain(s.Account.Selected, Store.Gold, 100) } : null;
+            Character c = s.Account.Selected;
+            var floors = Data.Rows("StageTable").Where(r => r.Type == (uint)s.RoomType).ToList();
+            uint floor = (uint)floors.FindIndex(r => r.U("stageIndex") == s.StageIndex) + 1, point = clear ? 100u : 0;
+            uint gold = s.RoomType == RoomType.LABYRINTH ? LabyrinthGold((int)floor, c.LabyrinthFloor) : 100;
+            if (clear && s.RoomType == RoomType.LABYRINTH && floor == c.LabyrinthFloor && floor < floors.Count) c.LabyrinthFloor++;
+            if (clear && s.RoomType == RoomType.DAILY)
+            {
+                c.DailyFloor = Math.Max(c.DailyFloor, floor + 1);
+                c.RankPoints[(uint)RankType.DAILY_DUNGEON] = Math.Min(DailyMaxPoint, c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON) + point);
+            }
+            var rewards = clear ? new[] { Store.Gain(c, Store.Gold, gold) } : null;
             // A tower floor given up falls (status 2, no hp) until a member repairs it.
             GuildTowerInfo fallen = clear ? null : s.Account.Guild?.Towers.FirstOrDefault(t => s.RoomType == RoomType.GUILD_TOWER && t.stageIndex == s.StageIndex);
             if (fallen != null) { fallen.status = 2; fallen.hp = 0; }
@@ -1419,11 +1439,10 @@ namespace Servers
                 s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp = 1000, endHp = clear ? 1000 : 0, maxHp = 1000 }));
             else
             {
-                uint floor = (uint)Data.Rows("StageTable").Where(r => r.Type == (uint)s.RoomType).ToList().FindIndex(r => r.U("stageIndex") == s.StageIndex) + 1;
                 s.SendAfter("END_GAME_NOTI", Answers.Msg<EndGameNoti>(new
                 {
                     endType = clear ? EndGameNoti.EndType.ENDTYPE_KILLGUEST : 0, roundNo = clear ? floor : 0, rewards,
-                    dailyDungeonCtx = new { dungeonType = 1, floor, point = clear ? 100 : 0, nextFloor = floor + 1 },
+                    dailyDungeonCtx = new { dungeonType = 1, floor, point, nextFloor = floor + 1, nextFloorStageIndex = floor < floors.Count ? floors[(int)floor].U("stageIndex") : 0 },
                 }));
             }
         }

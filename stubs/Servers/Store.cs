@@ -20,6 +20,8 @@ namespace Servers
         public List<StageInfo> Stages = new List<StageInfo>();
         public List<ulong> Equipped = new List<ulong>();
         public List<RuneInfo> Runes = new List<RuneInfo>();   // two sets of four slots
+        public uint DailyFloor = 1, DailyReruns, LabyrinthFloor = 1;   // the daily dungeon's and the labyrinth's next floor, the daily retries
+        public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
     }
 
     public class Mail
