@@ -16,12 +16,15 @@ public class StageTests : IClassFixture<StagePlay>
 {
     public StageTests(StagePlay play) { }
 
-    // A won campaign stage: its result shows the loot and the challenge's reward (the server's answer), its retry starts the
-    // stage again, and the next win's close goes back to the village's stage menu.
+    // A won campaign stage: its result shows the stage's name, the time played (the stage room's timer), the loot and the
+    // challenge's reward (the server's answer), its retry starts the stage again, and the next win's close goes back to the
+    // village's stage menu.
     [Fact]
     public void WonStageShowsItsRewardsRetriesAndCloses()
     {
         GameSingleResultDialogController result = WinFirstStage();
+        Assert.Equal("Frost Valley 1 cleared", result._stageTitle.Text);
+        Assert.NotEqual(string.Format(TorchStringTable.Instance.GetString("result_clear_f"), 0, 0), result._clearTime.Text);
         Assert.True(result._rewards[0].Assigned && result._rewardPanel.activeSelf);
         Command("send Game_Dialog_Single_Result(Clone) onRetryButton");
         Until(() => !GameSingleResultDialogController.Showing() && GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage started again");
@@ -106,6 +109,35 @@ public class StageTests : IClassFixture<StagePlay>
         BackToVillage();
     }
 
+    // The stage room has one value under each name the code gives it: the entry's (RTYPE_STAGE), the answer's handling (PVE),
+    // the config's (Single_Normal) and the loading screens' (RT_SINGLE_STAGE, ROOM_TYPE_SINGLE).
+    [Fact]
+    public void StageRoomIsOneValueUnderAllItsNames()
+    {
+        foreach (obritia.Game.RoomType name in new[] { obritia.Game.RoomType.PVE, obritia.Game.RoomType.Single_Normal, obritia.Game.RoomType.RT_SINGLE_STAGE, obritia.Game.RoomType.ROOM_TYPE_SINGLE })
+            Assert.Equal(obritia.Game.RoomType.RTYPE_STAGE, name);
+    }
+
+    // The stage menu's second point starts its own stage (the table's stage 2, normal), with its mob; it is given up.
+    [Fact]
+    public void SecondStagePointStartsItsOwnStage()
+    {
+        if (JDGameData.GetSelCharStage(1, (uint)StageTable.Difficulty.Normal)?.grade > 0 != true)
+        {
+            WinFirstStage();
+            Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
+        }
+        else Command("send CampaignPortal MakeEnter");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[1].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[1].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the second stage's dialog");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => JDConfig.Instance._levelIndex == 102 && GameObject.FindObjectOfType<TorchMobAIController>() != null, "the second stage's mob");
+        PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        BackToVillage();
+    }
+
     internal static bool DialogShown(string title)
     {
         return System.Linq.Enumerable.Any(Object.FindObjectsOfType<DialogBackground>(), d => d.gameObject.activeInHierarchy && d._TitleText.Text == title);
@@ -149,9 +181,10 @@ public class DungeonTests : IClassFixture<DungeonPlay>
 {
     public DungeonTests(DungeonPlay play) { }
 
-    // Daily dungeon: its floor (EnterRoom, StartGame once loaded) holds the server's mob; the warrior's skill, tapped until it
-    // dies (HitReq answered by DAMAGE_NOTI), clears the floor (END_GAME_NOTI): the result shows, and its close goes back to the
-    // daily dungeon's menu.
+    // Daily dungeon: its floor (EnterRoom, StartGame once loaded) holds the server's mob; a drag on the joystick walks the player
+    // as in the village (the ground under the whole level); the warrior's skill, tapped until the mob dies (HitReq answered by
+    // DAMAGE_NOTI), clears the floor (END_GAME_NOTI): the result shows, and its close goes back to the daily dungeon's menu, which
+    // shows the floor's points and the next floor, and whose retry plays the cleared floor again.
     [Fact]
     public void DailyDungeonFloorIsFoughtToItsResult()
     {
@@ -160,11 +193,28 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1") && !UIManager.instance.blockInput, "the daily dungeon's info");
         Command("send Menu_Daily(Clone) onStartNext");
         FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
+        Until(() => Object.FindObjectOfType<TorchMobAIController>() != null, "the floor's mob");
+        Transform pc = ObjectManager.Instance.GetLocalPC();
+        Vector3 from = pc.position;
+        Command("touch 200 200 200 320 2");
+        Assert.True(Vector3.Distance(from, pc.position) > 5f, "walked " + Vector3.Distance(from, pc.position));
+        Command("touch 200 200 200 80 2");   // and back, within the skill's reach of the mob
+        Assert.True(Vector3.Distance(from, pc.position) < 2f, "back " + Vector3.Distance(from, pc.position));
         FightFloor();
         GameDailyDungeonResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameDailyDungeonResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
         Command("send Game_Dialog_DailyDungeon_Result(Clone) onCloseButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Daily(Clone)/_currFloorLevel"), "back in the daily dungeon's menu");
+        // The menu shows the server's kept state: the next floor, the floor's points, and this player first in the ranking.
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 2") && Shown("_currAccumScore: 100/1000")
+            && Shown("Menu_Daily(Clone)/_rankItems[0].NameValue: Delver") && !UIManager.instance.blockInput, "back in the daily dungeon's menu, on floor 2");
+        // Its retry, enabled now, asks to confirm its gems; the confirm plays the cleared floor again.
+        DailyDungeonController menu = Object.FindObjectOfType<DailyDungeonController>();
+        Assert.True(menu._retryButton.controlIsEnabled);
+        uint gems = JDGameData.Gem;
+        Command("send Menu_Daily(Clone) onRetry");
+        Until(() => menu._retryDialogContent.DB != null && menu._rdCount.Text == "Retries: 0/3" && !UIManager.instance.blockInput, "the retry's dialog");
+        Assert.True(Engine.Tap(menu._retryDialogContent.DB._buttons[1].Button.gameObject));
+        Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1") && JDGameData.Gem < gems, "floor 1 again");
         BackToVillage();
     }
 
@@ -176,13 +226,34 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonLabyrinth");
         Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
+        uint gold = JDGameData.Gold;
         Command("send Menu_Labyrinth(Clone) onEnterButton");
         FloorStarted(() => JDConfig.Instance.IsLabyrinth());
         FightFloor();
+        Until(() => JDGameData.Gold == gold + 1000, "the floor's gold, as its menu showed it");
         GameLabyrinthResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
         Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold"), "back in the labyrinth's menu");
+        BackToVillage();
+    }
+
+    // Crack: its point on the stage menu opens its floor (energy paid); the crack's mob appears and falls to the player's hits,
+    // and the crack ends in its result dialog with its reward, whose close goes back to the village.
+    [Fact]
+    public void CracksMobFallsAndItEndsInItsResult()
+    {
+        Command("send CampaignPortal MakeEnter");
+        Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        uint gold = JDGameData.Gold;
+        Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
+        FloorStarted(() => JDConfig.Instance.IsCrack());
+        FightFloor();
+        GameCrackResultDialogController result = null;
+        Until(() => (result = Object.FindObjectOfType<GameCrackResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the crack's result");
+        Assert.Equal(gold + 100, JDGameData.Gold);
+        Command("send Game_Dialog_Crack_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
     }
 
