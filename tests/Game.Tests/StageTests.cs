@@ -247,6 +247,12 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null && !UIManager.instance.blockInput, "the stage menu");
         uint gold = JDGameData.Gold;
         Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
+        // Its room's dialog: the host's start.
+        string start = TorchStringTable.Instance.GetString("game_start");
+        DialogBackground room = null;
+        Until(() => (room = System.Linq.Enumerable.LastOrDefault(Object.FindObjectsOfType<DialogBackground>(), d => d.gameObject.activeInHierarchy && d._buttons.Length > 1
+            && d._buttons[1].Button.Text.StartsWith(start))) != null && !UIManager.instance.blockInput, "the crack's room");
+        Assert.True(Engine.Tap(room._buttons[1].Button.gameObject));
         FloorStarted(() => JDConfig.Instance.IsCrack());
         FightFloor();
         GameCrackResultDialogController result = null;
