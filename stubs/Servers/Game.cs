@@ -2,7 +2,7 @@
 // request that the answer needs, built from the request and the account kept in Store; any other
 // request gets its answer type with errorCode OK (TcpServer). Rooms keep their players; matches and raids
 // run on plain timed rules; no combat is computed (hits never become damage), so no one is killed, but for a daily
-// dungeon's or labyrinth's floor, whose mobs a player's hits wear down by a plain rule (Hit).
+// dungeon's, labyrinth's or crack's floor, whose mobs a player's hits wear down by a plain rule (Hit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -842,7 +842,7 @@ namespace Servers
         static readonly Dictionary<uint, Dictionary<uint, uint>> FloorMobs = new Dictionary<uint, Dictionary<uint, uint>>();   // a floor's room -> its mobs' HP left
 
         /// <summary>
-        /// A daily dungeon's or labyrinth's floor: the mobs of its stage (Data/mobs.json) appear in front of the player once its scene
+        /// A daily dungeon's, labyrinth's or crack's floor: the mobs of its stage (Data/mobs.json) appear in front of the player once its scene
         /// has loaded (SPAWN_OBJECT_NOTI, their HP from the data).
         /// </summary>
         static void Floor(Session s)
