@@ -258,6 +258,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         GameCrackResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameCrackResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the crack's result");
         Assert.Equal(gold + 100, JDGameData.Gold);
+        Until(() => Shown("Game_Dialog_Crack_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the crack's reward on its result");
         Command("send Game_Dialog_Crack_Result(Clone) onCloseButton");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
