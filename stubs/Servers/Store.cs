@@ -23,6 +23,8 @@ namespace Servers
         public List<RuneInfo> Runes = new List<RuneInfo>();   // two sets of four slots
         public bool Blessed;   // the level-up blessing's package bought
         public HashSet<uint> BlessTaken = new HashSet<uint>();   // the blessing's levels whose reward was taken
+        public uint DailyFloor = 1, DailyReruns, LabyrinthFloor = 1;   // the daily dungeon's and the labyrinth's next floor, the daily retries
+        public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
     }
 
     public class Mail
