@@ -199,11 +199,11 @@ public class MenusTests
             Playthrough.Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
             Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-            // The stage (11xx, the first point on the normal difficulty) has no tips of its own: its group's, single_tip_11xx_<n>, are shown.
+            // The stage (101, the first point on the normal difficulty) has no tips of its own: its group's, single_tip_1xx_<n>, are shown.
             LoadingController page = null;
             Playthrough.Until(() => (page = UnityEngine.Object.FindObjectOfType<LoadingController>()) != null && page._tipText.Text != "", "the loading screen's tip");
-            Assert.Equal(11u, JDConfig.Instance._levelIndex / 100);
-            Assert.Contains(page._tipText.Text, Enumerable.Range(0, 2).Select(n => TorchStringTable.Instance.GetString("single_tip_11xx_" + n)));
+            Assert.Equal(1u, JDConfig.Instance._levelIndex / 100);
+            Assert.Contains(page._tipText.Text, Enumerable.Range(0, 5).Select(n => TorchStringTable.Instance.GetString("single_tip_1xx_" + n)));
         }
     }
 
