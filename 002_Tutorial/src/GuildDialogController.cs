@@ -1377,8 +1377,8 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 				yield break;
 			}
 			
-			// The local member list gets the creator as its first entry, built from local data
-			// instead of a server round-trip.
+			// The local member list gets the creator as its first entry at once, built from local
+			// data; the server's list, with the guild's member limit, follows.
 			JDGameData.SetGuildInfo(ans.guildInfo, ans.guildMemberInfo);
 			
 			FriendInfo friendInfo = new FriendInfo();
