@@ -73,6 +73,18 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToVillage();
     }
 
+    /// <summary>The raid lobby's boss list makes a public room (past its low reward warning), with this player in it.</summary>
+    static void PublicRaidRoom()
+    {
+        RaidLobby();
+        Command("send Menu_BossRaid(Clone) onBossList");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
+        Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder") && !UIManager.instance.blockInput, "the raid room");
+    }
+
     /// <summary>The village's shortcut to the boss raid lobby. A tap while the village's own request runs is dropped
     /// (RalraTialageController._inTransaction): a player taps again.</summary>
     static void RaidLobby()
@@ -97,13 +109,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void BossRaidListMakesARoomAndInvitesAFriend()
     {
-        RaidLobby();
-        Command("send Menu_BossRaid(Clone) onBossList");
-        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
-        Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
-        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
-        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_BossRaidRoom(Clone)/_roomTitle") && Shown("Lv. 20") && Shown("_charPanels[0].NameValue: Moder"), "the raid room");
+        PublicRaidRoom();
+        Until(() => Shown("Menu_BossRaidRoom(Clone)/_roomTitle") && Shown("Lv. 20"), "the raid room's title and level");
 
         using (var pal = new OtherPlayer(_play.PalCsn))
         {
@@ -182,13 +189,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void BossRaidHostStartsAfterALeaveAndHitsFellTheBoss()
     {
-        RaidLobby();
-        Command("send Menu_BossRaid(Clone) onBossList");
-        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
-        Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
-        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
-        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder"), "the raid room");
+        PublicRaidRoom();
         var join = new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, roomNo = Network.Instance._roomContext.roomNo_ };
         using (var hitter = new OtherPlayer("RaidHitter", 1))
         {
