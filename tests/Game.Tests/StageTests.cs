@@ -182,8 +182,9 @@ public class DungeonTests : IClassFixture<DungeonPlay>
     public DungeonTests(DungeonPlay play) { }
 
     // Daily dungeon: its floor (EnterRoom, StartGame once loaded) holds the server's mob; a drag on the joystick walks the player
-    // as in the village (the ground under the whole level); the warrior's skill, tapped until the mob dies (HitReq answered by
-    // DAMAGE_NOTI), clears the floor (END_GAME_NOTI): the result shows, and its close goes back to the daily dungeon's menu, which
+    // as in the village (the ground under the whole level); auto (the HUD's button) walks it back to the mob and its normal attack
+    // (skill 0, within its reach) hits until the mob dies (HitReq answered by DAMAGE_NOTI), which clears the floor (END_GAME_NOTI):
+    // the result shows, and its close goes back to the daily dungeon's menu, which
     // shows the floor's points and the next floor, and whose retry plays the cleared floor again.
     [Fact]
     public void DailyDungeonFloorIsFoughtToItsResult()
@@ -198,9 +199,9 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Vector3 from = pc.position;
         Command("touch 200 200 200 320 2");
         Assert.True(Vector3.Distance(from, pc.position) > 5f, "walked " + Vector3.Distance(from, pc.position));
-        Command("touch 200 200 200 80 2");   // and back, within the skill's reach of the mob
-        Assert.True(Vector3.Distance(from, pc.position) < 2f, "back " + Vector3.Distance(from, pc.position));
-        FightFloor();
+        Command("send UICamera OnBtnAuto");   // auto walks the player back to the mob and fights it, without a touch
+        TorchMobAIController mob = Object.FindObjectOfType<TorchMobAIController>();
+        Until(() => mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob felled by auto");
         GameDailyDungeonResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameDailyDungeonResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
         Command("send Game_Dialog_DailyDungeon_Result(Clone) onCloseButton");
