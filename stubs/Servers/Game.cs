@@ -951,7 +951,7 @@ namespace Servers
             return true;
         }
 
-        /// <summary>A player at 0 HP died: the hitter's kill, the room told each side's kills (DEATH_MATCH_KILL_NOTI).</summary>
+        /// <summary>A player at 0 HP died: the hitter's kill, the room told each side's kills (DEATH_MATCH_KILL_NOTI) and each player's (DEATH_MATCH_INFO_NOTI).</summary>
         static void Kill(Session s, Fight fight, uint killer, uint victim)
         {
             fight.Kills[killer] = Fight.Of(fight.Kills, killer) + 1;
@@ -959,6 +959,18 @@ namespace Servers
             var noti = Answers.Msg<DeathMatchKillNoti>(new { blueTeamPoint = fight.Side(false), redTeamPoint = fight.Side(true) });
             s.SendAfter("DEATH_MATCH_KILL_NOTI", noti);
             ToRoom(s, "DEATH_MATCH_KILL_NOTI", noti);
+            // Each player's kills and deaths (their HUD's own score, the result's rows) in the match's info again, with each side's kills.
+            Func<bool, object> side = red => new
+            {
+                point = fight.Side(red),
+                userInfos = FloorMobs[s.Room].Keys.Where(id => fight.Red.Contains(id) == red).Select(id => new
+                {
+                    objectId = id, killCount = Fight.Of(fight.Kills, id), deathCount = Fight.Of(fight.Deaths, id), point = Fight.Of(fight.Kills, id),
+                }).ToList(),
+            };
+            var info = Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = side(false), redTeam = side(true) });
+            s.SendAfter("DEATH_MATCH_INFO_NOTI", info);
+            ToRoom(s, "DEATH_MATCH_INFO_NOTI", info);
         }
 
         /// <summary>A raid's boss has fallen: the raid is cleared (BOSS_RAID_END_NOTI), each player's points the damage it did, highest first.</summary>
