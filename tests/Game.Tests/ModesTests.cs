@@ -73,6 +73,18 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToVillage();
     }
 
+    /// <summary>The village's versus shortcut to the personal ladder's lobby, whose start makes a room with this player in it.</summary>
+    static void PersonalLadderRoom()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
+        Command("send Menu_DeathMatch(Clone) onStartButton");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+    }
+
     /// <summary>The raid lobby's boss list makes a public room (past its low reward warning), with this player in it.</summary>
     static void PublicRaidRoom()
     {
@@ -256,13 +268,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
-        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
-        Command("send Menu_DeathMatch(Clone) onStartButton");
-        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
-        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        PersonalLadderRoom();
         // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
         // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
         Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
@@ -280,13 +286,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void RoomsGetReadyAlertReachesOnlyItsPlayers()
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
-        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
-        Command("send Menu_DeathMatch(Clone) onStartButton");
-        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
-        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        PersonalLadderRoom();
         using (var slow = new OtherPlayer("Slowpoke", 1))
         using (var slowComm = new OtherPlayer(slow.Csn))
         using (var outsider = new OtherPlayer(_play.PalCsn))
