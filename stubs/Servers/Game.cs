@@ -406,7 +406,7 @@ namespace Servers
                 });
             });
             // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
-            // and makes the item the next grade's of its category a level higher, for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
+            // and makes the item the next grade's of its category a level higher, its enchant from 0 (as the preview shows it), for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
             // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
             // (StoneGem), the gold (a gem a 1000).
             server.On<FusionItemInfoReq>((s, req) =>
@@ -434,9 +434,9 @@ namespace Servers
                 if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gem) });
                 Store.Pay(c.Owner, Store.Gold, golds);
                 mats.ForEach(m => c.Items.Remove(m));
-                if (stone != null) stone.stackCount -= stones;
-                item.itemLevel++;
-                item.itemType = FusedTo(item.itemType);
+                if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
+                ItemInfo made = Store.NewItem(FusedTo(item.itemType), 1);
+                Answers.Set(item, new { made.itemType, itemLevel = item.itemLevel + 1, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
                 return Answers.Msg<FusionItemAns>(new
                 {
                     itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
