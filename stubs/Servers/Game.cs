@@ -273,13 +273,14 @@ namespace Servers
                 Store.Pay(c.Owner, Store.Gem, gems);
                 if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
                 else Enchant(c, item, req.materials, req.enchantGem);
+                item.evolvable = item.enchantLevel == item.maxEnchantLevel && EvolvesTo(item.itemType) != null;
                 return Answers.Msg<EnchantItemAns>(new
                 {
-                    item.enchantLevel, item.exp, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                    item.enchantLevel, item.exp, item.evolvable, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
                 });
             });
-            // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
-            // AvatarEnchantTable's row for its level.
+            // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
+            // for the gold or gems of AvatarEnchantTable's row for its level; a row priced 0 (the table's last) is its top level.
             server.On<EnchantAvatarReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
@@ -377,7 +378,9 @@ namespace Servers
                 });
             });
             // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
-            // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade.
+            // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade (an item at its top enchant level
+            // that has one is evolvable). An instant evolve pays gems for what is short, as the client prices it
+            // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (a gem a 1000).
             server.On<EvolveItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -395,14 +398,19 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 TableRow to = item == null ? null : EvolvesTo(item.itemType);
                 ItemInfo stone = to == null ? null : Store.Item(c, Stone(item.itemType));
-                if (stone == null || stone.stackCount == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                if (!Store.Pay(c.Owner, Store.Gold, 1000 * Grade(item.itemType))) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
-                stone.stackCount--;
+                uint grade = item == null ? 0 : Grade(item.itemType), stones = Math.Min(1, stone?.stackCount ?? 0), gold = 1000 * grade, golds = Math.Min(gold, Store.Rest(c.Owner, Store.Gold));
+                if (to == null || !req.instantEvolve && stones == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!req.instantEvolve && golds < gold) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                uint gems = !req.instantEvolve ? 0 : (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gem) });
+                Store.Pay(c.Owner, Store.Gold, golds);
+                // A used-up stack leaves the bag.
+                if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(to.U("itemType"), 1);
-                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, enchantLevel = 0 });
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
                 return Answers.Msg<EvolveItemAns>(new
                 {
-                    itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
+                    itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone }.Where(x => x != null).ToList(),
                 });
             });
             // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)

@@ -356,6 +356,47 @@ public class BagTests
     }
 
     [Fact]
+    public void TheChestAtItsTopLevelEvolvesAtOnceForTheGemOfTheGoldItLacks()
+    {
+        using (new Playthrough())
+        {
+            OpenBag("BagEvolveInstant");
+            // The sword's repair (400) and the rune bag's expansion (10000) leave 600 gold, short of the chest's evolve.
+            Command("send Menu_Inventory(Clone) OnButtonRepairAll");
+            TapDialog("inven_dialog_repair_all_title", 1);
+            Until(() => JDGameData.Gold == 10600, "the sword repaired");
+            Assert.True(TopMenuController.ShowInvenExpandDialog(true));
+            TapDialog("inven_dialog_expand_title", 1);
+            Engine.RunFrames(2);
+            TapDialog("inven_dialog_expand_title", 1);
+            Until(() => JDGameData.Gold == 600 && !UIManager.instance.blockInput, "the rune bag expanded");
+            // The magic chest, enchanted to its top level for 28 gems (a gem each 200 of its maxExp), is evolvable.
+            Tap(300101);
+            Command("send Menu_Inventory(Clone) OnButtonEnchant");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_enchant_title")) && !UIManager.instance.blockInput, "the enchant menu");
+            Command("send Menu_Modify(Clone) OnButtonEnchantMax");
+            TapDialog("modify_dialog_enchant_maximum_title", 1);
+            Until(() => Shown("Menu_Modify(Clone)/_enchantEnchantText: 10/10") && JDGameData.GetSelCharItem(300101u).evolvable && !UIManager.instance.blockInput, "the chest at its top level");
+            Command("key Escape");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag again");
+            Tap(300101);
+            Command("send Menu_Inventory(Clone) OnButtonEnchant");
+            Until(() => Bag._evolveDialogContent.DB != null && !UIManager.instance.blockInput, "the evolve dialog");
+            // Its instant button: the instant dialog lists the missing gold for a gem (a gem a 1000), the stone being there.
+            Assert.True(Engine.Tap(Bag._evolveDialogContent.DB._buttons[2].Button.gameObject));
+            Until(() => Bag._evolveInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant evolve's dialog");
+            Assert.True(Shown("Mat1/gem_count: 1") && Bag._evolveInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
+            Assert.True(Engine.Tap(Bag._evolveInstantMaterialContent.DB._buttons[1].Button.gameObject));
+            Until(() => JDGameData.GetSelCharItem(300102u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 71"), "the chest evolved");
+            // The used-up stone leaves the bag: the server holds it no more.
+            var select = new RPCContext();
+            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
+            Until(() => select._ans != null, "the character's data");
+            Assert.DoesNotContain(Network.Instance.Deserialize<obritia.Game.CharSelectAns>(select._ans).charData.items, i => i.itemType == 3020000);
+        }
+    }
+
+    [Fact]
     public void TheRingIsFusedWithAnother()
     {
         using (new Playthrough())
