@@ -19,6 +19,7 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        const int RuneSlots = 6, CraftSlots = 4;   // the recipes a list holds (the rune shop's panels, the workshop's entries)
         // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
@@ -279,8 +280,8 @@ namespace Servers
                     item.enchantLevel, item.exp, item.evolvable, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
                 });
             });
-            // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
-            // for the gold or gems of AvatarEnchantTable's row for its level; a row priced 0 (the table's last) is its top level.
+            // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
+            // AvatarEnchantTable's row for its level.
             server.On<EnchantAvatarReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
@@ -494,15 +495,17 @@ namespace Servers
                 s.Account.Selected.RuneSetNo = req.setNo;
                 return Answers.Msg<ChangeRuneSetAns>();
             });
-            // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level.
+            // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
+            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew.
             server.On<CraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, CraftRefreshGem)
                 ? Answers.Msg<CraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<CraftListAns>(new
             {
-                recipes = Recipes().Select((r, i) => new
+                restTime = (float)ShopList(s.Account.Selected.CraftList, ref s.Account.Selected.CraftMade, Recipes(), CraftSlots, req.gemRefresh),
+                recipes = s.Account.Selected.CraftList.Select(t => Recipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
                     slotNo = i + 1, recipeNo = r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
                 }).ToList(),
-                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600f,
+                restGem = Store.Rest(s.Account, Store.Gem),
             }));
             server.On<CraftReq>((s, req) =>
             {
@@ -512,20 +515,22 @@ namespace Servers
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Gain(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
-            // The rune shop sells each rune of ItemDataTable (category 25) for 10 gems a grade above common; the list lasts an hour.
+            // The rune shop sells the runes of ItemDataTable (category 25) for 10 gems a grade above common: its list, RuneSlots of them
+            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew.
             server.On<RuneCraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, RuneRefreshGem)
                 ? Answers.Msg<RuneCraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<RuneCraftListAns>(new
             {
-                recipes = RuneRecipes().Select((r, i) => new
+                restTime = ShopList(s.Account.Selected.RuneList, ref s.Account.Selected.RuneMade, RuneRecipes(), RuneSlots, req.gemRefresh),
+                recipes = s.Account.Selected.RuneList.Select(t => RuneRecipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
                     craftSlotNo = i + 1, recipeNo = r.U("itemType"), itemInfo = Store.NewItem(r.U("itemType"), 1), materials = new[] { Store.NewItem(Store.Gem, 10 * (r.U("grade") + 1)) },
                 }).ToList(),
-                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600, openTime = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                restGem = Store.Rest(s.Account, Store.Gem), openTime = (uint)new DateTimeOffset(s.Account.Selected.RuneMade).ToUnixTimeSeconds(),
             }));
             server.On<RuneCraftReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
-                TableRow r = RuneRecipes().ElementAtOrDefault((int)req.slotNo - 1);
+                TableRow r = RuneRecipes().FirstOrDefault(x => x.U("itemType") == c.RuneList.ElementAtOrDefault((int)req.slotNo - 1));
                 if (r == null) return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 // A full rune bag (its runes not in a slot) takes no more: the client offers to expand it.
                 if (c.Items.Count(i => RuneRecipes().Any(x => x.U("itemType") == i.itemType) && c.Runes.All(x => x.runeIid != i.iid)) >= (Store.Item(c, RuneBag)?.stackCount ?? 0))
@@ -817,6 +822,21 @@ namespace Servers
             a.Rewarded.Add(key);
             ItemInfo item = Store.Gain(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
             return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
+        }
+
+        /// <summary>
+        /// A shop's list kept for the character: drawn anew from the recipes (in a random order, each once, up to slots of them) when
+        /// asked, when it has none, or an hour after it was drawn. Answers the seconds it has left.
+        /// </summary>
+        static uint ShopList(List<uint> list, ref DateTime made, IEnumerable<TableRow> recipes, int slots, bool anew)
+        {
+            if (anew || list.Count == 0 || DateTime.UtcNow - made >= TimeSpan.FromHours(1))
+            {
+                list.Clear();
+                list.AddRange(recipes.Select(r => r.U("itemType")).OrderBy(t => Random.Shared.Next()).Take(slots));
+                made = DateTime.UtcNow;
+            }
+            return (uint)Math.Max(0, 3600 - (DateTime.UtcNow - made).TotalSeconds);
         }
 
         static IEnumerable<TableRow> Recipes()

@@ -25,6 +25,8 @@ namespace Servers
         public HashSet<uint> BlessTaken = new HashSet<uint>();   // the blessing's levels whose reward was taken
         public uint DailyFloor = 1, DailyReruns, LabyrinthFloor = 1;   // the daily dungeon's and the labyrinth's next floor, the daily retries
         public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
+        public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
+        public DateTime CraftMade, RuneMade;   // when each list was drawn
     }
 
     public class Mail

@@ -273,7 +273,7 @@ public class MenusTests
     }
 
     [Fact]
-    public void TheWorkshopCraftsTheFirstRecipeForItsGold()
+    public void TheWorkshopCraftsARecipeOfItsListForItsGoldAndARefreshDrawsTheListAnew()
     {
         using (new Playthrough())
         {
@@ -282,15 +282,34 @@ public class MenusTests
             Playthrough.Until(() => Time.time > 5f, "5 s in the game");
             Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
             Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
+            var made = System.Diagnostics.Stopwatch.StartNew();
+            CraftController craft = UnityEngine.Object.FindObjectOfType<CraftController>();
+            RecipeInfo first = craft._craftEntries[0].Info;
+            uint type = first.recipeNo, cost = first.goldCost;
             Playthrough.Command("send Menu_Craft(Clone) onCraftEntry1");
-            // The recipe's panel, its detail shown, ends with the craft's price.
-            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_startCraftPrice: 100"), "the recipe's panel");
+            // The recipe's panel, its detail shown, ends with the craft's price: 100 gold a level of its item.
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_startCraftPrice: " + cost), "the recipe's panel");
             Playthrough.Command("send Menu_Craft(Clone) onButtonCraft");
-            // The first recipe is the level 1 short sword, for 100 gold.
-            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_cdItemName: [#B4B4B4]Short Sword"), "the craft dialog");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_cdItemName: " + TorchColorTag.PrefixedColoredItemName(TorchItemManager.Instance.GetItemData(type), first.itemInfo, true)), "the craft dialog");
+            int had = JDGameData.GetSelectedCharData().items.Count(i => i.itemType == type);
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the sword crafted");
-            Assert.Equal(2, JDGameData.GetSelectedCharData().items.Count(i => i.itemType == 100101));
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: " + (11000 - cost))
+                && JDGameData.GetSelectedCharData().items.Count(i => i.itemType == type) == had + 1, "the item crafted");
+
+            // Asked again, the list is the same, its time left counted from its making.
+            Playthrough.Until(() => made.Elapsed.TotalSeconds > 1.5, "a second past the list");
+            var again = new RPCContext();
+            SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CraftListReq(again, false));
+            Playthrough.Until(() => again._ans != null, "the list again");
+            var ans = Network.Instance.Deserialize<obritia.Game.CraftListAns>(again._ans);
+            Assert.True(ans.restTime < 3600f && ans.recipes[0].recipeNo == type);
+            // Refreshed for 10 gems, once confirmed: a list drawn anew.
+            uint[] before = ans.recipes.Select(r => r.recipeNo).ToArray();
+            Playthrough.Command("send Menu_Craft(Clone) onButtonRefresh");
+            Playthrough.Until(() => !UIManager.instance.blockInput, "the refresh's confirm");
+            SocialPlay.TapDialog(TorchStringTable.Instance.GetString("craft_refresh_now"), 1);
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90"), "the list refreshed");
+            Playthrough.Until(() => !craft._craftEntries.Select(e => e.Info?.recipeNo ?? 0).SequenceEqual(before), "a new list");
         }
     }
 
