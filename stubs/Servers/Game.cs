@@ -280,16 +280,17 @@ namespace Servers
                     item.enchantLevel, item.exp, item.evolvable, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
                 });
             });
-            // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
-            // AvatarEnchantTable's row for its level.
+            // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
+            // for the gold or gems of AvatarEnchantTable's row for its level; a row priced 0 (the table's last) is its top level.
             server.On<EnchantAvatarReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
                 ItemInfo avatar = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 TableRow row = Data.Rows("AvatarEnchantTable").ElementAtOrDefault((int)(avatar?.enchantLevel ?? 0));
-                if (row == null) return Answers.Msg<EnchantAvatarAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                return Answers.Set(Improve(c, req.iid, req.useGem ? Store.Gem : Store.Gold, row.U(req.useGem ? "levelUpGem" : "levelUpGold"),
-                    i => { i.enchantLevel++; i.exp += row.U("levelUpPoint"); }, Answers.Msg<EnchantAvatarAns>(new { req.useGem })), new { avatar.exp });
+                uint price = row?.U(req.useGem ? "levelUpGem" : "levelUpGold") ?? 0;
+                if (price == 0) return Answers.Msg<EnchantAvatarAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                return Answers.Set(Improve(c, req.iid, req.useGem ? Store.Gem : Store.Gold, price,
+                    i => { i.enchantLevel++; i.exp = Math.Max(i.exp, row.U("levelUpPoint")); }, Answers.Msg<EnchantAvatarAns>(new { req.useGem })), new { avatar.exp });
             });
             server.On<RepairItemReq>((s, req) =>
             {

@@ -405,6 +405,13 @@ public class MenusTests
             Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted");
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 40"));
+            // The second, 20 gems, reaches the table's top (its last row, priced 0): the gauge full, no enchant offered.
+            Playthrough.Command("send " + row + " onEnchantGemButton");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.2"), "the costume at its top level");
+            AvatarItemListItemContainer costume = UnityEngine.Object.FindObjectOfType<AvatarItemListItemContainer>();
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 20") && Playthrough.Shown(row + "/_enchantExpValue: 0/0"));
+            Assert.False(costume._enchantGoldButton.controlIsEnabled || costume._enchantGemButton.controlIsEnabled);
 
             // The equip button on the worn costume takes it off.
             Playthrough.Command("send Menu_Avatar(Clone) OnButtonEquip");
