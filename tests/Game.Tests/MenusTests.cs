@@ -169,6 +169,11 @@ public class MenusTests
             // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
+            // The third is a set's tab: set 1's pieces by category and its bonus; the ring's detail (the seventh, category 7) shows it.
+            Playthrough.Command("send Dialog_ItemBible(Clone) OnTab3");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffectName[0]: [2/8] Min attack"), "the set's tab");
+            Playthrough.Command("send Dialog_ItemBible(Clone) OnDetail7");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReward(Clone)/_itemTitle: [#A811FF]Twin Moon Ring"), "the ring's detail");
         }
     }
 
