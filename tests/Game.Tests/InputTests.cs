@@ -23,10 +23,16 @@ public class InputTests : IClassFixture<InputPlay>
 
     public InputTests(InputPlay play) { _play = play.Play; }
 
-    /// <summary>Another player's device in the village: the room entered and its scene loaded.</summary>
-    static OtherPlayer InTheVillage(string name)
+    /// <summary>Another player's device in the village (in the shop's costume, A_COSTUME_01, if so): the room entered and its scene loaded.</summary>
+    static OtherPlayer InTheVillage(string name, bool costume = false)
     {
         var other = new OtherPlayer(name, 1);
+        if (costume)
+        {
+            other.Send(MessageId.PRODUCT_BUY_REQ, new obritia.Shop.ProductBuyReq { productCode = "A_COSTUME_01" });
+            other.Send(MessageId.WEAR_ITEM_REQ, new WearItemReq { iid = other.Read<obritia.Shop.ProductBuyAns>().items[0].iid });
+            other.Read<WearItemAns>();
+        }
         other.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.VILLAGE });
         other.Read<EnterRoomAns>();
         other.Send(MessageId.LOAD_SCENE_COMPLETE_REQ, new LoadSceneCompleteReq());
@@ -70,6 +76,18 @@ public class InputTests : IClassFixture<InputPlay>
             Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Tappee"), "its info");
         }
         BackToVillage();
+    }
+
+    // Another player in a costume: its character in the village wears the costume's mesh (the bundles' item_costume_01_EquipMesh).
+    [Fact]
+    public void AnotherPlayersCharacterWearsItsCostume()
+    {
+        using (InTheVillage("Dresser", true))
+        {
+            TorchPCSimulatedController pc = null;
+            Until(() => (pc = Object.FindObjectsOfType(typeof(TorchPCSimulatedController)).Cast<TorchPCSimulatedController>()
+                .FirstOrDefault(p => p._info.simpleInfo.name == "Dresser")) != null && pc.transform.Find("item_costume_01") != null, "the costume on the other player's character");
+        }
     }
 
     // Selling from the bag: the item of its third row tapped by its place in the list, sold with the confirm over it.
