@@ -352,6 +352,8 @@ public class BagTests
             Assert.True(Engine.Tap(Bag._evolveDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => JDGameData.GetSelCharItem(700102u) != null && JDGameData.GetSelCharItem(3040000u).stackCount == 0
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 8000"), "the amulet evolved");
+            // The used-up stone leaves the bag's count, as its list (the 18 of the start, less the stone).
+            Assert.Equal(17u, JDGameData.CurInvenSize);
         }
     }
 

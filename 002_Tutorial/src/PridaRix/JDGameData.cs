@@ -1867,12 +1867,12 @@ namespace PridaRix
 		{
 			get
 			{
-				// Count items except hidden ones.
+				// Count items except hidden ones and empty stacks, as the bag lists them.
 				uint itemCount = 0;
 				foreach (obritia.Common.ItemInfo itemInfo in _selCharData.items)
 				{
 					ItemData data = JDItemTable.GetItemData(itemInfo.itemType);
-					if (data == null || data.hideInven || data.IsDiscountTicket())
+					if (data == null || data.hideInven || data.IsDiscountTicket() || itemInfo.stackCount < 1)
 						continue;
 					++itemCount;
 				}
