@@ -19,6 +19,7 @@ namespace Servers
     {
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
+        const int RuneSlots = 6, CraftSlots = 4;   // the recipes a list holds (the rune shop's panels, the workshop's entries)
         // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
@@ -273,21 +274,23 @@ namespace Servers
                 Store.Pay(c.Owner, Store.Gem, gems);
                 if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
                 else Enchant(c, item, req.materials, req.enchantGem);
+                item.evolvable = item.enchantLevel == item.maxEnchantLevel && EvolvesTo(item.itemType) != null;
                 return Answers.Msg<EnchantItemAns>(new
                 {
-                    item.enchantLevel, item.exp, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                    item.enchantLevel, item.exp, item.evolvable, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
                 });
             });
-            // An avatar's enchant raises it a level (its exp counts on from level to level) for the gold or gems of
-            // AvatarEnchantTable's row for its level.
+            // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
+            // for the gold or gems of AvatarEnchantTable's row for its level; a row priced 0 (the table's last) is its top level.
             server.On<EnchantAvatarReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
                 ItemInfo avatar = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 TableRow row = Data.Rows("AvatarEnchantTable").ElementAtOrDefault((int)(avatar?.enchantLevel ?? 0));
-                if (row == null) return Answers.Msg<EnchantAvatarAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                return Answers.Set(Improve(c, req.iid, req.useGem ? Store.Gem : Store.Gold, row.U(req.useGem ? "levelUpGem" : "levelUpGold"),
-                    i => { i.enchantLevel++; i.exp += row.U("levelUpPoint"); }, Answers.Msg<EnchantAvatarAns>(new { req.useGem })), new { avatar.exp });
+                uint price = row?.U(req.useGem ? "levelUpGem" : "levelUpGold") ?? 0;
+                if (price == 0) return Answers.Msg<EnchantAvatarAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                return Answers.Set(Improve(c, req.iid, req.useGem ? Store.Gem : Store.Gold, price,
+                    i => { i.enchantLevel++; i.exp = Math.Max(i.exp, row.U("levelUpPoint")); }, Answers.Msg<EnchantAvatarAns>(new { req.useGem })), new { avatar.exp });
             });
             server.On<RepairItemReq>((s, req) =>
             {
@@ -377,7 +380,9 @@ namespace Servers
                 });
             });
             // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
-            // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade.
+            // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade (an item at its top enchant level
+            // that has one is evolvable). An instant evolve pays gems for what is short, as the client prices it
+            // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (a gem a 1000).
             server.On<EvolveItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -395,18 +400,23 @@ namespace Servers
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 TableRow to = item == null ? null : EvolvesTo(item.itemType);
                 ItemInfo stone = to == null ? null : Store.Item(c, Stone(item.itemType));
-                if (stone == null || stone.stackCount == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
-                if (!Store.Pay(c.Owner, Store.Gold, 1000 * Grade(item.itemType))) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
-                stone.stackCount--;
+                uint grade = item == null ? 0 : Grade(item.itemType), stones = Math.Min(1, stone?.stackCount ?? 0), gold = 1000 * grade, golds = Math.Min(gold, Store.Rest(c.Owner, Store.Gold));
+                if (to == null || !req.instantEvolve && stones == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!req.instantEvolve && golds < gold) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                uint gems = !req.instantEvolve ? 0 : (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gem) });
+                Store.Pay(c.Owner, Store.Gold, golds);
+                // A used-up stack leaves the bag.
+                if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(to.U("itemType"), 1);
-                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, enchantLevel = 0 });
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
                 return Answers.Msg<EvolveItemAns>(new
                 {
-                    itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone },
+                    itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone }.Where(x => x != null).ToList(),
                 });
             });
             // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
-            // and makes the item the next grade's of its category a level higher, for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
+            // and makes the item the next grade's of its category a level higher, its enchant from 0 (as the preview shows it), for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
             // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
             // (StoneGem), the gold (a gem a 1000).
             server.On<FusionItemInfoReq>((s, req) =>
@@ -434,9 +444,9 @@ namespace Servers
                 if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gem) });
                 Store.Pay(c.Owner, Store.Gold, golds);
                 mats.ForEach(m => c.Items.Remove(m));
-                if (stone != null) stone.stackCount -= stones;
-                item.itemLevel++;
-                item.itemType = FusedTo(item.itemType);
+                if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
+                ItemInfo made = Store.NewItem(FusedTo(item.itemType), 1);
+                Answers.Set(item, new { made.itemType, itemLevel = item.itemLevel + 1, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
                 return Answers.Msg<FusionItemAns>(new
                 {
                     itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -486,15 +496,17 @@ namespace Servers
                 s.Account.Selected.RuneSetNo = req.setNo;
                 return Answers.Msg<ChangeRuneSetAns>();
             });
-            // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level.
+            // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
+            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew.
             server.On<CraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, CraftRefreshGem)
                 ? Answers.Msg<CraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<CraftListAns>(new
             {
-                recipes = Recipes().Select((r, i) => new
+                restTime = (float)ShopList(s.Account.Selected.CraftList, ref s.Account.Selected.CraftMade, Recipes(), CraftSlots, req.gemRefresh),
+                recipes = s.Account.Selected.CraftList.Select(t => Recipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
                     slotNo = i + 1, recipeNo = r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
                 }).ToList(),
-                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600f,
+                restGem = Store.Rest(s.Account, Store.Gem),
             }));
             server.On<CraftReq>((s, req) =>
             {
@@ -504,20 +516,22 @@ namespace Servers
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Gain(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
-            // The rune shop sells each rune of ItemDataTable (category 25) for 10 gems a grade above common; the list lasts an hour.
+            // The rune shop sells the runes of ItemDataTable (category 25) for 10 gems a grade above common: its list, RuneSlots of them
+            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew.
             server.On<RuneCraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, RuneRefreshGem)
                 ? Answers.Msg<RuneCraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<RuneCraftListAns>(new
             {
-                recipes = RuneRecipes().Select((r, i) => new
+                restTime = ShopList(s.Account.Selected.RuneList, ref s.Account.Selected.RuneMade, RuneRecipes(), RuneSlots, req.gemRefresh),
+                recipes = s.Account.Selected.RuneList.Select(t => RuneRecipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
                     craftSlotNo = i + 1, recipeNo = r.U("itemType"), itemInfo = Store.NewItem(r.U("itemType"), 1), materials = new[] { Store.NewItem(Store.Gem, 10 * (r.U("grade") + 1)) },
                 }).ToList(),
-                restGem = Store.Rest(s.Account, Store.Gem), restTime = 3600, openTime = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                restGem = Store.Rest(s.Account, Store.Gem), openTime = (uint)new DateTimeOffset(s.Account.Selected.RuneMade).ToUnixTimeSeconds(),
             }));
             server.On<RuneCraftReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
-                TableRow r = RuneRecipes().ElementAtOrDefault((int)req.slotNo - 1);
+                TableRow r = RuneRecipes().FirstOrDefault(x => x.U("itemType") == c.RuneList.ElementAtOrDefault((int)req.slotNo - 1));
                 if (r == null) return Answers.Msg<RuneCraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 // A full rune bag (its runes not in a slot) takes no more: the client offers to expand it.
                 if (c.Items.Count(i => RuneRecipes().Any(x => x.U("itemType") == i.itemType) && c.Runes.All(x => x.runeIid != i.iid)) >= (Store.Item(c, RuneBag)?.stackCount ?? 0))
@@ -809,6 +823,21 @@ namespace Servers
             a.Rewarded.Add(key);
             ItemInfo item = Store.Gain(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
             return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
+        }
+
+        /// <summary>
+        /// A shop's list kept for the character: drawn anew from the recipes (in a random order, each once, up to slots of them) when
+        /// asked, when it has none, or an hour after it was drawn. Answers the seconds it has left.
+        /// </summary>
+        static uint ShopList(List<uint> list, ref DateTime made, IEnumerable<TableRow> recipes, int slots, bool anew)
+        {
+            if (anew || list.Count == 0 || DateTime.UtcNow - made >= TimeSpan.FromHours(1))
+            {
+                list.Clear();
+                list.AddRange(recipes.Select(r => r.U("itemType")).OrderBy(t => Random.Shared.Next()).Take(slots));
+                made = DateTime.UtcNow;
+            }
+            return (uint)Math.Max(0, 3600 - (DateTime.UtcNow - made).TotalSeconds);
         }
 
         static IEnumerable<TableRow> Recipes()
