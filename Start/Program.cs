@@ -106,7 +106,11 @@ namespace Start
                     c.transform.parent = recruit._recruitContent.transform;
                 recruit._rdName.transform.parent = recruit._rdDesc.transform.parent = recruit._recruitDescPanel.transform;
                 Engine.CreateObject("TutorialSkipController", typeof(TutorialSkipController));
-                UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top"));
+                // The village's HUD holds what its player reads there (the pause and auto buttons, the hurt overlay, the joystick):
+                // no combat stat panel or potion buttons, whose values only a stage writes (TorchPCLocalController.Init).
+                UIRootController hud = UIRoot(true, Prefab("UISTACK_GVILLAGE", "Game_Village"), Prefab("UISTACK_TOP", "Menu_Top")).GetComponentInParent<UIRootController>();
+                UnityEngine.Object.DestroyImmediate(hud._charStatController.gameObject);
+                UnityEngine.Object.DestroyImmediate(hud.transform.Find("AnchorRT").gameObject);
             });
             Engine.RegisterScene(UIConst.Scene.DEATHMATCH, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
             Engine.RegisterScene(UIConst.Scene.BOSSRAID, () => UIRoot(false, Prefab("UISTACK_TOP", "Menu_Top")));
