@@ -100,13 +100,16 @@ namespace Servers
             // The village's sales but its popups come once its scene is loaded (the entry's answer clears those behind a button).
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
-                // The village's players see each other: the others are told of this one, and it is answered with them.
+                // The village's players see each other: the others who have loaded it are told of this one (one still loading
+                // has it in its own answer), and it is answered with them.
                 if (s.RoomType == RoomType.VILLAGE)
                 {
                     Sales(s, true);
                     Character me = s.Account.Selected;
-                    ToRoom(s, "LOAD_SCENE_COMPLETE_NOTI", Answers.Msg<LoadSceneCompleteNoti>(new { info = Total(s.Account, me).instanceInfo, objectId = me.Csn, teamId = 1u }));
                     var others = InRoom(s.Room).Where(o => o != s).ToList();
+                    var told = Answers.Msg<LoadSceneCompleteNoti>(new { info = Total(s.Account, me).instanceInfo, objectId = me.Csn, teamId = 1u });
+                    foreach (Session o in others.Where(o => o.Loaded)) o.Send(MessageId.LOAD_SCENE_COMPLETE_NOTI, told);
+                    s.Loaded = true;
                     return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(new
                     {
                         infos = others.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = others.Select(o => 1u).ToList(),
@@ -1445,6 +1448,7 @@ namespace Servers
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
+            s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);

@@ -179,6 +179,7 @@ namespace Servers
         public bool GameInvite;   // a community connection's player takes game invitations (CommLoginReq, SetOnlineStateReq)
         public uint Channel;   // a community connection's chat channel (CommLoginReq, ChangeChatChannelReq)
         public bool Ready;   // ready in its room (EnterRoomReq, ReadyGameReq)
+        public bool Loaded;   // its room's scene loaded (LoadSceneCompleteReq): told of the players who load it after
         public List<obritia.Game.ChangeOptionReq.OptionInfo> Options = new List<obritia.Game.ChangeOptionReq.OptionInfo>();   // its room's options, as host (ChangeOptionReq)
         readonly Stream _stream;
         readonly object _lock = new object();
@@ -284,9 +285,11 @@ namespace Servers
                             Console.WriteLine("{0} server: {1} answered INVALID_REQUEST ({2})", _name, f.Body.GetType().Name, e.Message);
                             ans = ansType == null ? null : Answers.Set(Answers.Make(ansType), new { errorCode = obritia.Common.ErrorCode.INVALID_REQUEST });
                         }
+                        // The answer (and what follows it) goes out before another request's handler can tell this session
+                        // anything: a player told of a room's newcomer is told so after its own entry's answer.
+                        if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
+                        session.Flush();
                     }
-                    if (ans != null && ansId.HasValue) session.Send(ansId.Value, ans, f.Seq);
-                    session.Flush();
                 }
             }
             catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException)
