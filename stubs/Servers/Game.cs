@@ -62,9 +62,9 @@ namespace Servers
             server.On<obritia.Comm.ChatReq>((s, req) =>
             {
                 Character me = s.Account.Selected;
-                var noti = Answers.Msg<obritia.Comm.ChatNoti>(new { req.category, req.message, charName = me.Name, csn = me.Csn });
+                // A line said here is the room's (its party tab); the sender shows its own line itself.
+                var noti = Answers.Msg<obritia.Comm.ChatNoti>(new { category = obritia.Comm.ChatType.CHAT_ROOM, req.message, charName = me.Name, csn = me.Csn });
                 ToRoom(s, "CHAT_NOTI", noti);
-                s.SendAfter("CHAT_NOTI", noti);
                 return Answers.Msg<obritia.Comm.ChatAns>();
             });
             server.On<LoginByKeyReq>((s, req) =>
