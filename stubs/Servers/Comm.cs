@@ -12,13 +12,19 @@ namespace Servers
     public static class Comm
     {
         static readonly List<Session> Online = new List<Session>();
+        static readonly Dictionary<Character, uint> LastConn = new Dictionary<Character, uint>();   // when a character's last connection here ended
         // A guild's price: within a new character's start gold (Data/start.json).
         const uint GuildGold = 10000, GuildGem = 500;
+        const int MaxMembers = 30;   // a guild's member limit
 
         public static TcpServer Server(int port)
         {
             var server = new TcpServer("community", port);
-            server.Closed = s => Online.Remove(s);
+            server.Closed = s =>
+            {
+                Online.Remove(s);
+                if (s.Account?.Selected != null) LastConn[s.Account.Selected] = Now();
+            };
             server.On<CommLoginReq>((s, req) =>
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
@@ -165,7 +171,7 @@ namespace Servers
                 Guild g = Store.Guilds.FirstOrDefault(x => x.Gsn == req.gsn) ?? s.Account.Guild;
                 var ans = Answers.Msg<GetGuildMemberListAns>(new
                 {
-                    maxMemberCount = 30,
+                    maxMemberCount = MaxMembers,
                     members = g == null ? new List<FriendInfo>() : g.Members.Where(m => m.Selected != null).Select(m => Friend(m.Selected.Csn)).ToList(),
                 });
                 SetGuild(g, null, ans);
@@ -197,6 +203,11 @@ namespace Servers
                 Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
                 return Answers.Msg<AttendanceGuildRewardAns>();
             });
+            // The reward tiers as the claim above pays them: by the members checked in, up to the guild's size.
+            server.On<GuildAttendanceRewardListReq>((s, req) => Answers.Msg<GuildAttendanceRewardListAns>(new
+            {
+                rewards = Enumerable.Range(1, MaxMembers).Select(n => new { count = (uint)n, rewardinfos = new[] { new { itemtype = Store.Gold, stackcount = 1000 * (uint)n } } }).ToList(),
+            }));
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
             {
@@ -315,6 +326,7 @@ namespace Servers
             return Answers.Msg<FriendInfo>(new
             {
                 csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, availGameInvite, usn = owner.Usn, gameServerNo = 1, guildMemberInfo = Member(owner.Guild, owner),
+                lastConnTime = LastConn.TryGetValue(c, out uint last) ? last : 0,
             });
         }
     }
