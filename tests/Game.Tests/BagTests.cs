@@ -291,8 +291,9 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEquip");
             Until(() => JDGameData.GetSelCharItem(1500101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10000")
                 && Shown("_jewelSlotButtons[0]._equipButton/spriteText: " + TorchStringTable.Instance.GetString("min_attack", true)), "the garnet in the socket");
-            // Taken out again, protected, for gems.
+            // Taken out again, protected, for gems (the button says so).
             Command("send Menu_Modify(Clone) OnButtonSlot1");
+            Until(() => Shown("_buttons[2].Button/spriteText: Remove safely"), "the protected removal's button");
             TapDialog("modify_jewel_separate_title", 2);
             Until(() => JDGameData.GetSelCharItem(1500101u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the garnet back");
         }

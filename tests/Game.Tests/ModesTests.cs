@@ -90,7 +90,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     {
         RaidLobby();
         Command("send Menu_BossRaid(Clone) onBossList");
-        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5"), "the boss list");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && Shown("Menu_BossRaidList(Clone)/_titleText: Boss Raid"), "the boss list");
         Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
@@ -281,26 +281,56 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
-    // Versus: the host's start with a player not ready alerts the room's players to get ready (ChatReq ALERTED); the alert
-    // reaches that player, and no one outside the room.
+    // Versus and boss raid: the host's start with a player not ready alerts the room's players to get ready (the versus room's
+    // ChatReq ALERTED through the community server, the raid room's map line through the game server's room); the alert
+    // reaches that player, and no one outside the room (a player in the village on the sender's channel).
     [Fact]
     public void RoomsGetReadyAlertReachesOnlyItsPlayers()
     {
-        PersonalLadderRoom();
-        using (var slow = new OtherPlayer("Slowpoke", 1))
-        using (var slowComm = new OtherPlayer(slow.Csn))
-        using (var outsider = new OtherPlayer(_play.PalCsn))
+        var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
+        foreach (bool raid in new[] { false, true })
         {
-            var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
-            slow.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = toMatch });
-            slow.Read<EnterRoomAns>();
-            Until(() => Shown("NameValue: Slowpoke"), "the other player in the room");
-            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
-            Assert.Contains("Slowpoke", slowComm.Read<ChatNoti>().message);
-            slowComm.Send(MessageId.COMM_CHAT_REQ_2, new ChatReq2 { category = ChatType.WHISPER, message = "later", targetCsn = _play.PalCsn });
-            Assert.Equal("later", outsider.Read<ChatNoti>().message);   // the alert did not come before it
+            if (raid) PublicRaidRoom();
+            else PersonalLadderRoom();
+            using (var slow = new OtherPlayer(raid ? "RaidSlowpoke" : "Slowpoke", 1))
+            using (var slowComm = new OtherPlayer(slow.Csn))
+            using (var outsider = new OtherPlayer(_play.PalCsn))
+            {
+                slow.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq
+                {
+                    type = raid ? RoomType.BOSSRAID : RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = raid ? null : toMatch,
+                });
+                slow.Read<EnterRoomAns>();
+                Until(() => Shown("NameValue: " + (raid ? "RaidSlowpoke" : "Slowpoke")), "the other player in the room");
+                Command(raid ? "send Menu_BossRaidRoom(Clone) onReadyButton" : "send Menu_DeathMatchRoom(Clone) onReadyButton");
+                Assert.Contains("Slowpoke", (raid ? slow : slowComm).Read<ChatNoti>().message);
+                slowComm.Send(MessageId.COMM_CHAT_REQ_2, new ChatReq2 { category = ChatType.WHISPER, message = "later", targetCsn = _play.PalCsn });
+                Assert.Equal("later", outsider.Read<ChatNoti>().message);   // the alert did not come before it
+            }
+            Leave();
         }
-        Leave();
+    }
+
+    // Village: a player still loading the village when this one comes back to it (from the raid lobby, after a raid room whose
+    // leave asks first, in a raid room's words) is not told of this one's load: its own load's answer lists this one, once.
+    [Fact]
+    public void VillagePlayerStillLoadingIsToldOfThisOneByItsAnswerOnly()
+    {
+        PublicRaidRoom();
+        using (var walker = new OtherPlayer("Walker", 1))
+        {
+            walker.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.VILLAGE });
+            walker.Read<EnterRoomAns>();
+            UIStackManager.Instance.TriggerBack();
+            Until(() => Shown("_ContentText: Leave the raid room?") && !UIManager.instance.blockInput, "the leave's question");
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+            Leave();
+            walker.Send(MessageId.LOAD_SCENE_COMPLETE_REQ, new LoadSceneCompleteReq { objectId = walker.Csn });
+            object told;
+            while (!((told = walker.Read<object>()) is LoadSceneCompleteAns))
+                Assert.False(told is LoadSceneCompleteNoti n && n.objectId == JDGameData.GetSelCharNo(), "told of this player's load before its own");
+            Assert.Single(((LoadSceneCompleteAns)told).infos, i => i.objectId == JDGameData.GetSelCharNo());
+        }
     }
 
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild

@@ -265,6 +265,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Command("send Dialog_Guild(Clone) OnRewardGuildAttendance");
             Until(() => !guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance reward");
             Until(() => JDGameData.MailCount == mails + 1, "the reward's mail counted at once");
+            // The reward list: the gold the reward pays by the members checked in (today one: this player's row), closed by its own button.
+            Command("send Dialog_Guild(Clone) OnRewardList");
+            Until(() => Shown("_ardRewardListPrefab(Clone)/_rankText: 2") && Shown("_ardRewardListPrefab(Clone)/_valuableText: 2000") && !UIManager.instance.blockInput, "the reward's tiers");
+            TapDialog("Attendance rewards", 0);
+            Until(() => guild._attendanceRewardDialogContent.DB == null, "the reward list closed");
 
             Command("send Dialog_Guild(Clone) OnEmblemEditDialog");
             Until(() => guild._emblemEditDialogContent.activeInHierarchy && !UIManager.instance.blockInput, "the emblem editor");
@@ -280,6 +285,20 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
         }
+        BackToVillage();
+        // A member gone offline (joined by its community connection, then closed) shows when it last was here.
+        using (var quitter = new OtherPlayer("Quitter", 1))
+        using (var quitterComm = new OtherPlayer(quitter.Csn))
+        using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
+        {
+            me.Send(MessageId.COMM_INVITE_GUILD_MEMBER_REQ, new InviteGuildMemberReq { charName = "Quitter" });
+            me.Read<InviteGuildMemberAns>();
+            quitterComm.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = JDGameData.GetGuildInfo().gsn, accept = true });
+            Assert.Equal(ErrorCode.CE_NONE, quitterComm.Read<AcceptInviteGuildAns>().errorCode);
+        }
+        Engine.RunSeconds(1f);   // the member list is asked for at most each second
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("_charName: Quitter") && Shown("_charStatus: 0 minutes ago"), "the member's last time");
         BackToVillage();
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);

@@ -57,17 +57,18 @@ public class StartTests : IDisposable
 
     void Type(string line) { _game.StandardInput.WriteLine(line); }
 
-    // Waits (looking at the screen) until the output shows the text.
-    void Until(string text, string what)
+    // Waits (looking at the screen) until the output shows the text; the output up to then.
+    string Until(string text, string what)
     {
         var clock = Stopwatch.StartNew();
         while (clock.Elapsed < TimeSpan.FromSeconds(60))
         {
-            lock (_output) if (_output.ToString().Contains(text)) { _output.Clear(); return; }
+            lock (_output) if (_output.ToString().Contains(text)) { string seen = _output.ToString(); _output.Clear(); return seen; }
             if (_game != null) { Type("wait 0.5"); Type("screen"); }
             Thread.Sleep(500);
         }
         lock (_output) Assert.Fail("never reached: " + what + "\n" + _output);
+        return null;
     }
 
     [Fact]
@@ -90,10 +91,17 @@ public class StartTests : IDisposable
         Until("Menu_Char(Clone)/_cdWarning", "the name check");
         Type("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until("Menu_Char(Clone)/_charSlots[0].NameValue: Tester", "the character in its slot");
+        // The delete button's warning says what a delete does; its cancel keeps the character.
+        Type("send Menu_Char(Clone) onDeleteButton");
+        Until("_wdWarning: A deleted hero can't be restored.", "the delete's warning");
+        Type("tap Dialog_Background_Square(Clone)/_buttons[0].Button");
         Type("send Menu_Char(Clone) onStartButton");
         Until("UIStack/Game_Village(Clone)", "the village");
         Type("screen");
-        Until("UIStack/Menu_Top(Clone)/_topShopButton", "the village's top menu");
+        // The village's HUD has no combat stat panel or potion buttons (a stage's).
+        string village = Until("UIStack/Menu_Top(Clone)/_topShopButton", "the village's top menu");
+        Assert.DoesNotContain("_charStatController", village);
+        Assert.DoesNotContain("UI_Potion_", village);
     }
 }
 
