@@ -16,6 +16,7 @@ namespace Servers
         // A guild's price: within a new character's start gold (Data/start.json).
         const uint GuildGold = 10000, GuildGem = 500;
         const int MaxMembers = 30;   // a guild's member limit
+        const uint CheckInGold = 1000;   // the check-in reward's gold for each member checked in that day
 
         public static TcpServer Server(int port)
         {
@@ -200,13 +201,13 @@ namespace Servers
                 uint tier = s.Account.Guild == null ? 0 : Attended(s.Account.Guild);
                 if (tier == 0) return Answers.Msg<AttendanceGuildRewardAns>(new { errorCode = ErrorCode.NO_GUILD });
                 s.Account.GuildRewardTime = Now();
-                Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
+                Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = CheckInGold * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
                 return Answers.Msg<AttendanceGuildRewardAns>();
             });
             // The reward tiers as the claim above pays them: by the members checked in, up to the guild's size.
             server.On<GuildAttendanceRewardListReq>((s, req) => Answers.Msg<GuildAttendanceRewardListAns>(new
             {
-                rewards = Enumerable.Range(1, MaxMembers).Select(n => new { count = (uint)n, rewardinfos = new[] { new { itemtype = Store.Gold, stackcount = 1000 * (uint)n } } }).ToList(),
+                rewards = Enumerable.Range(1, MaxMembers).Select(n => new { count = (uint)n, rewardinfos = new[] { new { itemtype = Store.Gold, stackcount = CheckInGold * (uint)n } } }).ToList(),
             }));
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
