@@ -286,20 +286,6 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
         }
         BackToVillage();
-        // A member gone offline (joined by its community connection, then closed) shows when it last was here.
-        using (var quitter = new OtherPlayer("Quitter", 1))
-        using (var quitterComm = new OtherPlayer(quitter.Csn))
-        using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
-        {
-            me.Send(MessageId.COMM_INVITE_GUILD_MEMBER_REQ, new InviteGuildMemberReq { charName = "Quitter" });
-            me.Read<InviteGuildMemberAns>();
-            quitterComm.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = JDGameData.GetGuildInfo().gsn, accept = true });
-            Assert.Equal(ErrorCode.CE_NONE, quitterComm.Read<AcceptInviteGuildAns>().errorCode);
-        }
-        Engine.RunSeconds(1f);   // the member list is asked for at most each second
-        Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("_charName: Quitter") && Shown("_charStatus: 0 minutes ago"), "the member's last time");
-        BackToVillage();
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
         // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered and given up
@@ -563,8 +549,10 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             member.Send(MessageId.END_STAGE_REQ, new obritia.Game.EndStageReq { endType = obritia.Game.EndStageReq.EndType.Give });
             member.Read<obritia.Game.EndStageAns>();
         }
+        // The member gone offline (its community connection closed) shows when it last was here.
+        Engine.RunSeconds(1f);   // the member list is asked for at most each second
         Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker") && Shown("_charStatus: 0 minutes ago"), "the guild dialog, the member's last time");
         Command("send Dialog_Guild(Clone) OnGuildTowerManage");
         GuildTowerUpgradeDialogController tower = null;
         Until(() => (tower = Object.FindObjectOfType<GuildTowerUpgradeDialogController>()) != null && tower._towerRestoreButton.controlIsEnabled && !UIManager.instance.blockInput, "the fallen floor");
