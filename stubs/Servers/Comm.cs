@@ -12,13 +12,20 @@ namespace Servers
     public static class Comm
     {
         static readonly List<Session> Online = new List<Session>();
+        static readonly Dictionary<Character, uint> LastConn = new Dictionary<Character, uint>();   // when a character's last connection here ended
         // A guild's price: within a new character's start gold (Data/start.json).
         const uint GuildGold = 10000, GuildGem = 500;
+        const int MaxMembers = 30;   // a guild's member limit
+        const uint CheckInGold = 1000;   // the check-in reward's gold for each member checked in that day
 
         public static TcpServer Server(int port)
         {
             var server = new TcpServer("community", port);
-            server.Closed = s => Online.Remove(s);
+            server.Closed = s =>
+            {
+                Online.Remove(s);
+                if (s.Account?.Selected != null) LastConn[s.Account.Selected] = Now();
+            };
             server.On<CommLoginReq>((s, req) =>
             {
                 s.Account = Store.OwnerOf(req.csn) ?? Store.Login(req.id);
@@ -165,7 +172,7 @@ namespace Servers
                 Guild g = Store.Guilds.FirstOrDefault(x => x.Gsn == req.gsn) ?? s.Account.Guild;
                 var ans = Answers.Msg<GetGuildMemberListAns>(new
                 {
-                    maxMemberCount = 30,
+                    maxMemberCount = MaxMembers,
                     members = g == null ? new List<FriendInfo>() : g.Members.Where(m => m.Selected != null).Select(m => Friend(m.Selected.Csn)).ToList(),
                 });
                 SetGuild(g, null, ans);
@@ -194,9 +201,14 @@ namespace Servers
                 uint tier = s.Account.Guild == null ? 0 : Attended(s.Account.Guild);
                 if (tier == 0) return Answers.Msg<AttendanceGuildRewardAns>(new { errorCode = ErrorCode.NO_GUILD });
                 s.Account.GuildRewardTime = Now();
-                Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = 1000 * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
+                Game.Post(s.Account, new Mail { MailNo = Store.NextId(), ItemType = Store.Gold, Count = CheckInGold * tier, Type = MailInfo.MailType.MT_GUILD_CHECK });
                 return Answers.Msg<AttendanceGuildRewardAns>();
             });
+            // The reward tiers as the claim above pays them: by the members checked in, up to the guild's size.
+            server.On<GuildAttendanceRewardListReq>((s, req) => Answers.Msg<GuildAttendanceRewardListAns>(new
+            {
+                rewards = Enumerable.Range(1, MaxMembers).Select(n => new { count = (uint)n, rewardinfos = new[] { new { itemtype = Store.Gold, stackcount = CheckInGold * (uint)n } } }).ToList(),
+            }));
             // An invitation waits in the invited character's list (GetFriendsListAns.guildsReq) until accepted or refused.
             server.On<InviteGuildMemberReq>((s, req) =>
             {
@@ -315,6 +327,7 @@ namespace Servers
             return Answers.Msg<FriendInfo>(new
             {
                 csn = c.Csn, charName = c.Name, classType = c.ClassType, level = c.Level, online, availGameInvite, usn = owner.Usn, gameServerNo = 1, guildMemberInfo = Member(owner.Guild, owner),
+                lastConnTime = LastConn.TryGetValue(c, out uint last) ? last : 0,
             });
         }
     }

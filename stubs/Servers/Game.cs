@@ -63,9 +63,9 @@ namespace Servers
             server.On<obritia.Comm.ChatReq>((s, req) =>
             {
                 Character me = s.Account.Selected;
-                var noti = Answers.Msg<obritia.Comm.ChatNoti>(new { req.category, req.message, charName = me.Name, csn = me.Csn });
+                // A line said here is the room's (its party tab); the sender shows its own line itself.
+                var noti = Answers.Msg<obritia.Comm.ChatNoti>(new { category = obritia.Comm.ChatType.CHAT_ROOM, req.message, charName = me.Name, csn = me.Csn });
                 ToRoom(s, "CHAT_NOTI", noti);
-                s.SendAfter("CHAT_NOTI", noti);
                 return Answers.Msg<obritia.Comm.ChatAns>();
             });
             server.On<LoginByKeyReq>((s, req) =>
@@ -101,13 +101,16 @@ namespace Servers
             // The village's sales but its popups come once its scene is loaded (the entry's answer clears those behind a button).
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
-                // The village's players see each other: the others are told of this one, and it is answered with them.
+                // The village's players see each other: the others who have loaded it are told of this one (one still loading
+                // has it in its own answer), and it is answered with them.
                 if (s.RoomType == RoomType.VILLAGE)
                 {
                     Sales(s, true);
                     Character me = s.Account.Selected;
-                    ToRoom(s, "LOAD_SCENE_COMPLETE_NOTI", Answers.Msg<LoadSceneCompleteNoti>(new { info = Total(s.Account, me).instanceInfo, objectId = me.Csn, teamId = 1u }));
                     var others = InRoom(s.Room).Where(o => o != s).ToList();
+                    var told = Answers.Msg<LoadSceneCompleteNoti>(new { info = Total(s.Account, me).instanceInfo, objectId = me.Csn, teamId = 1u });
+                    foreach (Session o in others.Where(o => o.Loaded)) o.Send(MessageId.LOAD_SCENE_COMPLETE_NOTI, told);
+                    s.Loaded = true;
                     return Answers.Echo(Answers.Msg<LoadSceneCompleteAns>(new
                     {
                         infos = others.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = others.Select(o => 1u).ToList(),
@@ -1474,6 +1477,7 @@ namespace Servers
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
             s.Room = roomNo;
+            s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);

@@ -265,6 +265,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Command("send Dialog_Guild(Clone) OnRewardGuildAttendance");
             Until(() => !guild._tgAttendanceRewardButton.controlIsEnabled, "the attendance reward");
             Until(() => JDGameData.MailCount == mails + 1, "the reward's mail counted at once");
+            // The reward list: the gold the reward pays by the members checked in (today one: this player's row), closed by its own button.
+            Command("send Dialog_Guild(Clone) OnRewardList");
+            Until(() => Shown("_ardRewardListPrefab(Clone)/_rankText: 2") && Shown("_ardRewardListPrefab(Clone)/_valuableText: 2000") && !UIManager.instance.blockInput, "the reward's tiers");
+            TapDialog("Attendance rewards", 0);
+            Until(() => guild._attendanceRewardDialogContent.DB == null, "the reward list closed");
 
             Command("send Dialog_Guild(Clone) OnEmblemEditDialog");
             Until(() => guild._emblemEditDialogContent.activeInHierarchy && !UIManager.instance.blockInput, "the emblem editor");
@@ -544,8 +549,10 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             member.Send(MessageId.END_STAGE_REQ, new obritia.Game.EndStageReq { endType = obritia.Game.EndStageReq.EndType.Give });
             member.Read<obritia.Game.EndStageAns>();
         }
+        // The member gone offline (its community connection closed) shows when it last was here.
+        Engine.RunSeconds(1f);   // the member list is asked for at most each second
         Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker") && Shown("_charStatus: 0 minutes ago"), "the guild dialog, the member's last time");
         Command("send Dialog_Guild(Clone) OnGuildTowerManage");
         GuildTowerUpgradeDialogController tower = null;
         Until(() => (tower = Object.FindObjectOfType<GuildTowerUpgradeDialogController>()) != null && tower._towerRestoreButton.controlIsEnabled && !UIManager.instance.blockInput, "the fallen floor");
