@@ -70,9 +70,10 @@ namespace Servers
             return data;
         }
 
-        public static TableRow Skill(uint skillIndex, uint level)
+        /// <summary>A class's skill row (the active table's indices are each class's own; passives have no class).</summary>
+        public static TableRow Skill(uint classType, uint skillIndex, uint level)
         {
-            return Rows("SkillDataTable_Active").Concat(Rows("SkillDataTable_Passive"))
+            return Rows("SkillDataTable_Active").Where(r => r.U("classType") == classType).Concat(Rows("SkillDataTable_Passive"))
                 .FirstOrDefault(r => r.U("skillIndex") == skillIndex && r.U("skillLevel") == level);
         }
 

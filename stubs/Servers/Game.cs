@@ -1693,7 +1693,7 @@ namespace Servers
         {
             SkillInfo have = c.Skills.FirstOrDefault(x => x.skillIndex == req.skillIndex);
             uint level = (have?.skillLevel ?? 0) + 1;
-            TableRow row = Data.Skill(req.skillIndex, level);
+            TableRow row = Data.Skill(c.ClassType, req.skillIndex, level);
             uint currency = req.useGem ? Store.Gem : Store.Gold;
             if (row == null) return Answers.Msg<BuySkillAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             if (!Store.Pay(c.Owner, currency, row.U(req.useGem ? "priceGem" : "priceGold")))
