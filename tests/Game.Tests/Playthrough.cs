@@ -107,14 +107,20 @@ public sealed class Playthrough : IDisposable
     public static void Command(string line) { Assert.True(Engine.Command(line)); }
 
     /// <summary>The first start (download, sign-in, login, the intro, which plays once to the character
-    /// screen), a character made on the character screen, and into the village.</summary>
-    public static void IntoVillage(string name)
+    /// screen), a character made on the character screen (of the class its class button picks), and into the village.</summary>
+    public static void IntoVillage(string name, TorchItemDef.CharClass cc = TorchItemDef.CharClass.Warrior)
     {
         Launch();
         Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
         Command("send LogoController onHiveLoginButton");
         Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the intro, to the character screen");
         Assert.Equal(0, JDGameData.GetCharCount());
+        if (cc != TorchItemDef.CharClass.Warrior)
+        {
+            Command("send Menu_Char(Clone) onCharSelect" + ((int)cc - 1));
+            CharController screen = UnityEngine.Object.FindObjectOfType<CharController>();
+            Until(() => Shown("_charDescTitle: " + UIUtility.GetClassName((uint)cc)) && screen._selectClassButton.gameObject.activeSelf, "the class picked");
+        }
 
         Command("send Menu_Char(Clone) onSelectButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");

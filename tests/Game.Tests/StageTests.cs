@@ -144,7 +144,7 @@ public class StageTests : IClassFixture<StagePlay>
     }
 
     /// <summary>From the village: the campaign portal, the first stage's start, and the stage fought to its result.</summary>
-    static GameSingleResultDialogController WinFirstStage()
+    internal static GameSingleResultDialogController WinFirstStage()
     {
         Command("send CampaignPortal MakeEnter");
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
@@ -165,6 +165,23 @@ public class StageTests : IClassFixture<StagePlay>
         GameSingleResultDialogController result = null;
         Until(() => (result = GameObject.FindObjectOfType<GameSingleResultDialogController>()) != null && result._closeButton.controlIsEnabled && result._retryButton.controlIsEnabled, "the result shown");
         return result;
+    }
+}
+
+// A class other than the warrior: a Kunoichi made on the character screen fights with its own skill buttons and prefab.
+[Collection("Engine")]
+public class ClassStageTests
+{
+    // The Kunoichi's first skill button (its normal attack, skill 0) fells the first stage's mob, and the stage is won.
+    [Fact]
+    public void KunoichiWinsTheFirstStage()
+    {
+        using (new Playthrough())
+        {
+            Playthrough.IntoVillage("Kunoichi", TorchItemDef.CharClass.Kunoichi);
+            Assert.Equal((uint)TorchItemDef.CharClass.Kunoichi, JDGameData.GetSelCharClassType());
+            Assert.Equal("Frost Valley 1 cleared", StageTests.WinFirstStage()._stageTitle.Text);
+        }
     }
 }
 
