@@ -560,7 +560,7 @@ namespace Servers
                 return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = slot, rest = Store.Rest(a, Store.Gem) });
             });
             // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the floor
-            // after the last it cleared (EndFloor), with its points; a daily dungeon's retry (gems, three a character) plays
+            // after the last it cleared (EndFloor; the labyrinth's floors open up to it), with its points; a daily dungeon's retry (gems, three a character) plays
             // the last cleared floor again.
             server.On<DailyDungeonInfoReq>((s, req) =>
             {
@@ -581,7 +581,7 @@ namespace Servers
                 {
                     floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
                     secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = 10,
-                }).ToList(),
+                }).Where(f => f.floor <= s.Account.Selected.LabyrinthFloor).ToList(),
                 curFloor = s.Account.Selected.LabyrinthFloor, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
             }));
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
@@ -717,10 +717,10 @@ namespace Servers
                     }),
                 });
             });
-            // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open.
+            // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open until its daily reset (midnight UTC).
             server.On<DeathMatchTimeReq>((s, req) => Answers.Msg<DeathMatchTimeAns>(new
             {
-                dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = 86400,
+                dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = (uint)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalSeconds,
             }));
             // Solo match requests are paired: the first waits in its room; the next is matched with it, and both are told
             // the waiting player's room, the match's (its player the host, the other joins it). A wait ends when its player
@@ -973,13 +973,16 @@ namespace Servers
             ToRoom(s, "DEATH_MATCH_INFO_NOTI", info);
         }
 
-        /// <summary>A raid's boss has fallen: the raid is cleared (BOSS_RAID_END_NOTI), each player's points the damage it did, highest first.</summary>
+        /// <summary>A raid's boss has fallen: the raid is cleared (BOSS_RAID_END_NOTI), each player's points the damage it did, highest first,
+        /// and kept for its ranking.</summary>
         static void RaidCleared(Session s)
         {
             Dictionary<uint, uint> points = RaidPoints[s.Room];
             RaidBosses.Remove(s.Room);
             RaidPoints.Remove(s.Room);
             var records = InRoom(s.Room).Select(o => new { objectId = o.Account.Selected.Csn, point = Fight.Of(points, o.Account.Selected.Csn) }).OrderByDescending(r => r.point).ToList();
+            foreach (Session o in InRoom(s.Room))   // the raid ranking's points (RT_BOSS_RAID_POINT)
+                o.Account.Selected.RankPoints[(uint)RankType.RT_BOSS_RAID_POINT] = o.Account.Selected.RankPoints.GetValueOrDefault((uint)RankType.RT_BOSS_RAID_POINT) + Fight.Of(points, o.Account.Selected.Csn);
             var end = Answers.Msg<BossRaidEndNoti>(new { records, rewards = records.Select(r => new { }).ToList() });
             s.SendAfter("BOSS_RAID_END_NOTI", end);
             ToRoom(s, "BOSS_RAID_END_NOTI", end);
@@ -1465,6 +1468,7 @@ namespace Servers
                 deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
+                roomLevel = stage?.Type == 3 ? stage.U("recommendLevel") : 0,   // a crack's level, its stage's
             });
             Answers.Set(ans.villageContext, new
             {
@@ -1592,15 +1596,16 @@ namespace Servers
         static uint LabyrinthGold(int floor, uint curFloor) { return floor < curFloor ? 500u : 1000u; }
         const uint DailyMaxPoint = 1000;
 
-        /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily
-        /// floor its points, the player on to the next) or given up (round 0).</summary>
+        /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily or
+        /// labyrinth floor its points, the player on to the next) or given up (round 0).</summary>
         static void EndFloor(Session s, bool clear)
         {
             Character c = s.Account.Selected;
             var floors = Data.Rows("StageTable").Where(r => r.Type == (uint)s.RoomType).ToList();
             uint floor = (uint)floors.FindIndex(r => r.U("stageIndex") == s.StageIndex) + 1, point = clear ? 100u : 0;
             uint gold = s.RoomType == RoomType.LABYRINTH ? LabyrinthGold((int)floor, c.LabyrinthFloor) : 100;
-            if (clear && s.RoomType == RoomType.LABYRINTH && floor == c.LabyrinthFloor && floor < floors.Count) c.LabyrinthFloor++;
+            if (clear && s.RoomType == RoomType.LABYRINTH && floor == c.LabyrinthFloor) c.LabyrinthFloor++;
+            if (clear && s.RoomType == RoomType.LABYRINTH) c.RankPoints[(uint)RankType.LABYRINTH] = c.RankPoints.GetValueOrDefault((uint)RankType.LABYRINTH) + point;
             if (clear && s.RoomType == RoomType.DAILY)
             {
                 c.DailyFloor = Math.Max(c.DailyFloor, floor + 1);
