@@ -121,11 +121,15 @@ namespace Start
         }
 
         /// <summary>The level: LevelRoot with the level's config on a child named by its index, its ground (the floor
-        /// layer, 10, that a walking character keeps to), and the scene's handlers.</summary>
+        /// layer, 10, that a walking character keeps to), and the scene's handlers. The config's default target for the
+        /// mobs is one the scene would set; it sets none, so the field stays null (its placeholder goes before it wakes).</summary>
         static void Level(uint index, params Type[] handlers)
         {
             GameObject root = Engine.CreateObject("LevelRoot", typeof(TorchLightSetting));
-            Engine.CreateObject(index.ToString(), typeof(TorchLevelConfig)).transform.parent = root.transform;
+            TorchLevelConfig config = Engine.CreateObject(index.ToString(), typeof(TorchLevelConfig)).GetComponent<TorchLevelConfig>();
+            config.transform.parent = root.transform;
+            UnityEngine.Object.DestroyImmediate(config._defaultTarget.gameObject);
+            config._defaultTarget = null;
             GameObject ground = Engine.CreateObject("Ground", typeof(BoxCollider));
             ground.layer = TorchCharacterController.bgLayer;
             ground.GetComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
