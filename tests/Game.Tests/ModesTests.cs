@@ -197,7 +197,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Boss raid: another player's leave keeps this player its room's host (LEAVE_ROOM_NOTI names the host), who starts the
-    // raid; the other player's hits (HitReq) fell the boss, and the raid is cleared (BOSS_RAID_END_NOTI) with their points.
+    // raid; the other player's hits (HitReq) fell the boss, and the raid is cleared (BOSS_RAID_END_NOTI) with their points, which
+    // the raid's ranking ranks.
     [Fact]
     public void BossRaidHostStartsAfterALeaveAndHitsFellTheBoss()
     {
@@ -227,6 +228,9 @@ public class ModesTests : IClassFixture<ModesPlay>
             Hit(hitter, boss, 70);
             Until(() => Object.FindObjectOfType<GameBossResultDialogController>() != null && Shown("RaidHitter"), "the raid cleared, its result");
         }
+        Leave();
+        RaidLobby();   // the raid's ranking ranks the hitter first, by the points its hits gave
+        Until(() => Shown("Menu_BossRaid(Clone)/_rankItems[0].NameValue: RaidHitter"), "the raid's ranking");
         Leave();
     }
 

@@ -54,6 +54,7 @@ public class StageTests : IClassFixture<StagePlay>
         }
         Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[2].ValueText: 1/6") && !UIManager.instance.blockInput, "the stage dialog, six tickets");
+        Command("send Menu_Stage(Clone) onDifficultyNormalButton");   // the dialog opens on the hardest difficulty open
         foreach (uint count in new uint[] { 1, 5 })
         {
             uint gold = JDGameData.Gold, energy = JDGameData.Energy, tickets = JDGameData.PassTicket;
@@ -85,6 +86,7 @@ public class StageTests : IClassFixture<StagePlay>
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
         Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+        Command("send Menu_Stage(Clone) onDifficultyNormalButton");   // the dialog opens on the hardest difficulty open
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => CampaignManager.Instance.TotalDamageFrom > 0 && ObjectManager.Instance.GetLocalPC() != null, "the mob's hit on the player");
         TorchPCLocalController pc = ObjectManager.Instance.GetLocalPC().GetComponent<TorchPCLocalController>();
@@ -110,17 +112,21 @@ public class StageTests : IClassFixture<StagePlay>
     }
 
     // The stage room has one value under each name the code gives it: the entry's (RTYPE_STAGE), the answer's handling (PVE),
-    // the config's (Single_Normal) and the loading screens' (RT_SINGLE_STAGE, ROOM_TYPE_SINGLE).
+    // the config's (Single_Normal) and the loading screens' (RT_SINGLE_STAGE, ROOM_TYPE_SINGLE); so has the crack's, whose
+    // loading screens name it RT_SINGLE_ERROR_SHORT (its tips) and the entry RTYPE_CRACK.
     [Fact]
     public void StageRoomIsOneValueUnderAllItsNames()
     {
         foreach (obritia.Game.RoomType name in new[] { obritia.Game.RoomType.PVE, obritia.Game.RoomType.Single_Normal, obritia.Game.RoomType.RT_SINGLE_STAGE, obritia.Game.RoomType.ROOM_TYPE_SINGLE })
             Assert.Equal(obritia.Game.RoomType.RTYPE_STAGE, name);
+        Assert.Equal(obritia.Game.RoomType.RTYPE_CRACK, obritia.Game.RoomType.RT_SINGLE_ERROR_SHORT);
     }
 
-    // The stage menu's second point starts its own stage (the table's stage 2, normal), with its mob; it is given up.
+    // The stage menu's second point starts its own stage (the table's stage 2, normal), whose mob falls and wins it; the win
+    // opens the hard stage of the first point (the table's 151, after stage 2): the point's dialog opens on it, its start at the
+    // hard stage's energy, and its hard button keeps it (no notice that stage 2 comes first).
     [Fact]
-    public void SecondStagePointStartsItsOwnStage()
+    public void SecondStageIsWonAndOpensTheHardStage()
     {
         if (JDGameData.GetSelCharStage(1, (uint)StageTable.Difficulty.Normal)?.grade > 0 != true)
         {
@@ -132,9 +138,16 @@ public class StageTests : IClassFixture<StagePlay>
         Command("tap Menu_Stage(Clone)/_stages[0].Points[1].PointButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the second stage's dialog");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-        Until(() => JDConfig.Instance._levelIndex == 102 && GameObject.FindObjectOfType<TorchMobAIController>() != null, "the second stage's mob");
-        PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
-        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        Until(() => JDConfig.Instance._levelIndex == 102, "the second stage");
+        Assert.Equal("Frost Valley 2 cleared", Fight()._stageTitle.Text);
+        Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "back in the stage menu");
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].ValueText: 8") && !UIManager.instance.blockInput, "the first stage's dialog, on its hard stage");
+        Command("send Menu_Stage(Clone) onDifficultyHardButton");
+        Assert.False(DialogShown("Notice"));
+        TapDialog("", 0);
+        Until(() => !UIManager.instance.blockInput, "the stage dialog closed");
         BackToVillage();
     }
 
@@ -150,6 +163,7 @@ public class StageTests : IClassFixture<StagePlay>
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
         Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+        Command("send Menu_Stage(Clone) onDifficultyNormalButton");   // the dialog opens on the hardest difficulty open
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         return Fight();
     }
@@ -220,27 +234,36 @@ public class DungeonTests : IClassFixture<DungeonPlay>
     }
 
     // Labyrinth: a floor entered from its menu is fought to its end (a kill, END_GAME_NOTI's ENDTYPE_KILLGUEST, which the
-    // labyrinth reads instead of the round); its result closes back to the labyrinth's menu.
+    // labyrinth reads instead of the round), paying its first clear's gold; its result closes back to the labyrinth's menu, where
+    // the cleared floor offers its second clear's gold, the floor's points rank this player first, and the next floor, opened by
+    // the clear, offers its first clear's gold and is fought too.
     [Fact]
-    public void LabyrinthFloorIsFoughtToItsResult()
+    public void LabyrinthFloorIsFoughtToItsResultAndOpensTheNext()
     {
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonLabyrinth");
-        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
-        uint gold = JDGameData.Gold;
-        Command("send Menu_Labyrinth(Clone) onEnterButton");
-        FloorStarted(() => JDConfig.Instance.IsLabyrinth());
-        FightFloor();
-        Until(() => JDGameData.Gold == gold + 1000, "the floor's gold, as its menu showed it");
-        GameLabyrinthResultDialogController result = null;
-        Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
-        Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold"), "back in the labyrinth's menu");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 1") && Shown("_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's first floor");
+        foreach (int floor in new[] { 1, 2 })
+        {
+            uint gold = JDGameData.Gold;
+            Command("send Menu_Labyrinth(Clone) onEnterButton");
+            FloorStarted(() => JDConfig.Instance.IsLabyrinth());
+            FightFloor();
+            Until(() => JDGameData.Gold == gold + 1000, "the floor's gold, as its menu showed it");
+            GameLabyrinthResultDialogController result = null;
+            Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+            Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
+            Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 1") && Shown("_currFloorRewardGold: 500")
+                && Shown("Menu_Labyrinth(Clone)/_rankItems[0].NameValue: Delver") && Shown("_rankItems[0].ScoreValue: " + 100 * floor) && !UIManager.instance.blockInput, "back in the labyrinth's menu");
+            Command("send Menu_Labyrinth(Clone) onNextFloor");
+            Assert.True(Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 2") && Shown("_currFloorRewardGold: " + (floor == 1 ? 1000 : 500)));
+        }
         BackToVillage();
     }
 
     // Crack: its point on the stage menu opens its floor (energy paid); the crack's mob appears and falls to the player's hits,
-    // and the crack ends in its result dialog with its reward, whose close goes back to the village.
+    // and the crack ends in its result dialog, titled with the crack's name and level, with its reward, whose close goes back to
+    // the village.
     [Fact]
     public void CracksMobFallsAndItEndsInItsResult()
     {
@@ -258,6 +281,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         FightFloor();
         GameCrackResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameCrackResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the crack's result");
+        Assert.Equal("Frost Valley Crack Lv. 5 cleared", result._stageTitle.Text);
         Assert.Equal(gold + 100, JDGameData.Gold);
         Until(() => Shown("Game_Dialog_Crack_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the crack's reward on its result");
         Command("send Game_Dialog_Crack_Result(Clone) onCloseButton");
@@ -282,7 +306,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
     {
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonLabyrinth");
-        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && !UIManager.instance.blockInput, "the labyrinth's info");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: ") && !UIManager.instance.blockInput, "the labyrinth's info");
         Command("send Menu_Labyrinth(Clone) onShopButton");
         RuneShopDialogController shop = null;
         Until(() => (shop = Object.FindObjectOfType<RuneShopDialogController>()) != null && shop._productPanels[0]._buyPrice.Text.Length > 0 && !UIManager.instance.blockInput, "the rune shop's list");
