@@ -249,7 +249,11 @@ namespace Servers
             {
                 Account a = s.Account;
                 if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
-                if (Fights.ContainsKey(s.Room)) FloorMobs[s.Room][a.Selected.Csn] = PlayerHp;   // back in a PvP match at full HP
+                if (Fights.ContainsKey(s.Room))   // back in a PvP match at full HP, the room told (RESURRECT_NOTI)
+                {
+                    FloorMobs[s.Room][a.Selected.Csn] = PlayerHp;
+                    ToRoom(s, "RESURRECT_NOTI", Revived(a.Selected.Csn));
+                }
                 return Answers.Msg<ResurrectAns>(new { rest = Store.Rest(a, req.useGem ? Store.Gem : Store.Gold), resultHp = PlayerHp, resultMp = 100 });
             });
             // Identifying takes an identify scroll (900010), or gems, and makes the item what it is (Identified).
@@ -888,7 +892,7 @@ namespace Servers
         }
 
         /// <summary>
-        /// A hit on a floor's mobs, a raid's boss or a PvP room's other players, by a plain rule (no stats computed): each target
+        /// A hit on a floor's mobs, a raid's boss or a PvP room's players of the other side, by a plain rule (no stats computed): each target
         /// hit loses ten HP a level of the player (DAMAGE_NOTI, dead at none left; a raid's or PvP room's to all its players, a raid's
         /// with the hitter's points, the damage it has done). A player's death is the hitter's kill (Kill); when none of the floor's
         /// mobs is left, the floor is cleared (EndFloor), or the raid (RaidCleared).
@@ -899,7 +903,8 @@ namespace Servers
             uint me = s.Account.Selected.Csn, damage = 10 * s.Account.Selected.Level, point = 0;
             Fights.TryGetValue(s.Room, out Fight fight);
             bool raid = RaidPoints.TryGetValue(s.Room, out Dictionary<uint, uint> points);
-            var targets = req.targets.Where(t => t.objectId != me && mobs.TryGetValue(t.objectId, out uint hp) && hp > 0).Select(t =>
+            var targets = req.targets.Where(t => t.objectId != me && mobs.TryGetValue(t.objectId, out uint hp) && hp > 0
+                && (fight == null || fight.Red.Contains(t.objectId) != fight.Red.Contains(me))).Select(t =>
             {
                 uint hp = mobs[t.objectId] -= Math.Min(mobs[t.objectId], damage);
                 return new { t.objectId, hpDelta = damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
@@ -932,6 +937,7 @@ namespace Servers
 
         static readonly Dictionary<uint, Fight> Fights = new Dictionary<uint, Fight>();   // a PvP room -> its match, while it plays
         const uint PlayerHp = 1000;   // a player's HP in a room (CharacterInstanceInfo), and again at a resurrection
+        const int ResurrectSec = 5;   // a death match's resurrect countdown (EnterRoom's resurrectTimeSec)
 
         /// <summary>A PvP match begins: its players at full HP, those the red side names on it.</summary>
         static Fight StartFight(uint room, List<Session> players, Func<int, bool> red)
@@ -951,11 +957,13 @@ namespace Servers
             return true;
         }
 
-        /// <summary>A player at 0 HP died: the hitter's kill, the room told each side's kills (DEATH_MATCH_KILL_NOTI) and each player's (DEATH_MATCH_INFO_NOTI).</summary>
+        /// <summary>A player at 0 HP died: the hitter's kill, the room told each side's kills (DEATH_MATCH_KILL_NOTI) and each player's
+        /// (DEATH_MATCH_INFO_NOTI); the dead comes back (Revive).</summary>
         static void Kill(Session s, Fight fight, uint killer, uint victim)
         {
             fight.Kills[killer] = Fight.Of(fight.Kills, killer) + 1;
             fight.Deaths[victim] = Fight.Of(fight.Deaths, victim) + 1;
+            Revive(s.Room, fight, victim, fight.Deaths[victim]);
             var noti = Answers.Msg<DeathMatchKillNoti>(new { blueTeamPoint = fight.Side(false), redTeamPoint = fight.Side(true) });
             s.SendAfter("DEATH_MATCH_KILL_NOTI", noti);
             ToRoom(s, "DEATH_MATCH_KILL_NOTI", noti);
@@ -971,6 +979,33 @@ namespace Servers
             var info = Answers.Msg<DeathMatchInfoNoti>(new { blueTeam = side(false), redTeam = side(true) });
             s.SendAfter("DEATH_MATCH_INFO_NOTI", info);
             ToRoom(s, "DEATH_MATCH_INFO_NOTI", info);
+        }
+
+        /// <summary>
+        /// A PvP player's death lasts the client's 3 seconds down (TorchPCLocalController's PvP wait) and its resurrect dialog's
+        /// countdown (ResurrectSec): then it comes back at full HP (RESURRECT_NOTI to the room), unless the match has ended or
+        /// it has bought its way back before (ResurrectReq).
+        /// </summary>
+        static async void Revive(uint room, Fight fight, uint victim, uint death)
+        {
+            await System.Threading.Tasks.Task.Delay((3 + ResurrectSec) * 1000);
+            List<Session> players;
+            lock (Store.Lock)
+            {
+                if (!Fights.TryGetValue(room, out Fight f) || f != fight || fight.Deaths[victim] != death || FloorMobs[room][victim] > 0) return;
+                FloorMobs[room][victim] = PlayerHp;
+                players = InRoom(room);
+            }
+            ResurrectNoti noti = Revived(victim);
+            players.ForEach(o => o.Send(MessageId.RESURRECT_NOTI, noti));
+        }
+
+        /// <summary>A player back in a PvP match, at full HP where the room's players begin.</summary>
+        static ResurrectNoti Revived(uint csn)
+        {
+            var noti = Answers.Msg<ResurrectNoti>(new { objectId = csn, targetObjectId = csn, resultHp = PlayerHp, resultMp = 100 });
+            noti.skillCoolTimeInfo = null;   // no skill's cooldown changes
+            return noti;
         }
 
         /// <summary>A raid's boss has fallen: the raid is cleared (BOSS_RAID_END_NOTI), each player's points the damage it did, highest first.</summary>
@@ -1505,7 +1540,7 @@ namespace Servers
                 }).ToList(),
             });
             if (req.deathMatchContext != null)
-                ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = 5, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
+                ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = ResurrectSec, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
             s.RoomNo = (ushort)roomNo;
             s.RoomType = type;
             s.AvatarGrade = req.deathMatchContext?.avatarDifficulty ?? 0;

@@ -305,8 +305,8 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
-    // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end; the
-    // result's close goes back to the room with the guild's side (ChangeRoomReq).
+    // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end (a
+    // member's hits on another, of one side, kill no one); the result's close goes back to the room with the guild's side (ChangeRoomReq).
     [Fact]
     public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
     {
@@ -345,7 +345,11 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("_readyButton/spriteText: Start"), "matched (the guild's own room)");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+            mate.Read<StartGameNoti>();
+            for (int i = 0; i < 4; i++)   // a guildmate's hits on this player, of its own side, land nothing
+                mate.Send(MessageId.HIT_REQ, new HitReq { objectId = mate.Csn, targets = { new HitReq.TargetInfo { objectId = JDGameData.GetSelCharNo() } } });
             Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[2].CharName") && ResultShown(), "the match's result, the guild's side");
+            Assert.False(Shown("KillValue: 1") || Shown("DeathValue: 1"));
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2"), "back in the guild's room");
         }
@@ -382,7 +386,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // One-on-one: the pause menu opens the match's dialog with each side's row, whose continue goes on; the other player's hits
-    // (HitReq) bring this player to 0 HP, the other's kill, so when the time runs out this player has lost.
+    // (HitReq) bring this player to 0 HP, the other's kill: its resurrect dialog counts down, the server brings it back
+    // (RESURRECT_NOTI) and the other's hits land again; when the time runs out this player has lost.
     [Fact]
     public void OneOnOnePausesAndAKillDecidesTheMatch()
     {
@@ -393,6 +398,12 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Game_Dialog_Death_Resurrect(Clone) onContinue");
             Until(() => !JDConfig.Instance.MenuPhase, "going on");
             Hit(rival, JDGameData.GetSelCharNo(), 4);
+            TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
+            GameDeathResurrectDialogController resurrect = null;
+            Until(() => (resurrect = Object.FindObjectOfType<GameDeathResurrectDialogController>()) != null && resurrect._resurrectPos.gameObject.activeInHierarchy, "the resurrect dialog");
+            Until(() => !resurrect.gameObject.activeSelf && me._currHP > 0, "back in the match");
+            Hit(rival, JDGameData.GetSelCharNo(), 1);
+            Until(() => me._currHP > 0 && me._currHP < me._MaxHP, "hit again");
             GameOneOnOneResultDialogController result = null;
             Until(() => (result = Object.FindObjectOfType<GameOneOnOneResultDialogController>()) != null, "the result");
             Assert.Equal(1, result._resultTitle.TileIndex);   // a loss

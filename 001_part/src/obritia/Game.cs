@@ -1791,8 +1791,8 @@ namespace obritia.Game
     }
     public enum RoomState
     {
-        WAITING = 1, WAIT = 1, Wait = 1, PLAYING = 2, Started = 2, ROOM_START = 2, e_Running = 2,
-        PLAYING_RESULT = 3, ENDED = 4, RSTAT_CHARASELECT = 5, Loading = 6
+        WAITING = 1, WAIT = 1, Wait = 1, PLAYING = 2, Started = 2, e_Running = 2,
+        PLAYING_RESULT = 3, ENDED = 4, RSTAT_CHARASELECT = 5, Loading = 6, ROOM_START = 7
     }
     [ProtoContract] public class DeathMatchRecord
     {
