@@ -16,9 +16,8 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
-        float len = 1f;
-        /// <summary>A blank clip lasts one second.</summary>
-        public float length { get { return len; } set { len = value; } }
+        /// <summary>A blank clip lasts one second, unless a prefab line gives its length (`_camAnim.length=5`).</summary>
+        public float length = 1f;
         public WrapMode wrapMode;
         public void AddEvent(AnimationEvent evt) { events.Add(evt); }
     }

@@ -241,7 +241,16 @@ public class ModesTests : IClassFixture<ModesPlay>
         if (!giveUp)
         {
             Until(() => BossRaidContext.Instance.BossObject?.GetComponent<TorchMobAIController>()._MaxHP == 20000, "the raid's boss");
-            Until(() => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the raid timed out, back in the raid lobby");
+            // The boss flees (its camera shot's 5 seconds), the failure's banner shown some seconds before the lobby comes.
+            string raid = Application.loadedLevelName;
+            float banner = -1, left = -1;
+            Until(() =>
+            {
+                if (banner < 0 && GameObject.Find("Game_Banner_Stage_Fail(Clone)") != null) banner = Time.time;
+                if (left < 0 && Application.loadedLevelName != raid) left = Time.time;
+                return Shown("Menu_BossRaid(Clone)/_buttonBossListTitle");
+            }, "the raid timed out, back in the raid lobby");
+            Assert.True(banner > 0 && left - banner > 2, "the failure's banner before the lobby");
             return;
         }
         PauseAnd("Game_Dialog_Boss_Resurrect(Clone) onExit");
