@@ -169,7 +169,6 @@ namespace Start
             GameObject cam = Engine.CreateObject("UICamera", hud ? new[] { typeof(Camera), typeof(UIRootController) } : new[] { typeof(Camera) });
             cam.transform.parent = root.transform;
             if (hud) Engine.CreateObject("UI_PauseMenu", typeof(PauseMenuController)).transform.parent = cam.transform;
-            if (hud) HudPrefabs(cam.GetComponent<UIRootController>());
             if (hud) Joystick(cam.transform);
             if (hud) Potions(cam.transform);
             root.GetComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = cam.GetComponent<Camera>() } };
@@ -179,12 +178,14 @@ namespace Start
             manager.StaticStackInfo = contents;
             foreach (UIStackManager.StackInfo info in contents)
                 if (info.Obj != null) info.Obj.transform.parent = stack.transform;
+            if (hud) HudPrefabs(cam.GetComponent<UIRootController>());
             return manager;
         }
 
         /// <summary>The parts of the HUD's prefabs and art (blank) that it reads: a mob's HP bar has its background
         /// as first child; an indicator is a sprite, the map's holds its arrow sprite as first child; a hit's damage
-        /// number holds its animation (moving a node) and its damage type sprite; a party member's name is a text mesh.</summary>
+        /// number holds its animation (moving a node) and its damage type sprite; a party member's name is a text mesh; the
+        /// local player's hurt overlay is a mesh (its material flickers).</summary>
         static void HudPrefabs(UIRootController ui)
         {
             Engine.CreateObject("Bg").transform.parent = ui._mobHPPrefab;
@@ -198,7 +199,8 @@ namespace Start
             ui._partyPCNamePrefab.gameObject.AddComponent<SpriteText>().gameObject.AddComponent<MeshRenderer>();
             ui._netStatPrefab.gameObject.AddComponent<AutoSimpleSprite>();
             ui._btnAuto.TilesX = 3;   // the auto button's tiles: normal, active, disabled
-            // A tile animation plays on its object's sprite.
+            ui._localPCHurtUI.gameObject.AddComponent<MeshRenderer>();
+            // A tile animation of the HUD or of its stack's contents (the rage gauge's flush) plays on its object's sprite.
             foreach (TileAnimationHandler h in ui.GetComponentsInChildren<TileAnimationHandler>(true))
                 if (h.GetComponent<TileContent>() == null) h.gameObject.AddComponent<AutoSimpleSprite>();
         }
