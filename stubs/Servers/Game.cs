@@ -1,8 +1,9 @@
 // Stand-in for the game's game server (one for every game-server type): one small handler per
 // request that the answer needs, built from the request and the account kept in Store; any other
 // request gets its answer type with errorCode OK (TcpServer). Rooms keep their players; matches and raids
-// run on plain timed rules; no combat is computed (hits never become damage), so no one is killed, but for a daily
-// dungeon's, labyrinth's or crack's floor, whose mobs a player's hits wear down by a plain rule (Hit).
+// run on plain timed rules; no combat is computed but one plain rule for a hit (Hit): it wears down a daily
+// dungeon's, labyrinth's or crack's floor's mobs, a boss raid's boss and the other side's players of a PvP room
+// (a player at 0 HP the hitter's kill, back after its resurrect countdown).
 using System;
 using System.Collections.Generic;
 using System.Linq;
