@@ -73,16 +73,17 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToVillage();
     }
 
-    /// <summary>The village's versus shortcut to the personal ladder's lobby, whose start makes a room with this player in it.</summary>
-    static void PersonalLadderRoom()
+    /// <summary>The village's versus shortcut to a ladder's lobby (its versus dialog's button, onVersus&lt;ladder&gt;), whose start
+    /// makes a room with this player in it, shown as the room's texts say.</summary>
+    static void LadderRoom(string ladder, params string[] room)
     {
         Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
-        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the death-match lobby");
+        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersus" + ladder), "the versus dialog's ladder");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the ladder's lobby");
         Command("send Menu_DeathMatch(Clone) onStartButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder"), "the death-match room");
+        Until(() => room.All(t => Shown(t)), "the ladder's room");
     }
 
     /// <summary>The raid lobby's boss list makes a public room (past its low reward warning), with this player in it.</summary>
@@ -281,7 +282,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
-        PersonalLadderRoom();
+        LadderRoom("Personal", "Menu_DeathMatchRoom(Clone)/_charPanels", "NameValue: Moder");
         // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
         // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
         Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
@@ -304,7 +305,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         foreach (bool raid in new[] { false, true })
         {
             if (raid) PublicRaidRoom();
-            else PersonalLadderRoom();
+            else LadderRoom("Personal", "Menu_DeathMatchRoom(Clone)/_charPanels", "NameValue: Moder");
             using (var slow = new OtherPlayer(raid ? "RaidSlowpoke" : "Slowpoke", 1))
             using (var slowComm = new OtherPlayer(slow.Csn))
             using (var outsider = new OtherPlayer(_play.PalCsn))
@@ -357,13 +358,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CreateGuildReq(made, "Moders", false));
         Until(() => made._ans != null, "the guild made");
         uint gsn = Network.Instance.Deserialize<CreateGuildAns>(made._ans).guildInfo.gsn;
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusGuild"), "the versus dialog's guild ladder");
-        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the guild ladder's lobby");
-        Command("send Menu_DeathMatch(Clone) onStartButton");
-        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
-        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders") && Shown("_readyButton/spriteText: Guild match"), "the guild's room");
+        LadderRoom("Guild", "Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders", "_readyButton/spriteText: Guild match");
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
         using (var mate = new OtherPlayer("Guildmate", 1))
         using (var mate2 = new OtherPlayer("Guildmate2", 1))
