@@ -81,7 +81,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersus" + ladder), "the versus dialog's ladder");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the ladder's lobby");
         Command("send Menu_DeathMatch(Clone) onStartButton");
-        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => room.All(t => Shown(t)), "the ladder's room");
     }
@@ -466,7 +466,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the versus dialog's one-on-one");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the one-on-one lobby");
         Command("send Menu_DeathMatch(Clone) onStartButton");
-        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDConfig.Instance.IsPVP_Solo() && Shown("Looking for an opponent"), "searching in its own room");
         var rival = new OtherPlayer(name, 1);
@@ -564,7 +564,7 @@ public class ModesTests : IClassFixture<ModesPlay>
                 Until(() => lists.DB == null, "the reward list closed");
             }
             Command("send Menu_DeathMatch(Clone) onStartButton");
-            Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
+            Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder") && !UIManager.instance.blockInput, "the death-match room");
             if (room == 0)

@@ -223,10 +223,10 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Command("send Game_Village(Clone) onGuildShortcut");
             Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
             Command("send Dialog_Guild(Clone) OnGuildAction");
-            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: Check the name first."), "the create dialog");
-            Type("Dialog_Guild(Clone)/_gcNameField", "Knights");
+            Until(() => Shown("_guildCreateContent/_gcCheckDupText: Check the name first."), "the create dialog");
+            Type("_guildCreateContent/_gcNameField", "Knights");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
+            Until(() => Shown("_guildCreateContent/_gcCheckDupText: This guild name is available."), "the name checked");
             TapDialog("Create a guild", 1);
             Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild created");
             Until(() => Shown("Dialog_Guild(Clone)/_gbMemberCount: 1/30"), "the guild's size and limit");
@@ -319,6 +319,33 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         // The close button takes taps once the result's count ends.
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
             || (Shown("Game_Dialog_Tower_Result(Clone)") && !Engine.Command("send Game_Dialog_Tower_Result(Clone) onCloseButton")), "back in the tower's lobby");
+        BackToVillage();
+    }
+
+    // Dialog frames: the community and the guild open in their own frames, titled, with their one close button; the guild's
+    // action dialog (its create with the prices, or its dismiss) takes its texts when cancelled, and a one-button dialog in
+    // the frame it leaves shows no price of it.
+    [Fact]
+    public void DialogsOpenInTheirOwnFramesAndTakeTheirTextsWhenClosed()
+    {
+        Command("send Game_Village(Clone) onCommunityShortcut");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText: Community") && Shown("Dialog_Background_Square(Clone)/_buttons[0].Button/spriteText: Close"), "the community's frame");
+        Assert.False(Shown("Dialog_Background_Square(Clone)/_buttons[1].Button"));
+        BackToVillage();
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText: Guild") && Shown("Dialog_Background_Square(Clone)/_buttons[0].Button/spriteText: Close"), "the guild's frame");
+        Assert.False(Shown("Dialog_Background_Square(Clone)/_buttons[1].Button"));
+        Command("send Dialog_Guild(Clone) OnGuildAction");
+        Until(() => (Shown("_gcDescText: ") || Shown("_gdContentText: ")) && !UIManager.instance.blockInput, "the guild's action dialog");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Until(() => !Shown("_gcDescText") && !Shown("_gdContentText"), "the action's texts gone with it");
+        BackToVillage();
+        Command("send Game_Village(Clone) onCommunityShortcut");
+        Type("Dialog_Community(Clone)/_tabFindField", "Nobody");
+        Command("send Dialog_Community(Clone) onSearchName");
+        Until(() => Shown("_ContentText: The player was not found."), "a one-button dialog");
+        Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("Dialog_Background_Classic(Clone)/") && t.Contains("ValueText"));
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
         BackToVillage();
     }
 
@@ -460,9 +487,9 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             Command("send Game_Village(Clone) onGuildShortcut");
             Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
             Command("send Dialog_Guild(Clone) OnGuildAction");
-            Type("Dialog_Guild(Clone)/_gcNameField", "Rankers");
+            Type("_guildCreateContent/_gcNameField", "Rankers");
             Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-            Until(() => Shown("Dialog_Guild(Clone)/_gcCheckDupText: This guild name is available."), "the name checked");
+            Until(() => Shown("_guildCreateContent/_gcCheckDupText: This guild name is available."), "the name checked");
             TapDialog("Create a guild", 1);
             Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
             TapDialog("Create a guild", 0);
