@@ -1,6 +1,7 @@
 // Stand-in for C2SModule, the C# bridge to the publisher's platform SDK (sign-in, in-app purchase,
 // push, promotion). A plain stand-in: a guest sign-in answers the device's guest user id, an account
-// sign-in the user id of the device's account, each kept in PlayerPrefs; the sign-in's type is kept until
+// sign-in the user id of the device's account, each kept in PlayerPrefs (an account signed in from a guest's
+// session, not used before, takes over the guest's user id); the sign-in's type is kept until
 // a logout, for the next start's auto sign-in. Every purchase answers unpaid (cancelled) unless a test's own call made the next one paid, and push,
 // promotion and the SDK's own screens answer OK and show nothing. As from the SDK, each result
 // arrives on a later frame, through the common result delegate and the call's completion handler.
@@ -192,15 +193,34 @@ public static class C2SModule
 			return type.Length > 0 ? type : null;
 		}
 
-		/// <summary>A guest sign-in (arg's "type" "guest") answers this device's guest user id, any other its account's; the type is kept.</summary>
+		/// <summary>A guest sign-in (arg's "type" "guest") answers this device's guest user id, any other its account's; the type is kept.
+		/// An account signed in from a guest's session links the guest: an account not used before takes over the guest's
+		/// user id; one used before by another answers "select" with both ids, and the select sign-in that follows answers the account's own.</summary>
 		public static bool Login(Parameter arg, out Error err)
 		{
 			err = null;
-			bool guest = arg != null && arg.ContainsKey("type") && "guest".Equals(arg["type"]);
-			PlayerPrefs.SetString(LoginTypeKey, guest ? "guest" : "platform");
+			string type = arg != null && arg.ContainsKey("type") ? arg["type"] as string : null;
+			Parameter res = new Parameter();
+			if (type == null && GetLoginType() == "guest")
+			{
+				string guestVid = UserId(GuestIdKey);
+				if (PlayerPrefs.GetString(AccountIdKey, string.Empty).Length == 0)
+				{
+					PlayerPrefs.SetString(AccountIdKey, guestVid);
+					PlayerPrefs.DeleteKey(GuestIdKey);   // the guest is the account's now: a later guest is a new one
+				}
+				else if (UserId(AccountIdKey) != guestVid)
+				{
+					res["type"] = "select";
+					res["currentVid"] = guestVid;
+					res["usedVid"] = UserId(AccountIdKey);
+					Answer(Api.Sns_Login, res, null);
+					return true;
+				}
+			}
+			PlayerPrefs.SetString(LoginTypeKey, type == "guest" ? "guest" : "platform");
 			PlayerPrefs.Save();
 			string vid = SignedInId();
-			Parameter res = new Parameter();
 			res["vid"] = vid;
 			res["uid"] = vid;
 			res["sessionToken"] = Guid.NewGuid().ToString("N");

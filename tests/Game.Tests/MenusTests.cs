@@ -114,9 +114,9 @@ public class MenusTests
     // against the servers stand-in.
 
     /// <summary>Into the village, past the helper's welcome lines (a touch counts after half a second).</summary>
-    internal static void InTheVillage(string name)
+    internal static void InTheVillage(string name, bool guest = false)
     {
-        Playthrough.IntoVillage(name);
+        Playthrough.IntoVillage(name, guest: guest);
         Playthrough.Until(() => Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"), "the village's welcome");
         while (Playthrough.Shown("UI_ScenarioDialog(Clone)/_desc"))
         {

@@ -108,11 +108,16 @@ public sealed class Playthrough : IDisposable
 
     /// <summary>The first start (download, sign-in, login, the intro, which plays once to the character
     /// screen), a character made on the character screen (of the class its class button picks), and into the village.</summary>
-    public static void IntoVillage(string name, TorchItemDef.CharClass cc = TorchItemDef.CharClass.Warrior)
+    public static void IntoVillage(string name, TorchItemDef.CharClass cc = TorchItemDef.CharClass.Warrior, bool guest = false)
     {
         Launch();
         Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
-        Command("send LogoController onHiveLoginButton");
+        Command(guest ? "send LogoController onGuestLoginButton" : "send LogoController onHiveLoginButton");
+        if (guest)
+        {
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK"), "the guest warning");
+            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        }
         Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the intro, to the character screen");
         Assert.Equal(0, JDGameData.GetCharCount());
         if (cc != TorchItemDef.CharClass.Warrior)

@@ -146,6 +146,28 @@ public class StartScenesTests : IDisposable
         Assert.Null(C2SModule.Sns.GetLoginType());
     }
 
+    // A guest's settings link an account not used before: it takes over the guest's user id, so the heroes stay; the
+    // transfer's message and the account's id show.
+    [Fact]
+    public void AGuestLinksANewAccountFromTheSettingsAndKeepsItsHeroes()
+    {
+        MenusTests.InTheVillage("Linker", guest: true);
+        string guestVid = Hive.Instance.vid;
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_dialogTip"), "the sales popup");
+        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Playthrough.Until(() => !Playthrough.Shown("Dialog_Sales(Clone)"), "the sales popup closed");
+        Playthrough.Command("send Menu_Top(Clone) onButtonSetting");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)"), "the settings");
+        Playthrough.Command("send Dialog_Setting(Clone) onAccountTab");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)/_taLogOutButton"), "the settings' account tab");
+        Playthrough.Command("send Dialog_Setting(Clone) onTALogoutButton");
+        Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("hive_data_transferred"))
+            && Playthrough.Shown("_taAccountInfo: HIVE ID: User_"), "the transfer's message and the account's id");
+        Assert.False(Hive.Instance.GuestLogin);
+        Assert.Equal(guestVid, Hive.Instance.vid);
+        Assert.Equal(1, JDGameData.GetCharCount());
+    }
+
     /// <summary>Into the village, a drag of the joystick from its area toward (x, y), until the village offers its enter button; entered.</summary>
     static void WalkAndEnter(string name, string toward)
     {
