@@ -197,6 +197,18 @@ public class ClassStageTests
             Assert.Equal("Frost Valley 1 cleared", StageTests.WinFirstStage()._stageTitle.Text);
         }
     }
+
+    // The Devil Hunter fights at range: its normal attack (skill 0) is a projectile skill, whose shots fell the first stage's mob.
+    [Fact]
+    public void DevilHuntersShotsWinTheFirstStage()
+    {
+        using (new Playthrough())
+        {
+            Playthrough.IntoVillage("Hunter", TorchItemDef.CharClass.DevilHunter);
+            Assert.Equal(TorchPCSkillMgr.SkillCategory.e_Projectile, TorchPCSkillMgr.Instance.GetSkill(TorchRaceContext.eRaceID.e_DevilHunter, 0)._skillCategory);
+            Assert.Equal("Frost Valley 1 cleared", StageTests.WinFirstStage()._stageTitle.Text);
+        }
+    }
 }
 
 // The dungeons' player: a character of its own (the stages' player spends its energy on them).
