@@ -460,8 +460,9 @@ namespace Servers
                     itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
                 });
             });
-            server.On<WearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>()));
-            server.On<UnwearItemReq>((s, req) => Status(s.Account.Selected, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>()));
+            // An item put on or taken off shows on the room's other players.
+            server.On<WearItemReq>((s, req) => Status(s, req.iid, ItemStatus.WEARING, Answers.Msg<WearItemAns>(), "WEAR_ITEM_NOTI", Answers.Msg<WearItemNoti>()));
+            server.On<UnwearItemReq>((s, req) => Status(s, req.iid, ItemStatus.ITEM_STATUS_NORMAL, Answers.Msg<UnwearItemAns>(), "UNWEAR_ITEM_NOTI", Answers.Msg<UnwearItemNoti>()));
             server.On<EquipSkillReq>((s, req) =>
             {
                 foreach (SkillInfo k in s.Account.Selected.Skills.Where(k => k.skillIndex == req.skillIndex))
@@ -1356,11 +1357,12 @@ namespace Servers
             return rows[(int)Math.Min(Math.Max(level, 1), rows.Count) - 1];
         }
 
-        static object Status(Character c, ulong iid, ItemStatus status, object ans)
+        static object Status(Session s, ulong iid, ItemStatus status, object ans, string notiId, object noti)
         {
-            ItemInfo item = c.Items.FirstOrDefault(i => i.iid == iid);
+            ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == iid);
             if (item == null) return Answers.Set(ans, new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
             item.status = status;
+            ToRoom(s, notiId, Answers.Set(noti, new { itemInfo = item, objectId = s.Account.Selected.Csn }));
             return ans;
         }
 

@@ -78,15 +78,21 @@ public class InputTests : IClassFixture<InputPlay>
         BackToVillage();
     }
 
-    // Another player in a costume: its character in the village wears the costume's mesh (the bundles' item_costume_01_EquipMesh).
+    // Another player in a costume: its character in the village wears the costume's mesh (the bundles' item_costume_01_EquipMesh);
+    // the costume taken off there and put on again, the room is told and the character shows it.
     [Fact]
     public void AnotherPlayersCharacterWearsItsCostume()
     {
-        using (InTheVillage("Dresser", true))
+        using (OtherPlayer dresser = InTheVillage("Dresser", true))
         {
             TorchPCSimulatedController pc = null;
             Until(() => (pc = Object.FindObjectsOfType(typeof(TorchPCSimulatedController)).Cast<TorchPCSimulatedController>()
                 .FirstOrDefault(p => p._info.simpleInfo.name == "Dresser")) != null && pc.transform.Find("item_costume_01") != null, "the costume on the other player's character");
+            ulong costume = pc._info.items.Single(i => i.itemType == 1200101).iid;
+            dresser.Send(MessageId.UNWEAR_ITEM_REQ, new UnwearItemReq { iid = costume });
+            Until(() => pc.transform.Find("item_costume_01") == null, "the costume taken off");
+            dresser.Send(MessageId.WEAR_ITEM_REQ, new WearItemReq { iid = costume });
+            Until(() => pc.transform.Find("item_costume_01") != null, "the costume put on again");
         }
     }
 
