@@ -169,9 +169,10 @@ public class MenusTests
             // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
-            // The third is a set's tab: set 1's pieces by category and its bonus; the ring's detail (the seventh, category 7) shows it.
+            // The third is a set's tab: set 1's pieces by category and its bonuses, a row each; the ring's detail (the seventh, category 7) shows it.
             Playthrough.Command("send Dialog_ItemBible(Clone) OnTab3");
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffectName[0]: [2/8] Min attack"), "the set's tab");
+            Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffectName[3]: [8/8] Hp") && Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffect[3]: +200"));
             Playthrough.Command("send Dialog_ItemBible(Clone) OnDetail7");
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReward(Clone)/_itemTitle: [#A811FF]Twin Moon Ring"), "the ring's detail");
         }
@@ -247,19 +248,31 @@ public class MenusTests
             Playthrough.Command("send Menu_Skill(Clone) onRuneEquipButton");
             Playthrough.Until(() => Playthrough.Shown("_heroRuneSlots[0].OptionText: Min attack +20"), "the rune put on");
 
-            // The rune shop lists the table's rune for 20 gems.
+            // The rune shop's six panels list runes of ItemDataTable (category 25) of their grades, each for 10 gems a grade above
+            // common; a refresh for 10 gems, once confirmed, draws the list anew.
             Playthrough.Command("send Menu_Skill(Clone) onRuneShopButton");
-            Playthrough.Until(() => Playthrough.Shown("Dialog_RuneShop(Clone)/_productPanels[0]._buyPrice: 20"), "the rune shop's list");
-            // Bought past the gem confirm: the gems drop by 20 and the new rune goes into the rune bag.
-            // (the shop's own frame is a classic dialog too: the confirm on top of it is found by its title)
-            Playthrough.Command("send Dialog_RuneShop(Clone) onBuyButton0");
+            RuneShopDialogController shop = null;
+            Func<string[]> names = () => shop._productPanels.Select(p => p.PanelRoot.activeSelf ? p.ProductName.Text : "").ToArray();
+            Playthrough.Until(() => (shop = UnityEngine.Object.FindObjectOfType<RuneShopDialogController>()) != null && names().All(n => n != "")
+                && !UIManager.instance.blockInput, "the rune shop's list");
+            Assert.True(shop._productPanels.Select(p => p._buyPrice.Text).Distinct().Count() > 1);
+            string[] before = names();
+            Playthrough.Command("send Dialog_RuneShop(Clone) onRefreshButton");
+            Playthrough.Until(() => !UIManager.instance.blockInput, "the refresh's confirm");
+            SocialPlay.TapDialog(TorchStringTable.Instance.GetString("craft_refresh_now"), 1);
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90") && names().All(n => n != "") && !names().SequenceEqual(before), "the list drawn anew");
+            // Its first magic rune (three of the table's eight, so one in every list of six) bought past the gem confirm: the gems drop
+            // by its 20 and the rune goes into the rune bag. (the shop's own frame is a classic dialog too: the confirm on top of it is found by its title)
+            int magic = Array.FindIndex(shop._productPanels, p => p._buyPrice.Text == "20");
+            string bought = shop._productPanels[magic].ProductName.Text;
+            Playthrough.Command("send Dialog_RuneShop(Clone) onBuyButton" + magic);
             Playthrough.Until(() => !UIManager.instance.blockInput, "the gem confirm");
             SocialPlay.TapDialog(TorchStringTable.Instance.GetString("skill_rune_buy_title"), 1);
-            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 80"), "the rune bought");
-            Assert.True(Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: [#00A500]Rune of Power"));
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the rune bought");
+            Assert.True(Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: " + bought));
             Assert.Equal(5u, JDGameData.CurRuneInvenSize);
 
-            // Combining: a rune of the bag takes the other four (a quarter each, FusionRuneInfoAns) for 100 gold a level.
+            // Combining: a rune of the bag takes the other four of its grade (a quarter each, FusionRuneInfoAns) for 100 gold a level.
             foreach (string title in new[] { TorchStringTable.Instance.GetString("mail_received_item_title"), "" })
             {
                 Playthrough.Until(() => !UIManager.instance.blockInput, "input back");
@@ -390,6 +403,12 @@ public class MenusTests
         using (new Playthrough())
         {
             PastTheSalesPopup("MenusAvatar");
+            // The gems for the enchants: the sale's 500, paid at the store (the test's own call).
+            C2SModule.MakeNextPurchasePaidForTest("avatar-order");
+            Playthrough.Command("send Game_Village(Clone) onSalesButton0");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_timedSaleEntry.CurrPrice: US$4.99"), "the sale");
+            Playthrough.Command("send Dialog_Sales(Clone) onBuyButtonTimed");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 600"), "the sale bought");
             Playthrough.Command("send Game_Village(Clone) onAvatarShortcut");
             // Data/products.json's A_COSTUME_01: the festival costume for 50 gems.
             string row = "Menu_Avatar(Clone)/_invenList/_invenPrefab(Clone)";
@@ -397,25 +416,25 @@ public class MenusTests
             Playthrough.Command("send " + row + " onBuyButton");
             Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown(row + "/_boughtText"), "the costume bought");
-            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 50"));
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 550"));
 
-            // Past the purchase's notice, the menu offers to put it on.
+            // Past the purchase's notice, which names the costume, the menu offers to put it on.
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + string.Format(TorchStringTable.Instance.GetString("buy_complete_a"), "Festival Costume")), "the notice");
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
             Playthrough.Until(() => Playthrough.Shown("_TitleText: " + TorchStringTable.Instance.GetString("costume_equip_confirm_title")), "the offer to put it on");
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Playthrough.Until(() => JDGameData.GetSelectedCharData().items.Any(i => i.itemType == 1200101 && i.status == ItemStatus.WEARING), "the costume on");
 
-            // A gem enchant costs AvatarEnchantTable's 10 gems for the first level.
-            Playthrough.Command("send " + row + " onEnchantGemButton");
-            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
-            Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted");
-            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 40"));
-            // The second, 20 gems, reaches the table's top (its last row, priced 0): the gauge full, no enchant offered.
-            Playthrough.Command("send " + row + " onEnchantGemButton");
-            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
-            Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.2"), "the costume at its top level");
+            // Each gem enchant costs AvatarEnchantTable's gems for its level, 10 more a level; the fifth reaches the table's top
+            // (its last row, priced 0): the level alone shown, no enchant offered.
+            for (uint level = 1, gems = 550; level <= 5; level++)
+            {
+                Playthrough.Command("send " + row + " onEnchantGemButton");
+                Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+                Playthrough.Until(() => Playthrough.Shown(row + (level < 5 ? "/_enchantGaugeLevel: Lv." : "/_enchantLevel: Lv.") + level), "the costume enchanted");
+                Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: " + (gems -= 10 * level)));
+            }
             AvatarItemListItemContainer costume = UnityEngine.Object.FindObjectOfType<AvatarItemListItemContainer>();
-            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 20") && Playthrough.Shown(row + "/_enchantExpValue: 0/0"));
             Assert.False(costume._enchantGoldButton.controlIsEnabled || costume._enchantGemButton.controlIsEnabled);
 
             // The equip button on the worn costume takes it off.
