@@ -221,6 +221,8 @@ public partial class InventoryController : BottomMenuController
             NoticeManager.Instance.QueueMessage(TorchStringTable.Instance.GetString("inven_evolve_fail"));
         }
 
+        // The bag's list is rebuilt, so a used-up stone leaves its row and the count at once (as after a fusion).
+        reloadInven(true, true);
         refreshSelected(itemInfo.iid);
         yield break;
     }

@@ -28,6 +28,7 @@ namespace Servers
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
+        const double GoldGem = 0.001f;   // a gold's gems, bought by an instant evolve or fusion: the client's float ratio (InstantEvolveMaterialCashPrice)
         static Session _soloWaiting;   // the player waiting for a solo match (SoloMatchReq), in its room _soloWaitingRoom
         static uint _soloWaitingRoom;
         static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
@@ -390,7 +391,7 @@ namespace Servers
             // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
             // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade (an item at its top enchant level
             // that has one is evolvable). An instant evolve pays gems for what is short, as the client prices it
-            // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (a gem a 1000).
+            // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (GoldGem, a gem a 1000 as the client rounds it).
             server.On<EvolveItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -411,7 +412,7 @@ namespace Servers
                 uint grade = item == null ? 0 : Grade(item.itemType), stones = Math.Min(1, stone?.stackCount ?? 0), gold = 1000 * grade, golds = Math.Min(gold, Store.Rest(c.Owner, Store.Gold));
                 if (to == null || !req.instantEvolve && stones == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!req.instantEvolve && golds < gold) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
-                uint gems = !req.instantEvolve ? 0 : (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                uint gems = !req.instantEvolve ? 0 : (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling(GoldGem * (gold - golds));
                 if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gem) });
                 Store.Pay(c.Owner, Store.Gold, golds);
                 // A used-up stack leaves the bag.
@@ -426,7 +427,7 @@ namespace Servers
             // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
             // and makes the item the next grade's of its category a level higher, its enchant from 0 (as the preview shows it), for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
             // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
-            // (StoneGem), the gold (a gem a 1000).
+            // (StoneGem), the gold (GoldGem).
             server.On<FusionItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -448,7 +449,7 @@ namespace Servers
                 if (item == null || !req.instantFusion && (percent < 100 || stones == 0)) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (golds < gold && !req.instantFusion) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
                 uint grade = Grade(item.itemType), gems = !req.instantFusion ? 0 : FusionGems(grade, 100 - Math.Min(percent, 100), item.itemLevel)
-                    + (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                    + (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling(GoldGem * (gold - golds));
                 if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gem) });
                 Store.Pay(c.Owner, Store.Gold, golds);
                 mats.ForEach(m => c.Items.Remove(m));

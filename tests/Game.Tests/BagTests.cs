@@ -364,15 +364,20 @@ public class BagTests
         using (new Playthrough())
         {
             OpenBag("BagEvolveInstant");
-            // The sword's repair (400) and the rune bag's expansion (10000) leave 600 gold, short of the chest's evolve.
-            Command("send Menu_Inventory(Clone) OnButtonRepairAll");
-            TapDialog("inven_dialog_repair_all_title", 1);
-            Until(() => JDGameData.Gold == 10600, "the sword repaired");
+            // The garnet put in the chest's socket (1000) and the rune bag's expansion (10000) leave no gold, 1000 short of the chest's evolve.
+            Tap(300101);
+            Command("send Menu_Inventory(Clone) OnButtonJewel");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_jewel_title")) && !UIManager.instance.blockInput, "the jewel menu");
+            Tap(1500101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Command("send Menu_Modify(Clone) OnButtonEquip");
+            Until(() => JDGameData.GetSelCharItem(1500101u) == null && JDGameData.Gold == 10000 && !UIManager.instance.blockInput, "the garnet in the socket");
+            Command("key Escape");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag again");
             Assert.True(TopMenuController.ShowInvenExpandDialog(true));
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => JDGameData.Gold == 600 && !UIManager.instance.blockInput, "the rune bag expanded");
+            Until(() => JDGameData.Gold == 0 && !UIManager.instance.blockInput, "the rune bag expanded");
             // The magic chest, enchanted to its top level for 28 gems (a gem each 200 of its maxExp), is evolvable.
             Tap(300101);
             Command("send Menu_Inventory(Clone) OnButtonEnchant");
@@ -385,12 +390,16 @@ public class BagTests
             Tap(300101);
             Command("send Menu_Inventory(Clone) OnButtonEnchant");
             Until(() => Bag._evolveDialogContent.DB != null && !UIManager.instance.blockInput, "the evolve dialog");
-            // Its instant button: the instant dialog lists the missing gold for a gem (a gem a 1000), the stone being there.
+            // Its instant button: the instant dialog lists the missing 1000 gold for 2 gems (the client's float 0.001 gem a gold, rounded up), the stone
+            // being there; 2 are taken.
             Assert.True(Engine.Tap(Bag._evolveDialogContent.DB._buttons[2].Button.gameObject));
             Until(() => Bag._evolveInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant evolve's dialog");
-            Assert.True(Shown("Mat1/gem_count: 1") && Bag._evolveInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
+            Assert.True(Shown("Mat1/gem_count: 2") && Bag._evolveInstantMaterialContent.DB._buttons[1].ValueText.Text == "2");
             Assert.True(Engine.Tap(Bag._evolveInstantMaterialContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(300102u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 71"), "the chest evolved");
+            Until(() => JDGameData.GetSelCharItem(300102u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the chest evolved");
+            // The used-up stone's row and the bag's count go at once (the 18 of the start, less the garnet and the stone).
+            Assert.DoesNotContain(Bag.GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom }), p => p.ItemInfo != null && p.ItemInfo.itemType == 3020000);
+            Assert.EndsWith("16/30", Bag._invenSizeValue.Text);
             // The used-up stone leaves the bag: the server holds it no more.
             var select = new RPCContext();
             SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
