@@ -284,9 +284,10 @@ namespace Servers
                 if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
                 else Enchant(c, item, req.materials, req.enchantGem);
                 item.evolvable = item.enchantLevel == item.maxEnchantLevel && EvolvesTo(item.itemType) != null;
+                Store.Stats(item);
                 return Answers.Msg<EnchantItemAns>(new
                 {
-                    item.enchantLevel, item.exp, item.evolvable, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                    item.enchantLevel, item.exp, item.evolvable, item.minVal, item.maxVal, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
                 });
             });
             // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
@@ -418,7 +419,7 @@ namespace Servers
                 // A used-up stack leaves the bag.
                 if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(to.U("itemType"), 1);
-                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false, made.minVal, made.maxVal });
                 return Answers.Msg<EvolveItemAns>(new
                 {
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -456,6 +457,7 @@ namespace Servers
                 if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(FusedTo(item.itemType), 1);
                 Answers.Set(item, new { made.itemType, itemLevel = item.itemLevel + 1, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
+                Store.Stats(item);
                 return Answers.Msg<FusionItemAns>(new
                 {
                     itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -506,14 +508,15 @@ namespace Servers
                 return Answers.Msg<ChangeRuneSetAns>();
             });
             // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
-            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew.
+            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew. A slot crafted is crafted (recipeNo 0, CraftController's
+            // Completed) until its list is drawn anew.
             server.On<CraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, CraftRefreshGem)
                 ? Answers.Msg<CraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<CraftListAns>(new
             {
                 restTime = (float)ShopList(s.Account.Selected.CraftList, ref s.Account.Selected.CraftMade, Recipes(), CraftSlots, req.gemRefresh),
                 recipes = s.Account.Selected.CraftList.Select(t => Recipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
-                    slotNo = i + 1, recipeNo = r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
+                    slotNo = i + 1, recipeNo = s.Account.Selected.Crafted.Contains(((uint)i + 1, s.Account.Selected.CraftMade)) ? 0 : r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
                 }).ToList(),
                 restGem = Store.Rest(s.Account, Store.Gem),
             }));
@@ -521,8 +524,9 @@ namespace Servers
             {
                 Character c = s.Account.Selected;
                 TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
-                if (r == null) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (r == null || c.Crafted.Contains((req.slotNo, c.CraftMade))) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
+                c.Crafted.Add((req.slotNo, c.CraftMade));
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Gain(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
             // The rune shop sells the runes of ItemDataTable (category 25) for 10 gems a grade above common: its list, RuneSlots of them
@@ -1297,16 +1301,18 @@ namespace Servers
 
         /// <summary>
         /// An unidentified weapon (1900001, ItemData.IsUnidentifiedWeapon) becomes a weapon of the character's class, other
-        /// unidentified items clothes (categories 2 to 5, of no class or its class): of those the character may wear, the highest in level.
+        /// unidentified items clothes (categories 2 to 5, of no class or its class): one drawn of those the character may wear, with a
+        /// prefix drawn of ItemPrefixTable's.
         /// </summary>
         static void Identify(Character c, ItemInfo item)
         {
             bool weapon = item.itemType == 1900001;
-            TableRow row = Data.Rows("ItemDataTable").Where(r => (weapon ? r.U("category") == 1 && r.U("classType") == c.ClassType
-                : r.U("category") >= 2 && r.U("category") <= 5 && (r.U("classType") == 0 || r.U("classType") == c.ClassType)) && r.U("itemLevelReq") <= c.Level)
-                .OrderBy(r => r.U("itemLevel")).Last();
-            ItemInfo real = Store.NewItem(row.U("itemType"), 1);
-            Answers.Set(item, new { real.itemType, real.maxEnchantLevel, status = ItemStatus.ITEM_STATUS_NORMAL, prefixType = 1 });
+            List<TableRow> rows = Data.Rows("ItemDataTable").Where(r => (weapon ? r.U("category") == 1 && r.U("classType") == c.ClassType
+                : r.U("category") >= 2 && r.U("category") <= 5 && (r.U("classType") == 0 || r.U("classType") == c.ClassType)) && r.U("itemLevelReq") <= c.Level).ToList();
+            List<TableRow> prefixes = Data.Rows("ItemPrefixTable").ToList();
+            ItemInfo real = Store.NewItem(rows[Random.Shared.Next(rows.Count)].U("itemType"), 1);
+            Answers.Set(item, new { real.itemType, real.itemLevel, real.maxEnchantLevel, real.maxExp, real.minVal, real.maxVal, status = ItemStatus.ITEM_STATUS_NORMAL,
+                prefixType = prefixes.Count == 0 ? 0 : prefixes[Random.Shared.Next(prefixes.Count)].U("prefixType") });
             item.options = real.options;
         }
 

@@ -27,6 +27,7 @@ namespace Servers
         public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
         public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
         public DateTime CraftMade, RuneMade;   // when each list was drawn
+        public HashSet<(uint, DateTime)> Crafted = new HashSet<(uint, DateTime)>();   // the workshop's slots crafted, each with its list's CraftMade
     }
 
     public class Mail
@@ -144,19 +145,48 @@ namespace Servers
 
         public static ItemInfo NewItem(uint itemType, uint count)
         {
-            // Equipment enchants up to +10.
-            var item = Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = 1, durability = 100, maxDurability = 100,
+            // Equipment enchants up to +10. An item is of its ItemDataTable level, with the stats of that level (Stats).
+            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
+            var item = Answers.Msg<ItemInfo>(new { iid = _iid++, itemType, stackCount = count, itemLevel = Math.Max(1, row?.U("itemLevel") ?? 1), durability = 100, maxDurability = 100,
                 maxEnchantLevel = Data.Equipment(itemType) ? 10 : 0 });
+            Stats(item);
             // Its maxExp, the exp of its top enchant level (the client's ItemEnchantTable.GetMinExp of maxEnchantLevel).
             if (item.maxEnchantLevel > 0) item.maxExp = Game.EnchantExps()[Math.Min((int)item.maxEnchantLevel, Game.EnchantExps().Count) - 1];
             // A jewel or a rune (item categories 14 to 25) carries one option, as the client shows it: attack by its grade.
-            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == itemType);
             if (row != null && row.U("category") >= 14 && row.U("category") <= 25) item.options.Add(Answers.Msg<ItemOption>(new { index = 1, val = 10 * (row.U("grade") + 1) }));
             // An unidentified item (category 26) is known only once identified.
             if (row != null && row.U("category") == 26) item.status = ItemStatus.ITEM_STATUS_UNIDENTIFIED;
             // Equipment of magic grade and above has an empty jewel socket (option 34).
             if (row != null && Data.Equipment(itemType) && row.U("grade") >= 1) item.options.Add(Answers.Msg<ItemOption>(new { index = 34, optionNo = 1 }));
             return item;
+        }
+
+        /// <summary>
+        /// Sets an item's stat values at its level and enchant level, as the client reckons them (ItemData.GetMinVal/GetMaxVal by
+        /// ItemLevelStatsTable's row of its level, the last past the table, then 3% more an enchant level, ItemData.CloneWithEnchant):
+        /// a weapon's attack by its grade's low and high factor, armour's by the low factor and its slot's share, an ancient amulet's
+        /// HP, ring's PvP attack, talisman's element attack; other items none.
+        /// </summary>
+        public static void Stats(ItemInfo item)
+        {
+            TableRow row = Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == item.itemType);
+            List<TableRow> levels = Data.Rows("ItemLevelStatsTable").ToList();
+            if (row == null || levels.Count == 0) return;
+            TableRow stats = levels[Math.Min((int)Math.Max(1, item.itemLevel), levels.Count) - 1];
+            uint category = row.U("category"), grade = Math.Min(row.U("grade"), 5), min = 0, max = 0;
+            float[] low = { 0.7f, 0.82f, 0.94f, 1.06f, 1.18f, 1.3f }, high = { 1f, 1.12f, 1.24f, 1.36f, 1.48f, 1.6f };
+            float share = category == 3 ? 0.4f : category == 2 ? 0.25f : category == 4 || category == 5 ? 0.175f : 1f;
+            if (category == 1)
+            {
+                min = (uint)Math.Round(stats.U("attack") * low[grade], 0, MidpointRounding.AwayFromZero);
+                max = (uint)Math.Round(stats.U("attack") * high[grade], 0, MidpointRounding.AwayFromZero);
+            }
+            else if (category >= 2 && category <= 5 || category == 9 || category == 10)
+                min = max = (uint)Math.Round(stats.U("armor") * low[grade] * share, 0, MidpointRounding.AwayFromZero);
+            else if (grade == 5 && category >= 6 && category <= 8)
+                min = max = stats.U(category == 6 ? "hp" : category == 7 ? "pvp_attack" : "elem_attack");
+            item.minVal = (uint)(min * (1f + item.enchantLevel * 0.03f) + 0.5f);
+            item.maxVal = (uint)(max * (1f + item.enchantLevel * 0.03f) + 0.5f);
         }
 
         static bool InWallet(uint itemType)

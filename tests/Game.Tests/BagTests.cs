@@ -51,13 +51,19 @@ public class BagTests
             Until(() => Bag._helmetSlot.Info != null && Bag._helmetSlot.Info.itemType == 200101, "the helmet in its slot");
             Assert.Equal(ItemStatus.EQUIPED, JDGameData.GetSelCharItem(Bag._helmetSlot.Info.iid).status);
 
-            // Identify, for gems with no scroll: the unidentified weapon becomes the best sword the character may wear.
-            Tap(1900001);
+            // Identify, for gems with no scroll: the unidentified weapon becomes a sword the character may wear, of its table's level and
+            // the attack the client reckons for it, which enchants as any other (its maxExp, the tenth level's 5600).
+            ulong iid = Tap(1900001).ItemInfo.iid;
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._identifyDialogContent.DB != null && !UIManager.instance.blockInput, "the identify dialog");
             Assert.True(Engine.Tap(Bag._identifyDialogContent.DB._buttons[1].Button.gameObject));
             TapDialog("identify", 1);
-            Until(() => JDGameData.GetSelCharItem(10141199u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the weapon identified");
+            Until(() => JDGameData.GetSelCharItem(iid).itemType != 1900001 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the weapon identified");
+            ItemInfo sword = JDGameData.GetSelCharItem(iid);
+            TorchItemDef.ItemData swordData = TorchItemManager.Instance.GetItemData(sword.itemType);
+            Assert.True(swordData.IsWeapon() && swordData.req.classReq == TorchItemDef.CharClass.Warrior && sword.itemLevel == swordData.level);
+            Assert.True(sword.minVal > 0 && sword.minVal == swordData.GetMinVal(sword.itemLevel) && sword.maxVal == swordData.GetMaxVal(sword.itemLevel));
+            Assert.Equal(5600u, sword.maxExp);
 
             // Lock (kept on the device): the chest's panel shows the lock, and the chest can't be sold.
             var chest = Tap(300101);
@@ -68,7 +74,7 @@ public class BagTests
             // Sort: the first press lists the weapons first, the second the armour.
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
-            Assert.Equal(10141199u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
+            Assert.True(TorchItemManager.Instance.GetItemData(Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType).IsWeapon());
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
             Assert.Equal(200101u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
@@ -108,13 +114,13 @@ public class BagTests
             Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]17/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
 
-            // Break: the epic amulet isn't sold but broken, for what the server says it gives.
+            // Break: the epic amulet (level 10) isn't sold but broken, for what the server says it gives.
             Tap(700101);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
             Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 100 "), "the break's gold");
-            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11105"));
+            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 1000 "), "the break's gold");
+            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 12005"));
             // The gold is no row of the bag (ItemDataTable's hideInven), nor counted against it.
             Assert.True(Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]16/30"));
 
@@ -128,7 +134,7 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 9905"));
+            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805"));
 
             // A maximum enchant for gems: from the helmet's 20 exp to its maxExp, the tenth level's 5600, a gem each 200; then no more is offered.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
@@ -423,9 +429,9 @@ public class BagTests
             Until(() => !string.IsNullOrEmpty(combine._toItem.ItemName.Text), "the fusion's preview");
             string preview = combine._toItem.ItemName.Text;
             Command("send Menu_Combine(Clone) OnButtonCombineGold");
-            // The magic ring becomes what the preview shows, a ring of the next grade (the silver ring), a level up.
-            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 2 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
-                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the ring fused");
+            // The magic ring (level 3) becomes what the preview shows, a ring of the next grade (the silver ring), a level up, for 100 gold a level.
+            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 4 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10700"), "the ring fused");
             TorchItemDef.ItemData made = TorchItemManager.Instance.GetItemData(600102u);
             Assert.Equal(TorchColorTag.ColoredItemCategory(made.grade, made.category), preview);
         }
@@ -472,7 +478,7 @@ public class BagTests
         {
             OpenBag("BagInstant");
             // The ring's stone sold (12 gold, ItemSellCostTable's magic grade), the ring fuses at once: the dialog lists the stone
-            // for a gem, the server takes it and the fusion's 100 gold.
+            // for a gem, the server takes it and the fusion's 300 gold (100 a level).
             Tap(3020000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
@@ -486,8 +492,8 @@ public class BagTests
             Until(() => combine._combineInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant fusion's dialog");
             Assert.True(Shown("Mat1/gem_count: 1") && Shown("Mat2/gem_count: 0") && combine._combineInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
             Assert.True(Engine.Tap(combine._combineInstantMaterialContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 2 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
-                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10912"), "the ring fused at once");
+            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 4 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10712"), "the ring fused at once");
         }
     }
 }

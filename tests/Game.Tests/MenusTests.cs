@@ -300,21 +300,24 @@ public class MenusTests
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: " + (11000 - cost))
                 && JDGameData.GetSelectedCharData().items.Count(i => i.itemType == type) == had + 1, "the item crafted");
+            // The item is of the level its price is of.
+            Assert.Equal(cost / 100, JDGameData.GetSelectedCharData().items.Last(i => i.itemType == type).itemLevel);
 
-            // Asked again, the list is the same, its time left counted from its making.
+            // Asked again, the list is the same, its crafted slot crafted (recipeNo 0), its time left counted from its making.
             Playthrough.Until(() => made.Elapsed.TotalSeconds > 1.5, "a second past the list");
             var again = new RPCContext();
             SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CraftListReq(again, false));
             Playthrough.Until(() => again._ans != null, "the list again");
             var ans = Network.Instance.Deserialize<obritia.Game.CraftListAns>(again._ans);
-            Assert.True(ans.restTime < 3600f && ans.recipes[0].recipeNo == type);
-            // Refreshed for 10 gems, once confirmed: a list drawn anew.
-            uint[] before = ans.recipes.Select(r => r.recipeNo).ToArray();
+            Assert.True(ans.restTime < 3600f && ans.recipes[0].recipeNo == 0 && ans.recipes[0].itemInfo.itemType == type && ans.recipes[1].recipeNo != 0);
+            // Refreshed for 10 gems, once confirmed: a list drawn anew, none of it crafted.
+            uint[] before = ans.recipes.Select(r => r.itemInfo.itemType).ToArray();
             Playthrough.Command("send Menu_Craft(Clone) onButtonRefresh");
             Playthrough.Until(() => !UIManager.instance.blockInput, "the refresh's confirm");
             SocialPlay.TapDialog(TorchStringTable.Instance.GetString("craft_refresh_now"), 1);
             Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90"), "the list refreshed");
-            Playthrough.Until(() => !craft._craftEntries.Select(e => e.Info?.recipeNo ?? 0).SequenceEqual(before), "a new list");
+            Playthrough.Until(() => !craft._craftEntries.Select(e => e.Info?.itemInfo.itemType ?? 0).SequenceEqual(before), "a new list");
+            Assert.DoesNotContain(craft._craftEntries, e => e.Completed);
         }
     }
 
