@@ -52,7 +52,7 @@ public class BagTests
             Assert.Equal(ItemStatus.EQUIPED, JDGameData.GetSelCharItem(Bag._helmetSlot.Info.iid).status);
 
             // Identify, for gems with no scroll: the unidentified weapon becomes a sword the character may wear, of its table's level and
-            // the attack the client reckons for it, which enchants as any other (its maxExp, the tenth level's 5600).
+            // the attack the client reckons for it (its detail shows it), which enchants as any other (its maxExp, the tenth level's 5600).
             ulong iid = Tap(1900001).ItemInfo.iid;
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._identifyDialogContent.DB != null && !UIManager.instance.blockInput, "the identify dialog");
@@ -63,6 +63,7 @@ public class BagTests
             TorchItemDef.ItemData swordData = TorchItemManager.Instance.GetItemData(sword.itemType);
             Assert.True(swordData.IsWeapon() && swordData.req.classReq == TorchItemDef.CharClass.Warrior && sword.itemLevel == swordData.level);
             Assert.True(sword.minVal > 0 && sword.minVal == swordData.GetMinVal(sword.itemLevel) && sword.maxVal == swordData.GetMaxVal(sword.itemLevel));
+            Assert.True(Shown("Dialog_ItemDetail(Clone)/_detailRight.Desc1: Attack " + sword.minVal + "~" + sword.maxVal));
             Assert.Equal(5600u, sword.maxExp);
 
             // Lock (kept on the device): the chest's panel shows the lock, and the chest can't be sold.
