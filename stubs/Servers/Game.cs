@@ -28,6 +28,7 @@ namespace Servers
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
+        const double GoldGem = 0.001f;   // a gold's gems, bought by an instant evolve or fusion: the client's float ratio (InstantEvolveMaterialCashPrice)
         static Session _soloWaiting;   // the player waiting for a solo match (SoloMatchReq), in its room _soloWaitingRoom
         static uint _soloWaitingRoom;
         static readonly Dictionary<uint, Session> SoloHosts = new Dictionary<uint, Session>();   // started one-on-ones: room -> its host (blue)
@@ -283,9 +284,10 @@ namespace Servers
                 if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
                 else Enchant(c, item, req.materials, req.enchantGem);
                 item.evolvable = item.enchantLevel == item.maxEnchantLevel && EvolvesTo(item.itemType) != null;
+                Store.Stats(item);
                 return Answers.Msg<EnchantItemAns>(new
                 {
-                    item.enchantLevel, item.exp, item.evolvable, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                    item.enchantLevel, item.exp, item.evolvable, item.minVal, item.maxVal, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
                 });
             });
             // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
@@ -390,7 +392,7 @@ namespace Servers
             // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
             // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade (an item at its top enchant level
             // that has one is evolvable). An instant evolve pays gems for what is short, as the client prices it
-            // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (a gem a 1000).
+            // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (GoldGem, a gem a 1000 as the client rounds it).
             server.On<EvolveItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -411,13 +413,13 @@ namespace Servers
                 uint grade = item == null ? 0 : Grade(item.itemType), stones = Math.Min(1, stone?.stackCount ?? 0), gold = 1000 * grade, golds = Math.Min(gold, Store.Rest(c.Owner, Store.Gold));
                 if (to == null || !req.instantEvolve && stones == 0) return Answers.Msg<EvolveItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!req.instantEvolve && golds < gold) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gold) });
-                uint gems = !req.instantEvolve ? 0 : (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                uint gems = !req.instantEvolve ? 0 : (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling(GoldGem * (gold - golds));
                 if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<EvolveItemAns>(new { errorCode = NotEnough(Store.Gem) });
                 Store.Pay(c.Owner, Store.Gold, golds);
                 // A used-up stack leaves the bag.
                 if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(to.U("itemType"), 1);
-                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false, made.minVal, made.maxVal });
                 return Answers.Msg<EvolveItemAns>(new
                 {
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -426,7 +428,7 @@ namespace Servers
             // Fusing items: one item of the same category and grade fills the fusion (one a level below half, two below a quarter)
             // and makes the item the next grade's of its category a level higher, its enchant from 0 (as the preview shows it), for a stone of its grade and 100 gold a level. An instant fusion pays gems for what is
             // short, as the client prices it: the gauge's missing percent by the grade's share of FusionExpGem, the stone
-            // (StoneGem), the gold (a gem a 1000).
+            // (StoneGem), the gold (GoldGem).
             server.On<FusionItemInfoReq>((s, req) =>
             {
                 ItemInfo item = s.Account.Selected.Items.FirstOrDefault(i => i.iid == req.iid);
@@ -448,13 +450,14 @@ namespace Servers
                 if (item == null || !req.instantFusion && (percent < 100 || stones == 0)) return Answers.Msg<FusionItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (golds < gold && !req.instantFusion) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gold) });
                 uint grade = Grade(item.itemType), gems = !req.instantFusion ? 0 : FusionGems(grade, 100 - Math.Min(percent, 100), item.itemLevel)
-                    + (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling((gold - golds) / 1000.0);
+                    + (uint)Math.Ceiling(StoneGem[Math.Min(grade, 4)] * (1 - stones)) + (uint)Math.Ceiling(GoldGem * (gold - golds));
                 if (!Store.Pay(c.Owner, Store.Gem, gems)) return Answers.Msg<FusionItemAns>(new { errorCode = NotEnough(Store.Gem) });
                 Store.Pay(c.Owner, Store.Gold, golds);
                 mats.ForEach(m => c.Items.Remove(m));
                 if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(FusedTo(item.itemType), 1);
                 Answers.Set(item, new { made.itemType, itemLevel = item.itemLevel + 1, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false });
+                Store.Stats(item);
                 return Answers.Msg<FusionItemAns>(new
                 {
                     itemInfo = item, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restReqItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -506,14 +509,15 @@ namespace Servers
                 return Answers.Msg<ChangeRuneSetAns>();
             });
             // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
-            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew.
+            // drawn (ShopList), lasts an hour; a refresh for gems draws it anew. A slot crafted is crafted (recipeNo 0, CraftController's
+            // Completed) until its list is drawn anew.
             server.On<CraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, CraftRefreshGem)
                 ? Answers.Msg<CraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<CraftListAns>(new
             {
                 restTime = (float)ShopList(s.Account.Selected.CraftList, ref s.Account.Selected.CraftMade, Recipes(), CraftSlots, req.gemRefresh),
                 recipes = s.Account.Selected.CraftList.Select(t => Recipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
-                    slotNo = i + 1, recipeNo = r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
+                    slotNo = i + 1, recipeNo = s.Account.Selected.Crafted.Contains(((uint)i + 1, s.Account.Selected.CraftMade)) ? 0 : r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
                 }).ToList(),
                 restGem = Store.Rest(s.Account, Store.Gem),
             }));
@@ -521,8 +525,9 @@ namespace Servers
             {
                 Character c = s.Account.Selected;
                 TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
-                if (r == null) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (r == null || c.Crafted.Contains((req.slotNo, c.CraftMade))) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
+                c.Crafted.Add((req.slotNo, c.CraftMade));
                 return Answers.Msg<CraftAns>(new { itemInfo = Store.Gain(c, req.itemType, 1), rest = Store.Rest(c.Owner, Store.Gold) });
             });
             // The rune shop sells the runes of ItemDataTable (category 25) for 10 gems a grade above common: its list, RuneSlots of them
@@ -1297,16 +1302,18 @@ namespace Servers
 
         /// <summary>
         /// An unidentified weapon (1900001, ItemData.IsUnidentifiedWeapon) becomes a weapon of the character's class, other
-        /// unidentified items clothes (categories 2 to 5, of no class or its class): of those the character may wear, the highest in level.
+        /// unidentified items clothes (categories 2 to 5, of no class or its class): one drawn of those the character may wear, with a
+        /// prefix drawn of ItemPrefixTable's.
         /// </summary>
         static void Identify(Character c, ItemInfo item)
         {
             bool weapon = item.itemType == 1900001;
-            TableRow row = Data.Rows("ItemDataTable").Where(r => (weapon ? r.U("category") == 1 && r.U("classType") == c.ClassType
-                : r.U("category") >= 2 && r.U("category") <= 5 && (r.U("classType") == 0 || r.U("classType") == c.ClassType)) && r.U("itemLevelReq") <= c.Level)
-                .OrderBy(r => r.U("itemLevel")).Last();
-            ItemInfo real = Store.NewItem(row.U("itemType"), 1);
-            Answers.Set(item, new { real.itemType, real.maxEnchantLevel, status = ItemStatus.ITEM_STATUS_NORMAL, prefixType = 1 });
+            List<TableRow> rows = Data.Rows("ItemDataTable").Where(r => (weapon ? r.U("category") == 1 && r.U("classType") == c.ClassType
+                : r.U("category") >= 2 && r.U("category") <= 5 && (r.U("classType") == 0 || r.U("classType") == c.ClassType)) && r.U("itemLevelReq") <= c.Level).ToList();
+            List<TableRow> prefixes = Data.Rows("ItemPrefixTable").ToList();
+            ItemInfo real = Store.NewItem(rows[Random.Shared.Next(rows.Count)].U("itemType"), 1);
+            Answers.Set(item, new { real.itemType, real.itemLevel, real.maxEnchantLevel, real.maxExp, real.minVal, real.maxVal, status = ItemStatus.ITEM_STATUS_NORMAL,
+                prefixType = prefixes.Count == 0 ? 0 : prefixes[Random.Shared.Next(prefixes.Count)].U("prefixType") });
             item.options = real.options;
         }
 

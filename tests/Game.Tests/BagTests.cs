@@ -51,13 +51,20 @@ public class BagTests
             Until(() => Bag._helmetSlot.Info != null && Bag._helmetSlot.Info.itemType == 200101, "the helmet in its slot");
             Assert.Equal(ItemStatus.EQUIPED, JDGameData.GetSelCharItem(Bag._helmetSlot.Info.iid).status);
 
-            // Identify, for gems with no scroll: the unidentified weapon becomes the best sword the character may wear.
-            Tap(1900001);
+            // Identify, for gems with no scroll: the unidentified weapon becomes a sword the character may wear, of its table's level and
+            // the attack the client reckons for it (its detail shows it), which enchants as any other (its maxExp, the tenth level's 5600).
+            ulong iid = Tap(1900001).ItemInfo.iid;
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._identifyDialogContent.DB != null && !UIManager.instance.blockInput, "the identify dialog");
             Assert.True(Engine.Tap(Bag._identifyDialogContent.DB._buttons[1].Button.gameObject));
             TapDialog("identify", 1);
-            Until(() => JDGameData.GetSelCharItem(10141199u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the weapon identified");
+            Until(() => JDGameData.GetSelCharItem(iid).itemType != 1900001 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the weapon identified");
+            ItemInfo sword = JDGameData.GetSelCharItem(iid);
+            TorchItemDef.ItemData swordData = TorchItemManager.Instance.GetItemData(sword.itemType);
+            Assert.True(swordData.IsWeapon() && swordData.req.classReq == TorchItemDef.CharClass.Warrior && sword.itemLevel == swordData.level);
+            Assert.True(sword.minVal > 0 && sword.minVal == swordData.GetMinVal(sword.itemLevel) && sword.maxVal == swordData.GetMaxVal(sword.itemLevel));
+            Assert.True(Shown("Dialog_ItemDetail(Clone)/_detailRight.Desc1: Attack " + sword.minVal + "~" + sword.maxVal));
+            Assert.Equal(5600u, sword.maxExp);
 
             // Lock (kept on the device): the chest's panel shows the lock, and the chest can't be sold.
             var chest = Tap(300101);
@@ -68,7 +75,7 @@ public class BagTests
             // Sort: the first press lists the weapons first, the second the armour.
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
-            Assert.Equal(10141199u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
+            Assert.True(TorchItemManager.Instance.GetItemData(Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType).IsWeapon());
             Command("send Menu_Inventory(Clone) OnButtonSort");
             Engine.RunFrames(2);
             Assert.Equal(200101u, Bag.GetComponentsInChildren<InvenItemListItemContainer>()[0].Top.ItemInfo.itemType);
@@ -108,13 +115,13 @@ public class BagTests
             Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]17/30"), "the potions sold");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
 
-            // Break: the epic amulet isn't sold but broken, for what the server says it gives.
+            // Break: the epic amulet (level 10) isn't sold but broken, for what the server says it gives.
             Tap(700101);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
             Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 100 "), "the break's gold");
-            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 11105"));
+            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 1000 "), "the break's gold");
+            Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 12005"));
             // The gold is no row of the bag (ItemDataTable's hideInven), nor counted against it.
             Assert.True(Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]16/30"));
 
@@ -128,7 +135,7 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 9905"));
+            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805"));
 
             // A maximum enchant for gems: from the helmet's 20 exp to its maxExp, the tenth level's 5600, a gem each 200; then no more is offered.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
@@ -364,15 +371,20 @@ public class BagTests
         using (new Playthrough())
         {
             OpenBag("BagEvolveInstant");
-            // The sword's repair (400) and the rune bag's expansion (10000) leave 600 gold, short of the chest's evolve.
-            Command("send Menu_Inventory(Clone) OnButtonRepairAll");
-            TapDialog("inven_dialog_repair_all_title", 1);
-            Until(() => JDGameData.Gold == 10600, "the sword repaired");
+            // The garnet put in the chest's socket (1000) and the rune bag's expansion (10000) leave no gold, 1000 short of the chest's evolve.
+            Tap(300101);
+            Command("send Menu_Inventory(Clone) OnButtonJewel");
+            Until(() => Shown("Menu_Modify(Clone)/_modifyTitle: " + TorchStringTable.Instance.GetString("modify_jewel_title")) && !UIManager.instance.blockInput, "the jewel menu");
+            Tap(1500101, Object.FindObjectOfType(typeof(ModifyController)) as ModifyController);
+            Command("send Menu_Modify(Clone) OnButtonEquip");
+            Until(() => JDGameData.GetSelCharItem(1500101u) == null && JDGameData.Gold == 10000 && !UIManager.instance.blockInput, "the garnet in the socket");
+            Command("key Escape");
+            Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag again");
             Assert.True(TopMenuController.ShowInvenExpandDialog(true));
             TapDialog("inven_dialog_expand_title", 1);
             Engine.RunFrames(2);
             TapDialog("inven_dialog_expand_title", 1);
-            Until(() => JDGameData.Gold == 600 && !UIManager.instance.blockInput, "the rune bag expanded");
+            Until(() => JDGameData.Gold == 0 && !UIManager.instance.blockInput, "the rune bag expanded");
             // The magic chest, enchanted to its top level for 28 gems (a gem each 200 of its maxExp), is evolvable.
             Tap(300101);
             Command("send Menu_Inventory(Clone) OnButtonEnchant");
@@ -385,12 +397,16 @@ public class BagTests
             Tap(300101);
             Command("send Menu_Inventory(Clone) OnButtonEnchant");
             Until(() => Bag._evolveDialogContent.DB != null && !UIManager.instance.blockInput, "the evolve dialog");
-            // Its instant button: the instant dialog lists the missing gold for a gem (a gem a 1000), the stone being there.
+            // Its instant button: the instant dialog lists the missing 1000 gold for 2 gems (the client's float 0.001 gem a gold, rounded up), the stone
+            // being there; 2 are taken.
             Assert.True(Engine.Tap(Bag._evolveDialogContent.DB._buttons[2].Button.gameObject));
             Until(() => Bag._evolveInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant evolve's dialog");
-            Assert.True(Shown("Mat1/gem_count: 1") && Bag._evolveInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
+            Assert.True(Shown("Mat1/gem_count: 2") && Bag._evolveInstantMaterialContent.DB._buttons[1].ValueText.Text == "2");
             Assert.True(Engine.Tap(Bag._evolveInstantMaterialContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(300102u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 71"), "the chest evolved");
+            Until(() => JDGameData.GetSelCharItem(300102u) != null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the chest evolved");
+            // The used-up stone's row and the bag's count go at once (the 18 of the start, less the garnet and the stone).
+            Assert.DoesNotContain(Bag.GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom }), p => p.ItemInfo != null && p.ItemInfo.itemType == 3020000);
+            Assert.EndsWith("16/30", Bag._invenSizeValue.Text);
             // The used-up stone leaves the bag: the server holds it no more.
             var select = new RPCContext();
             SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
@@ -414,9 +430,9 @@ public class BagTests
             Until(() => !string.IsNullOrEmpty(combine._toItem.ItemName.Text), "the fusion's preview");
             string preview = combine._toItem.ItemName.Text;
             Command("send Menu_Combine(Clone) OnButtonCombineGold");
-            // The magic ring becomes what the preview shows, a ring of the next grade (the silver ring), a level up.
-            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 2 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
-                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10900"), "the ring fused");
+            // The magic ring (level 3) becomes what the preview shows, a ring of the next grade (the silver ring), a level up, for 100 gold a level.
+            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 4 && JDGameData.GetSelCharItem(3020000u).stackCount == 0
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10700"), "the ring fused");
             TorchItemDef.ItemData made = TorchItemManager.Instance.GetItemData(600102u);
             Assert.Equal(TorchColorTag.ColoredItemCategory(made.grade, made.category), preview);
         }
@@ -463,7 +479,7 @@ public class BagTests
         {
             OpenBag("BagInstant");
             // The ring's stone sold (12 gold, ItemSellCostTable's magic grade), the ring fuses at once: the dialog lists the stone
-            // for a gem, the server takes it and the fusion's 100 gold.
+            // for a gem, the server takes it and the fusion's 300 gold (100 a level).
             Tap(3020000);
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
@@ -477,8 +493,8 @@ public class BagTests
             Until(() => combine._combineInstantMaterialContent.DB != null && !UIManager.instance.blockInput, "the instant fusion's dialog");
             Assert.True(Shown("Mat1/gem_count: 1") && Shown("Mat2/gem_count: 0") && combine._combineInstantMaterialContent.DB._buttons[1].ValueText.Text == "1");
             Assert.True(Engine.Tap(combine._combineInstantMaterialContent.DB._buttons[1].Button.gameObject));
-            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 2 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
-                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10912"), "the ring fused at once");
+            Until(() => JDGameData.GetSelCharItem(600102u) != null && JDGameData.GetSelCharItem(600102u).itemLevel == 4 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 99")
+                && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10712"), "the ring fused at once");
         }
     }
 }
