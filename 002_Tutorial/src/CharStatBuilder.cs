@@ -374,7 +374,7 @@ public class CharStatBuilder
         _setItemInfos = setItemInfos;
     }
 
-    public bool AddItem(ItemInfo itemInfo, bool isCheckEquip = true)
+    public bool AddItem(ItemInfo itemInfo, bool isCheckEquip = false)
     {
         if(itemInfo == null)
             return false;
@@ -384,7 +384,7 @@ public class CharStatBuilder
             _items = new List<ItemInfo>();
         }
 
-        // With isCheckEquip false, any item is added whatever its status.
+        // With isCheckEquip false (the default: every caller asks an item's own stats, worn or not), any item is added whatever its status.
         if(isCheckEquip && itemInfo.status == ItemStatus.EQUIP || !isCheckEquip)
         {
             _items.Add(itemInfo);

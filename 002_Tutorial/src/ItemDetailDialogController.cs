@@ -515,14 +515,14 @@ public class ItemDetailDialogController : DialogController
 			Equipped.gameObject.SetActive(_itemInfo.status == ItemStatus.EQUIP ? true : false);
 
 			CharStatBuilder builder = new CharStatBuilder();
-			builder.AddItem(_itemInfo, false);   // the item's own stats, worn or not
+			builder.AddItem(_itemInfo);
 			builder.Recalculate();
 
 			CharStatBuilder compBuilder = null;
 			if(null != withInfo)
 			{
 				compBuilder = new CharStatBuilder();
-				compBuilder.AddItem(withInfo, false);
+				compBuilder.AddItem(withInfo);
 				compBuilder.Recalculate();
 			}
 
