@@ -148,7 +148,14 @@ namespace Servers
                 {
                     rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = points(c), guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
-                var mine = infos.FirstOrDefault(r => r.csn == s.Account?.Selected?.Csn.ToString());
+                // The raid's guild ranking (RT_BOSS_RAID_AGG) ranks the guilds by their members' raid points, the player's own guild its rank.
+                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG;
+                Func<Guild, uint> raid = g => (uint)g.Members.SelectMany(m => m.Chars).Sum(c => c.RankPoints.GetValueOrDefault((uint)RankType.RT_BOSS_RAID_POINT));
+                if (guilds) infos = Store.Guilds.OrderByDescending(raid).ThenBy(g => g.Gsn).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
+                {
+                    rank = i + 1, guildName = g.Name, point = raid(g), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                })).ToList();
+                var mine = infos.FirstOrDefault(r => guilds ? r.guildName == s.Account?.Guild?.Name : r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new
                 {
                     infos = infos.Skip((int)Math.Max(1, req.startRank) - 1).Take((int)Math.Max(1, req.endRank - Math.Max(1, req.startRank) + 1)).ToList(),
