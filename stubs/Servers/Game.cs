@@ -24,6 +24,7 @@ namespace Servers
         // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
+        const uint RaidEnergy = 5, RaidGold = 1000;   // a boss raid's entry in energy and its clear's gold, as its boss list shows them
         const uint RouletteGem = 5;   // a spin of the roulette past the day's free one (PriceTable.Roulette_Gem)
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
@@ -593,8 +594,8 @@ namespace Servers
                 return Answers.Msg<DailyDungeonInfoAns>(new
                 {
                     floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
-                    nextFloor = c.DailyFloor, isRerun = req.rerun, rerunCount = c.DailyReruns, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = 86400,
-                    nextSeasonRestTime = 86400, typeRemainSec = 86400, todayMaxPoint = DailyMaxPoint, todayPoint = c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON),
+                    nextFloor = c.DailyFloor, isRerun = req.rerun, rerunCount = c.DailyReruns, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = UntilReset(true),
+                    nextSeasonRestTime = UntilReset(true), typeRemainSec = UntilReset(false), todayMaxPoint = DailyMaxPoint, todayPoint = c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON),
                 });
             });
             server.On<LabyrinthInfoReq>((s, req) => Answers.Msg<LabyrinthInfoAns>(new
@@ -604,7 +605,7 @@ namespace Servers
                     floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
                     secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = 10,
                 }).Where(f => f.floor <= s.Account.Selected.LabyrinthFloor).ToList(),
-                curFloor = s.Account.Selected.LabyrinthFloor, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = 86400, nextSeasonRestTime = 86400,
+                curFloor = s.Account.Selected.LabyrinthFloor, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = UntilReset(true), nextSeasonRestTime = UntilReset(true),
             }));
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
             // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor.
@@ -684,6 +685,7 @@ namespace Servers
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
                 var room = InRoom(s.Room).Select(o => o.Account).ToList();
                 OpenRaids.Remove(s.Room);
+                if (s.RoomType == RoomType.BOSSRAID) room.ForEach(x => Store.Pay(x, Store.Energy, RaidEnergy));   // each player's entry
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(), options = s.Options,
@@ -708,6 +710,7 @@ namespace Servers
                 {
                     req.timer, objectIds = new[] { a.Selected.Csn }, avatars, avatarGrades = avatars.Select(x => s.AvatarGrade).ToList(),
                     isRedTeam = new[] { avatars.Count > 0 },   // by player, and in an AI match by avatar too: its one avatar
+                    restEnergy = Store.Rest(a, Store.Energy),
                 });
             });
             // A player's readiness is kept (EnterRoomAns.ready for who joins later) and told to the room's others (a one-on-one's host starts the match on it).
@@ -1051,7 +1054,11 @@ namespace Servers
             var records = InRoom(s.Room).Select(o => new { objectId = o.Account.Selected.Csn, point = Fight.Of(points, o.Account.Selected.Csn) }).OrderByDescending(r => r.point).ToList();
             foreach (Session o in InRoom(s.Room))   // the raid ranking's points (RT_BOSS_RAID_POINT)
                 o.Account.Selected.RankPoints[(uint)RankType.RT_BOSS_RAID_POINT] = o.Account.Selected.RankPoints.GetValueOrDefault((uint)RankType.RT_BOSS_RAID_POINT) + Fight.Of(points, o.Account.Selected.Csn);
-            var end = Answers.Msg<BossRaidEndNoti>(new { records, rewards = records.Select(r => new { }).ToList() });
+            // each player's reward, as the boss list shows it, and its points
+            var end = Answers.Msg<BossRaidEndNoti>(new { records, rewards = records.Select(r => new
+            {
+                baseRewardItems = new[] { Store.Gain(Store.ByCsn(r.objectId), Store.Gold, RaidGold) }, clearPoint = r.point, rankPoint = r.point,
+            }).ToList() });
             s.SendAfter("BOSS_RAID_END_NOTI", end);
             ToRoom(s, "BOSS_RAID_END_NOTI", end);
         }
@@ -1485,12 +1492,20 @@ namespace Servers
                 case 3: return CrackEnergy;
                 case 11: return DailyEnergy;
                 case 12: return LabyrinthEnergy;
+                case 4: return RaidEnergy;
                 default: return 0;
             }
         }
 
-        /// <summary>A crack stays open for a day from whenever it is asked about.</summary>
-        static uint CrackEnd() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400; }
+        /// <summary>A crack stays open until the day's reset.</summary>
+        static uint CrackEnd() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + UntilReset(false); }
+
+        /// <summary>The seconds to a mode's reset: the day's at midnight UTC, or the week's (a season's) at Monday's midnight UTC.</summary>
+        static uint UntilReset(bool week)
+        {
+            DateTime now = DateTime.UtcNow;
+            return (uint)(now.Date.AddDays(week ? 7 - ((int)now.DayOfWeek + 6) % 7 : 1) - now).TotalSeconds;
+        }
 
         static EnterRoomAns EnterRoom(Session s, EnterRoomReq req)
         {
@@ -1509,9 +1524,9 @@ namespace Servers
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
-            // A campaign, crack, daily dungeon or labyrinth stage costs energy.
+            // A campaign, crack, daily dungeon or labyrinth stage costs energy; a boss raid's is taken at its start (StartGameReq).
             uint cost = EnergyCost(stage);
-            if (!Store.Pay(a, Store.Energy, cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            if (Store.Rest(a, Store.Energy) < cost || !Store.Pay(a, Store.Energy, type == RoomType.BOSSRAID ? 0 : cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
             // The village is one room; a room named in the request (an invitation) is joined; any other is new.
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
@@ -1538,6 +1553,7 @@ namespace Servers
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
                 roomLevel = stage?.Type == 3 ? stage.U("recommendLevel") : 0,   // a crack's level, its stage's
+                deathMatchSeasonInfo = new { restTime = UntilReset(true) },   // the ladder's week
             });
             Answers.Set(ans.villageContext, new
             {
@@ -1570,11 +1586,11 @@ namespace Servers
             // The boss raid's bosses: one for each boss-raid stage of StageTable, its first mob (Data/mobs.json).
             Answers.Set(ans.bossRaidInfo, new
             {
-                restTime = 86400f, seasonNo = 1,
+                restTime = UntilReset(true), seasonNo = 1,
                 bossInfos = Data.Rows("StageTable").Where(r => r.Type == 4).Select(r => new { r, m = Data.Mobs(r.U("stageIndex")).First() }).Select(x => new
                 {
                     stageIndex = x.r.U("stageIndex"), mobType = x.m.mobIndex, bossLevel = x.m.level, bossHp = x.m.hp, reqLevel = 20, recommendLevel = x.m.level,
-                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = 5, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, 1000) },
+                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = RaidEnergy, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, RaidGold) },
                 }).ToList(),
             });
             if (req.deathMatchContext != null)
