@@ -36,6 +36,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonDaily");
         Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
+        Until(() => Shown("Menu_Daily(Clone)/_contentText: " + Left(true)) && Shown("Menu_Daily(Clone)/_currRestTime: " + Left(false)), "its season's and its day's time left");
         Until(() => Shown("Menu_Daily(Clone)/_rankItems[5].NameValue: Moder") && Shown("Menu_Daily(Clone)/_rankItems[0].RankValue: 1"), "the ranking's first page");
         Command("send Menu_Daily(Clone) onRewardButton");
         Until(() => Shown("Menu_Daily(Clone)/_rrdRows[1].RankText: 2nd~10") && Shown("Menu_Daily(Clone)/_rrdRows[2].ValuableText: 1000"), "the server's rank reward tiers");
@@ -61,6 +62,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonLabyrinth");
         Until(() => Shown("Menu_Labyrinth(Clone)/_currFloorRewardGold: 1000") && Shown("Menu_Labyrinth(Clone)/_fairyDustStockInfo: 0/1000"), "the labyrinth's info");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_contentText: " + Left(true)), "its season's time left");
         Command("send Menu_Labyrinth(Clone) onReapButton");
         Until(() => Shown("Menu_Labyrinth(Clone)/_materialCount: 0"), "the reap");
         // The log button waits for the reap's answer, as a player's second tap would.
@@ -84,6 +86,15 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => room.All(t => Shown(t)), "the ladder's room");
+    }
+
+    /// <summary>The time left to a reset, as a countdown shows it: the week's (a season's, Monday at midnight UTC) "{days}d {hours}h",
+    /// or the day's (midnight UTC) "{hours}:".</summary>
+    static string Left(bool week)
+    {
+        System.DateTime now = System.DateTime.UtcNow;
+        System.TimeSpan t = now.Date.AddDays(week ? 7 - ((int)now.DayOfWeek + 6) % 7 : 1) - now;
+        return week ? t.Days + "d " + t.Hours + "h" : t.Hours.ToString("00") + ":";
     }
 
     /// <summary>The raid lobby's boss list makes a public room (past its low reward warning), with this player in it.</summary>
@@ -198,15 +209,27 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Boss raid: another player's leave keeps this player its room's host (LEAVE_ROOM_NOTI names the host), who starts the
-    // raid; the other player's hits (HitReq) fell the boss, and the raid is cleared (BOSS_RAID_END_NOTI) with their points, which
-    // the raid's ranking ranks.
+    // raid (its entry's energy taken); the other player's hits (HitReq) fell the boss, and the raid is cleared (BOSS_RAID_END_NOTI)
+    // with their points, which the raid's ranking ranks, and each player's reward, the boss list's gold; the guild ranking ranks
+    // the other player's guild, this player's own too, by its raid points; the lobby counts down to the season's end.
     [Fact]
     public void BossRaidHostStartsAfterALeaveAndHitsFellTheBoss()
     {
         PublicRaidRoom();
         var join = new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, roomNo = Network.Instance._roomContext.roomNo_ };
+        uint gold = JDGameData.Gold, energy = JDGameData.Energy;
         using (var hitter = new OtherPlayer("RaidHitter", 1))
         {
+            hitter.Send(MessageId.CREATE_GUILD_REQ, new CreateGuildReq { guildName = "Hitters" });
+            uint gsn = hitter.Read<CreateGuildAns>().guildInfo.gsn;
+            using (var hitterComm = new OtherPlayer(hitter.Csn))
+            using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
+            {
+                hitterComm.Send(MessageId.COMM_INVITE_GUILD_MEMBER_REQ, new InviteGuildMemberReq { charName = "Moder" });
+                hitterComm.Read<InviteGuildMemberAns>();
+                me.Send(MessageId.COMM_ACCEPT_INVITE_GUILD_REQ, new AcceptInviteGuildReq { gsn = gsn, accept = true });
+                me.Read<AcceptInviteGuildAns>();
+            }
             using (var leaver = new OtherPlayer("RaidLeaver", 1))
             {
                 leaver.Send(MessageId.ENTER_ROOM_REQ, join);
@@ -224,14 +247,19 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => BossRaidContext.Instance.SkipIntro && !UIManager.instance.blockInput, "the intro skipped");
             Command("send Menu_BossRaidRoom(Clone) onReadyButton");
             hitter.Read<obritia.Game.StartGameNoti>();
+            Until(() => JDGameData.Energy == energy - 5, "the entry's energy taken");
             Until(() => BossRaidContext.Instance.BossObject != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null, "the raid's boss");
             uint boss = BossRaidContext.Instance.BossObject.GetComponent<TorchMobAIController>().GetObjectId();
             Hit(hitter, boss, 70);
-            Until(() => Object.FindObjectOfType<GameBossResultDialogController>() != null && Shown("RaidHitter"), "the raid cleared, its result");
+            Until(() => Object.FindObjectOfType<GameBossResultDialogController>() != null && Shown("RaidHitter") && JDGameData.Gold == gold + 1000, "the raid cleared, its result and reward");
         }
         Leave();
         RaidLobby();   // the raid's ranking ranks the hitter first, by the points its hits gave
-        Until(() => Shown("Menu_BossRaid(Clone)/_rankItems[0].NameValue: RaidHitter"), "the raid's ranking");
+        Until(() => Shown("Menu_BossRaid(Clone)/_rankItems[0].NameValue: RaidHitter") && Shown("Menu_BossRaid(Clone)/_contentText: " + Left(true)), "the raid's ranking");
+        string points = GameObject.Find("Menu_BossRaid(Clone)").GetComponent<BossRaidController>()._rankItems[0].ScoreValue.Text;
+        Command("send Menu_BossRaid(Clone) onTabGuild");
+        Until(() => Shown("_rankItems[0].GuildValue: Hitters") && Shown("_rankItems[0].ScoreValue: " + points)
+            && Shown("_rankItems[5].GuildValue: Hitters") && Shown("_rankItems[5].ScoreValue: " + points), "the guild ranking, this player's guild its own");
         Leave();
     }
 
@@ -246,16 +274,19 @@ public class ModesTests : IClassFixture<ModesPlay>
         if (!giveUp)
         {
             Until(() => BossRaidContext.Instance.BossObject?.GetComponent<TorchMobAIController>()._MaxHP == 20000, "the raid's boss");
-            // The boss flees (its camera shot's 5 seconds), the failure's banner shown some seconds before the lobby comes.
+            // The boss flees (its camera shot's 5 seconds), the failure's banner shown some seconds before the lobby comes, and for its
+            // animation (3 seconds) until it comes.
             string raid = Application.loadedLevelName;
-            float banner = -1, left = -1;
+            float banner = -1, seen = -1, left = -1;
             Until(() =>
             {
-                if (banner < 0 && GameObject.Find("Game_Banner_Stage_Fail(Clone)") != null) banner = Time.time;
+                if (GameObject.Find("Game_Banner_Stage_Fail(Clone)") != null) seen = Time.time;
+                if (banner < 0 && seen > 0) banner = seen;
                 if (left < 0 && Application.loadedLevelName != raid) left = Time.time;
                 return Shown("Menu_BossRaid(Clone)/_buttonBossListTitle");
             }, "the raid timed out, back in the raid lobby");
             Assert.True(banner > 0 && left - banner > 2, "the failure's banner before the lobby");
+            Assert.True(seen - banner > 2.5f && left - seen < 0.5f, "the failure's banner until the lobby");
             return;
         }
         PauseAnd("Game_Dialog_Boss_Resurrect(Clone) onExit");
@@ -291,7 +322,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
         Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
-        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton") && Shown("_descText: The week ends in " + Left(true)), "back in the death-match lobby, its week's time left");
         Leave();
     }
 
@@ -487,7 +518,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         return rival;
     }
 
-    // Crack: the stand-in keeps the crack stages open, so the stage menu shows the crack point; its tap makes the crack
+    // Crack: the stand-in keeps the crack stages open to the day's end, so the stage menu shows the crack point; its tap makes the crack
     // room (EnterRoomAns), whose start dialog starts it (StartGameAns); the floor loads, is paused and given up.
     [Fact]
     public void CrackPointMakesARoomWhoseFloorStartsAndIsGivenUp()
@@ -495,7 +526,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send CampaignPortal MakeEnter");
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null && !UIManager.instance.blockInput, "the crack point");
         Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
-        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput && Shown("23:59:"), "the crack room, open a day");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput && Shown("Time left: " + Left(false)), "the crack room, open to the day's end");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         FloorStarted(() => JDConfig.Instance.IsCrack());
         PauseAnd("Game_Dialog_Crack_Resurrect(Clone) onExit");
