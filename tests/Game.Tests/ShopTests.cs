@@ -77,7 +77,7 @@ public class ShopTests
             Playthrough.Command("send Menu_Shop(Clone) onTabEquipButton");
             // Data/products.json's G_GACHA_01: one of four items for 30 gems; the dialog shows them all.
             Buy("Equipment box");
-            Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Classic(Clone)/_buttons[1].ValueText: 30"), "the gacha dialog");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/_buttons[1].ValueText: 30"), "the gacha dialog");
             Assert.Equal(4, UnityEngine.Object.FindObjectOfType<ShopController>()._bgdAvailableItems.Count(i => i.ItemData != null));
             int items = JDGameData.GetSelectedCharData().items.Count;
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");

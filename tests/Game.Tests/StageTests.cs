@@ -53,7 +53,7 @@ public class StageTests : IClassFixture<StagePlay>
             Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
         }
         Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
-        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[2].ValueText: 1/6") && !UIManager.instance.blockInput, "the stage dialog, six tickets");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[2].Button/_buttons[2].ValueText: 1/6") && !UIManager.instance.blockInput, "the stage dialog, six tickets");
         Command("send Menu_Stage(Clone) onDifficultyNormalButton");   // the dialog opens on the hardest difficulty open
         foreach (uint count in new uint[] { 1, 5 })
         {
@@ -143,7 +143,7 @@ public class StageTests : IClassFixture<StagePlay>
         Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "back in the stage menu");
         Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
-        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].ValueText: 8") && !UIManager.instance.blockInput, "the first stage's dialog, on its hard stage");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/_buttons[1].ValueText: 8") && !UIManager.instance.blockInput, "the first stage's dialog, on its hard stage");
         Command("send Menu_Stage(Clone) onDifficultyHardButton");
         Assert.False(DialogShown("Notice"));
         TapDialog("", 0);
