@@ -940,7 +940,7 @@ namespace Servers
                 && (fight == null || fight.Red.Contains(t.objectId) != fight.Red.Contains(me))).Select(t =>
             {
                 uint hp = mobs[t.objectId] -= Math.Min(mobs[t.objectId], damage);
-                return new { t.objectId, hpDelta = damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
+                return new { t.objectId, hpDelta = -(int)damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
             }).ToList();
             if (targets.Count == 0) return;
             if (raid) point = points[me] = (points.TryGetValue(me, out uint had) ? had : 0) + damage * (uint)targets.Count;

@@ -346,7 +346,7 @@ namespace obritia.Game
             [ProtoMember(2)] public bool critical;
             [ProtoMember(3)] public bool dead;
             [ProtoMember(4)] public bool gotoHitState;
-            [ProtoMember(5)] public uint hpDelta;
+            [ProtoMember(5)] public int hpDelta;
             [ProtoMember(6)] public uint objectId;
             [ProtoMember(7)] public Vector pos;
             [ProtoMember(8)] public bool pushed;
