@@ -192,7 +192,7 @@ namespace Start
 
         /// <summary>The parts of the HUD's prefabs and art (blank) that it reads: a mob's HP bar has its background
         /// as first child; an indicator is a sprite, the map's holds its arrow sprite as first child; a hit's damage
-        /// number holds its animation (moving a node) and its damage type sprite; a party member's name is a text mesh; the
+        /// number holds its animation (moving a node) and its damage type sprite; a party member's and a drop's name are text meshes; the
         /// local player's hurt overlay is a mesh (its material flickers).</summary>
         static void HudPrefabs(UIRootController ui)
         {
@@ -205,6 +205,7 @@ namespace Start
                 t.gameObject.AddComponent<SimpleSprite>();
             Engine.CreateObject("Arrow", typeof(SimpleSprite)).transform.parent = ui._mapIndicatorPrefab;
             ui._partyPCNamePrefab.gameObject.AddComponent<SpriteText>().gameObject.AddComponent<MeshRenderer>();
+            ui._itemDisplayNamePrefab.gameObject.AddComponent<SpriteText>().gameObject.AddComponent<MeshRenderer>();
             ui._netStatPrefab.gameObject.AddComponent<AutoSimpleSprite>();
             ui._btnAuto.TilesX = 3;   // the auto button's tiles: normal, active, disabled
             ui._localPCHurtUI.gameObject.AddComponent<MeshRenderer>();
