@@ -25,6 +25,7 @@ namespace Servers
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
         const uint RouletteGem = 5;   // a spin of the roulette past the day's free one (PriceTable.Roulette_Gem)
+        const uint ResurrectGem = 10;   // a resurrection for gems, in any mode (EnterRoomAns.PriceContext's resurrect prices)
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
@@ -253,7 +254,7 @@ namespace Servers
             server.On<ResurrectReq>((s, req) =>
             {
                 Account a = s.Account;
-                if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (req.useGem && !Store.Pay(a, Store.Gem, ResurrectGem)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
                 if (Fights.ContainsKey(s.Room))   // back in a PvP match at full HP, the room told (RESURRECT_NOTI)
                 {
                     FloorMobs[s.Room][a.Selected.Csn] = PlayerHp;
@@ -1548,7 +1549,7 @@ namespace Servers
             Answers.Set(ans.priceContext, new
             {
                 campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
-                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
+                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = ResurrectGem, deathMatchResurrectGem = ResurrectGem, deathMatchSoloResurrectGem = ResurrectGem, labyrinthResurrectGem = ResurrectGem, bossRaidResurrectGem = ResurrectGem, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
             });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
