@@ -681,7 +681,7 @@ namespace Servers
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.Avatars = avatars;
-                if (s.RoomType == RoomType.DEATHMATCH) DeathMatch(s, req.timer);
+                if (s.RoomType == RoomType.DEATHMATCH || avatars.Count > 0) DeathMatch(s, req.timer);   // an AI match plays as a death match
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
                 var room = InRoom(s.Room).Select(o => o.Account).ToList();
                 OpenRaids.Remove(s.Room);
@@ -867,7 +867,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept per character).
+        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side.
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
         {
@@ -880,8 +880,13 @@ namespace Servers
                 if (host.Room != room || !DeathMatches.Add(room)) return;
                 players = InRoom(room);
                 fight = StartFight(room, players, i => !GuildRooms.Contains(room) && i % 2 == 1);
+                foreach (uint avatar in host.Avatars.Select(x => x.instanceInfo.objectId))   // an AI match's avatars: the red side, at full HP
+                {
+                    fight.Red.Add(avatar);
+                    FloorMobs[room][avatar] = PlayerHp;
+                }
             }
-            uint[] ids = players.Select(o => o.Account.Selected.Csn).ToArray();
+            uint[] ids = players.Select(o => o.Account.Selected.Csn).Concat(host.Avatars.Select(x => x.instanceInfo.objectId)).ToArray();
             Func<bool, object> side = red => new { userInfos = ids.Where(id => fight.Red.Contains(id) == red).Select(id => new { objectId = id }).ToList() };
             foreach (Session o in players)
             {
@@ -928,13 +933,13 @@ namespace Servers
         /// <summary>
         /// A hit on a floor's mobs, a raid's boss or a PvP room's players of the other side, by a plain rule (no stats computed): each target
         /// hit loses ten HP a level of the player (DAMAGE_NOTI, dead at none left; a raid's or PvP room's to all its players, a raid's
-        /// with the hitter's points, the damage it has done). A player's death is the hitter's kill (Kill); when none of the floor's
+        /// with the hitter's points, the damage it has done; an AI match's avatar's hits, which its player's client sends, its own). A player's death is the hitter's kill (Kill); when none of the floor's
         /// mobs is left, the floor is cleared (EndFloor), or the raid (RaidCleared).
         /// </summary>
         static void Hit(Session s, HitReq req)
         {
             if (!FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> mobs)) return;
-            uint me = s.Account.Selected.Csn, damage = 10 * s.Account.Selected.Level, point = 0;
+            uint me = s.Avatars.Any(x => x.instanceInfo.objectId == req.objectId) ? req.objectId : s.Account.Selected.Csn, damage = 10 * s.Account.Selected.Level, point = 0;   // an AI match's avatar hits as its player does
             Fights.TryGetValue(s.Room, out Fight fight);
             bool raid = RaidPoints.TryGetValue(s.Room, out Dictionary<uint, uint> points);
             var targets = req.targets.Where(t => t.objectId != me && mobs.TryGetValue(t.objectId, out uint hp) && hp > 0
