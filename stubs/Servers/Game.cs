@@ -867,7 +867,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side.
+        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points.
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
         {
@@ -902,7 +902,7 @@ namespace Servers
                 EndFight(room, fight);
                 uint blue = fight.Side(false), red = fight.Side(true);
                 winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
-                points = id => winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
+                points = id => host.Avatars.Count > 0 ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
                 foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + points(id);
             }
             var end = Answers.Msg<DeathMatchEndNoti>(new
