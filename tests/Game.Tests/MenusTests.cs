@@ -239,6 +239,12 @@ public class MenusTests
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10800"));
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Playthrough.Until(() => JDGameData.GetSelCharSkill(12).status == SkillStatus.SKILL_STATUS_EQUIPPED, "the skill equipped");
+            // Skill 13 (300 gold) learned asks to equip it by its name, its level 2's (the level the menu reads next).
+            Playthrough.Until(() => Engine.Command("tap Menu_Skill(Clone)/_activeSkillGroups[0].LeftUpgrade.SkillButton")
+                && Playthrough.Shown("Menu_Skill(Clone)/_learnGoldPrice: 300"), "skill 13 selected");
+            Playthrough.Command("send Menu_Skill(Clone) OnLearnGold");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: Equip Warrior Whirlwind?"), "the equip prompt");
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
 
             // The rune tab: the start's rune goes into the first open slot and shows its option.
             Playthrough.Command("send Menu_Skill(Clone) OnHeroTab");
@@ -271,7 +277,7 @@ public class MenusTests
             foreach (var panel in UnityEngine.Object.FindObjectOfType<CombineController>().GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom }).Where(p => p.ItemInfo != null))
                 Assert.True(Engine.Tap(panel.Panel.gameObject));
             Playthrough.Command("send Menu_Combine(Clone) OnButtonCombineGold");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10700")
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 10400")
                 && Playthrough.Shown("Dialog_ItemDetail(Clone)/_detailRight.ItemName: [#00A500]Rune of Power"), "the runes combined");
             Assert.Equal(2u, JDGameData.GetSelectedCharData().items.Single(i => i.itemType == 1100101 && i.itemLevel > 1).itemLevel);
         }

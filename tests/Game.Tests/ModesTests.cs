@@ -270,13 +270,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Dialog_Versus(Clone)/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
-        Assert.True(Shown("Dialog_Versus(Clone)/_cdRewardEasy: 1"));
-        Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
-        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => JDConfig.Instance.IsPVP_Avatar() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPC() != null
-            && GameObject.FindObjectOfType<TorchPCAvatarSimulated>() != null, "the AI match loaded, its opponent spawned");
+        AIMatch();
         PauseAnd("Game_Dialog_Death_Resurrect(Clone) onGiveUpButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the give-up's confirm");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
@@ -293,6 +287,46 @@ public class ModesTests : IClassFixture<ModesPlay>
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "back in the death-match lobby");
         Leave();
+    }
+
+    /// <summary>The village's versus dialog's AI match (its rewards shown), started; returns its avatar opponent once it has loaded.</summary>
+    static TorchPCSimulatedController AIMatch()
+    {
+        Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("Dialog_Versus(Clone)/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
+        Assert.True(Shown("Dialog_Versus(Clone)/_cdRewardEasy: 1"));
+        Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        TorchPCAvatarSimulated avatar = null;
+        Until(() => JDConfig.Instance.IsPVP_Avatar() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPC() != null
+            && (avatar = GameObject.FindObjectOfType<TorchPCAvatarSimulated>()) != null, "the AI match loaded, its opponent spawned");
+        return avatar.GetComponent<TorchPCSimulatedController>();
+    }
+
+    // Versus AI: the match plays as a death match: the player's hits (HitReq, as its client sends a hit landed) wear its avatar
+    // down, whose death is the player's kill, and the avatar's hits (which the player's client sends) the player, whose resurrect
+    // dialog shows the gems its resurrection takes; the match ends by its clock, its result by the kills.
+    [Fact]
+    public void AIMatchCountsKillsAndItsResurrectTakesThePriceShown()
+    {
+        TorchPCSimulatedController avatar = AIMatch();
+        TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
+        for (int i = 0; i < 4; i++)   // 300 HP a hit at level 30, of 1000
+        {
+            Network.Instance.SendHitReq(me, avatar, 0, 0, 0, 0f);
+            Network.Instance.SendHitReq(avatar, me, (uint)avatar._skillList.Keys.First(), 0, 0, 0f);
+        }
+        Until(() => Shown("Game_Hud_PVP(Clone)/_textMyScore: 1"), "the avatar's death, the player's kill");
+        GameDeathResurrectDialogController resurrect = null;
+        Until(() => (resurrect = Object.FindObjectOfType<GameDeathResurrectDialogController>()) != null && resurrect._resurrectPos.gameObject.activeInHierarchy, "the resurrect dialog");
+        Assert.Equal("10", resurrect._resurrectPrice.Text);
+        uint gems = JDGameData.Gem;
+        Command("send Game_Dialog_Death_Resurrect(Clone) onResurrectButton");
+        Until(() => JDGameData.Gem == gems - 10 && me._currHP > 0, "resurrected for the gems shown");
+        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[0].KillValue: 1") && Shown("_redEntries[0].DeathValue: 1") && ResultShown(), "the match's result");
+        Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        BackToVillage();
     }
 
     // Versus and boss raid: the host's start with a player not ready alerts the room's players to get ready (the versus room's

@@ -168,7 +168,7 @@ public class StageTests : IClassFixture<StagePlay>
         return Fight();
     }
 
-    /// <summary>The stage's mob hit with the first skill until it dies; its result shown to its end (close and retry enabled).</summary>
+    /// <summary>The stage's mob hit with the first skill until it dies, its drop's name shown; its result shown to its end (close and retry enabled).</summary>
     static GameSingleResultDialogController Fight()
     {
         Until(() => GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage's mob");
@@ -176,6 +176,7 @@ public class StageTests : IClassFixture<StagePlay>
         string skill = Engine.PathOf(GameObject.FindObjectOfType<InGameInputController>().Skills[0].SkillButton.gameObject);
         int frame = 0;
         Until(() => (frame++ % 10 != 0 || Engine.Command("tap " + skill)) && mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob's death");
+        Until(() => Shown("_itemDisplayNamePrefab(Clone): 25 G"), "its drop's name (Data/drops.json)");
         GameSingleResultDialogController result = null;
         Until(() => (result = GameObject.FindObjectOfType<GameSingleResultDialogController>()) != null && result._closeButton.controlIsEnabled && result._retryButton.controlIsEnabled, "the result shown");
         return result;
@@ -279,7 +280,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
     }
 
     // Crack: its point on the stage menu opens its floor (energy paid); the crack's mob appears and falls to the player's hits,
-    // and the crack ends in its result dialog, titled with the crack's name and level, with its reward, whose close goes back to
+    // and the crack ends in its result dialog, titled with the crack's name and level, with the damage done and its reward, whose close goes back to
     // the village.
     [Fact]
     public void CracksMobFallsAndItEndsInItsResult()
@@ -299,6 +300,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         GameCrackResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameCrackResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the crack's result");
         Assert.Equal("Frost Valley Crack Lv. 5 cleared", result._stageTitle.Text);
+        Assert.Equal("400", result._damageDone.Text);   // the mob's HP (Data/mobs.json), all of it the player's damage (DAMAGE_NOTI's hpDelta)
         Assert.Equal(gold + 100, JDGameData.Gold);
         Until(() => Shown("Game_Dialog_Crack_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the crack's reward on its result");
         Command("send Game_Dialog_Crack_Result(Clone) onCloseButton");
