@@ -26,6 +26,7 @@ namespace Servers
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
         const uint RaidEnergy = 5, RaidGold = 1000;   // a boss raid's entry in energy and its clear's gold, as its boss list shows them
         const uint RouletteGem = 5;   // a spin of the roulette past the day's free one (PriceTable.Roulette_Gem)
+        const uint ResurrectGem = 10;   // a resurrection for gems, in any mode (EnterRoomAns.PriceContext's resurrect prices)
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
@@ -255,7 +256,7 @@ namespace Servers
             server.On<ResurrectReq>((s, req) =>
             {
                 Account a = s.Account;
-                if (req.useGem && !Store.Pay(a, Store.Gem, 10)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
+                if (req.useGem && !Store.Pay(a, Store.Gem, ResurrectGem)) return Answers.Msg<ResurrectAns>(new { errorCode = NotEnough(Store.Gem) });
                 if (Fights.ContainsKey(s.Room))   // back in a PvP match at full HP, the room told (RESURRECT_NOTI)
                 {
                     FloorMobs[s.Room][a.Selected.Csn] = PlayerHp;
@@ -687,7 +688,7 @@ namespace Servers
                 if (s.RoomType == RoomType.PVP_Avatar) avatars.Add(Total(a, a.Selected));
                 avatars.ForEach(x => x.instanceInfo.objectId = Store.NextId());
                 s.Avatars = avatars;
-                if (s.RoomType == RoomType.DEATHMATCH) DeathMatch(s, req.timer);
+                if (s.RoomType == RoomType.DEATHMATCH || avatars.Count > 0) DeathMatch(s, req.timer);   // an AI match plays as a death match
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
                 var room = InRoom(s.Room).Select(o => o.Account).ToList();
                 OpenRaids.Remove(s.Room);
@@ -875,7 +876,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept per character).
+        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points.
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
         {
@@ -888,8 +889,13 @@ namespace Servers
                 if (host.Room != room || !DeathMatches.Add(room)) return;
                 players = InRoom(room);
                 fight = StartFight(room, players, i => !GuildRooms.Contains(room) && i % 2 == 1);
+                foreach (uint avatar in host.Avatars.Select(x => x.instanceInfo.objectId))   // an AI match's avatars: the red side, at full HP
+                {
+                    fight.Red.Add(avatar);
+                    FloorMobs[room][avatar] = PlayerHp;
+                }
             }
-            uint[] ids = players.Select(o => o.Account.Selected.Csn).ToArray();
+            uint[] ids = players.Select(o => o.Account.Selected.Csn).Concat(host.Avatars.Select(x => x.instanceInfo.objectId)).ToArray();
             Func<bool, object> side = red => new { userInfos = ids.Where(id => fight.Red.Contains(id) == red).Select(id => new { objectId = id }).ToList() };
             foreach (Session o in players)
             {
@@ -905,7 +911,7 @@ namespace Servers
                 EndFight(room, fight);
                 uint blue = fight.Side(false), red = fight.Side(true);
                 winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
-                points = id => winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
+                points = id => host.Avatars.Count > 0 ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
                 foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + points(id);
             }
             var end = Answers.Msg<DeathMatchEndNoti>(new
@@ -936,20 +942,20 @@ namespace Servers
         /// <summary>
         /// A hit on a floor's mobs, a raid's boss or a PvP room's players of the other side, by a plain rule (no stats computed): each target
         /// hit loses ten HP a level of the player (DAMAGE_NOTI, dead at none left; a raid's or PvP room's to all its players, a raid's
-        /// with the hitter's points, the damage it has done). A player's death is the hitter's kill (Kill); when none of the floor's
+        /// with the hitter's points, the damage it has done; an AI match's avatar's hits, which its player's client sends, its own). A player's death is the hitter's kill (Kill); when none of the floor's
         /// mobs is left, the floor is cleared (EndFloor), or the raid (RaidCleared).
         /// </summary>
         static void Hit(Session s, HitReq req)
         {
             if (!FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> mobs)) return;
-            uint me = s.Account.Selected.Csn, damage = 10 * s.Account.Selected.Level, point = 0;
+            uint me = s.Avatars.Any(x => x.instanceInfo.objectId == req.objectId) ? req.objectId : s.Account.Selected.Csn, damage = 10 * s.Account.Selected.Level, point = 0;   // an AI match's avatar hits as its player does
             Fights.TryGetValue(s.Room, out Fight fight);
             bool raid = RaidPoints.TryGetValue(s.Room, out Dictionary<uint, uint> points);
             var targets = req.targets.Where(t => t.objectId != me && mobs.TryGetValue(t.objectId, out uint hp) && hp > 0
                 && (fight == null || fight.Red.Contains(t.objectId) != fight.Red.Contains(me))).Select(t =>
             {
                 uint hp = mobs[t.objectId] -= Math.Min(mobs[t.objectId], damage);
-                return new { t.objectId, hpDelta = damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
+                return new { t.objectId, hpDelta = -(int)damage, resultHp = hp, dead = hp == 0, t.attackRotation, t.critical, t.pos };
             }).ToList();
             if (targets.Count == 0) return;
             if (raid) point = points[me] = (points.TryGetValue(me, out uint had) ? had : 0) + damage * (uint)targets.Count;
@@ -1573,7 +1579,7 @@ namespace Servers
             Answers.Set(ans.priceContext, new
             {
                 campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
-                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = 10, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
+                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = ResurrectGem, deathMatchResurrectGem = ResurrectGem, deathMatchSoloResurrectGem = ResurrectGem, labyrinthResurrectGem = ResurrectGem, bossRaidResurrectGem = ResurrectGem, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
             });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;
