@@ -132,16 +132,7 @@ public class StartScenesTests : IDisposable
     [Fact]
     public void AnAccountLogsOutFromTheSettingsBackToTheLoginButtons()
     {
-        MenusTests.InTheVillage("Leaver");
-        Assert.False(Hive.Instance.GuestLogin);
-        Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_dialogTip"), "the sales popup");
-        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
-        Playthrough.Until(() => !Playthrough.Shown("Dialog_Sales(Clone)"), "the sales popup closed");
-        Playthrough.Command("send Menu_Top(Clone) onButtonSetting");
-        Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)"), "the settings");
-        Playthrough.Command("send Dialog_Setting(Clone) onAccountTab");
-        Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)/_taLogOutButton"), "the settings' account tab");
-        Playthrough.Command("send Dialog_Setting(Clone) onTALogoutButton");
+        SettingsAccountButton("Leaver", false);
         Playthrough.Until(() => Playthrough.Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
         Assert.Null(C2SModule.Sns.GetLoginType());
     }
@@ -151,8 +142,21 @@ public class StartScenesTests : IDisposable
     [Fact]
     public void AGuestLinksANewAccountFromTheSettingsAndKeepsItsHeroes()
     {
-        MenusTests.InTheVillage("Linker", guest: true);
-        string guestVid = Hive.Instance.vid;
+        string guestVid = SettingsAccountButton("Linker", true);
+        Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("hive_data_transferred"))
+            && Playthrough.Shown("_taAccountInfo: HIVE ID: User_"), "the transfer's message and the account's id");
+        Assert.False(Hive.Instance.GuestLogin);
+        Assert.Equal(guestVid, Hive.Instance.vid);
+        Assert.Equal(1, JDGameData.GetCharCount());
+    }
+
+    /// <summary>Into the village signed in as a guest or an account (its user id returned), the sales popup closed, the settings'
+    /// account tab's button pressed (an account's logout, a guest's login).</summary>
+    static string SettingsAccountButton(string name, bool guest)
+    {
+        MenusTests.InTheVillage(name, guest);
+        Assert.Equal(guest, Hive.Instance.GuestLogin);
+        string vid = Hive.Instance.vid;
         Playthrough.Until(() => Playthrough.Shown("Dialog_Sales(Clone)/_dialogTip"), "the sales popup");
         Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
         Playthrough.Until(() => !Playthrough.Shown("Dialog_Sales(Clone)"), "the sales popup closed");
@@ -161,11 +165,7 @@ public class StartScenesTests : IDisposable
         Playthrough.Command("send Dialog_Setting(Clone) onAccountTab");
         Playthrough.Until(() => Playthrough.Shown("Dialog_Setting(Clone)/_taLogOutButton"), "the settings' account tab");
         Playthrough.Command("send Dialog_Setting(Clone) onTALogoutButton");
-        Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString("hive_data_transferred"))
-            && Playthrough.Shown("_taAccountInfo: HIVE ID: User_"), "the transfer's message and the account's id");
-        Assert.False(Hive.Instance.GuestLogin);
-        Assert.Equal(guestVid, Hive.Instance.vid);
-        Assert.Equal(1, JDGameData.GetCharCount());
+        return vid;
     }
 
     /// <summary>Into the village, a drag of the joystick from its area toward (x, y), until the village offers its enter button; entered.</summary>
