@@ -752,7 +752,7 @@ namespace Servers
             // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open until its daily reset (midnight UTC).
             server.On<DeathMatchTimeReq>((s, req) => Answers.Msg<DeathMatchTimeAns>(new
             {
-                dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = (uint)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalSeconds,
+                dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = UntilReset(false),
             }));
             // Solo match requests are paired: the first waits in its room; the next is matched with it, and both are told
             // the waiting player's room, the match's (its player the host, the other joins it). A wait ends when its player
