@@ -1067,12 +1067,16 @@ namespace Servers
             foreach (Session o in InRoom(s.Room))   // the raid ranking's points (RT_BOSS_RAID_POINT)
                 o.Account.Selected.RankPoints[(uint)RankType.RT_BOSS_RAID_POINT] = o.Account.Selected.RankPoints.GetValueOrDefault((uint)RankType.RT_BOSS_RAID_POINT) + Fight.Of(points, o.Account.Selected.Csn);
             // each player's reward, as the boss list shows it, and its points
-            var end = Answers.Msg<BossRaidEndNoti>(new { records, rewards = records.Select(r => new
+            var rewards = records.Select(r => new
             {
                 baseRewardItems = new[] { Store.Gain(Store.ByCsn(r.objectId), Store.Gold, RaidGold) }, clearPoint = r.point, rankPoint = r.point,
-            }).ToList() });
-            s.SendAfter("BOSS_RAID_END_NOTI", end);
-            ToRoom(s, "BOSS_RAID_END_NOTI", end);
+            }).ToList();
+            foreach (Session o in InRoom(s.Room))   // each player's own avatarItems
+            {
+                var end = Answers.Msg<BossRaidEndNoti>(new { records, rewards, avatarItems = AvatarExp(o.Account.Selected, 1) });
+                if (o == s) s.SendAfter("BOSS_RAID_END_NOTI", end);
+                else o.Send(MessageId.BOSS_RAID_END_NOTI, end);
+            }
         }
 
         static readonly Dictionary<uint, uint> RaidBosses = new Dictionary<uint, uint>();   // a started raid's room -> its boss's object id
@@ -1655,7 +1659,10 @@ namespace Servers
             }
             if (info != null) info.grade = Math.Max(info.grade, req.rank);
             // A stage's challenge met the first time gives its reward: a hp potion (Data/start.json's first item).
-            var ans = Answers.Msg<EndStageAns>(new { lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) } });
+            var ans = Answers.Msg<EndStageAns>(new
+            {
+                lootItems = loot, stageInfo = info, updatedItems = new[] { Store.Item(c, Store.Gold) }, avatarItems = req.endType == EndStageReq.EndType.Clear ? AvatarExp(c, 1) : null,
+            });
             ans.challengeRewardItem = req.challengeClear && info != null && !info.challengeCleared ? Store.Gain(c, Store.Start["items"][0][0], 1) : null;
             if (ans.challengeRewardItem != null) info.challengeCleared = true;
             return ans;
@@ -1678,7 +1685,23 @@ namespace Servers
                 curExp = c.Exp, curLevel = c.Level,
                 lootItems = Data.Drops(req.levelIndex).dropBoxInfos.SelectMany(b => b.items).Select(i => Store.Gain(c, i.itemType, i.stackCount)).ToList(),
             });
-            return Answers.Msg<EndStageByPassTicketAns>(new { endStageContexts = won.ToList(), updatedItems = new[] { tickets, Store.Item(c, Store.Energy) } });
+            return Answers.Msg<EndStageByPassTicketAns>(new
+            {
+                endStageContexts = won.ToList(), updatedItems = new[] { tickets, Store.Item(c, Store.Energy) }, avatarItems = AvatarExp(c, req.usePassticketCount),
+            });
+        }
+
+        /// <summary>
+        /// A clear's exp for the character's worn avatar items (a costume): start.json's "avatarExp" each clear, up to the
+        /// levelUpPoint of AvatarEnchantTable's row for its level, the exp its gold enchant needs. The items, for a result's avatarItems.
+        /// </summary>
+        static List<ItemInfo> AvatarExp(Character c, uint clears)
+        {
+            List<TableRow> rows = Data.Rows("AvatarEnchantTable").ToList();
+            List<ItemInfo> worn = c.Items.Where(i => i.status == ItemStatus.WEARING).ToList();
+            foreach (ItemInfo i in worn)
+                i.exp = Math.Min(i.exp + clears * Store.Start["avatarExp"][0][0], rows[(int)Math.Min(i.enchantLevel, rows.Count - 1)].U("levelUpPoint"));
+            return worn;
         }
 
         /// <summary>
@@ -1721,7 +1744,7 @@ namespace Servers
             {
                 s.SendAfter("END_GAME_NOTI", Answers.Msg<EndGameNoti>(new
                 {
-                    endType = clear ? EndGameNoti.EndType.ENDTYPE_KILLGUEST : 0, roundNo = clear ? floor : 0, rewards,
+                    endType = clear ? EndGameNoti.EndType.ENDTYPE_KILLGUEST : 0, roundNo = clear ? floor : 0, rewards, avatarItems = clear ? AvatarExp(c, 1) : null,
                     dailyDungeonCtx = new { dungeonType = 1, floor, point, nextFloor = floor + 1, nextFloorStageIndex = floor < floors.Count ? floors[(int)floor].U("stageIndex") : 0 },
                 }));
             }

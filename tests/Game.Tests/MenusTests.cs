@@ -407,7 +407,7 @@ public class MenusTests
     }
 
     [Fact]
-    public void TheAvatarMenuBuysACostumePutsItOnAndEnchantsIt()
+    public void TheAvatarMenuBuysACostumePutsItOnAndEnchantsItForItsClearsGoldAndForGems()
     {
         using (new Playthrough())
         {
@@ -434,19 +434,46 @@ public class MenusTests
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Playthrough.Until(() => JDGameData.GetSelectedCharData().items.Any(i => i.itemType == 1200101 && i.status == ItemStatus.WEARING), "the costume on");
 
+            // Worn, it gains start.json's avatarExp (50) a clear, up to its level's levelUpPoint (AvatarEnchantTable's 100), as the
+            // stage's result gives it (its avatarItems); once the stage is won twice, the menu's gauge is full and the gold enchant
+            // offered for the level's 1000 gold, which it takes.
+            AvatarItemListItemContainer costume = UnityEngine.Object.FindObjectOfType<AvatarItemListItemContainer>();
+            Assert.False(costume._enchantGoldButton.controlIsEnabled);
+            Func<uint> exp = () => JDGameData.GetSelectedCharData().items.Single(i => i.itemType == 1200101).exp;
+            SocialPlay.BackToVillage();
+            StageTests.WinFirstStage();
+            Assert.Equal(50u, exp());
+            Playthrough.Command("send Game_Dialog_Single_Result(Clone) onRetryButton");
+            Playthrough.Until(() => !GameSingleResultDialogController.Showing() && GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage started again");
+            StageTests.Fight();
+            Assert.Equal(100u, exp());
+            Playthrough.Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
+            Playthrough.Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Playthrough.Shown("Menu_Stage(Clone)") && !UIManager.instance.blockInput, "back in the stage menu");
+            SocialPlay.BackToVillage();
+            Playthrough.Command("send Game_Village(Clone) onAvatarShortcut");
+            Playthrough.Until(() => (costume = UnityEngine.Object.FindObjectOfType<AvatarItemListItemContainer>()) != null && costume._enchantGoldButton.controlIsEnabled
+                && Playthrough.Shown(row + "/_enchantExpValue: 100/100") && Playthrough.Shown(row + "/_enchantGoldPriceText: 1000") && !UIManager.instance.blockInput, "the gold enchant offered");
+            uint gold = JDGameData.Gold;
+            Playthrough.Command("send " + row + " onEnchantGoldButton");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Shop(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1000"), "the enchant's dialog, its gold");
+            Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted for gold");
+            Assert.True(Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: " + (gold - 1000)));
+
             // Each gem enchant costs AvatarEnchantTable's gems for its level, 10 more a level; the fifth reaches the table's top
             // (its last row, priced 0): the level alone shown, no enchant offered.
-            for (uint level = 1, gems = 550; level <= 5; level++)
+            for (uint level = 2, gems = 550; level <= 5; level++)
             {
                 Playthrough.Command("send " + row + " onEnchantGemButton");
                 Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
                 Playthrough.Until(() => Playthrough.Shown(row + (level < 5 ? "/_enchantGaugeLevel: Lv." : "/_enchantLevel: Lv.") + level), "the costume enchanted");
                 Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: " + (gems -= 10 * level)));
             }
-            AvatarItemListItemContainer costume = UnityEngine.Object.FindObjectOfType<AvatarItemListItemContainer>();
+            costume = UnityEngine.Object.FindObjectOfType<AvatarItemListItemContainer>();
             Assert.False(costume._enchantGoldButton.controlIsEnabled || costume._enchantGemButton.controlIsEnabled);
 
-            // The equip button on the worn costume takes it off.
+            // The costume's slot selects the worn costume, and the equip button on it takes it off.
+            Playthrough.Command("send Menu_Avatar(Clone) onButtonSlotArmor");
             Playthrough.Command("send Menu_Avatar(Clone) OnButtonEquip");
             Playthrough.Until(() => JDGameData.GetSelectedCharData().items.Single(i => i.itemType == 1200101).status == ItemStatus.IDLE, "the costume off");
         }

@@ -169,7 +169,7 @@ public class StageTests : IClassFixture<StagePlay>
     }
 
     /// <summary>The stage's mob hit with the first skill until it dies, its drop's name shown; its result shown to its end (close and retry enabled).</summary>
-    static GameSingleResultDialogController Fight()
+    internal static GameSingleResultDialogController Fight()
     {
         Until(() => GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage's mob");
         TorchMobAIController mob = GameObject.FindObjectOfType<TorchMobAIController>();
