@@ -143,7 +143,10 @@ public class InputStartTests
         using (new Playthrough())
         {
             Playthrough.IntoVillage("Skipper");
-            Until(() => Shown("UI_ScenarioDialog(Clone)/_desc: Welcome to the village.") && !UIManager.instance.blockInput, "the tutorial's first line");
+            // The village's sales notices come first: the level-up blessing's list (its spinner blocks input, and a
+            // back key with it), then the sales popup; the key waits for the last of them.
+            Until(() => Shown("UI_ScenarioDialog(Clone)/_desc: Welcome to the village.") && Shown("Dialog_Sales(Clone)/_dialogTip")
+                && !UIManager.instance.blockInput, "the tutorial's first line and the sales popup");
             Command("key Escape");
             Until(() => Shown("_ContentText: Skip the tutorial?"), "the skip's confirm");
             Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
