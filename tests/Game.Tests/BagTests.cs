@@ -240,14 +240,49 @@ public class BagTests
     static void MakeTheSavage(CharController chars, string name, int count)
     {
         Until(() => !chars._unlockPanel.activeSelf && chars._selectClassButton.gameObject.activeSelf, "the savage unlocked");
+        MakeAHero(name, count);
+        Assert.Equal(TorchItemDef.CharClass.Savage, (TorchItemDef.CharClass)JDGameData.GetSelectedCharData().classType);
+    }
+
+    /// <summary>The create dialog, a free name checked and made the count-th hero; the dialog's texts go with it.</summary>
+    static void MakeAHero(string name, int count)
+    {
         Command("send Menu_Char(Clone) onSelectButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");
-        Command("text Menu_Char(Clone)/_cdNameField " + name);
+        Command("text _createDialogContent/_cdNameField " + name);
         Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until(() => JDGameData.GetCharCount() == count, "the savage made");
+        Until(() => JDGameData.GetCharCount() == count, "the hero made");
         Assert.Contains(Engine.ScreenTexts(), t => t.Contains("NameValue: " + name));
-        Assert.Equal(TorchItemDef.CharClass.Savage, (TorchItemDef.CharClass)JDGameData.GetSelectedCharData().classType);
+        Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("_cdDesc") || t.Contains("_cdNameField") || t.Contains("_cdWarning"));
+    }
+
+    // A second hero made in the second slot and deleted by its code: the slot offers a new hero, with nothing left
+    // of the deleted one (its level and class go with its name).
+    [Fact]
+    public void AHeroIsDeletedByItsCodeAndItsSlotOffersANewHero()
+    {
+        using (new Playthrough())
+        {
+            Launch();
+            Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
+            Command("send LogoController onHiveLoginButton");
+            Until(() => Shown("Menu_Char(Clone)/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
+            MakeAHero("Staying", 1);
+            CharController chars = Object.FindObjectOfType(typeof(CharController)) as CharController;
+            Command("send Menu_Char(Clone) onCharSlot2");
+            Until(() => chars._selectClassButton.gameObject.activeSelf && !UIManager.instance.blockInput, "the second slot's classes");
+            MakeAHero("Goner", 2);
+            Command("send Menu_Char(Clone) onDeleteButton");
+            Until(() => Shown("_warningDialogContent/_wdWarning: ") && !UIManager.instance.blockInput, "the delete's warning");
+            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            Until(() => Shown("_deleteDialogContent/_ddCode: ") && !UIManager.instance.blockInput, "the delete's code");
+            Command("text _deleteDialogContent/_ddCodeField " + chars._ddCode.Text.Trim('-', ' '));
+            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            Until(() => JDGameData.GetCharCount() == 1 && Shown("_charSlots[1].DescValue: New hero"), "the hero deleted");
+            Assert.True(Shown("_charSlots[0].NameValue: Staying"));
+            Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("Goner") || t.Contains("_charSlots[1].LevelClassValue") || t.Contains("_deleteDialogContent"));
+        }
     }
 
     [Fact]

@@ -131,7 +131,7 @@ public sealed class Playthrough : IDisposable
         Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText"), "the create dialog");
         // Typing ends by leaving the field, which has the server check the name (a second check by the
         // button could answer the create request: both are CREATE_CHAR).
-        Command("text Menu_Char(Clone)/_cdNameField " + name);
+        Command("text _createDialogContent/_cdNameField " + name);
         Until(() => Shown("_cdWarning: " + TorchStringTable.Instance.GetString("char_create_avail_name")), "the name check");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDGameData.GetCharCount() == 1, "the character created");

@@ -270,6 +270,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Until(() => Shown("_ardRewardListPrefab(Clone)/_rankText: 2") && Shown("_ardRewardListPrefab(Clone)/_valuableText: 2000") && !UIManager.instance.blockInput, "the reward's tiers");
             TapDialog("Attendance rewards", 0);
             Until(() => guild._attendanceRewardDialogContent.DB == null, "the reward list closed");
+            Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("_ardCountTitle") || t.Contains("_ardRewardTitle") || t.Contains("_ardRewardListPrefab"));
 
             Command("send Dialog_Guild(Clone) OnEmblemEditDialog");
             Until(() => guild._emblemEditDialogContent.activeInHierarchy && !UIManager.instance.blockInput, "the emblem editor");
@@ -331,6 +332,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Command("send Game_Village(Clone) onCommunityShortcut");
         Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText: Community") && Shown("Dialog_Background_Square(Clone)/_buttons[0].Button/spriteText: Close"), "the community's frame");
         Assert.False(Shown("Dialog_Background_Square(Clone)/_buttons[1].Button"));
+        Assert.False(Shown("_guildCreateContent"));   // the guild's create dialog, not opened
         BackToVillage();
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Background_Square(Clone)/_TitleText: Guild") && Shown("Dialog_Background_Square(Clone)/_buttons[0].Button/spriteText: Close"), "the guild's frame");

@@ -87,8 +87,8 @@ public class StartTests : IDisposable
         Until("Menu_Char(Clone)/_charDescTitle", "the character screen");
         Type("send Menu_Char(Clone) onSelectButton");
         Until("Dialog_Background_Square(Clone)/_buttons[1].Button", "the create dialog");
-        Type("text Menu_Char(Clone)/_cdNameField Tester");
-        Until("Menu_Char(Clone)/_cdWarning", "the name check");
+        Type("text _createDialogContent/_cdNameField Tester");
+        Until("_createDialogContent/_cdWarning", "the name check");
         Type("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until("Menu_Char(Clone)/_charSlots[0].NameValue: Tester", "the character in its slot");
         // The delete button's warning says what a delete does; its cancel keeps the character.
