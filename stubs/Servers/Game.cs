@@ -120,6 +120,9 @@ namespace Servers
                         infos = others.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = others.Select(o => 1u).ToList(),
                     }), req, s.Account);
                 }
+                // A player who has loaded a playing match's scene is told its clock's time left (the clock's last tell came before it could show it).
+                if (Fights.TryGetValue(s.Room, out Fight match) && match.End > DateTime.UtcNow)
+                    s.SendAfter("TIME_SYNC_NOTI", Answers.Msg<TimeSyncNoti>(new { restTime = (uint)Math.Ceiling((match.End - DateTime.UtcNow).TotalSeconds) }));
                 // An AI match's scene shows its player (blue) and the avatars (red) its start made.
                 if (s.RoomType == RoomType.PVP_Avatar) return Answers.Msg<LoadSceneCompleteAns>(new
                 {
@@ -978,6 +981,7 @@ namespace Servers
         {
             public HashSet<uint> Red = new HashSet<uint>();
             public Dictionary<uint, uint> Kills = new Dictionary<uint, uint>(), Deaths = new Dictionary<uint, uint>();
+            public DateTime End;   // its clock's end (Clock)
             public static uint Of(Dictionary<uint, uint> counts, uint id) { return counts.TryGetValue(id, out uint n) ? n : 0; }
             /// <summary>A side's kills.</summary>
             public uint Side(bool red) { return (uint)Kills.Where(k => Red.Contains(k.Key) == red).Sum(k => k.Value); }
@@ -1132,7 +1136,8 @@ namespace Servers
 
         /// <summary>
         /// A match's clock: its length is start.json's "deathMatch" seconds (SERVERS_DEATHMATCH_SEC), the time left told to the
-        /// room's players each 5 seconds (TIME_SYNC_NOTI). False if the match stopped playing before its time ran out.
+        /// room's players each 5 seconds (TIME_SYNC_NOTI), and to one who loads its scene (its Fight's End). False if the match stopped playing
+        /// before its time ran out.
         /// </summary>
         static async System.Threading.Tasks.Task<bool> Clock(uint room, Func<bool> playing)
         {
@@ -1143,6 +1148,7 @@ namespace Servers
                 {
                     if (!playing()) return false;
                     players = InRoom(room);
+                    if (Fights.TryGetValue(room, out Fight fight)) fight.End = DateTime.UtcNow.AddSeconds(rest);
                 }
                 players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
                 await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
