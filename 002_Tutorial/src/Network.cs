@@ -2349,7 +2349,7 @@ public class Network : MonoBehaviour
         if( JDConfig.Instance.IsPVP() && null != DeathMatchHUD.Instance )
         {
             if( null == DeathMatchHUD.Instance ) return;
-            DeathMatchHUD.Instance.SyncTime( noti.restTime, noti.juggernautBountyUp );
+            DeathMatchContext.Instance.SyncTime( noti.restTime, noti.juggernautBountyUp );
         }
         else if( JDConfig.Instance.IsBossRaid() )
         {
