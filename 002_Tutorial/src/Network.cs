@@ -4242,6 +4242,12 @@ public class Network : MonoBehaviour
                 req.stageContext = modContext == null ? new EnterRoomReq.StageContext() : (EnterRoomReq.StageContext)modContext;
                 req.stageContext.ticketId = CampaignManager.Instance.TicketId;
                 break;
+            // A crack's, daily dungeon's or labyrinth's floor counts the play timer as a campaign stage does.
+            case RoomType.Crack:
+            case RoomType.DAILY:
+                CampaignManager.Instance.PlayTime = 0f;
+                CampaignManager.Instance._timer = true;
+                break;
             case RoomType.DEATHMATCH:
             case RoomType.GUILD_DEATHMATCH:
             case RoomType.SOLO_DEATHMATCH:
@@ -4250,6 +4256,8 @@ public class Network : MonoBehaviour
             // These casts require modContext to hold the matching type for the room type, or an
             // invalid cast is thrown.
             case RoomType.LABYRINTH:
+                CampaignManager.Instance.PlayTime = 0f;
+                CampaignManager.Instance._timer = true;
                 req.labyrinthFloor = (uint)modContext;
                 break;
             case RoomType.GUILD_TOWER:
