@@ -354,6 +354,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         uint gems = JDGameData.Gem;
         Command("send Game_Dialog_Death_Resurrect(Clone) onResurrectButton");
         Until(() => JDGameData.Gem == gems - 10 && me._currHP > 0, "resurrected for the gems shown");
+        string[] clock = DeathMatchHUD.Instance._textTime.Text.Split(':');   // the match's time left, not the ladder week's
+        Assert.True(int.Parse(clock[0]) * 60 + int.Parse(clock[1]) <= 15, DeathMatchHUD.Instance._textTime.Text);
         Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[0].KillValue: 1") && Shown("_redEntries[0].DeathValue: 1") && ResultShown(), "the match's result");
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");

@@ -248,6 +248,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Until(() => mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob felled by auto");
         GameDailyDungeonResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameDailyDungeonResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+        Assert.NotEqual(string.Format(TorchStringTable.Instance.GetString("result_clear_f"), 0, 0), result._clearTime.Text);   // the floor's time (no campaign stage played before)
         Command("send Game_Dialog_DailyDungeon_Result(Clone) onCloseButton");
         // The menu shows the server's kept state: the next floor, the floor's points, and this player first in the ranking.
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 2") && Shown("_currAccumScore: 100/1000")
@@ -282,6 +283,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
             Until(() => JDGameData.Gold == gold + 1000, "the floor's gold, as its menu showed it");
             GameLabyrinthResultDialogController result = null;
             Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
+            Assert.NotEqual(string.Format(TorchStringTable.Instance.GetString("result_clear_f"), 0, 0), result._clearTime.Text);   // each floor's time
             Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
             Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 1") && Shown("_currFloorRewardGold: 500")
                 && Shown("Menu_Labyrinth(Clone)/_rankItems[0].NameValue: Delver") && Shown("_rankItems[0].ScoreValue: " + 100 * floor) && !UIManager.instance.blockInput, "back in the labyrinth's menu");
@@ -312,6 +314,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         GameCrackResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameCrackResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the crack's result");
         Assert.Equal("Frost Valley Crack Lv. 5 cleared", result._stageTitle.Text);
+        Assert.NotEqual(string.Format(TorchStringTable.Instance.GetString("result_clear_f"), 0, 0), result._clearTime.Text);
         Assert.Equal("400", result._damageDone.Text);   // the mob's HP (Data/mobs.json), all of it the player's damage (DAMAGE_NOTI's hpDelta)
         Assert.Equal(gold + 100, JDGameData.Gold);
         Until(() => Shown("Game_Dialog_Crack_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the crack's reward on its result");
