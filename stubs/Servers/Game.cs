@@ -876,7 +876,7 @@ namespace Servers
         /// EnterRoom's deathMatchContext) begins the match when the countdown has run, a start without a timer at once.
         /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
         /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
-        /// (SERVERS_DEATHMATCH_SEC), the time left told each 5 seconds (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
+        /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
         /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points.
@@ -1136,12 +1136,12 @@ namespace Servers
 
         /// <summary>
         /// A match's clock: its length is start.json's "deathMatch" seconds (SERVERS_DEATHMATCH_SEC), the time left told to the
-        /// room's players each 5 seconds (TIME_SYNC_NOTI), and to one who loads its scene (its Fight's End). False if the match stopped playing
+        /// room's players each second (TIME_SYNC_NOTI), and to one who loads its scene (its Fight's End). False if the match stopped playing
         /// before its time ran out.
         /// </summary>
         static async System.Threading.Tasks.Task<bool> Clock(uint room, Func<bool> playing)
         {
-            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest -= Math.Min(rest, 5))
+            for (uint rest = Store.Start["deathMatch"][0][0]; rest > 0; rest--)
             {
                 List<Session> players;
                 lock (Store.Lock)
@@ -1151,7 +1151,7 @@ namespace Servers
                     if (Fights.TryGetValue(room, out Fight fight)) fight.End = DateTime.UtcNow.AddSeconds(rest);
                 }
                 players.ForEach(o => o.Send(MessageId.TIME_SYNC_NOTI, Answers.Msg<TimeSyncNoti>(new { restTime = rest })));
-                await System.Threading.Tasks.Task.Delay((int)Math.Min(rest, 5) * 1000);
+                await System.Threading.Tasks.Task.Delay(1000);
             }
             return true;
         }
@@ -1211,7 +1211,7 @@ namespace Servers
 
         /// <summary>
         /// A started one-on-one lasts as a death match (start.json's "deathMatch", SERVERS_DEATHMATCH_SEC), the time left
-        /// told each 5 seconds. If neither player has left by then (Forfeit), the one with more kills (Hit) wins, else a draw.
+        /// told each second. If neither player has left by then (Forfeit), the one with more kills (Hit) wins, else a draw.
         /// Its host is blue, the other red.
         /// </summary>
         static async void SoloMatch(Session host)
