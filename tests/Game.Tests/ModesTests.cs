@@ -321,7 +321,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     /// <summary>The village's versus dialog's AI match (its rewards shown), started; returns its avatar opponent once it has loaded.</summary>
-    static TorchPCSimulatedController AIMatch()
+    internal static TorchPCSimulatedController AIMatch()
     {
         Command("send Game_Village(Clone) onVersusShortcut");
         Until(() => Shown("Dialog_Versus(Clone)/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");

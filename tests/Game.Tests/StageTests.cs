@@ -210,6 +210,21 @@ public class ClassStageTests
             Assert.Equal("Frost Valley 1 cleared", StageTests.WinFirstStage()._stageTitle.Text);
         }
     }
+
+    // Versus AI: the avatar opponent finds a Shaman (on the player's layer, as a Warrior is) and attacks it until the idle player dies.
+    [Fact]
+    public void AIMatchAvatarKillsAnIdleShaman()
+    {
+        using (new Playthrough())
+        {
+            Playthrough.IntoVillage("Shaman", TorchItemDef.CharClass.Shaman);
+            ModesTests.AIMatch();
+            TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
+            GameDeathResurrectDialogController resurrect = null;
+            Playthrough.Until(() => me.GetCharState() == TorchCharacterController.eCharState.e_Dead && (resurrect = Object.FindObjectOfType<GameDeathResurrectDialogController>()) != null
+                && resurrect._resurrectPos.gameObject.activeInHierarchy, "the idle Shaman killed by the avatar, its resurrect dialog");
+        }
+    }
 }
 
 // The dungeons' player: a character of its own (the stages' player spends its energy on them).
