@@ -1598,14 +1598,15 @@ namespace Servers
                     dailyRewards = Store.Start["daily"].Select(d => Store.NewItem(d[0], d[1])).ToList(), dayCount = a.DailyDay, restDayCount = 7 - a.DailyDay,
                 });
             }
-            // The boss raid's bosses: one for each boss-raid stage of StageTable, its first mob (Data/mobs.json).
+            // The boss raid's bosses: one for each boss-raid stage of StageTable, its first mob (Data/mobs.json), each out to raid
+            // (isExposed), its reward the clear's gold (RaidCleared).
             Answers.Set(ans.bossRaidInfo, new
             {
                 restTime = UntilReset(true), seasonNo = 1,
                 bossInfos = Data.Rows("StageTable").Where(r => r.Type == 4).Select(r => new { r, m = Data.Mobs(r.U("stageIndex")).First() }).Select(x => new
                 {
                     stageIndex = x.r.U("stageIndex"), mobType = x.m.mobIndex, bossLevel = x.m.level, bossHp = x.m.hp, reqLevel = 20, recommendLevel = x.m.level,
-                    bossType = BossRaidBossInfo.BossType.BOSS, energyCost = RaidEnergy, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, RaidGold) },
+                    bossType = BossRaidBossInfo.BossType.BOSS, isExposed = true, energyCost = RaidEnergy, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, RaidGold) },
                 }).ToList(),
             });
             if (req.deathMatchContext != null)
