@@ -390,8 +390,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         }
     }
 
-    // Village: a player still loading the village when this one comes back to it (from the raid lobby, after a raid room whose
-    // leave asks first, in a raid room's words) is not told of this one's load: its own load's answer lists this one, once.
+    // Village: a player still loading the village when this one comes back to it (from the raid lobby, after a raid room) is not
+    // told of this one's load: its own load's answer lists this one, once.
     [Fact]
     public void VillagePlayerStillLoadingIsToldOfThisOneByItsAnswerOnly()
     {
@@ -400,9 +400,6 @@ public class ModesTests : IClassFixture<ModesPlay>
         {
             walker.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.VILLAGE });
             walker.Read<EnterRoomAns>();
-            UIStackManager.Instance.TriggerBack();
-            Until(() => Shown("_ContentText: Leave the raid room?") && !UIManager.instance.blockInput, "the leave's question");
-            Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Leave();
             walker.Send(MessageId.LOAD_SCENE_COMPLETE_REQ, new LoadSceneCompleteReq { objectId = walker.Csn });
             object told;
@@ -644,7 +641,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
-    // Boss raid: the raid list's quick enter joins another player's open public room of that boss (EnterRoom with no number),
+    // Boss raid: the raid list's boss's reward button lists its levels and its reward, the clear's 1000 gold, whose icon shows
+    // the item's info; the list's quick enter joins another player's open public room of that boss (EnterRoom with no number),
     // which shows both; a third player's quick enter joins it too, shown in the room's list and chat.
     [Fact]
     public void BossRaidQuickEnterJoinsAnOpenPublicRoomWhoseChatTellsTheJoin()
@@ -658,6 +656,17 @@ public class ModesTests : IClassFixture<ModesPlay>
             RaidLobby();
             Command("send Menu_BossRaid(Clone) onBossList");
             Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && !UIManager.instance.blockInput, "the boss list");
+            Command("send Menu_BossRaidList(Clone)/_bossList/_bossListPrefab(Clone) onBossReward");
+            Until(() => Shown("Dialog_Background_Classic(Clone)/_posContent/_bossRewardDialogContent/_brdButtons[0]/spriteText: Krogoth Lv. 20"), "the boss's reward dialog");
+            BossRaidListController list = GameObject.Find("Menu_BossRaidList(Clone)").GetComponent<BossRaidListController>();
+            obritia.Common.ItemInfo reward = BossRaidContext.Instance.BossInfo.rewards.Single();
+            Assert.Equal((900005u, 1000u, 900005u), (reward.itemType, reward.stackCount, list._rewardItems[0].ItemData.id));
+            Command("send Menu_BossRaidList(Clone) onBossReward1");
+            Until(() => Shown("Dialog_ItemReward(Clone)/_itemTitle: [#B4B4B4]Gold"), "the reward's info");
+            // The back key closes the info (and the village's sales offer, if it came above it), its close button the reward dialog.
+            Until(() => !Shown("Dialog_ItemReward(Clone)/_itemTitle") || !Engine.Command("key Escape"), "the reward's info closed");
+            Assert.True(Engine.Tap(list._bossRewardDialogContent.DB._buttons[0].Button.gameObject));
+            Until(() => list._bossRewardDialogContent.DB == null && !UIManager.instance.blockInput, "the reward dialog closed");
             Command("send Menu_BossRaidList(Clone) onEnterButton");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
             Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
