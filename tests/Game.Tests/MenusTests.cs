@@ -441,12 +441,14 @@ public class MenusTests
             Assert.False(costume._enchantGoldButton.controlIsEnabled);
             Func<uint> exp = () => JDGameData.GetSelectedCharData().items.Single(i => i.itemType == 1200101).exp;
             SocialPlay.BackToVillage();
-            StageTests.WinFirstStage();
+            GameSingleResultDialogController result = StageTests.WinFirstStage();   // its costume row: a point up, then full
             Assert.Equal(50u, exp());
+            Assert.True(result._avatarPointTop[1].PointUp.activeInHierarchy && !result._avatarPointTop[1].PointMax.activeInHierarchy && !result._avatarPointTop[0].Obj.activeSelf);
             Playthrough.Command("send Game_Dialog_Single_Result(Clone) onRetryButton");
             Playthrough.Until(() => !GameSingleResultDialogController.Showing() && GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage started again");
-            StageTests.Fight();
+            result = StageTests.Fight();
             Assert.Equal(100u, exp());
+            Assert.True(result._avatarPointTop[1].PointMax.activeInHierarchy);
             Playthrough.Command("send Game_Dialog_Single_Result(Clone) onCloseButton");
             Playthrough.Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Playthrough.Shown("Menu_Stage(Clone)") && !UIManager.instance.blockInput, "back in the stage menu");
             SocialPlay.BackToVillage();
