@@ -324,8 +324,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     internal static TorchPCSimulatedController AIMatch()
     {
         Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Dialog_Versus(Clone)/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
-        Assert.True(Shown("Dialog_Versus(Clone)/_cdRewardEasy: 1"));
+        Until(() => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
+        Assert.True(Shown("_createDialogContent/_cdDifficultyTitle/_cdDifficultyEasy/_cdRewardEasy: 1"));
         Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         TorchPCAvatarSimulated avatar = null;
@@ -582,7 +582,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
-            Type("Dialog_Versus(Clone)/_edNumberField", roomNo.ToString());
+            Type("_enterDialogContent/_edNumberField", roomNo.ToString());
             Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
             Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
@@ -592,16 +592,23 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
-    // Versus, friendly: a number that no room has is answered with the client's message for it, and the game goes on.
+    // Versus, friendly: after the AI match's dialog, the friendly match's shows its own parts, not the AI match's rewards;
+    // its number entry its title and no create dialog's parts; a number that no room has is answered with the client's
+    // message for it, and the game goes on.
     [Fact]
     public void VersusNumberThatNoRoomHasIsNotFound()
     {
         Command("send Game_Village(Clone) onVersusShortcut");
+        Until(() => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
+        Until(() => !UIManager.instance.blockInput, "the AI match's dialog open");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[0].Button");
         Until(() => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+        Assert.True(Shown("_createDialogContent/_cdMapValue: Bridge") && !Shown("_cdReward"));
         Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
-        Type("Dialog_Versus(Clone)/_edNumberField", "9999");
+        Assert.True(Shown("_TitleText: Private friendly match") && !Shown("_cdMapValue") && !Shown("_cdModeTeam"));
+        Type("_enterDialogContent/_edNumberField", "9999");
         Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: 9999"), "the number typed");
         Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
         Until(() => Shown("_ContentText: The room was not found.") && !UIManager.instance.blockInput, "the room not found");

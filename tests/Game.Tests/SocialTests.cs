@@ -150,10 +150,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         using (var buddy = new OtherPlayer(_play.BuddyCsn))
         {
             Command("send Game_Village(Clone) onCommunityShortcut");
-            Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+            Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
             Command("send Dialog_Community(Clone) onTabManage");
             Until(() => Shown("_tmRecommendItemPrefab(Clone)/_charName: Buddy"), "the recommended player");
-            Command("send Dialog_Community(Clone)/_tmRecommendList/_tmRecommendItemPrefab(Clone) onRecommendClick");
+            Assert.False(Shown("_tfFriendCount") || Shown("_tiInvitedCount"));   // only the manage tab's own parts
+            Command("send Dialog_Community(Clone)/_tabManageContent/_tmRecommendList/_tmRecommendItemPrefab(Clone) onRecommendClick");
             Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Buddy"), "the player's details");
             Command("send Dialog_CharDetail(Clone) onFriendButton");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Notice"), "the request sent");
@@ -166,16 +167,17 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             buddy.Read<CreateFriendAns>();
             Engine.RunSeconds(5f);   // the friend list is asked for at most each 5 seconds
             Command("send Game_Village(Clone) onCommunityShortcut");
-            Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+            Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
             Command("send Dialog_Community(Clone) onTabManage");
             Until(() => Shown("_tmRequestItemPrefab(Clone)/_charName: Buddy"), "the other's request");
-            Command("send Dialog_Community(Clone)/_tmRequestList/_tmRequestItemPrefab(Clone) onRequestYesClick");
+            Command("send Dialog_Community(Clone)/_tabManageContent/_tmRequestList/_tmRequestItemPrefab(Clone) onRequestYesClick");
             Command("send Dialog_Community(Clone) onTabFriend");
             Until(() => Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy"), "the new friend");
-            Command("send Dialog_Community(Clone)/_tfFriendList/_tfFriendItemPrefab(Clone) onHeartClick");
+            Assert.False(Shown("_tiInvitedCount"));   // not the invite tab's count
+            Command("send Dialog_Community(Clone)/_tabFriendContent/_tfFriendList/_tfFriendItemPrefab(Clone) onHeartClick");
             Until(() => Shown("Dialog_Community(Clone)/_titleHeartCount: 10"), "the friend point");
 
-            Command("send Dialog_Community(Clone)/_tfFriendList/_tfFriendItemPrefab(Clone) onFriendInfoClick");
+            Command("send Dialog_Community(Clone)/_tabFriendContent/_tfFriendList/_tfFriendItemPrefab(Clone) onFriendInfoClick");
             Command("tap Dialog_Community(Clone)/_dialogPopup/_menuButtons[2]");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Remove friend"), "the delete dialog");
             TapDialog("Remove friend", 1);
@@ -191,7 +193,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     public void CommunitySearchShowsTheCharactersDetails()
     {
         Command("send Game_Village(Clone) onCommunityShortcut");
-        Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+        Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
         Type("Dialog_Community(Clone)/_tabFindField", "Player");
         Command("send Dialog_Community(Clone) onSearchName");
         Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_classNameValue: Warrior"), "the character's details");
@@ -203,7 +205,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     public void CommunitySearchForANameNoOneHasSaysSoAndTheGameGoesOn()
     {
         Command("send Game_Village(Clone) onCommunityShortcut");
-        Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+        Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
         Type("Dialog_Community(Clone)/_tabFindField", "Nobody");
         Command("send Dialog_Community(Clone) onSearchName");
         Until(() => Shown("_ContentText: The player was not found.") && !UIManager.instance.blockInput, "the player not found");
@@ -235,7 +237,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             BackToVillage();
 
             Command("send Game_Village(Clone) onCommunityShortcut");
-            Until(() => Shown("Dialog_Community(Clone)/_tfFriendCount"), "the community dialog");
+            Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
             Type("Dialog_Community(Clone)/_tabFindField", "Buddy");
             Command("send Dialog_Community(Clone) onSearchName");
             Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Buddy"), "the player's details");
