@@ -230,7 +230,7 @@ public class BagTests
     static CharController UnlockTheSavage(string button)
     {
         Command("send Menu_Char(Clone) onCharSelect4");
-        Until(() => Shown("Menu_Char(Clone)/_unlockGoldPrice: 5000") && !UIManager.instance.blockInput, "the savage's unlock");
+        Until(() => Shown("Menu_Char(Clone)/_createVisibles[0]/_unlockPanel/_unlockGoldPrice: 5000") && !UIManager.instance.blockInput, "the savage's unlock");
         CharController chars = Object.FindObjectOfType(typeof(CharController)) as CharController;
         Assert.True(chars._unlockPanel.activeSelf);
         Command("send Menu_Char(Clone) " + button);
@@ -244,7 +244,8 @@ public class BagTests
         Assert.Equal(TorchItemDef.CharClass.Savage, (TorchItemDef.CharClass)JDGameData.GetSelectedCharData().classType);
     }
 
-    /// <summary>The create dialog, a free name checked and made the count-th hero; the dialog's texts go with it.</summary>
+    /// <summary>The create dialog, a free name checked and made the count-th hero; the dialog's texts go with it, and
+    /// the create mode's class texts with the mode.</summary>
     static void MakeAHero(string name, int count)
     {
         Command("send Menu_Char(Clone) onSelectButton");
@@ -254,11 +255,21 @@ public class BagTests
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         Until(() => JDGameData.GetCharCount() == count, "the hero made");
         Assert.Contains(Engine.ScreenTexts(), t => t.Contains("NameValue: " + name));
-        Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("_cdDesc") || t.Contains("_cdNameField") || t.Contains("_cdWarning"));
+        Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("_cdDesc") || t.Contains("_cdNameField") || t.Contains("_cdWarning") || t.Contains("_createVisibles"));
+    }
+
+    static void DeleteTheHero(CharController chars)
+    {
+        Command("send Menu_Char(Clone) onDeleteButton");
+        Until(() => Shown("_warningDialogContent/_wdWarning: ") && !UIManager.instance.blockInput, "the delete's warning");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+        Until(() => Shown("_deleteDialogContent/_ddCode: ") && !UIManager.instance.blockInput, "the delete's code");
+        Command("text _deleteDialogContent/_ddCodeField " + chars._ddCode.Text.Trim('-', ' '));
+        Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
     }
 
     // A second hero made in the second slot and deleted by its code: the slot offers a new hero, with nothing left
-    // of the deleted one (its level and class go with its name).
+    // of the deleted one (its level and class go with its name). The last one deleted, the screen offers a new hero, with no slot.
     [Fact]
     public void AHeroIsDeletedByItsCodeAndItsSlotOffersANewHero()
     {
@@ -267,21 +278,20 @@ public class BagTests
             Launch();
             Until(() => Shown("LogoController/_hiveLoginButton"), "the title's login buttons");
             Command("send LogoController onHiveLoginButton");
-            Until(() => Shown("Menu_Char(Clone)/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
+            Until(() => Shown("Menu_Char(Clone)/_createVisibles[0]/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
             MakeAHero("Staying", 1);
             CharController chars = Object.FindObjectOfType(typeof(CharController)) as CharController;
             Command("send Menu_Char(Clone) onCharSlot2");
             Until(() => chars._selectClassButton.gameObject.activeSelf && !UIManager.instance.blockInput, "the second slot's classes");
             MakeAHero("Goner", 2);
-            Command("send Menu_Char(Clone) onDeleteButton");
-            Until(() => Shown("_warningDialogContent/_wdWarning: ") && !UIManager.instance.blockInput, "the delete's warning");
-            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-            Until(() => Shown("_deleteDialogContent/_ddCode: ") && !UIManager.instance.blockInput, "the delete's code");
-            Command("text _deleteDialogContent/_ddCodeField " + chars._ddCode.Text.Trim('-', ' '));
-            Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
+            DeleteTheHero(chars);
             Until(() => JDGameData.GetCharCount() == 1 && Shown("_charSlots[1].DescValue: New hero"), "the hero deleted");
             Assert.True(Shown("_charSlots[0].NameValue: Staying"));
             Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("Goner") || t.Contains("_charSlots[1].LevelClassValue") || t.Contains("_deleteDialogContent"));
+            DeleteTheHero(chars);
+            Until(() => JDGameData.GetCharCount() == 0 && chars._selectClassButton.gameObject.activeInHierarchy && !UIManager.instance.blockInput, "the last hero deleted");
+            Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("_charSlots") || t.Contains("Staying"));
+            MakeAHero("Anew", 1);
         }
     }
 
@@ -298,7 +308,7 @@ public class BagTests
             Launch();
             Until(() => Shown("LogoController/_startButton"), "the title's start button");
             Command("send LogoController onStartButton");
-            Until(() => Shown("Menu_Char(Clone)/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
+            Until(() => Shown("Menu_Char(Clone)/_createVisibles[0]/_charDescTitle") && !UIManager.instance.blockInput, "the character screen");
             CharController chars = UnlockTheSavage("onUnlockGemButton");
             Assert.False(chars._unlockGoldButton.controlIsEnabled);
             TapDialog("Char_Recruit_popup_title", 1);
@@ -311,7 +321,7 @@ public class BagTests
             Command("send Menu_Top(Clone) onButtonSetting");
             Until(() => Shown("Dialog_Setting(Clone)/_taAccountInfo"), "the settings");
             Command("send Dialog_Setting(Clone) onTAChangeCharButton");
-            Until(() => Shown("Menu_Char(Clone)/_charSlots[0].NameValue: GoldWarrior") && !UIManager.instance.blockInput, "the character screen");
+            Until(() => Shown("Menu_Char(Clone)/_selectVisibles[0]/_charSlots[0].NameValue: GoldWarrior") && !UIManager.instance.blockInput, "the character screen");
             Command("send Menu_Char(Clone) onCharSlot2");
             CharController chars = UnlockTheSavage("onUnlockGoldButton");
             Until(() => JDGameData.Gold == 6000u, "the gold paid");

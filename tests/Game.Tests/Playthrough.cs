@@ -118,7 +118,7 @@ public sealed class Playthrough : IDisposable
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK"), "the guest warning");
             Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         }
-        Until(() => Shown("Menu_Char(Clone)/_charDescTitle"), "the intro, to the character screen");
+        Until(() => Shown("Menu_Char(Clone)/_createVisibles[0]/_charDescTitle"), "the intro, to the character screen");
         Assert.Equal(0, JDGameData.GetCharCount());
         if (cc != TorchItemDef.CharClass.Warrior)
         {

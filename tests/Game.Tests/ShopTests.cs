@@ -192,7 +192,7 @@ public class ShopTests
             Playthrough.Until(() => Application.loadedLevelName == UIConst.Scene.LOGO && Playthrough.Shown("LogoController/_startButton"), "the title");
             Assert.Equal("localhost", JDGameData.ServerUrl);
             Playthrough.Command("send LogoController onStartButton");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Char(Clone)/_charSlots[0].NameValue: ShopServer"), "the character on the character screen");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Char(Clone)/_selectVisibles[0]/_charSlots[0].NameValue: ShopServer"), "the character on the character screen");
         }
     }
 

@@ -78,19 +78,19 @@ public class StartTests : IDisposable
         Launch();
         Until("LogoController/_hiveLoginButton/spriteText", "the title's login buttons");
         Type("send LogoController onHiveLoginButton");
-        Until("Menu_Char(Clone)/_charDescTitle", "the intro's end: the character screen");
+        Until("Menu_Char(Clone)/_createVisibles[0]/_charDescTitle", "the intro's end: the character screen");
 
         // Next start: the stored sign-in, the character screen, a character made and selected.
         Launch();
         Until("LogoController/_startButton/spriteText", "the title's start button");
         Type("send LogoController onStartButton");
-        Until("Menu_Char(Clone)/_charDescTitle", "the character screen");
+        Until("Menu_Char(Clone)/_createVisibles[0]/_charDescTitle", "the character screen");
         Type("send Menu_Char(Clone) onSelectButton");
         Until("Dialog_Background_Square(Clone)/_buttons[1].Button", "the create dialog");
         Type("text _createDialogContent/_cdNameField Tester");
         Until("_createDialogContent/_cdWarning", "the name check");
         Type("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
-        Until("Menu_Char(Clone)/_charSlots[0].NameValue: Tester", "the character in its slot");
+        Until("Menu_Char(Clone)/_selectVisibles[0]/_charSlots[0].NameValue: Tester", "the character in its slot");
         // The delete button's warning says what a delete does; its cancel keeps the character.
         Type("send Menu_Char(Clone) onDeleteButton");
         Until("_wdWarning: A deleted hero can't be restored.", "the delete's warning");
@@ -204,7 +204,7 @@ public class StartScenesTests : IDisposable
         WalkAndEnter("Recruiter", "320 200");
         Playthrough.Until(() => Playthrough.Shown("_recruitContent/_recruitSAButton/spriteText: Recruit"), "the recruit dialog");
         Playthrough.Command("send RecruitNPC onRecruitSA");
-        Playthrough.Until(() => Playthrough.Shown("Menu_Char(Clone)/_charDescTitle: Savage"), "the Savage on the character screen");
+        Playthrough.Until(() => Playthrough.Shown("Menu_Char(Clone)/_createVisibles[0]/_charDescTitle: Savage"), "the Savage on the character screen");
     }
 
     // The campaign portal, walked into, opens the stage menu.
