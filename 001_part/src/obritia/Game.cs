@@ -1880,7 +1880,7 @@ namespace obritia.Game
     }
     [ProtoContract] public class BossRaidBossInfo
     {
-        public enum BossType { BOSS_TYPE_NORMALBOSS = 1, BOSS = 1, BOSS_TYPE_AWAKENEDBOSS = 2, AWAKEN = 2 }
+        public enum BossType { BOSS_TYPE_NORMALBOSS = 1, BOSS_TYPE_AWAKENEDBOSS = 2, AWAKEN = 2, BOSS = 2 }
         [ProtoMember(1)] public string attackAttrDesc = "";
         [ProtoMember(2)] public uint availAwakePer100;
         [ProtoMember(3)] public uint bossHp;
