@@ -1540,9 +1540,13 @@ namespace Servers
             // A room joined by its number (an invitation) is of the stage it was made for.
             if (!village && req.roomNo != 0) req.levelIndex = Sessions.FirstOrDefault(o => o.Room == req.roomNo)?.StageIndex ?? req.levelIndex;
             RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
-            // A boss raid's quick enter (no number) joins an open public room of that boss where one waits.
+            // A boss raid's quick enter (no number) joins an open public room of that boss where one waits; with none, the
+            // client's message for a room that isn't there (it offers to make one).
             if (type == RoomType.BOSSRAID && req.fastEnter && req.isPublic && req.roomNo == 0)
+            {
                 req.roomNo = Sessions.FirstOrDefault(o => OpenRaids.Contains(o.Room) && o.StageIndex == req.levelIndex && o != s)?.Room ?? 0;
+                if (req.roomNo == 0) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.ROOM_NOT_FOUND });
+            }
             // A number that no room has: the client's message for a room that isn't there.
             if (!village && req.roomNo != 0 && InRoom(req.roomNo).Count == 0) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.ROOM_NOT_FOUND });
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
@@ -1616,7 +1620,7 @@ namespace Servers
                 bossInfos = Data.Rows("StageTable").Where(r => r.Type == 4).Select(r => new { r, m = Data.Mobs(r.U("stageIndex")).First() }).Select(x => new
                 {
                     stageIndex = x.r.U("stageIndex"), mobType = x.m.mobIndex, bossLevel = x.m.level, bossHp = x.m.hp, reqLevel = 20, recommendLevel = x.m.level,
-                    bossType = BossRaidBossInfo.BossType.BOSS, isExposed = true, energyCost = RaidEnergy, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, RaidGold) },
+                    bossType = BossRaidBossInfo.BossType.BOSS_TYPE_NORMALBOSS, isExposed = true, energyCost = RaidEnergy, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, RaidGold) },
                 }).ToList(),
             });
             if (req.deathMatchContext != null)
