@@ -97,13 +97,24 @@ public class ModesTests : IClassFixture<ModesPlay>
         return week ? t.Days + "d " + t.Hours + "h" : t.Hours.ToString("00") + ":";
     }
 
-    /// <summary>The raid lobby's boss list makes a public room (past its low reward warning), with this player in it.</summary>
+    /// <summary>The raid lobby's boss list, its normal boss's row with its level (no awaken texts, its awaken chance none), makes a
+    /// public room from its create dialog (past its low reward warning), with this player in it.</summary>
     static void PublicRaidRoom()
     {
         RaidLobby();
         Command("send Menu_BossRaid(Clone) onBossList");
-        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && Shown("Menu_BossRaidList(Clone)/_titleText: Boss Raid"), "the boss list");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && Shown("Menu_BossRaidList(Clone)/_titleText: Boss Raid")
+            && Shown("_bossListPrefab(Clone)/_targetLevel: Lv. 20") && !UIManager.instance.blockInput, "the boss list");
+        Assert.False(Shown("_bossListPrefab(Clone)/_targetAwaken"));
+        Command("send Menu_BossRaidList(Clone) onCreateButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_TitleText: Create room") && Shown("_createDialogContent/PublicButton/spriteText: Public room"), "the create dialog");
         Command("send Menu_BossRaidList(Clone) onCreateRoomPublicButton");
+        LowRewardWarningPassed();
+    }
+
+    /// <summary>The low reward warning (this player's level past the boss's) answered yes: this player in the raid room.</summary>
+    static void LowRewardWarningPassed()
+    {
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder") && !UIManager.instance.blockInput, "the raid room");
@@ -185,7 +196,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             // The host's client: the raid lobby, then a public room of its first boss.
             host.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.RTYPE_BOSSRAID_MENU, fastEnter = true, isPublic = true });
             uint stage = host.Read<obritia.Game.EnterRoomAns>().bossRaidInfo.bossInfos[0].stageIndex;
-            host.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, fastEnter = true, isPublic = true, levelIndex = stage });
+            host.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.BOSSRAID, isPublic = true, levelIndex = stage });
             uint roomNo = host.Read<obritia.Game.EnterRoomAns>().roomNo;
             hostComm.Send(MessageId.COMM_INVITE_CHAR_REQ, new InviteCharReq
             {
@@ -681,6 +692,26 @@ public class ModesTests : IClassFixture<ModesPlay>
                 Until(() => Shown("NameValue: LateJoiner") && Shown("_chatItemPrefab(Clone)/_notice/_text: LateJoiner joined the room."), "the join in the room's list and chat");
             }
         }
+        Leave();
+    }
+
+    // Boss raid: the list's quick enter with no public room waiting gets the client's "no room" message (ROOM_NOT_FOUND), whose
+    // offer opens the create dialog; its private button makes a room that is not public.
+    [Fact]
+    public void BossRaidQuickEnterWithNoRoomOffersToMakeOne()
+    {
+        RaidLobby();
+        Command("send Menu_BossRaid(Clone) onBossList");
+        Until(() => Shown("Menu_BossRaidList(Clone)/_createCostValue: 5") && !UIManager.instance.blockInput, "the boss list");
+        Command("send Menu_BossRaidList(Clone) onEnterButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the low reward warning");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_ContentText: That room is not available.") && !UIManager.instance.blockInput, "no room to enter");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => Shown("_createDialogContent/PrivateButton/spriteText: Private room") && !UIManager.instance.blockInput, "the create dialog");
+        Command("send Menu_BossRaidList(Clone) onCreateRoomPrivateButton");
+        LowRewardWarningPassed();
+        Assert.False(Network.Instance._roomContext.isPublic_);
         Leave();
     }
 
