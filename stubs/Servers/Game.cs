@@ -1491,14 +1491,18 @@ namespace Servers
             return Answers.Msg<CreateCharAns>(new { info = Brief(c), exp = c.Exp, invenSize = c.InvenSize });
         }
 
+        /// <summary>The sets of the character's set items, each at the best sub grade of its pieces the character holds.</summary>
+        static List<SetItemInfo> Sets(Character c)
+        {
+            return c.Items.Select(i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)).Where(r => r != null && r.U("setId") != 0)
+                .GroupBy(r => r.U("setId")).Select(g => SetInfo(c, g.Key, g.Max(r => r.U("subGrade")))).ToList();
+        }
+
         static CharacterTotalInfo Total(Account a, Character c)
         {
             // The crack stages of StageTable are open: a stage info with only their index and end time.
             var stages = c.Stages.Concat(Data.Rows("StageTable").Where(r => r.Type == 3).Select(r => Answers.Msg<StageInfo>(new { stageIndex = r.U("stageIndex"), endTime = CrackEnd() }))).ToList();
-            // The sets of its set items, each at the best sub grade of its pieces the character holds.
-            var sets = c.Items.Select(i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)).Where(r => r != null && r.U("setId") != 0)
-                .GroupBy(r => r.U("setId")).Select(g => SetInfo(c, g.Key, g.Max(r => r.U("subGrade")))).ToList();
-            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo, setItemInfos = sets });
+            var total = Answers.Msg<CharacterTotalInfo>(new { items = a.Wallet.Concat(c.Items).ToList(), runeInfos = c.Runes, skills = c.Skills, stages, runeSetNo = c.RuneSetNo, setItemInfos = Sets(c) });
             Answers.Set(total.simpleInfo, new
             {
                 usn = a.Usn, charNo = c.Csn, name = c.Name, objectType = c.ClassType, level = c.Level, exp = c.Exp,
@@ -1849,7 +1853,8 @@ namespace Servers
             if (on) c.Equipped.Add(iid);
             else c.Equipped.Remove(iid);
             item.status = on ? ItemStatus.ITEM_STATUS_EQUIPPED : ItemStatus.ITEM_STATUS_NORMAL;
-            return Answers.Set(ans, new { iid, itemInfo = item });
+            // The equip's answer carries the sets' counts, the client applying them (InventoryController.2.cs).
+            return Answers.Set(ans, new { iid, itemInfo = item, setItemInfos = Sets(c) });
         }
     }
 }
