@@ -488,6 +488,8 @@ public class BagTests
             Tap(600201);
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600201, "the set ring in its slot");
+            // The equip's answer counts its set (the detail's "(1/1)") at once, not at the next start.
+            Assert.Equal(1u, JDGameData.GetSetItemInfo(1).pieceCount);
             // What the next start reads: the set ring alone is worn.
             var select = new RPCContext();
             SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
