@@ -65,6 +65,7 @@ public class StageTests : IClassFixture<StagePlay>
             Assert.Equal(tickets - count, JDGameData.PassTicket);
             Assert.Equal(energy - 5 * count, JDGameData.Energy);
             Assert.Equal(gold + 25 * count, JDGameData.Gold);
+            Assert.DoesNotContain(Object.FindObjectOfType<GamePassTicketResultDialogController>().GetComponentsInChildren<Transform>(), t => t.name.StartsWith("_avatarPoint"));   // no costume worn, no point
             TapDialog(title, 0);
             Until(() => !DialogShown(title) && !UIManager.instance.blockInput, "the sweep's result closed");
         }
@@ -333,6 +334,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Assert.Equal("400", result._damageDone.Text);   // the mob's HP (Data/mobs.json), all of it the player's damage (DAMAGE_NOTI's hpDelta)
         Assert.Equal(gold + 100, JDGameData.Gold);
         Until(() => Shown("Game_Dialog_Crack_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the crack's reward on its result");
+        Assert.DoesNotContain(result.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("_avatarPoint"));   // no costume worn, no point
         Command("send Game_Dialog_Crack_Result(Clone) onCloseButton");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
