@@ -50,6 +50,15 @@ public class BagTests
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._helmetSlot.Info != null && Bag._helmetSlot.Info.itemType == 200101, "the helmet in its slot");
             Assert.Equal(ItemStatus.EQUIPED, JDGameData.GetSelCharItem(Bag._helmetSlot.Info.iid).status);
+            // Info (a tap on the selected item): the twin moon ring's compares it with a copper ring put on; a later single item's shows no comparison.
+            Tap(600101);
+            Command("send Menu_Inventory(Clone) OnButtonEquip");
+            Until(() => JDGameData.GetSelectedCharData().items.Any(i => i.itemType == 600101 && i.status == ItemStatus.EQUIPED) && !UIManager.instance.blockInput, "the ring on");
+            Tap(600201);
+            Tap(600201);
+            Until(() => Shown("_detailLeft.ItemName: [#00A500]Copper Ring"), "the rings compared");
+            Command("key Escape");
+            Until(() => !Shown("Dialog_ItemDetail(Clone)") && !UIManager.instance.blockInput, "the info closed");
 
             // Identify, for gems with no scroll: the unidentified weapon becomes a sword the character may wear, of its table's level and
             // the attack the client reckons for it (its detail shows it), which enchants as any other (its maxExp, the tenth level's 5600).
@@ -63,7 +72,7 @@ public class BagTests
             TorchItemDef.ItemData swordData = TorchItemManager.Instance.GetItemData(sword.itemType);
             Assert.True(swordData.IsWeapon() && swordData.req.classReq == TorchItemDef.CharClass.Warrior && sword.itemLevel == swordData.level);
             Assert.True(sword.minVal > 0 && sword.minVal == swordData.GetMinVal(sword.itemLevel) && sword.maxVal == swordData.GetMaxVal(sword.itemLevel));
-            Assert.True(Shown("Dialog_ItemDetail(Clone)/_detailRight.Desc1: Attack " + sword.minVal + "~" + sword.maxVal));
+            Assert.True(Shown("Dialog_ItemDetail(Clone)/_detailRight.Desc1: Attack " + sword.minVal + "~" + sword.maxVal) && !Shown("_detailLeft.ItemName"));
             Assert.Equal(5600u, sword.maxExp);
 
             // Lock (kept on the device): the chest's panel shows the lock, and the chest can't be sold.
@@ -120,7 +129,7 @@ public class BagTests
             Command("send Menu_Inventory(Clone) OnButtonSell");
             Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
             Assert.True(Engine.Tap(Bag._breakDialogContent.DB._buttons[1].Button.gameObject));
-            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: 1000 "), "the break's gold");
+            Until(() => Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].GradeBackground/_itemPanels[0].Name: 1000 "), "the break's gold");
             Assert.True(JDGameData.GetSelCharItem(700101u) == null && Shown("Menu_Top(Clone)/_goldButton/spriteText: 12005"));
             // The gold is no row of the bag (ItemDataTable's hideInven), nor counted against it.
             Assert.True(Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]16/30"));

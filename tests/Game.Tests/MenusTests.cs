@@ -169,12 +169,16 @@ public class MenusTests
             // The first tab of ItemBibleTable (Data) holds the weapons of every class, the short sword first.
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_itemList/_itemPrefab(Clone)/_itemName: Short Sword"), "the item bible's list");
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_tabText: Weapons of every class"));
-            // The third is a set's tab: set 1's pieces by category and its bonuses, a row each; the ring's detail (the seventh, category 7) shows it.
+            // The third is a set's tab: set 1's pieces by category and its bonuses, a row each; the ring's detail (the seventh, category 7) shows it, its close button closes it.
             Playthrough.Command("send Dialog_ItemBible(Clone) OnTab3");
             Playthrough.Until(() => Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffectName[0]: [2/8] Min attack"), "the set's tab");
             Assert.True(Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffectName[3]: [8/8] Hp") && Playthrough.Shown("Dialog_ItemBible(Clone)/_setEffect[3]: +200"));
             Playthrough.Command("send Dialog_ItemBible(Clone) OnDetail7");
-            Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReward(Clone)/_itemTitle: [#A811FF]Twin Moon Ring"), "the ring's detail");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReward(Clone)/_itemTitle: [#A811FF]Twin Moon Ring") && !UIManager.instance.blockInput, "the ring's detail");
+            DialogBackground frame = UnityEngine.Object.FindObjectOfType<ItemRewardDialogController>()._contentReward.DB;
+            Assert.Equal(TorchStringTable.Instance.GetString("close"), frame._buttons[0].Button.Text);   // its close button, which closes it
+            Assert.True(Engine.Tap(frame._buttons[0].Button.gameObject));
+            Playthrough.Until(() => !Playthrough.Shown("Dialog_ItemReward(Clone)/_itemTitle"), "the ring's detail closed");
         }
     }
 
@@ -275,7 +279,7 @@ public class MenusTests
             Playthrough.Until(() => !UIManager.instance.blockInput, "the gem confirm");
             SocialPlay.TapDialog(TorchStringTable.Instance.GetString("skill_rune_buy_title"), 1);
             Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 70"), "the rune bought");
-            Assert.True(Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name: " + bought));
+            Assert.True(Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].GradeBackground/_itemPanels[0].Name: " + bought));
             Assert.Equal(5u, JDGameData.CurRuneInvenSize);
 
             // Combining: a rune of the bag takes the other four of its grade (a quarter each, FusionRuneInfoAns) for 100 gold a level.

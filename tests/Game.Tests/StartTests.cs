@@ -177,8 +177,8 @@ public class StartScenesTests : IDisposable
         Playthrough.Command("send Game_Village(Clone) onNPCEnter");
     }
 
-    // The roulette: its free spin pays one of its prizes (Data/start.json's roulette), which the receive dialog shows; the gems
-    // stay. The next spin costs what its confirm says, 5 gems.
+    // The roulette: its free spin pays one of its prizes (Data/start.json's roulette), which the receive dialog shows until its OK; the
+    // gems stay. The next spin costs what its confirm says, 5 gems.
     [Fact]
     public void ThePlayerWalksToTheRouletteAndSpinsIt()
     {
@@ -187,14 +187,16 @@ public class StartScenesTests : IDisposable
         uint gems = JDGameData.Gem;
         int items = JDGameData.GetSelectedCharData().items.Sum(i => (int)i.stackCount);
         Playthrough.Command("send TownRoulette onRouletteSpin");
-        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name"), "the roulette's pay");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].GradeBackground/_itemPanels[0].Name"), "the roulette's pay");
         Assert.Equal(gems, JDGameData.Gem);
         Assert.True(JDGameData.GetSelectedCharData().items.Sum(i => (int)i.stackCount) > items);
         Playthrough.Until(() => !UIManager.instance.blockInput, "the spin's end");
+        Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");   // its OK: the item goes with the dialog
+        Playthrough.Until(() => !Playthrough.Shown("_itemPanels[0].Name") && !UIManager.instance.blockInput, "the pay taken");
         Playthrough.Command("send TownRoulette onRouletteSpin");
         Playthrough.Until(() => Playthrough.Shown("_ContentText: Spin the roulette for 5 gems?") && Playthrough.Shown("_buttons[1].ValueText: 5"), "the spin's price");
         Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
-        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].Name") && JDGameData.Gem == gems - 5, "the paid spin's pay");
+        Playthrough.Until(() => Playthrough.Shown("Dialog_ItemReceive(Clone)/_itemPanels[0].GradeBackground/_itemPanels[0].Name") && JDGameData.Gem == gems - 5, "the paid spin's pay");
     }
 
     // The recruit NPC: its Savage button opens the character screen on the Savage.
