@@ -79,8 +79,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     /// makes a room with this player in it, shown as the room's texts say.</summary>
     static void LadderRoom(string ladder, params string[] room)
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersus" + ladder), "the versus dialog's ladder");
+        VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersus" + ladder), "the versus dialog's ladder");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the ladder's lobby");
         Command("send Menu_DeathMatch(Clone) onStartButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
@@ -120,22 +119,28 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_BossRaidRoom(Clone)/_charPanels[0].NameValue: Moder") && !UIManager.instance.blockInput, "the raid room");
     }
 
-    /// <summary>The village's shortcut to the boss raid lobby. A tap while the village's own request runs is dropped
-    /// (RalraTialageController._inTransaction): a player taps again.</summary>
+    /// <summary>The village's shortcut to the boss raid lobby.</summary>
     static void RaidLobby()
     {
+        VillageShortcut("onBossraidShortcut", () => Shown("Menu_BossRaid(Clone)/_buttonBossListTitle"), "the boss raid lobby");
+    }
+
+    /// <summary>A village shortcut, until what it opens is reached. A tap while the village's own request runs is dropped
+    /// (RalraTialageController._inTransaction): a player taps again.</summary>
+    static void VillageShortcut(string shortcut, System.Func<bool> opened, string what)
+    {
         var tapped = System.Diagnostics.Stopwatch.StartNew();
-        Command("send Game_Village(Clone) onBossraidShortcut");
+        Command("send Game_Village(Clone) " + shortcut);
         Until(() =>
         {
-            if (Shown("Menu_BossRaid(Clone)/_buttonBossListTitle")) return true;
+            if (opened()) return true;
             if (tapped.Elapsed.TotalSeconds > 5 && Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel)
             {
-                Engine.Command("send Game_Village(Clone) onBossraidShortcut");
+                Engine.Command("send Game_Village(Clone) " + shortcut);
                 tapped.Restart();
             }
             return false;
-        }, "the boss raid lobby");
+        }, what);
     }
 
     // Boss raid: the village's shortcut opens the raid lobby with the server's bosses, whose list makes a
@@ -334,8 +339,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     /// <summary>The village's versus dialog's AI match (its rewards shown), started; returns its avatar opponent once it has loaded.</summary>
     internal static TorchPCSimulatedController AIMatch()
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
+        VillageShortcut("onVersusShortcut", () => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
         Assert.True(Shown("_createDialogContent/_cdDifficultyTitle/_cdDifficultyEasy/_cdRewardEasy: 1"));
         Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
@@ -537,8 +541,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     /// room, and has the other ready, so that the match starts; returns once it has loaded with its opponent.</summary>
     static OtherPlayer Duel(string name)
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the versus dialog's one-on-one");
+        VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the versus dialog's one-on-one");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the one-on-one lobby");
         Command("send Menu_DeathMatch(Clone) onStartButton");
         Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
@@ -588,8 +591,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             var friendly = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH_FRIEND };
             host.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, levelIndex = 2002, deathMatchContext = friendly });
             uint roomNo = host.Read<EnterRoomAns>().roomNo;
-            Command("send Game_Village(Clone) onVersusShortcut");
-            Until(() => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+            VillageShortcut("onVersusShortcut", () => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
             Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
@@ -609,8 +611,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void VersusNumberThatNoRoomHasIsNotFound()
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
+        VillageShortcut("onVersusShortcut", () => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
         Until(() => !UIManager.instance.blockInput, "the AI match's dialog open");
         Command("tap Dialog_Background_Square(Clone)/_buttons[0].Button");
         Until(() => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
@@ -632,8 +633,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void PersonalLadderRoomGoesBackToItsLobbyWhoseListsAndStartMakeARoom()
     {
-        Command("send Game_Village(Clone) onVersusShortcut");
-        Until(() => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
+        VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusPersonal"), "the versus dialog's personal ladder");
         for (int room = 0; room < 2; room++)
         {
             Until(() => Shown("Menu_DeathMatch(Clone)/_titleText: Personal match") && !UIManager.instance.blockInput, "the personal ladder's lobby");
