@@ -125,7 +125,8 @@ public class StageTests : IClassFixture<StagePlay>
 
     // The stage menu's second point starts its own stage (the table's stage 2, normal), whose mob falls and wins it; the win
     // opens the hard stage of the first point (the table's 151, after stage 2): the point's dialog opens on it, its start at the
-    // hard stage's energy, and its hard button keeps it (no notice that stage 2 comes first).
+    // hard stage's energy, and its hard button keeps it (no notice that stage 2 comes first); its drops (the table's two) show, a panel
+    // each, and a drop's tap opens its info, which its close button closes.
     [Fact]
     public void SecondStageIsWonAndOpensTheHardStage()
     {
@@ -147,6 +148,16 @@ public class StageTests : IClassFixture<StagePlay>
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/_buttons[1].ValueText: 8") && !UIManager.instance.blockInput, "the first stage's dialog, on its hard stage");
         Command("send Menu_Stage(Clone) onDifficultyHardButton");
         Assert.False(DialogShown("Notice"));
+        StageController menu = Object.FindObjectOfType<StageController>();
+        foreach (var (i, name) in new[] { (0, "Short Sword"), (1, "Leather Cap") })
+        {
+            Assert.True(menu._sdAquirableItems[i].Panel.activeInHierarchy);
+            Command("send Menu_Stage(Clone) onClearReward" + i);
+            Until(() => Shown("Dialog_ItemReward(Clone)/_itemTitle: [#B4B4B4]" + name) && !UIManager.instance.blockInput, "the drop's info");
+            Assert.True(Engine.Tap(Object.FindObjectOfType<ItemRewardDialogController>()._contentReward.DB._buttons[0].Button.gameObject));
+            Until(() => !Shown("Dialog_ItemReward(Clone)/_itemTitle") && !UIManager.instance.blockInput, "the drop's info closed");
+        }
+        Assert.False(menu._sdAquirableItems[2].Panel.activeSelf);
         TapDialog("", 0);
         Until(() => !UIManager.instance.blockInput, "the stage dialog closed");
         BackToVillage();
