@@ -1684,7 +1684,8 @@ namespace Servers
         }
 
         /// <summary>
-        /// A stage cleared before, swept with pass tickets: each ticket costs its entry's energy and brings its drops, as a win's loot;
+        /// A stage cleared before, swept with pass tickets: each ticket costs its entry's energy and brings its drops, as a win's loot,
+        /// and its mobs' exp (Data/mobs.json), the character's exp and level (start.json's "levelExp") after it its curExp and curLevel;
         /// the tickets and energy left are the answer's updated items.
         /// </summary>
         static EndStageByPassTicketAns Sweep(Character c, EndStageByPassTicketReq req)
@@ -1695,9 +1696,10 @@ namespace Servers
             if (!Store.Pay(c.Owner, Store.Energy, EnergyCost(Data.Stage(req.levelIndex)) * req.usePassticketCount))
                 return Answers.Msg<EndStageByPassTicketAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
             tickets.stackCount -= req.usePassticketCount;
+            uint exp = (uint)Data.Mobs(req.levelIndex).Sum(m => m.exp);
             var won = Enumerable.Range(0, (int)req.usePassticketCount).Select(_ => new
             {
-                curExp = c.Exp, curLevel = c.Level,
+                curExp = c.Exp += exp, curLevel = c.Level = (uint)Store.Start["levelExp"][0].Count(e => e <= c.Exp),
                 lootItems = Data.Drops(req.levelIndex).dropBoxInfos.SelectMany(b => b.items).Select(i => Store.Gain(c, i.itemType, i.stackCount)).ToList(),
             });
             return Answers.Msg<EndStageByPassTicketAns>(new

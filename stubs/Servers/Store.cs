@@ -87,7 +87,8 @@ namespace Servers
         public static List<Dictionary<string, JsonElement>> Products = new List<Dictionary<string, JsonElement>>();
         /// <summary>
         /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType, durability],
-        /// "level": [level, exp], the experience the client counts that level from), a death match's seconds ("deathMatch"), the week's daily rewards ("daily") and the roulette's prizes by slot ("roulette"),
+        /// "level": [level, exp], the experience the client counts that level from; "levelExp": the exp each level starts at, from 1, as the
+        /// client's JDLevelUpTable counts them), a death match's seconds ("deathMatch"), the week's daily rewards ("daily") and the roulette's prizes by slot ("roulette"),
         /// each [itemType, count] (a wallet counter may add its maximum).
         /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
