@@ -36,8 +36,8 @@ public class StageTests : IClassFixture<StagePlay>
     }
 
     // Pass tickets: the first stage, once cleared, is swept from its start dialog with one ticket, then with five; each shows the
-    // server's loot (its drop's 25 gold a ticket) and takes the tickets and the entry's energy the answer gives; with no ticket left
-    // the code's own check says so.
+    // server's loot (its drop's 25 gold a ticket) and exp (its mobs' 25 a ticket, Data/mobs.json; level 30 is below the top level)
+    // and takes the tickets and the entry's energy the answer gives; with no ticket left the code's own check says so.
     [Fact]
     public void ClearedStageIsSweptWithOneAndFiveTickets()
     {
@@ -57,7 +57,7 @@ public class StageTests : IClassFixture<StagePlay>
         Command("send Menu_Stage(Clone) onDifficultyNormalButton");   // the dialog opens on the hardest difficulty open
         foreach (uint count in new uint[] { 1, 5 })
         {
-            uint gold = JDGameData.Gold, energy = JDGameData.Energy, tickets = JDGameData.PassTicket;
+            uint gold = JDGameData.Gold, energy = JDGameData.Energy, tickets = JDGameData.PassTicket, exp = JDGameData.Exp;
             TapDialog("", count == 1 ? 2 : 3);
             string title = null;   // "Rewards (n)", n the answer's reward entries
             Until(() => (title = System.Linq.Enumerable.LastOrDefault(System.Linq.Enumerable.Select(Object.FindObjectsOfType<DialogBackground>(), d => d._TitleText.Text), t => t.StartsWith("Rewards ("))) != null
@@ -65,6 +65,8 @@ public class StageTests : IClassFixture<StagePlay>
             Assert.Equal(tickets - count, JDGameData.PassTicket);
             Assert.Equal(energy - 5 * count, JDGameData.Energy);
             Assert.Equal(gold + 25 * count, JDGameData.Gold);
+            Assert.Equal(exp + 25 * count, JDGameData.Exp);   // the five's gain counts from the exp the one left on the server
+            Assert.Equal((25 * count).ToString(), Object.FindObjectOfType<GamePassTicketResultDialogController>()._expUp.Text);
             Assert.DoesNotContain(Object.FindObjectOfType<GamePassTicketResultDialogController>().GetComponentsInChildren<Transform>(), t => t.name.StartsWith("_avatarPoint"));   // no costume worn, no point
             TapDialog(title, 0);
             Until(() => !DialogShown(title) && !UIManager.instance.blockInput, "the sweep's result closed");
