@@ -126,7 +126,7 @@ public class StageTests : IClassFixture<StagePlay>
     // The stage menu's second point starts its own stage (the table's stage 2, normal), whose mob falls and wins it; the win
     // opens the hard stage of the first point (the table's 151, after stage 2): the point's dialog opens on it, its start at the
     // hard stage's energy, and its hard button keeps it (no notice that stage 2 comes first); its drops (the table's two) show, a panel
-    // each, and a drop's tap opens its info, which its close button closes.
+    // each, and a drop's tap opens its info, which its close button closes; the dialog's close takes its texts off the screen.
     [Fact]
     public void SecondStageIsWonAndOpensTheHardStage()
     {
@@ -160,6 +160,7 @@ public class StageTests : IClassFixture<StagePlay>
         Assert.False(menu._sdAquirableItems[2].Panel.activeSelf);
         TapDialog("", 0);
         Until(() => !UIManager.instance.blockInput, "the stage dialog closed");
+        Assert.DoesNotContain(Engine.ScreenTexts(), t => t.Contains("/_sd"));   // its texts went with it
         BackToVillage();
     }
 
