@@ -947,7 +947,8 @@ public class DeathMatchContext : MonoBehaviour, Network.IRoomHandler
             return;
         }
 
-		foreach (GameObject obj in _uiObjects)
+		// Over a copy: a one-on-one room's handler opens the versus dialog, which adds itself as a view.
+		foreach (GameObject obj in _uiObjects.ToArray())
 		{
 			if (null == obj)
 			{
@@ -966,7 +967,8 @@ public class DeathMatchContext : MonoBehaviour, Network.IRoomHandler
             return;
         }
 
-		foreach (GameObject obj in _uiObjects)
+		// Over a copy: a one-on-one room's handler opens the versus dialog, which adds itself as a view.
+		foreach (GameObject obj in _uiObjects.ToArray())
 		{
 			if (null == obj)
 			{

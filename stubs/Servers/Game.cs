@@ -713,7 +713,8 @@ namespace Servers
                 }
                 if (avatars.Count == 0 && s.RoomType != RoomType.BOSSRAID)
                 {
-                    s.SendAfter("START_GAME_NOTI", started);
+                    // (a one-on-one's host has its answer: the notice is its guest's start, and a friendly room's client starts again on it)
+                    if (s.RoomType != RoomType.ONE_TO_ONE) s.SendAfter("START_GAME_NOTI", started);
                     if (s.RoomType != RoomType.DEATHMATCH) ToRoom(s, "START_GAME_NOTI", started);   // and the room's other players (a death match's, by DeathMatch)
                 }
                 return Answers.Msg<StartGameAns>(new
@@ -1541,9 +1542,10 @@ namespace Servers
             Account a = s.Account;
             Character c = a.Selected;
             bool village = req.type == RoomType.VILLAGE;
-            // A room joined by its number (an invitation) is of the stage it was made for.
-            if (!village && req.roomNo != 0) req.levelIndex = Sessions.FirstOrDefault(o => o.Room == req.roomNo)?.StageIndex ?? req.levelIndex;
-            RoomType type = MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
+            // A room joined by its number (an invitation) is of the stage and the kind it was made for.
+            Session made = village || req.roomNo == 0 ? null : Sessions.FirstOrDefault(o => o.Room == req.roomNo);
+            if (made != null) req.levelIndex = made.StageIndex;
+            RoomType type = made != null ? made.RoomType : MatchRooms.ContainsKey(req.type) ? MatchRooms[req.type] : req.type;
             // A boss raid's quick enter (no number) joins an open public room of that boss where one waits; with none, the
             // client's message for a room that isn't there (it offers to make one).
             if (type == RoomType.BOSSRAID && req.fastEnter && req.isPublic && req.roomNo == 0)
