@@ -605,6 +605,63 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
+    // Versus, friendly one-on-one (the friendly match's mode "1 on 1"): a room opened by "Open a room" and joined by the number it shows
+    // (the server's and the room's: SceneManager's join asks EnterRoom for RTYPE_DEATHMATCH) seats both, its host blue, who joins red;
+    // the guest's ready on joining starts the host's match, the host's start the guest's (START_GAME_NOTI), once each: one loading
+    // page, gone once loaded, and no handler throws on the way; the match runs out, its result closes. This player joins another's
+    // room, then opens one the other joins.
+    [Fact]
+    public void OneOnOneFriendlyRoomJoinedByItsNumberStartsOnceForEach()
+    {
+        var log = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetOut(log);
+        try
+        {
+            foreach (bool host in new[] { false, true })
+                using (var other = new OtherPlayer(host ? "SoloGuest" : "SoloHost", 1))
+                {
+                    var friendly = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH_FRIEND };
+                    if (!host) other.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, levelIndex = 2004, deathMatchContext = friendly });
+                    uint roomNo = host ? 0 : other.Read<EnterRoomAns>().roomNo + 10000 * Network.Instance.GameServerNo;
+                    VillageShortcut("onVersusShortcut", () => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+                    Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
+                    Command("send Dialog_Versus(Clone) onCreateModeNext");
+                    Until(() => Shown("_cdModeTeam/spriteText: 1 on 1"), "one on one");
+                    Command("tap Dialog_Background_Square(Clone)/_buttons[" + (host ? 2 : 1) + "].Button");
+                    if (host)
+                    {
+                        Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder"), "this player's room");
+                        other.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.RTYPE_DEATHMATCH, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = friendly });
+                        other.Read<EnterRoomAns>();
+                    }
+                    else
+                    {
+                        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
+                        Type("_enterDialogContent/_edNumberField", roomNo.ToString());
+                        Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
+                        Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
+                    }
+                    string[] seats = host ? new[] { "Moder", "SoloGuest" } : new[] { "SoloHost", "Moder" };
+                    Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: " + seats[0]) && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: " + seats[1]), "the room with both, the host blue");
+                    if (host) other.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+                    else
+                    {
+                        Assert.True(other.Read<ReadyGameNoti>().ready);   // this player's ready on joining, on which the host's client starts
+                        other.Send(MessageId.START_GAME_REQ, new StartGameReq());
+                    }
+                    Until(() => DeathMatchHUD.Instance != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && !Shown("Loading_DeathMatch")
+                        && Shown("_pvpMyStatController/CharName: " + seats[0]) && Shown("_pvpEnemyStatController/CharName: " + seats[1]), "the match loaded once, the host blue");
+                    Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)"), "the match's end (its time out, a draw)");
+                    Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
+                    Leave();
+                }
+        }
+        finally { System.Console.SetOut(console); }
+        Assert.DoesNotContain("InvalidOperationException", log.ToString());   // a room's handler run over its views as one joins them
+        Assert.DoesNotContain("IndexOutOfRangeException", log.ToString());   // the room's seats, both players on one side
+    }
+
     // Versus, friendly: after the AI match's dialog, the friendly match's shows its own parts, not the AI match's rewards;
     // its number entry its title and no create dialog's parts; a number that no room has is answered with the client's
     // message for it, and the game goes on.
