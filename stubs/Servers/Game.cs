@@ -1629,8 +1629,9 @@ namespace Servers
                     bossType = BossRaidBossInfo.BossType.BOSS_TYPE_NORMALBOSS, isExposed = true, energyCost = RaidEnergy, killTimeInSec = Store.Start["bossRaid"][0][0], rewards = new[] { Store.NewItem(Store.Gold, RaidGold) },
                 }).ToList(),
             });
+            // A match needs a player on each side; an AI match's player starts alone (its avatar the other side).
             if (req.deathMatchContext != null)
-                ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = 1, resurrectTimeSec = ResurrectSec, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
+                ans.deathMatchContext = Answers.Msg<EnterRoomAns.DeathMatchContext>(new { minStartPlayer = type == RoomType.PVP_Avatar ? 1 : 2, resurrectTimeSec = ResurrectSec, startCountDownSec = 10, unstableNetworkCheckTick = 1000 });
             s.RoomNo = (ushort)roomNo;
             s.RoomType = type;
             s.AvatarGrade = req.deathMatchContext?.avatarDifficulty ?? 0;

@@ -312,8 +312,9 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
-    // the match with the player and its avatar opponent, and the pause menu's give-up leaves it; the personal
-    // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start plays a match to its end.
+    // the match with the player and its avatar opponent (its player alone), and the pause menu's give-up leaves it; the personal
+    // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start alone is refused with the client's
+    // message for the players a match needs (EnterRoom's minStartPlayer); with another player in it, ready, its start plays a match to its end.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -324,13 +325,25 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
         LadderRoom("Personal", "Menu_DeathMatchRoom(Clone)/_charPanels", "NameValue: Moder");
-        // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
-        // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
         Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
-        Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
-        Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
-        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
-        Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%"));
+        Until(() => Shown("Menu_Top(Clone)/_recentChatting/_bannerText: At least 2 players are needed to start."), "the start refused, alone");
+        Assert.Equal(obritia.Game.RoomState.WAITING, Network.Instance._roomContext.state_);
+        using (var rival = new OtherPlayer("LadderRival", 1))
+        {
+            var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
+            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = toMatch });
+            rival.Read<EnterRoomAns>();
+            rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+            rival.Read<ReadyGameAns>();
+            Until(() => Network.Instance._roomContext.GetPlayer(rival.Csn)?.ready == true, "the other player in the room, ready");
+            // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
+            // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+            Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
+            Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
+            Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%") && Shown("_redEntries[0].CharName: LadderRival"));
+        }
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton") && Shown("_descText: The week ends in " + Left(true)), "back in the death-match lobby, its week's time left");
         Leave();
