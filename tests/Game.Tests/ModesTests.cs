@@ -312,8 +312,9 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
-    // the match with the player and its avatar opponent, and the pause menu's give-up leaves it; the personal
-    // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start plays a match to its end.
+    // the match with the player and its avatar opponent (its player alone), and the pause menu's give-up leaves it; the personal
+    // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start alone is refused with the client's
+    // message for the players a match needs (EnterRoom's minStartPlayer); with another player in it, ready, its start plays a match to its end.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -324,13 +325,25 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
         BackToVillage();
         LadderRoom("Personal", "Menu_DeathMatchRoom(Clone)/_charPanels", "NameValue: Moder");
-        // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
-        // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
         Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
-        Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
-        Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
-        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
-        Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%"));
+        Until(() => Shown("Menu_Top(Clone)/_recentChatting/_bannerText: At least 2 players are needed to start."), "the start refused, alone");
+        Assert.Equal(obritia.Game.RoomState.WAITING, Network.Instance._roomContext.state_);
+        using (var rival = new OtherPlayer("LadderRival", 1))
+        {
+            var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
+            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = toMatch });
+            rival.Read<EnterRoomAns>();
+            rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+            rival.Read<ReadyGameAns>();
+            Until(() => Network.Instance._roomContext.GetPlayer(rival.Csn)?.ready == true, "the other player in the room, ready");
+            // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
+            // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
+            Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
+            Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+            Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
+            Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
+            Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%") && Shown("_redEntries[0].CharName: LadderRival"));
+        }
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton") && Shown("_descText: The week ends in " + Left(true)), "back in the death-match lobby, its week's time left");
         Leave();
@@ -603,6 +616,63 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.True(host.Read<ReadyGameNoti>().ready);
         }
         Leave();
+    }
+
+    // Versus, friendly one-on-one (the friendly match's mode "1 on 1"): a room opened by "Open a room" and joined by the number it shows
+    // (the server's and the room's: SceneManager's join asks EnterRoom for RTYPE_DEATHMATCH) seats both, its host blue, who joins red;
+    // the guest's ready on joining starts the host's match, the host's start the guest's (START_GAME_NOTI), once each: one loading
+    // page, gone once loaded, and no handler throws on the way; the match runs out, its result closes. This player joins another's
+    // room, then opens one the other joins.
+    [Fact]
+    public void OneOnOneFriendlyRoomJoinedByItsNumberStartsOnceForEach()
+    {
+        var log = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetOut(log);
+        try
+        {
+            foreach (bool host in new[] { false, true })
+                using (var other = new OtherPlayer(host ? "SoloGuest" : "SoloHost", 1))
+                {
+                    var friendly = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH_FRIEND };
+                    if (!host) other.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, levelIndex = 2004, deathMatchContext = friendly });
+                    uint roomNo = host ? 0 : other.Read<EnterRoomAns>().roomNo + 10000 * Network.Instance.GameServerNo;
+                    VillageShortcut("onVersusShortcut", () => Shown("_buttons[1].Button/spriteText: Private friendly match") || !Engine.Command("send Game_Village(Clone) onVersusFriendly"), "the friendly match's dialog");
+                    Until(() => !UIManager.instance.blockInput, "the friendly match's dialog open");
+                    Command("send Dialog_Versus(Clone) onCreateModeNext");
+                    Until(() => Shown("_cdModeTeam/spriteText: 1 on 1"), "one on one");
+                    Command("tap Dialog_Background_Square(Clone)/_buttons[" + (host ? 2 : 1) + "].Button");
+                    if (host)
+                    {
+                        Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder"), "this player's room");
+                        other.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.RTYPE_DEATHMATCH, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = friendly });
+                        other.Read<EnterRoomAns>();
+                    }
+                    else
+                    {
+                        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button/spriteText: OK") && !UIManager.instance.blockInput, "the number entry");
+                        Type("_enterDialogContent/_edNumberField", roomNo.ToString());
+                        Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
+                        Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
+                    }
+                    string[] seats = host ? new[] { "Moder", "SoloGuest" } : new[] { "SoloHost", "Moder" };
+                    Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: " + seats[0]) && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: " + seats[1]), "the room with both, the host blue");
+                    if (host) other.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+                    else
+                    {
+                        Assert.True(other.Read<ReadyGameNoti>().ready);   // this player's ready on joining, on which the host's client starts
+                        other.Send(MessageId.START_GAME_REQ, new StartGameReq());
+                    }
+                    Until(() => DeathMatchHUD.Instance != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && !Shown("Loading_DeathMatch")
+                        && Shown("_pvpMyStatController/CharName: " + seats[0]) && Shown("_pvpEnemyStatController/CharName: " + seats[1]), "the match loaded once, the host blue");
+                    Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)"), "the match's end (its time out, a draw)");
+                    Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
+                    Leave();
+                }
+        }
+        finally { System.Console.SetOut(console); }
+        Assert.DoesNotContain("InvalidOperationException", log.ToString());   // a room's handler run over its views as one joins them
+        Assert.DoesNotContain("IndexOutOfRangeException", log.ToString());   // the room's seats, both players on one side
     }
 
     // Versus, friendly: after the AI match's dialog, the friendly match's shows its own parts, not the AI match's rewards;
