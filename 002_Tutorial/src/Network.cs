@@ -4251,6 +4251,7 @@ public class Network : MonoBehaviour
             case RoomType.DEATHMATCH:
             case RoomType.GUILD_DEATHMATCH:
             case RoomType.SOLO_DEATHMATCH:
+            case RoomType.DEATH_AI:
                 req.deathMatchContext = (EnterRoomReq.DeathMatchContext)modContext;
                 break;
             // These casts require modContext to hold the matching type for the room type, or an
