@@ -132,12 +132,12 @@ public partial class GameDeathResultDialogController : UIStackContent
                 {
                     case DeathMatchEndNoti.Winner.RedWin:    // Match Win
                         _resultTitle.TileIndex = 1;
-                        rewards = _endNoti.loseRewards;
+                        rewards = _endNoti.winRewards;
                         break;
 
                     case DeathMatchEndNoti.Winner.BlueWin:    // Match Lose
                         _resultTitle.TileIndex = 0;
-                        rewards = _endNoti.winRewards;
+                        rewards = _endNoti.loseRewards;
                         break;
 
                     case DeathMatchEndNoti.Winner.Draw:    // Match Draw
@@ -152,12 +152,12 @@ public partial class GameDeathResultDialogController : UIStackContent
                 {
                     case DeathMatchEndNoti.Winner.RedWin:    // Match Lose
                         _resultTitle.TileIndex = 0;
-                        rewards = _endNoti.winRewards;
+                        rewards = _endNoti.loseRewards;
                         break;
 
                     case DeathMatchEndNoti.Winner.BlueWin:    // Match Win
                         _resultTitle.TileIndex = 1;
-                        rewards = _endNoti.loseRewards;
+                        rewards = _endNoti.winRewards;
                         break;
 
                     case DeathMatchEndNoti.Winner.Draw:    // Match Draw
