@@ -752,10 +752,11 @@ namespace Servers
                     }),
                 });
             });
-            // The AI matches (easy, normal, hard) open at once, with more gems the harder they are; the guild ladder is open until its daily reset (midnight UTC).
+            // The AI matches (easy, normal, hard) pay more gems the harder they are, each once a day: one the account has won today shows
+            // the time to the daily reset (midnight UTC) instead (AIRest); the guild ladder is open until its daily reset.
             server.On<DeathMatchTimeReq>((s, req) => Answers.Msg<DeathMatchTimeAns>(new
             {
-                dmAvatarRestTime = new uint[] { 0, 0, 0 }, dmAvatarGemReward = new uint[] { 1, 2, 3 }, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = UntilReset(false),
+                dmAvatarRestTime = AIGems.Select((g, d) => AIRest(s.Account, (uint)d)).ToList(), dmAvatarGemReward = AIGems, dmGuildLadderOpen = true, dmGuildLadderPointMultiplier = 1f, dmGuildLadderRestTime = UntilReset(false),
             }));
             // Solo match requests are paired: the first waits in its room; the next is matched with it, and both are told
             // the waiting player's room, the match's (its player the host, the other joins it). A wait ends when its player
@@ -870,6 +871,13 @@ namespace Servers
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
+        static readonly uint[] AIGems = { 1, 2, 3 };   // an AI match's gems for a win, by its difficulty (easy, normal, hard)
+
+        /// <summary>The seconds until an AI match difficulty pays its gems again: none if the account has not won it today, else to the daily reset.</summary>
+        static uint AIRest(Account a, uint difficulty)
+        {
+            return a.AIWins[difficulty] == DateTime.UtcNow.Date ? UntilReset(false) : 0;
+        }
 
         /// <summary>
         /// A death-match room's start: the host's timed start (the client's countdown of the room's startCountDownSec,
@@ -879,7 +887,8 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points.
+        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points;
+        /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
         {
@@ -908,6 +917,7 @@ namespace Servers
             await Clock(room, () => true);
             DeathMatchEndNoti.Winner winner;
             Func<uint, uint> points = null;
+            var gems = new List<ItemInfo>();
             lock (Store.Lock)
             {
                 DeathMatches.Remove(room);
@@ -916,10 +926,18 @@ namespace Servers
                 winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
                 points = id => host.Avatars.Count > 0 ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
                 foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + points(id);
+                Account a = host.Account;
+                uint grade = host.AvatarGrade;
+                if (host.Avatars.Count > 0 && grade < AIGems.Length && AIRest(a, grade) == 0 && InRoom(room).Contains(host)   // its player still in it
+                    && winner == (fight.Red.Contains(a.Selected.Csn) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE))
+                {
+                    a.AIWins[grade] = DateTime.UtcNow.Date;
+                    gems.Add(Store.Gain(a.Selected, Store.Gem, AIGems[grade]));
+                }
             }
             var end = Answers.Msg<DeathMatchEndNoti>(new
             {
-                winner,
+                winner, winRewards = gems,
                 pointInfos = ids.Select(id => new { objectId = id, winLosePoint = points(id), totalPoint = points(id) }).ToList(),
                 deathMatchRecs = ids.Select(id => new
                 {

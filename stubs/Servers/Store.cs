@@ -70,6 +70,7 @@ namespace Servers
         public DateTime DailyDate;   // the day the daily reward was last given
         public uint DailyDay;        // which day of the week's rewards that was (1 to 7)
         public DateTime RouletteDate;   // the day of the last free roulette spin
+        public DateTime[] AIWins = new DateTime[3];   // the day (UTC) each AI match difficulty (easy, normal, hard) last paid its gems
     }
 
     public static class Store
