@@ -336,12 +336,13 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
-    /// <summary>The village's versus dialog's AI match (its rewards shown), started; returns its avatar opponent once it has loaded.</summary>
-    internal static TorchPCSimulatedController AIMatch()
+    /// <summary>The village's versus dialog's AI match (its rewards shown), started (at normal difficulty if asked); returns its avatar opponent once it has loaded.</summary>
+    internal static TorchPCSimulatedController AIMatch(bool normal = false)
     {
         VillageShortcut("onVersusShortcut", () => Shown("_cdDifficultyTitle/_cdDifficultyHard/_cdRewardHard: 3") || !Engine.Command("send Game_Village(Clone) onVersusAI"), "the AI match's rewards");
         Assert.True(Shown("_createDialogContent/_cdDifficultyTitle/_cdDifficultyEasy/_cdRewardEasy: 1"));
         Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
+        if (normal) Command("send Dialog_Versus(Clone) onCreateDifficultyNormal");
         Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
         TorchPCAvatarSimulated avatar = null;
         Until(() => JDConfig.Instance.IsPVP_Avatar() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPC() != null
@@ -351,11 +352,12 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Versus AI: the match plays as a death match: the player's hits (HitReq, as its client sends a hit landed) wear its avatar
     // down, whose death is the player's kill, and the avatar's hits (which the player's client sends) the player, whose resurrect
-    // dialog shows the gems its resurrection takes; the match ends by its clock, its result by the kills.
+    // dialog shows the gems its resurrection takes; the match ends by its clock, its result by the kills: a win pays the gems of its
+    // difficulty (normal's), shown in the result and the top menu, and until the day's reset that difficulty shows its time left instead.
     [Fact]
     public void AIMatchCountsKillsAndItsResurrectTakesThePriceShown()
     {
-        TorchPCSimulatedController avatar = AIMatch();
+        TorchPCSimulatedController avatar = AIMatch(true);
         TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
         for (int i = 0; i < 4; i++)   // 300 HP a hit at level 30, of 1000
         {
@@ -371,9 +373,17 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => JDGameData.Gem == gems - 10 && me._currHP > 0, "resurrected for the gems shown");
         string[] clock = DeathMatchHUD.Instance._textTime.Text.Split(':');   // the match's time left, not the ladder week's
         Assert.True(int.Parse(clock[0]) * 60 + int.Parse(clock[1]) <= 15, DeathMatchHUD.Instance._textTime.Text);
-        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[0].KillValue: 1") && Shown("_redEntries[0].DeathValue: 1") && ResultShown(), "the match's result");
+        Until(() => avatar._currHP > 0, "the avatar back");
+        for (int i = 0; i < 4; i++) Network.Instance.SendHitReq(me, avatar, 0, 0, 0, 0f);
+        Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[0].KillValue: 2") && Shown("_redEntries[0].DeathValue: 2") && ResultShown(), "the match's result, a win");
+        Assert.True(Shown("_rewardEntries[0].ItemName: 2 [#B4B4B4]Gem"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
-        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_gemButton/spriteText: " + (gems - 10 + 2)), "back in the village, the gems paid");
+        VillageShortcut("onVersusShortcut", () => Shown("_cdDifficultyNormal/_cdTimeoutNormal: " + Left(false)) || !Engine.Command("send Game_Village(Clone) onVersusAI"), "normal's time left");
+        Assert.False(Shown("_cdRewardNormal"));
+        Assert.True(Shown("_cdRewardEasy: 1"));
+        Until(() => !UIManager.instance.blockInput, "the AI match's dialog");
+        Command("tap Dialog_Background_Square(Clone)/_buttons[0].Button");
         BackToVillage();
     }
 
