@@ -694,8 +694,11 @@ namespace Servers
                 if (s.RoomType == RoomType.DEATHMATCH || avatars.Count > 0) DeathMatch(s, req.timer);   // an AI match plays as a death match
                 // A boss raid's start goes to the room's other players (its host has the answer), with each one's energy.
                 var room = InRoom(s.Room).Select(o => o.Account).ToList();
+                // A crack's entry is taken at its start too, from each player; with one short of it the crack starts not.
+                if (s.RoomType == RoomType.Crack && room.Any(x => Store.Rest(x, Store.Energy) < CrackEnergy)) return Answers.Msg<StartGameAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
                 OpenRaids.Remove(s.Room);
                 if (s.RoomType == RoomType.BOSSRAID) room.ForEach(x => Store.Pay(x, Store.Energy, RaidEnergy));   // each player's entry
+                if (s.RoomType == RoomType.Crack) room.ForEach(x => Store.Pay(x, Store.Energy, CrackEnergy));
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = room.Select(x => x.Selected.Csn).ToList(), isRedTeam = room.Select(x => false).ToList(), options = s.Options,
@@ -704,7 +707,7 @@ namespace Servers
                 var started = Answers.Msg<StartGameNoti>(new
                 {
                     success = true, req.timer, objectIds = new[] { a.Selected.Csn }, isRedTeam = new[] { false },
-                    restItems = new[] { new { csn = a.Selected.Csn, restEnergy = Store.Rest(a, Store.Energy) } },
+                    restItems = room.Select(x => new { csn = x.Selected.Csn, restEnergy = Store.Rest(x, Store.Energy) }).ToList(),   // (a crack's players read theirs)
                 });
                 if (s.RoomType == RoomType.ONE_TO_ONE)
                 {
@@ -1577,9 +1580,9 @@ namespace Servers
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
-            // A campaign, crack, daily dungeon or labyrinth stage costs energy; a boss raid's is taken at its start (StartGameReq).
+            // A campaign, daily dungeon or labyrinth stage costs energy; a boss raid's and a crack's are taken at their start (StartGameReq).
             uint cost = EnergyCost(stage);
-            if (Store.Rest(a, Store.Energy) < cost || !Store.Pay(a, Store.Energy, type == RoomType.BOSSRAID ? 0 : cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            if (Store.Rest(a, Store.Energy) < cost || !Store.Pay(a, Store.Energy, type == RoomType.BOSSRAID || type == RoomType.Crack ? 0 : cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
             // The village is one room; a room named in the request (an invitation) is joined; any other is new.
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
