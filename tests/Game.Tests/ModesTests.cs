@@ -589,16 +589,23 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Crack: the stand-in keeps the crack stages open to the day's end, so the stage menu shows the crack point; its tap makes the crack
-    // room (EnterRoomAns), whose start dialog starts it (StartGameAns); the floor loads, is paused and given up.
+    // room (EnterRoomAns), whose start dialog closed leaves it unpaid; made again, its start starts it (StartGameAns) and takes its
+    // entry's energy once; the floor loads, is paused and given up.
     [Fact]
     public void CrackPointMakesARoomWhoseFloorStartsAndIsGivenUp()
     {
         Command("send CampaignPortal MakeEnter");
         Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null && !UIManager.instance.blockInput, "the crack point");
+        uint energy = JDGameData.Energy;
         Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput && Shown("Time left: " + Left(false)), "the crack room, open to the day's end");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+        Until(() => Network.Instance._roomContext.roomNo_ == 1 && !UIManager.instance.blockInput && !Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button"), "the crack room left unplayed");
+        Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
+        Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput, "the crack room again");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         FloorStarted(() => JDConfig.Instance.IsCrack());
+        Assert.Equal(energy - 5, JDGameData.Energy);
         PauseAnd("Game_Dialog_Crack_Resurrect(Clone) onExit");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && GameObject.Find("Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton") != null, "back in the stage menu");
         Leave();
