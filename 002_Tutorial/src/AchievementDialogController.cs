@@ -50,6 +50,7 @@ public class AchievementDialogController : MonoBehaviour
 		{
 			new DialogBackground.ButtonInfo(TorchStringTable.Instance.GetString("close"), DialogBackground.RESULT_BACK, true)
 		};
+		db._Callback = DialogBackground.DEFAULT_CALLBACK;
 		db.Apply();
 		db.Show(false);
 
