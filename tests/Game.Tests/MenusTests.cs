@@ -183,18 +183,35 @@ public class MenusTests
     }
 
     [Fact]
-    public void TheAchievementsListTheServersGoalsAndAReachedOneGivesItsReward()
+    public void TheAchievementsListTheServersGoalsAReachedOneGivesItsRewardAndTheyCloseAfterTheRuneShop()
     {
         using (new Playthrough())
         {
-            InTheVillage("MenusAchiv");
+            // The rune shop opened and closed first: its classic frame, back in the pool, is the one the achievements get.
+            PastTheSalesPopup("MenusAchiv");
+            Playthrough.Command("send Menu_Top(Clone) onButtonSkill");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Skill(Clone)") && !UIManager.instance.blockInput, "the skill menu");
+            Playthrough.Command("send Menu_Skill(Clone) OnHeroTab");
+            Playthrough.Command("send Menu_Skill(Clone) onRuneShopButton");
+            Playthrough.Until(() => Playthrough.Shown("Dialog_RuneShop(Clone)/_productPanels[0].ProductName") && !UIManager.instance.blockInput, "the rune shop");
+            Playthrough.Command("key Escape");
+            Playthrough.Until(() => !Playthrough.Shown("Dialog_RuneShop(Clone)"), "the rune shop closed");
+
             Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
             // Data/achievements.json: the first type is reaching level 5, for 10 gems; a level-30 character has.
             string row = "Dialog_Achievement(Clone)/_list/_itemPrefab(Clone)";
             Playthrough.Until(() => Playthrough.Shown(row + "/_leftItemPanel.RewardIcons[0].Stat: 10"), "the achievements' list");
 
             Playthrough.Command("send " + row + " onItemIconButtonL1");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 110"), "the reward's gems");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 110") && !UIManager.instance.blockInput, "the reward's gems");
+
+            // Its Close closes it, and the back key too when it is opened again.
+            Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
+            Playthrough.Until(() => !Playthrough.Shown("Dialog_Achievement(Clone)"), "the achievements closed");
+            Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_leftItemPanel.PanelTitle") && !UIManager.instance.blockInput, "the achievements again");
+            Playthrough.Command("key Escape");
+            Playthrough.Until(() => !Playthrough.Shown("Dialog_Achievement(Clone)"), "the achievements closed by the back key");
         }
     }
 
