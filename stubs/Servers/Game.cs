@@ -102,6 +102,12 @@ namespace Servers
             });
             server.On<obritia.Comm.CreateGuildReq>((s, req) => Comm.CreateGuild(s.Account, req));
             server.On<EnterRoomReq>((s, req) => EnterRoom(s, req));
+            // The app's resume in the village (RechargeItemReq) is told the account's wallet counters as they are.
+            server.On<RechargeItemReq>((s, req) =>
+            {
+                Recharges(s);
+                return Answers.Msg<RechargeItemAns>();
+            });
             // The village's sales but its popups come once its scene is loaded (the entry's answer clears those behind a button).
             server.On<LoadSceneCompleteReq>((s, req) =>
             {
@@ -1151,6 +1157,41 @@ namespace Servers
                 o.Send(MessageId.MAIL_COUNT_NOTI, Answers.Msg<MailCountNoti>(new { mailCount = a.Mails.Count }));
         }
 
+        /// <summary>
+        /// A wallet counter fallen below its maximum (energy, PvP tickets) gains one each of its start.json "recharge" seconds
+        /// (SERVERS_RECHARGE_SEC) until full; the account's game connections are told its count and the seconds to its next
+        /// (RECHARGE_ITEM_NOTI) as its countdown starts and at each one gained.
+        /// </summary>
+        public static async void Recharge(Account a, ItemInfo item)
+        {
+            uint[] every = Store.Start["recharge"].FirstOrDefault(r => r[0] == item.itemType);
+            for (bool first = true; every != null; first = false)
+            {
+                lock (Store.Lock)
+                {
+                    if (!first && item.stackCount < item.maxCount) item.stackCount++;
+                    if (item.stackCount < item.maxCount) a.Due[item.itemType] = DateTime.UtcNow.AddSeconds(every[1]);
+                    else a.Due.Remove(item.itemType);
+                    foreach (Session o in Sessions.Where(o => o.Account == a && !o.Closed).ToList()) o.Send(MessageId.RECHARGE_ITEM_NOTI, Recharged(a, item));
+                    if (!a.Due.ContainsKey(item.itemType)) return;
+                }
+                await System.Threading.Tasks.Task.Delay((int)every[1] * 1000);
+            }
+        }
+
+        /// <summary>A wallet counter's count and the seconds to its next one gained (none when full).</summary>
+        static RechargeItemNoti Recharged(Account a, ItemInfo item)
+        {
+            float rest = a.Due.TryGetValue(item.itemType, out DateTime due) ? (float)(due - DateTime.UtcNow).TotalSeconds : 0;
+            return Answers.Msg<RechargeItemNoti>(new { item.itemType, item.stackCount, restTime = Math.Max(rest, 0) });
+        }
+
+        /// <summary>The account's wallet counters with a maximum, each told as it is (the village's entry, the app's resume).</summary>
+        static void Recharges(Session s)
+        {
+            foreach (ItemInfo i in s.Account.Wallet.Where(i => i.maxCount > 0)) s.SendAfter("RECHARGE_ITEM_NOTI", Recharged(s.Account, i));
+        }
+
         /// <summary>The room an account's player is in on the game server, 0 if none.</summary>
         public static uint RoomOf(Account a) { return Sessions.FirstOrDefault(o => o.Account == a && !o.Closed)?.Room ?? 0; }
 
@@ -1636,6 +1677,7 @@ namespace Servers
                     dailyRewards = Store.Start["daily"].Select(d => Store.NewItem(d[0], d[1])).ToList(), dayCount = a.DailyDay, restDayCount = 7 - a.DailyDay,
                 });
             }
+            if (village) Recharges(s);   // its counters as the day's reward leaves them
             // The boss raid's bosses: one for each boss-raid stage of StageTable, its first mob (Data/mobs.json), each out to raid
             // (isExposed), its reward the clear's gold (RaidCleared).
             Answers.Set(ans.bossRaidInfo, new

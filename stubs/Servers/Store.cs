@@ -71,6 +71,7 @@ namespace Servers
         public uint DailyDay;        // which day of the week's rewards that was (1 to 7)
         public DateTime RouletteDate;   // the day of the last free roulette spin
         public DateTime[] AIWins = new DateTime[3];   // the day (UTC) each AI match difficulty (easy, normal, hard) last paid its gems
+        public Dictionary<uint, DateTime> Due = new Dictionary<uint, DateTime>();   // by wallet counter below its max: when its next point comes (Game.Recharge)
     }
 
     public static class Store
@@ -90,7 +91,7 @@ namespace Servers
         /// Data/start.json: what an account starts with ("wallet", "mails"), a new character ("items", "weapons": [class, itemType, durability],
         /// "level": [level, exp], the experience the client counts that level from; "levelExp": the exp each level starts at, from 1, as the
         /// client's JDLevelUpTable counts them), a death match's seconds ("deathMatch"), the week's daily rewards ("daily") and the roulette's prizes by slot ("roulette"),
-        /// each [itemType, count] (a wallet counter may add its maximum).
+        /// each [itemType, count] (a wallet counter may add its maximum); "recharge": [itemType, seconds], the seconds a wallet counter below its maximum takes to gain one.
         /// </summary>
         public static Dictionary<string, uint[][]> Start = new Dictionary<string, uint[][]>();
 
@@ -107,6 +108,9 @@ namespace Servers
             // SERVERS_BOSSRAID_SEC: a boss raid's time limit in seconds instead of start.json's "bossRaid".
             string raid = Environment.GetEnvironmentVariable("SERVERS_BOSSRAID_SEC");
             if (!string.IsNullOrEmpty(raid)) Start["bossRaid"] = new[] { new[] { uint.Parse(raid) } };
+            // SERVERS_RECHARGE_SEC: the seconds each counter of start.json's "recharge" takes to gain one, instead of its own.
+            string recharge = Environment.GetEnvironmentVariable("SERVERS_RECHARGE_SEC");
+            if (!string.IsNullOrEmpty(recharge)) Start["recharge"] = Start["recharge"].Select(r => new[] { r[0], uint.Parse(recharge) }).ToArray();
         }
 
         public static uint NextId() { return ++_next; }
@@ -234,6 +238,7 @@ namespace Servers
             if (count == 0) return true;
             if (have == null || have.stackCount < count) return false;
             have.stackCount -= count;
+            if (have.stackCount < have.maxCount && !a.Due.ContainsKey(itemType)) Game.Recharge(a, have);   // below its maximum: it recharges
             return true;
         }
 
