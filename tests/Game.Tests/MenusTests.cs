@@ -217,6 +217,41 @@ public class MenusTests
         }
     }
 
+    // Energy recharges: a stage's entry takes 5 of the 50; back in the village the top menu counts down to the next one
+    // (RECHARGE_ITEM_NOTI), and when it comes the count rises by one and the next countdown starts. A servers stand-in whose
+    // recharge takes 40 seconds (SERVERS_RECHARGE_SEC; the usual one's start.json 10 minutes pass in no other test's count);
+    // the next test starts the usual stand-in again.
+    [Fact]
+    public void TheTopMenuCountsDownToTheNextEnergyAndItsCountRises()
+    {
+        Environment.SetEnvironmentVariable("SERVERS_RECHARGE_SEC", "40");
+        Playthrough.StopServers();
+        try
+        {
+            using (new Playthrough())
+            {
+                InTheVillage("MenusEnergy");
+                Assert.True(Playthrough.Shown("Menu_Top(Clone)/_energyButton/spriteText: 50/50") && !Playthrough.Shown("Menu_Top(Clone)/_nextTime"));
+                Playthrough.Command("send CampaignPortal MakeEnter");
+                Playthrough.Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+                Playthrough.Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+                Playthrough.Until(() => Playthrough.Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && !UIManager.instance.blockInput, "the stage dialog");
+                Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+                Playthrough.Until(() => GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage's mob");
+                SocialPlay.PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
+                Playthrough.Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Playthrough.Shown("Menu_Top(Clone)/_energyButton/spriteText: 45/50")
+                    && Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"), "back in the village, the countdown to the next energy");
+                Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_energyButton/spriteText: 46/50"), "the energy recharged");
+                Assert.True(Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"));
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("SERVERS_RECHARGE_SEC", null);
+            Playthrough.StopServers();
+        }
+    }
+
     /// <summary>Into the village, past the welcome and the sales popup the village opens with (closed by its button).</summary>
     internal static void PastTheSalesPopup(string name)
     {
