@@ -869,6 +869,7 @@ namespace Servers
         }
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
+        static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no ladder points or streaks
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
@@ -888,7 +889,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points;
+        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
         /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
@@ -925,7 +926,7 @@ namespace Servers
                 EndFight(room, fight);
                 uint blue = fight.Side(false), red = fight.Side(true);
                 winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
-                points = id => host.Avatars.Count > 0 ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
+                points = id => host.Avatars.Count > 0 || FriendlyRooms.Contains(room) ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
                 foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + points(id);
                 Account a = host.Account;
                 uint grade = host.AvatarGrade;
@@ -1204,13 +1205,13 @@ namespace Servers
             if (!SoloHosts.TryGetValue(s.Room, out Session host)) return;
             SoloHosts.Remove(s.Room);
             if (Fights.TryGetValue(s.Room, out Fight fight)) EndFight(s.Room, fight);
-            SoloRecord(s.Account.Selected.Csn, false);
+            SoloRecord(s.Room, s.Account.Selected.Csn, false);
             Session stays = InRoom(s.Room).FirstOrDefault();
             if (stays == null) return;
             stays.Send(MessageId.DEATH_MATCH_END_NOTI, Answers.Msg<DeathMatchEndNoti>(new
             {
                 winner = s == host ? DeathMatchEndNoti.Winner.e_Winner : DeathMatchEndNoti.Winner.e_Loser,
-                deathMatchRecs = new[] { SoloRecord(stays.Account.Selected.Csn, true) },
+                deathMatchRecs = new[] { SoloRecord(s.Room, stays.Account.Selected.Csn, true) },
             }));
         }
 
@@ -1220,11 +1221,13 @@ namespace Servers
 
         /// <summary>
         /// A one-on-one's end in a character's record: a win adds to its streak; anything else (a loss, a draw) ends it,
-        /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq).
+        /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq). A friendly room's
+        /// match leaves the record as it was.
         /// </summary>
-        static object SoloRecord(uint csn, bool won)
+        static object SoloRecord(uint room, uint csn, bool won)
         {
             uint streak = SoloStreaks.TryGetValue(csn, out uint had) ? had : 0;
+            if (FriendlyRooms.Contains(room)) return new { objectId = csn, ladderGrade = 1, ladderStreak = streak };
             BrokenStreaks.Remove(csn);
             SoloStreaks.Remove(csn);
             if (won) SoloStreaks[csn] = ++streak;
@@ -1256,7 +1259,7 @@ namespace Servers
                 end = Answers.Msg<DeathMatchEndNoti>(new
                 {
                     winner = red > blue ? DeathMatchEndNoti.Winner.e_Winner : blue > red ? DeathMatchEndNoti.Winner.e_Loser : DeathMatchEndNoti.Winner.e_Draw,
-                    deathMatchRecs = players.Select(o => SoloRecord(o.Account.Selected.Csn, fight.Red.Contains(o.Account.Selected.Csn) ? red > blue : blue > red)).ToList(),
+                    deathMatchRecs = players.Select(o => SoloRecord(room, o.Account.Selected.Csn, fight.Red.Contains(o.Account.Selected.Csn) ? red > blue : blue > red)).ToList(),
                 });
             }
             players.ForEach(o => o.Send(MessageId.DEATH_MATCH_END_NOTI, end));
@@ -1574,6 +1577,8 @@ namespace Servers
             // A number that no room has: the client's message for a room that isn't there.
             if (!village && req.roomNo != 0 && InRoom(req.roomNo).Count == 0) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.ROOM_NOT_FOUND });
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
+            // A friendly room is one a friendly match's request made (an AI match's is its own), and joined by its number.
+            bool friendly = req.roomNo == 0 ? req.deathMatchContext?.matchType == MatchType.MATCH_FRIEND && type != RoomType.PVP_Avatar : FriendlyRooms.Contains(req.roomNo);
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
@@ -1586,6 +1591,7 @@ namespace Servers
             s.Room = roomNo;
             s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
+            if (friendly) FriendlyRooms.Add(roomNo);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
