@@ -869,7 +869,8 @@ namespace Servers
         }
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
-        static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no ladder points or streaks
+        static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
+        const uint PvpTicket = 900008;   // the PvP ticket a match's room costs (EnterRoom)
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
@@ -1577,8 +1578,13 @@ namespace Servers
             // A number that no room has: the client's message for a room that isn't there.
             if (!village && req.roomNo != 0 && InRoom(req.roomNo).Count == 0) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.ROOM_NOT_FOUND });
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
-            // A friendly room is one a friendly match's request made (an AI match's is its own), and joined by its number.
+            // A room of the ladders, the one-on-one or the AI match costs who enters it a PvP ticket (costPvpTicket); a friendly room none,
+            // one a friendly match's request made (an AI match's is its own) and joined by its number. Who joins a one-on-one's match
+            // from its own one-on-one room (the pairing, SOLO_MATCH_NOTI) paid for that one.
             bool friendly = req.roomNo == 0 ? req.deathMatchContext?.matchType == MatchType.MATCH_FRIEND && type != RoomType.PVP_Avatar : FriendlyRooms.Contains(req.roomNo);
+            uint tickets = (type == RoomType.PVP_Avatar || type == RoomType.DEATHMATCH || type == RoomType.ONE_TO_ONE) && !friendly ? 1u : 0u;
+            uint paying = req.roomNo != 0 && type == RoomType.ONE_TO_ONE && s.RoomType == RoomType.ONE_TO_ONE ? 0 : tickets;
+            if (Store.Rest(a, PvpTicket) < paying) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.PVP_NOMORE_TICKET });
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
@@ -1592,6 +1598,7 @@ namespace Servers
             s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
             if (friendly) FriendlyRooms.Add(roomNo);
+            Store.Pay(a, PvpTicket, paying);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
@@ -1609,6 +1616,7 @@ namespace Servers
                 type, roomNo, roomState = RoomState.WAITING, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = host, resurrectLimit = 3,
                 players, teamId = teams, ready = others.Select(o => o.Ready).Prepend(s.Ready).ToList(),
                 deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
+                costPvpTicket = tickets,
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
                 roomLevel = stage?.Type == 3 ? stage.U("recommendLevel") : 0,   // a crack's level, its stage's
