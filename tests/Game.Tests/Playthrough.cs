@@ -47,6 +47,7 @@ public sealed class Playthrough : IDisposable
         psi.Environment["SERVERS_COMM_PORT"] = (CommPort = FreePort()).ToString();
         // Characters start at level 30, past the level gates of the menus and modes the tests open.
         psi.Environment["SERVERS_START_LEVEL"] = "30,1193960";
+        psi.Environment["SERVERS_PVP_TICKETS"] = "20";   // a new account's PvP tickets: the modes' tests play more matches than 5
         psi.Environment["SERVERS_DEATHMATCH_SEC"] = "15";   // a death match's length
         psi.Environment["SERVERS_BOSSRAID_SEC"] = "15";   // a boss raid's time limit
         _servers = Process.Start(psi);
