@@ -367,10 +367,13 @@ public class ModesTests : IClassFixture<ModesPlay>
     // down, whose death is the player's kill, and the avatar's hits (which the player's client sends) the player, whose resurrect
     // dialog shows the gems its resurrection takes; the match ends by its clock, its result by the kills: a win pays the gems of its
     // difficulty (normal's), shown in the result and the top menu, and until the day's reset that difficulty shows its time left instead.
+    // Its room took the PvP ticket its Fight button shows (the room's cost), counted by the client from the room's answer.
     [Fact]
     public void AIMatchCountsKillsAndItsResurrectTakesThePriceShown()
     {
+        uint tickets = JDGameData.PvpTicket;
         TorchPCSimulatedController avatar = AIMatch(true);
+        Assert.True(Network.Instance._roomContext.ticketCost_ == 1 && JDGameData.PvpTicket == tickets - 1, JDGameData.PvpTicket + " of " + tickets);
         TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
         for (int i = 0; i < 4; i++)   // 300 HP a hit at level 30, of 1000
         {
@@ -605,10 +608,12 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     // Versus, friendly: another player's friendly room is joined by its number, typed in the versus dialog's number entry
-    // (EnterRoom with the number); the room shows both, and this player's ready reaches the host.
+    // (EnterRoom with the number), for no PvP ticket; the room shows both, and this player's ready reaches the host, whose start
+    // plays the match: its draw pays no ladder points.
     [Fact]
     public void VersusFriendlyRoomIsJoinedByItsNumber()
     {
+        uint tickets = JDGameData.PvpTicket;
         using (var host = new OtherPlayer("FriendHost", 1))
         {
             var friendly = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH_FRIEND };
@@ -622,8 +627,13 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => !UIManager.instance.blockInput && Shown("_edNumberField/spriteText: " + roomNo), "the number typed");
             Assert.True(Engine.Tap(GameObject.Find("Dialog_Versus(Clone)").GetComponent<VersusDialogController>()._enterDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => Shown("NameValue: FriendHost") && Shown("NameValue: Moder") && Network.Instance._roomContext.roomNo_ == roomNo, "in the host's room");
+            Assert.Equal(tickets, JDGameData.PvpTicket);
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Assert.True(host.Read<ReadyGameNoti>().ready);
+            host.Send(MessageId.START_GAME_REQ, new StartGameReq { timer = true });   // the host's start, its countdown
+            Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+            Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal") && ResultShown(), "the match's result (its time out, a draw)");
+            Assert.True(Shown("_pointWin: Win points +0") && Shown("_pointTotal: 0"));
         }
         Leave();
     }
@@ -632,7 +642,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     // (the server's and the room's: SceneManager's join asks EnterRoom for RTYPE_DEATHMATCH) seats both, its host blue, who joins red;
     // the guest's ready on joining starts the host's match, the host's start the guest's (START_GAME_NOTI), once each: one loading
     // page, gone once loaded, and no handler throws on the way; the match runs out, its result closes. This player joins another's
-    // room, then opens one the other joins.
+    // room, then opens one the other joins, whose kill of this player wins it: a friendly win begins no win streak.
     [Fact]
     public void OneOnOneFriendlyRoomJoinedByItsNumberStartsOnceForEach()
     {
@@ -675,7 +685,9 @@ public class ModesTests : IClassFixture<ModesPlay>
                     }
                     Until(() => DeathMatchHUD.Instance != null && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && !Shown("Loading_DeathMatch")
                         && Shown("_pvpMyStatController/CharName: " + seats[0]) && Shown("_pvpEnemyStatController/CharName: " + seats[1]), "the match loaded once, the host blue");
-                    Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)"), "the match's end (its time out, a draw)");
+                    if (host) Hit(other, JDGameData.GetSelCharNo(), 4);   // the other's kill: its win
+                    Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)"), "the match's end (its time out)");
+                    if (host) Assert.Equal(0u, other.Read<DeathMatchEndNoti>().deathMatchRecs.Single(r => r.objectId == other.Csn).ladderStreak);   // no streak begun
                     Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
                     Leave();
                 }
