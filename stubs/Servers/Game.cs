@@ -879,7 +879,6 @@ namespace Servers
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
         static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
-        const uint PvpTicket = 900008;   // the PvP ticket a match's room costs (EnterRoom)
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
@@ -1628,7 +1627,7 @@ namespace Servers
             bool friendly = req.roomNo == 0 ? req.deathMatchContext?.matchType == MatchType.MATCH_FRIEND && type != RoomType.PVP_Avatar : FriendlyRooms.Contains(req.roomNo);
             uint tickets = (type == RoomType.PVP_Avatar || type == RoomType.DEATHMATCH || type == RoomType.ONE_TO_ONE) && !friendly ? 1u : 0u;
             uint paying = req.roomNo != 0 && type == RoomType.ONE_TO_ONE && s.RoomType == RoomType.ONE_TO_ONE ? 0 : tickets;
-            if (Store.Rest(a, PvpTicket) < paying) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.PVP_NOMORE_TICKET });
+            if (Store.Rest(a, Store.PvpTicket) < paying) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.PVP_NOMORE_TICKET });
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;
             if (guildSide && a.Guild == null) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.NO_GUILD });
@@ -1642,7 +1641,7 @@ namespace Servers
             s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
             if (friendly) FriendlyRooms.Add(roomNo);
-            Store.Pay(a, PvpTicket, paying);
+            Store.Pay(a, Store.PvpTicket, paying);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();

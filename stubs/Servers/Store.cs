@@ -77,7 +77,7 @@ namespace Servers
     public static class Store
     {
         public const string GameVersion = "1.4.6";   // JDConfig.GameVersion
-        public const uint Gold = 900005, Gem = 900006, Energy = 900007;   // PridaRix.JDItemID
+        public const uint Gold = 900005, Gem = 900006, Energy = 900007, PvpTicket = 900008;   // PridaRix.JDItemID
         public static readonly object Lock = new object();
         public static int GamePort, CommPort;
         public static readonly List<Account> Accounts = new List<Account>();
@@ -102,9 +102,9 @@ namespace Servers
             // SERVERS_START_LEVEL ("level,exp") starts new characters at another level than start.json's.
             string level = Environment.GetEnvironmentVariable("SERVERS_START_LEVEL");
             if (!string.IsNullOrEmpty(level)) Start["level"] = new[] { level.Split(',').Select(uint.Parse).ToArray() };
-            // SERVERS_PVP_TICKETS: the PvP tickets (900008) a new account starts with, of as many, instead of start.json's wallet's.
+            // SERVERS_PVP_TICKETS: the PvP tickets a new account starts with, of as many, instead of start.json's wallet's.
             string tickets = Environment.GetEnvironmentVariable("SERVERS_PVP_TICKETS");
-            if (!string.IsNullOrEmpty(tickets)) Start["wallet"] = Start["wallet"].Select(w => w[0] == 900008 ? new[] { w[0], uint.Parse(tickets), uint.Parse(tickets) } : w).ToArray();
+            if (!string.IsNullOrEmpty(tickets)) Start["wallet"] = Start["wallet"].Select(w => w[0] == PvpTicket ? new[] { w[0], uint.Parse(tickets), uint.Parse(tickets) } : w).ToArray();
             // SERVERS_DEATHMATCH_SEC: a death match's length in seconds instead of start.json's "deathMatch".
             string match = Environment.GetEnvironmentVariable("SERVERS_DEATHMATCH_SEC");
             if (!string.IsNullOrEmpty(match)) Start["deathMatch"] = new[] { new[] { uint.Parse(match) } };
