@@ -881,7 +881,6 @@ namespace Servers
         static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
-        static readonly Dictionary<uint, uint> LadderPoints = new Dictionary<uint, uint>();   // a character's personal ladder points
         static readonly uint[] AIGems = { 1, 2, 3 };   // an AI match's gems for a win, by its difficulty (easy, normal, hard)
 
         /// <summary>The seconds until an AI match difficulty pays its gems again: none if the account has not won it today, else to the daily reset.</summary>
@@ -898,7 +897,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept per character). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
+        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
         /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
@@ -928,6 +927,7 @@ namespace Servers
             await Clock(room, () => true);
             DeathMatchEndNoti.Winner winner;
             Func<uint, uint> points = null;
+            uint kind = (uint)(GuildRooms.Contains(room) ? RankType.RT_GUILD_DEATH : RankType.RT_DEATH);   // the ladder's ranking the points go to
             var gems = new List<ItemInfo>();
             lock (Store.Lock)
             {
@@ -936,7 +936,7 @@ namespace Servers
                 uint blue = fight.Side(false), red = fight.Side(true);
                 winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
                 points = id => host.Avatars.Count > 0 || FriendlyRooms.Contains(room) ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
-                foreach (uint id in ids) LadderPoints[id] = (LadderPoints.TryGetValue(id, out uint had) ? had : 0) + points(id);
+                foreach (Character c in players.Select(o => o.Account.Selected)) c.RankPoints[kind] = c.RankPoints.GetValueOrDefault(kind) + points(c.Csn);
                 Account a = host.Account;
                 uint grade = host.AvatarGrade;
                 if (host.Avatars.Count > 0 && grade < AIGems.Length && AIRest(a, grade) == 0 && InRoom(room).Contains(host)   // its player still in it
@@ -952,7 +952,7 @@ namespace Servers
                 pointInfos = ids.Select(id => new { objectId = id, winLosePoint = points(id), totalPoint = points(id) }).ToList(),
                 deathMatchRecs = ids.Select(id => new
                 {
-                    objectId = id, kill = Fight.Of(fight.Kills, id), death = Fight.Of(fight.Deaths, id), ladderGrade = 1, ladderPoint = LadderPoints[id], nextLadderGradePoint = 1000,
+                    objectId = id, kill = Fight.Of(fight.Kills, id), death = Fight.Of(fight.Deaths, id), ladderGrade = 1, ladderPoint = players.FirstOrDefault(o => o.Account.Selected.Csn == id)?.Account.Selected.RankPoints.GetValueOrDefault(kind) ?? 0, nextLadderGradePoint = 1000,
                 }).ToList(),
             });
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
