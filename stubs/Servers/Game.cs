@@ -1634,6 +1634,7 @@ namespace Servers
             // A campaign, daily dungeon or labyrinth stage costs energy; a boss raid's and a crack's are taken at their start (StartGameReq).
             uint cost = EnergyCost(stage);
             if (Store.Rest(a, Store.Energy) < cost || !Store.Pay(a, Store.Energy, type == RoomType.BOSSRAID || type == RoomType.Crack ? 0 : cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            Store.Pay(a, Store.PvpTicket, paying);   // as the energy, before the leave: its countdown's notice (RECHARGE_ITEM_NOTI) reaches the player
             // The village is one room; a room named in the request (an invitation) is joined; any other is new.
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
             Leave(s);
@@ -1641,7 +1642,6 @@ namespace Servers
             s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
             if (friendly) FriendlyRooms.Add(roomNo);
-            Store.Pay(a, Store.PvpTicket, paying);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);
             var players = others.Select(o => Total(o.Account, o.Account.Selected)).ToList();
