@@ -235,7 +235,8 @@ public class MenusTests
     }
 
     // Energy recharges: a stage's entry takes 5 of the 50; back in the village the top menu counts down to the next one
-    // (RECHARGE_ITEM_NOTI), and when it comes the count rises by one and the next countdown starts. A servers stand-in whose
+    // (RECHARGE_ITEM_NOTI), and when it comes the count rises by one and the next countdown starts. So does a PvP ticket's:
+    // the personal ladder's room, entered at 20 of 20, shows 19 in its top menu and the countdown to the next. A servers stand-in whose
     // recharge takes 40 seconds (SERVERS_RECHARGE_SEC; the usual one's start.json 10 minutes pass in no other test's count);
     // the next test starts the usual stand-in again.
     [Fact]
@@ -260,6 +261,8 @@ public class MenusTests
                     && Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"), "back in the village, the countdown to the next energy");
                 Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_energyButton/spriteText: 46/50"), "the energy recharged");
                 Assert.True(Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"));
+                ModesTests.LadderRoom("Personal", "Menu_DeathMatchRoom(Clone)/_charPanels");
+                Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_ticketButton/spriteText: 19/20") && Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"), "the ladder room's top menu, its ticket taken and counting down");
             }
         }
         finally

@@ -77,7 +77,7 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     /// <summary>The village's versus shortcut to a ladder's lobby (its versus dialog's button, onVersus&lt;ladder&gt;), whose start
     /// makes a room with this player in it, shown as the room's texts say.</summary>
-    static void LadderRoom(string ladder, params string[] room)
+    internal static void LadderRoom(string ladder, params string[] room)
     {
         VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersus" + ladder), "the versus dialog's ladder");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the ladder's lobby");
