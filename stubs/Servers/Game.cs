@@ -890,6 +890,27 @@ namespace Servers
         }
 
         /// <summary>
+        /// A character's record in a ladder (the personal ladder's lobby, EnterRoom): its points in the ladder's ranking, its ladder
+        /// matches' kills and deaths (DeathMatch; the season's are the accumulated: the ladder's season, counted down by the week, never
+        /// ends here), its grade as their results give it (1; none before one) and its rank by those points (LadderRank).
+        /// </summary>
+        static object LadderRecord(Character c, uint kind)
+        {
+            uint grade = c.Ladder.TryGetValue(kind, out var kd) ? 1u : 0u;
+            return new
+            {
+                seasonPoint = c.RankPoints.GetValueOrDefault(kind), seasonKill = kd.Kills, seasonDeath = kd.Deaths, accumKill = kd.Kills, accumDeath = kd.Deaths,
+                seasonGrade = grade, accumMaxGrade = grade, seasonRank = LadderRank(c, kind),
+            };
+        }
+
+        /// <summary>A character's place in a ladder's ranking, from 1: every character by its points there, then by csn (as RankRangeReq ranks them).</summary>
+        static uint LadderRank(Character c, uint kind)
+        {
+            return (uint)Store.Accounts.SelectMany(a => a.Chars).OrderByDescending(x => x.RankPoints.GetValueOrDefault(kind)).ThenBy(x => x.Csn).ToList().IndexOf(c) + 1;
+        }
+
+        /// <summary>
         /// A death-match room's start: the host's timed start (the client's countdown of the room's startCountDownSec,
         /// EnterRoom's deathMatchContext) begins the match when the countdown has run, a start without a timer at once.
         /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
@@ -897,7 +918,8 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
+        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH, with its kills and deaths: LadderRecord;
+        /// the end's records give each player's rank there, LadderRank). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
         /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
         /// </summary>
         static async void DeathMatch(Session host, bool timer)
@@ -929,6 +951,7 @@ namespace Servers
             Func<uint, uint> points = null;
             uint kind = (uint)(GuildRooms.Contains(room) ? RankType.RT_GUILD_DEATH : RankType.RT_DEATH);   // the ladder's ranking the points go to
             var gems = new List<ItemInfo>();
+            var ranks = new Dictionary<uint, uint>();   // each player's rank in the ladder's ranking after the match (LadderRank)
             lock (Store.Lock)
             {
                 DeathMatches.Remove(room);
@@ -937,6 +960,13 @@ namespace Servers
                 winner = blue > red ? DeathMatchEndNoti.Winner.WIN_BLUE : red > blue ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.Draw;
                 points = id => host.Avatars.Count > 0 || FriendlyRooms.Contains(room) ? 0u : winner == DeathMatchEndNoti.Winner.Draw ? 10u : winner == (fight.Red.Contains(id) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE) ? 20u : 0u;
                 foreach (Character c in players.Select(o => o.Account.Selected)) c.RankPoints[kind] = c.RankPoints.GetValueOrDefault(kind) + points(c.Csn);
+                foreach (Character c in players.Select(o => o.Account.Selected))
+                {
+                    ranks[c.Csn] = LadderRank(c, kind);
+                    if (host.Avatars.Count > 0 || FriendlyRooms.Contains(room)) continue;   // a ladder's match keeps its kills and deaths, an AI match or a friendly room's not
+                    var had = c.Ladder.GetValueOrDefault(kind);
+                    c.Ladder[kind] = (had.Kills + Fight.Of(fight.Kills, c.Csn), had.Deaths + Fight.Of(fight.Deaths, c.Csn));
+                }
                 Account a = host.Account;
                 uint grade = host.AvatarGrade;
                 if (host.Avatars.Count > 0 && grade < AIGems.Length && AIRest(a, grade) == 0 && InRoom(room).Contains(host)   // its player still in it
@@ -953,6 +983,7 @@ namespace Servers
                 deathMatchRecs = ids.Select(id => new
                 {
                     objectId = id, kill = Fight.Of(fight.Kills, id), death = Fight.Of(fight.Deaths, id), ladderGrade = 1, ladderPoint = players.FirstOrDefault(o => o.Account.Selected.Csn == id)?.Account.Selected.RankPoints.GetValueOrDefault(kind) ?? 0, nextLadderGradePoint = 1000,
+                    ladderRank = ranks.GetValueOrDefault(id),
                 }).ToList(),
             });
             foreach (Session o in players.Where(o => o.Room == room && !o.Closed)) o.Send(MessageId.DEATH_MATCH_END_NOTI, end);
@@ -1664,6 +1695,7 @@ namespace Servers
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
                 roomLevel = stage?.Type == 3 ? stage.U("recommendLevel") : 0,   // a crack's level, its stage's
                 deathMatchSeasonInfo = new { restTime = UntilReset(true) },   // the ladder's week
+                deathMatchLadderRec = type == RoomType.RTYPE_DEATHMATCH_MENU ? LadderRecord(c, (uint)RankType.RT_DEATH) : null,   // the personal ladder lobby's own record
             });
             Answers.Set(ans.villageContext, new
             {
