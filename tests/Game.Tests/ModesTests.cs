@@ -314,7 +314,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
     // the match with the player and its avatar opponent (its player alone), and the pause menu's give-up leaves it; the personal
     // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start alone is refused with the client's
-    // message for the players a match needs (EnterRoom's minStartPlayer); with another player in it, ready, its start plays a match to its end.
+    // message for the players a match needs (EnterRoom's minStartPlayer); with another player in it, ready, its start plays a match to its end,
+    // whose close goes back to the lobby, which shows the player's own ladder record (EnterRoom's deathMatchLadderRec).
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -337,15 +338,27 @@ public class ModesTests : IClassFixture<ModesPlay>
             rival.Read<ReadyGameAns>();
             Until(() => Network.Instance._roomContext.GetPlayer(rival.Csn)?.ready == true, "the other player in the room, ready");
             // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
-            // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
+            // stand-in is set; a draw, a kill each); the result shows its points and ladder record, its close the lobby.
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
+            Until(() => TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.GetLocalPCController() != null && ObjectManager.Instance.FindObject(rival.Csn) != null, "the match loaded");
+            TorchPCSimulatedController other = ObjectManager.Instance.FindObject(rival.Csn).GetComponent<TorchPCSimulatedController>();
+            for (int i = 0; i < 4; i++) Network.Instance.SendHitReq(ObjectManager.Instance.GetLocalPCController(), other, 0, 0, 0, 0f);   // 300 HP a hit at level 30, of 1000
+            Until(() => Shown("Game_Hud_PVP(Clone)/_textMyScore: 1"), "the other's death, the player's kill");
+            Hit(rival, ObjectManager.Instance.GetLocalPCObjectId(), 4);
             Until(() => DeathMatchContext.Instance.IsGameEnded() && Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING_RESULT, "the match's end");
             Until(() => Shown("Game_Dialog_Death_Result(Clone)/_pointTotal: 10") && ResultShown(), "the match's result");
             Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointUser: Points +0") && Shown("_currPoint: 1.0%") && Shown("_redEntries[0].CharName: LadderRival"));
+            Assert.True(Shown("_blueEntries[0].KillValue: 1") && Shown("_blueEntries[0].DeathValue: 1"));
         }
+        uint ranked = DeathMatchContext.Instance.LadderRecord.seasonRank;   // as the result's record gave it
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton") && Shown("_descText: The week ends in " + Left(true)), "back in the death-match lobby, its week's time left");
+        // Its own record: the draw's points, its grade as the result gave it, its kill and death, its rank its ranking's and the result's.
+        DeathMatchController lobby = GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>();
+        Until(() => !string.IsNullOrEmpty(lobby._ladderRankItems[5].RankValue.Text), "the lobby's ranking, its own rank");
+        Assert.Equal(new[] { "Bronze", "10", "1", "1", "1.00", "Bronze", "1", "1", "1.00", lobby._ladderRankItems[5].RankValue.Text }, lobby._statValues.Select(v => v.Text));
+        Assert.Equal(lobby._statValues[9].Text, ranked.ToString());
         Leave();
     }
 
