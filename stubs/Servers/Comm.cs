@@ -148,12 +148,14 @@ namespace Servers
                 {
                     rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = points(c), guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
-                // The raid's guild ranking (RT_BOSS_RAID_AGG) ranks the guilds by their members' raid points, the player's own guild its rank.
-                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG;
-                Func<Guild, uint> raid = g => (uint)g.Members.SelectMany(m => m.Chars).Sum(c => c.RankPoints.GetValueOrDefault((uint)RankType.RT_BOSS_RAID_POINT));
-                if (guilds) infos = Store.Guilds.OrderByDescending(raid).ThenBy(g => g.Gsn).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
+                // The raid's guild ranking (RT_BOSS_RAID_AGG) ranks the guilds by their members' raid points, the guild ladder's
+                // (RT_GUILD_DEATH) by their members' guild ladder points; the player's own guild its rank.
+                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG || req.rankType == (uint)RankType.RT_GUILD_DEATH;
+                uint kind = req.rankType == (uint)RankType.RT_GUILD_DEATH ? req.rankType : (uint)RankType.RT_BOSS_RAID_POINT;
+                Func<Guild, uint> summed = g => (uint)g.Members.SelectMany(m => m.Chars).Sum(c => c.RankPoints.GetValueOrDefault(kind));
+                if (guilds) infos = Store.Guilds.OrderByDescending(summed).ThenBy(g => g.Gsn).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
-                    rank = i + 1, guildName = g.Name, point = raid(g), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                    rank = i + 1, guildName = g.Name, point = summed(g), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
                 })).ToList();
                 var mine = infos.FirstOrDefault(r => guilds ? r.guildName == s.Account?.Guild?.Name : r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new

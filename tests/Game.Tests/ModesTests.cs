@@ -455,7 +455,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
     // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end (a
-    // member's hits on another, of one side, kill no one); the result's close goes back to the room with the guild's side (ChangeRoomReq).
+    // member's hits on another, of one side, kill no one); the result's close goes back to the room with the guild's side (ChangeRoomReq),
+    // whose back goes to the lobby: its guild ranking (RT_GUILD_DEATH) lists the guild by its members' points, the draw's 10 each.
     [Fact]
     public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
     {
@@ -496,6 +497,14 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2"), "back in the guild's room");
         }
+        Until(() =>
+        {
+            if (Shown("Menu_DeathMatch(Clone)/_ladderRankItems[5].PointValue: 30")) return true;
+            if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
+            Engine.RunFrames(30);
+            return false;
+        }, "the lobby's guild ranking: the guild's points, its members' draw's 10 each");
+        Assert.True(Shown("_ladderRankItems[5].GuildValue: Moders"));
         Leave();
     }
 
