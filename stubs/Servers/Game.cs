@@ -1255,6 +1255,7 @@ namespace Servers
             stays.Send(MessageId.DEATH_MATCH_END_NOTI, Answers.Msg<DeathMatchEndNoti>(new
             {
                 winner = s == host ? DeathMatchEndNoti.Winner.e_Winner : DeathMatchEndNoti.Winner.e_Loser,
+                pointInfos = new[] { SoloPoints(s.Room, stays.Account.Selected.Csn, true, false) },
                 deathMatchRecs = new[] { SoloRecord(s.Room, stays.Account.Selected.Csn, true) },
             }));
         }
@@ -1266,17 +1267,27 @@ namespace Servers
         /// <summary>
         /// A one-on-one's end in a character's record: a win adds to its streak; anything else (a loss, a draw) ends it,
         /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq). A friendly room's
-        /// match leaves the record as it was.
+        /// match leaves the record as it was. The record's ladder points are the character's one-on-one ranking's (RT_1ON1, SoloPoints).
         /// </summary>
-        static object SoloRecord(uint room, uint csn, bool won)
+        static object SoloRecord(uint room, uint csn, bool won, bool draw = false)
         {
             uint streak = SoloStreaks.TryGetValue(csn, out uint had) ? had : 0;
-            if (FriendlyRooms.Contains(room)) return new { objectId = csn, ladderGrade = 1, ladderStreak = streak };
+            Dictionary<uint, uint> ladder = Store.ByCsn(csn).RankPoints;
+            uint kind = (uint)RankType.RT_1ON1;
+            if (FriendlyRooms.Contains(room)) return new { objectId = csn, ladderGrade = 1, ladderStreak = streak, ladderPoint = ladder.GetValueOrDefault(kind), nextLadderGradePoint = 1000 };
+            ladder[kind] = ladder.GetValueOrDefault(kind) + SoloPoints(room, csn, won, draw).totalPoint;
             BrokenStreaks.Remove(csn);
             SoloStreaks.Remove(csn);
             if (won) SoloStreaks[csn] = ++streak;
             else if (streak > 0) BrokenStreaks[csn] = streak;
-            return new { objectId = csn, ladderGrade = 1, ladderStreak = won ? streak : 0, keepStreakGem = won ? 0 : streak * KeepStreakGem };
+            return new { objectId = csn, ladderGrade = 1, ladderStreak = won ? streak : 0, keepStreakGem = won ? 0 : streak * KeepStreakGem, ladderPoint = ladder[kind], nextLadderGradePoint = 1000 };
+        }
+
+        /// <summary>A one-on-one's ladder points for a character, by the death match's rule (a win 20, a draw 10, a loss none; a friendly room's none).</summary>
+        static DeathMatchEndNoti.PointInfo SoloPoints(uint room, uint csn, bool won, bool draw)
+        {
+            uint points = FriendlyRooms.Contains(room) ? 0u : won ? 20u : draw ? 10u : 0u;
+            return Answers.Msg<DeathMatchEndNoti.PointInfo>(new { objectId = csn, oneVsOneWinPoint = points, totalPoint = points });
         }
 
         /// <summary>
@@ -1299,11 +1310,13 @@ namespace Servers
                 EndFight(room, fight);
                 players = InRoom(room);
                 uint blue = fight.Side(false), red = fight.Side(true);
+                Func<Session, bool> won = o => fight.Red.Contains(o.Account.Selected.Csn) ? red > blue : blue > red;
                 // the winner is told from the red side's view (Forfeit)
                 end = Answers.Msg<DeathMatchEndNoti>(new
                 {
                     winner = red > blue ? DeathMatchEndNoti.Winner.e_Winner : blue > red ? DeathMatchEndNoti.Winner.e_Loser : DeathMatchEndNoti.Winner.e_Draw,
-                    deathMatchRecs = players.Select(o => SoloRecord(room, o.Account.Selected.Csn, fight.Red.Contains(o.Account.Selected.Csn) ? red > blue : blue > red)).ToList(),
+                    pointInfos = players.Select(o => SoloPoints(room, o.Account.Selected.Csn, won(o), red == blue)).ToList(),
+                    deathMatchRecs = players.Select(o => SoloRecord(room, o.Account.Selected.Csn, won(o), red == blue)).ToList(),
                 });
             }
             players.ForEach(o => o.Send(MessageId.DEATH_MATCH_END_NOTI, end));

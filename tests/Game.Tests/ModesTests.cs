@@ -511,19 +511,21 @@ public class ModesTests : IClassFixture<ModesPlay>
     // One-on-one ladder: the versus dialog's one-on-one makes this player's room and asks for a match (SoloMatchReq); another
     // player asking too is paired with it (SOLO_MATCH_NOTI), joins this player's room and readies; the room shows both,
     // and its host starts the match (StartGameReq, the other told by START_GAME_NOTI), which loads with the opponent; the
-    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one. A second match that no one leaves runs
-    // out of time, a draw that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
+    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one and 20 ladder points. A second match that no one
+    // leaves runs out of time, a draw (10 points) that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
     [Fact]
     public void OneOnOneLadderPairsTwoPlayersWhoseMatchAGiveUpEnds()
     {
         using (OtherPlayer rival = Duel("Duelist"))
             rival.Send(MessageId.LEAVE_ROOM_REQ, new LeaveRoomReq());   // the other gives up: its pause menu's give-up leaves the room
         Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Win streak: 1"), "the result: won by forfeit");
+        Assert.True(Shown("_pointWin: Win points +20") && Shown("_pointTotal: 20") && Shown("_currPoint: 2.0%"));   // its ladder points, of 1000 to the next grade
         Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
         Leave();
         using (OtherPlayer stayer = Duel("Stayer"))
         {
             Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: The win streak ended.") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
+            Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointTotal: 10") && Shown("_currPoint: 3.0%"));
             var result = UIStackManager.Instance.ObjectByTag("UISTACK_GRESULT").GetComponent<GameOneOnOneResultDialogController>();
             Assert.Equal(2, result._resultTitle.TileIndex);   // the draw's title (0 a win, 1 a loss)
             Until(() => result._winStreakButton.controlIsEnabled, "the keep button");
