@@ -468,7 +468,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
     // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end (a
-    // member's hits on another, of one side, kill no one); the result's close goes back to the room with the guild's side (ChangeRoomReq).
+    // member's hits on another, of one side, kill no one); the result's close goes back to the room with the guild's side (ChangeRoomReq),
+    // whose back goes to the lobby: its guild ranking (RT_GUILD_DEATH) lists the guild by its members' points, the draw's 10 each.
     [Fact]
     public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
     {
@@ -509,25 +510,35 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2"), "back in the guild's room");
         }
+        Until(() =>
+        {
+            if (Shown("Menu_DeathMatch(Clone)/_ladderRankItems[5].PointValue: 30")) return true;
+            if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
+            Engine.RunFrames(30);
+            return false;
+        }, "the lobby's guild ranking: the guild's points, its members' draw's 10 each");
+        Assert.True(Shown("_ladderRankItems[5].GuildValue: Moders"));
         Leave();
     }
 
     // One-on-one ladder: the versus dialog's one-on-one makes this player's room and asks for a match (SoloMatchReq); another
     // player asking too is paired with it (SOLO_MATCH_NOTI), joins this player's room and readies; the room shows both,
     // and its host starts the match (StartGameReq, the other told by START_GAME_NOTI), which loads with the opponent; the
-    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one. A second match that no one leaves runs
-    // out of time, a draw that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
+    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one and 20 ladder points. A second match that no one
+    // leaves runs out of time, a draw (10 points) that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
     [Fact]
     public void OneOnOneLadderPairsTwoPlayersWhoseMatchAGiveUpEnds()
     {
         using (OtherPlayer rival = Duel("Duelist"))
             rival.Send(MessageId.LEAVE_ROOM_REQ, new LeaveRoomReq());   // the other gives up: its pause menu's give-up leaves the room
         Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: Win streak: 1"), "the result: won by forfeit");
+        Assert.True(Shown("_pointWin: Win points +20") && Shown("_pointTotal: 20") && Shown("_currPoint: 2.0%"));   // its ladder points, of 1000 to the next grade
         Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
         Leave();
         using (OtherPlayer stayer = Duel("Stayer"))
         {
             Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: The win streak ended.") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
+            Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointTotal: 10") && Shown("_currPoint: 3.0%"));
             var result = UIStackManager.Instance.ObjectByTag("UISTACK_GRESULT").GetComponent<GameOneOnOneResultDialogController>();
             Assert.Equal(2, result._resultTitle.TileIndex);   // the draw's title (0 a win, 1 a loss)
             Until(() => result._winStreakButton.controlIsEnabled, "the keep button");
