@@ -890,8 +890,8 @@ namespace Servers
         }
 
         /// <summary>
-        /// A character's record in a ladder (the personal ladder's lobby, EnterRoom): its points in the ladder's ranking, its ladder
-        /// matches' kills and deaths (DeathMatch; the season's are the accumulated: the ladder's season, counted down by the week, never
+        /// A character's record in a ladder (the personal ladder's or the one-on-one's lobby, EnterRoom): its points in the ladder's ranking, its ladder
+        /// matches' kills and deaths (DeathMatch, SoloRecord; the season's are the accumulated: the ladder's season, counted down by the week, never
         /// ends here), its grade as their results give it (1; none before one) and its rank by those points (LadderRank).
         /// </summary>
         static object LadderRecord(Character c, uint kind)
@@ -1280,14 +1280,14 @@ namespace Servers
             if (!SoloHosts.TryGetValue(s.Room, out Session host)) return;
             SoloHosts.Remove(s.Room);
             if (Fights.TryGetValue(s.Room, out Fight fight)) EndFight(s.Room, fight);
-            SoloRecord(s.Room, s.Account.Selected.Csn, false);
+            SoloRecord(s.Room, s.Account.Selected.Csn, false, false, fight);
             Session stays = InRoom(s.Room).FirstOrDefault();
             if (stays == null) return;
             stays.Send(MessageId.DEATH_MATCH_END_NOTI, Answers.Msg<DeathMatchEndNoti>(new
             {
                 winner = s == host ? DeathMatchEndNoti.Winner.e_Winner : DeathMatchEndNoti.Winner.e_Loser,
                 pointInfos = new[] { SoloPoints(s.Room, stays.Account.Selected.Csn, true, false) },
-                deathMatchRecs = new[] { SoloRecord(s.Room, stays.Account.Selected.Csn, true) },
+                deathMatchRecs = new[] { SoloRecord(s.Room, stays.Account.Selected.Csn, true, false, fight) },
             }));
         }
 
@@ -1298,15 +1298,19 @@ namespace Servers
         /// <summary>
         /// A one-on-one's end in a character's record: a win adds to its streak; anything else (a loss, a draw) ends it,
         /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq). A friendly room's
-        /// match leaves the record as it was. The record's ladder points are the character's one-on-one ranking's (RT_1ON1, SoloPoints).
+        /// match leaves the record as it was. The record's ladder points are the character's one-on-one ranking's (RT_1ON1, SoloPoints),
+        /// kept with the match's kills and deaths for the one-on-one lobby's record (LadderRecord).
         /// </summary>
-        static object SoloRecord(uint room, uint csn, bool won, bool draw = false)
+        static object SoloRecord(uint room, uint csn, bool won, bool draw, Fight fight)
         {
             uint streak = SoloStreaks.TryGetValue(csn, out uint had) ? had : 0;
-            Dictionary<uint, uint> ladder = Store.ByCsn(csn).RankPoints;
+            Character c = Store.ByCsn(csn);
+            Dictionary<uint, uint> ladder = c.RankPoints;
             uint kind = (uint)RankType.RT_1ON1;
             if (FriendlyRooms.Contains(room)) return new { objectId = csn, ladderGrade = 1, ladderStreak = streak, ladderPoint = ladder.GetValueOrDefault(kind), nextLadderGradePoint = 1000 };
             ladder[kind] = ladder.GetValueOrDefault(kind) + SoloPoints(room, csn, won, draw).totalPoint;
+            var kd = c.Ladder.GetValueOrDefault(kind);
+            c.Ladder[kind] = (kd.Kills + (fight == null ? 0 : Fight.Of(fight.Kills, csn)), kd.Deaths + (fight == null ? 0 : Fight.Of(fight.Deaths, csn)));
             BrokenStreaks.Remove(csn);
             SoloStreaks.Remove(csn);
             if (won) SoloStreaks[csn] = ++streak;
@@ -1347,7 +1351,7 @@ namespace Servers
                 {
                     winner = red > blue ? DeathMatchEndNoti.Winner.e_Winner : blue > red ? DeathMatchEndNoti.Winner.e_Loser : DeathMatchEndNoti.Winner.e_Draw,
                     pointInfos = players.Select(o => SoloPoints(room, o.Account.Selected.Csn, won(o), red == blue)).ToList(),
-                    deathMatchRecs = players.Select(o => SoloRecord(room, o.Account.Selected.Csn, won(o), red == blue)).ToList(),
+                    deathMatchRecs = players.Select(o => SoloRecord(room, o.Account.Selected.Csn, won(o), red == blue, fight)).ToList(),
                 });
             }
             players.ForEach(o => o.Send(MessageId.DEATH_MATCH_END_NOTI, end));
@@ -1708,7 +1712,7 @@ namespace Servers
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,
                 roomLevel = stage?.Type == 3 ? stage.U("recommendLevel") : 0,   // a crack's level, its stage's
                 deathMatchSeasonInfo = new { restTime = UntilReset(true) },   // the ladder's week
-                deathMatchLadderRec = type == RoomType.RTYPE_DEATHMATCH_MENU ? LadderRecord(c, (uint)RankType.RT_DEATH) : null,   // the personal ladder lobby's own record
+                deathMatchLadderRec = type == RoomType.RTYPE_DEATHMATCH_MENU ? LadderRecord(c, (uint)RankType.RT_DEATH) : type == RoomType.RTYPE_ONEONONE_MENU ? LadderRecord(c, (uint)RankType.RT_1ON1) : null,   // the lobby's own record: the personal ladder's, or the one-on-one's
             });
             Answers.Set(ans.villageContext, new
             {

@@ -526,6 +526,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     // and its host starts the match (StartGameReq, the other told by START_GAME_NOTI), which loads with the opponent; the
     // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one and 20 ladder points. A second match that no one
     // leaves runs out of time, a draw (10 points) that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
+    // The one-on-one lobby's own record then holds the two matches' points.
     [Fact]
     public void OneOnOneLadderPairsTwoPlayersWhoseMatchAGiveUpEnds()
     {
@@ -549,6 +550,11 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.Equal(gems - 10, stayer.Read<HiveSelectedCharInfoAns>().gem);   // paid on the server too
             Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton");
         }
+        Leave();
+        // The one-on-one lobby's own record: its grade and the two matches' points.
+        VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the one-on-one lobby");
+        Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the one-on-one lobby");
+        Assert.Equal(new[] { "Bronze", "30" }, GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>()._statValues.Take(2).Select(v => v.Text));
         Leave();
     }
 
