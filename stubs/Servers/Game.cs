@@ -703,6 +703,7 @@ namespace Servers
                 // A crack's entry is taken at its start too, from each player; with one short of it the crack starts not.
                 if (s.RoomType == RoomType.Crack && room.Any(x => Store.Rest(x, Store.Energy) < CrackEnergy)) return Answers.Msg<StartGameAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
                 OpenRaids.Remove(s.Room);
+                OpenLadders.Remove(s.Room);
                 if (s.RoomType == RoomType.BOSSRAID) room.ForEach(x => Store.Pay(x, Store.Energy, RaidEnergy));   // each player's entry
                 if (s.RoomType == RoomType.Crack) room.ForEach(x => Store.Pay(x, Store.Energy, CrackEnergy));
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
@@ -878,6 +879,7 @@ namespace Servers
         }
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
+        static readonly HashSet<uint> OpenLadders = new HashSet<uint>();   // the rooms a ladder's "Find a match" made, not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
@@ -1607,6 +1609,10 @@ namespace Servers
             Account a = s.Account;
             Character c = a.Selected;
             bool village = req.type == RoomType.VILLAGE;
+            // A ladder's "Find a match" (the versus dialog's personal or guild ladder, no number) joins a room of that ladder that
+            // waits for its match, not this player's own, where one is; with none, it makes one that waits (OpenLadders).
+            bool finding = req.type == RoomType.GUILD && req.fastEnter && req.roomNo == 0;
+            if (finding) req.roomNo = Sessions.FirstOrDefault(o => OpenLadders.Contains(o.Room) && GuildRooms.Contains(o.Room) == (req.deathMatchContext?.matchType == MatchType.GUILD) && o.Room != s.Room)?.Room ?? 0;
             // A room joined by its number (an invitation) is of the stage and the kind it was made for.
             Session made = village || req.roomNo == 0 ? null : Sessions.FirstOrDefault(o => o.Room == req.roomNo);
             if (made != null) req.levelIndex = made.StageIndex;
@@ -1640,6 +1646,7 @@ namespace Servers
             s.Room = roomNo;
             s.Loaded = false;
             if (guildSide) GuildRooms.Add(roomNo);
+            if (finding && req.roomNo == 0) OpenLadders.Add(roomNo);
             if (friendly) FriendlyRooms.Add(roomNo);
             Store.Pay(a, Store.PvpTicket, paying);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);

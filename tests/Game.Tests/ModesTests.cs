@@ -314,7 +314,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
     // the match with the player and its avatar opponent (its player alone), and the pause menu's give-up leaves it; the personal
     // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start alone is refused with the client's
-    // message for the players a match needs (EnterRoom's minStartPlayer); with another player in it, ready, its start plays a match to its end.
+    // message for the players a match needs (EnterRoom's minStartPlayer); another player's Find a match joins it (not a room of its own)
+    // and readies; the host's start plays a match to its end.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -331,8 +332,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         using (var rival = new OtherPlayer("LadderRival", 1))
         {
             var toMatch = new EnterRoomReq.DeathMatchContext { matchType = MatchType.MATCH };
-            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, roomNo = Network.Instance._roomContext.roomNo_, deathMatchContext = toMatch });
-            rival.Read<EnterRoomAns>();
+            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, fastEnter = true, isPublic = true, levelIndex = 2002, deathMatchContext = toMatch });
+            Assert.Equal(Network.Instance._roomContext.roomNo_, rival.Read<EnterRoomAns>().roomNo);
             rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
             rival.Read<ReadyGameAns>();
             Until(() => Network.Instance._roomContext.GetPlayer(rival.Csn)?.ready == true, "the other player in the room, ready");
