@@ -723,8 +723,9 @@ namespace Servers
                 }
                 if (avatars.Count == 0 && s.RoomType != RoomType.BOSSRAID)
                 {
-                    // (a one-on-one's host has its answer: the notice is its guest's start, and a friendly room's client starts again on it)
-                    if (s.RoomType != RoomType.ONE_TO_ONE) s.SendAfter("START_GAME_NOTI", started);
+                    // (a one-on-one's or a death match's host has its answer, or DeathMatch's notice: the notice is its guest's start, and
+                    // a friendly room's client, or a death match's host after its countdown, starts again on it)
+                    if (s.RoomType != RoomType.ONE_TO_ONE && s.RoomType != RoomType.DEATHMATCH) s.SendAfter("START_GAME_NOTI", started);
                     if (s.RoomType != RoomType.DEATHMATCH) ToRoom(s, "START_GAME_NOTI", started);   // and the room's other players (a death match's, by DeathMatch)
                 }
                 return Answers.Msg<StartGameAns>(new
@@ -892,8 +893,9 @@ namespace Servers
         }
 
         /// <summary>
-        /// A death-match room's start: the host's timed start (the client's countdown of the room's startCountDownSec,
-        /// EnterRoom's deathMatchContext) begins the match when the countdown has run, a start without a timer at once.
+        /// A death-match room's start: the host's timed start begins the client's countdown (the room's startCountDownSec, EnterRoom's
+        /// deathMatchContext), after which a host whose room has both sides starts without a timer, which begins the match at once;
+        /// else the timed start begins it when the room's wait for it ends (the countdown and 2.5 s, DeathMatchRoomController.processCountDown).
         /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
         /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
@@ -905,7 +907,7 @@ namespace Servers
         static async void DeathMatch(Session host, bool timer)
         {
             uint room = host.Room;
-            await System.Threading.Tasks.Task.Delay(timer ? 10000 : 0);   // the countdown: EnterRoom's startCountDownSec
+            await System.Threading.Tasks.Task.Delay(timer ? 12500 : 0);   // EnterRoom's startCountDownSec and the 2.5 s
             List<Session> players;
             Fight fight;
             lock (Store.Lock)
