@@ -750,7 +750,7 @@ namespace Servers
                 return Answers.Msg<ChangeOptionAns>();
             });
             // A result's close that stays (ChangeRoomReq, e.g. the guild ladder's) goes back to the room: the player's room again,
-            // waiting, with its players (this player first) and their records, a guild ladder room's on its guild's side (blue).
+            // waiting, with its players (this player first) and their records, a guild ladder room's by guild (GuildTeam).
             server.On<ChangeRoomReq>((s, req) =>
             {
                 var room = InRoom(s.Room).OrderBy(o => o != s).ToList();
@@ -759,7 +759,7 @@ namespace Servers
                 {
                     ans = Answers.Msg<EnterRoomAns>(new
                     {
-                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = players.Select(p => GuildRooms.Contains(s.Room) ? 3u : 1u).ToList(),
+                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = room.Select(o => GuildRooms.Contains(s.Room) ? GuildTeam(s.Room, o) : 1u).ToList(),
                         ready = room.Select(o => o.Ready).ToList(), deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                     }),
                 });
@@ -800,7 +800,7 @@ namespace Servers
                 SoloStreaks[csn] = streak;
                 return Answers.Msg<KeepStreakAns>(new { streak });
             });
-            // A guild match request is answered with the asking player's own room: the stand-in has no other guild's room to pair it with.
+            // A guild match request is answered with the asking player's own room: another guild joins it by the guild ladder's Find a match (EnterRoom).
             server.On<GuildMatchReq>((s, req) =>
             {
                 s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
@@ -880,11 +880,15 @@ namespace Servers
         }
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
+        static readonly Dictionary<uint, Guild> RoomGuilds = new Dictionary<uint, Guild>();   // a guild ladder room -> the guild that made it (EnterRoom)
         static readonly HashSet<uint> OpenLadders = new HashSet<uint>();   // the rooms a ladder's "Find a match" made, not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly uint[] AIGems = { 1, 2, 3 };   // an AI match's gems for a win, by its difficulty (easy, normal, hard)
+
+        /// <summary>A guild ladder room's team of one of its players: the guild that made the room blue (3), another guild red (2).</summary>
+        static uint GuildTeam(uint room, Session o) { return o.Account.Guild == RoomGuilds[room] ? 3u : 2u; }
 
         /// <summary>The seconds until an AI match difficulty pays its gems again: none if the account has not won it today, else to the daily reset.</summary>
         static uint AIRest(Account a, uint difficulty)
@@ -899,7 +903,7 @@ namespace Servers
         /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
         /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
-        /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
+        /// those still in the room. A guild ladder room's players are by guild (GuildTeam); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
         /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
         /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
@@ -914,7 +918,7 @@ namespace Servers
             {
                 if (host.Room != room || !DeathMatches.Add(room)) return;
                 players = InRoom(room);
-                fight = StartFight(room, players, i => !GuildRooms.Contains(room) && i % 2 == 1);
+                fight = StartFight(room, players, i => GuildRooms.Contains(room) ? GuildTeam(room, players[i]) == 2 : i % 2 == 1);
                 foreach (uint avatar in host.Avatars.Select(x => x.instanceInfo.objectId))   // an AI match's avatars: the red side, at full HP
                 {
                     fight.Red.Add(avatar);
@@ -1647,7 +1651,7 @@ namespace Servers
             Leave(s);
             s.Room = roomNo;
             s.Loaded = false;
-            if (guildSide) GuildRooms.Add(roomNo);
+            if (guildSide && GuildRooms.Add(roomNo)) RoomGuilds[roomNo] = a.Guild;
             if (finding && req.roomNo == 0) OpenLadders.Add(roomNo);
             if (friendly) FriendlyRooms.Add(roomNo);
             Store.Pay(a, Store.PvpTicket, paying);
@@ -1659,8 +1663,10 @@ namespace Servers
             s.Ready = village || others.Count == 0;
             uint host = s.Ready ? c.Csn : others[0].Account.Selected.Csn;
             // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red; a guild
-            // ladder room is its guild's side, all blue.
-            var teams = players.Select((p, i) => GuildRooms.Contains(roomNo) ? 3u : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
+            // ladder room the guild that made it on the blue, another guild on the red; another death match room takes sides in
+            // the turn its players came, blue first, as its match does (DeathMatch).
+            var teams = others.Prepend(s).Select((o, i) => GuildRooms.Contains(roomNo) ? GuildTeam(roomNo, o) : type == RoomType.DEATHMATCH ? ((i == 0 ? others.Count : i - 1) % 2 == 1 ? 2u : 3u)
+                : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new

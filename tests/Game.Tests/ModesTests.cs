@@ -314,8 +314,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     // Versus: the AI match's dialog shows the gems of each difficulty from DeathMatchTimeAns, its start loads
     // the match with the player and its avatar opponent (its player alone), and the pause menu's give-up leaves it; the personal
     // ladder's start makes a death-match room (EnterRoom) with this player in it, whose start alone is refused with the client's
-    // message for the players a match needs (EnterRoom's minStartPlayer); another player's Find a match joins it (not a room of its own)
-    // and readies; the host's start plays a match to its end.
+    // message for the players a match needs (EnterRoom's minStartPlayer); another player's Find a match joins it (not a room of its own), on
+    // the red side, and readies; the host's start plays a match to its end.
     [Fact]
     public void VersusShowsTheAIRewardsAndThePersonalLadderMakesARoom()
     {
@@ -336,7 +336,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.Equal(Network.Instance._roomContext.roomNo_, rival.Read<EnterRoomAns>().roomNo);
             rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
             rival.Read<ReadyGameAns>();
-            Until(() => Network.Instance._roomContext.GetPlayer(rival.Csn)?.ready == true, "the other player in the room, ready");
+            Until(() => Shown("_charPanels[3].NameValue: LadderRival") && Network.Instance._roomContext.GetPlayer(rival.Csn)?.ready == true, "the other player in the room, red, ready");
             // The host's start counts down, the server starts the match and ends it when its time runs out (as the servers
             // stand-in is set; a draw, no kills seen); the result shows its points and ladder record, its close the lobby.
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
@@ -455,8 +455,9 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
-    // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI), and its start plays the match to its end (a
-    // member's hits on another, of one side, kill no one); the result's close goes back to the room with the guild's side (ChangeRoomReq).
+    // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI); another guild's player joins it by its Find a match, on the
+    // red side, and readies; the start plays the match to its end (a member's hits on another, of one side, kill no one; the other
+    // guild's player's kill this player); the result's close goes back to the room with both sides (ChangeRoomReq).
     [Fact]
     public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
     {
@@ -468,6 +469,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
         using (var mate = new OtherPlayer("Guildmate", 1))
         using (var mate2 = new OtherPlayer("Guildmate2", 1))
+        using (var rival = new OtherPlayer("GuildRival", 1))
         {
             foreach (OtherPlayer o in new[] { mate, mate2 })
             {
@@ -487,15 +489,27 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("_charPanels[2].NameValue: Guildmate2") && Network.Instance._roomContext.GetPlayer(mate2.Csn).ready, "the guild's side, ready");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Shown("_readyButton/spriteText: Start"), "matched (the guild's own room)");
+            rival.Send(MessageId.CREATE_GUILD_REQ, new CreateGuildReq { guildName = "Rivals" });
+            rival.Read<CreateGuildAns>();
+            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, fastEnter = true, deathMatchContext = new EnterRoomReq.DeathMatchContext { matchType = MatchType.GUILD } });
+            Assert.Equal(new uint[] { 2, 3, 3, 3 }, rival.Read<EnterRoomAns>().teamId);
+            rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
+            rival.Read<ReadyGameAns>();
+            Until(() => Shown("_charPanels[3].NameValue: GuildRival") && Network.Instance._roomContext.GetPlayer(rival.Csn).ready, "the other guild's player, red, ready");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
             mate.Read<StartGameNoti>();
             for (int i = 0; i < 4; i++)   // a guildmate's hits on this player, of its own side, land nothing
                 mate.Send(MessageId.HIT_REQ, new HitReq { objectId = mate.Csn, targets = { new HitReq.TargetInfo { objectId = JDGameData.GetSelCharNo() } } });
+            rival.Read<StartGameNoti>();
+            Engine.RunFrames(2);   // the match's teams (DEATH_MATCH_INFO_NOTI), which wait for the HUD, taken before a kill's
+            for (int i = 0; i < 4; i++)   // the other guild's player's hits kill this player
+                rival.Send(MessageId.HIT_REQ, new HitReq { objectId = rival.Csn, targets = { new HitReq.TargetInfo { objectId = JDGameData.GetSelCharNo() } } });
             Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[2].CharName") && ResultShown(), "the match's result, the guild's side");
-            Assert.False(Shown("KillValue: 1") || Shown("DeathValue: 1"));
+            Assert.True(Shown("_redEntries[0].CharName: GuildRival") && Shown("_redEntries[0].KillValue: 1"));
+            Assert.Single(Engine.ScreenTexts().Where(t => t.Contains("KillValue: 1")));   // its kill alone: the guildmate's hits landed nothing
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
-            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2"), "back in the guild's room");
+            Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2") && Shown("_charPanels[3].NameValue: GuildRival"), "back in the room, both sides");
         }
         Leave();
     }
