@@ -703,6 +703,7 @@ namespace Servers
                 // A crack's entry is taken at its start too, from each player; with one short of it the crack starts not.
                 if (s.RoomType == RoomType.Crack && room.Any(x => Store.Rest(x, Store.Energy) < CrackEnergy)) return Answers.Msg<StartGameAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
                 OpenRaids.Remove(s.Room);
+                OpenLadders.Remove(s.Room);
                 if (s.RoomType == RoomType.BOSSRAID) room.ForEach(x => Store.Pay(x, Store.Energy, RaidEnergy));   // each player's entry
                 if (s.RoomType == RoomType.Crack) room.ForEach(x => Store.Pay(x, Store.Energy, CrackEnergy));
                 if (s.RoomType == RoomType.BOSSRAID) ToRoom(s, "START_GAME_NOTI", Answers.Msg<StartGameNoti>(new
@@ -722,8 +723,9 @@ namespace Servers
                 }
                 if (avatars.Count == 0 && s.RoomType != RoomType.BOSSRAID)
                 {
-                    // (a one-on-one's host has its answer: the notice is its guest's start, and a friendly room's client starts again on it)
-                    if (s.RoomType != RoomType.ONE_TO_ONE) s.SendAfter("START_GAME_NOTI", started);
+                    // (a one-on-one's or a death match's host has its answer, or DeathMatch's notice: the notice is its guest's start, and
+                    // a friendly room's client, or a death match's host after its countdown, starts again on it)
+                    if (s.RoomType != RoomType.ONE_TO_ONE && s.RoomType != RoomType.DEATHMATCH) s.SendAfter("START_GAME_NOTI", started);
                     if (s.RoomType != RoomType.DEATHMATCH) ToRoom(s, "START_GAME_NOTI", started);   // and the room's other players (a death match's, by DeathMatch)
                 }
                 return Answers.Msg<StartGameAns>(new
@@ -748,7 +750,7 @@ namespace Servers
                 return Answers.Msg<ChangeOptionAns>();
             });
             // A result's close that stays (ChangeRoomReq, e.g. the guild ladder's) goes back to the room: the player's room again,
-            // waiting, with its players (this player first) and their records, a guild ladder room's on its guild's side (blue).
+            // waiting, with its players (this player first) and their records, a guild ladder room's by guild (GuildTeam).
             server.On<ChangeRoomReq>((s, req) =>
             {
                 var room = InRoom(s.Room).OrderBy(o => o != s).ToList();
@@ -757,7 +759,7 @@ namespace Servers
                 {
                     ans = Answers.Msg<EnterRoomAns>(new
                     {
-                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = players.Select(p => GuildRooms.Contains(s.Room) ? 3u : 1u).ToList(),
+                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = room.Select(o => GuildRooms.Contains(s.Room) ? GuildTeam(s.Room, o) : 1u).ToList(),
                         ready = room.Select(o => o.Ready).ToList(), deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                     }),
                 });
@@ -798,7 +800,7 @@ namespace Servers
                 SoloStreaks[csn] = streak;
                 return Answers.Msg<KeepStreakAns>(new { streak });
             });
-            // A guild match request is answered with the asking player's own room: the stand-in has no other guild's room to pair it with.
+            // A guild match request is answered with the asking player's own room: another guild joins it by the guild ladder's Find a match (EnterRoom).
             server.On<GuildMatchReq>((s, req) =>
             {
                 s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
@@ -878,10 +880,15 @@ namespace Servers
         }
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
+        static readonly Dictionary<uint, Guild> RoomGuilds = new Dictionary<uint, Guild>();   // a guild ladder room -> the guild that made it (EnterRoom)
+        static readonly HashSet<uint> OpenLadders = new HashSet<uint>();   // the rooms a ladder's "Find a match" made, not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> DeathMatches = new HashSet<uint>();   // the rooms whose death match has begun (under Store.Lock, as the handlers)
         static readonly uint[] AIGems = { 1, 2, 3 };   // an AI match's gems for a win, by its difficulty (easy, normal, hard)
+
+        /// <summary>A guild ladder room's team of one of its players: the guild that made the room blue (3), another guild red (2).</summary>
+        static uint GuildTeam(uint room, Session o) { return o.Account.Guild == RoomGuilds[room] ? 3u : 2u; }
 
         /// <summary>The seconds until an AI match difficulty pays its gems again: none if the account has not won it today, else to the daily reset.</summary>
         static uint AIRest(Account a, uint difficulty)
@@ -911,12 +918,13 @@ namespace Servers
         }
 
         /// <summary>
-        /// A death-match room's start: the host's timed start (the client's countdown of the room's startCountDownSec,
-        /// EnterRoom's deathMatchContext) begins the match when the countdown has run, a start without a timer at once.
+        /// A death-match room's start: the host's timed start begins the client's countdown (the room's startCountDownSec, EnterRoom's
+        /// deathMatchContext), after which a host whose room has both sides starts without a timer, which begins the match at once;
+        /// else the timed start begins it when the room's wait for it ends (the countdown and 2.5 s, DeathMatchRoomController.processCountDown).
         /// The room's players get the start (START_GAME_NOTI; an untimed start's host has its answer) and the teams
-        /// (DEATH_MATCH_INFO_NOTI, all blue as the start's answer has them); the match lasts start.json's "deathMatch" seconds
+        /// (DEATH_MATCH_INFO_NOTI, each side's players); the match lasts start.json's "deathMatch" seconds
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
-        /// those still in the room. A guild ladder room's players are its guild's side (blue); any other's take sides in turn,
+        /// those still in the room. A guild ladder room's players are by guild (GuildTeam); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
         /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH, with its kills and deaths: LadderRecord;
         /// the end's records give each player's rank there, LadderRank). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
@@ -925,14 +933,14 @@ namespace Servers
         static async void DeathMatch(Session host, bool timer)
         {
             uint room = host.Room;
-            await System.Threading.Tasks.Task.Delay(timer ? 10000 : 0);   // the countdown: EnterRoom's startCountDownSec
+            await System.Threading.Tasks.Task.Delay(timer ? 12500 : 0);   // EnterRoom's startCountDownSec and the 2.5 s
             List<Session> players;
             Fight fight;
             lock (Store.Lock)
             {
                 if (host.Room != room || !DeathMatches.Add(room)) return;
                 players = InRoom(room);
-                fight = StartFight(room, players, i => !GuildRooms.Contains(room) && i % 2 == 1);
+                fight = StartFight(room, players, i => GuildRooms.Contains(room) ? GuildTeam(room, players[i]) == 2 : i % 2 == 1);
                 foreach (uint avatar in host.Avatars.Select(x => x.instanceInfo.objectId))   // an AI match's avatars: the red side, at full HP
                 {
                     fight.Red.Add(avatar);
@@ -1655,6 +1663,10 @@ namespace Servers
             Account a = s.Account;
             Character c = a.Selected;
             bool village = req.type == RoomType.VILLAGE;
+            // A ladder's "Find a match" (the versus dialog's personal or guild ladder, no number) joins a room of that ladder that
+            // waits for its match, not this player's own, where one is; with none, it makes one that waits (OpenLadders).
+            bool finding = req.type == RoomType.GUILD && req.fastEnter && req.roomNo == 0;
+            if (finding) req.roomNo = Sessions.FirstOrDefault(o => OpenLadders.Contains(o.Room) && GuildRooms.Contains(o.Room) == (req.deathMatchContext?.matchType == MatchType.GUILD) && o.Room != s.Room)?.Room ?? 0;
             // A room joined by its number (an invitation) is of the stage and the kind it was made for.
             Session made = village || req.roomNo == 0 ? null : Sessions.FirstOrDefault(o => o.Room == req.roomNo);
             if (made != null) req.levelIndex = made.StageIndex;
@@ -1688,7 +1700,8 @@ namespace Servers
             Leave(s);
             s.Room = roomNo;
             s.Loaded = false;
-            if (guildSide) GuildRooms.Add(roomNo);
+            if (guildSide && GuildRooms.Add(roomNo)) RoomGuilds[roomNo] = a.Guild;
+            if (finding && req.roomNo == 0) OpenLadders.Add(roomNo);
             if (friendly) FriendlyRooms.Add(roomNo);
             if (type == RoomType.BOSSRAID && req.isPublic && req.levelIndex != 0) OpenRaids.Add(roomNo);
             var others = InRoom(roomNo);
@@ -1698,8 +1711,10 @@ namespace Servers
             s.Ready = village || others.Count == 0;
             uint host = s.Ready ? c.Csn : others[0].Account.Selected.Csn;
             // A one-on-one room has its host (who waits in it for a match) on the blue team, who joins it on the red; a guild
-            // ladder room is its guild's side, all blue.
-            var teams = players.Select((p, i) => GuildRooms.Contains(roomNo) ? 3u : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
+            // ladder room the guild that made it on the blue, another guild on the red; another death match room takes sides in
+            // the turn its players came, blue first, as its match does (DeathMatch).
+            var teams = others.Prepend(s).Select((o, i) => GuildRooms.Contains(roomNo) ? GuildTeam(roomNo, o) : type == RoomType.DEATHMATCH ? ((i == 0 ? others.Count : i - 1) % 2 == 1 ? 2u : 3u)
+                : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
             ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
