@@ -87,6 +87,18 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => room.All(t => Shown(t)), "the ladder's room");
     }
 
+    /// <summary>The death-match room's back, again until it is left, until the lobby shows the text asked.</summary>
+    static void BackToLobby(string shown, string what)
+    {
+        Until(() =>
+        {
+            if (Shown(shown)) return true;
+            if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
+            Engine.RunFrames(30);
+            return false;
+        }, what);
+    }
+
     /// <summary>The time left to a reset, as a countdown shows it: the week's (a season's, Monday at midnight UTC) "{days}d {hours}h",
     /// or the day's (midnight UTC) "{hours}:".</summary>
     static string Left(bool week)
@@ -528,13 +540,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2") && Shown("_charPanels[3].NameValue: GuildRival"), "back in the room, both sides");
         }
-        Until(() =>
-        {
-            if (Shown("Menu_DeathMatch(Clone)/_ladderRankItems[5].PointValue: 30")) return true;
-            if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
-            Engine.RunFrames(30);
-            return false;
-        }, "the lobby's guild ranking: the guild's points, its members' draw's 10 each");
+        BackToLobby("Menu_DeathMatch(Clone)/_ladderRankItems[5].PointValue: 30", "the lobby's guild ranking: the guild's points, its members' draw's 10 each");
         Assert.True(Shown("_ladderRankItems[5].GuildValue: Moders"));
         Leave();
     }
@@ -797,13 +803,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             Command("tap Dialog_Background_Square(Clone)/_buttons[1].Button");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels") && Shown("NameValue: Moder") && !UIManager.instance.blockInput, "the death-match room");
             if (room == 0)
-                Until(() =>
-                {
-                    if (Shown("Menu_DeathMatch(Clone)/_titleText")) return true;
-                    if (Shown("Menu_DeathMatchRoom(Clone)/_readyButton") && !Application.isLoadingLevel) UIStackManager.Instance.TriggerBack();
-                    Engine.RunFrames(30);
-                    return false;
-                }, "the room left");
+                BackToLobby("Menu_DeathMatch(Clone)/_titleText", "the room left");
         }
         Leave();
     }
