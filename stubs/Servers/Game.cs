@@ -750,7 +750,8 @@ namespace Servers
                 return Answers.Msg<ChangeOptionAns>();
             });
             // A result's close that stays (ChangeRoomReq, e.g. the guild ladder's) goes back to the room: the player's room again,
-            // waiting, with its players (this player first) and their records, a guild ladder room's by guild (GuildTeam).
+            // waiting, with its players (this player first) and their records, a guild ladder room's by guild (GuildTeam); its host
+            // stays the first of the room.
             server.On<ChangeRoomReq>((s, req) =>
             {
                 var room = InRoom(s.Room).OrderBy(o => o != s).ToList();
@@ -759,7 +760,7 @@ namespace Servers
                 {
                     ans = Answers.Msg<EnterRoomAns>(new
                     {
-                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = room.Select(o => GuildRooms.Contains(s.Room) ? GuildTeam(s.Room, o) : 1u).ToList(),
+                        type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = InRoom(s.Room)[0].Account.Selected.Csn, players, teamId = room.Select(o => GuildRooms.Contains(s.Room) ? GuildTeam(s.Room, o) : 1u).ToList(),
                         ready = room.Select(o => o.Ready).ToList(), deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
                     }),
                 });

@@ -539,6 +539,8 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.Equal(2, Engine.ScreenTexts().Count(t => t.Contains("KillValue: 1")));   // its kill and this player's: the guildmate's hits landed nothing
             Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
             Until(() => Shown("Menu_DeathMatchRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("_charPanels[2].NameValue: Guildmate2") && Shown("_charPanels[3].NameValue: GuildRival"), "back in the room, both sides");
+            mate.Send(MessageId.CHANGE_ROOM_REQ, new ChangeRoomReq());   // a guest's close: the room's host stays this player
+            Assert.Equal(JDGameData.GetSelCharNo(), mate.Read<ChangeRoomAns>().ans.hostObjectId);
         }
         BackToLobby("Menu_DeathMatch(Clone)/_ladderRankItems[5].PointValue: 30", "the lobby's guild ranking: the guild's points, its members' draw's 10 each");
         Assert.True(Shown("_ladderRankItems[5].GuildValue: Moders"));
