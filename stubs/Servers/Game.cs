@@ -760,7 +760,7 @@ namespace Servers
                     ans = Answers.Msg<EnterRoomAns>(new
                     {
                         type = s.RoomType, roomNo = s.RoomNo, roomState = RoomState.WAITING, hostObjectId = s.Account.Selected.Csn, players, teamId = room.Select(o => GuildRooms.Contains(s.Room) ? GuildTeam(s.Room, o) : 1u).ToList(),
-                        ready = room.Select(o => o.Ready).ToList(), deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
+                        ready = room.Select(o => o.Ready).ToList(), deathMatchRecs = room.Select(o => RoomRecord(s.Room, s.RoomType, o.Account.Selected)).ToList(),
                     }),
                 });
             });
@@ -909,6 +909,14 @@ namespace Servers
                 seasonPoint = c.RankPoints.GetValueOrDefault(kind), seasonKill = kd.Kills, seasonDeath = kd.Deaths, accumKill = kd.Kills, accumDeath = kd.Deaths,
                 seasonGrade = grade, accumMaxGrade = grade, seasonRank = LadderRank(c, kind),
             };
+        }
+
+        /// <summary>A character's record in a room (EnterRoom, ChangeRoomReq): its points in the room's ladder (a one-on-one's RT_1ON1; a guild ladder
+        /// room's RT_GUILD_DEATH, any other's RT_DEATH, as DeathMatch counts them) and its grade there as LadderRecord gives it.</summary>
+        static object RoomRecord(uint room, RoomType type, Character c)
+        {
+            uint kind = (uint)(type == RoomType.ONE_TO_ONE ? RankType.RT_1ON1 : GuildRooms.Contains(room) ? RankType.RT_GUILD_DEATH : RankType.RT_DEATH);
+            return new { objectId = c.Csn, ladderGrade = c.Ladder.ContainsKey(kind) ? 1u : 0u, ladderPoint = c.RankPoints.GetValueOrDefault(kind) };
         }
 
         /// <summary>A character's place in a ladder's ranking, from 1: every character by its points there, then by csn (as RankRangeReq ranks them).</summary>
@@ -1715,13 +1723,13 @@ namespace Servers
             // the turn its players came, blue first, as its match does (DeathMatch).
             var teams = others.Prepend(s).Select((o, i) => GuildRooms.Contains(roomNo) ? GuildTeam(roomNo, o) : type == RoomType.DEATHMATCH ? ((i == 0 ? others.Count : i - 1) % 2 == 1 ? 2u : 3u)
                 : type != RoomType.ONE_TO_ONE ? 1u : i == 0 && players.Count > 1 ? 2u : 3u).ToList();
-            ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0] }));
+            ToRoom(s, "ENTER_ROOM_NOTI", Answers.Msg<EnterRoomNoti>(new { player = players[0], teamId = teams[0], deathMatchRec = RoomRecord(roomNo, type, c) }));
             Sessions.Add(s);
             var ans = Answers.Msg<EnterRoomAns>(new
             {
                 type, roomNo, roomState = RoomState.WAITING, stageIndex = req.levelIndex, sectionType = stage?.U("section") ?? 0, req.isPublic, hostObjectId = host, resurrectLimit = 3,
                 players, teamId = teams, ready = others.Select(o => o.Ready).Prepend(s.Ready).ToList(),
-                deathMatchRecs = players.Select(p => new { p.instanceInfo.objectId, ladderGrade = 1 }).ToList(),
+                deathMatchRecs = others.Prepend(s).Select(o => RoomRecord(roomNo, type, o.Account.Selected)).ToList(),
                 costPvpTicket = tickets,
                 restEnergy = Store.Rest(a, Store.Energy), restGem = Store.Rest(a, Store.Gem), costEnergy = cost,
                 mobInfos = Data.Mobs(req.levelIndex), endTime = stage?.Type == 3 ? CrackEnd() : 0,

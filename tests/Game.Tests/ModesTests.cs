@@ -560,7 +560,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         Assert.True(Shown("_pointWin: Win points +20") && Shown("_pointTotal: 20") && Shown("_currPoint: 2.0%"));   // its ladder points, of 1000 to the next grade
         Until(() => !Shown("Game_Dialog_OneOnOne_Result(Clone)") || !Engine.Command("send Game_Dialog_OneOnOne_Result(Clone) OnCloseButton"), "the result closed");
         Leave();
-        using (OtherPlayer stayer = Duel("Stayer"))
+        using (OtherPlayer stayer = Duel("Stayer", 20))   // its room's panels: this player's 20 ladder points, the new player's 0
         {
             Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: The win streak ended.") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
             Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointTotal: 10") && Shown("_currPoint: 3.0%"));
@@ -618,8 +618,9 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     /// <summary>From the village's versus dialog's one-on-one: asks for a match, pairs a new player with this one in its
-    /// room, and has the other ready, so that the match starts; returns once it has loaded with its opponent.</summary>
-    static OtherPlayer Duel(string name)
+    /// room (its panels with each one's ladder points, where this player's are given), and has the other ready, so that the match
+    /// starts; returns once it has loaded with its opponent.</summary>
+    static OtherPlayer Duel(string name, uint? points = null)
     {
         VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the versus dialog's one-on-one");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the one-on-one lobby");
@@ -636,7 +637,8 @@ public class ModesTests : IClassFixture<ModesPlay>
         Assert.Equal(Network.Instance._roomContext.roomNo_, roomNo);
         rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, roomNo = roomNo, deathMatchContext = toMatch });
         Assert.Equal(2, rival.Read<EnterRoomAns>().players.Count);
-        Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: " + name), "the room with both");
+        Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: " + name)
+            && (points == null || Shown("_charPanels[0].ScoreValue: Win points " + points) && Shown("_charPanels[1].ScoreValue: Win points 0")), "the room with both");
         rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
         rival.Read<ReadyGameAns>();
         Until(() => JDConfig.Instance.IsPVP_Solo() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.FindObject(rival.Csn) != null
