@@ -152,10 +152,9 @@ namespace Servers
                 // (RT_GUILD_DEATH) by their members' guild ladder points; the player's own guild its rank.
                 bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG || req.rankType == (uint)RankType.RT_GUILD_DEATH;
                 uint kind = req.rankType == (uint)RankType.RT_GUILD_DEATH ? req.rankType : (uint)RankType.RT_BOSS_RAID_POINT;
-                Func<Guild, uint> summed = g => (uint)g.Members.SelectMany(m => m.Chars).Sum(c => c.RankPoints.GetValueOrDefault(kind));
-                if (guilds) infos = Store.Guilds.OrderByDescending(summed).ThenBy(g => g.Gsn).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
+                if (guilds) infos = RankedGuilds(kind).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
-                    rank = i + 1, guildName = g.Name, point = summed(g), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                    rank = i + 1, guildName = g.Name, point = Summed(g, kind), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
                 })).ToList();
                 var mine = infos.FirstOrDefault(r => guilds ? r.guildName == s.Account?.Guild?.Name : r.csn == s.Account?.Selected?.Csn.ToString());
                 return Answers.Msg<obritia.Game.RankRangeAns>(new
@@ -183,6 +182,8 @@ namespace Servers
                 {
                     maxMemberCount = MaxMembers,
                     members = g == null ? new List<FriendInfo>() : g.Members.Where(m => m.Selected != null).Select(m => Friend(m.Selected.Csn)).ToList(),
+                    // the guild's places in the guild ladder's and the raid's guild rankings, as RankRangeReq ranks them
+                    dmGuildRank = (uint)(RankedGuilds((uint)RankType.RT_GUILD_DEATH).IndexOf(g) + 1), brGuildRank = (uint)(RankedGuilds((uint)RankType.RT_BOSS_RAID_POINT).IndexOf(g) + 1),
                 });
                 SetGuild(g, null, ans);
                 return ans;
@@ -316,6 +317,12 @@ namespace Servers
                     gsn = g.Gsn, csn = a.Selected?.Csn ?? 0, authLevel = g.Members[0] == a ? "M" : g.Vices.Contains(a) ? "V" : "N", attendanceTime = a.GuildAttendTime, rewardRecvTime = a.GuildRewardTime,
                 });
         }
+
+        /// <summary>The guilds in their guild ranking's order: by their members' summed points of the kind (RankType), then by gsn.</summary>
+        static List<Guild> RankedGuilds(uint kind) { return Store.Guilds.OrderByDescending(g => Summed(g, kind)).ThenBy(g => g.Gsn).ToList(); }
+
+        /// <summary>The guild's members' points of the kind, summed.</summary>
+        static uint Summed(Guild g, uint kind) { return (uint)g.Members.SelectMany(m => m.Chars).Sum(c => c.RankPoints.GetValueOrDefault(kind)); }
 
         static uint Now() { return (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
 

@@ -478,19 +478,27 @@ public class ModesTests : IClassFixture<ModesPlay>
         }
     }
 
-    // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
+    // Guild ladder: for a guild's members (this player's guild made from the guild dialog); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
     // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI); another guild's player joins it by its Find a match, on the
     // red side, and readies; the start plays the match to its end (a member's hits on another, of one side, kill no one; this player
     // and the other guild's player kill each other, a draw); the result's close goes back to the room with both sides (ChangeRoomReq),
-    // whose back goes to the lobby: its guild ranking (RT_GUILD_DEATH) lists the guild by its members' points, the draw's 10 each.
+    // whose back goes to the lobby: its guild ranking (RT_GUILD_DEATH) lists the guild by its members' points, the draw's 10 each,
+    // and the guild dialog its place there (GetGuildMemberListAns's dmGuildRank).
     [Fact]
     public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
     {
-        var made = new RPCContext();
-        SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CreateGuildReq(made, "Moders", false));
-        Until(() => made._ans != null, "the guild made");
-        uint gsn = Network.Instance.Deserialize<CreateGuildAns>(made._ans).guildInfo.gsn;
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildAction");
+        Type("_guildCreateContent/_gcNameField", "Moders");
+        Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
+        Until(() => Shown("_guildCreateContent/_gcCheckDupText: This guild name is available."), "the name checked");
+        TapDialog("Create a guild", 1);
+        Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
+        TapDialog("Create a guild", 0);
+        BackToVillage();
+        uint gsn = JDGameData.GetGuildInfo().gsn;
         LadderRoom("Guild", "Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders", "_readyButton/spriteText: Guild match");
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
         using (var mate = new OtherPlayer("Guildmate", 1))
@@ -543,6 +551,9 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToLobby("Menu_DeathMatch(Clone)/_ladderRankItems[5].PointValue: 30", "the lobby's guild ranking: the guild's points, its members' draw's 10 each");
         Assert.True(Shown("_ladderRankItems[5].GuildValue: Moders"));
         Leave();
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildVSRankingValue: 1"), "the guild dialog: the guild's versus rank, first in the guild ranking");
+        BackToVillage();
     }
 
     // One-on-one ladder: the versus dialog's one-on-one makes this player's room and asks for a match (SoloMatchReq); another
