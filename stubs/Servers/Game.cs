@@ -800,10 +800,15 @@ namespace Servers
                 SoloStreaks[csn] = streak;
                 return Answers.Msg<KeepStreakAns>(new { streak });
             });
-            // A guild match request is answered with the asking player's own room: another guild joins it by the guild ladder's Find a match (EnterRoom).
+            // A guild ladder room's host's guild match request searches for another guild's guild ladder room whose host searches too,
+            // not started: both rooms' players are told that room's number; the asker's room's players move into it (the red side there).
+            // With none, this room waits for one (GuildSearches) until the request's waitSec ends.
             server.On<GuildMatchReq>((s, req) =>
             {
-                s.SendAfter("GUILD_MATCH_NOTI", Answers.Msg<GuildMatchNoti>(new { roomNo = s.RoomNo, req.waitSec }));
+                uint match = GuildSearches.FirstOrDefault(x => x.Value > DateTime.UtcNow && RoomGuilds[x.Key] != s.Account.Guild && !DeathMatches.Contains(x.Key) && InRoom(x.Key).Count > 0).Key;
+                if (match == 0) GuildSearches[s.Room] = DateTime.UtcNow.AddSeconds(req.waitSec);
+                else if (GuildSearches.Remove(match))
+                    foreach (Session o in InRoom(s.Room).Concat(InRoom(match))) o.Send(MessageId.GUILD_MATCH_NOTI, Answers.Msg<GuildMatchNoti>(new { roomNo = match }));
                 return null;
             });
             server.On<HiveSelectedCharInfoReq>((s, req) =>
@@ -881,6 +886,7 @@ namespace Servers
 
         static readonly HashSet<uint> GuildRooms = new HashSet<uint>();   // the guild ladder's rooms (EnterRoom)
         static readonly Dictionary<uint, Guild> RoomGuilds = new Dictionary<uint, Guild>();   // a guild ladder room -> the guild that made it (EnterRoom)
+        static readonly Dictionary<uint, DateTime> GuildSearches = new Dictionary<uint, DateTime>();   // a guild ladder room whose host searches for a match -> its search's end (GuildMatchReq)
         static readonly HashSet<uint> OpenLadders = new HashSet<uint>();   // the rooms a ladder's "Find a match" made, not yet started (EnterRoom, StartGameReq)
         static readonly HashSet<uint> FriendlyRooms = new HashSet<uint>();   // the rooms a friendly match's request made (EnterRoom): no tickets, ladder points or streaks
         static readonly HashSet<uint> OpenRaids = new HashSet<uint>();   // the public boss raid rooms not yet started (EnterRoom, StartGameReq)
@@ -1683,10 +1689,10 @@ namespace Servers
             TableRow stage = village ? null : Data.Stage(req.levelIndex);
             // A room of the ladders, the one-on-one or the AI match costs who enters it a PvP ticket (costPvpTicket); a friendly room none,
             // one a friendly match's request made (an AI match's is its own) and joined by its number. Who joins a one-on-one's match
-            // from its own one-on-one room (the pairing, SOLO_MATCH_NOTI) paid for that one.
+            // from its own one-on-one room (the pairing, SOLO_MATCH_NOTI), or a guild ladder room's from its own (the guild match, GUILD_MATCH_NOTI), paid for that one.
             bool friendly = req.roomNo == 0 ? req.deathMatchContext?.matchType == MatchType.MATCH_FRIEND && type != RoomType.PVP_Avatar : FriendlyRooms.Contains(req.roomNo);
             uint tickets = (type == RoomType.PVP_Avatar || type == RoomType.DEATHMATCH || type == RoomType.ONE_TO_ONE) && !friendly ? 1u : 0u;
-            uint paying = req.roomNo != 0 && type == RoomType.ONE_TO_ONE && s.RoomType == RoomType.ONE_TO_ONE ? 0 : tickets;
+            uint paying = req.roomNo != 0 && (type == RoomType.ONE_TO_ONE ? s.RoomType == RoomType.ONE_TO_ONE : GuildRooms.Contains(s.Room) && GuildRooms.Contains(req.roomNo)) ? 0 : tickets;
             if (Store.Rest(a, Store.PvpTicket) < paying) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.PVP_NOMORE_TICKET });
             // The guild ladder (a death match of MatchType GUILD) is for a guild's members.
             bool guildSide = req.deathMatchContext?.matchType == MatchType.GUILD;

@@ -480,8 +480,9 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Guild ladder: for a guild's members (this player's guild made by the client's own request); the versus dialog's guild
     // ladder makes the guild's room (EnterRoom, MatchType GUILD), two more members join it and ready; the host's ready asks
-    // for a match (GuildMatchReq), answered with this room (GUILD_MATCH_NOTI); another guild's player joins it by its Find a match, on the
-    // red side, and readies; the start plays the match to its end (a member's hits on another, of one side, kill no one; this player
+    // for a match (GuildMatchReq), which searches while no other guild does; another guild's player, in its guild's own room, asks
+    // too: both are told this room (GUILD_MATCH_NOTI), which the other moves into, on the red side, for no second ticket, and
+    // readies; the start plays the match to its end (a member's hits on another, of one side, kill no one; this player
     // and the other guild's player kill each other, a draw); the result's close goes back to the room with both sides (ChangeRoomReq),
     // whose back goes to the lobby: its guild ranking (RT_GUILD_DEATH) lists the guild by its members' points, the draw's 10 each.
     [Fact]
@@ -514,14 +515,22 @@ public class ModesTests : IClassFixture<ModesPlay>
             }
             Until(() => Shown("_charPanels[2].NameValue: Guildmate2") && Network.Instance._roomContext.GetPlayer(mate2.Csn).ready, "the guild's side, ready");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
-            Until(() => Shown("_readyButton/spriteText: Start"), "matched (the guild's own room)");
+            Until(() => Shown("_pdCountText: 00:08"), "still searching: no other guild searches");
             rival.Send(MessageId.CREATE_GUILD_REQ, new CreateGuildReq { guildName = "Rivals" });
             rival.Read<CreateGuildAns>();
-            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, fastEnter = true, deathMatchContext = new EnterRoomReq.DeathMatchContext { matchType = MatchType.GUILD } });
+            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.GUILD, deathMatchContext = new EnterRoomReq.DeathMatchContext { matchType = MatchType.GUILD } });
+            rival.Read<EnterRoomAns>();
+            System.Func<uint> tickets = () => { rival.Send(MessageId.RECHARGE_ITEM_REQ, new RechargeItemReq()); RechargeItemNoti n; while ((n = rival.Read<RechargeItemNoti>()).itemType != 900008) { } return n.stackCount; };
+            uint paid = tickets();
+            rival.Send(MessageId.GUILD_MATCH_REQ, new GuildMatchReq { waitSec = 10 });
+            uint roomNo = rival.Read<GuildMatchNoti>().roomNo;
+            Assert.Equal(Network.Instance._roomContext.roomNo_, roomNo);   // this room's number: the other guild's players move into it
+            rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.RANDOM, roomNo = roomNo, deathMatchContext = new EnterRoomReq.DeathMatchContext { matchType = MatchType.GUILD_LADDER } });
             Assert.Equal(new uint[] { 2, 3, 3, 3 }, rival.Read<EnterRoomAns>().teamId);
+            Assert.Equal(paid, tickets());   // no second ticket
             rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
             rival.Read<ReadyGameAns>();
-            Until(() => Shown("_charPanels[3].NameValue: GuildRival") && Network.Instance._roomContext.GetPlayer(rival.Csn).ready, "the other guild's player, red, ready");
+            Until(() => Shown("_readyButton/spriteText: Start") && Shown("_charPanels[3].NameValue: GuildRival") && Network.Instance._roomContext.GetPlayer(rival.Csn).ready, "matched: the other guild's player, red, ready");
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
             mate.Read<StartGameNoti>();
