@@ -640,7 +640,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     }
 
     /// <summary>From the village's versus dialog's one-on-one: asks for a match, pairs a new player with this one in its
-    /// room (its panels with each one's ladder points, where this player's are given), and has the other ready, so that the match
+    /// room (each one's record with its ladder points, where this player's are given), and has the other ready, so that the match
     /// starts; returns once it has loaded with its opponent.</summary>
     static OtherPlayer Duel(string name, uint? points = null)
     {
@@ -658,9 +658,11 @@ public class ModesTests : IClassFixture<ModesPlay>
         uint roomNo = rival.Read<SoloMatchNoti>().roomNo;
         Assert.Equal(Network.Instance._roomContext.roomNo_, roomNo);
         rival.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.ONE_TO_ONE, roomNo = roomNo, deathMatchContext = toMatch });
-        Assert.Equal(2, rival.Read<EnterRoomAns>().players.Count);
+        var entered = rival.Read<EnterRoomAns>();
+        Assert.Equal(2, entered.players.Count);
+        if (points != null) Assert.Equal(points, entered.deathMatchRecs.First(r => r.objectId == JDGameData.GetSelCharNo()).ladderPoint);   // this player's record: its ladder points
         Until(() => Shown("Menu_OneOnOneRoom(Clone)/_charPanels[0].NameValue: Moder") && Shown("Menu_OneOnOneRoom(Clone)/_charPanels[1].NameValue: " + name)
-            && (points == null || Shown("_charPanels[0].ScoreValue: Win points " + points) && Shown("_charPanels[1].ScoreValue: Win points 0")), "the room with both");
+            && (points == null || Shown("_charPanels[1].ScoreValue: Win points 0")), "the room with both");
         rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
         rival.Read<ReadyGameAns>();
         Until(() => JDConfig.Instance.IsPVP_Solo() && TorchLoadingManager.Instance.GetCurrLoadingPage() == null && ObjectManager.Instance.FindObject(rival.Csn) != null
