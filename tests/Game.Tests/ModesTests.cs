@@ -489,16 +489,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     [Fact]
     public void GuildLadderMatchesTheGuildsRoomWhoseMatchEndsBackInIt()
     {
-        Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
-        Command("send Dialog_Guild(Clone) OnGuildAction");
-        Type("_guildCreateContent/_gcNameField", "Moders");
-        Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-        Until(() => Shown("_guildCreateContent/_gcCheckDupText: This guild name is available."), "the name checked");
-        TapDialog("Create a guild", 1);
-        Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
-        TapDialog("Create a guild", 0);
-        BackToVillage();
+        MakeGuild("Moders");
         uint gsn = JDGameData.GetGuildInfo().gsn;
         LadderRoom("Guild", "Menu_DeathMatchRoom(Clone)/_charPanels[0].GuildValue: Moders", "_readyButton/spriteText: Guild match");
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))

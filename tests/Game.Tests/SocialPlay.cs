@@ -100,6 +100,21 @@ public sealed class SocialPlay : IDisposable
         Command("text " + field + " " + value);
     }
 
+    /// <summary>This player's guild of the name, made from the village's guild dialog (its create steps), back in the village.</summary>
+    public static void MakeGuild(string name)
+    {
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildAction");
+        Type("_guildCreateContent/_gcNameField", name);
+        Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
+        Until(() => Shown("_guildCreateContent/_gcCheckDupText: This guild name is available."), "the name checked");
+        TapDialog("Create a guild", 1);
+        Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
+        TapDialog("Create a guild", 0);
+        BackToVillage();
+    }
+
     /// <summary>Waits until the mode's floor is loaded, out of the village.</summary>
     public static void FloorStarted(Func<bool> mode)
     {

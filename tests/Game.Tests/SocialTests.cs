@@ -486,19 +486,7 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
     /// <summary>This player's guild (made once, from the guild dialog), with the other player invited into it.</summary>
     static uint Guild(OtherPlayer pal)
     {
-        if (!JDGameData.IsGuildMember())
-        {
-            Command("send Game_Village(Clone) onGuildShortcut");
-            Until(() => Shown("Dialog_Guild(Clone)/_gbActionButton/spriteText: Create a guild"), "the guild dialog");
-            Command("send Dialog_Guild(Clone) OnGuildAction");
-            Type("_guildCreateContent/_gcNameField", "Rankers");
-            Command("send Dialog_Guild(Clone) OnCreateGuildCheckButton");
-            Until(() => Shown("_guildCreateContent/_gcCheckDupText: This guild name is available."), "the name checked");
-            TapDialog("Create a guild", 1);
-            Until(() => JDGameData.IsGuildMember() && !UIManager.instance.blockInput, "the guild made");
-            TapDialog("Create a guild", 0);
-            BackToVillage();
-        }
+        if (!JDGameData.IsGuildMember()) MakeGuild("Rankers");
         uint gsn = JDGameData.GetGuildInfo().gsn;
         using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
         {
