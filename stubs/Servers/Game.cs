@@ -64,6 +64,13 @@ namespace Servers
                 ToRoom(s, "MOVE_NOTI", Answers.Msg<MoveNoti>(new { req.destPos, req.objectId }));
                 return null;
             });
+            // A player's rage goes on to the room as it came (Network.OnMessage_RageReq shows it); a PvP room's rage gauge starts again (Hit).
+            server.On<RageReq>((s, req) =>
+            {
+                if (Fights.TryGetValue(s.Room, out Fight fight)) fight.Rages.Remove(req.objectId);
+                ToRoom(s, "RAGE_REQ", req);
+                return null;
+            });
             server.On<obritia.Comm.ChatReq>((s, req) =>
             {
                 Character me = s.Account.Selected;
@@ -1028,7 +1035,7 @@ namespace Servers
         /// <summary>
         /// A hit on a floor's mobs, a raid's boss or a PvP room's players of the other side, by a plain rule (no stats computed): each target
         /// hit loses ten HP a level of the player (DAMAGE_NOTI, dead at none left; a raid's or PvP room's to all its players, a raid's
-        /// with the hitter's points, the damage it has done; an AI match's avatar's hits, which its player's client sends, its own). A player's death is the hitter's kill (Kill); when none of the floor's
+        /// with the hitter's points, the damage it has done, a PvP room's with its rage gauge; an AI match's avatar's hits, which its player's client sends, its own). A player's death is the hitter's kill (Kill); when none of the floor's
         /// mobs is left, the floor is cleared (EndFloor), or the raid (RaidCleared).
         /// </summary>
         static void Hit(Session s, HitReq req)
@@ -1045,7 +1052,8 @@ namespace Servers
             }).ToList();
             if (targets.Count == 0) return;
             if (raid) point = points[me] = (points.TryGetValue(me, out uint had) ? had : 0) + damage * (uint)targets.Count;
-            var noti = Answers.Msg<DamageNoti>(new { req.objectId, req.skillIndex, req.comboIndex, req.hitDetectIndex, attackPos = req.attackerPos, bossRaidPoint = point, targets });
+            float rage = fight == null ? 0 : Math.Min(fight.Rages[me] = Fight.Of(fight.Rages, me) + 1, RageHits) / (float)RageHits;
+            var noti = Answers.Msg<DamageNoti>(new { req.objectId, req.skillIndex, req.comboIndex, req.hitDetectIndex, attackPos = req.attackerPos, bossRaidPoint = point, rageGauge = rage, targets });
             s.SendAfter("DAMAGE_NOTI", noti);
             if (raid || fight != null) ToRoom(s, "DAMAGE_NOTI", noti);
             if (fight != null)
@@ -1059,11 +1067,11 @@ namespace Servers
             else EndFloor(s, true);
         }
 
-        /// <summary>A PvP room's match: its red side, and each player's kills and deaths (their HP in FloorMobs while it plays).</summary>
+        /// <summary>A PvP room's match: its red side, and each player's kills, deaths and hits landed since its last rage (their HP in FloorMobs while it plays).</summary>
         class Fight
         {
             public HashSet<uint> Red = new HashSet<uint>();
-            public Dictionary<uint, uint> Kills = new Dictionary<uint, uint>(), Deaths = new Dictionary<uint, uint>();
+            public Dictionary<uint, uint> Kills = new Dictionary<uint, uint>(), Deaths = new Dictionary<uint, uint>(), Rages = new Dictionary<uint, uint>();
             public DateTime End;   // its clock's end (Clock)
             public static uint Of(Dictionary<uint, uint> counts, uint id) { return counts.TryGetValue(id, out uint n) ? n : 0; }
             /// <summary>A side's kills.</summary>
@@ -1072,6 +1080,7 @@ namespace Servers
 
         static readonly Dictionary<uint, Fight> Fights = new Dictionary<uint, Fight>();   // a PvP room -> its match, while it plays
         const uint PlayerHp = 1000;   // a player's HP in a room (CharacterInstanceInfo), and again at a resurrection
+        const uint RageHits = 24;   // the hits landed that fill a PvP player's rage gauge (the client's _rageModeEnterReqComboCnt)
         const int ResurrectSec = 5;   // a death match's resurrect countdown (EnterRoom's resurrectTimeSec)
 
         /// <summary>A PvP match begins: its players at full HP, those the red side names on it.</summary>
