@@ -595,7 +595,9 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
     }
 
-    // One-on-one: the pause menu opens the match's dialog with each side's row, whose continue goes on; the other player's hits
+    // One-on-one: the pause menu opens the match's dialog with each side's row, whose continue goes on; this player's hits fill its
+    // rage gauge, one of 24 each (the rageGauge of the DamageNoti the other is told), its rage (RageReq) reaches the other and the gauge
+    // starts again; the other player's hits
     // (HitReq) bring this player to 0 HP, the other's kill: its resurrect dialog counts down, the server brings it back
     // (RESURRECT_NOTI) and the other's hits land again; when the time runs out this player has lost.
     [Fact]
@@ -607,8 +609,15 @@ public class ModesTests : IClassFixture<ModesPlay>
             Until(() => Shown("_blueEntries[0].CharName: Moder") && Shown("_redEntries[0].CharName: Striker"), "the pause dialog's rows");
             Command("send Game_Dialog_Death_Resurrect(Clone) onContinue");
             Until(() => !JDConfig.Instance.MenuPhase, "going on");
-            Hit(rival, JDGameData.GetSelCharNo(), 4);
             TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
+            TorchPCSimulatedController other = ObjectManager.Instance.FindObject(rival.Csn).GetComponent<TorchPCSimulatedController>();
+            for (int i = 0; i < 2; i++) Network.Instance.SendHitReq(me, other, 0, 0, 0, 0f);
+            Assert.Equal(new[] { 1 / 24f, 2 / 24f }, new[] { rival.Read<DamageNoti>().rageGauge, rival.Read<DamageNoti>().rageGauge });
+            Assert.True(Network.Instance.SendRageReq(true));
+            Assert.Equal(JDGameData.GetSelCharNo(), rival.Read<RageReq>().objectId);
+            Network.Instance.SendHitReq(me, other, 0, 0, 0, 0f);
+            Assert.Equal(1 / 24f, rival.Read<DamageNoti>().rageGauge);
+            Hit(rival, JDGameData.GetSelCharNo(), 4);
             GameDeathResurrectDialogController resurrect = null;
             Until(() => (resurrect = Object.FindObjectOfType<GameDeathResurrectDialogController>()) != null && resurrect._resurrectPos.gameObject.activeInHierarchy, "the resurrect dialog");
             Until(() => !resurrect.gameObject.activeSelf && me._currHP > 0, "back in the match");
