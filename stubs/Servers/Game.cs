@@ -27,6 +27,7 @@ namespace Servers
         const uint RaidEnergy = 5, RaidGold = 1000;   // a boss raid's entry in energy and its clear's gold, as its boss list shows them
         const uint RouletteGem = 5;   // a spin of the roulette past the day's free one (PriceTable.Roulette_Gem)
         const uint ResurrectGem = 10;   // a resurrection for gems, in any mode (EnterRoomAns.PriceContext's resurrect prices)
+        const uint PotionGold = 50;   // a health or mana potion bought in a stage's dialog (EnterRoomAns.PriceContext)
         const uint IdentifyGem = 5, IdentifyScroll = 900010;   // identifying an item: its gems (EnterRoomAns.PriceContext), else one scroll
         const uint EnchantGemExp = 200, FusionExpGem = 200;   // an enchant's exp a gem; a fusion's gems for its whole gauge (magic grade: a hundredth a percent)
         static readonly double[] StoneGem = { 0.1, 1, 20, 100, 1000 };   // a stone's gems by its grade, bought by an instant fusion
@@ -239,6 +240,14 @@ namespace Servers
                 if (!Store.Pay(a, currency, req.useGem ? UnlockGem : UnlockGold)) return Answers.Msg<BuyClassAns>(new { errorCode = NotEnough(currency) });
                 a.Wallet.Add(Store.NewItem(Unlocks[req.classType], 1));
                 return Answers.Msg<BuyClassAns>(new { rest = Store.Rest(a, currency), unlockItemType = Unlocks[req.classType], baseSlotCount = 5 });
+            });
+            // A stage dialog's potion (BuyItemReq: health or mana), each for the gold EnterRoomAns.PriceContext shows (PotionGold).
+            server.On<BuyItemReq>((s, req) =>
+            {
+                Character c = s.Account.Selected;
+                if (req.itemType != 1700000 && req.itemType != 1800000) return Answers.Msg<BuyItemAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                if (!Store.Pay(c.Owner, Store.Gold, PotionGold * req.stackCount)) return Answers.Msg<BuyItemAns>(new { errorCode = NotEnough(Store.Gold) });
+                return Answers.Msg<BuyItemAns>(new { isGem = false, rest = Store.Rest(c.Owner, Store.Gold), itemInfo = Store.Gain(c, req.itemType, req.stackCount) });
             });
             server.On<InvenExpandReq>((s, req) =>
             {
@@ -1753,7 +1762,7 @@ namespace Servers
             Answers.Set(ans.priceContext, new
             {
                 campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
-                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = ResurrectGem, deathMatchResurrectGem = ResurrectGem, deathMatchSoloResurrectGem = ResurrectGem, labyrinthResurrectGem = ResurrectGem, bossRaidResurrectGem = ResurrectGem, hpPotionGold = 50, mpPotionGold = 50, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
+                labyrinthEnergy = LabyrinthEnergy, dailyDungeonRerunGem = RerunGem, campaignResurrectGem = ResurrectGem, deathMatchResurrectGem = ResurrectGem, deathMatchSoloResurrectGem = ResurrectGem, labyrinthResurrectGem = ResurrectGem, bossRaidResurrectGem = ResurrectGem, hpPotionGold = PotionGold, mpPotionGold = PotionGold, identifyGem = IdentifyGem, rouletteGem = RouletteGem, enchantGemExp = EnchantGemExp, fusionExpGem = FusionExpGem, runeCraftRefreshGem = RuneRefreshGem, craftListRefreshGem = CraftRefreshGem,
             });
             if (village) Sales(s, false);
             if (stage == null) ans.stageContext = null;

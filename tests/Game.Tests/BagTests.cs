@@ -21,7 +21,7 @@ public class BagTests
     }
 
     /// <summary>Taps the panel of the bag (or of another menu's list) that shows an item of this type.</summary>
-    static InvenItemListItemContainer.InvenItemInfo Tap(uint itemType, Component menu = null)
+    internal static InvenItemListItemContainer.InvenItemInfo Tap(uint itemType, Component menu = null)
     {
         var panel = (menu ?? Bag).GetComponentsInChildren<InvenItemListItemContainer>().SelectMany(r => new[] { r.Top, r.Bottom })
             .First(p => p.ItemInfo != null && p.ItemInfo.itemType == itemType);

@@ -81,7 +81,8 @@ public class StageTests : IClassFixture<StagePlay>
     }
 
     // Potions: the HUD's health potion, tapped once the stage's mob has hurt the player, heals it and its count drops, on the
-    // button and in the bag; the auto button switches auto on and off; the stage is given up.
+    // button and in the bag; the auto button switches auto on and off; the stage is given up. With the health potions sold from
+    // the bag, the stage dialog's buy (BuyItemAns) gives one for the gold its price shows.
     [Fact]
     public void PotionUsedInAStageHealsAndAutoSwitchesOnAndOff()
     {
@@ -111,6 +112,25 @@ public class StageTests : IClassFixture<StagePlay>
         }
         PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
         Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && !Application.isLoadingLevel && Shown("Menu_Top(Clone)/_topShopButton"), "back in the village");
+        BackToVillage();
+        // The health potions sold from the bag, the stage dialog's buy takes the price it shows for one potion.
+        Command("send Menu_Top(Clone) onButtonInven");
+        Until(() => Shown("Menu_Inventory(Clone)/_invenSizeValue") && !UIManager.instance.blockInput, "the bag");
+        BagTests.Tap(1700000);
+        Command("send Menu_Inventory(Clone) OnButtonSell");
+        Until(() => !UIManager.instance.blockInput, "the sell dialog");
+        Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
+        Until(() => JDGameData.GetSelCharItem(1700000u) == null, "the potions sold");
+        BackToVillage();
+        Command("send CampaignPortal MakeEnter");
+        Until(() => GameObject.Find("Menu_Stage(Clone)/_stages[0].Points[0].PointButton") != null && !UIManager.instance.blockInput, "the stage menu");
+        Command("tap Menu_Stage(Clone)/_stages[0].Points[0].PointButton");
+        Until(() => Shown("_sdItemBuyHPValue: 0/3") && !UIManager.instance.blockInput, "the stage dialog, no potion");
+        uint gold = JDGameData.Gold;
+        Command("send Menu_Stage(Clone) onBuyHPButton");
+        Until(() => Shown("_sdItemBuyHPValue: 1/3") && JDGameData.Gold == gold - 50, "the potion bought");
+        TapDialog("", 0);
+        Until(() => !UIManager.instance.blockInput, "the stage dialog closed");
         BackToVillage();
     }
 
