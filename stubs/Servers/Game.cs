@@ -608,11 +608,12 @@ namespace Servers
                 return Answers.Msg<RouletteAns>(new { itemInfo = item, posIndex = slot, rest = Store.Rest(a, Store.Gem) });
             });
             // The daily dungeon and the labyrinth: a floor for each of their stages in StageTable, the player on the floor
-            // after the last it cleared (EndFloor; the labyrinth's floors open up to it), with its points; a daily dungeon's retry (gems, three a character) plays
+            // after the last it cleared (EndFloor; the labyrinth's floors open up to it), with its points; a daily dungeon's retry (gems, three a character a day) plays
             // the last cleared floor again.
             server.On<DailyDungeonInfoReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
+                DailyDungeonDay(c);
                 if (req.rerun && c.DailyReruns >= 3) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = ErrorCode.ERROR_DAILY_DUNGEON_RETRY_COUNT_EXPIRED });
                 if (req.rerun && !Store.Pay(s.Account, Store.Gem, RerunGem)) return Answers.Msg<DailyDungeonInfoAns>(new { errorCode = NotEnough(Store.Gem) });
                 if (req.rerun) { c.DailyReruns++; c.DailyFloor = Math.Max(1, c.DailyFloor - 1); }
@@ -1682,6 +1683,17 @@ namespace Servers
             return (uint)(now.Date.AddDays(week ? 7 - ((int)now.DayOfWeek + 6) % 7 : 1) - now).TotalSeconds;
         }
 
+        /// <summary>The daily dungeon's next floor, retries and points are the day's: on another day (past its reset, UntilReset(false))
+        /// they start again, from the first floor.</summary>
+        static void DailyDungeonDay(Character c)
+        {
+            if (c.DailyDungeonDay == DateTime.UtcNow.Date) return;
+            c.DailyDungeonDay = DateTime.UtcNow.Date;
+            c.DailyFloor = 1;
+            c.DailyReruns = 0;
+            c.RankPoints.Remove((uint)RankType.DAILY_DUNGEON);
+        }
+
         static EnterRoomAns EnterRoom(Session s, EnterRoomReq req)
         {
             Account a = s.Account;
@@ -1915,6 +1927,7 @@ namespace Servers
             if (clear && s.RoomType == RoomType.LABYRINTH) c.RankPoints[(uint)RankType.LABYRINTH] = c.RankPoints.GetValueOrDefault((uint)RankType.LABYRINTH) + point;
             if (clear && s.RoomType == RoomType.DAILY)
             {
+                DailyDungeonDay(c);
                 c.DailyFloor = Math.Max(c.DailyFloor, floor + 1);
                 c.RankPoints[(uint)RankType.DAILY_DUNGEON] = Math.Min(DailyMaxPoint, c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON) + point);
             }

@@ -28,6 +28,7 @@ namespace Servers
         public Dictionary<uint, (uint Kills, uint Deaths)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord)
         public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
         public DateTime CraftMade, RuneMade;   // when each list was drawn
+        public DateTime DailyDungeonDay;   // the day (UTC) of DailyFloor, DailyReruns and the daily dungeon's points (Game.DailyDungeonDay)
         public HashSet<(uint, DateTime)> Crafted = new HashSet<(uint, DateTime)>();   // the workshop's slots crafted, each with its list's CraftMade
     }
 

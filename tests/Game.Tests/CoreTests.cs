@@ -184,7 +184,7 @@ public class CoreTests : IDisposable
         Assert.Equal("oh **** it, ****ED, fine", YokTable.Instance.ScreenYok("oh darn it, DARNED, fine"));
     }
 
-    static string ServersData()
+    internal static string ServersData()
     {
         for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
         {

@@ -54,6 +54,32 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToVillage();
     }
 
+    // The daily dungeon's day, on the stand-in's own game server in this process (a day can't pass in a playthrough): a
+    // character's next floor, retries and points hold within the day, and on another day (its points of yesterday) start again.
+    [Fact]
+    public void DailyDungeonStartsAgainOnANewDay()
+    {
+        string data = CoreTests.ServersData();
+        Servers.Store.Load(data);
+        Servers.Data.Load(data);
+        int port = Playthrough.FreePort();
+        Servers.Game.Server(port).Start();
+        using (var player = new OtherPlayer("DailyDay", 1, port))
+        {
+            Servers.Character c = Servers.Store.Accounts.Single(a => a.Id == "DailyDay").Selected;
+            foreach (int day in new[] { 0, -1 })
+            {
+                c.DailyDungeonDay = System.DateTime.UtcNow.Date.AddDays(day);
+                c.DailyFloor = 3;
+                c.DailyReruns = 2;
+                c.RankPoints[(uint)obritia.Common.RankType.DAILY_DUNGEON] = 300;
+                player.Send(MessageId.DAILY_DUNGEON_INFO_REQ, new DailyDungeonInfoReq());
+                DailyDungeonInfoAns ans = player.Read<DailyDungeonInfoAns>();
+                Assert.Equal(day == 0 ? (3u, 2u, 300u) : (1u, 0u, 0u), (ans.nextFloor, ans.rerunCount, ans.todayPoint));
+            }
+        }
+    }
+
     // Labyrinth: its info from LabyrinthInfoAns, a reap and the battle log answered, then a floor entered,
     // paused and given up, back to the labyrinth's menu.
     [Fact]

@@ -150,8 +150,8 @@ public sealed class OtherPlayer : IDisposable
         Read<CommLoginAns>();
     }
 
-    /// <summary>A new account on the game server, with a character of that name and class selected.</summary>
-    public OtherPlayer(string charName, uint classType) : this(Playthrough.GamePort)
+    /// <summary>A new account on the game server (or another on that port), with a character of that name and class selected.</summary>
+    public OtherPlayer(string charName, uint classType, int port = 0) : this(port == 0 ? Playthrough.GamePort : port)
     {
         Send(MessageId.LOGIN_BY_KEY_REQ, new obritia.Login.LoginByKeyReq { id = charName });
         Read<obritia.Login.LoginAns>();
