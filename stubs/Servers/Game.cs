@@ -614,15 +614,24 @@ namespace Servers
                     nextSeasonRestTime = UntilReset(true), typeRemainSec = UntilReset(false), todayMaxPoint = DailyMaxPoint, todayPoint = c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON),
                 });
             });
-            server.On<LabyrinthInfoReq>((s, req) => Answers.Msg<LabyrinthInfoAns>(new
+            // Its held floor's fairy dust gathered (Gather); a reap moves the stock into the rune material and answers its count.
+            server.On<LabyrinthInfoReq>((s, req) =>
             {
-                attackableFloorInfos = Data.Rows("StageTable").Where(r => r.Type == 12).Select((r, i) => new
+                Character c = s.Account.Selected;
+                Gather(c);
+                uint rest = req.reap ? Store.Give(c, RuneDust, c.DustStock).stackCount : 0;
+                if (req.reap) c.DustStock = 0;
+                return Answers.Msg<LabyrinthInfoAns>(new
                 {
-                    floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
-                    secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = 10,
-                }).Where(f => f.floor <= s.Account.Selected.LabyrinthFloor).ToList(),
-                curFloor = s.Account.Selected.LabyrinthFloor, fairyDustGenRate = 10, fairyDustStorageCapacity = 1000, seasonId = 1, seasonRemainSec = UntilReset(true), nextSeasonRestTime = UntilReset(true),
-            }));
+                    attackableFloorInfos = Data.Rows("StageTable").Where(r => r.Type == 12).Select((r, i) => new
+                    {
+                        floor = i + 1, stageIndex = r.U("stageIndex"), isOccupyable = true, firstClearRewardType = Store.Gold, firstClearRewardCount = 1000,
+                        secondClearRewardType = Store.Gold, secondClearRewardCount = 500, fairyDustGenRate = DustRate,
+                    }).Where(f => f.floor <= c.LabyrinthFloor).ToList(),
+                    curFloor = c.LabyrinthFloor, occupyFloor = c.HeldFloor, fairyDustGenRate = c.HeldFloor == 0 ? 0 : DustRate, fairyDustStock = c.DustStock,
+                    fairyDustStorageCapacity = DustCapacity, restFairyDust = rest, seasonId = 1, seasonRemainSec = UntilReset(true), nextSeasonRestTime = UntilReset(true),
+                });
+            });
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
             // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor.
             server.On<GuildTowerInfoReq>((s, req) => s.Account.Guild == null ? Answers.Msg<GuildTowerInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB })
@@ -1892,6 +1901,15 @@ namespace Servers
 
         /// <summary>A labyrinth floor's gold, as its menu shows it (LabyrinthInfoAns): its first clear's on the player's floor (curFloor), a repeat's below it.</summary>
         static uint LabyrinthGold(int floor, uint curFloor) { return floor < curFloor ? 500u : 1000u; }
+        const uint DustRate = 10, DustCapacity = 1000;   // a labyrinth floor's fairy dust an hour (Store.DustHour), and the stock's capacity
+
+        /// <summary>The held labyrinth floor's fairy dust: its rate for each whole hour since DustSince, into the stock up to its capacity.</summary>
+        static void Gather(Character c)
+        {
+            uint hours = c.HeldFloor == 0 ? 0 : (uint)((DateTime.UtcNow - c.DustSince).TotalSeconds / Store.DustHour);
+            c.DustStock = Math.Min(DustCapacity, c.DustStock + hours * DustRate);
+            c.DustSince = c.DustSince.AddSeconds(hours * Store.DustHour);
+        }
         const uint DailyMaxPoint = 1000;
 
         /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily or
@@ -1903,6 +1921,8 @@ namespace Servers
             uint floor = (uint)floors.FindIndex(r => r.U("stageIndex") == s.StageIndex) + 1, point = clear ? 100u : 0;
             uint gold = s.RoomType == RoomType.LABYRINTH ? LabyrinthGold((int)floor, c.LabyrinthFloor) : 100;
             if (clear && s.RoomType == RoomType.LABYRINTH && floor == c.LabyrinthFloor) c.LabyrinthFloor++;
+            // A labyrinth floor cleared above the held one is held from now (the old one's dust gathered first).
+            if (clear && s.RoomType == RoomType.LABYRINTH && floor > c.HeldFloor) { Gather(c); c.HeldFloor = floor; c.DustSince = DateTime.UtcNow; }
             if (clear && s.RoomType == RoomType.LABYRINTH) c.RankPoints[(uint)RankType.LABYRINTH] = c.RankPoints.GetValueOrDefault((uint)RankType.LABYRINTH) + point;
             if (clear && s.RoomType == RoomType.DAILY)
             {

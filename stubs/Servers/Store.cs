@@ -24,6 +24,8 @@ namespace Servers
         public bool Blessed;   // the level-up blessing's package bought
         public HashSet<uint> BlessTaken = new HashSet<uint>();   // the blessing's levels whose reward was taken
         public uint DailyFloor = 1, DailyReruns, LabyrinthFloor = 1;   // the daily dungeon's and the labyrinth's next floor, the daily retries
+        public uint HeldFloor, DustStock;   // the labyrinth's held floor (its highest cleared) and the fairy dust it gathered (Game.Gather)
+        public DateTime DustSince;   // when the held floor's hour of fairy dust began
         public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
         public Dictionary<uint, (uint Kills, uint Deaths)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord)
         public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
@@ -81,6 +83,7 @@ namespace Servers
         public const uint Gold = 900005, Gem = 900006, Energy = 900007, PvpTicket = 900008;   // PridaRix.JDItemID
         public static readonly object Lock = new object();
         public static int GamePort, CommPort;
+        public static uint DustHour = 3600;   // the seconds a held labyrinth floor takes to gather its rate of fairy dust
         public static readonly List<Account> Accounts = new List<Account>();
         public static readonly List<Guild> Guilds = new List<Guild>();
         static uint _next = 1000;
@@ -115,6 +118,9 @@ namespace Servers
             // SERVERS_RECHARGE_SEC: the seconds each counter of start.json's "recharge" takes to gain one, instead of its own.
             string recharge = Environment.GetEnvironmentVariable("SERVERS_RECHARGE_SEC");
             if (!string.IsNullOrEmpty(recharge)) Start["recharge"] = Start["recharge"].Select(r => new[] { r[0], uint.Parse(recharge) }).ToArray();
+            // SERVERS_FAIRYDUST_SEC: the seconds of a held labyrinth floor's hour of fairy dust, instead of 3600.
+            string dust = Environment.GetEnvironmentVariable("SERVERS_FAIRYDUST_SEC");
+            if (!string.IsNullOrEmpty(dust)) DustHour = uint.Parse(dust);
         }
 
         public static uint NextId() { return ++_next; }
