@@ -50,6 +50,7 @@ public sealed class Playthrough : IDisposable
         psi.Environment["SERVERS_PVP_TICKETS"] = "20";   // a new account's PvP tickets: the modes' tests play more matches than 5
         psi.Environment["SERVERS_DEATHMATCH_SEC"] = "15";   // a death match's length
         psi.Environment["SERVERS_BOSSRAID_SEC"] = "15";   // a boss raid's time limit
+        psi.Environment["SERVERS_FAIRYDUST_SEC"] = "10";   // a held labyrinth floor's hour of fairy dust
         _servers = Process.Start(psi);
         var ready = new ManualResetEventSlim();
         _servers.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("servers stand-in ready")) ready.Set(); };

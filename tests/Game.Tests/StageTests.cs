@@ -296,8 +296,8 @@ public class DungeonTests : IClassFixture<DungeonPlay>
 
     // Labyrinth: a floor entered from its menu is fought to its end (a kill, END_GAME_NOTI's ENDTYPE_KILLGUEST, which the
     // labyrinth reads instead of the round), paying its first clear's gold; its result closes back to the labyrinth's menu, where
-    // the cleared floor offers its second clear's gold, the floor's points rank this player first, and the next floor, opened by
-    // the clear, offers its first clear's gold and is fought too.
+    // the cleared floor offers its second clear's gold, the floor's points rank this player first, the cleared floor is held, and the next floor, opened by
+    // the clear, offers its first clear's gold and is fought too. After the first floor's hour of fairy dust (ReapHeldFloorsDust), Reap takes it.
     [Fact]
     public void LabyrinthFloorIsFoughtToItsResultAndOpensTheNext()
     {
@@ -316,11 +316,40 @@ public class DungeonTests : IClassFixture<DungeonPlay>
             Assert.NotEqual(string.Format(TorchStringTable.Instance.GetString("result_clear_f"), 0, 0), result._clearTime.Text);   // each floor's time
             Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
             Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 1") && Shown("_currFloorRewardGold: 500")
-                && Shown("Menu_Labyrinth(Clone)/_rankItems[0].NameValue: Delver") && Shown("_rankItems[0].ScoreValue: " + 100 * floor) && !UIManager.instance.blockInput, "back in the labyrinth's menu");
+                && Shown("Menu_Labyrinth(Clone)/_rankItems[0].NameValue: Delver") && Shown("_rankItems[0].ScoreValue: " + 100 * floor) && Shown("_occupiedFloorLevel: Held floor: " + floor)
+                && !UIManager.instance.blockInput, "back in the labyrinth's menu");
+            if (floor == 1) ReapHeldFloorsDust();
             Command("send Menu_Labyrinth(Clone) onNextFloor");
             Assert.True(Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 2") && Shown("_currFloorRewardGold: " + (floor == 1 ? 1000 : 500)));
         }
         BackToVillage();
+    }
+
+    /// <summary>The labyrinth's menu, opened again until its held floor's hour (SERVERS_FAIRYDUST_SEC in the tests) shows the floor's
+    /// rate of fairy dust in stock; Reap moves it into the rune material, which the menu and the rune shop count, and is disabled then.</summary>
+    static void ReapHeldFloorsDust()
+    {
+        int mats = JDGameData.GetItemCount(4010000);
+        var asked = System.Diagnostics.Stopwatch.StartNew();
+        Until(() =>
+        {
+            if (Shown("Menu_Labyrinth(Clone)/_fairyDustStockInfo: 10/1000")) return true;
+            if (UIManager.instance.blockInput || asked.Elapsed.TotalSeconds < 3) return false;
+            BackToVillage();   // the menu opened again asks for its info again
+            Command("send Game_Village(Clone) onDailyShortcut");
+            Command("send Game_Village(Clone) onDungeonLabyrinth");
+            asked.Restart();
+            return false;
+        }, "the held floor's hour of fairy dust");
+        LabyrinthController menu = Object.FindObjectOfType<LabyrinthController>();
+        Until(() => !UIManager.instance.blockInput && menu._reapButton.controlIsEnabled && Shown("Menu_Labyrinth(Clone)/_fairyDustGenRate: 10"), "its Reap");
+        Command("send Menu_Labyrinth(Clone) onReapButton");
+        Until(() => Shown("Menu_Labyrinth(Clone)/_materialCount: " + (mats + 10)) && Shown("_fairyDustStockInfo: 0/1000") && !menu._reapButton.controlIsEnabled, "the reap");
+        Command("send Menu_Labyrinth(Clone) onShopButton");
+        RuneShopDialogController shop = null;
+        Until(() => (shop = Object.FindObjectOfType<RuneShopDialogController>()) != null && shop._powderValue.Text == (mats + 10).ToString() && !UIManager.instance.blockInput, "the rune shop's count");
+        Assert.True(Engine.Tap(shop.DB._buttons[0].Button.gameObject));
+        Until(() => shop.DB == null && !UIManager.instance.blockInput, "the rune shop closed");
     }
 
     // Crack: its point on the stage menu opens its floor (energy paid); the crack's mob appears and falls to the player's hits,
