@@ -193,6 +193,11 @@ namespace Servers
                 if (s.Account.Guild != null) s.Account.Guild.Notice = req.notice;
                 return Answers.Msg<NoticeGuildAns>();
             });
+            server.On<SetGuildTowerJoinFlagReq>((s, req) =>
+            {
+                if (s.Account.Guild != null) s.Account.Guild.TowerJoin = req.onOff ? 1u : 0;
+                return Answers.Msg<SetGuildTowerJoinFlagAns>();
+            });
             server.On<ChangeGuildMarkReq>((s, req) =>
             {
                 if (s.Account.Guild != null) Answers.Set(s.Account.Guild, new { MarkType = req.markType, MarkColor = req.markColor, MarkBGColor = req.markBGColor });
@@ -305,6 +310,7 @@ namespace Servers
             return g == null ? null : Answers.Msg<GuildInfo>(new
             {
                 attendanceReward = Attended(g), gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                towerJoin = g.TowerJoin,
             });
         }
 

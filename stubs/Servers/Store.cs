@@ -43,6 +43,7 @@ namespace Servers
     public class Guild
     {
         public uint Gsn, MarkType, MarkColor, MarkBGColor;
+        public uint TowerJoin;   // the master's tower entry setting (SetGuildTowerJoinFlagReq): 1 joining, 0 not
         public string Name, Notice = "";
         public List<Account> Members = new List<Account>();
         public List<Account> Vices = new List<Account>();   // the vice masters

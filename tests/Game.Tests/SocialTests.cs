@@ -280,11 +280,14 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.True(guild._eedSaveButton.controlIsEnabled);
             Command("send Dialog_Guild(Clone) OnEmblemSave");
             Until(() => !guild._emblemEditDialogContent.activeInHierarchy, "the emblem saved");
+            Command("send Dialog_Guild(Clone) OnGuildTowerJoin");
+            Until(() => Shown("_tgPlugButton/spriteText: Joining"), "the tower's entry set");
 
             buddy.Send(MessageId.COMM_GET_GUILD_MEMBER_LIST_REQ, new GetGuildMemberListReq { gsn = gsn });
             GetGuildMemberListAns list = buddy.Read<GetGuildMemberListAns>();
             Assert.Equal("Meet at noon", list.guildInfo.notice);
             Assert.Equal(1u, list.guildInfo.markBGColor);
+            Assert.Equal(1u, list.guildInfo.towerJoin);
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
         }
@@ -292,9 +295,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
         // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered and given up
-        // shows the result of the server's GuildTowerEndNoti, back to the lobby.
+        // shows the result of the server's GuildTowerEndNoti, back to the lobby. The guild's info asked again keeps its tower entry.
+        var kept = JDGameData.GetGuildInfo();
+        Engine.RunSeconds(1f);   // the member list is asked for at most each second
         Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Until(() => JDGameData.GetGuildInfo() != kept && Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player") && Shown("_tgPlugButton/spriteText: Joining"), "the guild dialog, its tower entry");
         Command("send Dialog_Guild(Clone) OnGuildTowerManage");
         Until(() => Shown("Dialog_GuildTowerUpgrade(Clone)/_towerLevelValue: Lv.1") && !UIManager.instance.blockInput, "the tower's management");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnItemPlus_01");
