@@ -47,7 +47,9 @@ namespace Servers
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
             {
-                friends = s.Account.Friends.Select(Friend).Where(f => f != null).ToList(),
+                // a friend's heart waits 24 hours from this player's last one to it
+                friends = s.Account.Friends.Select(Friend).Where(f => f != null)
+                    .Select(f => Answers.Set(f, new { restTime = s.Account.HeartSent.TryGetValue(f.csn, out uint sent) ? Math.Max(0L, sent + 86400L - Now()) : 0 }) as FriendInfo).ToList(),
                 friendsReq = s.Account.FriendRequests.Select(Friend).Where(f => f != null).ToList(),
                 guildsReq = Store.Guilds.Where(g => g.Invited.Contains(s.Account.Selected?.Csn ?? 0)).Select(Info).ToList(),
                 friendPoint = s.Account.FriendPoint, maxFriendCount = 50,
@@ -88,6 +90,7 @@ namespace Servers
                 if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Store.OwnerOf(req.friendCsn).FriendPoint += 10;
                 s.Account.FriendPoint += 10;
+                s.Account.HeartSent[req.friendCsn] = Now();
                 return Answers.Msg<FriendPointAns>(new { rest = s.Account.FriendPoint });
             });
             server.On<CharDetailReq>((s, req) =>

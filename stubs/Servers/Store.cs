@@ -65,6 +65,7 @@ namespace Servers
         public List<uint> Friends = new List<uint>();   // csn of each friend
         public List<uint> FriendRequests = new List<uint>();
         public uint FriendPoint;
+        public Dictionary<uint, uint> HeartSent = new Dictionary<uint, uint>();   // by a friend's csn: when this account last sent it a heart
         public Guild Guild;
         public uint GuildAttendTime, GuildRewardTime;   // when this account last came to its guild, and last took the guild's reward
         public List<TutorialInfo> Tutorials = new List<TutorialInfo>();

@@ -176,6 +176,13 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.False(Shown("_tiInvitedCount"));   // not the invite tab's count
             Command("send Dialog_Community(Clone)/_tabFriendContent/_tfFriendList/_tfFriendItemPrefab(Clone) onHeartClick");
             Until(() => Shown("Dialog_Community(Clone)/_titleHeartCount: 10"), "the friend point");
+            // the list asked again keeps the heart's 24 hours
+            BackToVillage();
+            Engine.RunSeconds(5f);   // the friend list is asked for at most each 5 seconds
+            float asked = CommClient.Instance.LastFriendListUpdateTime;
+            Command("send Game_Village(Clone) onCommunityShortcut");
+            Until(() => CommClient.Instance.LastFriendListUpdateTime > asked && Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy") && !UIManager.instance.blockInput, "the friend list again");
+            Assert.True(Shown("_tfFriendItemPrefab(Clone)/_heartTime: 23:59"));
 
             Command("send Dialog_Community(Clone)/_tabFriendContent/_tfFriendList/_tfFriendItemPrefab(Clone) onFriendInfoClick");
             Command("tap Dialog_Community(Clone)/_dialogPopup/_menuButtons[2]");
