@@ -132,7 +132,8 @@ namespace Servers
                     && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn)).Take(req.targetCsn == 0 ? 1 : int.MaxValue).ToList();
                 if (targets.Count == 0) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
                 foreach (Session o in targets) o.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
-                return Answers.Msg<InviteCharAns>();
+                // the guest, whom the sender's waiting dialog names and whose answer it counts
+                return Answers.Msg<InviteCharAns>(new { guestInfo = Friend(targets[0].Account.Selected.Csn) });
             });
             server.On<InviteCharNoti>((s, noti) =>
             {

@@ -664,7 +664,7 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // Crack: the stand-in keeps the crack stages open to the day's end, so the stage menu shows the crack point; its tap makes the crack
     // room (EnterRoomAns), whose start dialog closed leaves it unpaid; made again, its start starts it (StartGameAns) and takes its
-    // entry's energy once; the floor loads, is paused and given up.
+    // entry's energy once; its invitation to anyone names its guest, whose refusal it counts; the floor loads, is paused and given up.
     [Fact]
     public void CrackPointMakesARoomWhoseFloorStartsAndIsGivenUp()
     {
@@ -677,6 +677,19 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Network.Instance._roomContext.roomNo_ == 1 && !UIManager.instance.blockInput && !Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button"), "the crack room left unplayed");
         Command("tap Menu_Stage(Clone)/_stages[0].CrackPoints[0].CrackButton");
         Until(() => Shown("Dialog_Background_Classic(Clone)/_buttons[1].Button") && Network.Instance._roomContext.roomNo_ > 1 && !UIManager.instance.blockInput, "the crack room again");
+        // its invitation to anyone goes to the first other character online (the run's earlier players stay online)
+        Command("send Menu_Stage(Clone) onInviteBreakRandomButton");
+        string guest = null;
+        Until(() => (guest = Engine.ScreenTexts().FirstOrDefault(t => t.Contains("Dialog_GameInvite(Clone)/_txtCharName: "))?.Split("_txtCharName: ")[1]) != null
+            && guest != "" && Shown("_txtDesc: Inviting friends... 0/1"), "the invitation's guest");
+        using (var pal = new OtherPlayer(_play.PalCsn))
+        {
+            pal.Send(MessageId.COMM_CHAR_DETAIL_REQ, new CharDetailReq { charName = guest });
+            pal.Send(MessageId.COMM_INVITE_CHAR_NOTI, new InviteCharNoti { senderCsn = JDGameData.GetSelCharNo(), targetCsn = pal.Read<CharDetailAns>().charInfo.csn });
+        }
+        Until(() => Shown("_txtRefusal: The invitation was declined.") && Shown("_txtDesc: Inviting friends... 1/1"), "the guest's refusal");
+        TapDialog("Invite to party", 0);
+        Until(() => !Shown("Dialog_GameInvite(Clone)") && !UIManager.instance.blockInput, "the invitation closed");
         Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         FloorStarted(() => JDConfig.Instance.IsCrack());
         Assert.Equal(energy - 5, JDGameData.Energy);
