@@ -47,7 +47,9 @@ namespace Servers
             });
             server.On<GetFriendsListReq>((s, req) => Answers.Msg<GetFriendsListAns>(new
             {
-                friends = s.Account.Friends.Select(Friend).Where(f => f != null).ToList(),
+                // a friend's heart waits 24 hours from this player's last one to it
+                friends = s.Account.Friends.Select(Friend).Where(f => f != null)
+                    .Select(f => Answers.Set(f, new { restTime = s.Account.HeartSent.TryGetValue(f.csn, out uint sent) ? Math.Max(0L, sent + 86400L - Now()) : 0 }) as FriendInfo).ToList(),
                 friendsReq = s.Account.FriendRequests.Select(Friend).Where(f => f != null).ToList(),
                 guildsReq = Store.Guilds.Where(g => g.Invited.Contains(s.Account.Selected?.Csn ?? 0)).Select(Info).ToList(),
                 friendPoint = s.Account.FriendPoint, maxFriendCount = 50,
@@ -88,6 +90,7 @@ namespace Servers
                 if (!s.Account.Friends.Contains(req.friendCsn)) return Answers.Msg<FriendPointAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Store.OwnerOf(req.friendCsn).FriendPoint += 10;
                 s.Account.FriendPoint += 10;
+                s.Account.HeartSent[req.friendCsn] = Now();
                 return Answers.Msg<FriendPointAns>(new { rest = s.Account.FriendPoint });
             });
             server.On<CharDetailReq>((s, req) =>
@@ -129,7 +132,8 @@ namespace Servers
                     && (req.targetCsn == 0 || o.Account.Selected.Csn == req.targetCsn)).Take(req.targetCsn == 0 ? 1 : int.MaxValue).ToList();
                 if (targets.Count == 0) return Answers.Msg<InviteCharAns>(new { errorCode = ErrorCode.USER_IS_NOT_ONLINE });
                 foreach (Session o in targets) o.Send(MessageId.COMM_INVITE_CHAR_REQ, req);
-                return Answers.Msg<InviteCharAns>();
+                // the guest, whom the sender's waiting dialog names and whose answer it counts
+                return Answers.Msg<InviteCharAns>(new { guestInfo = Friend(targets[0].Account.Selected.Csn) });
             });
             server.On<InviteCharNoti>((s, noti) =>
             {
@@ -192,6 +196,11 @@ namespace Servers
             {
                 if (s.Account.Guild != null) s.Account.Guild.Notice = req.notice;
                 return Answers.Msg<NoticeGuildAns>();
+            });
+            server.On<SetGuildTowerJoinFlagReq>((s, req) =>
+            {
+                if (s.Account.Guild != null) s.Account.Guild.TowerJoin = req.onOff ? 1u : 0;
+                return Answers.Msg<SetGuildTowerJoinFlagAns>();
             });
             server.On<ChangeGuildMarkReq>((s, req) =>
             {
@@ -305,6 +314,7 @@ namespace Servers
             return g == null ? null : Answers.Msg<GuildInfo>(new
             {
                 attendanceReward = Attended(g), gsn = g.Gsn, guildName = g.Name, guildLangId = (uint)Lang.e_En, notice = g.Notice, markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,
+                towerJoin = g.TowerJoin,
             });
         }
 

@@ -46,6 +46,7 @@ namespace Servers
     public class Guild
     {
         public uint Gsn, MarkType, MarkColor, MarkBGColor;
+        public uint TowerJoin;   // the master's tower entry setting (SetGuildTowerJoinFlagReq): 1 joining, 0 not
         public string Name, Notice = "";
         public List<Account> Members = new List<Account>();
         public List<Account> Vices = new List<Account>();   // the vice masters
@@ -67,6 +68,7 @@ namespace Servers
         public List<uint> Friends = new List<uint>();   // csn of each friend
         public List<uint> FriendRequests = new List<uint>();
         public uint FriendPoint;
+        public Dictionary<uint, uint> HeartSent = new Dictionary<uint, uint>();   // by a friend's csn: when this account last sent it a heart
         public Guild Guild;
         public uint GuildAttendTime, GuildRewardTime;   // when this account last came to its guild, and last took the guild's reward
         public List<TutorialInfo> Tutorials = new List<TutorialInfo>();

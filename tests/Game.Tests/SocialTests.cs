@@ -176,6 +176,13 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.False(Shown("_tiInvitedCount"));   // not the invite tab's count
             Command("send Dialog_Community(Clone)/_tabFriendContent/_tfFriendList/_tfFriendItemPrefab(Clone) onHeartClick");
             Until(() => Shown("Dialog_Community(Clone)/_titleHeartCount: 10"), "the friend point");
+            // the list asked again keeps the heart's 24 hours
+            BackToVillage();
+            Engine.RunSeconds(5f);   // the friend list is asked for at most each 5 seconds
+            float asked = CommClient.Instance.LastFriendListUpdateTime;
+            Command("send Game_Village(Clone) onCommunityShortcut");
+            Until(() => CommClient.Instance.LastFriendListUpdateTime > asked && Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy") && !UIManager.instance.blockInput, "the friend list again");
+            Assert.True(Shown("_tfFriendItemPrefab(Clone)/_heartTime: 23:59"));
 
             Command("send Dialog_Community(Clone)/_tabFriendContent/_tfFriendList/_tfFriendItemPrefab(Clone) onFriendInfoClick");
             Command("tap Dialog_Community(Clone)/_dialogPopup/_menuButtons[2]");
@@ -280,11 +287,14 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.True(guild._eedSaveButton.controlIsEnabled);
             Command("send Dialog_Guild(Clone) OnEmblemSave");
             Until(() => !guild._emblemEditDialogContent.activeInHierarchy, "the emblem saved");
+            Command("send Dialog_Guild(Clone) OnGuildTowerJoin");
+            Until(() => Shown("_tgPlugButton/spriteText: Joining"), "the tower's entry set");
 
             buddy.Send(MessageId.COMM_GET_GUILD_MEMBER_LIST_REQ, new GetGuildMemberListReq { gsn = gsn });
             GetGuildMemberListAns list = buddy.Read<GetGuildMemberListAns>();
             Assert.Equal("Meet at noon", list.guildInfo.notice);
             Assert.Equal(1u, list.guildInfo.markBGColor);
+            Assert.Equal(1u, list.guildInfo.towerJoin);
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
         }
@@ -292,9 +302,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
         // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered and given up
-        // shows the result of the server's GuildTowerEndNoti, back to the lobby.
+        // shows the result of the server's GuildTowerEndNoti, back to the lobby. The guild's info asked again keeps its tower entry.
+        var kept = JDGameData.GetGuildInfo();
+        Engine.RunSeconds(1f);   // the member list is asked for at most each second
         Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Until(() => JDGameData.GetGuildInfo() != kept && Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player") && Shown("_tgPlugButton/spriteText: Joining"), "the guild dialog, its tower entry");
         Command("send Dialog_Guild(Clone) OnGuildTowerManage");
         Until(() => Shown("Dialog_GuildTowerUpgrade(Clone)/_towerLevelValue: Lv.1") && !UIManager.instance.blockInput, "the tower's management");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnItemPlus_01");
