@@ -400,7 +400,7 @@ namespace Servers
                     setItemInfos = new[] { SetInfo(c, to.U("setId"), need) },
                 });
             });
-            // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
+            // Evolving: an item becomes (marked evolved) the item of the same category and class of the next grade above in ItemDataTable,
             // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade (an item at its top enchant level
             // that has one is evolvable). An instant evolve pays gems for what is short, as the client prices it
             // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (GoldGem, a gem a 1000 as the client rounds it).
@@ -430,7 +430,7 @@ namespace Servers
                 // A used-up stack leaves the bag.
                 if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(to.U("itemType"), 1);
-                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false, made.minVal, made.maxVal });
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false, evolveItem = true, made.minVal, made.maxVal });
                 return Answers.Msg<EvolveItemAns>(new
                 {
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone }.Where(x => x != null).ToList(),

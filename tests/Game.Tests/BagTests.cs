@@ -416,6 +416,13 @@ public class BagTests
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 8000"), "the amulet evolved");
             // The used-up stone leaves the bag's count, as its list (the 18 of the start, less the stone).
             Assert.Equal(17u, JDGameData.CurInvenSize);
+            // The evolved amulet is marked (its panel's enchant icon, at enchant level 0, in the break dialog).
+            Command("key Escape");
+            Until(() => !Shown("Dialog_ItemDetail(Clone)") && !UIManager.instance.blockInput, "the evolve's detail closed");
+            Tap(700102);
+            Command("send Menu_Inventory(Clone) OnButtonSell");
+            Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
+            Assert.True(Bag._breakFromItem.EnchantIcon.gameObject.activeSelf);
         }
     }
 
