@@ -299,6 +299,7 @@ namespace Servers
                 return Answers.Msg<EnchantItemAns>(new
                 {
                     item.enchantLevel, item.exp, item.evolvable, item.minVal, item.maxVal, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                    factor = new { baseExpPer = 100 },   // the normal state's 100%
                 });
             });
             // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)

@@ -145,6 +145,8 @@ public class BagTests
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
             Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805"));
+            // Its notice reads the normal state's exp: all of it.
+            Until(() => Shown("Banner_Notice(Clone)/Text: Enchant EXP +100%"), "the enchant's notice");
 
             // A maximum enchant for gems: from the helmet's 20 exp to its maxExp, the tenth level's 5600, a gem each 200; then no more is offered.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
