@@ -1557,16 +1557,16 @@ namespace Servers
 
         /// <summary>
         /// A set of ItemDataTable's setId at a sub grade: its pieces the categories of its items, those the character wears
-        /// counted; with all of them on, its attack (option 1) 10 a sub grade from the first.
+        /// counted; with all of them on, its attack (option 1) 10 a sub grade from the first (disabled with fewer on).
         /// </summary>
         static SetItemInfo SetInfo(Character c, uint setId, uint subGrade)
         {
             var rows = Data.Rows("ItemDataTable").Where(r => r.U("setId") == setId).ToList();
-            uint pieces = (uint)rows.Select(r => r.U("category")).Distinct().Count();
+            uint pieces = (uint)rows.Select(r => r.U("category")).Distinct().Count(), on = (uint)c.Items.Count(i => c.Equipped.Contains(i.iid) && rows.Any(r => r.U("itemType") == i.itemType));
             return Answers.Msg<SetItemInfo>(new
             {
-                setId, maxPieceCount = pieces, pieceCount = (uint)c.Items.Count(i => c.Equipped.Contains(i.iid) && rows.Any(r => r.U("itemType") == i.itemType)),
-                options = new[] { new { index = 1, val = 10 * (subGrade + 1) } }, optionsPiece = new[] { pieces },
+                setId, maxPieceCount = pieces, pieceCount = on,
+                options = new[] { new { index = 1, val = 10 * (subGrade + 1), disable = on < pieces } }, optionsPiece = new[] { pieces },
             });
         }
 

@@ -513,11 +513,13 @@ public class BagTests
             Tap(600101);
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600101, "the ring in its slot");
+            // The set ring's set bonus is off while its one piece is not on (the client's stats skip it), on once it is.
+            Assert.True(JDGameData.GetSetItemInfo(1).options.Single().disable);
             Tap(600201);
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600201, "the set ring in its slot");
             // The equip's answer counts its set (the detail's "(1/1)") at once, not at the next start.
-            Assert.Equal(1u, JDGameData.GetSetItemInfo(1).pieceCount);
+            Assert.True(JDGameData.GetSetItemInfo(1).pieceCount == 1 && !JDGameData.GetSetItemInfo(1).options.Single().disable);
             // What the next start reads: the set ring alone is worn.
             var select = new RPCContext();
             SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));
