@@ -515,10 +515,13 @@ namespace Servers
                 return Rune(a.Selected, req.setNo, req.slotNo, r => r.slotStatus = RuneInfo.SlotStatus.SLOT_STATUS_OPENED,
                     Answers.Msg<UnlockRuneSlotAns>(new { restGold = Store.Rest(a, Store.Gold), restGem = Store.Rest(a, Store.Gem), req.useGem }));
             });
+            // A change of the rune set in use answers the sets of the slots' runes as the set now in use has them on (the client
+            // recounts its stats from them).
             server.On<ChangeRuneSetReq>((s, req) =>
             {
-                s.Account.Selected.RuneSetNo = req.setNo;
-                return Answers.Msg<ChangeRuneSetAns>();
+                Character c = s.Account.Selected;
+                c.RuneSetNo = req.setNo;
+                return Answers.Msg<ChangeRuneSetAns>(new { setItemInfos = c.Runes.Where(r => r.runeIid != 0).Select(r => RuneSet(c, r.runeIid)).GroupBy(i => i.setId).Select(g => g.First()).ToList() });
             });
             // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
             // drawn (ShopList), lasts an hour; a refresh for gems draws it anew. A slot crafted is crafted (recipeNo 0, CraftController's
@@ -1570,12 +1573,12 @@ namespace Servers
             });
         }
 
-        /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on.</summary>
+        /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on (in the rune set in use).</summary>
         static SetItemInfo RuneSet(Character c, ulong iid)
         {
             Func<ulong, uint> setOf = id => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == c.Items.FirstOrDefault(i => i.iid == id)?.itemType)?.U("setId") ?? 0;
             uint setId = setOf(iid);
-            return Answers.Msg<SetItemInfo>(new { setId, pieceCount = (uint)c.Runes.Count(r => r.runeIid != 0 && setOf(r.runeIid) == setId) });
+            return Answers.Msg<SetItemInfo>(new { setId, pieceCount = (uint)c.Runes.Count(r => r.setNo == c.RuneSetNo && r.runeIid != 0 && setOf(r.runeIid) == setId) });
         }
 
         static CharBriefInfo Brief(Character c)

@@ -312,6 +312,10 @@ public class MenusTests
             Playthrough.Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
             Playthrough.Command("send Menu_Skill(Clone) onRuneEquipButton");
             Playthrough.Until(() => Playthrough.Shown("_heroRuneSlots[0].OptionText: Min attack +20"), "the rune put on");
+            // The second rune set put in use: the first's rune is on no more, as the change answers its set (the start's runes are of none, 0).
+            Playthrough.Command("send Menu_Skill(Clone) onRuneSetTab2");
+            Playthrough.Command("send Menu_Skill(Clone) onRuneCheckActivate");
+            Playthrough.Until(() => JDGameData.RuneSetNo == 2 && JDGameData.GetSetItemInfo(0).pieceCount == 0, "the second rune set in use");
 
             // The rune shop's six panels list runes of ItemDataTable (category 25) of their grades, each for 10 gems a grade above
             // common; a refresh for 10 gems, once confirmed, draws the list anew.
