@@ -1753,6 +1753,9 @@ namespace Servers
                 mailCount = a.Mails.Count, craftOpenLevel = 5, dailyDungeonOpenLevel = 8, bossRaidOpenLevel = 20, guildCreateLevel = 10,
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
+                // the achievements and missions reached and not yet rewarded, as AchivListReq lists them
+                achivRewardCount = Data.Rows("achievements").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains("a" + x.U("type") + "." + x.U("level"))),
+                missionRewardCount = Data.Rows("missions").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains("m" + x.U("missionId"))),
             });
             Answers.Set(ans.priceContext, new
             {

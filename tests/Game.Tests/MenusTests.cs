@@ -197,6 +197,8 @@ public class MenusTests
             Playthrough.Command("key Escape");
             Playthrough.Until(() => !Playthrough.Shown("Dialog_RuneShop(Clone)"), "the rune shop closed");
 
+            // The village's badges count the achievements and missions reached, not yet rewarded: reaching level 5, and level 2.
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_topAchievementNotiCount: 1") && Playthrough.Shown("_missionShortcut.NoticeCount: 1"), "the village's badges");
             Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
             // Data/achievements.json: the first type is reaching level 5, for 10 gems; a level-30 character has.
             string row = "Dialog_Achievement(Clone)/_list/_itemPrefab(Clone)";
