@@ -315,6 +315,7 @@ namespace Servers
                 return Answers.Msg<EnchantItemAns>(new
                 {
                     item.enchantLevel, item.exp, item.evolvable, item.minVal, item.maxVal, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
+                    factor = new { baseExpPer = 100 },   // the normal state's 100%
                 });
             });
             // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
@@ -416,7 +417,7 @@ namespace Servers
                     setItemInfos = new[] { SetInfo(c, to.U("setId"), need) },
                 });
             });
-            // Evolving: an item becomes the item of the same category and class of the next grade above in ItemDataTable,
+            // Evolving: an item becomes (marked evolved) the item of the same category and class of the next grade above in ItemDataTable,
             // for a stone of its grade (ItemDataTable's category 31) and 1000 gold a grade (an item at its top enchant level
             // that has one is evolvable). An instant evolve pays gems for what is short, as the client prices it
             // (InstantEvolveMaterialCashPrice): the stone (StoneGem), the gold (GoldGem, a gem a 1000 as the client rounds it).
@@ -446,7 +447,7 @@ namespace Servers
                 // A used-up stack leaves the bag.
                 if (stone != null && (stone.stackCount -= stones) == 0) c.Items.Remove(stone);
                 ItemInfo made = Store.NewItem(to.U("itemType"), 1);
-                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false, made.minVal, made.maxVal });
+                Answers.Set(item, new { made.itemType, made.itemLevel, made.maxEnchantLevel, made.maxExp, enchantLevel = 0, exp = 0, evolvable = false, evolveItem = true, made.minVal, made.maxVal });
                 return Answers.Msg<EvolveItemAns>(new
                 {
                     itemInfo = item, success = true, restGold = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem), restItemInfos = new[] { stone }.Where(x => x != null).ToList(),
@@ -530,10 +531,13 @@ namespace Servers
                 return Rune(a.Selected, req.setNo, req.slotNo, r => r.slotStatus = RuneInfo.SlotStatus.SLOT_STATUS_OPENED,
                     Answers.Msg<UnlockRuneSlotAns>(new { restGold = Store.Rest(a, Store.Gold), restGem = Store.Rest(a, Store.Gem), req.useGem }));
             });
+            // A change of the rune set in use answers the sets of the slots' runes as the set now in use has them on (the client
+            // recounts its stats from them).
             server.On<ChangeRuneSetReq>((s, req) =>
             {
-                s.Account.Selected.RuneSetNo = req.setNo;
-                return Answers.Msg<ChangeRuneSetAns>();
+                Character c = s.Account.Selected;
+                c.RuneSetNo = req.setNo;
+                return Answers.Msg<ChangeRuneSetAns>(new { setItemInfos = c.Runes.Where(r => r.runeIid != 0).Select(r => RuneSet(c, r.runeIid)).GroupBy(i => i.setId).Select(g => g.First()).ToList() });
             });
             // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
             // drawn (ShopList), lasts an hour; a refresh for gems draws it anew. A slot crafted is crafted (recipeNo 0, CraftController's
@@ -1584,25 +1588,25 @@ namespace Servers
 
         /// <summary>
         /// A set of ItemDataTable's setId at a sub grade: its pieces the categories of its items, those the character wears
-        /// counted; with all of them on, its attack (option 1) 10 a sub grade from the first.
+        /// counted; with all of them on, its attack (option 1) 10 a sub grade from the first (disabled with fewer on).
         /// </summary>
         static SetItemInfo SetInfo(Character c, uint setId, uint subGrade)
         {
             var rows = Data.Rows("ItemDataTable").Where(r => r.U("setId") == setId).ToList();
-            uint pieces = (uint)rows.Select(r => r.U("category")).Distinct().Count();
+            uint pieces = (uint)rows.Select(r => r.U("category")).Distinct().Count(), on = (uint)c.Items.Count(i => c.Equipped.Contains(i.iid) && rows.Any(r => r.U("itemType") == i.itemType));
             return Answers.Msg<SetItemInfo>(new
             {
-                setId, maxPieceCount = pieces, pieceCount = (uint)c.Items.Count(i => c.Equipped.Contains(i.iid) && rows.Any(r => r.U("itemType") == i.itemType)),
-                options = new[] { new { index = 1, val = 10 * (subGrade + 1) } }, optionsPiece = new[] { pieces },
+                setId, maxPieceCount = pieces, pieceCount = on,
+                options = new[] { new { index = 1, val = 10 * (subGrade + 1), disable = on < pieces } }, optionsPiece = new[] { pieces },
             });
         }
 
-        /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on.</summary>
+        /// <summary>The set (ItemDataTable's setId) of the rune iid and how many of its pieces the character has on (in the rune set in use).</summary>
         static SetItemInfo RuneSet(Character c, ulong iid)
         {
             Func<ulong, uint> setOf = id => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == c.Items.FirstOrDefault(i => i.iid == id)?.itemType)?.U("setId") ?? 0;
             uint setId = setOf(iid);
-            return Answers.Msg<SetItemInfo>(new { setId, pieceCount = (uint)c.Runes.Count(r => r.runeIid != 0 && setOf(r.runeIid) == setId) });
+            return Answers.Msg<SetItemInfo>(new { setId, pieceCount = (uint)c.Runes.Count(r => r.setNo == c.RuneSetNo && r.runeIid != 0 && setOf(r.runeIid) == setId) });
         }
 
         static CharBriefInfo Brief(Character c)
@@ -1788,6 +1792,9 @@ namespace Servers
                 mailCount = a.Mails.Count, craftOpenLevel = 5, dailyDungeonOpenLevel = 8, bossRaidOpenLevel = 20, guildCreateLevel = 10,
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
+                // the achievements and missions reached and not yet rewarded, as AchivListReq lists them
+                achivRewardCount = Data.Rows("achievements").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains("a" + x.U("type") + "." + x.U("level"))),
+                missionRewardCount = Data.Rows("missions").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains("m" + x.U("missionId"))),
             });
             Answers.Set(ans.priceContext, new
             {

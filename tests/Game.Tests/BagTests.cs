@@ -145,6 +145,8 @@ public class BagTests
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
             Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805"));
+            // Its notice reads the normal state's exp: all of it.
+            Until(() => Shown("Banner_Notice(Clone)/Text: Enchant EXP +100%"), "the enchant's notice");
 
             // A maximum enchant for gems: from the helmet's 20 exp to its maxExp, the tenth level's 5600, a gem each 200; then no more is offered.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
@@ -416,6 +418,13 @@ public class BagTests
                 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 8000"), "the amulet evolved");
             // The used-up stone leaves the bag's count, as its list (the 18 of the start, less the stone).
             Assert.Equal(17u, JDGameData.CurInvenSize);
+            // The evolved amulet is marked (its panel's enchant icon, at enchant level 0, in the break dialog).
+            Command("key Escape");
+            Until(() => !Shown("Dialog_ItemDetail(Clone)") && !UIManager.instance.blockInput, "the evolve's detail closed");
+            Tap(700102);
+            Command("send Menu_Inventory(Clone) OnButtonSell");
+            Until(() => Bag._breakDialogContent.DB != null && !UIManager.instance.blockInput, "the break dialog");
+            Assert.True(Bag._breakFromItem.EnchantIcon.gameObject.activeSelf);
         }
     }
 
@@ -504,11 +513,13 @@ public class BagTests
             Tap(600101);
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600101, "the ring in its slot");
+            // The set ring's set bonus is off while its one piece is not on (the client's stats skip it), on once it is.
+            Assert.True(JDGameData.GetSetItemInfo(1).options.Single().disable);
             Tap(600201);
             Command("send Menu_Inventory(Clone) OnButtonEquip");
             Until(() => Bag._ringSlot.Info != null && Bag._ringSlot.Info.itemType == 600201, "the set ring in its slot");
             // The equip's answer counts its set (the detail's "(1/1)") at once, not at the next start.
-            Assert.Equal(1u, JDGameData.GetSetItemInfo(1).pieceCount);
+            Assert.True(JDGameData.GetSetItemInfo(1).pieceCount == 1 && !JDGameData.GetSetItemInfo(1).options.Single().disable);
             // What the next start reads: the set ring alone is worn.
             var select = new RPCContext();
             SceneManager.Instance.StartCoroutine(Network.Instance.RPC_CharSelectReq(select, JDGameData.GetSelCharNo()));

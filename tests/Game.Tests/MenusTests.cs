@@ -197,6 +197,8 @@ public class MenusTests
             Playthrough.Command("key Escape");
             Playthrough.Until(() => !Playthrough.Shown("Dialog_RuneShop(Clone)"), "the rune shop closed");
 
+            // The village's badges count the achievements and missions reached, not yet rewarded: reaching level 5, and level 2.
+            Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_topAchievementNotiCount: 1") && Playthrough.Shown("_missionShortcut.NoticeCount: 1"), "the village's badges");
             Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
             // Data/achievements.json: the first type is reaching level 5, for 10 gems; a level-30 character has.
             string row = "Dialog_Achievement(Clone)/_list/_itemPrefab(Clone)";
@@ -312,6 +314,10 @@ public class MenusTests
             Playthrough.Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
             Playthrough.Command("send Menu_Skill(Clone) onRuneEquipButton");
             Playthrough.Until(() => Playthrough.Shown("_heroRuneSlots[0].OptionText: Min attack +20"), "the rune put on");
+            // The second rune set put in use: the first's rune is on no more, as the change answers its set (the start's runes are of none, 0).
+            Playthrough.Command("send Menu_Skill(Clone) onRuneSetTab2");
+            Playthrough.Command("send Menu_Skill(Clone) onRuneCheckActivate");
+            Playthrough.Until(() => JDGameData.RuneSetNo == 2 && JDGameData.GetSetItemInfo(0).pieceCount == 0, "the second rune set in use");
 
             // The rune shop's six panels list runes of ItemDataTable (category 25) of their grades, each for 10 gems a grade above
             // common; a refresh for 10 gems, once confirmed, draws the list anew.
