@@ -92,12 +92,19 @@ namespace Servers
             });
             server.On<CharDetailReq>((s, req) =>
             {
-                Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
+                // (a ranking row asks by its RankInfo.csn, a string, as the name)
+                Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName || x.Csn.ToString() == req.charName);
                 if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
+                // its record in the ladder asked (the one-on-one's, else the personal ladder's) as its lobby's (Game.LadderRecord), its guild, its sets
+                uint kind = (uint)(req.isOneVsOne ? RankType.RT_1ON1 : RankType.RT_DEATH), grade = c.Ladder.ContainsKey(kind) ? 1u : 0u;
+                var kd = c.Ladder.GetValueOrDefault(kind);
+                Guild g = c.Owner.Guild;
                 return Answers.Msg<CharDetailAns>(new
                 {
-                    charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList() }),
-                    skills = c.Skills,
+                    charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList(),
+                        gsn = g?.Gsn, guildName = g?.Name, markType = g?.MarkType, markColor = g?.MarkColor, markBGColor = g?.MarkBGColor }),
+                    skills = c.Skills, setItemInfos = Game.Sets(c), seasonKill = kd.Kills, seasonDeath = kd.Deaths, accumKill = kd.Kills, accumDeath = kd.Deaths,
+                    seasonLadderGrade = grade, maxLadderGrade = grade, accumWin = kd.Wins, accumLose = kd.Losses,
                 });
             });
             server.On<ChatReq>((s, req) =>

@@ -941,7 +941,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are by guild (GuildTeam); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH, with its kills and deaths: LadderRecord;
+        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH, with its kills and deaths: LadderRecord, its win or loss;
         /// the end's records give each player's rank there, LadderRank). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
         /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
         /// </summary>
@@ -988,7 +988,8 @@ namespace Servers
                     ranks[c.Csn] = LadderRank(c, kind);
                     if (host.Avatars.Count > 0 || FriendlyRooms.Contains(room)) continue;   // a ladder's match keeps its kills and deaths, an AI match or a friendly room's not
                     var had = c.Ladder.GetValueOrDefault(kind);
-                    c.Ladder[kind] = (had.Kills + Fight.Of(fight.Kills, c.Csn), had.Deaths + Fight.Of(fight.Deaths, c.Csn));
+                    bool won = winner == (fight.Red.Contains(c.Csn) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE);
+                    c.Ladder[kind] = (had.Kills + Fight.Of(fight.Kills, c.Csn), had.Deaths + Fight.Of(fight.Deaths, c.Csn), had.Wins + (won ? 1u : 0), had.Losses + (won || winner == DeathMatchEndNoti.Winner.Draw ? 0u : 1));
                 }
                 Account a = host.Account;
                 uint grade = host.AvatarGrade;
@@ -1322,7 +1323,7 @@ namespace Servers
         /// A one-on-one's end in a character's record: a win adds to its streak; anything else (a loss, a draw) ends it,
         /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq). A friendly room's
         /// match leaves the record as it was. The record's ladder points are the character's one-on-one ranking's (RT_1ON1, SoloPoints),
-        /// kept with the match's kills and deaths for the one-on-one lobby's record (LadderRecord).
+        /// kept with the match's kills and deaths for the one-on-one lobby's record (LadderRecord), and its win or loss.
         /// </summary>
         static object SoloRecord(uint room, uint csn, bool won, bool draw, Fight fight)
         {
@@ -1333,7 +1334,7 @@ namespace Servers
             if (FriendlyRooms.Contains(room)) return new { objectId = csn, ladderGrade = 1, ladderStreak = streak, ladderPoint = ladder.GetValueOrDefault(kind), nextLadderGradePoint = 1000 };
             ladder[kind] = ladder.GetValueOrDefault(kind) + SoloPoints(room, csn, won, draw).totalPoint;
             var kd = c.Ladder.GetValueOrDefault(kind);
-            c.Ladder[kind] = (kd.Kills + (fight == null ? 0 : Fight.Of(fight.Kills, csn)), kd.Deaths + (fight == null ? 0 : Fight.Of(fight.Deaths, csn)));
+            c.Ladder[kind] = (kd.Kills + (fight == null ? 0 : Fight.Of(fight.Kills, csn)), kd.Deaths + (fight == null ? 0 : Fight.Of(fight.Deaths, csn)), kd.Wins + (won ? 1u : 0), kd.Losses + (won || draw ? 0u : 1));
             BrokenStreaks.Remove(csn);
             SoloStreaks.Remove(csn);
             if (won) SoloStreaks[csn] = ++streak;
@@ -1629,7 +1630,7 @@ namespace Servers
         }
 
         /// <summary>The sets of the character's set items, each at the best sub grade of its pieces the character holds.</summary>
-        static List<SetItemInfo> Sets(Character c)
+        public static List<SetItemInfo> Sets(Character c)
         {
             return c.Items.Select(i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)).Where(r => r != null && r.U("setId") != 0)
                 .GroupBy(r => r.U("setId")).Select(g => SetInfo(c, g.Key, g.Max(r => r.U("subGrade")))).ToList();

@@ -25,7 +25,7 @@ namespace Servers
         public HashSet<uint> BlessTaken = new HashSet<uint>();   // the blessing's levels whose reward was taken
         public uint DailyFloor = 1, DailyReruns, LabyrinthFloor = 1;   // the daily dungeon's and the labyrinth's next floor, the daily retries
         public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
-        public Dictionary<uint, (uint Kills, uint Deaths)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord)
+        public Dictionary<uint, (uint Kills, uint Deaths, uint Wins, uint Losses)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths, uint Wins, uint Losses)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord), wins and losses
         public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
         public DateTime CraftMade, RuneMade;   // when each list was drawn
         public HashSet<(uint, DateTime)> Crafted = new HashSet<(uint, DateTime)>();   // the workshop's slots crafted, each with its list's CraftMade

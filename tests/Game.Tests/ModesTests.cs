@@ -563,7 +563,7 @@ public class ModesTests : IClassFixture<ModesPlay>
     // and its host starts the match (StartGameReq, the other told by START_GAME_NOTI), which loads with the opponent; the
     // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one and 20 ladder points. A second match that no one
     // leaves runs out of time, a draw (10 points) that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
-    // The one-on-one lobby's own record then holds the two matches' points.
+    // The one-on-one lobby's own record then holds the two matches' points, and this player's details from its ranking row the matches' record.
     [Fact]
     public void OneOnOneLadderPairsTwoPlayersWhoseMatchAGiveUpEnds()
     {
@@ -591,7 +591,13 @@ public class ModesTests : IClassFixture<ModesPlay>
         // The one-on-one lobby's own record: its grade and the two matches' points.
         VillageShortcut("onVersusShortcut", () => Shown("Menu_DeathMatch(Clone)") || !Engine.Command("send Game_Village(Clone) onVersusOne"), "the one-on-one lobby");
         Until(() => Shown("Menu_DeathMatch(Clone)/_startButton"), "the one-on-one lobby");
-        Assert.Equal(new[] { "Bronze", "30" }, GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>()._statValues.Take(2).Select(v => v.Text));
+        DeathMatchController lobby = GameObject.Find("Menu_DeathMatch(Clone)").GetComponent<DeathMatchController>();
+        Assert.Equal(new[] { "Bronze", "30" }, lobby._statValues.Take(2).Select(v => v.Text));
+        // Its ranking row's details (CharDetailAns, the one-on-one's record): the lobby's grade, kills and deaths, and the forfeit's win.
+        Until(() => lobby._ladderRankItems.Any(r => r.NameValue.Text.Split('\n')[0] == "Moder"), "this player's ranking row");
+        Assert.True(Engine.Tap(lobby._ladderRankItems.First(r => r.NameValue.Text.Split('\n')[0] == "Moder").CharInfoButton.gameObject));
+        Until(() => Shown("Dialog_CharDetail(Clone)/_vsAccumWLValue: 1/") && Shown("_vsClassValue: Bronze"), "the details' one-on-one record");
+        Assert.True(Shown("_vsKDValue: " + lobby._statValues[2].Text + "/" + lobby._statValues[3].Text + "("));
         Leave();
     }
 

@@ -197,6 +197,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Type("Dialog_Community(Clone)/_tabFindField", "Player");
         Command("send Dialog_Community(Clone) onSearchName");
         Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player") && Shown("Dialog_CharDetail(Clone)/_classNameValue: Warrior"), "the character's details");
+        // its attack with its set items' bonuses (CharDetailAns.setItemInfos), as this player's own stats count it
+        Assert.True(Shown("Dialog_CharDetail(Clone)/_attackValue: " + Mathf.RoundToInt(JDGameData.CharStat.DamagePerSecond)));
         BackToVillage();
     }
 
@@ -216,7 +218,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     }
 
     // Guild: a free name checked and the guild bought with gold; the other player invited from their details
-    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved.
+    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved; the member's
+    // details then show the guild.
     [Fact]
     public void GuildIsCreatedJoinedNoticedAttendedAndGivenAnEmblem()
     {
@@ -288,6 +291,14 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
         }
+        BackToVillage();
+        // The member's details show its guild, so the master's guild button invites it no more (CharDetailAns.charInfo's gsn).
+        Command("send Game_Village(Clone) onCommunityShortcut");
+        Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
+        Type("Dialog_Community(Clone)/_tabFindField", "Buddy");
+        Command("send Dialog_Community(Clone) onSearchName");
+        Until(() => Shown("Dialog_CharDetail(Clone)/_guildNameValue: Knights"), "the member's guild in its details");
+        Assert.False(Object.FindObjectOfType<CharDetailDialogController>()._guildButton.controlIsEnabled);
         BackToVillage();
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
