@@ -145,20 +145,20 @@ namespace Servers
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>
             {
-                // The tower's contribution (RT_Tower_Attack) ranks the guild's members by what they gave it; the others, every
-                // character by the points it played in the ranking's kind (RankType).
-                bool given = req.rankType == (uint)RankType.RT_Tower_Attack;
+                // The tower's contribution ranks the guild's members: its donations (RT_Tower_Progress) by what they gave it, its attacks
+                // (RT_Tower_Attack) by their tower floors' points; the others, every character by the points it played in the ranking's kind (RankType).
+                bool given = req.rankType == (uint)RankType.RT_Tower_Progress, members = given || req.rankType == (uint)RankType.RT_Tower_Attack;
                 Func<Character, uint> points = c => given ? c.Given : c.RankPoints.GetValueOrDefault(req.rankType);
-                var ranked = (given ? s.Account.Guild?.Members.Select(m => m.Selected).Where(c => c != null) ?? Enumerable.Empty<Character>() : Store.Accounts.SelectMany(a => a.Chars))
+                var ranked = (members ? s.Account.Guild?.Members.Select(m => m.Selected).Where(c => c != null) ?? Enumerable.Empty<Character>() : Store.Accounts.SelectMany(a => a.Chars))
                     .OrderByDescending(points).ThenBy(c => c.Csn).ToList();
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
                     rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = points(c), guildName = c.Owner.Guild?.Name ?? "",
                 })).ToList();
                 // The raid's guild ranking (RT_BOSS_RAID_AGG) ranks the guilds by their members' raid points, the guild ladder's
-                // (RT_GUILD_DEATH) by their members' guild ladder points; the player's own guild its rank.
-                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG || req.rankType == (uint)RankType.RT_GUILD_DEATH;
-                uint kind = req.rankType == (uint)RankType.RT_GUILD_DEATH ? req.rankType : (uint)RankType.RT_BOSS_RAID_POINT;
+                // (RT_GUILD_DEATH) by their members' guild ladder points, the tower's (RT_Tower_Guild) by their members' tower attack points; the player's own guild its rank.
+                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG || req.rankType == (uint)RankType.RT_GUILD_DEATH || req.rankType == (uint)RankType.RT_Tower_Guild;
+                uint kind = req.rankType == (uint)RankType.RT_GUILD_DEATH ? req.rankType : req.rankType == (uint)RankType.RT_Tower_Guild ? (uint)RankType.RT_Tower_Attack : (uint)RankType.RT_BOSS_RAID_POINT;
                 if (guilds) infos = RankedGuilds(kind).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
                     rank = i + 1, guildName = g.Name, point = Summed(g, kind), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,

@@ -1896,7 +1896,7 @@ namespace Servers
         const uint DailyMaxPoint = 1000;
 
         /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily or
-        /// labyrinth floor its points, the player on to the next) or given up (round 0).</summary>
+        /// labyrinth floor its points, the player on to the next; a tower floor its points in the tower's attacks, RT_Tower_Attack) or given up (round 0).</summary>
         static void EndFloor(Session s, bool clear)
         {
             Character c = s.Account.Selected;
@@ -1905,6 +1905,7 @@ namespace Servers
             uint gold = s.RoomType == RoomType.LABYRINTH ? LabyrinthGold((int)floor, c.LabyrinthFloor) : 100;
             if (clear && s.RoomType == RoomType.LABYRINTH && floor == c.LabyrinthFloor) c.LabyrinthFloor++;
             if (clear && s.RoomType == RoomType.LABYRINTH) c.RankPoints[(uint)RankType.LABYRINTH] = c.RankPoints.GetValueOrDefault((uint)RankType.LABYRINTH) + point;
+            if (clear && s.RoomType == RoomType.GUILD_TOWER) c.RankPoints[(uint)RankType.RT_Tower_Attack] = c.RankPoints.GetValueOrDefault((uint)RankType.RT_Tower_Attack) + point;
             if (clear && s.RoomType == RoomType.DAILY)
             {
                 c.DailyFloor = Math.Max(c.DailyFloor, floor + 1);

@@ -313,11 +313,13 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         TapDialog("Upgrade", 1);
         Until(() => Shown("_upgradeItems[0]._upgradeCurrentCost: 1000") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 0"), "the gold given");
         BackToVillage();
-        // The contribution ranks what each member gave.
+        // The contribution's attacks rank the members' tower points (none played yet), its donations what each member gave.
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildContribute");
-        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's ranking");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].TPValue: 0"), "the contribution's attacks");
+        Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
+        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's donations");
         BackToVillage();
 
         Command("send Game_Village(Clone) onGuildShortcut");
@@ -526,7 +528,7 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         CommunityItemListContainer row = Object.FindObjectsOfType(typeof(CommunityItemListContainer)).Cast<CommunityItemListContainer>()
             .Last(c => c.gameObject.activeInHierarchy && c.InfoFriend?.charName == "RankerPal");
         row.SendMessage("onMemberInfoClick");
-        GuildDialogController guild = Object.FindObjectOfType(typeof(GuildDialogController)) as GuildDialogController;
+        GuildDialogController guild = row.GetComponentInParent<GuildDialogController>();   // the row's dialog (an earlier one may stay)
         Assert.True(Engine.Tap(guild._tgDialogPopup._menuButtons.Single(b => b.gameObject.activeSelf && b.Text == entry).gameObject));
     }
 
@@ -554,7 +556,8 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
     }
 
     // Guild tower: a floor another member gave up has fallen; the master's management repairs it (RepairGuildTowerReq),
-    // and the guild dialog's contribution opens the tower's contribution menu.
+    // and the guild dialog's contribution opens the tower's contribution menu: its attacks rank the members by their tower
+    // floors' points, its donations by what they gave; the tower's guild ranking ranks the guilds by their members' attack points.
     [Fact]
     public void FallenTowerFloorIsRepairedAndTheContributionOpens()
     {
@@ -574,6 +577,15 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             }
             member.Send(MessageId.GUILD_TOWER_INFO_REQ, new obritia.Game.GuildTowerInfoReq());
             uint stage = member.Read<obritia.Game.GuildTowerInfoAns>().guildTowerInfos[0].stageIndex;
+            member.Send(MessageId.UPGRADE_GUILD_TOWER_REQ, new obritia.Game.UpgradeGuildTowerReq { floor = 1, level = 1, mat1 = 900005, mat1Count = 500 });   // gold given
+            member.Read<obritia.Game.UpgradeGuildTowerAns>();
+            member.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.GUILD_TOWER, levelIndex = stage });   // a floor cleared
+            member.Read<obritia.Game.EnterRoomAns>();
+            member.Send(MessageId.END_STAGE_REQ, new obritia.Game.EndStageReq { endType = obritia.Game.EndStageReq.EndType.Clear });
+            member.Read<obritia.Game.EndStageAns>();
+            pal.Send(MessageId.GAME_RANK_RANGE_REQ, new obritia.Game.RankRangeReq { rankType = (uint)RankType.RT_Tower_Guild, startRank = 1, endRank = 1 });
+            obritia.Game.RankInfo top = pal.Read<obritia.Game.RankRangeAns>().infos[0];   // the guilds' ranking (the tower lobby's)
+            Assert.True(top.guildName == "Rankers" && top.point == 100);
             member.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.GUILD_TOWER, levelIndex = stage });
             member.Read<obritia.Game.EnterRoomAns>();
             member.Send(MessageId.END_STAGE_REQ, new obritia.Game.EndStageReq { endType = obritia.Game.EndStageReq.EndType.Give });
@@ -598,6 +610,9 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildContribute");
         Until(() => Shown("Menu_GuildTower(Clone)/_titleText: Contribution"), "the contribution menu");
+        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: TowerMember") && Shown("_guildtowerRankItems[0].TPValue: 100"), "the attacks: the floor cleared");
+        Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
+        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: TowerMember") && Shown("_guildtowerRankItems[0].TPValue: 500"), "the donations: the gold given");
         BackToVillage();
     }
 }
