@@ -154,6 +154,7 @@ namespace Servers
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
                     rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = points(c), guildName = c.Owner.Guild?.Name ?? "",
+                    markType = c.Owner.Guild?.MarkType, markColor = c.Owner.Guild?.MarkColor, markBGColor = c.Owner.Guild?.MarkBGColor,   // its guild's emblem
                 })).ToList();
                 // The raid's guild ranking (RT_BOSS_RAID_AGG) ranks the guilds by their members' raid points, the guild ladder's
                 // (RT_GUILD_DEATH) by their members' guild ladder points, the tower's (RT_Tower_Guild) by their members' tower attack points; the player's own guild its rank.

@@ -218,8 +218,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     }
 
     // Guild: a free name checked and the guild bought with gold; the other player invited from their details
-    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved; the member's
-    // details then show the guild.
+    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved (a member's
+    // ranking row carries it); the member's details then show the guild.
     [Fact]
     public void GuildIsCreatedJoinedNoticedAttendedAndGivenAnEmblem()
     {
@@ -290,6 +290,9 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.Equal(1u, list.guildInfo.markBGColor);
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
+            // a member's row in a character ranking carries its guild's emblem
+            buddy.Send(MessageId.GAME_RANK_RANGE_REQ, new obritia.Game.RankRangeReq { rankType = (uint)RankType.RT_DEATH, reqMyRank = true });
+            Assert.Equal(1u, buddy.Read<obritia.Game.RankRangeAns>().myRank.markBGColor);
         }
         BackToVillage();
         // The member's details show its guild, so the master's guild button invites it no more (CharDetailAns.charInfo's gsn).
