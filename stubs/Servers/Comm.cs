@@ -95,12 +95,19 @@ namespace Servers
             });
             server.On<CharDetailReq>((s, req) =>
             {
-                Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
+                // (a ranking row asks by its RankInfo.csn, a string, as the name)
+                Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName || x.Csn.ToString() == req.charName);
                 if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
+                // its record in the ladder asked (the one-on-one's, else the personal ladder's) as its lobby's (Game.LadderRecord), its guild, its sets
+                uint kind = (uint)(req.isOneVsOne ? RankType.RT_1ON1 : RankType.RT_DEATH), grade = c.Ladder.ContainsKey(kind) ? 1u : 0u;
+                var kd = c.Ladder.GetValueOrDefault(kind);
+                Guild g = c.Owner.Guild;
                 return Answers.Msg<CharDetailAns>(new
                 {
-                    charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList() }),
-                    skills = c.Skills,
+                    charInfo = Answers.Msg<CharBriefInfo>(new { csn = c.Csn, name = c.Name, classType = c.ClassType, level = c.Level, slotNo = c.SlotNo, euipqedItems = c.Items.Where(i => c.Equipped.Contains(i.iid)).ToList(),
+                        gsn = g?.Gsn, guildName = g?.Name, markType = g?.MarkType, markColor = g?.MarkColor, markBGColor = g?.MarkBGColor }),
+                    skills = c.Skills, setItemInfos = Game.Sets(c), seasonKill = kd.Kills, seasonDeath = kd.Deaths, accumKill = kd.Kills, accumDeath = kd.Deaths,
+                    seasonLadderGrade = grade, maxLadderGrade = grade, accumWin = kd.Wins, accumLose = kd.Losses,
                 });
             });
             server.On<ChatReq>((s, req) =>
@@ -142,20 +149,21 @@ namespace Servers
             });
             server.On<obritia.Game.RankRangeReq>((s, req) =>
             {
-                // The tower's contribution (RT_Tower_Attack) ranks the guild's members by what they gave it; the others, every
-                // character by the points it played in the ranking's kind (RankType).
-                bool given = req.rankType == (uint)RankType.RT_Tower_Attack;
+                // The tower's contribution ranks the guild's members: its donations (RT_Tower_Progress) by what they gave it, its attacks
+                // (RT_Tower_Attack) by their tower floors' points; the others, every character by the points it played in the ranking's kind (RankType).
+                bool given = req.rankType == (uint)RankType.RT_Tower_Progress, members = given || req.rankType == (uint)RankType.RT_Tower_Attack;
                 Func<Character, uint> points = c => given ? c.Given : c.RankPoints.GetValueOrDefault(req.rankType);
-                var ranked = (given ? s.Account.Guild?.Members.Select(m => m.Selected).Where(c => c != null) ?? Enumerable.Empty<Character>() : Store.Accounts.SelectMany(a => a.Chars))
+                var ranked = (members ? s.Account.Guild?.Members.Select(m => m.Selected).Where(c => c != null) ?? Enumerable.Empty<Character>() : Store.Accounts.SelectMany(a => a.Chars))
                     .OrderByDescending(points).ThenBy(c => c.Csn).ToList();
                 var infos = ranked.Select((c, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
                     rank = i + 1, csn = c.Csn.ToString(), name = c.Name, classType = c.ClassType, point = points(c), guildName = c.Owner.Guild?.Name ?? "",
+                    markType = c.Owner.Guild?.MarkType, markColor = c.Owner.Guild?.MarkColor, markBGColor = c.Owner.Guild?.MarkBGColor,   // its guild's emblem
                 })).ToList();
                 // The raid's guild ranking (RT_BOSS_RAID_AGG) ranks the guilds by their members' raid points, the guild ladder's
-                // (RT_GUILD_DEATH) by their members' guild ladder points; the player's own guild its rank.
-                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG || req.rankType == (uint)RankType.RT_GUILD_DEATH;
-                uint kind = req.rankType == (uint)RankType.RT_GUILD_DEATH ? req.rankType : (uint)RankType.RT_BOSS_RAID_POINT;
+                // (RT_GUILD_DEATH) by their members' guild ladder points, the tower's (RT_Tower_Guild) by their members' tower attack points; the player's own guild its rank.
+                bool guilds = req.rankType == (uint)RankType.RT_BOSS_RAID_AGG || req.rankType == (uint)RankType.RT_GUILD_DEATH || req.rankType == (uint)RankType.RT_Tower_Guild;
+                uint kind = req.rankType == (uint)RankType.RT_GUILD_DEATH ? req.rankType : req.rankType == (uint)RankType.RT_Tower_Guild ? (uint)RankType.RT_Tower_Attack : (uint)RankType.RT_BOSS_RAID_POINT;
                 if (guilds) infos = RankedGuilds(kind).Select((g, i) => Answers.Msg<obritia.Game.RankInfo>(new
                 {
                     rank = i + 1, guildName = g.Name, point = Summed(g, kind), markType = g.MarkType, markColor = g.MarkColor, markBGColor = g.MarkBGColor,

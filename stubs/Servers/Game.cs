@@ -971,7 +971,7 @@ namespace Servers
         /// (SERVERS_DEATHMATCH_SEC), the time left told each second (TIME_SYNC_NOTI), and ends with DEATH_MATCH_END_NOTI to
         /// those still in the room. A guild ladder room's players are by guild (GuildTeam); any other's take sides in turn,
         /// blue first (START_GAME_NOTI's isRedTeam). The scores are each side's kills (Hit): the side with more wins, 20 ladder
-        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH, with its kills and deaths: LadderRecord;
+        /// points each, a draw 10 (kept in the character's ranking of its ladder, RT_DEATH or RT_GUILD_DEATH, with its kills and deaths: LadderRecord, its win or loss;
         /// the end's records give each player's rank there, LadderRank). An AI match plays as one, its player's avatars (StartGameReq) the red side, for no ladder points (as a friendly room's);
         /// its player's win pays the gems of the difficulty asked (EnterRoom's avatarDifficulty) as its winRewards, once a day (AIRest).
         /// </summary>
@@ -1018,7 +1018,8 @@ namespace Servers
                     ranks[c.Csn] = LadderRank(c, kind);
                     if (host.Avatars.Count > 0 || FriendlyRooms.Contains(room)) continue;   // a ladder's match keeps its kills and deaths, an AI match or a friendly room's not
                     var had = c.Ladder.GetValueOrDefault(kind);
-                    c.Ladder[kind] = (had.Kills + Fight.Of(fight.Kills, c.Csn), had.Deaths + Fight.Of(fight.Deaths, c.Csn));
+                    bool won = winner == (fight.Red.Contains(c.Csn) ? DeathMatchEndNoti.Winner.WIN_RED : DeathMatchEndNoti.Winner.WIN_BLUE);
+                    c.Ladder[kind] = (had.Kills + Fight.Of(fight.Kills, c.Csn), had.Deaths + Fight.Of(fight.Deaths, c.Csn), had.Wins + (won ? 1u : 0), had.Losses + (won || winner == DeathMatchEndNoti.Winner.Draw ? 0u : 1));
                 }
                 Account a = host.Account;
                 uint grade = host.AvatarGrade;
@@ -1354,7 +1355,7 @@ namespace Servers
         /// A one-on-one's end in a character's record: a win adds to its streak; anything else (a loss, a draw) ends it,
         /// and the streak ended may be kept until the next match for KeepStreakGem gems a win (KeepStreakReq). A friendly room's
         /// match leaves the record as it was. The record's ladder points are the character's one-on-one ranking's (RT_1ON1, SoloPoints),
-        /// kept with the match's kills and deaths for the one-on-one lobby's record (LadderRecord).
+        /// kept with the match's kills and deaths for the one-on-one lobby's record (LadderRecord), and its win or loss.
         /// </summary>
         static object SoloRecord(uint room, uint csn, bool won, bool draw, Fight fight)
         {
@@ -1365,7 +1366,7 @@ namespace Servers
             if (FriendlyRooms.Contains(room)) return new { objectId = csn, ladderGrade = 1, ladderStreak = streak, ladderPoint = ladder.GetValueOrDefault(kind), nextLadderGradePoint = 1000 };
             ladder[kind] = ladder.GetValueOrDefault(kind) + SoloPoints(room, csn, won, draw).totalPoint;
             var kd = c.Ladder.GetValueOrDefault(kind);
-            c.Ladder[kind] = (kd.Kills + (fight == null ? 0 : Fight.Of(fight.Kills, csn)), kd.Deaths + (fight == null ? 0 : Fight.Of(fight.Deaths, csn)));
+            c.Ladder[kind] = (kd.Kills + (fight == null ? 0 : Fight.Of(fight.Kills, csn)), kd.Deaths + (fight == null ? 0 : Fight.Of(fight.Deaths, csn)), kd.Wins + (won ? 1u : 0), kd.Losses + (won || draw ? 0u : 1));
             BrokenStreaks.Remove(csn);
             SoloStreaks.Remove(csn);
             if (won) SoloStreaks[csn] = ++streak;
@@ -1661,7 +1662,7 @@ namespace Servers
         }
 
         /// <summary>The sets of the character's set items, each at the best sub grade of its pieces the character holds.</summary>
-        static List<SetItemInfo> Sets(Character c)
+        public static List<SetItemInfo> Sets(Character c)
         {
             return c.Items.Select(i => Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("itemType") == i.itemType)).Where(r => r != null && r.U("setId") != 0)
                 .GroupBy(r => r.U("setId")).Select(g => SetInfo(c, g.Key, g.Max(r => r.U("subGrade")))).ToList();
@@ -1950,7 +1951,7 @@ namespace Servers
         const uint DailyMaxPoint = 1000;
 
         /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily or
-        /// labyrinth floor its points, the player on to the next) or given up (round 0).</summary>
+        /// labyrinth floor its points, the player on to the next; a tower floor its points in the tower's attacks, RT_Tower_Attack) or given up (round 0).</summary>
         static void EndFloor(Session s, bool clear)
         {
             Character c = s.Account.Selected;
@@ -1961,6 +1962,7 @@ namespace Servers
             // A labyrinth floor cleared above the held one is held from now (the old one's dust gathered first).
             if (clear && s.RoomType == RoomType.LABYRINTH && floor > c.HeldFloor) { Gather(c); c.HeldFloor = floor; c.DustSince = DateTime.UtcNow; }
             if (clear && s.RoomType == RoomType.LABYRINTH) c.RankPoints[(uint)RankType.LABYRINTH] = c.RankPoints.GetValueOrDefault((uint)RankType.LABYRINTH) + point;
+            if (clear && s.RoomType == RoomType.GUILD_TOWER) c.RankPoints[(uint)RankType.RT_Tower_Attack] = c.RankPoints.GetValueOrDefault((uint)RankType.RT_Tower_Attack) + point;
             if (clear && s.RoomType == RoomType.DAILY)
             {
                 DailyDungeonDay(c);

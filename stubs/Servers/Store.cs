@@ -27,7 +27,7 @@ namespace Servers
         public uint HeldFloor, DustStock;   // the labyrinth's held floor (its highest cleared) and the fairy dust it gathered (Game.Gather)
         public DateTime DustSince;   // when the held floor's hour of fairy dust began
         public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
-        public Dictionary<uint, (uint Kills, uint Deaths)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord)
+        public Dictionary<uint, (uint Kills, uint Deaths, uint Wins, uint Losses)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths, uint Wins, uint Losses)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord), wins and losses
         public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
         public DateTime CraftMade, RuneMade;   // when each list was drawn
         public DateTime DailyDungeonDay;   // the day (UTC) of DailyFloor, DailyReruns and the daily dungeon's points (Game.DailyDungeonDay)
