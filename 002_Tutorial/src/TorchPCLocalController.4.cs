@@ -221,6 +221,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 				
 				StopCoroutine("Process_RagePush");
 				StartCoroutine("Process_RagePush", _rageCinematic._camAnim.length);
+				Network.Instance.SendRageReq(activate);   // the other player sees it (Network.OnMessage_RageReq)
 				return;
 		}
 		
@@ -372,6 +373,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			// instead of _rageModeDuration.
 			if (_rageModeCurrAccumTime > 6f)
 			{
+				Network.Instance.SendRageReq(false);
 				ResetRageStatus();
 			}
 			else

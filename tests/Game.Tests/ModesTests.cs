@@ -587,8 +587,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     // One-on-one ladder: the versus dialog's one-on-one makes this player's room and asks for a match (SoloMatchReq); another
     // player asking too is paired with it (SOLO_MATCH_NOTI), joins this player's room and readies; the room shows both,
     // and its host starts the match (StartGameReq, the other told by START_GAME_NOTI), which loads with the opponent; the
-    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one and 20 ladder points. A second match that no one
-    // leaves runs out of time, a draw (10 points) that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
+    // other gives up, so this player wins (DEATH_MATCH_END_NOTI), a streak of one and 20 ladder points. A second match, where this player
+    // rages from the HUD's button (the other told of it and of its end), runs out of time with no kill, a draw (10 points) that ends the streak: the result offers to keep it for its gems (KeepStreakReq), paid and shown.
     // The one-on-one lobby's own record then holds the two matches' points, and this player's details from its ranking row the matches' record.
     [Fact]
     public void OneOnOneLadderPairsTwoPlayersWhoseMatchAGiveUpEnds()
@@ -601,6 +601,13 @@ public class ModesTests : IClassFixture<ModesPlay>
         Leave();
         using (OtherPlayer stayer = Duel("Stayer", 20))   // its room's panels: this player's 20 ladder points, the new player's 0
         {
+            // the HUD's rage button: the other is told of its rage (RageReq), and of its end
+            TorchPCLocalController me = ObjectManager.Instance.GetLocalPCController();
+            Until(() => !me.IsInvincible(me), "the rage button's use");
+            Command("send UICamera OnBtnRage");
+            Assert.True(stayer.Read<RageReq>().apply);
+            Until(() => !me.IsRageMode(), "the rage's end");
+            Assert.False(stayer.Read<RageReq>().apply);
             Until(() => Shown("Game_Dialog_OneOnOne_Result(Clone)/_streakWinNum: The win streak ended.") && Shown("_streakWinGem: 10"), "the result: a draw, the streak ended");
             Assert.True(Shown("_pointWin: Win points +10") && Shown("_pointTotal: 10") && Shown("_currPoint: 3.0%"));
             var result = UIStackManager.Instance.ObjectByTag("UISTACK_GRESULT").GetComponent<GameOneOnOneResultDialogController>();
