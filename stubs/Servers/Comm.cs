@@ -99,7 +99,7 @@ namespace Servers
                 Character c = req.csn != 0 ? Store.ByCsn(req.csn) : Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName || x.Csn.ToString() == req.charName);
                 if (c == null) return Answers.Msg<CharDetailAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 // its record in the ladder asked (the one-on-one's, else the personal ladder's) as its lobby's (Game.LadderRecord), its guild, its sets
-                uint kind = (uint)(req.isOneVsOne ? RankType.RT_1ON1 : RankType.RT_DEATH), grade = c.Ladder.ContainsKey(kind) ? 1u : 0u;
+                uint kind = (uint)(req.isOneVsOne ? RankType.RT_1ON1 : RankType.RT_DEATH), grade = Game.LadderGrade(c, kind);
                 var kd = c.Ladder.GetValueOrDefault(kind);
                 Guild g = c.Owner.Guild;
                 return Answers.Msg<CharDetailAns>(new

@@ -838,8 +838,11 @@ namespace Servers
             {
                 uint match = GuildSearches.FirstOrDefault(x => x.Value > DateTime.UtcNow && RoomGuilds[x.Key] != s.Account.Guild && !DeathMatches.Contains(x.Key) && InRoom(x.Key).Count > 0).Key;
                 if (match == 0) GuildSearches[s.Room] = DateTime.UtcNow.AddSeconds(req.waitSec);
-                else if (GuildSearches.Remove(match))
+                else
+                {
+                    GuildSearches.Remove(match);
                     foreach (Session o in InRoom(s.Room).Concat(InRoom(match))) o.Send(MessageId.GUILD_MATCH_NOTI, Answers.Msg<GuildMatchNoti>(new { roomNo = match }));
+                }
                 return null;
             });
             server.On<HiveSelectedCharInfoReq>((s, req) =>
@@ -854,8 +857,8 @@ namespace Servers
             });
             server.On<AchivListReq>((s, req) => Answers.Msg<AchivListAns>(new
             {
-                achivInfos = Data.Rows("achievements").Select(x => Goal(s.Account, x, "a" + x.U("type") + "." + x.U("level"))).ToList(),
-                missionInfos = Data.Rows("missions").Select(x => Goal(s.Account, x, "m" + x.U("missionId"))).ToList(),
+                achivInfos = Data.Rows("achievements").Select(x => Goal(s.Account, x, AchivKey(x))).ToList(),
+                missionInfos = Data.Rows("missions").Select(x => Goal(s.Account, x, MissionKey(x))).ToList(),
             }));
             server.On<AchivRewardReq>((s, req) => Reward(s.Account, Data.Rows("achievements")
                 .FirstOrDefault(x => x.U("type") == req.achivType && x.U("level") == req.achivLevel), "a" + req.achivType + "." + req.achivLevel, Answers.Msg<AchivRewardAns>()));
@@ -875,6 +878,10 @@ namespace Servers
                 default: return (uint)a.Friends.Count;
             }
         }
+
+        /// <summary>An achievement's or a mission's key in the account's rewards taken (Account.Rewarded).</summary>
+        static string AchivKey(TableRow x) { return "a" + x.U("type") + "." + x.U("level"); }
+        static string MissionKey(TableRow x) { return "m" + x.U("missionId"); }
 
         static object Goal(Account a, TableRow x, string key)
         {
@@ -940,7 +947,8 @@ namespace Servers
         /// </summary>
         static object LadderRecord(Character c, uint kind)
         {
-            uint grade = c.Ladder.TryGetValue(kind, out var kd) ? 1u : 0u;
+            uint grade = LadderGrade(c, kind);
+            var kd = c.Ladder.GetValueOrDefault(kind);
             return new
             {
                 seasonPoint = c.RankPoints.GetValueOrDefault(kind), seasonKill = kd.Kills, seasonDeath = kd.Deaths, accumKill = kd.Kills, accumDeath = kd.Deaths,
@@ -953,8 +961,11 @@ namespace Servers
         static object RoomRecord(uint room, RoomType type, Character c)
         {
             uint kind = (uint)(type == RoomType.ONE_TO_ONE ? RankType.RT_1ON1 : GuildRooms.Contains(room) ? RankType.RT_GUILD_DEATH : RankType.RT_DEATH);
-            return new { objectId = c.Csn, ladderGrade = c.Ladder.ContainsKey(kind) ? 1u : 0u, ladderPoint = c.RankPoints.GetValueOrDefault(kind) };
+            return new { objectId = c.Csn, ladderGrade = LadderGrade(c, kind), ladderPoint = c.RankPoints.GetValueOrDefault(kind) };
         }
+
+        /// <summary>A character's grade in a ladder, as its matches' results give it: 1 after one, none before.</summary>
+        public static uint LadderGrade(Character c, uint kind) { return c.Ladder.ContainsKey(kind) ? 1u : 0u; }
 
         /// <summary>A character's place in a ladder's ranking, from 1: every character by its points there, then by csn (as RankRangeReq ranks them).</summary>
         static uint LadderRank(Character c, uint kind)
@@ -1794,8 +1805,8 @@ namespace Servers
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
                 // the achievements and missions reached and not yet rewarded, as AchivListReq lists them
-                achivRewardCount = Data.Rows("achievements").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains("a" + x.U("type") + "." + x.U("level"))),
-                missionRewardCount = Data.Rows("missions").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains("m" + x.U("missionId"))),
+                achivRewardCount = Data.Rows("achievements").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains(AchivKey(x))),
+                missionRewardCount = Data.Rows("missions").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains(MissionKey(x))),
             });
             Answers.Set(ans.priceContext, new
             {
