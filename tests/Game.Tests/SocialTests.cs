@@ -225,7 +225,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
     }
 
     // Guild: a free name checked and the guild bought with gold; the other player invited from their details
-    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's colour saved (a member's
+    // and joining; the notice saved, the day's attendance and its reward taken, and the emblem's chosen colours saved (a member's
     // ranking row carries it); the member's details then show the guild.
     [Fact]
     public void GuildIsCreatedJoinedNoticedAttendedAndGivenAnEmblem()
@@ -286,7 +286,9 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
 
             Command("send Dialog_Guild(Clone) OnEmblemEditDialog");
             Until(() => guild._emblemEditDialogContent.activeInHierarchy && !UIManager.instance.blockInput, "the emblem editor");
-            Command("tap Dialog_Guild(Clone)/_bgColorPanel[2]");
+            // the panels named by their index, a colour one more: icon "5" (colour 6), background "2" (colour 3)
+            Command("tap Dialog_Guild(Clone)/5#1");
+            Command("tap Dialog_Guild(Clone)/2#2");
             Assert.True(guild._eedSaveButton.controlIsEnabled);
             Command("send Dialog_Guild(Clone) OnEmblemSave");
             Until(() => !guild._emblemEditDialogContent.activeInHierarchy, "the emblem saved");
@@ -296,13 +298,16 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             buddy.Send(MessageId.COMM_GET_GUILD_MEMBER_LIST_REQ, new GetGuildMemberListReq { gsn = gsn });
             GetGuildMemberListAns list = buddy.Read<GetGuildMemberListAns>();
             Assert.Equal("Meet at noon", list.guildInfo.notice);
-            Assert.Equal(1u, list.guildInfo.markBGColor);
+            Assert.Equal(3u, list.guildInfo.markBGColor);
+            Assert.Equal(6u, list.guildInfo.markColor);
             Assert.Equal(1u, list.guildInfo.towerJoin);
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
             // a member's row in a character ranking carries its guild's emblem
             buddy.Send(MessageId.GAME_RANK_RANGE_REQ, new obritia.Game.RankRangeReq { rankType = (uint)RankType.RT_DEATH, reqMyRank = true });
-            Assert.Equal(1u, buddy.Read<obritia.Game.RankRangeAns>().myRank.markBGColor);
+            obritia.Game.RankInfo row = buddy.Read<obritia.Game.RankRangeAns>().myRank;
+            Assert.Equal(3u, row.markBGColor);
+            Assert.Equal(6u, row.markColor);
         }
         BackToVillage();
         // The member's details show its guild, so the master's guild button invites it no more (CharDetailAns.charInfo's gsn).
