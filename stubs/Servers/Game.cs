@@ -292,15 +292,16 @@ namespace Servers
             // Identifying takes an identify scroll (900010), or gems, and makes the item what it is (Identified).
             server.On<IdentifyItemReq>((s, req) => Improve(s.Account.Selected, req.iid, req.useGem ? Store.Gem : IdentifyScroll, req.useGem ? IdentifyGem : 1u,
                 i => Identify(s.Account.Selected, i), Answers.Msg<IdentifyItemAns>(new { req.useGem })));
-            // An enchant costs the materials' gold (ItemEnchantCostTable), or for gems one a 300 of it; each sol (enchantGem) a gem
-            // more. A max enchant fills the item to its maxExp for a gem each 200 exp (PriceTable.enchantGemExp); the client asks it
-            // as a gold one whose cost, its gems, is not the materials' gold.
+            // An enchant costs the materials' gold (ItemEnchantCostTable), or for gems one a 300 of it (the "double" enchant: twice the
+            // materials' exp); each sol (enchantGem) a gem more. A max enchant fills the item to its maxExp for a gem each 200 exp
+            // (PriceTable.enchantGemExp); the client asks it as a gold one whose cost, its gems, is not the materials' gold.
             server.On<EnchantItemReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
                 ItemInfo item = c.Items.FirstOrDefault(i => i.iid == req.iid);
                 if (item == null) return Answers.Msg<EnchantItemAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 uint gold = (uint)c.Items.Where(i => req.materials.Contains(i.iid)).Sum(i => EnchantGold(i.itemType));
+                uint per = req.useGem ? 200u : 100u;
                 bool max = !req.useGem && req.cost != gold;
                 uint gems = max ? (uint)Math.Ceiling(Math.Max(0, item.maxExp - item.exp) / EnchantGemExp) : req.useGem ? (gold + 299) / 300 + req.enchantGem : req.enchantGem;
                 if (req.useGem || max) gold = 0;
@@ -309,13 +310,13 @@ namespace Servers
                 Store.Pay(c.Owner, Store.Gold, gold);
                 Store.Pay(c.Owner, Store.Gem, gems);
                 if (max) Answers.Set(item, new { exp = (uint)item.maxExp, enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.maxExp)) });
-                else Enchant(c, item, req.materials, req.enchantGem);
+                else Enchant(c, item, req.materials, req.enchantGem, per);
                 item.evolvable = item.enchantLevel == item.maxEnchantLevel && EvolvesTo(item.itemType) != null;
                 Store.Stats(item);
                 return Answers.Msg<EnchantItemAns>(new
                 {
                     item.enchantLevel, item.exp, item.evolvable, item.minVal, item.maxVal, cost = gold, costGem = gems, rest = Store.Rest(c.Owner, Store.Gold), restGem = Store.Rest(c.Owner, Store.Gem),
-                    factor = new { baseExpPer = 100 },   // the normal state's 100%
+                    factor = new { baseExpPer = per },   // the normal state's 100%, a gem enchant's 200%
                 });
             });
             // An avatar's enchant raises it a level (its exp at least the level's levelUpPoint, the exp the client's gauge counts up to)
@@ -1439,11 +1440,11 @@ namespace Servers
             return Answers.Set(ans, new { itemInfo = item, item.enchantLevel, item.exp, rest = Store.Rest(c.Owner, currency), cost });
         }
 
-        /// <summary>Enchanting uses up the materials: their exp and the sols' (EnchantGemExp each) fill the item up to its maxExp, and its
+        /// <summary>Enchanting uses up the materials: their exp (by per %) and the sols' (EnchantGemExp each) fill the item up to its maxExp, and its
         /// level is the levels of ItemEnchantLevelExpTable that exp reaches, up to its maxEnchantLevel (as ModifyController previews it).</summary>
-        static void Enchant(Character c, ItemInfo item, List<ulong> materials, uint sols)
+        static void Enchant(Character c, ItemInfo item, List<ulong> materials, uint sols, uint per)
         {
-            uint exp = item.exp + sols * EnchantGemExp + (uint)c.Items.Where(i => materials.Contains(i.iid)).Sum(i => MaterialExp(i));
+            uint exp = item.exp + sols * EnchantGemExp + (uint)c.Items.Where(i => materials.Contains(i.iid)).Sum(i => MaterialExp(i)) * per / 100;
             c.Items.RemoveAll(i => materials.Contains(i.iid));
             item.exp = Math.Min(exp, (uint)item.maxExp);
             item.enchantLevel = Math.Min(item.maxEnchantLevel, (uint)EnchantExps().Count(e => e <= item.exp));

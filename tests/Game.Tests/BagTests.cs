@@ -227,12 +227,15 @@ public class BagTests
             TapDialog("modify_dialog_enchant_special_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 6"), "the helmet enchanted for 4 gems");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 101000"));
+            // The "double" enchant: the chest's 20 exp count twice, as its notice reads.
+            Until(() => Shown("Banner_Notice(Clone)/Text: Enchant EXP +200%"), "the gem enchant's notice");
+            Assert.Equal(40u, JDGameData.GetSelCharItem(200101u).exp);
 
             // The maximum enchant asks 28 gems, more than the 6 left: the short gems' dialog offers the shop.
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
             Until(() => Shown(TorchStringTable.Instance.GetString("common_low_gem_title")), "the short gems' dialog");
-            Assert.Equal(20u, JDGameData.GetSelCharItem(200101u).exp);
+            Assert.Equal(40u, JDGameData.GetSelCharItem(200101u).exp);
         }
     }
 
