@@ -1657,9 +1657,10 @@ namespace Servers
                 Owner = a, Csn = Store.NextId(), Name = name, ClassType = req.classType, SlotNo = req.slotNo,
                 Level = Math.Max(start[0], req.level), Exp = Math.Max(start[1], req.exp),
             };
-            foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
+            // The start weapon first: the client's stats (CharStatBuilder.Recalculate) set a weapon's attack over the options of the items before it.
             foreach (uint[] w in Store.Start["weapons"].Where(w => w[0] == c.ClassType))
                 Equip(c, ((ItemInfo)Answers.Set(Store.Give(c, w[1], 1), new { durability = w[2] })).iid, true, Answers.Msg<EquipItemAns>());
+            foreach (uint[] it in Store.Start["items"]) Store.Give(c, it[0], it[1]);
             c.Skills.AddRange(Data.AutoLearnSkills(c.ClassType));
             for (uint set = 1; set <= 2; set++)
                 for (uint slot = 1; slot <= 4; slot++)

@@ -308,12 +308,14 @@ public class MenusTests
             Playthrough.Until(() => Playthrough.Shown("_ContentText: Equip Warrior Whirlwind?"), "the equip prompt");
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[0].Button");
 
-            // The rune tab: the start's rune goes into the first open slot and shows its option.
+            // The rune tab: the start's rune goes into the first open slot and shows its option, which raises the character's damage.
             Playthrough.Command("send Menu_Skill(Clone) OnHeroTab");
             Playthrough.Until(() => Playthrough.Shown("Menu_Skill(Clone)/_invenSizeValue"), "the rune tab");
+            float dps = JDGameData.CharStat.DamagePerSecond;
             Playthrough.Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");
             Playthrough.Command("send Menu_Skill(Clone) onRuneEquipButton");
             Playthrough.Until(() => Playthrough.Shown("_heroRuneSlots[0].OptionText: Min attack +20"), "the rune put on");
+            Assert.True(JDGameData.CharStat.DamagePerSecond > dps);
             // The second rune set put in use: the first's rune is on no more, as the change answers its set (the start's runes are of none, 0).
             Playthrough.Command("send Menu_Skill(Clone) onRuneSetTab2");
             Playthrough.Command("send Menu_Skill(Clone) onRuneCheckActivate");
