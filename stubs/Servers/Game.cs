@@ -163,8 +163,8 @@ namespace Servers
                         infos = inRoom.Select(o => Total(o.Account, o.Account.Selected).instanceInfo).ToList(), teamIds = inRoom.Select(o => fight.Red.Contains(o.Account.Selected.Csn) ? 2u : 3u).ToList(),
                     });
                 }
-                // A daily dungeon's, labyrinth's or crack's floor: its mobs appear (Floor).
-                if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH || s.RoomType == RoomType.Crack) Floor(s);
+                // A daily dungeon's, labyrinth's, tower's or crack's floor: its mobs appear (Floor).
+                if (s.RoomType == RoomType.DAILY || s.RoomType == RoomType.LABYRINTH || s.RoomType == RoomType.GUILD_TOWER || s.RoomType == RoomType.Crack) Floor(s);
                 // A boss raid's scene shows the room's players, one team, and the raid's boss (BossRaid).
                 if (s.RoomType == RoomType.BOSSRAID)
                 {
@@ -1057,7 +1057,7 @@ namespace Servers
         static readonly Dictionary<uint, Dictionary<uint, uint>> FloorMobs = new Dictionary<uint, Dictionary<uint, uint>>();   // a floor's room -> its mobs' HP left
 
         /// <summary>
-        /// A daily dungeon's, labyrinth's or crack's floor: the mobs of its stage (Data/mobs.json) appear in front of the player once its scene
+        /// A daily dungeon's, labyrinth's, tower's or crack's floor: the mobs of its stage (Data/mobs.json) appear in front of the player once its scene
         /// has loaded (SPAWN_OBJECT_NOTI, their HP from the data).
         /// </summary>
         static void Floor(Session s)
