@@ -315,8 +315,9 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         BackToVillage();
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
-        // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered and given up
-        // shows the result of the server's GuildTowerEndNoti, back to the lobby. The guild's info asked again keeps its tower entry.
+        // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered holds the server's mob, whose
+        // death by the player's hits clears it (GuildTowerEndNoti): its result with the clear's gold, back to the lobby. The guild's
+        // info asked again keeps its tower entry.
         var kept = JDGameData.GetGuildInfo();
         Engine.RunSeconds(1f);   // the member list is asked for at most each second
         Command("send Game_Village(Clone) onGuildShortcut");
@@ -328,14 +329,6 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         TapDialog("Upgrade", 1);
         Until(() => Shown("_upgradeItems[0]._upgradeCurrentCost: 1000") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 0"), "the gold given");
         BackToVillage();
-        // The contribution's attacks rank the members' tower points (none played yet), its donations what each member gave.
-        Command("send Game_Village(Clone) onGuildShortcut");
-        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
-        Command("send Dialog_Guild(Clone) OnGuildContribute");
-        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].TPValue: 0"), "the contribution's attacks");
-        Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
-        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's donations");
-        BackToVillage();
 
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
@@ -345,11 +338,20 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
         Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
         FloorStarted(() => JDConfig.Instance.IsTower());
-        PauseAnd("Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
-        Until(() => Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 1000"), "the tower's result");
-        // The close button takes taps once the result's count ends.
-        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
-            || (Shown("Game_Dialog_Tower_Result(Clone)") && !Engine.Command("send Game_Dialog_Tower_Result(Clone) onCloseButton")), "back in the tower's lobby");
+        DungeonTests.FightFloor();
+        GameTowerResultDialogController result = null;
+        Until(() => (result = Object.FindObjectOfType<GameTowerResultDialogController>()) != null && result._closeButton.controlIsEnabled
+            && Shown("Game_Dialog_Tower_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the tower's result, the clear's gold");
+        Command("send Game_Dialog_Tower_Result(Clone) onCloseButton");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights"), "back in the tower's lobby");
+        BackToVillage();
+        // The contribution's attacks rank the members' tower points (the floor's), its donations what each member gave.
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildContribute");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].TPValue: 100"), "the contribution's attacks");
+        Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
+        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's donations");
         BackToVillage();
     }
 

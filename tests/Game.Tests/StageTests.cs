@@ -404,7 +404,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
     }
 
     /// <summary>The floor's mob, hit with the first skill until it dies.</summary>
-    static void FightFloor()
+    internal static void FightFloor()
     {
         Until(() => Object.FindObjectOfType<TorchMobAIController>() != null, "the floor's mob");
         TorchMobAIController mob = Object.FindObjectOfType<TorchMobAIController>();
