@@ -1886,7 +1886,7 @@ namespace Servers
             if (info == null && stage != null)
             {
                 info = Answers.Msg<StageInfo>(new { stageIndex, stageNo = stage.U("stageNo"), section = stage.U("section") });
-                c.Stages.Add(info);
+                if (req.endType == EndStageReq.EndType.Clear) c.Stages.Add(info);   // one given up (the pause's exit) or lost is not cleared
             }
             if (info != null) info.grade = Math.Max(info.grade, req.rank);
             // A stage's challenge met the first time gives its reward: a hp potion (Data/start.json's first item).

@@ -259,8 +259,9 @@ public class MenusTests
                 Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
                 Playthrough.Until(() => GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage's mob");
                 SocialPlay.PauseAnd("Game_Dialog_Single_Resurrect(Clone) onExit");
+                // The stage given up is not cleared: the achievements' badge counts reaching level 5 alone, not "Stage clear" too.
                 Playthrough.Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Playthrough.Shown("Menu_Top(Clone)/_energyButton/spriteText: 45/50")
-                    && Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"), "back in the village, the countdown to the next energy");
+                    && Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:") && Playthrough.Shown("Menu_Top(Clone)/_topAchievementNotiCount: 1"), "back in the village, the countdown to the next energy, one achievement reached");
                 Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_energyButton/spriteText: 46/50"), "the energy recharged");
                 Assert.True(Playthrough.Shown("Menu_Top(Clone)/_nextTime: 00:"));
                 ModesTests.LadderRoom("Personal", "Menu_DeathMatchRoom(Clone)/_charPanels");

@@ -967,7 +967,7 @@ namespace obritia.Game
     {
         public enum EndType
         {
-            STAGE_CLEAR_FOR_SINGLE = 1, EndType_STAGE_END = 1, CLEAR = 1, Clear = 1, ET_SUCCESS = 1, Give = 2,
+            STAGE_CLEAR_FOR_SINGLE = 1, CLEAR = 1, Clear = 1, ET_SUCCESS = 1, EndType_STAGE_END = 2, Give = 2,
             Failed = 2, Die = 2
         }
         [ProtoContract] public class LootItem
