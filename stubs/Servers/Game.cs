@@ -632,7 +632,7 @@ namespace Servers
                 {
                     floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
                     nextFloor = c.DailyFloor, isRerun = req.rerun, rerunCount = c.DailyReruns, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = UntilReset(true),
-                    nextSeasonRestTime = UntilReset(true), typeRemainSec = UntilReset(false), todayMaxPoint = DailyMaxPoint, todayPoint = c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON),
+                    nextSeasonRestTime = UntilReset(true), typeRemainSec = UntilReset(false), todayMaxPoint = DailyMaxPoint, todayPoint = c.DailyPoint,
                 });
             });
             // Its held floor's fairy dust gathered (Gather); a reap moves the stock into the rune material and answers its count.
@@ -1717,15 +1717,15 @@ namespace Servers
             return (uint)(now.Date.AddDays(week ? 7 - ((int)now.DayOfWeek + 6) % 7 : 1) - now).TotalSeconds;
         }
 
-        /// <summary>The daily dungeon's next floor, retries and points are the day's: on another day (past its reset, UntilReset(false))
-        /// they start again, from the first floor.</summary>
+        /// <summary>The daily dungeon's next floor, retries and today's points are the day's: on another day (past its reset, UntilReset(false))
+        /// they start again, from the first floor; its ranking's points (RankPoints) keep the week's.</summary>
         static void DailyDungeonDay(Character c)
         {
             if (c.DailyDungeonDay == DateTime.UtcNow.Date) return;
             c.DailyDungeonDay = DateTime.UtcNow.Date;
             c.DailyFloor = 1;
             c.DailyReruns = 0;
-            c.RankPoints.Remove((uint)RankType.DAILY_DUNGEON);
+            c.DailyPoint = 0;
         }
 
         static EnterRoomAns EnterRoom(Session s, EnterRoomReq req)
@@ -1978,7 +1978,9 @@ namespace Servers
             {
                 DailyDungeonDay(c);
                 c.DailyFloor = Math.Max(c.DailyFloor, floor + 1);
-                c.RankPoints[(uint)RankType.DAILY_DUNGEON] = Math.Min(DailyMaxPoint, c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON) + point);
+                uint today = Math.Min(DailyMaxPoint, c.DailyPoint + point);   // today's points capped, the ranking's adding what they gained
+                c.RankPoints[(uint)RankType.DAILY_DUNGEON] = c.RankPoints.GetValueOrDefault((uint)RankType.DAILY_DUNGEON) + today - c.DailyPoint;
+                c.DailyPoint = today;
             }
             var rewards = clear ? new[] { Store.Gain(c, Store.Gold, gold) } : null;
             // A tower floor given up falls (status 2, no hp) until a member repairs it.

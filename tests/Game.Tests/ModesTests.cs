@@ -54,8 +54,9 @@ public class ModesTests : IClassFixture<ModesPlay>
         BackToVillage();
     }
 
-    // The daily dungeon's day, on the stand-in's own game server in this process (a day can't pass in a playthrough): a
-    // character's next floor, retries and points hold within the day, and on another day (its points of yesterday) start again.
+    // The daily dungeon's day, on the stand-in's own game and community servers in this process (a day can't pass in a playthrough): a
+    // character's next floor, retries and today's points hold within the day, and on another day (its points of yesterday) start again;
+    // its points in the week's ranking stay.
     [Fact]
     public void DailyDungeonStartsAgainOnANewDay()
     {
@@ -64,18 +65,24 @@ public class ModesTests : IClassFixture<ModesPlay>
         Servers.Data.Load(data);
         int port = Playthrough.FreePort();
         Servers.Game.Server(port).Start();
+        int comm = Playthrough.FreePort();
+        Servers.Comm.Server(comm).Start();
         using (var player = new OtherPlayer("DailyDay", 1, port))
+        using (var ranking = new OtherPlayer(player.Csn, comm))
         {
             Servers.Character c = Servers.Store.Accounts.Single(a => a.Id == "DailyDay").Selected;
+            c.RankPoints[(uint)obritia.Common.RankType.DAILY_DUNGEON] = 500;   // the week's, yesterday's 300 among them
             foreach (int day in new[] { 0, -1 })
             {
                 c.DailyDungeonDay = System.DateTime.UtcNow.Date.AddDays(day);
                 c.DailyFloor = 3;
                 c.DailyReruns = 2;
-                c.RankPoints[(uint)obritia.Common.RankType.DAILY_DUNGEON] = 300;
+                c.DailyPoint = 300;
                 player.Send(MessageId.DAILY_DUNGEON_INFO_REQ, new DailyDungeonInfoReq());
                 DailyDungeonInfoAns ans = player.Read<DailyDungeonInfoAns>();
                 Assert.Equal(day == 0 ? (3u, 2u, 300u) : (1u, 0u, 0u), (ans.nextFloor, ans.rerunCount, ans.todayPoint));
+                ranking.Send(MessageId.GAME_RANK_RANGE_REQ, new RankRangeReq { rankType = (uint)obritia.Common.RankType.DAILY_DUNGEON, reqMyRank = true });
+                Assert.Equal(500u, ranking.Read<RankRangeAns>().myRank.point);
             }
         }
     }

@@ -144,7 +144,7 @@ public sealed class OtherPlayer : IDisposable
     /// <summary>On the game server: the character made and selected.</summary>
     public readonly uint Csn;
 
-    public OtherPlayer(uint csn) : this(Playthrough.CommPort)
+    public OtherPlayer(uint csn, int port = 0) : this(port == 0 ? Playthrough.CommPort : port)
     {
         Send(MessageId.COMM_LOGIN_REQ, new CommLoginReq { csn = csn, channelNo = 1, gameInviteOnOff = true });
         Read<CommLoginAns>();
