@@ -349,6 +349,15 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             && Shown("Game_Dialog_Tower_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the tower's result, the clear's gold");
         Command("send Game_Dialog_Tower_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights"), "back in the tower's lobby");
+        // A floor given up falls: its result counts the tower's hp lost, and its points none.
+        Command("send Menu_GuildTower(Clone) OnStartButton");
+        Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
+        Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
+        FloorStarted(() => JDConfig.Instance.IsTower());
+        PauseAnd("Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
+        Until(() => Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 1000"), "the given-up floor's result");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
+            || (Shown("Game_Dialog_Tower_Result(Clone)") && !Engine.Command("send Game_Dialog_Tower_Result(Clone) onCloseButton")), "back in the tower's lobby");
         BackToVillage();
         // The contribution's attacks rank the members' tower points (the floor's), its donations what each member gave.
         Command("send Game_Village(Clone) onGuildShortcut");
