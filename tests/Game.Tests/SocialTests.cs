@@ -329,6 +329,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => JDGameData.GetGuildInfo() != kept && Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player") && Shown("_tgPlugButton/spriteText: Joining"), "the guild dialog, its tower entry");
         Command("send Dialog_Guild(Clone) OnGuildTowerManage");
         Until(() => Shown("Dialog_GuildTowerUpgrade(Clone)/_towerLevelValue: Lv.1") && !UIManager.instance.blockInput, "the tower's management");
+        Assert.True(Shown("Dialog_GuildTowerUpgrade(Clone)/_towerHPValue: HP : +20%"), "the level's HP bonus, a plain percent");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnItemPlus_01");
         Command("send Dialog_GuildTowerUpgrade(Clone) OnUpgradeTower");
         TapDialog("Upgrade", 1);
