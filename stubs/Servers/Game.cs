@@ -687,7 +687,7 @@ namespace Servers
                 if (req.useGem) t.gemRecoverCount++;
                 else t.towerRecoverCount++;
                 t.status = 0;
-                t.hp = t.maxHp;
+                t.hp = 0;   // undamaged again, as a new floor
                 return Answers.Msg<RepairGuildTowerAns>(new
                 {
                     t.gemRecoverCount, t.towerRecoverCount, t.status, resultLevel = t.level, restGem = Store.Rest(s.Account, Store.Gem),

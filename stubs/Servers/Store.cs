@@ -51,8 +51,9 @@ namespace Servers
         public List<Account> Members = new List<Account>();
         public List<Account> Vices = new List<Account>();   // the vice masters
         public List<uint> Invited = new List<uint>();   // csn of each character invited
-        // The guild's tower: one floor, at level 1 when the guild is made.
-        public List<GuildTowerInfo> Towers = new List<GuildTowerInfo> { new GuildTowerInfo { floor = 1, level = 1, hp = 10000, maxHp = 10000 } };
+        // The guild's tower: one floor, at level 1 when the guild is made, undamaged (hp 0 on a floor that stands: the client
+        // shows it full, at the max HP it works out from the defender).
+        public List<GuildTowerInfo> Towers = new List<GuildTowerInfo> { new GuildTowerInfo { floor = 1, level = 1 } };
     }
 
     public class Account

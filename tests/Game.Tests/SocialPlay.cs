@@ -129,6 +129,13 @@ public sealed class SocialPlay : IDisposable
         Command("send " + giveUp);
     }
 
+    /// <summary>The tower list's floor reads undamaged: its row 100%, its defender's HP at its max.</summary>
+    public static void FloorReadsFull()
+    {
+        string[] hp = Engine.ScreenTexts().Single(t => t.Contains("Menu_GuildTowerList(Clone)/_defenderHPValue: ")).Split(": ")[1].Split('/');
+        Assert.True(hp[0] == hp[1] && Shown("_guildTowerListPrefab(Clone)/_towerHPValue: 100%"), "the floor reads full: " + string.Join("/", hp));
+    }
+
     public static bool Shown(string text) { return Engine.ScreenTexts().Any(t => t.Contains(text)); }
 
     public static void Command(string line) { Assert.True(Engine.Command(line), line); }

@@ -342,6 +342,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights") && !UIManager.instance.blockInput, "the tower's ranking");
         Command("send Menu_GuildTower(Clone) OnStartButton");
         Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
+        FloorReadsFull();   // the new floor
         Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
         FloorStarted(() => JDConfig.Instance.IsTower());
         DungeonTests.FightFloor();
@@ -636,6 +637,14 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         Until(() => Shown("_TitleText: Repair the tower") && !UIManager.instance.blockInput, "the repair's confirm");
         TapDialog("Repair the tower", 1);
         Until(() => !tower._towerRestoreButton.controlIsEnabled && !Shown("_TitleText: Repair"), "the floor repaired");
+        BackToVillage();
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildTowerEnter");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].GuildNameValue") && !UIManager.instance.blockInput, "the tower's lobby");
+        Command("send Menu_GuildTower(Clone) OnStartButton");
+        Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Ranker"), "the tower's floors");
+        FloorReadsFull();   // the repaired floor
         BackToVillage();
 
         Command("send Game_Village(Clone) onGuildShortcut");
