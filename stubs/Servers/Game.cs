@@ -1988,8 +1988,11 @@ namespace Servers
             // A tower floor given up falls (status 2, no hp) until a member repairs it.
             GuildTowerInfo fallen = clear ? null : s.Account.Guild?.Towers.FirstOrDefault(t => s.RoomType == RoomType.GUILD_TOWER && t.stageIndex == s.StageIndex);
             if (fallen != null) { fallen.status = 2; fallen.hp = 0; }
+            // A tower floor's result scores the HP its mobs lost: what they had when they appeared (Floor), what they have left (none on a clear).
+            uint startHp = (uint)Data.Mobs(s.StageIndex).Sum(m => m.hp);
+            uint endHp = clear ? 0 : FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> left) ? (uint)left.Values.Sum(hp => hp) : startHp;
             if (s.RoomType == RoomType.GUILD_TOWER)
-                s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp = 1000, endHp = clear ? 1000 : 0, maxHp = 1000 }));
+                s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp, endHp, maxHp = startHp }));
             else
             {
                 s.SendAfter("END_GAME_NOTI", Answers.Msg<EndGameNoti>(new

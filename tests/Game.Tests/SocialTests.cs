@@ -321,7 +321,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
 
         // The guild's tower: its management gives gold toward the first floor's next level (UpgradeGuildTowerAns);
         // its lobby shows the ranking, its start the floors (GuildTowerInfoAns), and a floor entered holds the server's mob, whose
-        // death by the player's hits clears it (GuildTowerEndNoti): its result with the clear's gold, back to the lobby. The guild's
+        // death by the player's hits clears it (GuildTowerEndNoti): its result with the clear's gold, the floor's HP its score, back to the lobby. The guild's
         // info asked again keeps its tower entry.
         var kept = JDGameData.GetGuildInfo();
         Engine.RunSeconds(1f);   // the member list is asked for at most each second
@@ -347,15 +347,17 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         GameTowerResultDialogController result = null;
         Until(() => (result = Object.FindObjectOfType<GameTowerResultDialogController>()) != null && result._closeButton.controlIsEnabled
             && Shown("Game_Dialog_Tower_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the tower's result, the clear's gold");
+        Assert.True(Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 900"), "the clear's score: the floor's whole HP (its mob's)");
         Command("send Game_Dialog_Tower_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights"), "back in the tower's lobby");
-        // A floor given up falls: its result counts the tower's hp lost, and its points none.
+        // A floor given up falls: its result counts the HP its mob lost (none without a hit), and its points none.
         Command("send Menu_GuildTower(Clone) OnStartButton");
         Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
         Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
         FloorStarted(() => JDConfig.Instance.IsTower());
         PauseAnd("Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
-        Until(() => Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 1000"), "the given-up floor's result");
+        Until(() => (result = Object.FindObjectOfType<GameTowerResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the given-up floor's result");
+        Assert.True(Shown("Game_Dialog_Tower_Result(Clone)/_scoreReceived: 0"), "the give-up's score: the HP lost, none without a hit");
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
             || (Shown("Game_Dialog_Tower_Result(Clone)") && !Engine.Command("send Game_Dialog_Tower_Result(Clone) onCloseButton")), "back in the tower's lobby");
         BackToVillage();
