@@ -861,9 +861,9 @@ namespace Servers
                 achivInfos = Data.Rows("achievements").Select(x => Goal(s.Account, x, AchivKey(x))).ToList(),
                 missionInfos = Data.Rows("missions").Select(x => Goal(s.Account, x, MissionKey(x))).ToList(),
             }));
-            server.On<AchivRewardReq>((s, req) => Reward(s.Account, Data.Rows("achievements")
+            server.On<AchivRewardReq>((s, req) => Reward(s, Data.Rows("achievements")
                 .FirstOrDefault(x => x.U("type") == req.achivType && x.U("level") == req.achivLevel), "a" + req.achivType + "." + req.achivLevel, Answers.Msg<AchivRewardAns>()));
-            server.On<MissionRewardReq>((s, req) => Reward(s.Account, Data.Rows("missions")
+            server.On<MissionRewardReq>((s, req) => Reward(s, Data.Rows("missions")
                 .FirstOrDefault(x => x.U("missionId") == req.missionId), "m" + req.missionId, Answers.Msg<MissionRewardAns>()));
             return server;
         }
@@ -884,6 +884,16 @@ namespace Servers
         static string AchivKey(TableRow x) { return "a" + x.U("type") + "." + x.U("level"); }
         static string MissionKey(TableRow x) { return "m" + x.U("missionId"); }
 
+        /// <summary>The achievements and missions reached and not yet rewarded, as AchivListReq lists them.</summary>
+        static object RewardCounts(Account a)
+        {
+            return new
+            {
+                achivRewardCount = Data.Rows("achievements").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains(AchivKey(x))),
+                missionRewardCount = Data.Rows("missions").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains(MissionKey(x))),
+            };
+        }
+
         static object Goal(Account a, TableRow x, string key)
         {
             return new
@@ -894,12 +904,14 @@ namespace Servers
             };
         }
 
-        static object Reward(Account a, TableRow x, string key, object ans)
+        static object Reward(Session s, TableRow x, string key, object ans)
         {
+            Account a = s.Account;
             if (x == null || a.Rewarded.Contains(key) || Progress(a, x) < x.U("goalPoint"))
                 return Answers.Set(ans, new { errorCode = ErrorCode.INVALID_REQUEST });
             a.Rewarded.Add(key);
             ItemInfo item = Store.Gain(a.Selected, x.U("rewardItemType"), x.U("rewardCount"));
+            s.SendAfter("ACHIV_NOTI", Answers.Msg<AchivNoti>(RewardCounts(a)));   // the badge and the tabs drop at once
             return Answers.Set(ans, new { itemInfo = item, rewardItemInfo = item, items = new[] { item } });
         }
 
@@ -1806,10 +1818,8 @@ namespace Servers
                 mailCount = a.Mails.Count, craftOpenLevel = 5, dailyDungeonOpenLevel = 8, bossRaidOpenLevel = 20, guildCreateLevel = 10,
                 dmAiOpenLevel = 5, dmPersonalOpenLevel = 10, dmGuildOpenLevel = 15, heroSkillOpenLevel = 15, labyrinthOpenLevel = 12,
                 runeBreakMatCounts = RuneBreakMats, runeUnequipGold = RuneUnequipGold,
-                // the achievements and missions reached and not yet rewarded, as AchivListReq lists them
-                achivRewardCount = Data.Rows("achievements").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains(AchivKey(x))),
-                missionRewardCount = Data.Rows("missions").Count(x => Progress(a, x) >= x.U("goalPoint") && !a.Rewarded.Contains(MissionKey(x))),
             });
+            Answers.Set(ans.villageContext, RewardCounts(a));
             Answers.Set(ans.priceContext, new
             {
                 campaignNormalEnergy = NormalEnergy, campaignHardEnergy = HardEnergy, campaignCrackEnergy = CrackEnergy, dailyDungeonEnergy = DailyEnergy,
