@@ -633,7 +633,7 @@ namespace Servers
                 {
                     floorInfos = Data.Rows("StageTable").Where(r => r.Type == 11).Select(r => new { stageIndex = r.U("stageIndex"), infoRewards = new[] { Store.Gold } }).ToList(),
                     nextFloor = c.DailyFloor, isRerun = req.rerun, rerunCount = c.DailyReruns, rerunMax = 3, restGem = Store.Rest(s.Account, Store.Gem), seasonId = 1, seasonRemainSec = UntilReset(true),
-                    nextSeasonRestTime = UntilReset(true), typeRemainSec = UntilReset(false), todayMaxPoint = DailyMaxPoint, todayPoint = c.DailyPoint,
+                    nextSeasonRestTime = UntilReset(true), typeRemainSec = UntilReset(false), todayMaxPoint = DailyMaxPoint, todayPoint = c.DailyPoint, dungeonType = DungeonType,
                 });
             });
             // Its held floor's fairy dust gathered (Gather); a reap moves the stock into the rune material and answers its count.
@@ -1972,6 +1972,7 @@ namespace Servers
             c.DustSince = c.DustSince.AddSeconds(hours * Store.DustHour);
         }
         const uint DailyMaxPoint = 1000;
+        const uint DungeonType = 1;   // the daily dungeon's type (its name, dungeon_name_1) in its menu and its floors' ends
 
         /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily or
         /// labyrinth floor its points, the player on to the next; a tower floor its points in the tower's attacks, RT_Tower_Attack) or given up (round 0).</summary>
@@ -2005,7 +2006,7 @@ namespace Servers
                 s.SendAfter("END_GAME_NOTI", Answers.Msg<EndGameNoti>(new
                 {
                     endType = clear ? EndGameNoti.EndType.ENDTYPE_KILLGUEST : 0, roundNo = clear ? floor : 0, rewards, avatarItems = clear ? AvatarExp(c, 1) : null,
-                    dailyDungeonCtx = new { dungeonType = 1, floor, point, nextFloor = floor + 1, nextFloorStageIndex = floor < floors.Count ? floors[(int)floor].U("stageIndex") : 0 },
+                    dailyDungeonCtx = new { dungeonType = DungeonType, floor, point, nextFloor = floor + 1, nextFloorStageIndex = floor < floors.Count ? floors[(int)floor].U("stageIndex") : 0 },
                 }));
             }
         }

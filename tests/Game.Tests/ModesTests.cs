@@ -35,7 +35,8 @@ public class ModesTests : IClassFixture<ModesPlay>
     {
         Command("send Game_Village(Clone) onDailyShortcut");
         Command("send Game_Village(Clone) onDungeonDaily");
-        Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1"), "the daily dungeon's info");
+        Until(() => Shown("Menu_Daily(Clone)/_currAccumScore: 0/1000") && Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1")
+            && Shown("Menu_Daily(Clone)/_currFloorName: Daily dungeon"), "the daily dungeon's info, its name (dungeon_name_1)");
         Until(() => Shown("Menu_Daily(Clone)/_contentText: " + Left(true)) && Shown("Menu_Daily(Clone)/_currRestTime: " + Left(false)), "its season's and its day's time left");
         Until(() => Shown("Menu_Daily(Clone)/_rankItems[5].NameValue: Moder") && Shown("Menu_Daily(Clone)/_rankItems[0].RankValue: 1"), "the ranking's first page");
         Command("send Menu_Daily(Clone) onRewardButton");
