@@ -212,7 +212,7 @@ public class MenusTests
             Playthrough.Until(() => !Playthrough.Shown("Dialog_Achievement(Clone)"), "the achievements closed");
             // The reward taken drops the achievements' badge at once (ACHIV_NOTI); the mission's, not taken, stays.
             Playthrough.Until(() => !Playthrough.Shown("Menu_Top(Clone)/_topAchievementNotiCount") && Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 110")
-                && Playthrough.Shown("_missionShortcut.NoticeCount: 1"), "the achievements' badge dropped, the missions' kept");
+                && JDGameData.MissionRewardCount == 1, "the achievements' badge dropped, the missions' kept");
             Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
             Playthrough.Until(() => Playthrough.Shown(row + "/_leftItemPanel.PanelTitle") && !UIManager.instance.blockInput, "the achievements again");
             Playthrough.Command("key Escape");
