@@ -311,6 +311,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
         Until(() => menu._retryDialogContent.DB != null && menu._rdCount.Text == "Retries: 0/3" && !UIManager.instance.blockInput, "the retry's dialog");
         Assert.True(Engine.Tap(menu._retryDialogContent.DB._buttons[1].Button.gameObject));
         Until(() => Shown("Menu_Daily(Clone)/_currFloorLevel: Lv. 1") && JDGameData.Gem < gems, "floor 1 again");
+        Assert.False(Shown("_rdCount") || Shown("_rdAsk"));   // closed with its dialog
         BackToVillage();
     }
 
