@@ -292,6 +292,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.True(guild._eedSaveButton.controlIsEnabled);
             Command("send Dialog_Guild(Clone) OnEmblemSave");
             Until(() => !guild._emblemEditDialogContent.activeInHierarchy, "the emblem saved");
+            Assert.DoesNotContain(Engine.ScreenTexts(), t => new[] { "_eedRefreshButton", "_eedSaveButton", "_eedIconTypeTitle", "_eedBGColorTitle", "_eedIconColorTitle" }.Any(t.Contains));
             Command("send Dialog_Guild(Clone) OnGuildTowerJoin");
             Until(() => Shown("_tgPlugButton/spriteText: Joining"), "the tower's entry set");
 
