@@ -25,6 +25,7 @@ namespace Servers
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
         const uint RaidEnergy = 5, RaidGold = 1000;   // a boss raid's entry in energy and its clear's gold, as its boss list shows them
+        const uint TowerFree = 5, TowerGem = 10;   // a guild tower's free entries a day, and an entry's gems past them (GuildTowerInfoAns)
         const uint RouletteGem = 5;   // a spin of the roulette past the day's free one (PriceTable.Roulette_Gem)
         const uint ResurrectGem = 10;   // a resurrection for gems, in any mode (EnterRoomAns.PriceContext's resurrect prices)
         const uint PotionGold = 50;   // a health or mana potion bought in a stage's dialog (EnterRoomAns.PriceContext)
@@ -657,7 +658,7 @@ namespace Servers
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
             // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor.
             server.On<GuildTowerInfoReq>((s, req) => s.Account.Guild == null ? Answers.Msg<GuildTowerInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB })
-                : Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = 5 }));
+                : Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = TowerRest(s.Account.Selected), towerPlayGemCost = TowerRest(s.Account.Selected) > 0 ? 0 : TowerGem }));
             server.On<UpgradeGuildTowerReq>((s, req) =>
             {
                 GuildTowerInfo t = s.Account.Guild?.Towers.FirstOrDefault(x => x.floor == req.floor);
@@ -1719,7 +1720,7 @@ namespace Servers
             return (uint)(now.Date.AddDays(week ? 7 - ((int)now.DayOfWeek + 6) % 7 : 1) - now).TotalSeconds;
         }
 
-        /// <summary>The daily dungeon's next floor, retries and today's points are the day's: on another day (past its reset, UntilReset(false))
+        /// <summary>The daily dungeon's next floor, retries and today's points, and the guild tower's entries, are the day's: on another day (past its reset, UntilReset(false))
         /// they start again, from the first floor; its ranking's points (RankPoints) keep the week's.</summary>
         static void DailyDungeonDay(Character c)
         {
@@ -1728,6 +1729,14 @@ namespace Servers
             c.DailyFloor = 1;
             c.DailyReruns = 0;
             c.DailyPoint = 0;
+            c.TowerEntries = 0;
+        }
+
+        /// <summary>The guild tower's free entries left today (TowerFree a day, as the daily dungeon's retries).</summary>
+        static uint TowerRest(Character c)
+        {
+            DailyDungeonDay(c);
+            return TowerFree - Math.Min(TowerFree, c.TowerEntries);
         }
 
         static EnterRoomAns EnterRoom(Session s, EnterRoomReq req)
@@ -1766,6 +1775,9 @@ namespace Servers
             // A campaign, daily dungeon or labyrinth stage costs energy; a boss raid's and a crack's are taken at their start (StartGameReq).
             uint cost = EnergyCost(stage);
             if (Store.Rest(a, Store.Energy) < cost || !Store.Pay(a, Store.Energy, type == RoomType.BOSSRAID || type == RoomType.Crack ? 0 : cost)) return Answers.Msg<EnterRoomAns>(new { errorCode = ErrorCode.COMMON_NOT_ENOUGH_ENERGY });
+            // A guild tower's floor takes one of the day's free entries; past them it costs TowerGem gems.
+            if (type == RoomType.GUILD_TOWER && TowerRest(c) == 0 && !Store.Pay(a, Store.Gem, TowerGem)) return Answers.Msg<EnterRoomAns>(new { errorCode = NotEnough(Store.Gem) });
+            if (type == RoomType.GUILD_TOWER) c.TowerEntries++;
             Store.Pay(a, Store.PvpTicket, paying);   // as the energy, before the leave: its countdown's notice (RECHARGE_ITEM_NOTI) reaches the player
             // The village is one room; a room named in the request (an invitation) is joined; any other is new.
             uint roomNo = village ? 1 : req.roomNo != 0 ? req.roomNo : ++_roomNo;
