@@ -56,7 +56,7 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // The daily dungeon's day, on the stand-in's own game and community servers in this process (a day can't pass in a playthrough): a
     // character's next floor, retries and today's points hold within the day, and on another day (its points of yesterday) start again;
-    // its points in the week's ranking stay.
+    // its points in the week's ranking stay. So do its guild tower's free entries; past them an entry costs gems, refused when short.
     [Fact]
     public void DailyDungeonStartsAgainOnANewDay()
     {
@@ -70,7 +70,9 @@ public class ModesTests : IClassFixture<ModesPlay>
         using (var player = new OtherPlayer("DailyDay", 1, port))
         using (var ranking = new OtherPlayer(player.Csn, comm))
         {
-            Servers.Character c = Servers.Store.Accounts.Single(a => a.Id == "DailyDay").Selected;
+            Servers.Account account = Servers.Store.Accounts.Single(a => a.Id == "DailyDay");
+            Servers.Character c = account.Selected;
+            account.Guild = new Servers.Guild();
             c.RankPoints[(uint)obritia.Common.RankType.DAILY_DUNGEON] = 500;   // the week's, yesterday's 300 among them
             foreach (int day in new[] { 0, -1 })
             {
@@ -78,11 +80,23 @@ public class ModesTests : IClassFixture<ModesPlay>
                 c.DailyFloor = 3;
                 c.DailyReruns = 2;
                 c.DailyPoint = 300;
+                c.TowerEntries = 5;
                 player.Send(MessageId.DAILY_DUNGEON_INFO_REQ, new DailyDungeonInfoReq());
                 DailyDungeonInfoAns ans = player.Read<DailyDungeonInfoAns>();
                 Assert.Equal(day == 0 ? (3u, 2u, 300u) : (1u, 0u, 0u), (ans.nextFloor, ans.rerunCount, ans.todayPoint));
                 ranking.Send(MessageId.GAME_RANK_RANGE_REQ, new RankRangeReq { rankType = (uint)obritia.Common.RankType.DAILY_DUNGEON, reqMyRank = true });
                 Assert.Equal(500u, ranking.Read<RankRangeAns>().myRank.point);
+                player.Send(MessageId.GUILD_TOWER_INFO_REQ, new GuildTowerInfoReq());
+                GuildTowerInfoAns tower = player.Read<GuildTowerInfoAns>();
+                Assert.Equal(day == 0 ? (0u, 10u) : (5u, 0u), (tower.towerRestPlayCount, tower.towerPlayGemCost));
+            }
+            c.TowerEntries = 5;
+            account.Wallet.Single(i => i.itemType == Servers.Store.Gem).stackCount = 15;
+            foreach (var error in new[] { obritia.Common.ErrorCode.OK, obritia.Common.ErrorCode.COMMON_NOT_ENOUGH_GEM })
+            {
+                player.Send(MessageId.ENTER_ROOM_REQ, new EnterRoomReq { type = RoomType.RTYPE_TOWER_BATTLE });
+                Assert.Equal(error, player.Read<EnterRoomAns>().errorCode);
+                Assert.Equal(5u, Servers.Store.Rest(account, Servers.Store.Gem));
             }
         }
     }

@@ -349,9 +349,9 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             && Shown("Game_Dialog_Tower_Result(Clone)/_itemEntries[0].ItemName: 100 "), "the tower's result, the clear's gold");
         Command("send Game_Dialog_Tower_Result(Clone) onCloseButton");
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights"), "back in the tower's lobby");
-        // A floor given up falls: its result counts the tower's hp lost, and its points none.
+        // A floor given up falls: its result counts the tower's hp lost, and its points none. The entry took one of the day's free ones.
         Command("send Menu_GuildTower(Clone) OnStartButton");
-        Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player"), "the tower's floors");
+        Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Player") && Shown("_buttonGTEnter/spriteText: Enter (4 left today)"), "the tower's floors, an entry fewer left today");
         Command("send Menu_GuildTowerList(Clone) OnStartGuildTower");
         FloorStarted(() => JDConfig.Instance.IsTower());
         PauseAnd("Game_Dialog_Labyrinth_Resurrect(Clone) onExit");
