@@ -64,6 +64,7 @@ namespace Servers
                 Character c = Store.Accounts.SelectMany(a => a.Chars).FirstOrDefault(x => x.Name == req.charName);
                 if (c == null) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.COMMUNITY_INVITE_TARGET_NOT_FOUND });
                 Account other = Store.OwnerOf(c.Csn);
+                if (other == s.Account) return Answers.Msg<CreateFriendAns>(new { errorCode = ErrorCode.INVALID_REQUEST });   // not to oneself
                 if (s.Account.Selected != null && !other.FriendRequests.Contains(s.Account.Selected.Csn)) other.FriendRequests.Add(s.Account.Selected.Csn);
                 return Answers.Msg<CreateFriendAns>();
             });
