@@ -161,6 +161,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             buddy.Send(MessageId.COMM_GET_FRIENDS_LIST_REQ, new GetFriendsListReq());
             Assert.Contains(buddy.Read<GetFriendsListAns>().friendsReq, f => f.charName == "Player");
             TapDialog("Notice", 0);
+            Type("Dialog_Community(Clone)/_tabFindField", "Player");
+            Command("send Dialog_Community(Clone) onSearchName");
+            Until(() => Shown("Dialog_CharDetail(Clone)/_nameValue: Player"), "one's own details");
+            Command("send Dialog_CharDetail(Clone) onFriendButton");
+            Until(() => Shown("_ContentText: The request is not valid."), "a request to oneself refused");
             BackToVillage();
 
             buddy.Send(MessageId.COMM_CREATE_FRIEND_REQ, new CreateFriendReq { charName = "Player" });
@@ -170,6 +175,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Until(() => Shown("Dialog_Community(Clone)/_tabFriendContent/_tfFriendCount"), "the community dialog");
             Command("send Dialog_Community(Clone) onTabManage");
             Until(() => Shown("_tmRequestItemPrefab(Clone)/_charName: Buddy"), "the other's request");
+            Assert.False(Shown("_tmRequestItemPrefab(Clone)/_charName: Player"));   // nor one's own
             Command("send Dialog_Community(Clone)/_tabManageContent/_tmRequestList/_tmRequestItemPrefab(Clone) onRequestYesClick");
             Command("send Dialog_Community(Clone) onTabFriend");
             Until(() => Shown("_tfFriendItemPrefab(Clone)/_charName: Buddy"), "the new friend");
