@@ -178,6 +178,7 @@ public class BagTests
             Assert.True(Engine.Tap(skill._unequipDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => JDGameData.CurRuneInvenSize == 5 && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10800"), "the rune taken off");
             Assert.False(Shown("_heroRuneSlots[0].OptionText"));   // the emptied slot lists no option
+            Assert.False(Shown("_unequipDialogContentText"));   // nor the closed dialog its text
 
             // Broken: it gives two rune dusts and is gone from the server too.
             Command("tap Menu_Skill(Clone)/_invenList/_invenItemPrefab(Clone)/Top.Panel");

@@ -425,6 +425,7 @@ public class MenusTests
             Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 21000"), "the gold bought");
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_gemButton/spriteText: 90"));
+            Assert.False(Playthrough.Shown("_bpdItemName"));   // the closed buy dialog lists no text of its own
         }
     }
 
@@ -532,6 +533,7 @@ public class MenusTests
             Playthrough.Command("tap Dialog_Background_Shop(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown(row + "/_enchantGaugeLevel: Lv.1"), "the costume enchanted for gold");
             Assert.True(Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: " + (gold - 1000)));
+            Assert.False(Playthrough.Shown("_eadItemName"));   // the closed enchant dialog lists no text of its own
 
             // Each gem enchant costs AvatarEnchantTable's gems for its level, 10 more a level; the fifth reaches the table's top
             // (its last row, priced 0): the level alone shown, no enchant offered.
