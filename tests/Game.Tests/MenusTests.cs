@@ -215,8 +215,15 @@ public class MenusTests
                 && JDGameData.MissionRewardCount == 1, "the achievements' badge dropped, the missions' kept");
             Playthrough.Command("send Menu_Top(Clone) onButtonAchievement");
             Playthrough.Until(() => Playthrough.Shown(row + "/_leftItemPanel.PanelTitle") && !UIManager.instance.blockInput, "the achievements again");
+            // The missions' tab: the second, reaching level 2, taken is the last one reached; the village's badge hides its count too.
+            Playthrough.Command("send Dialog_Achievement(Clone) onTabMission");
+            Playthrough.Until(() => Playthrough.Shown(row + "/_listPanel.PanelStat: 2/2") && !Playthrough.Shown(row + "/_leftItemPanel") && !UIManager.instance.blockInput,
+                "the missions' list, the achievements' rows gone");
+            Playthrough.Command("send " + row + "#2 onListIconButton");
+            Playthrough.Until(() => JDGameData.MissionRewardCount == 0 && !UIManager.instance.blockInput, "the mission's reward");
             Playthrough.Command("key Escape");
             Playthrough.Until(() => !Playthrough.Shown("Dialog_Achievement(Clone)"), "the achievements closed by the back key");
+            Assert.False(Playthrough.Shown("_missionShortcut.NoticeCount"));
         }
     }
 
