@@ -68,6 +68,7 @@ public class BagTests
             Assert.True(Engine.Tap(Bag._identifyDialogContent.DB._buttons[1].Button.gameObject));
             TapDialog("identify", 1);
             Until(() => JDGameData.GetSelCharItem(iid).itemType != 1900001 && Shown("Menu_Top(Clone)/_gemButton/spriteText: 95"), "the weapon identified");
+            Assert.False(Shown("_identifyContentText"));
             ItemInfo sword = JDGameData.GetSelCharItem(iid);
             TorchItemDef.ItemData swordData = TorchItemManager.Instance.GetItemData(sword.itemType);
             Assert.True(swordData.IsWeapon() && swordData.req.classReq == TorchItemDef.CharClass.Warrior && sword.itemLevel == swordData.level);
@@ -122,7 +123,7 @@ public class BagTests
             Assert.Equal("5", Bag._sellDialogContent.DB._buttons[1].ValueText.Text);
             Assert.True(Engine.Tap(Bag._sellDialogContent.DB._buttons[1].Button.gameObject));
             Until(() => JDGameData.GetSelCharItem(1800000u) == null && Shown("Menu_Inventory(Clone)/_invenSizeValue: [#FFFFFF]17/30"), "the potions sold");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005"));
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 11005") && !Shown("_sellDialogContentText"));
 
             // Break: the epic amulet (level 10) isn't sold but broken, for what the server says it gives.
             Tap(700101);
@@ -144,7 +145,7 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantGold");
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
-            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805"));
+            Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805") && !Shown("_enchantNormalDialogContentText"));
             // Its notice reads the normal state's exp: all of it.
             Until(() => Shown("Banner_Notice(Clone)/Text: Enchant EXP +100%"), "the enchant's notice");
 
@@ -152,6 +153,7 @@ public class BagTests
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             TapDialog("modify_dialog_enchant_maximum_title", 1);
             Until(() => Shown("Menu_Modify(Clone)/_enchantEnchantText: 10/10") && Shown("Menu_Top(Clone)/_gemButton/spriteText: 72"), "the helmet enchanted for gems");
+            Assert.False(Shown("_enchantMaxDialogContentText"));
             Command("send Menu_Modify(Clone) OnButtonEnchantMax");
             Until(() => Shown("_ContentText: " + TorchStringTable.Instance.GetString(ErrorDialog.GetStringKeyByErrorCode(ErrorCode.MAX_ENCHANT_LEVEL))), "the top level's error");
         }
@@ -227,7 +229,7 @@ public class BagTests
             Until(() => Shown("_buttons[1].ValueText: 4") && !UIManager.instance.blockInput, "the gem enchant's price");
             TapDialog("modify_dialog_enchant_special_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && Shown("Menu_Top(Clone)/_gemButton/spriteText: 6"), "the helmet enchanted for 4 gems");
-            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 101000"));
+            Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 101000") && !Shown("_enchantSpecialDialogContentText"));
             // The "double" enchant: the chest's 20 exp count twice, as its notice reads.
             Until(() => Shown("Banner_Notice(Clone)/Text: Enchant EXP +200%"), "the gem enchant's notice");
             Assert.Equal(40u, JDGameData.GetSelCharItem(200101u).exp);

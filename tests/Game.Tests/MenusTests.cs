@@ -385,11 +385,12 @@ public class MenusTests
             // The recipe's panel, its detail shown, ends with the craft's price: 100 gold a level of its item.
             Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_startCraftPrice: " + cost), "the recipe's panel");
             Playthrough.Command("send Menu_Craft(Clone) onButtonCraft");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_cdItemName: " + TorchColorTag.PrefixedColoredItemName(TorchItemManager.Instance.GetItemData(type), first.itemInfo, true)), "the craft dialog");
+            Playthrough.Until(() => Playthrough.Shown("_craftDialogContent/_cdItemName: " + TorchColorTag.PrefixedColoredItemName(TorchItemManager.Instance.GetItemData(type), first.itemInfo, true)), "the craft dialog");
             int had = JDGameData.GetSelectedCharData().items.Count(i => i.itemType == type);
             Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
             Playthrough.Until(() => Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: " + (11000 - cost))
                 && JDGameData.GetSelectedCharData().items.Count(i => i.itemType == type) == had + 1, "the item crafted");
+            Assert.False(Playthrough.Shown("_cdItemName"));
             // The item is of the level its price is of.
             Assert.Equal(cost / 100, JDGameData.GetSelectedCharData().items.Last(i => i.itemType == type).itemLevel);
 

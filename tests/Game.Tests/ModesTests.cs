@@ -44,6 +44,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         DialogBackgroundHelper rewards = GameObject.Find("Menu_Daily(Clone)").GetComponent<DailyDungeonController>()._rankRewardDialogContent;
         Assert.True(Engine.Tap(rewards.DB._buttons[0].Button.gameObject));
         Until(() => rewards.DB == null, "the rank reward list closed");
+        Assert.False(Shown("_rrdTitleRank"));
         Command("send Menu_Daily(Clone) onStartNext");
         FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
         uint gems = JDGameData.Gem;
@@ -578,6 +579,7 @@ public class ModesTests : IClassFixture<ModesPlay>
             rival.Send(MessageId.READY_GAME_REQ, new ReadyGameReq { ready = true });
             rival.Read<ReadyGameAns>();
             Until(() => Shown("_readyButton/spriteText: Start") && Shown("_charPanels[3].NameValue: GuildRival") && Network.Instance._roomContext.GetPlayer(rival.Csn).ready, "matched: the other guild's player, red, ready");
+            Assert.False(Shown("_pdCountText"));
             Command("send Menu_DeathMatchRoom(Clone) onReadyButton");
             Until(() => Network.Instance._roomContext.state_ == obritia.Game.RoomState.PLAYING && DeathMatchHUD.Instance != null, "the match started, its HUD up");
             mate.Read<StartGameNoti>();
@@ -897,6 +899,7 @@ public class ModesTests : IClassFixture<ModesPlay>
                 Until(() => lists.DB != null && Shown("Menu_DeathMatch(Clone)/_rrdRows[0].ValuableText") && !UIManager.instance.blockInput, "the reward list");
                 Assert.True(Engine.Tap(lists.DB._buttons[0].Button.gameObject));
                 Until(() => lists.DB == null, "the reward list closed");
+                Assert.False(Shown("_rrdTitleRank"));
             }
             Command("send Menu_DeathMatch(Clone) onStartButton");
             Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
