@@ -656,9 +656,10 @@ namespace Servers
                 });
             });
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
-            // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor.
+            // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor (for gems, or free: each character's
+            // free repairs counted a day, as its entries are, and answered in the info).
             server.On<GuildTowerInfoReq>((s, req) => s.Account.Guild == null ? Answers.Msg<GuildTowerInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB })
-                : Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = TowerRest(s.Account.Selected), towerPlayGemCost = TowerRest(s.Account.Selected) > 0 ? 0 : TowerGem }));
+                : Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = TowerRest(s.Account.Selected), towerPlayGemCost = TowerRest(s.Account.Selected) > 0 ? 0 : TowerGem, towerRecoverCount = s.Account.Selected.TowerRepairs }));
             server.On<UpgradeGuildTowerReq>((s, req) =>
             {
                 GuildTowerInfo t = s.Account.Guild?.Towers.FirstOrDefault(x => x.floor == req.floor);
@@ -686,7 +687,7 @@ namespace Servers
                 if (cost == null || t.status != 2 || (req.useGem && !Store.Pay(s.Account, Store.Gem, cost.U("repair_sol"))))
                     return Answers.Msg<RepairGuildTowerAns>(new { errorCode = req.useGem ? ErrorCode.COMMON_NOT_ENOUGH_GEM : ErrorCode.COMMON_NOT_EXISTED_IN_DB });
                 if (req.useGem) t.gemRecoverCount++;
-                else t.towerRecoverCount++;
+                else { t.towerRecoverCount++; DailyDungeonDay(s.Account.Selected); s.Account.Selected.TowerRepairs++; }
                 t.status = 0;
                 t.hp = 0;   // undamaged again, as a new floor
                 return Answers.Msg<RepairGuildTowerAns>(new
@@ -1732,7 +1733,7 @@ namespace Servers
             return (uint)(now.Date.AddDays(week ? 7 - ((int)now.DayOfWeek + 6) % 7 : 1) - now).TotalSeconds;
         }
 
-        /// <summary>The daily dungeon's next floor, retries and today's points, and the guild tower's entries, are the day's: on another day (past its reset, UntilReset(false))
+        /// <summary>The daily dungeon's next floor, retries and today's points, and the guild tower's entries and free repairs, are the day's: on another day (past its reset, UntilReset(false))
         /// they start again, from the first floor; its ranking's points (RankPoints) keep the week's.</summary>
         static void DailyDungeonDay(Character c)
         {
@@ -1742,6 +1743,7 @@ namespace Servers
             c.DailyReruns = 0;
             c.DailyPoint = 0;
             c.TowerEntries = 0;
+            c.TowerRepairs = 0;
         }
 
         /// <summary>The guild tower's free entries left today (TowerFree a day, as the daily dungeon's retries).</summary>
@@ -1987,7 +1989,7 @@ namespace Servers
         const uint DungeonType = 1;   // the daily dungeon's type (its name, dungeon_name_1) in its menu and its floors' ends
 
         /// <summary>A floor's end noti: cleared (its round, 100 gold; a labyrinth floor the gold its menu shows; a daily or
-        /// labyrinth floor its points, the player on to the next; a tower floor its points in the tower's attacks, RT_Tower_Attack) or given up (round 0).</summary>
+        /// labyrinth floor its points, the player on to the next) or given up (round 0); a tower floor's score (its mobs' HP lost) in the tower's attacks, RT_Tower_Attack, either way.</summary>
         static void EndFloor(Session s, bool clear)
         {
             Character c = s.Account.Selected;
@@ -1998,7 +2000,6 @@ namespace Servers
             // A labyrinth floor cleared above the held one is held from now (the old one's dust gathered first).
             if (clear && s.RoomType == RoomType.LABYRINTH && floor > c.HeldFloor) { Gather(c); c.HeldFloor = floor; c.DustSince = DateTime.UtcNow; }
             if (clear && s.RoomType == RoomType.LABYRINTH) c.RankPoints[(uint)RankType.LABYRINTH] = c.RankPoints.GetValueOrDefault((uint)RankType.LABYRINTH) + point;
-            if (clear && s.RoomType == RoomType.GUILD_TOWER) c.RankPoints[(uint)RankType.RT_Tower_Attack] = c.RankPoints.GetValueOrDefault((uint)RankType.RT_Tower_Attack) + point;
             if (clear && s.RoomType == RoomType.DAILY)
             {
                 DailyDungeonDay(c);
@@ -2014,6 +2015,7 @@ namespace Servers
             // A tower floor's result scores the HP its mobs lost: what they had when they appeared (Floor), what they have left (none on a clear).
             uint startHp = (uint)Data.Mobs(s.StageIndex).Sum(m => m.hp);
             uint endHp = clear ? 0 : FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> left) ? (uint)left.Values.Sum(hp => hp) : startHp;
+            if (s.RoomType == RoomType.GUILD_TOWER) c.RankPoints[(uint)RankType.RT_Tower_Attack] = c.RankPoints.GetValueOrDefault((uint)RankType.RT_Tower_Attack) + startHp - endHp;
             if (s.RoomType == RoomType.GUILD_TOWER)
                 s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp, endHp, maxHp = startHp }));
             else

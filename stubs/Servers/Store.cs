@@ -23,14 +23,14 @@ namespace Servers
         public List<RuneInfo> Runes = new List<RuneInfo>();   // two sets of four slots
         public bool Blessed;   // the level-up blessing's package bought
         public HashSet<uint> BlessTaken = new HashSet<uint>();   // the blessing's levels whose reward was taken
-        public uint DailyFloor = 1, DailyReruns, DailyPoint, LabyrinthFloor = 1, TowerEntries;   // the daily dungeon's and the labyrinth's next floor, the daily retries, today's daily points and guild tower entries
+        public uint DailyFloor = 1, DailyReruns, DailyPoint, LabyrinthFloor = 1, TowerEntries, TowerRepairs;   // the daily dungeon's and the labyrinth's next floor, the daily retries, today's daily points, guild tower entries and free tower repairs
         public uint HeldFloor, DustStock;   // the labyrinth's held floor (its highest cleared) and the fairy dust it gathered (Game.Gather)
         public DateTime DustSince;   // when the held floor's hour of fairy dust began
         public Dictionary<uint, uint> RankPoints = new Dictionary<uint, uint>();   // the points played, by RankType
         public Dictionary<uint, (uint Kills, uint Deaths, uint Wins, uint Losses)> Ladder = new Dictionary<uint, (uint Kills, uint Deaths, uint Wins, uint Losses)>();   // by a ladder's RankType: its matches' kills and deaths (Game.LadderRecord), wins and losses
         public List<uint> CraftList = new List<uint>(), RuneList = new List<uint>();   // the workshop's and the rune shop's recipes, a slot each
         public DateTime CraftMade, RuneMade;   // when each list was drawn
-        public DateTime DailyDungeonDay;   // the day (UTC) of DailyFloor, DailyReruns, DailyPoint and TowerEntries (Game.DailyDungeonDay)
+        public DateTime DailyDungeonDay;   // the day (UTC) of DailyFloor, DailyReruns, DailyPoint, TowerEntries and TowerRepairs (Game.DailyDungeonDay)
         public HashSet<(uint, DateTime)> Crafted = new HashSet<(uint, DateTime)>();   // the workshop's slots crafted, each with its list's CraftMade
     }
 
