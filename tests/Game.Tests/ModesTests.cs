@@ -57,7 +57,7 @@ public class ModesTests : IClassFixture<ModesPlay>
 
     // The daily dungeon's day, on the stand-in's own game and community servers in this process (a day can't pass in a playthrough): a
     // character's next floor, retries and today's points hold within the day, and on another day (its points of yesterday) start again;
-    // its points in the week's ranking stay. So do its guild tower's free entries; past them an entry costs gems, refused when short.
+    // its points in the week's ranking stay. So do its guild tower's free entries and free repairs; past them an entry costs gems, refused when short.
     [Fact]
     public void DailyDungeonStartsAgainOnANewDay()
     {
@@ -75,6 +75,9 @@ public class ModesTests : IClassFixture<ModesPlay>
             Servers.Character c = account.Selected;
             account.Guild = new Servers.Guild();
             c.RankPoints[(uint)obritia.Common.RankType.DAILY_DUNGEON] = 500;   // the week's, yesterday's 300 among them
+            account.Guild.Towers[0].status = 2;   // a fallen floor's free repair, today's
+            player.Send(MessageId.REPAIR_GUILD_TOWER_REQ, new RepairGuildTowerReq { floor = 1 });
+            player.Read<RepairGuildTowerAns>();
             foreach (int day in new[] { 0, -1 })
             {
                 c.DailyDungeonDay = System.DateTime.UtcNow.Date.AddDays(day);
@@ -89,7 +92,7 @@ public class ModesTests : IClassFixture<ModesPlay>
                 Assert.Equal(500u, ranking.Read<RankRangeAns>().myRank.point);
                 player.Send(MessageId.GUILD_TOWER_INFO_REQ, new GuildTowerInfoReq());
                 GuildTowerInfoAns tower = player.Read<GuildTowerInfoAns>();
-                Assert.Equal(day == 0 ? (0u, 10u) : (5u, 0u), (tower.towerRestPlayCount, tower.towerPlayGemCost));
+                Assert.Equal(day == 0 ? (0u, 10u, 1u) : (5u, 0u, 0u), (tower.towerRestPlayCount, tower.towerPlayGemCost, tower.towerRecoverCount));
             }
             c.TowerEntries = 5;
             account.Wallet.Single(i => i.itemType == Servers.Store.Gem).stackCount = 15;

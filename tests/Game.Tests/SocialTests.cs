@@ -364,11 +364,11 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[5].GuildNameValue: Knights")
             || (Shown("Game_Dialog_Tower_Result(Clone)") && !Engine.Command("send Game_Dialog_Tower_Result(Clone) onCloseButton")), "back in the tower's lobby");
         BackToVillage();
-        // The contribution's attacks rank the members' tower points (the floor's), its donations what each member gave.
+        // The contribution's attacks rank the members' tower points (the floors' scores), its donations what each member gave.
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildContribute");
-        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].TPValue: 100"), "the contribution's attacks");
+        Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].TPValue: 900"), "the contribution's attacks");
         Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
         Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's donations");
         BackToVillage();
@@ -592,8 +592,8 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
     }
 
     // Guild tower: a floor another member gave up has fallen; the master's management repairs it (RepairGuildTowerReq),
-    // and the guild dialog's contribution opens the tower's contribution menu: its attacks rank the members by their tower
-    // floors' points, its donations by what they gave; the tower's guild ranking ranks the guilds by their members' attack points.
+    // (its free one the master's today), and the guild dialog's contribution opens the tower's contribution menu: its attacks rank the members by their tower
+    // floors' scores, its donations by what they gave; the tower's guild ranking ranks the guilds by their members' attack points.
     [Fact]
     public void FallenTowerFloorIsRepairedAndTheContributionOpens()
     {
@@ -621,9 +621,13 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
             member.Read<obritia.Game.EndStageAns>();
             pal.Send(MessageId.GAME_RANK_RANGE_REQ, new obritia.Game.RankRangeReq { rankType = (uint)RankType.RT_Tower_Guild, startRank = 1, endRank = 1 });
             obritia.Game.RankInfo top = pal.Read<obritia.Game.RankRangeAns>().infos[0];   // the guilds' ranking (the tower lobby's)
-            Assert.True(top.guildName == "Rankers" && top.point == 100);
+            Assert.True(top.guildName == "Rankers" && top.point == 900);   // the clear's score, the floor's HP
             member.Send(MessageId.ENTER_ROOM_REQ, new obritia.Game.EnterRoomReq { type = obritia.Game.RoomType.GUILD_TOWER, levelIndex = stage });
             member.Read<obritia.Game.EnterRoomAns>();
+            member.Send(MessageId.LOAD_SCENE_COMPLETE_REQ, new obritia.Game.LoadSceneCompleteReq());   // a hit landed (300 HP, at the start level 30), then given up
+            uint mob = member.Read<obritia.Game.SpawnObjectNoti>().objects[0].objectId;
+            member.Send(MessageId.HIT_REQ, new obritia.Game.HitReq { objectId = member.Csn, targets = { new obritia.Game.HitReq.TargetInfo { objectId = mob } } });
+            member.Read<obritia.Game.DamageNoti>();
             member.Send(MessageId.END_STAGE_REQ, new obritia.Game.EndStageReq { endType = obritia.Game.EndStageReq.EndType.Give });
             member.Read<obritia.Game.EndStageAns>();
         }
@@ -648,13 +652,14 @@ public class GuildRanksTests : IClassFixture<GuildRanksPlay>
         Command("send Menu_GuildTower(Clone) OnStartButton");
         Until(() => Shown("Menu_GuildTowerList(Clone)/_defenderName: Ranker"), "the tower's floors");
         FloorReadsFull();   // the repaired floor
+        Assert.Equal(1, GuildTowerUpgradeDialogController.my_tower_recover_count);   // the day's free repair taken: the management offers it no more
         BackToVillage();
 
         Command("send Game_Village(Clone) onGuildShortcut");
         Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Ranker"), "the guild dialog");
         Command("send Dialog_Guild(Clone) OnGuildContribute");
         Until(() => Shown("Menu_GuildTower(Clone)/_titleText: Contribution"), "the contribution menu");
-        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: TowerMember") && Shown("_guildtowerRankItems[0].TPValue: 100"), "the attacks: the floor cleared");
+        Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: TowerMember") && Shown("_guildtowerRankItems[0].TPValue: 1200"), "the attacks: the floor cleared, the give-up's hit");
         Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
         Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: TowerMember") && Shown("_guildtowerRankItems[0].TPValue: 500"), "the donations: the gold given");
         BackToVillage();
