@@ -2015,9 +2015,11 @@ namespace Servers
             // A tower floor's result scores the HP its mobs lost: what they had when they appeared (Floor), what they have left (none on a clear).
             uint startHp = (uint)Data.Mobs(s.StageIndex).Sum(m => m.hp);
             uint endHp = clear ? 0 : FloorMobs.TryGetValue(s.Room, out Dictionary<uint, uint> left) ? (uint)left.Values.Sum(hp => hp) : startHp;
-            if (s.RoomType == RoomType.GUILD_TOWER) c.RankPoints[(uint)RankType.RT_Tower_Attack] = c.RankPoints.GetValueOrDefault((uint)RankType.RT_Tower_Attack) + startHp - endHp;
             if (s.RoomType == RoomType.GUILD_TOWER)
+            {
+                c.RankPoints[(uint)RankType.RT_Tower_Attack] = c.RankPoints.GetValueOrDefault((uint)RankType.RT_Tower_Attack) + startHp - endHp;
                 s.SendAfter("GUILD_TOWER_END_NOTI", Answers.Msg<GuildTowerEndNoti>(new { clearRewards = rewards, startHp, endHp, maxHp = startHp }));
+            }
             else
             {
                 s.SendAfter("END_GAME_NOTI", Answers.Msg<EndGameNoti>(new
