@@ -40,11 +40,11 @@ public class ModesTests : IClassFixture<ModesPlay>
         Until(() => Shown("Menu_Daily(Clone)/_contentText: " + Left(true)) && Shown("Menu_Daily(Clone)/_currRestTime: " + Left(false)), "its season's and its day's time left");
         Until(() => Shown("Menu_Daily(Clone)/_rankItems[5].NameValue: Moder") && Shown("Menu_Daily(Clone)/_rankItems[0].RankValue: 1"), "the ranking's first page");
         Command("send Menu_Daily(Clone) onRewardButton");
-        Until(() => Shown("Menu_Daily(Clone)/_rrdRows[1].RankText: 2nd~10") && Shown("Menu_Daily(Clone)/_rrdRows[2].ValuableText: 1000"), "the server's rank reward tiers");
+        Until(() => Shown("_rrdRows[1].RankText: 2nd~10") && Shown("_rrdRows[2].ValuableText: 1000"), "the server's rank reward tiers");
         DialogBackgroundHelper rewards = GameObject.Find("Menu_Daily(Clone)").GetComponent<DailyDungeonController>()._rankRewardDialogContent;
         Assert.True(Engine.Tap(rewards.DB._buttons[0].Button.gameObject));
         Until(() => rewards.DB == null, "the rank reward list closed");
-        Assert.False(Shown("_rrdTitleRank"));
+        Assert.False(Shown("_rrdTitleRank") || Shown("_rrdRow"));
         Command("send Menu_Daily(Clone) onStartNext");
         FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
         uint gems = JDGameData.Gem;
@@ -899,10 +899,10 @@ public class ModesTests : IClassFixture<ModesPlay>
             foreach (string list in room == 0 ? new string[0] : new[] { "OnRewardButton", "OnSeasonRewardButton" })
             {
                 Command("send Menu_DeathMatch(Clone) " + list);
-                Until(() => lists.DB != null && Shown("Menu_DeathMatch(Clone)/_rrdRows[0].ValuableText") && !UIManager.instance.blockInput, "the reward list");
+                Until(() => lists.DB != null && Shown("_rrdRows[0].ValuableText") && !UIManager.instance.blockInput, "the reward list");
                 Assert.True(Engine.Tap(lists.DB._buttons[0].Button.gameObject));
                 Until(() => lists.DB == null, "the reward list closed");
-                Assert.False(Shown("_rrdTitleRank"));
+                Assert.False(Shown("_rrdTitleRank") || Shown("_rrdRow"));
             }
             Command("send Menu_DeathMatch(Clone) onStartButton");
             Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
