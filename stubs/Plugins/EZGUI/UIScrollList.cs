@@ -96,6 +96,7 @@ public class UIScrollList : MonoBehaviour
 		position = Mathf.Clamp(position, 0, m_items.Count);
 		m_items.Insert(position, item);
 		item.transform.parent = transform;
+		item.gameObject.SetActive(true);
 		UIListItemContainer c = item as UIListItemContainer;
 		if (c != null)
 			c.m_list = this;
@@ -127,7 +128,10 @@ public class UIScrollList : MonoBehaviour
 		if (destroy)
 			Destroy(item.gameObject);
 		else
+		{
 			item.transform.parent = null;
+			item.gameObject.SetActive(false);
+		}
 		RepositionItems();
 	}
 
