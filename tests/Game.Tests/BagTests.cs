@@ -146,6 +146,8 @@ public class BagTests
             TapDialog("modify_dialog_enchant_normal_title", 1);
             Until(() => JDGameData.GetSelCharItem(300101u) == null && JDGameData.GetSelCharItem(200101u).exp == 20, "the helmet enchanted with the chest");
             Assert.True(Shown("Menu_Modify(Clone)/_enchantEnchantText: 0/10") && Shown("Menu_Top(Clone)/_goldButton/spriteText: 10805") && !Shown("_enchantNormalDialogContentText"));
+            Assert.False(Shown("_enchantNormalDialogDailyCheckButton"));   // nor its check
+            Assert.DoesNotContain(Engine.ScreenTexts(), t => t.StartsWith("_invenItemPrefab(Clone)"));   // the chest's emptied row is in no list
             // Its notice reads the normal state's exp: all of it.
             Until(() => Shown("Banner_Notice(Clone)/Text: Enchant EXP +100%"), "the enchant's notice");
 
