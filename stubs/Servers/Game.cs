@@ -658,8 +658,12 @@ namespace Servers
             // A guild's tower: its floors shown to its members, who give the items of a level's cost
             // (GuildTowerUpgradeCost) until it is paid and the floor goes a level up, and who mend a broken floor (for gems, or free: each character's
             // free repairs counted a day, as its entries are, and answered in the info).
-            server.On<GuildTowerInfoReq>((s, req) => s.Account.Guild == null ? Answers.Msg<GuildTowerInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB })
-                : Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = TowerRest(s.Account.Selected), towerPlayGemCost = TowerRest(s.Account.Selected) > 0 ? 0 : TowerGem, towerRecoverCount = s.Account.Selected.TowerRepairs }));
+            server.On<GuildTowerInfoReq>((s, req) =>
+            {
+                if (s.Account.Guild == null) return Answers.Msg<GuildTowerInfoAns>(new { errorCode = ErrorCode.COMMON_NOT_EXISTED_IN_DB });
+                uint rest = TowerRest(s.Account.Selected);   // the day's entries and free repairs (DailyDungeonDay) first
+                return Answers.Msg<GuildTowerInfoAns>(new { guildTowerInfos = s.Account.Guild.Towers, seasonId = 1, towerRestPlayCount = rest, towerPlayGemCost = rest > 0 ? 0 : TowerGem, towerRecoverCount = s.Account.Selected.TowerRepairs });
+            });
             server.On<UpgradeGuildTowerReq>((s, req) =>
             {
                 GuildTowerInfo t = s.Account.Guild?.Towers.FirstOrDefault(x => x.floor == req.floor);

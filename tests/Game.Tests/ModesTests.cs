@@ -44,7 +44,7 @@ public class ModesTests : IClassFixture<ModesPlay>
         DialogBackgroundHelper rewards = GameObject.Find("Menu_Daily(Clone)").GetComponent<DailyDungeonController>()._rankRewardDialogContent;
         Assert.True(Engine.Tap(rewards.DB._buttons[0].Button.gameObject));
         Until(() => rewards.DB == null, "the rank reward list closed");
-        Assert.False(Shown("_rrdTitleRank") || Shown("_rrdRow"));
+        Assert.False(Shown("_rrd"));   // nor its titles and rows
         Command("send Menu_Daily(Clone) onStartNext");
         FloorStarted(() => JDConfig.Instance.IsDailyDungeon());
         uint gems = JDGameData.Gem;
@@ -902,7 +902,7 @@ public class ModesTests : IClassFixture<ModesPlay>
                 Until(() => lists.DB != null && Shown("_rrdRows[0].ValuableText") && !UIManager.instance.blockInput, "the reward list");
                 Assert.True(Engine.Tap(lists.DB._buttons[0].Button.gameObject));
                 Until(() => lists.DB == null, "the reward list closed");
-                Assert.False(Shown("_rrdTitleRank") || Shown("_rrdRow"));
+                Assert.False(Shown("_rrd"));   // nor its titles and rows
             }
             Command("send Menu_DeathMatch(Clone) onStartButton");
             Until(() => Shown("Dialog_Background_Square(Clone)/_buttons[1].Button/_buttons[1].ValueText: 1") && !UIManager.instance.blockInput, "the match dialog");
