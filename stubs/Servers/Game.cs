@@ -21,6 +21,7 @@ namespace Servers
         static uint _roomNo = 100;
         const uint RuneRefreshGem = 10, CraftRefreshGem = 10;   // a new rune shop or workshop list before its time
         const int RuneSlots = 6, CraftSlots = 4;   // the recipes a list holds (the rune shop's panels, the workshop's entries)
+        const uint ChangeStones = 1, ChangeGold = 1000;   // a material change (Stones): the stones of a grade it takes for one of the next, its gold a grade of the one made
         // A stage's entry in energy (campaign normal and hard, crack, daily dungeon, labyrinth) and a daily dungeon's rerun in gems, as
         // EnterRoomAns.PriceContext gives them; a pass ticket sweeps a cleared stage for its entry's energy.
         const uint NormalEnergy = 5, HardEnergy = 8, CrackEnergy = 5, DailyEnergy = 5, LabyrinthEnergy = 5, RerunGem = 10, PassTicket = 3800001;
@@ -543,7 +544,8 @@ namespace Servers
             });
             // The workshop makes the equipment of ItemDataTable (categories 1 to 10) for 100 gold a level: its list, CraftSlots of them
             // drawn (ShopList), lasts an hour; a refresh for gems draws it anew. A slot crafted is crafted (recipeNo 0, CraftController's
-            // Completed) until its list is drawn anew.
+            // Completed) until its list is drawn anew. The slots after its entries are its material changes, each a stone into the next
+            // grade's (Stones, ChangeStones, ChangeGold), never crafted.
             server.On<CraftListReq>((s, req) => req.gemRefresh && !Store.Pay(s.Account, Store.Gem, CraftRefreshGem)
                 ? Answers.Msg<CraftListAns>(new { errorCode = NotEnough(Store.Gem) }) : Answers.Msg<CraftListAns>(new
             {
@@ -551,12 +553,26 @@ namespace Servers
                 recipes = s.Account.Selected.CraftList.Select(t => Recipes().First(r => r.U("itemType") == t)).Select((r, i) => new
                 {
                     slotNo = i + 1, recipeNo = s.Account.Selected.Crafted.Contains(((uint)i + 1, s.Account.Selected.CraftMade)) ? 0 : r.U("itemType"), goldCost = 100 * Math.Max(1, r.U("itemLevel")), itemInfo = Store.NewItem(r.U("itemType"), 1), maxOptionCount = 2,
-                }).ToList(),
+                }).Cast<object>().Concat(Stones().Skip(1).Select((t, i) => new
+                {
+                    slotNo = CraftSlots + i + 1, recipeNo = t, goldCost = ChangeGold * Grade(t), itemInfo = Store.NewItem(t, 1), materials = new[] { Store.NewItem(Stones()[i], ChangeStones) },
+                })).ToList(),
                 restGem = Store.Rest(s.Account, Store.Gem),
             }));
             server.On<CraftReq>((s, req) =>
             {
                 Character c = s.Account.Selected;
+                if (req.slotNo > CraftSlots)
+                {
+                    // A change: its stones checked before its gold is paid (a refusal changes nothing); the made stone as Gain gives it (the client adds it to its stack).
+                    uint from = Stones().ElementAtOrDefault((int)req.slotNo - CraftSlots - 1), to = Stones().ElementAtOrDefault((int)req.slotNo - CraftSlots);
+                    ItemInfo stone = Store.Item(c, from);
+                    if (to == 0) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
+                    if ((stone?.stackCount ?? 0) < ChangeStones) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.LHS_ERR_ITEM_NOT_ENOUGH });
+                    if (!Store.Pay(c.Owner, Store.Gold, ChangeGold * Grade(to))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
+                    if ((stone.stackCount -= ChangeStones) == 0) c.Items.Remove(stone);
+                    return Answers.Msg<CraftAns>(new { changedItems = new[] { stone }, itemInfo = Store.Gain(c, to, 1), rest = Store.Rest(c.Owner, Store.Gold) });
+                }
                 TableRow r = Recipes().FirstOrDefault(x => x.U("itemType") == req.itemType);
                 if (r == null || c.Crafted.Contains((req.slotNo, c.CraftMade))) return Answers.Msg<CraftAns>(new { errorCode = ErrorCode.INVALID_REQUEST });
                 if (!Store.Pay(c.Owner, Store.Gold, 100 * Math.Max(1, r.U("itemLevel")))) return Answers.Msg<CraftAns>(new { errorCode = NotEnough(Store.Gold) });
@@ -1576,6 +1592,12 @@ namespace Servers
         static uint Stone(uint itemType)
         {
             return Data.Rows("ItemDataTable").FirstOrDefault(r => r.U("category") == 31 && r.U("grade") == Grade(itemType))?.U("itemType") ?? 0;
+        }
+
+        /// <summary>The stones (ItemDataTable's category 31 but the rune material) by their grade, lowest first.</summary>
+        static List<uint> Stones()
+        {
+            return Data.Rows("ItemDataTable").Where(r => r.U("category") == 31 && r.U("itemType") != RuneDust).OrderBy(r => r.U("grade")).Select(r => r.U("itemType")).ToList();
         }
 
         /// <summary>JewelEquipCostTable's row for a jewel's level: the number at the end of its itemName, 1 to the last row.</summary>
