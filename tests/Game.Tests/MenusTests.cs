@@ -420,6 +420,29 @@ public class MenusTests
     }
 
     [Fact]
+    public void TheWorkshopChangesAStoneIntoTheNextGradesForItsGoldAndRefusesTooFewStones()
+    {
+        using (new Playthrough())
+        {
+            PastTheSalesPopup("MenusChange");
+            Playthrough.Until(() => Time.time > 5f, "5 s in the game");
+            Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
+            Playthrough.Until(() => Playthrough.Shown("_cdChangeRecipes[1].ChangeButton"), "the workshop's list");
+            // The stones 3010000..3050000 in grade order: a new character's one 3020000 and one 3040000 (Data/start.json).
+            Func<string, bool> counts = c => Enumerable.Range(0, 5).All(i => Playthrough.Shown("_cdMaterialIcons[" + i + "].CurrCount: " + c[i]));
+            Playthrough.Command("send Menu_Craft(Clone) onChangeMatButton");
+            Playthrough.Until(() => counts("01010") && Playthrough.Shown("_cdChangeRecipes[1].FromMat.CurrCount: 1/1"), "the change dialog");
+            // The second recipe changes the 3020000 into a 3030000 for 2000 gold.
+            Playthrough.Command("send Menu_Craft(Clone) onChangeMatButton1");
+            Playthrough.Until(() => counts("00110") && Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 9000"), "the stone changed");
+            // Again, with no 3020000 left: refused, nothing changes.
+            Playthrough.Command("send Menu_Craft(Clone) onChangeMatButton1");
+            Playthrough.Until(() => Playthrough.Shown("_ContentText: " + TorchStringTable.Instance.GetString(ErrorDialog.GetStringKeyByErrorCode(ErrorCode.LHS_ERR_ITEM_NOT_ENOUGH))), "the refusal");
+            Assert.True(counts("00110") && Playthrough.Shown("Menu_Top(Clone)/_goldButton/spriteText: 9000"));
+        }
+    }
+
+    [Fact]
     public void TheShopsGoldTabSellsGoldForGems()
     {
         using (new Playthrough())
