@@ -427,7 +427,8 @@ public class MenusTests
             PastTheSalesPopup("MenusChange");
             Playthrough.Until(() => Time.time > 5f, "5 s in the game");
             Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
-            Playthrough.Until(() => Playthrough.Shown("_cdChangeRecipes[1].ChangeButton"), "the workshop's list");
+            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
+            Assert.False(Playthrough.Shown("_cdChangeRecipes"));   // the list fills the change dialog, not yet shown
             // The stones 3010000..3050000 in grade order: a new character's one 3020000 and one 3040000 (Data/start.json).
             Func<string, bool> counts = c => Enumerable.Range(0, 5).All(i => Playthrough.Shown("_cdMaterialIcons[" + i + "].CurrCount: " + c[i]));
             Playthrough.Command("send Menu_Craft(Clone) onChangeMatButton");
