@@ -294,6 +294,16 @@ public class MenusTests
         Playthrough.Until(() => !Playthrough.Shown("Dialog_Sales(Clone)"), "the sales popup closed");
     }
 
+    /// <summary>Past the sales popup and into the workshop, its list shown.</summary>
+    static void IntoTheWorkshop(string name)
+    {
+        PastTheSalesPopup(name);
+        // The workshop asks for its list at most every 5 s of the game's clock: no player is there sooner.
+        Playthrough.Until(() => Time.time > 5f, "5 s in the game");
+        Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
+        Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
+    }
+
     [Fact]
     public void TheSkillMenuLearnsAndEquipsASkillPutsOnARuneAndListsTheRuneShop()
     {
@@ -379,11 +389,7 @@ public class MenusTests
     {
         using (new Playthrough())
         {
-            PastTheSalesPopup("MenusCraft");
-            // The workshop asks for its list at most every 5 s of the game's clock: no player is there sooner.
-            Playthrough.Until(() => Time.time > 5f, "5 s in the game");
-            Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
+            IntoTheWorkshop("MenusCraft");
             var made = System.Diagnostics.Stopwatch.StartNew();
             CraftController craft = UnityEngine.Object.FindObjectOfType<CraftController>();
             RecipeInfo first = craft._craftEntries[0].Info;
@@ -424,10 +430,7 @@ public class MenusTests
     {
         using (new Playthrough())
         {
-            PastTheSalesPopup("MenusChange");
-            Playthrough.Until(() => Time.time > 5f, "5 s in the game");
-            Playthrough.Command("send Game_Village(Clone) onWorkshopShortcut");
-            Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_craftEntries[1].EntryName"), "the workshop's list");
+            IntoTheWorkshop("MenusChange");
             Assert.False(Playthrough.Shown("_cdChangeRecipes"));   // the list fills the change dialog, not yet shown
             // The stones 3010000..3050000 in grade order: a new character's one 3020000 and one 3040000 (Data/start.json).
             Func<string, bool> counts = c => Enumerable.Range(0, 5).All(i => Playthrough.Shown("_cdMaterialIcons[" + i + "].CurrCount: " + c[i]));
