@@ -377,11 +377,12 @@ public class AccountManager : MonoBehaviour
         JDSaveData_v1.PerCharData selectedChar = null;
         yield return StartCoroutine(Network.Instance.RPC_CharListReq(rpc));
         
-        // A failed character-list request still falls through to OnLoginComplete below. Then both
-        // the fail and the OK callbacks run, and no slot is saved.
+        // A failed character-list request calls only the fail callback and stops here. No slot
+        // is saved.
         if (rpc._errorCode != RPCContext.RPCError.OK)
         {
             CallOnLoginFailed((rpc._errorCode == RPCContext.RPCError.SOCKET_ERROR) ? ErrorCode.ERRORCODE_CLIENT_FAIL_CONNECT : ErrorCode.ERRORCODE_CLIENT_FAIL_CONNECT_LOGIN_SERVER);
+            yield break;
         }
         else
         {
@@ -389,7 +390,7 @@ public class AccountManager : MonoBehaviour
             selectedChar = SetCharList(ans);
         }
 
-        // Null when the list is empty or the request failed. The saved slot is then left
+        // Null when the list is empty. The saved slot is then left
         // unchanged.
         if (selectedChar != null)
         {
