@@ -42,6 +42,9 @@ public class AchievementListItem : UIListItemContainer
 		[SerializeField] public GameObject	RewardButton;
 		[SerializeField] public SpriteText	Stat;
 
+		private bool	_statBaseSizeSet;
+		private float	_statBaseSize;
+
 		public void	Show(AchivInfo info)
 		{
 			this.showImpl(info.curPoint, info.goalPoint, info.rewarded, info.rewardItemInfo);
@@ -78,16 +81,25 @@ public class AchievementListItem : UIListItemContainer
 			// update icon & stat
 			UInt32 stack = rewardInfo.stackCount;
 			// The font shrinks for long counts, for example 4 points smaller from six digits
-			// (100000) and 2 points smaller from five digits. It shrinks from the current size, so
-			// each repeated Show on the same icon makes the text smaller again.
+			// (100000) and 2 points smaller from five digits. It shrinks from the size the icon
+			// had on its first Show, so repeated Shows on the same icon give the same size.
+			if (!_statBaseSizeSet)
+			{
+				_statBaseSize = Stat.characterSize;
+				_statBaseSizeSet = true;
+			}
 			if (stack >= 100000)
 			{
-				Stat.SetCharacterSize(Stat.characterSize - 4.0f);
+				Stat.SetCharacterSize(_statBaseSize - 4.0f);
 			}
 			else
 			if (stack >= 10000)
 			{
-				Stat.SetCharacterSize(Stat.characterSize - 2.0f);
+				Stat.SetCharacterSize(_statBaseSize - 2.0f);
+			}
+			else
+			{
+				Stat.SetCharacterSize(_statBaseSize);
 			}
 			Stat.Text = stack.ToString();
 			
