@@ -42,6 +42,7 @@ public class BannerController : UIStackContent
     }
 
     private LinkedList<BannerInfo> _queued = new LinkedList<BannerInfo> ();
+    private string _tag = "UISTACK_BANNER";
 	
     void Awake()
     {
@@ -117,7 +118,7 @@ public class BannerController : UIStackContent
                     // same tag, so the tag lookup in enqueueBannerImpl finds the new banner.
                     um.RemoveByObject(gameObject);
 
-                    ctrl = onInstantiate(um, bannerObj, bi.PrefabName, bi.Modifier);
+                    ctrl = onInstantiate(um, bannerObj, bi.PrefabName, bi.Modifier, _tag);
                 }));
 
                 // The entry is taken off the queue only after the next banner is created. The
@@ -221,7 +222,7 @@ public class BannerController : UIStackContent
         return ctrl;
     }
 
-    static BannerController onInstantiate(UIStackManager um, GameObject bannerObj, string prefabName, ModifyCallback mc)
+    static BannerController onInstantiate(UIStackManager um, GameObject bannerObj, string prefabName, ModifyCallback mc, string tag)
     {
 		if (bannerObj == null)
 			return null;
@@ -230,12 +231,14 @@ public class BannerController : UIStackContent
 		if (ctrl == null)
 			return null;
 
+		ctrl._tag = tag;
+
 		if (mc != null)
 		{
 			mc(ctrl);
 		}
 
-		um.AddNearest ("UISTACK_BANNER", bannerObj);
+		um.AddNearest (tag, bannerObj);
 		um.Position ();
 		ctrl.play ();
 
@@ -270,13 +273,16 @@ public class BannerController : UIStackContent
 
 				um.InstantiateWithCachedPrefabAsync(prefabName, delegate(GameObject bObj)
 				{
-					var ctrl = onInstantiate(um, bObj, prefabName, mc);
+					var ctrl = onInstantiate(um, bObj, prefabName, mc, tag);
 
 					if (_pendingInfo != null)
 					{
-						foreach (var info in _pendingInfo)
+						if (ctrl != null)
 						{
-							ctrl._queued.AddLast(info);
+							foreach (var info in _pendingInfo)
+							{
+								ctrl._queued.AddLast(info);
+							}
 						}
 
 						_pendingInfo = null;
@@ -408,9 +414,12 @@ public class BannerController : UIStackContent
 
                     if (_pendingInfoAt != null)
                     {
-                        foreach (var info in _pendingInfoAt)
+                        if (commiter != null)
                         {
-                            commiter._queued.AddLast(info);
+                            foreach (var info in _pendingInfoAt)
+                            {
+                                commiter._queued.AddLast(info);
+                            }
                         }
 
                         _pendingInfoAt = null;
