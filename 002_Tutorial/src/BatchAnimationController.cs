@@ -64,7 +64,7 @@ public class BatchAnimationController : BatchAnimationControllable
 			BatchAnimationItem item = BatchItems[i];
 
 			float targetBD = 0.0f;
-			if( item.target != null ) {
+			if( item.target != null && item.type == BatchAnimationType.PLAY ) {
 				targetBD = item.target.GetBatchDuration();
 				// Any looping target makes the whole batch count as looping.
 				if( targetBD == 0.0f ) {
@@ -107,6 +107,7 @@ public class BatchAnimationController : BatchAnimationControllable
 		// setup
 		float waitFor = 0.0f;
 		bool foundLooping = true;
+		bool foundPlay = false;
 		foreach( BatchAnimationItem item in BatchItems ) {
 			float targetBD = 0.0f;
 
@@ -129,6 +130,7 @@ public class BatchAnimationController : BatchAnimationControllable
 					}
 
 					item.target.BatchPlay( playOffset );
+					foundPlay = true;
 					// Stays true only while every PLAY so far has both duration and wait 0; then
 					// the group waits forever as a loop.
 					foundLooping = foundLooping && ( targetBD == 0.0f && item.WaitFor == 0.0f );
@@ -154,9 +156,10 @@ public class BatchAnimationController : BatchAnimationControllable
 			waitFor = Mathf.Max( waitFor, item.WaitFor + targetBD );
 
 			if( !item.StartWithNext ) {
-				yield return new WaitForSeconds( foundLooping ? float.MaxValue : waitFor );
+				yield return new WaitForSeconds( ( foundLooping && foundPlay ) ? float.MaxValue : waitFor );
 				offsetLeft = Mathf.Max( offsetLeft - waitFor, 0.0f );
 				waitFor = 0.0f;
+				foundPlay = false;
 				// Only the items in the group still running are tracked, so BatchStop stops just
 				// those.
 				currItems.Clear();
