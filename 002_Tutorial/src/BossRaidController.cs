@@ -530,9 +530,12 @@ public class BossRaidController : BottomMenuController
 		_pageIndex--;
 
 		// Every page below the current one was fetched on the way down, so this lookup is expected
-		// to hit. If a fetch for an earlier page failed, _pageIndex still moved and this throws
-		// KeyNotFoundException.
-		handleRankRangeAns(_rankRangeCache[_pageIndex]);
+		// to hit. If a fetch for an earlier page failed, _pageIndex still moved, so that page is
+		// requested again.
+		if (_rankRangeCache.ContainsKey(_pageIndex) == false)
+			startGetRankRange(_rankingMode == RaidRankingMode.MODE_PERSONAL);
+		else
+			handleRankRangeAns(_rankRangeCache[_pageIndex]);
 	}
 
 	private void onPageDown()
