@@ -399,7 +399,9 @@ public class CharController : UIStackContent {
 			// The old hero's model is destroyed so refreshSelectClassInfo builds one for the new
 			// class.
 			ObjectManager.Instance.DestroyLocalPC();
-			_charSlots[prevSelSlotNo - 1].Refresh();
+			if (prevSelSlotNo > 0) {
+				_charSlots[prevSelSlotNo - 1].Refresh();
+			}
 			slot.Refresh();
 			refreshSelectClassInfo();
 		}
