@@ -611,6 +611,7 @@ public class CharDetailDialogController : UIStackContent, CommClient.IUIObject
         if (rpc._errorCode != RPCContext.RPCError.OK)
         {
             if (ErrorDialog.CheckDefaultError(rpc._errorCode, null, false, false)) hide();
+            yield break;
         }
 
         CharDetailAns ans = CommClient.Instance.Deserialize<CharDetailAns>(rpc._ans);
