@@ -290,7 +290,7 @@ public class CharStatBuilder
     {
         _baseStat = stat._baseStat;
         _pcLevel = stat._pcLevel;
-        SetItems(stat._items, stat._runeSetNo, stat._runes);
+        SetItems(stat._items ?? new List<ItemInfo>(), stat._runeSetNo, stat._runes);
         SetSkills(stat._skills);
         SetSetItemInfos(stat._setItemInfos);
     }
