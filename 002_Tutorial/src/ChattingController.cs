@@ -356,8 +356,8 @@ public class ChattingController : UIStackContent, CommClient.IUIObject
 							_currChatMode = ChatType.WHISPER;
 							client.ChatWhisperDirty = false;
 							// Reopening on a whisper makes its sender the target, unless the last
-							// whisper was the player's own.
-							if (!item.csn.Equals(JDGameData.GetSelCharNo()))
+							// whisper was the player's own or an error message.
+							if (!item.csn.Equals(0u) && !item.csn.Equals(JDGameData.GetSelCharNo()))
 							{
 								client.AddWhisperTarget(item.csn, item.sender, item.langId);
 							}
