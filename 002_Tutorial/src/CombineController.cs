@@ -171,13 +171,12 @@ public class CombineController : BottomMenuController
                     {
                         if (from_base_value > value)
                         {
-                            // The 0.5 added before the {0:0} format rounds the difference to a
-                            // whole number for display.
-                            DiffText.Text = string.Format("[#FF0000]ⓓ{0:0}[#]", from_base_value - value + 0.5f);
+                            // The {0:0} format rounds the difference to a whole number for display.
+                            DiffText.Text = string.Format("[#FF0000]ⓓ{0:0}[#]", from_base_value - value);
                         }
                         else
                         {
-                            DiffText.Text = string.Format("[#00FF00]ⓤ{0:0}[#]", value - from_base_value + 0.5f);
+                            DiffText.Text = string.Format("[#00FF00]ⓤ{0:0}[#]", value - from_base_value);
                         }
                         DiffText.gameObject.SetActive(true);
                         // The diff label is placed to the right of the value text, so ValueText
@@ -1114,21 +1113,21 @@ public class CombineController : BottomMenuController
                 return;
             }
 
-            instant_price_by_material += SetCombineInstantMaterialUI(idx++, temp.itemType, System.Math.Max(0, (int)temp.stackCount - PridaRix.JDGameData.GetItemCount(temp.itemType)));
+            int material_price = SetCombineInstantMaterialUI(idx++ - none_empty_count, temp.itemType, System.Math.Max(0, (int)temp.stackCount - PridaRix.JDGameData.GetItemCount(temp.itemType)));
+            instant_price_by_material += material_price;
 
-            // This tests the running sum, not this entry's cost, so it only counts entries before
-            // the first one with a price.
-            if (instant_price_by_material == 0)
+            // An entry without a cost leaves its slot to the next row that is shown.
+            if (material_price == 0)
                 ++none_empty_count;
         }
 
-        // Counts the entries that still hold no gem cost; those slots are then hidden, and the
-        // gold and exp rows follow from this index on.
+        // Counts the entries that hold a gem cost; the gold and exp rows follow from this index
+        // on.
         int now_idx = none_empty_count = idx - none_empty_count;
 
         // The dialog has four material slots, Mat1 to Mat4; unused ones are hidden by passing a
         // zero count.
-        for (; idx < 4; ++idx)
+        for (idx = now_idx; idx < 4; ++idx)
         {
             SetCombineInstantMaterialUI(idx, 0, 0);
         }
