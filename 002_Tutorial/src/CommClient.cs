@@ -1730,6 +1730,10 @@ public class CommClient : MonoBehaviour
 			if (ctx.AutoReconnect == false)
 			{
 				ctx._errorCode = RPCContext.RPCError.SOCKET_ERROR;
+				
+				dispatcher_.RemovePacketHandler((ushort)ansId);
+				
+				yield break;
 			}
 			else
 			{
