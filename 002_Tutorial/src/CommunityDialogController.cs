@@ -716,6 +716,7 @@ public class CommunityDialogController : MonoBehaviour, CommClient.IUIObject
         // be sent, no invite is attempted.
         if (!Network.Instance.SendFBUserLoginReq())
         {
+            TorchSpinner.Instance.ShowSpinner(false);
             ErrorDialog.ShowConnectionFailed();
             yield break;
         }
