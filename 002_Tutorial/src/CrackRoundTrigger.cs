@@ -18,7 +18,7 @@ public class CrackRoundTrigger : TorchTrigger
 			if( TimeAttackContext.Instance.IsStarted() )
 			{	
 				TimeAttackContext.Instance.StopTimer(false);
-				TimeAttackContext.Instance.SyncTime( _setTime );
+				TimeAttackContext.Instance.SyncTime( JDConfig.Instance.IsTower() ? _setTimeTower : _setTime );
 				TimeAttackContext.Instance.ResumeTimer();
 			}
 			else
