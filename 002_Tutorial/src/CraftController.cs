@@ -934,6 +934,7 @@ public class CraftController : BottomMenuController
 			yield return new WaitForSeconds(1f);
 		}
 		this._craftRefreshValue.Text = "--:--";
+		yield return new WaitForSeconds(Mathf.Max(0f, this._lastListUpdateTime + LIST_UPDATE_INTERVAL - Time.time));
 		yield return base.StartCoroutine(this.processUpdateCraftList(false));
 		yield break;
 	}
@@ -1043,7 +1044,7 @@ public class CraftController : BottomMenuController
 		for (int k = 0; k < craftEntries2.Length; k++)
 		{
 			CraftController.CraftEntry craftEntry2 = craftEntries2[k];
-			if (defaultEntry == null && !craftEntry2.Completed)
+			if (defaultEntry == null && craftEntry2.Info != null && !craftEntry2.Completed)
 			{
 				defaultEntry = craftEntry2;
 				break;
