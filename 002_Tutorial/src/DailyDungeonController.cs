@@ -120,6 +120,7 @@ public class DailyDungeonController : BottomMenuController
 
 			initializeLobby();
 			_rankRangeCache.Clear();
+			_pageIndex = 1;
 			_rankRewardDialogContent.Hide();
 			_retryDialogContent.Hide();
 
@@ -501,8 +502,15 @@ public class DailyDungeonController : BottomMenuController
 		}
 		--_pageIndex;
 
-		RankRangeAns	ans = _rankRangeCache[_pageIndex];
-		handleRankRangeAns(ans);
+		if (false == _rankRangeCache.ContainsKey(_pageIndex))
+		{
+			startGetRankRange();
+		}
+		else
+		{
+			RankRangeAns	ans = _rankRangeCache[_pageIndex];
+			handleRankRangeAns(ans);
+		}
 	}
 
 	void onPageDown()
@@ -570,9 +578,8 @@ public class DailyDungeonController : BottomMenuController
 			return;
 		}
 
-		// Each answer is cached under the page index current when it arrives. onPageUp reads the
-		// cache without checking, which relies on every lower page having been loaded on the way
-		// down.
+		// Each answer is cached under the page index current when it arrives. A page whose fetch
+		// failed is not cached, so onPageUp requests it again.
 		if (false == _rankRangeCache.ContainsKey(_pageIndex))
 		{
 			_rankRangeCache.Add(_pageIndex, ans);
