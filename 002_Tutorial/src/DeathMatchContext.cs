@@ -572,12 +572,12 @@ public class DeathMatchContext : MonoBehaviour, Network.IRoomHandler
 			break;
 		case DeathMatchEndNoti.Winner.e_Blue:
 			// The value passed is +1 for a win and -1 for a loss from the local player's side.
-			// Here blue wins, so a red local player gets +1, which is the opposite sign of the Red
+			// Here blue wins, so a red local player gets -1, which is the opposite sign of the Red
 			// case below.
-			UIRootController.Instance.EnqueueDeathMatchEnd(_isRedTeam ? 1 : -1, isConsensualEnd);
+			UIRootController.Instance.EnqueueDeathMatchEnd(_isRedTeam ? -1 : 1, isConsensualEnd);
 			break;
 		case DeathMatchEndNoti.Winner.e_Red:
-			UIRootController.Instance.EnqueueDeathMatchEnd(_isRedTeam ? -1 : 1, isConsensualEnd);
+			UIRootController.Instance.EnqueueDeathMatchEnd(_isRedTeam ? 1 : -1, isConsensualEnd);
 			break;
 		// A no-game end shows only a banner and gives no win or loss value.
 		case DeathMatchEndNoti.Winner.e_NoGame:
