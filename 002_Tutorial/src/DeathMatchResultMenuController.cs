@@ -460,6 +460,7 @@ public class DeathMatchResultMenuController : MonoBehaviour
 		if( null != pc )
 			pc.RemoveItemAbnormal();
 		
+		JDConfig.Instance.SetMenuPhase(false, true);
 		showJoystick(true);
 		UIManager.instance.EnableTopMostControl(true);
 		
