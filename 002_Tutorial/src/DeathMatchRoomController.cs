@@ -489,6 +489,7 @@ public class DeathMatchRoomController : MatchRoomController
 		// OK falls through to the answer check below.
 		case RPCContext.RPCError.OK: break; // for next switch
 
+		case RPCContext.RPCError.TIMEOUT:
 		case RPCContext.RPCError.SOCKET_ERROR:
 			{
 				ErrorDialog.ShowCommonError(ErrorCode.ERROR, delegate(DialogBackground temp) {
@@ -828,6 +829,7 @@ public class DeathMatchRoomController : MatchRoomController
 		// A player with no context of their own has nothing to toggle.
 		if (myPlayerInfo == null)
 		{
+			TorchSpinner.Instance.ShowSpinner(false);
 			this._inReadyTransaction = false;
 			yield break; // nothing to do on this machine
 		}
