@@ -46,9 +46,11 @@ public class EffectFactory : MonoBehaviour {
 		}
 
         // With checkDup, an existing pooled copy counts as preloaded; popping it to check removes
-        // it, so it is pushed back through ReturnObject below only when nothing is found.
+        // it, so a found copy is pushed straight back onto its stack.
         if (checkDup) {
-            if (null != getObjectFromPool(prefab.GetInstanceID())) {
+            GameObject pooled = getObjectFromPool(prefab.GetInstanceID());
+            if (null != pooled) {
+                _objPoolDic[prefab.GetInstanceID()].Push(pooled);
                 return;
             }
         }
