@@ -58,7 +58,7 @@ public class ErrorDialog : MonoBehaviour
     public static void ShowNetworkClosed(DialogBackground.DialogCallback callback = null)
     {
         // Only one disconnect dialog may be open at once. Repeated disconnect events are dropped
-        // until the default callback clears the field.
+        // until its callback clears the field.
         if (null != _dbNetClose)
         {
             Debug.Log("closed popup - already show");
@@ -75,8 +75,7 @@ public class ErrorDialog : MonoBehaviour
         if (callback == null)
         {
             // The default path closes the dialog, returns to the village and then releases the
-            // single-instance guard. With a caller-supplied callback the guard is not cleared
-            // here.
+            // single-instance guard. A caller-supplied callback releases it before it runs.
             _dbNetClose._Callback = delegate(DialogBackground temp) { 
 				DialogBackground.DEFAULT_CALLBACK(temp); 
 				SceneManager.Instance.StartCoroutine(SceneManager.Instance.GoToVillage()); 
@@ -85,7 +84,10 @@ public class ErrorDialog : MonoBehaviour
         }
         else
         {
-            _dbNetClose._Callback = callback;
+            _dbNetClose._Callback = delegate(DialogBackground temp) {
+				_dbNetClose = null;
+				callback(temp);
+			};
         }
         _dbNetClose.Apply();
         _dbNetClose.Show(false);
