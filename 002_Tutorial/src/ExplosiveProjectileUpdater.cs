@@ -107,9 +107,9 @@ public class ExplosiveProjectileUpdater : ProjectileBase
 			accumTime += Time.deltaTime;
 		}
 
-		// Explodes when the lifetime ends even if nothing was hit. This needs an owner with a
-		// TorchCharacterController, because CreateExplosion reads its attack.
-		CreateExplosion(_Owner.GetComponent<TorchCharacterController>(), false);
+		// Explodes when the lifetime ends even if nothing was hit. The owner's attack is used
+		// when the owner still has a TorchCharacterController.
+		CreateExplosion(null != _Owner ? _Owner.GetComponent<TorchCharacterController>() : null, false);
 	}
 
     #region [1.3.4 ground collision 추가] 2015-05-20 chasing target and hits target vs moving path and collides wall,ground
@@ -127,6 +127,7 @@ public class ExplosiveProjectileUpdater : ProjectileBase
             return;
         }
 
+        _triggerDetector.EvtCollisionTrigger -= HandleCollision;
         _triggerDetector.EvtCollisionTrigger += HandleCollision;
     }
 
@@ -167,9 +168,9 @@ public class ExplosiveProjectileUpdater : ProjectileBase
             SelfExplosionHandler expHandler = expObj.GetComponent<SelfExplosionHandler>();
             if (null != expHandler)
             {
-                // Damage is worked out here from the owner's attack for this skill, so the
-                // explosion handler receives the final value.
-                expHandler.Initialize(_Owner, _applyAttr, _damageType, ownerController.CalcAttack((int)_skillIndex, _damage));
+                // Damage is worked out here from the owner's attack for this skill when available,
+                // so the explosion handler receives the final value.
+                expHandler.Initialize(_Owner, _applyAttr, _damageType, null != ownerController ? ownerController.CalcAttack((int)_skillIndex, _damage) : _damage);
             }
 
             if (ackGroundCollision)
