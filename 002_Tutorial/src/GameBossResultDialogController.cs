@@ -64,7 +64,7 @@ public class GameBossResultDialogController : UIStackContent
 
 		// Restores the menu phase that showResult set, because the object is destroyed instead of
 		// hidden.
-		JDConfig.Instance.SetMenuPhase(true, false);
+		JDConfig.Instance.SetMenuPhase(false, false);
 	}
 
 	private void OnDisable()
