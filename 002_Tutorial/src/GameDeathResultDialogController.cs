@@ -628,6 +628,7 @@ public partial class GameDeathResultDialogController : UIStackContent
             if (ctx._userErrorCode != (UInt32)ErrorCode.Success)
             {
                 ErrorDialog.ShowCommonError((obritia.Common.ErrorCode)ctx._userErrorCode);
+                UIUtility.SetButtonEnabled(_closeButton, true);
                 yield break;
             }
         }
