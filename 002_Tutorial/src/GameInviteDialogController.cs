@@ -445,9 +445,9 @@ public class GameInviteDialogController : MonoBehaviour, CommClient.IUIObject
 				{
 					SceneManager.PlaceLocalPCForUI();
 					SceneManager.Instance.WarpToOneOnOneRoom(_info.gameServerNo, _roomNo, _matchType);
-					// The shared match type is set to EVENT after the warp call, for one-on-one
-					// only.
-					DeathMatchContext.Instance.MatchType = MatchType.EVENT;
+					// The shared match type is set to the invited match type after the warp call,
+					// for one-on-one only.
+					DeathMatchContext.Instance.MatchType = _matchType;
 				}
 				break;
 			case RoomType.DeathMatchType:
