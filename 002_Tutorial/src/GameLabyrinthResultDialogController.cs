@@ -199,7 +199,7 @@ public class GameLabyrinthResultDialogController : UIStackContent {
 
 			_enterNextButton.Text = string.Format(textTable.GetString("dungeon_start_floor_f") ,endNoti.dailyDungeonCtx.nextFloor.ToString())+"\n ";
 			_enterNextButton.gameObject.SetActive(true);
-			// Shown but left disabled; nothing in this file enables it again.
+			// Shown but left disabled until the score animation ends.
 			UIUtility.SetButtonEnabled(_enterNextButton, false);
 		}
 		UIUtility.SetTextWithIconOnLeft(_enterNextPriceValue, PriceTable.Labyrinth_Energy);
@@ -344,6 +344,9 @@ public class GameLabyrinthResultDialogController : UIStackContent {
 		_scoreReceived.Text = _clearedPoint.ToString();
 		_leftTime.Text = string.Format("{0:0.0}", 0.0f);
 		UIUtility.SetButtonEnabled(_closeButton, true);
+		if (_nextStageIndex != 0) {
+			UIUtility.SetButtonEnabled(_enterNextButton, true);
+		}
 		_enterNextPriceValue.gameObject.SetActive(true);
 	}
 
