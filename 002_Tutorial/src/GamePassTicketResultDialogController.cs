@@ -367,6 +367,9 @@ public class GamePassTicketResultDialogController : MonoBehaviour {
         }
       }
     }
+    else{
+      _avatarPoint.SetActive(false);
+    }
   }
 
   private System.Collections.IEnumerator processScrollToItem() {
