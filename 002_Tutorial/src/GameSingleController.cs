@@ -68,7 +68,9 @@ public class GameSingleController : GameCommonController, CommClient.IUIObject {
           this._rageGaugeBG.TileIndex = 0;
           this._rageGaugeFG.TileIndex = 1;
         }
+        base.RageActive = value;
         this.refreshFlushAnimation();
+        return;
       }
       base.RageActive = value; 
     }
