@@ -25,6 +25,7 @@ public class GroundStickyProjectileUpdater : ProjectileBase {
 		_skillIndex = skillIndex;
 		_comboIndex	= comboIndex;
 		_speedModifier = speedModifier;
+		_critical = critical;
 
 		setHitStatusAttr(owner, skillIndex, attr);
 
