@@ -131,7 +131,7 @@ public class GrowthDialogController : MonoBehaviour
 		bool flag = false;
 		if (_cProductInfo != null)
 		{
-			// flag is computed but nothing reads it.
+			// flag marks a store product with price info; only then is its price looked up.
 			flag = (_cProductInfo.flags.Contains("C") && _cProductInfo.iapPriceInfo != null);
 		}
 
@@ -139,14 +139,17 @@ public class GrowthDialogController : MonoBehaviour
 		this.ProductName.Text = instance.GetString(string.Format("product_{0}", LEVELUP_BLESS_PRODUCT_CODE));
 		this.ProductDesc.Text = instance.GetString(string.Format("pdesc_{0}", LEVELUP_BLESS_PRODUCT_CODE));
 
-		// The buy button and price appear only when the package is unbought and a product exists.
-		// iapPriceInfo is read without a null check.
+		// The buy button appears only when the package is unbought and a product exists; the
+		// price appears only with flag.
 		if (bBuy == false && _cProductInfo != null)
 		{
 			_buyButton.gameObject.SetActive(true);
-			_iapPrice.gameObject.SetActive(true);
-			Hive.MarketProductInfo info = Hive.Instance.GetMarketProductInfo(_cProductInfo.iapPriceInfo.iapId);
-			_iapPrice.Text = HiveUtil.GetIapFormattedPrice(info, _cProductInfo);
+			_iapPrice.gameObject.SetActive(flag);
+			if (flag)
+			{
+				Hive.MarketProductInfo info = Hive.Instance.GetMarketProductInfo(_cProductInfo.iapPriceInfo.iapId);
+				_iapPrice.Text = HiveUtil.GetIapFormattedPrice(info, _cProductInfo);
+			}
 		}
 		else
 		{
