@@ -1686,7 +1686,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 		{
 			if(_tempGuildPlugOn)
 			{
-				if(_tempGuildTowerJoin == 0)
+				if(_tempGuildTowerJoin == 1)
 					ShowGuildTowerJoinDialog();
 				else
 					StartCoroutine(Process_GuildTowerJoinFlag(true));
@@ -1779,12 +1779,12 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			{
 				_tgPlugButton.Text = onOff ? ts.GetString("victory_tower_joinable_on") : ts.GetString("victory_tower_joinable_off");
 				_tempGuildPlugOn = true;
-				// The stored value is the inverse of the state just sent: sending true stores 0,
-				// and sending false stores 1. OnGuildTowerJoin reads 0 to mean the next click
-				// should ask for confirmation before turning participation off. RefreshGuildTab,
-				// however, reads 1 as "on". Any change to this mapping has to keep both readers
+				// The stored value follows the state just sent: sending true stores 1, and
+				// sending false stores 0. OnGuildTowerJoin reads 1 to mean the next click
+				// should ask for confirmation before turning participation off. RefreshGuildTab
+				// also reads 1 as "on". Any change to this mapping has to keep both readers
 				// consistent.
-				_tempGuildTowerJoin = onOff == true ? 0 : 1;
+				_tempGuildTowerJoin = onOff == true ? 1 : 0;
 			}
 		}
 	}
