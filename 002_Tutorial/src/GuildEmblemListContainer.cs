@@ -103,6 +103,7 @@ public class GuildEmblemListContainer : UIListItemContainer
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
 		{
 			TopSelected = true;
+			NotifyTopHandler();
 		}
 	}
 
@@ -111,6 +112,7 @@ public class GuildEmblemListContainer : UIListItemContainer
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
 		{
 			BottomSelected = true;
+			NotifyBottomHandler();
 		}
 	}
 
@@ -140,6 +142,7 @@ public class GuildEmblemListContainer : UIListItemContainer
 			_topEmblemIcon.SetAtlasMappedID(GetEmblemIconNumber(IconNumber));
 			_bottomEmblemIcon.SetAtlasMappedID("0");
 			_topPanel.gameObject.SetActive(true);
+			_bottomPanel.gameObject.SetActive(false);
 		}
 		else
 		{
