@@ -501,6 +501,8 @@ public class GuildTowerDialogController : BottomMenuController
 			{
 				gameObject2.SetActive(value: false);
 			}
+			rankRangeCache.Clear();
+			pageIndex = 1;
 			StartGetRankRange();
 		}
 	}
@@ -586,6 +588,8 @@ public class GuildTowerDialogController : BottomMenuController
 			}
 			myRankForReward = (int)rank;
 			rankTotalForReward = (int)ans.totalCount;
+			_myRankForReward = myRankForReward;
+			_rankTotalForReward = rankTotalForReward;
 		}
 		// Paging never reaches beyond rank 100, whatever totalCount the server reports.
 		currTotalRank = Mathf.Min((int)ans.totalCount, 100);
@@ -649,6 +653,7 @@ public class GuildTowerDialogController : BottomMenuController
 		if (rpc._errorCode != 0 && ErrorDialog.CheckDefaultError(rpc._errorCode))
 		{
 			TorchSpinner.Instance.ShowSpinner(visible: false);
+			guildTowerInfoTransaction = false;
 			yield break;
 		}
 		GuildTowerInfoAns ans = Network.Instance.Deserialize<GuildTowerInfoAns>(rpc._ans);
@@ -656,6 +661,7 @@ public class GuildTowerDialogController : BottomMenuController
 		{
 			ErrorDialog.ShowCommonError(ans.errorCode);
 			TorchSpinner.Instance.ShowSpinner(visible: false);
+			guildTowerInfoTransaction = false;
 			yield break;
 		}
 		switch (infoType)
@@ -807,15 +813,21 @@ public class GuildTowerDialogController : BottomMenuController
 		if (!rankingTransaction && pageIndex != 1)
 		{
 			pageIndex--;
-			// The previous page is always cached, because pages are only reached by stepping
-			// forward from page 1 and each fetch caches its answer.
-			HandleRankRangeAns(rankRangeCache[pageIndex], currentRankType);
+			// A previous page whose fetch failed is not cached, so it is fetched again.
+			if (!rankRangeCache.ContainsKey(pageIndex))
+			{
+				StartGetRankRange();
+			}
+			else
+			{
+				HandleRankRangeAns(rankRangeCache[pageIndex], currentRankType);
+			}
 		}
 	}
 
 	private void OnPageDown()
 	{
-		if (rankingTransaction)
+		if (rankingTransaction || guildTowerInfoTransaction)
 		{
 			return;
 		}
@@ -847,6 +859,8 @@ public class GuildTowerDialogController : BottomMenuController
 			return;
 		}
 		currentType = GuildTowerType.GuildTowerContibute;
+		rankRangeCache.Clear();
+		pageIndex = 1;
 		StartCoroutine(Process_GuildTowerInfo(GuildTowerInfoReq.GuildTowerInfoType.GTT_LobbyInfo, RankType.RT_Tower_Attack));
 		currentRankType = RankType.RT_Tower_Attack;
 	}
@@ -858,6 +872,8 @@ public class GuildTowerDialogController : BottomMenuController
 			return;
 		}
 		currentType = GuildTowerType.GuildTowerContibuteDonation;
+		rankRangeCache.Clear();
+		pageIndex = 1;
 		StartCoroutine(Process_GuildTowerInfo(GuildTowerInfoReq.GuildTowerInfoType.GTT_LobbyInfo, RankType.RT_Tower_Progress));
 		currentRankType = RankType.RT_Tower_Progress;
 	}
