@@ -495,8 +495,8 @@ public class GuildTowerListDialogController : BottomMenuController
 
     public void OnStartGuildTower()
     {
-        // Only the gem balance is checked here, even while free entries remain.
-        if(GuildEmblemManager.Instance.guildTowerInfo.towerPlayGemCost > PridaRix.JDGameData.Gem)
+        // The gem balance is checked only when no free entries remain.
+        if(GuildEmblemManager.Instance.guildTowerInfo.towerRestPlayCount <= 0 && GuildEmblemManager.Instance.guildTowerInfo.towerPlayGemCost > PridaRix.JDGameData.Gem)
         {
             ErrorDialog.ShowCommonError(ErrorCode.NotEnoughGem, null);
             return;
