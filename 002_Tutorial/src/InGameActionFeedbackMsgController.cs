@@ -87,9 +87,12 @@ public class InGameActionFeedbackMsgController : MonoBehaviour
 		if(feedbackContext._multiplierCount > 1)
 		{
 			feedbackContext._remainTime = _msgShowDuration + _msgFadeDuration;
+			feedbackContext._btnMultiplier.gameObject.SetActive(true);
+			feedbackContext._btnCount10.gameObject.SetActive(true);
 			
 			if(feedbackContext._multiplierCount >= 10)
 			{
+				feedbackContext._btnCount1.gameObject.SetActive(true);
 				// The digit atlas is split into 11 cells of about 0.0909 each, and digit d uses
 				// cell d+1. For a count of 23 the tens cell is 3 and the ones cell is 4, giving
 				// offsets of about 0.27 and 0.36.
@@ -199,7 +202,7 @@ public class InGameActionFeedbackMsgController : MonoBehaviour
 				// The slot becomes free for new feedback only when its own fade-out finishes.
 				_feedbackMsgList[i]._case = TorchPCActionFeedbacker.ActionFeedbackCase.e_None;
 				_feedbackMsgList[i]._fadeOutAnim = null;
-				_feedbackMsgList[i]._btnMsg.transform.parent.gameObject.SetActiveRecursively(false);
+				_feedbackMsgList[i]._btnMsg.transform.parent.gameObject.SetActive(false);
 				break;
 			}
 		}
