@@ -184,6 +184,8 @@ public class InputBlockDialogController : MonoBehaviour {
         
         Array.Sort (r, (RaycastHit lhs, RaycastHit rhs) => {return lhs.distance < rhs.distance ? -1 : 1;});
 
+        haveButton = false;
+
         foreach(RaycastHit raycastHit in r) {
 			GameObject gameObj = raycastHit.collider.gameObject;
 			if(gameObj == _blackBackgroundPanel.gameObject ||
@@ -308,8 +310,8 @@ public class InputBlockDialogController : MonoBehaviour {
         obj.transform.localPosition  = temp;
     }
     /// <summary>
-    /// Restores the allowed control's z and removes the delegate from the root IUIObject. A
-    /// delegate added to a child stays registered.
+    /// Restores the allowed control's z and removes the delegate from the root IUIObject and
+    /// from the first IUIObject among its children.
     /// </summary>
     public  void        Hide ()
     {
@@ -321,6 +323,10 @@ public class InputBlockDialogController : MonoBehaviour {
 			IUIObject tempUIObj = _allowedUI.GetComponent(typeof(IUIObject)) as IUIObject;
 			if (tempUIObj != null) {
 				tempUIObj.RemoveInputDelegate(onInput);
+			}
+			IUIObject childUIObj = _allowedUI.gameObject.GetComponentInChildren(typeof(IUIObject)) as IUIObject;
+			if (childUIObj != null) {
+				childUIObj.RemoveInputDelegate(onInput);
 			}
 			
 			_allowedUI = null;
