@@ -278,6 +278,13 @@ public partial class InventoryController : BottomMenuController
 		_inTransaction = false;
 
 		switch(rpc._errorCode) {
+		case RPCContext.RPCError.OK:
+			if(rpc._userErrorCode != 0u) {
+				ErrorDialog.ShowCommonError((ErrorCode)rpc._userErrorCode);
+				yield break;
+			}
+			break;
+
 		case RPCContext.RPCError.SOCKET_ERROR:
 			ErrorDialog.ShowConnectionFailed(new DialogBackground.DialogCallback(SceneManager.Instance.moveToCharScene));
 			yield break;
