@@ -203,10 +203,9 @@ public partial class InventoryController : BottomMenuController
 		if (_statList.Count == 0)
 		{
 			addStatHeader("inven_stat_basic_group");
-			// Adding 0.5 before the "0" format rounds a second time on top of the formatter's own
-			// rounding, so 99.6 appears as 100 and 99.5 as 100.
-			addStatValue("hp", delegate { return String.Format("{0:0}", JDGameData.CharStat.MaxHP + 0.5f); }, 0);
-			addStatValue("mp", delegate { return String.Format("{0:0}", JDGameData.CharStat.MaxMP + 0.5f); }, 1);
+			// The "0" format rounds to the nearest whole number, so 99.6 appears as 100.
+			addStatValue("hp", delegate { return String.Format("{0:0}", JDGameData.CharStat.MaxHP); }, 0);
+			addStatValue("mp", delegate { return String.Format("{0:0}", JDGameData.CharStat.MaxMP); }, 1);
 			addStatValue("inven_stat_hp_regen", delegate { return String.Format("{0:0.0}", ctrl.CalcHpRegen(1.0f)); }, 0);
 			addStatValue("inven_stat_mp_regen", delegate { return String.Format("{0:0.0}", ctrl.CalcMpRegen(1.0f)); }, 1);
 			// The speed row shows run speed scaled by the move-speed rate; getAnimSpeed returns 0
@@ -214,7 +213,7 @@ public partial class InventoryController : BottomMenuController
 			addStatValue("inven_stat_speed", delegate { return String.Format("{0:0.0}", getAnimSpeed()); }, 0); 
 
 			addStatHeader("inven_stat_attack_group");
-			addStatValue("inven_stat_dps", delegate { return String.Format("{0:0}", JDGameData.CharStat.DamagePerSecond + 0.5f); }, 0);
+			addStatValue("inven_stat_dps", delegate { return String.Format("{0:0}", JDGameData.CharStat.DamagePerSecond); }, 0);
 			addStatValue("inven_stat_attack_speed", delegate { return String.Format("{0:0.0}%", JDGameData.CharStat.AttackSpeedRate * 100.0f); }, 1);
 			addStatValue("inven_stat_critical_pct", delegate { return String.Format("{0:0.0}%", JDGameData.CharStat.CritPer * 100.0f); }, 0);
 			addStatValue("inven_stat_critical_damage", delegate { return String.Format("{0:0.0}%", JDGameData.CharStat.CritDmgPer * 100.0f); }, 1);
