@@ -314,6 +314,10 @@ public class IsometricCameraController : MonoBehaviour
 
         foreach (SpriteRoot sprite in _disabledUIList)
         {
+            if (null == sprite)
+            {
+                continue;
+            }
             sprite.enabled = true;
 
             Collider spriteCollider = sprite.transform.GetComponent<Collider>();
