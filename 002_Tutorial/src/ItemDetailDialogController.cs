@@ -650,13 +650,6 @@ public class ItemDetailDialogController : DialogController
 			{
 				DurabilityValue.gameObject.SetActive(false);
 			}
-			// only dungeon selection
-			if (OptionalOption.Length > 0)
-			{
-				ItemDetailListItemContainer optionalOption = Properties.CreateItem(PropertyPrefab) as ItemDetailListItemContainer;
-				optionalOption.InitAsOptionalOption (OptionalOption);
-			}
-
 			foreach (ItemOption jewelOption in _itemInfo.options)
 			{
 				int iconIndex = -1;
@@ -733,6 +726,12 @@ public class ItemDetailDialogController : DialogController
 				// When both entries are the same item instance (same iid), options are compared as
 				// an option change.
 				FillOptionList(PropertyPrefab, Properties, _itemInfo.options, withInfo.options, (_itemInfo.iid == withInfo.iid));
+			}
+			// only dungeon selection
+			if (OptionalOption.Length > 0)
+			{
+				ItemDetailListItemContainer optionalOption = Properties.CreateItem(PropertyPrefab, 0) as ItemDetailListItemContainer;
+				optionalOption.InitAsOptionalOption (OptionalOption);
 			}
 			bool all_options_active = false;
 			if(_itemData.setId > 0)
