@@ -798,9 +798,11 @@ public class LabyrinthController : BottomMenuController
 
         _labyrinthBattleLog = ans;
         _battleLogNotiIcon.SetActive(false);
-        // _labyrinthInfo is used here without a null check. The log button only starts this
-        // request once info has been loaded.
-        _labyrinthInfo.battleLogDirty = false;
+        // _labyrinthInfo may be null here when the last info request failed.
+        if (_labyrinthInfo != null)
+        {
+            _labyrinthInfo.battleLogDirty = false;
+        }
 
         if (ans.battleLogs.Count == 0)
         {
@@ -948,9 +950,15 @@ public class LabyrinthController : BottomMenuController
 
         _pageIndex--;
 
-        // Lower pages are always in the cache, because a page is loaded before the index can move
-        // past it.
-        handleRankRangeAns(_rankRangeCache[_pageIndex]);
+        // A lower page whose fetch failed is not in the cache, so it is requested again.
+        if (!_rankRangeCache.ContainsKey(_pageIndex))
+        {
+            startGetRankRange();
+        }
+        else
+        {
+            handleRankRangeAns(_rankRangeCache[_pageIndex]);
+        }
     }
 
     void onPageDown()
@@ -964,6 +972,12 @@ public class LabyrinthController : BottomMenuController
         int totalPage = (_currTotalRank / 5) + ((_currTotalRank % 5 > 0) ? 1 : 0);
 
         if (_pageIndex >= totalPage)
+        {
+            return;
+        }
+
+        // An uncached page needs the season id from the info answer.
+        if (null == _labyrinthInfo && !_rankRangeCache.ContainsKey(_pageIndex + 1))
         {
             return;
         }
