@@ -615,9 +615,9 @@ public class MailboxDialogController : MonoBehaviour
             // do gacha anim
             TorchItemDef.ItemData gachaItemData = PridaRix.JDItemTable.GetItemData(info.giftType);
 
-            // recvitemData is read without a null check, so this relies on the answer carrying an
-            // item for gacha tickets.
-            if (recvitemData.IsWing() ||
+            // An answer with no known item plays the item change effect instead of the box
+            // animation.
+            if (recvitemData == null || recvitemData.IsWing() ||
                 info.giftType == BRONZE_GACHA_ITEM ||
                 info.giftType == SILVER_GACHA_ITEM ||
                 info.giftType == GOLD_GACHA_ITEM ||
@@ -658,7 +658,7 @@ public class MailboxDialogController : MonoBehaviour
 
                   StartCoroutine(gachaController.ShowEffect(epic));
                   // Waits frame by frame until the gacha animation stops.
-                  while (GachaAnimController.CurrentAnimIsStop())
+                  while (!GachaAnimController.CurrentAnimIsStop())
                   {
                     yield return null;
                   }
