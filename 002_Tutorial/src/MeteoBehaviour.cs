@@ -93,9 +93,9 @@ public class MeteoBehaviour : MonoBehaviour
 
 	Vector3 getMeteoDropPosition()
 	{
-		// Tries up, right, down and left offsets of up to 9 units in turn, casting down from 2
+		// Tries forward, right, back and left offsets of up to 9 units in turn, casting down from 2
 		// units above to find ground within 10 units.
-		Vector3[] checkDir = new Vector3[]{Vector3.up, Vector3.right, Vector3.down, Vector3.left};
+		Vector3[] checkDir = new Vector3[]{Vector3.forward, Vector3.right, Vector3.back, Vector3.left};
 		for(int i=0; i<4; i++)
 		{
 			RaycastHit hitInfo;
