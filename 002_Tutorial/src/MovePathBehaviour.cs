@@ -202,10 +202,15 @@ internal static class ObjectFinder
     {
         TorchCharacterController localPCController = ObjectManager.Instance.GetLocalPCController();
         Seeker componentInCache = UnityExpand.GetComponentInCache<Seeker>(localPCController, true);
-        // GetNewPath only builds the path object. Its vectorPath may still be empty here, which
-        // the check below reports as unreachable.
+        // GetNewPath only builds the path object, so it is queued and waited for here; the claim
+        // keeps its vectorPath valid until the check below has read it.
         Pathfinding.Path newPath = componentInCache.GetNewPath(ObjectManager.Instance.GetLocalPC().position, target.position);
-        return ObjectFinder.IsPcPathToTargetEnable(target, newPath.vectorPath, ignore_range);
+        newPath.Claim(componentInCache);
+        AstarPath.StartPath(newPath, false);
+        AstarPath.WaitForPath(newPath);
+        bool result = ObjectFinder.IsPcPathToTargetEnable(target, newPath.vectorPath, ignore_range);
+        newPath.Release(componentInCache, false);
+        return result;
     }
 
     public static bool IsPcPathToTargetEnable(Transform target, List<Vector3> path, float ignore_range = 5f)
@@ -920,9 +925,8 @@ public class MovePathBehaviour : MonoBehaviour
 				// RotateTowards.
 				this._moveDirection = Vector3.RotateTowards(this._moveDirection, this._targetDirection, this.moveable_obj.rotateSpeed * 0.0174532924f * Time.deltaTime, 1000f);
 			}
-			// Eases toward run speed, then applies MoveSpeedFactor to the result, so the factor
-			// also feeds into the next frame's lerp.
-			this._moveSpeed = this.moveable_obj.MoveSpeedFactor * Mathf.Lerp(this._moveSpeed, this._runSpeed, this.moveable_obj.speedSmoothing * Time.deltaTime);
+			// Eases toward run speed scaled by MoveSpeedFactor.
+			this._moveSpeed = Mathf.Lerp(this._moveSpeed, this.moveable_obj.MoveSpeedFactor * this._runSpeed, this.moveable_obj.speedSmoothing * Time.deltaTime);
 			base.transform.rotation = Quaternion.LookRotation(this._moveDirection);
 			this.MoveTo();
 		}

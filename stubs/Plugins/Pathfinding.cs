@@ -29,6 +29,19 @@ public class AstarPath : MonoBehaviour
 	public void Scan()
 	{
 	}
+
+	/// <summary>Searches p: the straight line from its start to its end point.</summary>
+	public static void StartPath(Pathfinding.Path p, bool pushToFront = false)
+	{
+		p.vectorPath.Clear();
+		p.vectorPath.Add(p.startPoint);
+		p.vectorPath.Add(p.endPoint);
+	}
+
+	/// <summary>Waits until p is searched; StartPath searches at once.</summary>
+	public static void WaitForPath(Pathfinding.Path p)
+	{
+	}
 }
 
 /// <summary>Finds paths for the object it sits on.</summary>
@@ -37,15 +50,14 @@ public class Seeker : MonoBehaviour
 	/// <summary>A path not yet searched: its vectorPath is empty.</summary>
 	public Pathfinding.Path GetNewPath(Vector3 start, Vector3 end)
 	{
-		return new Pathfinding.Path();
+		return new Pathfinding.Path { startPoint = start, endPoint = end };
 	}
 
 	/// <summary>Finds the path from start to end and hands it to callback.</summary>
 	public Pathfinding.Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback)
 	{
 		Pathfinding.Path p = GetNewPath(start, end);
-		p.vectorPath.Add(start);
-		p.vectorPath.Add(end);
+		AstarPath.StartPath(p);
 		if (callback != null)
 			callback(p);
 		return p;
@@ -57,6 +69,8 @@ namespace Pathfinding
 	public class Path
 	{
 		public List<Vector3> vectorPath = new List<Vector3>();
+		public Vector3 startPoint;
+		public Vector3 endPoint;
 		public bool error;
 
 		readonly List<object> m_claimedBy = new List<object>();
