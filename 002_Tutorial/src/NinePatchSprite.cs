@@ -58,9 +58,12 @@ public class NinePatchSprite : MonoBehaviour {
 			var tr = transform.FindChild(string.Format("part_{0}", i));
     		if(null != tr)
     		{
-    			// Destroy is deferred to the end of the frame, so the old parts still exist while
-    			// init adds the new ones.
-    			Destroy(tr.gameObject);
+    			// In play mode Destroy is deferred to the end of the frame, so the old parts still exist
+    			// while init adds the new ones.
+    			if(Application.isPlaying)
+    				Destroy(tr.gameObject);
+    			else
+    				DestroyImmediate(tr.gameObject);
     		}
 		}
 	}
