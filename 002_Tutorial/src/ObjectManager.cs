@@ -254,10 +254,9 @@ public class ObjectManager : MonoBehaviour {
 				dist = (GetLocalPCController().transform.position - charController.transform.position).magnitude 
 					- (ObjectFinder.GetAttackPriority(mobController) * 10f);
 					
-				// Squaring after the subtraction turns a negative result into a positive one, so a
-				// high-priority mob very close by can rank below one whose adjusted distance is
-				// nearer zero.
-				dist *= dist;
+				// The sign is kept when squaring, so a negative adjusted distance still ranks
+				// nearest.
+				dist *= Mathf.Abs(dist);
 			}
 			else
 			{
@@ -639,9 +638,9 @@ public class ObjectManager : MonoBehaviour {
 
 			_maxObjectId = System.Math.Max(_maxObjectId, objectId + 1);
 
-			// Add throws on a duplicate key, so a server ID already in the table makes this spawn
-			// fail after the object has been created.
-			_objectTable.Add(objectId, obj);
+			// The table entry is overwritten when the ID already exists, so a server ID already in
+			// the table does not make this spawn fail after the object has been created.
+			_objectTable[objectId] = obj;
 		}
 
 		return obj;
