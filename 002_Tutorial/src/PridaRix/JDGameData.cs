@@ -2318,13 +2318,13 @@ namespace PridaRix
 		{
 			foreach (TorchItemDef.ItemCategory cateEntry in i_arCategory)
 			{
-				// Checks every category against every new-marked item. Each new iid is expected to
-				// resolve to an item that has table data.
+				// Checks every category against every new-marked item. New iids no longer in the
+				// inventory are skipped; the rest are expected to have table data.
 				foreach (ulong iid in _selCharData.newItemIIDs)
 				{
 					obritia.Common.ItemInfo itemInfo = GetSelCharItem(iid);
 
-					if (cateEntry == TorchItemManager.Instance.GetItemData(itemInfo.itemType).category)
+					if (itemInfo != null && cateEntry == TorchItemManager.Instance.GetItemData(itemInfo.itemType).category)
 					{
 						return true;
 					}
