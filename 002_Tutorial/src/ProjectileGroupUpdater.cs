@@ -118,9 +118,11 @@ public class ProjectileGroupUpdater : ProjectileBase {
 			EffectFactory.Instance.ReturnObject(gameObject);
 		}
 
-		// Divides by timeScale so the timer runs in unscaled time. A timeScale of 0 would give a
-		// division by zero.
-		_currTime += Time.deltaTime / Time.timeScale;
+		// Divides by timeScale so the timer runs in unscaled time. While timeScale is 0 the timer
+		// holds.
+		if( Time.timeScale > 0.0f ) {
+			_currTime += Time.deltaTime / Time.timeScale;
+		}
 	}
 
 	public override void Recycle() {
