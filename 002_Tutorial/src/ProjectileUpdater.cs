@@ -90,6 +90,7 @@ public class ProjectileUpdater : ProjectileBase
 	private Vector3		_originalPosition;
 	private Quaternion	_originalRotation;
 	private Vector3		_originalScale;
+	private float[]		_originalTrailSizes;
 
 	/// <summary>
 	/// Local transform is captured once so Recycle can undo the charge scaling and any warp before
@@ -100,6 +101,11 @@ public class ProjectileUpdater : ProjectileBase
 		_originalPosition	= transform.localPosition;
 		_originalRotation	= transform.localRotation;
 		_originalScale		= transform.localScale;
+		_originalTrailSizes	= new float[Trails.Length];
+		for( int iTrail = 0; iTrail < Trails.Length; ++iTrail)
+		{
+			_originalTrailSizes[iTrail] = Trails[iTrail].startSize;
+		}
 	}
 
 	void Start() 
@@ -139,8 +145,8 @@ public class ProjectileUpdater : ProjectileBase
 			{
 				for( int iTrail = 0; iTrail < Trails.Length; ++iTrail)
 				{
-					// Trail size is multiplied in place, so it stays scaled on a reused object;
-					// only the transform scale is restored by Recycle.
+					// Trail size is multiplied in place; Recycle restores it along with the
+					// transform scale.
 					Trails[iTrail].startSize = skillRate * Trails[iTrail].startSize;
 				}
 			}
@@ -203,7 +209,8 @@ public class ProjectileUpdater : ProjectileBase
 		
 		foreach( TriggerDetector d in detectors)
 		{
-			// A handler is added on every Initialize, and nothing shown removes it.
+			// Any earlier handler is removed first so a reused object keeps only one.
+			d.EvtCollisionTrigger -= new TriggerDetector.OnCollisionTriggered( HandleCollision);
 			d.EvtCollisionTrigger += new TriggerDetector.OnCollisionTriggered( HandleCollision);
 		}
 	}
@@ -621,6 +628,10 @@ public class ProjectileUpdater : ProjectileBase
 		transform.localPosition			= _originalPosition;
 		transform.localRotation			= _originalRotation;
 		transform.localScale			= _originalScale;
+		for( int iTrail = 0; iTrail < Trails.Length && iTrail < _originalTrailSizes.Length; ++iTrail)
+		{
+			Trails[iTrail].startSize = _originalTrailSizes[iTrail];
+		}
 
 		_splashHitContext._isSplashHit = false;
 		_initialGroundHeight	= 0.0f;
