@@ -47,7 +47,7 @@ public class ProtoLevelSceneHandler : MonoBehaviour
         _levelConfig = EnableSelectedLevel();
         // Waypoints are reset because the config is a scene object whose reached flags would
         // otherwise keep their earlier values.
-        TorchLevelConfig.TorchAvatarWayPoint[] ws = _levelConfig._wayPointsList;
+        TorchLevelConfig.TorchAvatarWayPoint[] ws = (null != _levelConfig) ? _levelConfig._wayPointsList : null;
         if (null != ws)
         {
             foreach (TorchLevelConfig.TorchAvatarWayPoint w in ws)
@@ -157,8 +157,8 @@ public class ProtoLevelSceneHandler : MonoBehaviour
 
     TorchLevelConfig EnableSelectedLevel()
     {
-        // Returns null when the scene has no LevelRoot, and Awake then reads _wayPointsList from
-        // that null result.
+        // Returns null when the scene has no LevelRoot, and Awake then skips the waypoint reset
+        // for that null result.
         GameObject levelRoot = GameObject.Find("LevelRoot");
         if (null == levelRoot)
             return null;
