@@ -526,7 +526,7 @@ public class PurchaseManager : MonoBehaviour
 
                     StartCoroutine(gachaController.ShowEffect(epic));
                     // Holds the result dialog until the gacha animation reports it has stopped.
-                    while(GachaAnimController.CurrentAnimIsStop())
+                    while(!GachaAnimController.CurrentAnimIsStop())
                     {
                         yield return null;
                     }
