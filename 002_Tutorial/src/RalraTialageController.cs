@@ -1450,8 +1450,14 @@ public class RalraTialageController : UIStackContent
         while (restTimeInSec > 0)
         {
             TimeSpan ts = TimeSpan.FromSeconds(restTimeInSec);
-            _vsGuildLimit.Text = isOpen ? string.Format(st.GetString("top_vs_guild_end_limit_f"), ts.Hours, ts.Minutes, ts.Seconds)
-                :     string.Format(st.GetString("top_vs_guild_limit_f"), ts.Hours, ts.Minutes, ts.Seconds);
+            if (isOpen)
+            {
+                _vsGuildOpen.Text = string.Format(st.GetString("top_vs_guild_end_limit_f"), ts.Hours, ts.Minutes, ts.Seconds);
+            }
+            else
+            {
+                _vsGuildLimit.Text = string.Format(st.GetString("top_vs_guild_limit_f"), ts.Hours, ts.Minutes, ts.Seconds);
+            }
             float before = Time.time;
             yield return new WaitForSeconds(1.0f);
             // This subtracts the time that actually passed, not a fixed 1 s, so a long frame or a
