@@ -104,6 +104,11 @@ public class RandomGroundTrapUpdater : ProjectileBase
 			AudioManager.Instance.Play3DSound( _hitDetectSound, transform.position);
 		}
 
+		if( null == _Owner)
+		{
+			yield break;
+		}
+
 		TorchPCLocalController	pcController = _Owner.GetComponent<TorchPCLocalController>();
 		bool	isCampaignLocalAttacker = JDConfig.Instance.IsSingleNormal() && null != pcController;
 		
@@ -185,18 +190,18 @@ public class RandomGroundTrapUpdater : ProjectileBase
 				}
 			}
 
-			// With same-target hits on, each pass waits the interval, but accumTime adds only one
-			// frame's delta, so detection lasts far longer than _hitDetectDuration.
+			// With same-target hits on, each pass waits the interval and accumTime adds that
+			// interval, so detection lasts about _hitDetectDuration.
 			if( _hitDetectSameTarget && _hitDetectIntervalForSameTarget > 0.01f)
 			{
 				yield return new WaitForSeconds( _hitDetectIntervalForSameTarget);
+				accumTime += _hitDetectIntervalForSameTarget;
 			}
 			else
 			{
 				yield return null;
+				accumTime += Time.deltaTime;
 			}
-
-			accumTime += Time.deltaTime;
 		}
 	}
 }
