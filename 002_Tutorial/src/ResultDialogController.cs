@@ -382,7 +382,9 @@ public class ResultDialogController : MonoBehaviour {
 
         // Damage taken as a multiple of max HP. With max HP 1000 and 2500 damage taken the rate is
         // 2.5: at most 3.2 gives a second star, but above 2 withholds the third.
-        damageRate = (float)CampaignManager.Instance.TotalDamageFrom / localPc._MaxHP;
+        if (localPc != null) {
+            damageRate = (float)CampaignManager.Instance.TotalDamageFrom / localPc._MaxHP;
+        }
 
         //Show UI
         _dialogRoot.SetActive(true);
@@ -647,10 +649,11 @@ public class ResultDialogController : MonoBehaviour {
         var oid = ObjectManager.Instance.GetLocalPCObjectId();
         var myText = TorchStringTable.Instance;
         int rankIdx = 0;
+        int recordIdx = 0;
         foreach ( var rewardInfo in noti.rewards ) {
-            // Records are read by rankIdx, which only advances when a row is filled, so a skipped
-            // player does not consume a ranking row.
-            var record = noti.records[rankIdx];
+            // Records are read in step with rewards, while rankIdx only advances when a row is
+            // filled, so a skipped player does not consume a ranking row.
+            var record = noti.records[recordIdx++];
             var trx = record.objectId;
             var go = ObjectManager.Instance.FindObject(trx);
             if (null == go) {
@@ -715,6 +718,10 @@ public class ResultDialogController : MonoBehaviour {
                     placeholder.gameObject.SetActive( true );
 
                     var itemData = PridaRix.JDItemTable.GetItemData(itemInfo.itemType);
+                    if (itemData == null) {
+                        placeholder.gameObject.SetActive( false );
+                        continue;
+                    }
                     var icon = InventoryController.CreateAndPlaceInvenIcon(
                         placeholder.IconPlaceholder, 
                         itemData,
