@@ -340,11 +340,13 @@ public class RuneShopDialogController : DialogBackgroundHelper {
 		}
 
 		private IEnumerator processRuneCraft(uint craftSlotNo) {
+			_inTransaction = true;
 			TorchSpinner.Instance.ShowSpinner(true);
 
 			RPCContext rpc = new RPCContext();
 
 			yield return StartCoroutine(Network.Instance.RPC_RuneCraftReq(rpc, craftSlotNo, _craftOpenTime, 0));
+			_inTransaction = false;
 			TorchSpinner.Instance.ShowSpinner(false);
 
 			switch (rpc._errorCode) {
