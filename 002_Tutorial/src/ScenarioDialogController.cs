@@ -16,6 +16,7 @@ public class ScenarioDialogController : MonoBehaviour {
         public string _desc;
         public string _thumbnail;
         public OnScenarioEnd _endDelegate;
+        public bool _ended;
     }
 
     private static ScenarioDialogController _instance;
@@ -130,9 +131,10 @@ public class ScenarioDialogController : MonoBehaviour {
     private void SwitchContext(ScenarioContext ctx) {
         _switchTime = DateTime.Now;
 
-        // The outgoing scenario's end delegate runs here, so a delegate that calls MoveNext
-        // triggers it a second time.
-        if (_currCtx != null && _currCtx._endDelegate != null) {
+        // The outgoing scenario's end delegate runs here, unless it has already run for that
+        // scenario.
+        if (_currCtx != null && _currCtx._endDelegate != null && !_currCtx._ended) {
+            _currCtx._ended = true;
             _currCtx._endDelegate();
         }
 
@@ -156,6 +158,7 @@ public class ScenarioDialogController : MonoBehaviour {
         }
 
         if (_currCtx._endDelegate != null) {
+            _currCtx._ended = true;
             _currCtx._endDelegate();
         }
         else {
