@@ -144,7 +144,7 @@ public class SettingDialogController : MonoBehaviour
 		_gameCenterButton.SetActive (false);
 	}
 	
-	private void onDestroy() {
+	private void OnDestroy() {
 		closeLangPanel();
 	}
 	
