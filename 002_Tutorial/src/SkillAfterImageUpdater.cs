@@ -48,19 +48,19 @@ public class SkillAfterImageUpdater : AnimSpeedSyncEffectHandler
             if (null == _afterImageFadeContexts[i]._subMesh)
                 continue;
 
-            if (_afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.HasProperty("_Rim"))
+            if (!_afterImageFadeContexts[i]._hasRimPower && _afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.HasProperty("_Rim"))
             {
                 _afterImageFadeContexts[i]._hasRimPower = true;
                 _afterImageFadeContexts[i]._originalRimPower = _afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.GetFloat("_Rim");
             }
 
-            if (_afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.HasProperty("_Inside"))
+            if (!_afterImageFadeContexts[i]._hasRimInside && _afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.HasProperty("_Inside"))
             {
                 _afterImageFadeContexts[i]._hasRimInside = true;
                 _afterImageFadeContexts[i]._originalRimInside = _afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.GetFloat("_Inside");
             }
 
-            if (_afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.HasProperty("_TintColor"))
+            if (!_afterImageFadeContexts[i]._hasTintColor && _afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.HasProperty("_TintColor"))
             {
                 _afterImageFadeContexts[i]._hasTintColor = true;
                 _afterImageFadeContexts[i]._originalTintColor = _afterImageFadeContexts[i]._subMesh.GetComponent<Renderer>().material.GetColor("_TintColor");
