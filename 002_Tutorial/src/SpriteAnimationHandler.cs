@@ -72,7 +72,7 @@ public class SpriteAnimationHandler : BatchAnimationControllable
 			// With StartIndex 2, 4 frames and duration 1, position 0.5 gives frame 4.
 			currIndex = StartIndex + (int)( indexLen * animatingPos / AnimatingDuration);
 			// Wraps past the last tile back toward the grid start.
-			if(currIndex > TilesX * TilesY)
+			if(currIndex >= TilesX * TilesY)
 				currIndex = currIndex - TilesX * TilesY;
 			return true;
 		}
