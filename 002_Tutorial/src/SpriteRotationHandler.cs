@@ -58,7 +58,7 @@ public class SpriteRotationHandler : BatchAnimationControllable
 
 	private bool calcRotate(ref float rotatingPos, out float rotatingAngle)
 	{
-		if(Looping || rotatingPos < RotatingDuration)
+		if((Looping && RotatingDuration > 0) || rotatingPos < RotatingDuration)
 		{
 			for(; rotatingPos > RotatingDuration; rotatingPos -= RotatingDuration){}
 			// CCW goes from 0 to 360; CW goes from 360 down to 0.
