@@ -96,7 +96,10 @@ public class SpriteTransitionHandler : BatchAnimationControllable
 		// A restart first restores the saved pose so the start pose is never taken from
 		// mid-animation.
 		if(playing)
-			reset();
+		{
+			transform.localPosition = initialPosition;
+			transform.localScale = initialScale;
+		}
 		else
 		{
         	initialPosition = transform.localPosition;
