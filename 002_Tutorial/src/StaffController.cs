@@ -201,9 +201,9 @@ public class StaffController : MonoBehaviour
 		float bottom = offPos.y + line.y - line.height / 2f;
 		// startOffset puts the top edge of the first line just below the bottom of the visible
 		// area; endOffset moves the last line's bottom just past the top. Example: with top 100,
-		// bottom -900 and _contentHeight 400, start is -300 and end is 1000.
+		// bottom -900 and _contentHeight 400, start is -300 and end is 1100.
 		float startOffset = 0f - top - _contentHeight / 2f;
-		float endOffset = 0f - bottom - top + _contentHeight / 2f;
+		float endOffset = 0f - bottom + _contentHeight / 2f;
 		offset = startOffset;
 		_currSpeed = _speedNormal;
 		while (true)
