@@ -145,7 +145,7 @@ public class TileButtonHandler : ControlBase {
 	
 	public override void OnEnable() {
 		base.OnEnable();
-		this.changeStateTo(0);
+		this.changeStateTo(controlIsEnabled ? 0 : 3);
 	}
 	
 	private bool _quit = false;
@@ -174,7 +174,7 @@ public class TileButtonHandler : ControlBase {
 			AddCollider();
 		}
 
-		this.changeStateTo(0);
+		this.changeStateTo(controlIsEnabled ? 0 : 3);
 	}
 	
 	#endregion
