@@ -72,10 +72,10 @@ public class TimeBombUpdater : ProjectileBase {
     }
 
     private bool ProcessDamage(TorchCharacterController targetController) {
-        // If the owner has no controller the validity check is skipped, but owner.CalcAttack below
-        // still needs it.
+        // If the owner has no controller no damage is applied, since owner.CalcAttack below
+        // needs it.
         TorchCharacterController owner = _Owner.GetComponent<TorchCharacterController>();
-        if (null != owner && false == targetController.IsValidAttackTarget(owner, _damageType)) {
+        if (null == owner || false == targetController.IsValidAttackTarget(owner, _damageType)) {
             return false;
         }
 
