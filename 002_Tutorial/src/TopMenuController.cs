@@ -570,7 +570,7 @@ public class TopMenuController : UIStackContent, CommClient.IUIObject
             }
             if (orgCtrl.NeedEmpty) {
                 _backButton.gameObject.SetActive(false);
-                _chattingButton.gameObject.SetActive(false);
+                _chattingButton.gameObject.SetActive(true);
             }
             if (orgCtrl.ShowTopBack) {
                 _backButton.gameObject.SetActive(true);
@@ -648,7 +648,7 @@ public class TopMenuController : UIStackContent, CommClient.IUIObject
         }
         if (currCtrl.NeedEmpty) {
             _backButton.gameObject.SetActive(false);
-            _chattingButton.gameObject.SetActive(false);
+            _chattingButton.gameObject.SetActive(true);
         }
         if (currCtrl.ShowTopBack) {
             _backButton.gameObject.SetActive(true);
