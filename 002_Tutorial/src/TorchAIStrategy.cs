@@ -104,6 +104,9 @@ public class TorchAIStrategy : MonoBehaviour {
 
     protected void SetActivateWeaponTrail(int index, bool active) {
         WeaponTrailContext weapTrailCtx = _weaponTrailContexts[index];
+        if (null == weapTrailCtx._weaponTrail) {
+            return;
+        }
         weapTrailCtx._weaponTrail.Emit = active;
         if (active)
         {
