@@ -97,6 +97,10 @@ public class TorchAIStrategy_DarkKnightHorse : TorchAIStrategy
 				this._aiController.ClearItemDropList();
 			}
 		}
+		if (null == this._spawnedDarkKnight)
+		{
+			return;
+		}
 		this._darkKnightlocalScale = this._spawnedDarkKnight.localScale;
 		// Scaled to zero so the knight stays hidden until the dissolve delay ends.
 		this._spawnedDarkKnight.localScale = Vector3.zero;
