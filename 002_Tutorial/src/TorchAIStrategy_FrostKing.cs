@@ -12,6 +12,7 @@ public class TorchAIStrategy_FrostKing : TorchAIStrategy
 	public Transform[]	_phase3VisibleMeshes;
 
 	private	bool		_isInvincibleState;
+	private	bool		_isKillStarted;
 
 	protected override void Start()
 	{
@@ -143,11 +144,17 @@ public class TorchAIStrategy_FrostKing : TorchAIStrategy
 		}
 
 		// On death the phase 3 set is shown.
+		_isKillStarted = true;
 		ShowMeshesAccordingToPhase(2);
 	}
 
 	public override void NotifyKillEnd()
 	{
+	}
+
+	public override void Recycle()
+	{
+		_isKillStarted = false;
 	}
 
 	public override void StartPhaseTrans(TorchMobAIController.PhaseTransContext ctx)
@@ -172,8 +179,12 @@ public class TorchAIStrategy_FrostKing : TorchAIStrategy
         if (JDConfig.Instance.IsServerControl())
             return;
 
-		// Ending a special attack always goes back to phase 1 meshes, whatever the current phase.
-		ShowMeshesAccordingToPhase(bShow ? 2 : 0);
+		// Once killed, the death-time mesh set is kept.
+		if (_isKillStarted)
+			return;
+
+		// Ending a special attack goes back to the meshes of the current phase.
+		ShowMeshesAccordingToPhase(bShow ? 2 : Mathf.Max(0, _aiController.aiContext._currPhaseIndex));
 	}
 	
 	public override void StartAttack(Transform currTarget, TorchMobAIController.AttackContext ctx)
