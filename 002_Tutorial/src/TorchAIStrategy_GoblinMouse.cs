@@ -102,7 +102,7 @@ public class TorchAIStrategy_GoblinMouse : TorchAIStrategy
 
 	public override void NotifyKillEnd()
 	{
-		if (_aiController._isWaitForRingOut)
+		if (_aiController._isWaitForRingOut || null == _spawnedMob)
 		{
 			return;
 		}
