@@ -38,17 +38,16 @@ public class TorchAIStrategy_GoblinThief : TorchAIStrategy {
                         transform.rotation = Quaternion.LookRotation(ignoreYDir);
                     }
                     else {
-                        // -rightDir equals leftDir, so this faces the left side whose ray was
-                        // blocked. Only the direction away from the target is used when clear.
-                        transform.rotation = Quaternion.LookRotation(-rightDir);
+                        // Faces the right side, whose ray was clear.
+                        transform.rotation = Quaternion.LookRotation(rightDir);
                     }
                 }
                 else {
-                    transform.rotation = Quaternion.LookRotation(-leftDir);
+                    transform.rotation = Quaternion.LookRotation(leftDir);
                 }
             }
             else {
-                transform.rotation = Quaternion.LookRotation(-ignoreYDir);
+                transform.rotation = Quaternion.LookRotation(ignoreYDir);
             }
 
             // Keeps the controller from turning the thief back toward its main target while it
