@@ -9,6 +9,7 @@ using System.Collections.Generic;
 public class TorchAIStrategy_Guardian : TorchAIStrategy {
     public Transform _landImpactWarningEffect = null;
     private Vector3 _targetPos = Vector3.zero;
+    private Transform _warningEffect = null;
 
     public override void StartAttack(Transform target, TorchMobAIController.AttackContext ctx) {
         if (ctx.attackAnim.name != "attack04") return;
@@ -22,12 +23,17 @@ public class TorchAIStrategy_Guardian : TorchAIStrategy {
     public override void EndAttack(Transform currTarget, TorchMobAIController.AttackContext ctx) {
         if (ctx.attackAnim.name != "attack04") return;
         StopCoroutine("Process_DelayLandImpact");
+        if (null != _warningEffect) {
+            Destroy(_warningEffect.gameObject, 0f);
+            _warningEffect = null;
+        }
     }
 
     IEnumerator Process_DelayLandImpact(TorchMobAIController.AttackContext ctx) {
         Transform warningEffect = null;
         if (null != _landImpactWarningEffect) {
             warningEffect = Instantiate(_landImpactWarningEffect, _targetPos, transform.rotation) as Transform;
+            _warningEffect = warningEffect;
         }
 
         float rotationTime = ctx.attackRotationTime / ctx.attackAnimPlayRate;
