@@ -47,8 +47,8 @@ public class TorchAIStrategy_Thanatus : TorchAIStrategy_Bossraid // 타나토스
 	private bool _isPCMeleeClass = false;
 
 	/// <summary>
-	/// Base setup runs first, then the local PC is cached; LateUpdate and DisplayCustomHitDamage
-	/// read _localPCController without a null check.
+	/// Base setup runs first, then the local PC is cached; LateUpdate fetches it again while missing,
+	/// and DisplayCustomHitDamage reads _localPCController without a null check.
 	/// </summary>
 	protected override void Start()
 	{
@@ -474,7 +474,9 @@ public class TorchAIStrategy_Thanatus : TorchAIStrategy_Bossraid // 타나토스
 
 	void LateUpdate()
 	{
-		if( null != _PCBlockCollider )
+		if( null == _localPCController )
+			_localPCController = ObjectManager.Instance.GetLocalPCController();
+		if( null != _PCBlockCollider && null != _localPCController )
 		{			
 			// 공격 중일 때는 밀어내지 먹지 않도록 예외처리.
 			if( _aiController.aiState != TorchMobAIController.AIState.AckEnemy_Attack )
