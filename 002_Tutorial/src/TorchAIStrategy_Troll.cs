@@ -46,7 +46,12 @@ public class TorchAIStrategy_Troll : TorchAIStrategy
       evt.time = ctx._transitTime;
       evt.intParameter = i;
 
-      ctx._anim.AddEvent(evt);
+      bool exists = false;
+      foreach (AnimationEvent e in ctx._anim.events)
+        if (e.functionName == evt.functionName && e.intParameter == i && Mathf.Approximately(e.time, evt.time))
+          exists = true;
+      if (!exists)
+        ctx._anim.AddEvent(evt);
       i++;
     }
   }

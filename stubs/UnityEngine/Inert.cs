@@ -15,7 +15,7 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+        public readonly List<AnimationEvent> events = new List<AnimationEvent>();
         /// <summary>A blank clip lasts one second, unless a prefab line gives its length (`_camAnim.length=5`).</summary>
         public float length = 1f;
         public WrapMode wrapMode;
