@@ -170,6 +170,7 @@ public class TorchAIStrategy_ZombieShaman : TorchAIStrategy
 				SummonEffectContext effect_ctx = new SummonEffectContext();
 				effect_ctx._spawner = mobSpawner.transform;
 				effect_ctx._effect = summonEffect;
+				effect_ctx._target = _summonEffectStartParent;
 				_listSummonEffects.Add(effect_ctx);
 			}
 		}
