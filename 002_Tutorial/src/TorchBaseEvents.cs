@@ -111,6 +111,7 @@ public class TorchBaseEvents : ReusableBehaviour
 	protected IsometricCameraController _camController;
 	public List<ContextWrapper> _animEventRemainFireTimes = new List<ContextWrapper>();
 	protected bool _isStarted;
+	private bool _isAdjustingTime;
 
 	#region UNITY INITIALIZE
 	// Use this for initialization
@@ -272,10 +273,12 @@ public class TorchBaseEvents : ReusableBehaviour
 	public void ClearTimeEvent()
 	{
 		StopCoroutine("Process_AdjustTime");
+		_isAdjustingTime = false;
 	}
 
 	IEnumerator Process_AdjustTime(TimeAdjustContext ctx)
 	{
+		_isAdjustingTime = true;
 		// The blend starts from whatever scale is current, so a restarted slow-motion continues
 		// smoothly from the scale an earlier one left behind.
 		float currTimeScale = Time.timeScale;
@@ -313,6 +316,7 @@ public class TorchBaseEvents : ReusableBehaviour
 
 		// This always ends at normal speed, whatever the blend-out duration was.
 		Time.timeScale = 1.0f;
+		_isAdjustingTime = false;
 	}
 
 	#region ITEM POOL CALLBACK
@@ -322,9 +326,13 @@ public class TorchBaseEvents : ReusableBehaviour
 		_camController = null;
 		_isStarted = false;
 
-		// This also halts a running time adjustment, which can leave Time.timeScale at its slowed
-		// value.
+		// This also halts a running time adjustment, so Time.timeScale is restored to normal here.
 		StopAllCoroutines();
+		if(_isAdjustingTime)
+		{
+			Time.timeScale = 1.0f;
+			_isAdjustingTime = false;
+		}
 	}
 
 	public override void Replay()
