@@ -444,25 +444,25 @@ public class TorchCharacterController : MonoBehaviour {
     public float AddFireResistPer {
 		get
 		{
-			return _buffAddAllResistPer + _debuffAddAllResistPer;
+			return _buffAddFireResistPer + _debuffAddFireResistPer;
 		}
     }
     public float AddIceResistPer {
 		get
 		{
-			return _buffAddAllResistPer + _debuffAddAllResistPer;
+			return _buffAddIceResistPer + _debuffAddIceResistPer;
 		}
     }
     public float AddPoisonResistPer{
 		get
 		{
-			return _buffAddAllResistPer + _debuffAddAllResistPer;
+			return _buffAddPoisonResistPer + _debuffAddPoisonResistPer;
 		}
     }
     public float AddLightningResistPer{
 		get
 		{
-			return _buffAddAllResistPer + _debuffAddAllResistPer;
+			return _buffAddLightningResistPer + _debuffAddLightningResistPer;
 		}
     }
     public string _OwnerNetId
