@@ -200,7 +200,7 @@ public class TorchGameResult : MonoBehaviour {
 						}
 					}
 				}
-				else
+				else if( 0 < _stageEndCinematic._endCamContexts.Length )
 				{
 					int randIndex = Random.Range( 0, _stageEndCinematic._endCamContexts.Length );
 					maxCamContext._camAnim = _stageEndCinematic._endCamContexts[randIndex]._endCamAnim;
