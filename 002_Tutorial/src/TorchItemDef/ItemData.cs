@@ -979,12 +979,12 @@ namespace TorchItemDef
             if (IsWeapon() || IsWeapon(sub_category))
             {
                 title = TorchStringTable.Instance.GetString("inven_evolve_dps_max", true);
-                value = Mathf.Ceil(GetDisplayValue(info, false, true)).ToString();
+                value = Mathf.Ceil(GetDisplayValue(info, false, true, sub_category)).ToString();
             }
             else if (IsCloth() || IsCloth(sub_category))
             {
                 title = TorchStringTable.Instance.GetString("inven_evolve_def_max", true);
-                value = Mathf.Ceil(GetDisplayValue(info, false, true)).ToString();
+                value = Mathf.Ceil(GetDisplayValue(info, false, true, sub_category)).ToString();
             }
             else
             {
