@@ -569,6 +569,7 @@ public class TorchItemManager : MonoBehaviour {
         do
         {
             float scaleRate = getScaleRateOfDroppableItems();
+            List<ItemDropContext> failedContexts = new List<ItemDropContext>();
             // This is a roulette roll over 0..9999 in steps of 1/10000. Each candidate subtracts
             // its scaled share until the remaining value fits inside one share. A roll past every
             // share drops nothing this round.
@@ -598,6 +599,7 @@ public class TorchItemManager : MonoBehaviour {
                     {
                         // When spawning fails, the roll moves on to the next candidate with the
                         // value that is left.
+                        failedContexts.Add(context);
                         continue;
                     }
 
@@ -611,6 +613,11 @@ public class TorchItemManager : MonoBehaviour {
                     _tempDroppableItems.Remove(context);
                     break;
                 }
+            }
+
+            foreach (ItemDropContext failedContext in failedContexts)
+            {
+                _tempDroppableItems.Remove(failedContext);
             }
 
             ignoreCount++;
