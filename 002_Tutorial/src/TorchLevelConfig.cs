@@ -286,6 +286,8 @@ public class TorchLevelConfig : MonoBehaviour
 			GateControlContext[] gateContexts = currQueue._triggers[currQueue._currentActiveTrigger]._endGateControls;
 			foreach(GateControlContext gateContext in gateContexts)
 			{
+				if (null == gateContext._gate)
+					continue;
 				GateBehaviour gateComponent = gateContext._gate.GetComponent<GateBehaviour>();
 				if(null != gateComponent)
 				{
@@ -342,7 +344,7 @@ public class TorchLevelConfig : MonoBehaviour
 			}
 			
 			if (JDConfig.Instance.IsSingleTimeAttack())
-				eachQueue._thisTriggerQueueEnded = TimeAttackContext.Instance.IsTimeExpired();
+				eachQueue._thisTriggerQueueEnded = eachQueue._thisTriggerQueueEnded || TimeAttackContext.Instance.IsTimeExpired();
 			
 			// Check current active level trigger
 			for (int k = 0; k < eachQueue._triggers.Length; k++)
@@ -388,6 +390,9 @@ public class TorchLevelConfig : MonoBehaviour
 						// Activate Next
 						foreach (Transform triggerObj in eachQueue._triggers[eachQueue._currentActiveTrigger]._triggerObjs)
 						{
+							if (triggerObj == null)
+								continue;
+							
 							triggerObj.gameObject.SetActive(true);
 							
 							TorchTrigger triggerComponent = triggerObj.GetComponent<TorchTrigger>();
