@@ -2212,16 +2212,19 @@ public class TorchMobAIController : TorchCharacterController
 
             // _currHitDetects holds victims already hit by this detect entry. It is cleared before
             // each entry, so a victim is hit at most once per entry.
+            bool alreadyHit = false;
             for (int i = 0; i < _currHitDetects.Count; i++)
             {
                 if (_currHitDetects[i] == collider.transform)
                 {
-                    // Meeting an already-hit target ends the whole sweep, so colliders after it in
-                    // this overlap are not checked this frame.
-                    return;
+                    // An already-hit target is skipped, and colliders after it in this overlap
+                    // are still checked this frame.
+                    alreadyHit = true;
+                    break;
                 }
             }
 
+            if (!alreadyHit)
             {
                 int attack_damage = CalcAttack((int)skillIndex, hit_ctx.hitDamage);
                 bool applied = victim.ProcessHit_Local(transform, skillIndex, 0, 0, hit_ctx.hitDamageType, attack_damage, hit_ctx.applyAttr, false, critical, transform.position, transform.rotation.eulerAngles.y);
@@ -2303,7 +2306,7 @@ public class TorchMobAIController : TorchCharacterController
             return;
         }
 
-        if (aiContext._isSummoner)
+        if (!aiContext._isSummoner)
         {
             return;
         }
@@ -3444,7 +3447,7 @@ public class TorchMobAIController : TorchCharacterController
         RaycastHit hit;
         // On hitting an obstacle the mob reverts to its previous position and tries one step
         // right, then one step left, on whichever has floor.
-        if (force || Physics.Raycast(transform.position, Vector3.forward, out hit, Mathf.Max(0.1f, moveDelta), TorchCharacterController.bgObjLayerMask | TorchCharacterController.bgVerticalCollisionLayerMask | TorchCharacterController.bgDynamicObstacleLayerMask | TorchCharacterController.pcCheckVerticalCollisionLayerMask))
+        if (force || Physics.Raycast(transform.position, transform.forward, out hit, Mathf.Max(0.1f, moveDelta), TorchCharacterController.bgObjLayerMask | TorchCharacterController.bgVerticalCollisionLayerMask | TorchCharacterController.bgDynamicObstacleLayerMask | TorchCharacterController.pcCheckVerticalCollisionLayerMask))
         {
             transform.position = _prevPos;
             Vector3 checkPos = transform.position + (transform.right * moveDelta);
@@ -3736,7 +3739,7 @@ public class TorchMobAIController : TorchCharacterController
         if (chaseWithFlanking && !aiContext._isDashToMoveBlending)
         {
             float moveSpeed = aiContext._isDashMove ? aiContext._dashMoveSpeed : _animContext.runSpeed;
-            _moveSpeed = MoveSpeedFactor * Mathf.Lerp(_moveSpeed, moveSpeed, _animContext.speedSmoothing * Time.deltaTime);
+            _moveSpeed = Mathf.Lerp(_moveSpeed, MoveSpeedFactor * moveSpeed, _animContext.speedSmoothing * Time.deltaTime);
 
             if (UpdateChaseThruPath())
             {
