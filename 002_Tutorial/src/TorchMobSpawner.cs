@@ -112,6 +112,8 @@ public class TorchMobSpawner : MonoBehaviour
 
 	public SpawnContext _spawnContext;
 	protected bool _isSpawnEnded = false;
+	protected int _spawnRunId = 0;
+	protected int _cancelId = 0;
 	private bool _cinematicApplied = false;
 	public SpawnCinematicContext _cinematicContext;
 	public MobDialogContext _dialogContext;
@@ -139,6 +141,7 @@ public class TorchMobSpawner : MonoBehaviour
 	/// </summary>
 	public void CancelMobSpawn() {
 		_isSpawnEnded = true;
+		_cancelId++;
 		
 		ProcessGate();
 	}
@@ -280,6 +283,8 @@ public class TorchMobSpawner : MonoBehaviour
 	private System.Collections.IEnumerator Process_MobSpawn(Transform triggerObj, bool isSummon) {
 		// Cleared at the start so a retrigger reports "not ended" until this run finishes.
 		_isSpawnEnded = false;
+		int runId = ++_spawnRunId;
+		int cancelId = _cancelId;
 		
 		// 스폰 전 Delay
 		if( _spawnContext._initialSpawnDelay > 0.01f)
@@ -289,7 +294,7 @@ public class TorchMobSpawner : MonoBehaviour
 		for(int i = 0; i < _spawnContext._mobCount ; i++) {
 			
 			// Checked before each mob so CancelMobSpawn stops the wave mid-way.
-			if(_isSpawnEnded)
+			if(_isSpawnEnded || cancelId != _cancelId)
 				yield break;
 			
 			// 3. 몹 생성
@@ -381,11 +386,13 @@ public class TorchMobSpawner : MonoBehaviour
 				yield return new WaitForSeconds(_spawnContext._spawnDelayPerMob);
 		}
 		// Reached only when every mob was spawned without a cancel.
-		_isSpawnEnded = true;
+		if(runId == _spawnRunId)
+			_isSpawnEnded = true;
 	}
 	
 	private System.Collections.IEnumerator Process_CheckSpawnEndInNetworkMode() {
 		_isSpawnEnded = false;
+		int runId = ++_spawnRunId;
 		
 		if( _spawnContext._initialSpawnDelay > 0.01f) {
 			yield return new WaitForSeconds(_spawnContext._initialSpawnDelay);
@@ -396,6 +403,7 @@ public class TorchMobSpawner : MonoBehaviour
 			// as in the local spawn.
 			yield return new WaitForSeconds(_spawnContext._spawnDelayPerMob);
 		}
-		_isSpawnEnded = true;
+		if(runId == _spawnRunId)
+			_isSpawnEnded = true;
 	}
 }
