@@ -621,6 +621,10 @@ public class TorchPCAvatarLocal : MonoBehaviour
                 _isPrevAttackState = false;
                 yield return new WaitForSeconds(3f);
             }
+            else
+            {
+                yield return null;
+            }
             
         }
 
