@@ -324,9 +324,9 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
         {
             if (JDConfig.Instance.IsPVP_JuggernautMode() && IsJuggernautState())
             {
-                // A juggernaut may use the ultimate once: the button shows as enabled only after
+                // A juggernaut may use the ultimate once: the button shows as enabled only until
                 // the flag is set.
-                isEnable = _isJuggernautUsedUltimateSkill;
+                isEnable = !_isJuggernautUsedUltimateSkill;
             }
             else
             {
@@ -369,7 +369,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
             // state uses the single-use ultimate flag.
             if (IsJuggernautState())
             {
-                enable_skillbtn = _isJuggernautUsedUltimateSkill;
+                enable_skillbtn = !_isJuggernautUsedUltimateSkill;
             }
             else
             {
@@ -439,9 +439,8 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
             if (skill._levelData == null)
             {
                 skill._levelData = SkillTable.Instance.GetActiveSkillLevelData(GetObjectType(), (uint)index, (uint)skill._level);
-                // Returns rather than continues, so one skill without level data stops buttons
-                // being shown for the rest of the list.
-                if (skill._levelData == null) return;
+                // A skill without level data is skipped; the rest of the list is still shown.
+                if (skill._levelData == null) continue;
             }
 
             if (skill._equiped)
