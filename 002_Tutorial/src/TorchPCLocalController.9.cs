@@ -378,7 +378,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 									
 									if ( isSingleNormal && null != _callBack_HitSuccess )
 									{
-										_callBack_HitSuccess(this, otherController, _selectedSkillIndex, _currMeleeComboIndex, j, isCritical);
+										_callBack_HitSuccess(this, otherController, _selectedSkillIndex, _currMeleeComboIndex, i, isCritical);
 									}
 								}
 							}
