@@ -798,6 +798,8 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 				_charStatController.Reset();
 			}
 
+            showRageGaugeCountUI();
+
             //update exp
             initExpLevelStatus();
 
