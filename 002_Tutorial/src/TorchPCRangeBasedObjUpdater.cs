@@ -34,6 +34,13 @@ public class TorchPCRangeBasedObjUpdater : MonoBehaviour
 	
 	public void StartRangeUpdate()
 	{
+		foreach ( GameObject particle in _listBackGroundParticles )
+		{
+			if ( null != particle )
+			{
+				particle.SetActive(true);
+			}
+		}
 		_listBackGroundParticles.Clear();
 		MakeBgLightAsForceVertex();
 		RangeUpdateBgParticles();
