@@ -519,6 +519,9 @@ public class TorchPCSkillMgr : MonoBehaviour {
 			_clone._blendInTime			  = _blendInTime;
 			_clone._manualBlendOutTime	  = _manualBlendOutTime;
 			_clone._customTailCutTime	  = _customTailCutTime;
+			_clone._isCancelable_ByMove	  = _isCancelable_ByMove;
+			_clone._isCancelable_ByOtherAttack
+										  = _isCancelable_ByOtherAttack;
 			_clone._spawnOffset			  = _spawnOffset;
 			
 			_clone._resistPriority		  = _resistPriority.Clone ();
