@@ -13,6 +13,7 @@ public class TorchQualitySetting : MonoBehaviour
     
     //---------------
     private static TorchQualitySetting _instance = null ;
+    private static bool _levelDecreased = false ;
     //---------------
     private Quality _quality = Quality.High ;
     //---------------
@@ -48,9 +49,10 @@ public class TorchQualitySetting : MonoBehaviour
 		// The saved graphics setting decides _quality; CheckQuality only suggests a value and
 		// never changes it.
 		_quality = PridaRix.JDGameData.Settings_GraphicQuality;
-		// On 1 GB or less the Unity quality level drops one step, regardless of _quality.
-		if ( SystemInfo.systemMemorySize <= 1024 ) // if mem size <= 1GB
+		// On 1 GB or less the Unity quality level drops one step once per run, regardless of _quality.
+		if ( !_levelDecreased && SystemInfo.systemMemorySize <= 1024 ) // if mem size <= 1GB
 		{
+			_levelDecreased = true;
 			QualitySettings.DecreaseLevel( false );	// do not apply expensive to setting
 		}
 	}
