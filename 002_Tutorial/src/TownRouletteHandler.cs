@@ -316,6 +316,9 @@ public class TownRouletteHandler : VillageNPCBase
 		{
 			ErrorDialog.ShowCommonError(ans.errorCode);
 			_inTransaction = false;
+			_roulletSkipButton.gameObject.SetActive(false);
+			UIStackManager.Instance.RemoveByTag("UI_ROULETTE_SKIP");
+			showRouletteButtons(true);
 			yield break;
 		}
 
