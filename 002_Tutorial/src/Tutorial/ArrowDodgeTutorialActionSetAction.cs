@@ -84,9 +84,11 @@ namespace Tutorial
 		{
 			switch(phase) {
 				case 1:		// 타겟 몹이 Idle 상태가 되는걸까지~
-					// Phase 1 reads _mobCtrl without a null check, so it relies on Start having
-					// spawned a mob with a TorchMobAIController.
-					if (_mobCtrl.aiState == TorchMobAIController.AIState.Idle) {
+					// Phase 1 goes straight to phase 2 when Start did not get a mob with a
+					// TorchMobAIController.
+					if (null == _mobCtrl) {
+						phase = 2;
+					} else if (_mobCtrl.aiState == TorchMobAIController.AIState.Idle) {
 						_mobCtrl.AttackTarget(0, false, 0, false, -1f);
 						phase = 2;	// 바로 튕겨서 공격을 시작시키고자.
 					}
