@@ -52,7 +52,7 @@ namespace Tutorial
             // The ray starts at height 10 and points down, so ground higher than 10 is not found.
             Vector3 playerDestPos = new Vector3(pos.x, 10f, pos.y); //윗 방향으로 쏴서 높이를 정해주는 편법 수단.
             RaycastHit hitInfo;
-            if (Physics.Raycast(playerDestPos, Vector3.down, out hitInfo, TorchCharacterController.bgLayerMask))
+            if (Physics.Raycast(playerDestPos, Vector3.down, out hitInfo, Mathf.Infinity, TorchCharacterController.bgLayerMask))
             {
             	// _isPrepared is set before the search returns, so Update does not start a second
             	// search while one is running.
