@@ -32,6 +32,15 @@ namespace Tutorial
 
 		public override bool Update()
 		{
+			if (localPCController == null)
+			{
+				var localPC = ObjectManager.Instance.GetLocalPC();
+				if (localPC != null)
+					localPCController = localPC.GetComponent<TorchPCLocalController>();
+				if (localPCController == null)
+					return base.Update();
+			}
+
 			// World z maps to pos.y, because pos is a point on the XZ plane.
 			Vector2 playerPos = new Vector2(localPCController.transform.position.x, localPCController.transform.position.z);
 
