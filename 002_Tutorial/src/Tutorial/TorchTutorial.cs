@@ -368,6 +368,7 @@ namespace Tutorial
 
                         XmlNode thenNode = node.SelectSingleNode("Then");
                         XmlNode elseNode = node.SelectSingleNode("Else");
+                        if (thenNode != null)
                         foreach (XmlNode inode in thenNode.ChildNodes) {
                             if (inode.NodeType != XmlNodeType.Element)
                                 continue;
@@ -376,6 +377,7 @@ namespace Tutorial
                             actionIf.thenActions.Add(subaction);
                         }
 
+                        if (elseNode != null)
                         foreach (XmlNode inode in elseNode.ChildNodes) {
                             if (inode.NodeType != XmlNodeType.Element)
                                 continue;
