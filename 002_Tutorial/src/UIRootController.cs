@@ -2252,6 +2252,10 @@ public class UIRootController : PanelInGameControllerBase
             if (isJuggernaut)
             {
                 // _juggernautIndicator is only set by AddOutOfFrustrumIndicator_Juggernaut.
+                if (null == _juggernautIndicator)
+                {
+                    AddOutOfFrustrumIndicator_Juggernaut();
+                }
                 displayItem = _juggernautIndicator.GetComponent<SimpleSprite>();
             }
             else
