@@ -60,6 +60,13 @@ public class UIStackManager : MonoBehaviour
     {
         if (_initialized) return;
 
+        if (UIManager.instance == null ||
+            UIManager.instance.uiCameras.Length == 0 ||
+            UIManager.instance.uiCameras[0].camera == null)
+        {
+            return; // too early
+        }
+
         // init the static stack info
         foreach (StackInfo info in StaticStackInfo)
         {
