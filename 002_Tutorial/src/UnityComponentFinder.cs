@@ -20,7 +20,7 @@ class UnityComponentFinder : MonobehaviourSingleton<UnityComponentFinder>
             return null;
         }
 
-		if ( com_list.ContainsKey(obj) && com_list[obj].ContainsKey(typeof(T)) )
+		if ( com_list.ContainsKey(obj) && com_list[obj].ContainsKey(typeof(T)) && com_list[obj][typeof(T)] != null )
 		{
 			return (T)com_list[obj][typeof(T)];
 		}
