@@ -1296,9 +1296,10 @@ public class VersusDialogController : UIStackContent
 
         switch (rpc._errorCode)
         {
-            // A timeout falls through and is handled as if it succeeded, then deserialized.
+            // A timeout is handled the same way as a socket error.
             case RPCContext.RPCError.OK:
                 break;
+            case RPCContext.RPCError.TIMEOUT:
             case RPCContext.RPCError.SOCKET_ERROR:
                 {
                     ErrorDialog.ShowCommonError(obritia.Common.ErrorCode.COMMCLIENT_ERROR_SERVER_UNREACHABLE, delegate(DialogBackground temp)
@@ -1369,6 +1370,7 @@ public class VersusDialogController : UIStackContent
         {
             case RPCContext.RPCError.OK:
                 break;
+            case RPCContext.RPCError.TIMEOUT:
             case RPCContext.RPCError.SOCKET_ERROR:
                 {
                     ErrorDialog.ShowCommonError(obritia.Common.ErrorCode.COMMCLIENT_ERROR_SERVER_UNREACHABLE, delegate(DialogBackground temp)
