@@ -23,6 +23,7 @@ public class TorchMobTransportSpawner : TorchMobSpawner
 	/// </summary>
 	public void OnTransporterIsBroken(Transform attacker) {
 		_isSpawnEnded = true;
+		_cancelId++;
 		
 		foreach(System.Collections.DictionaryEntry entry in ObjectManager.Instance.GetObjectTable()) {
 			Transform character = entry.Value as Transform;
@@ -75,6 +76,8 @@ public class TorchMobTransportSpawner : TorchMobSpawner
 			_mobTransporter.ActivateTransporter();
 		
 		_isSpawnEnded = false;
+		int runId = ++_spawnRunId;
+		int cancelId = _cancelId;
 
 		// 스폰 전 Delay
 		if( _spawnContext._initialSpawnDelay > 0.01f)
@@ -83,7 +86,7 @@ public class TorchMobTransportSpawner : TorchMobSpawner
 		// 몹 스폰
 		for(int i = 0; i < _spawnContext._mobCount ; i++) {
 			
-			if(_isSpawnEnded)
+			if(_isSpawnEnded || cancelId != _cancelId)
 				yield break;
 			
 			// 3. 몹 생성
@@ -138,6 +141,7 @@ public class TorchMobTransportSpawner : TorchMobSpawner
 			if(_spawnContext._spawnDelayPerMob > 0.01f)
 				yield return new WaitForSeconds(_spawnContext._spawnDelayPerMob);
 		}
-		_isSpawnEnded = true;
+		if(runId == _spawnRunId)
+			_isSpawnEnded = true;
 	}
 }
