@@ -45,6 +45,11 @@ public class GameplayTests : IDisposable
         GameObjectPoolManager.Instance.CreateMobPool(eRaceID.e_Orc_Sword, Resources.Load("Orc_Sword") as GameObject, 1);
         Transform pc = ObjectManager.Instance.SpawnLocalPC((uint)eRaceID.e_Warrior, 0, Vector3.zero, Quaternion.identity);
         Assert.Equal(eRaceID.e_Warrior, pc.GetComponent<TorchPCLocalController>().GetObjectType());
+        // A fire resist buff adds to the fire resist, not to the others.
+        TorchPCLocalController pcController = pc.GetComponent<TorchPCLocalController>();
+        pcController.ApplySkillBuffState(new TorchCharacterController.SkillBuffContext { _buffType = TorchCharacterController.SkillBuffType.Buff_AddFireResist, _buffDuration = 10f, _buffValue = 0.5f, _hideEffect = true });
+        Assert.Equal(0.5f, pcController.AddFireResistPer);
+        Assert.Equal(0f, pcController.AddIceResistPer);
 
         Transform mob = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, new Vector3(0, 0, 2), Quaternion.identity);
         TorchMobAIController ai = mob.GetComponent<TorchMobAIController>();
@@ -59,6 +64,14 @@ public class GameplayTests : IDisposable
         Assert.Null(ObjectManager.Instance.FindObject(ai.GetObjectId()));
         Transform again = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, Vector3.zero, Quaternion.identity);
         Assert.Same(mob, again);
+
+        // A pooled effect recycled during its slow-motion gives the game its normal speed back.
+        TorchTimeEvents effect = new GameObject("effect").AddComponent<TorchTimeEvents>();
+        effect.StartCoroutine("Process_AdjustTime", new TorchBaseEvents.TimeAdjustContext { _blendInDuration = 0.1f, _stayDuration = 5f, _timeScale = 0.2f });
+        Engine.RunFrames(10);
+        Assert.Equal(0.2f, Time.timeScale);
+        effect.Recycle();
+        Assert.Equal(1f, Time.timeScale);
     }
 
     // A race that no pool or class prefab stands for spawns nothing; a new stage forgets the last
