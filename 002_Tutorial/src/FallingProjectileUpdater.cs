@@ -114,6 +114,10 @@ private System.Collections.Generic.List<Transform> _targetList		= new System.Col
 
 		_targetList.Clear();
 
+		if( null == _Owner ) {
+			yield break;
+		}
+
 		TorchPCLocalController pcController = _Owner.GetComponent<TorchPCLocalController>();
 		bool isCampaignLocalAttacker = (JDConfig.Instance.IsSingleNormal() && null != pcController);
 
