@@ -155,11 +155,11 @@ public class GameOneOnOneResultDialogController : UIStackContent
     TorchSpinner.Instance.ShowSpinner(false);
     // Cleared as soon as the reply arrives, before the result is checked.
     _keepStreakTransaction = false;    
-    // TIMEOUT falls through to deserialize the answer just like OK.
     switch (rpc._errorCode)
     {
     case RPCContext.RPCError.OK:
       break;
+    case RPCContext.RPCError.TIMEOUT:
     case RPCContext.RPCError.SOCKET_ERROR:
       ErrorDialog.ShowCommonError(ErrorCode.Network__RPC_FAILED, delegate(DialogBackground temp) 
       {
