@@ -231,6 +231,8 @@ public class ClassStageTests
             Playthrough.IntoVillage("Kunoichi", TorchItemDef.CharClass.Kunoichi);
             Assert.Equal((uint)TorchItemDef.CharClass.Kunoichi, JDGameData.GetSelCharClassType());
             Assert.Equal("Frost Valley 1 cleared", StageTests.WinFirstStage()._stageTitle.Text);
+            // Rage waits for stage 102's clear, so the HUD hides its gauge.
+            Assert.False(UIRootController.Instance._charStatController.RageGaugeBackground.gameObject.activeSelf);
         }
     }
 
