@@ -568,9 +568,16 @@ public class DeathMatchController : BottomMenuController
 		}
 
 		_pageIndex--;
-		// Every page below the current one was stored when it was first shown, so going back reads
-		// from the cache and makes no request.
-		handleRankRangeAns(_rankRangeCache[_pageIndex]);
+		// A page below the current one is read from the cache; one whose fetch failed is
+		// requested again.
+		if(!_rankRangeCache.ContainsKey(_pageIndex))
+		{
+			startGetRankRange(_matchMode);
+		}
+		else
+		{
+			handleRankRangeAns(_rankRangeCache[_pageIndex]);
+		}
 	}
 
 	private void onPageDown()
