@@ -469,6 +469,10 @@ public class ModesTests : IClassFixture<ModesPlay>
         Assert.True(int.Parse(clock[0]) * 60 + int.Parse(clock[1]) <= 15, DeathMatchHUD.Instance._textTime.Text);
         Until(() => avatar._currHP > 0, "the avatar back");
         for (int i = 0; i < 4; i++) Network.Instance.SendHitReq(me, avatar, 0, 0, 0, 0f);
+        BannerController end = null;   // the end's banner: a win's first object, a loss's third
+        Until(() => (end = Object.FindObjectsOfType<BannerController>().FirstOrDefault(b => b.name == "Game_Banner_PvP_End(Clone)")) != null
+            && end._objs[0].activeSelf != end._objs[2].activeSelf, "the match's end banner");
+        Assert.True(end._objs[0].activeSelf, "a loss's banner for the win");
         Until(() => Shown("Game_Dialog_Death_Result(Clone)/_blueEntries[0].KillValue: 2") && Shown("_redEntries[0].DeathValue: 2") && ResultShown(), "the match's result, a win");
         Assert.True(Shown("_rewardEntries[0].ItemName: 2 [#B4B4B4]Gem"));
         Command("send Game_Dialog_Death_Result(Clone) onCloseButton");
