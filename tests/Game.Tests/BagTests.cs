@@ -94,6 +94,9 @@ public class BagTests
             Command("send Menu_Inventory(Clone) OnDetailButton");
             Assert.True(Bag._statPanel.activeSelf);
             Assert.True(Shown("_statList/_statHeaderPrefab(Clone)/spriteText: Basic") && Shown("_statList/_statItemPrefab(Clone)/_title: HP regen per second"));
+            // Its HP row shows the max HP rounded once: a whole 1110 as 1110, not 1111.
+            var hp = Bag.GetComponentsInChildren<InvenStatItemListItemContainer>().First(r => r._title.Text == TorchStringTable.Instance.GetString("hp"));
+            Assert.Equal(Mathf.RoundToInt(JDGameData.CharStat.MaxHP).ToString(), hp._value.Text);
 
             // Expand, as the full bag's error offers it: 50 gems buy InvenExpandCostTable's next size, once confirmed.
             Assert.True(TopMenuController.ShowInvenExpandDialog());

@@ -397,6 +397,8 @@ public class MenusTests
             Playthrough.Command("send Menu_Craft(Clone) onCraftEntry1");
             // The recipe's panel, its detail shown, ends with the craft's price: 100 gold a level of its item.
             Playthrough.Until(() => Playthrough.Shown("Menu_Craft(Clone)/_startCraftPrice: " + cost), "the recipe's panel");
+            // Its detail lists the options the craft may add (CraftListAns's maxOptionCount, 2).
+            Assert.True(Playthrough.Shown(": " + string.Format(TorchStringTable.Instance.GetString("craft_optional_option_f"), 2)));
             Playthrough.Command("send Menu_Craft(Clone) onButtonCraft");
             Playthrough.Until(() => Playthrough.Shown("_craftDialogContent/_cdItemName: " + TorchColorTag.PrefixedColoredItemName(TorchItemManager.Instance.GetItemData(type), first.itemInfo, true)), "the craft dialog");
             int had = JDGameData.GetSelectedCharData().items.Count(i => i.itemType == type);
