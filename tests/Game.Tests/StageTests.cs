@@ -337,6 +337,7 @@ public class DungeonTests : IClassFixture<DungeonPlay>
             GameLabyrinthResultDialogController result = null;
             Until(() => (result = Object.FindObjectOfType<GameLabyrinthResultDialogController>()) != null && result._closeButton.controlIsEnabled, "the floor's result");
             Assert.NotEqual(string.Format(TorchStringTable.Instance.GetString("result_clear_f"), 0, 0), result._clearTime.Text);   // each floor's time
+            Assert.Equal(result._enterNextButton.gameObject.activeSelf, result._enterNextButton.controlIsEnabled);   // a next floor's button, usable
             Command("send Game_Dialog_Labyrinth_Result(Clone) onCloseButton");
             Until(() => Application.loadedLevelName == UIConst.Scene.VILLAGE && Shown("Menu_Labyrinth(Clone)/_currFloorLevel: Floor 1") && Shown("_currFloorRewardGold: 500")
                 && Shown("Menu_Labyrinth(Clone)/_rankItems[0].NameValue: Delver") && Shown("_rankItems[0].ScoreValue: " + 100 * floor) && Shown("_occupiedFloorLevel: Held floor: " + floor)
