@@ -295,6 +295,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             // the panels named by their index, a colour one more: icon "5" (colour 6), background "2" (colour 3)
             Command("tap Dialog_Guild(Clone)/5#1");
             Command("tap Dialog_Guild(Clone)/2#2");
+            // the emblem icon: row 3/4's bottom panel chooses icon 4
+            Assert.True(Engine.Tap(Object.FindObjectsOfType<GuildEmblemListContainer>().Single(r => r.IconNumber == 3)._bottomPanel.gameObject));
             Assert.True(guild._eedSaveButton.controlIsEnabled);
             Command("send Dialog_Guild(Clone) OnEmblemSave");
             Until(() => !guild._emblemEditDialogContent.activeInHierarchy, "the emblem saved");
@@ -307,6 +309,7 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             Assert.Equal("Meet at noon", list.guildInfo.notice);
             Assert.Equal(3u, list.guildInfo.markBGColor);
             Assert.Equal(6u, list.guildInfo.markColor);
+            Assert.Equal(4u, list.guildInfo.markType);
             Assert.Equal(1u, list.guildInfo.towerJoin);
             GuildMemberInfo player = list.members.Single(m => m.charName == "Player").guildMemberInfo;
             Assert.True(player.attendanceTime != 0 && player.rewardRecvTime != 0);
