@@ -30,6 +30,7 @@ public class BloodSuckProjectileUpdater : ProjectileBase
 
         foreach (TriggerDetector triggerDetector in triggerDetectors)
         {
+            triggerDetector.EvtCollisionTrigger -= HandleCollision;
             triggerDetector.EvtCollisionTrigger += HandleCollision;
         }
     }
