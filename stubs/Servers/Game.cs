@@ -2148,7 +2148,7 @@ namespace Servers
             if (on) c.Equipped.Add(iid);
             else c.Equipped.Remove(iid);
             item.status = on ? ItemStatus.ITEM_STATUS_EQUIPPED : ItemStatus.ITEM_STATUS_NORMAL;
-            // The equip's answer carries the sets' counts, the client applying them (InventoryController.2.cs).
+            // The equip's answer carries the sets' counts, the client applying them (InventoryController.ItemActions.cs).
             return Answers.Set(ans, new { iid, itemInfo = item, setItemInfos = Sets(c) });
         }
     }
