@@ -404,18 +404,18 @@ public class CraftController : BottomMenuController
 		this._materialDescPanel.SetActive(false);
 		this._anchorLeft.PositionOnScreenRecursively();
 		this._anchorRight.PositionOnScreenRecursively();
-		float x = this._anchorLeft.transform.localPosition.x - this._anchorLeft.screenPos.x;
-		float x2 = this._anchorRight.transform.localPosition.x - this._anchorRight.screenPos.x;
-		float num = x2 - x;
+		float leftX = this._anchorLeft.transform.localPosition.x - this._anchorLeft.screenPos.x;
+		float rightX = this._anchorRight.transform.localPosition.x - this._anchorRight.screenPos.x;
+		float screenWidth = rightX - leftX;
 		// The usable width minus 382, the same distance the animations slide the left root by. For
-		// example, anchors 1024 apart give num2 = 642, so the centre column goes to -321, the left
+		// example, anchors 1024 apart give rightWidth = 642, so the centre column goes to -321, the left
 		// column to -642, and the description wraps at 374.
-		float num2 = num - 382f;
+		float rightWidth = screenWidth - 382f;
 		Vector3 localPosition = this._rightCenter.localPosition;
-		this._rightCenter.localPosition = new Vector3(-num2 / 2f, localPosition.y, localPosition.z);
+		this._rightCenter.localPosition = new Vector3(-rightWidth / 2f, localPosition.y, localPosition.z);
 		localPosition = this._rightLeft.localPosition;
-		this._rightLeft.localPosition = new Vector3(-num2, localPosition.y, localPosition.z);
-		this._craftInfoDesc.maxWidth = num2 - 268f;
+		this._rightLeft.localPosition = new Vector3(-rightWidth, localPosition.y, localPosition.z);
+		this._craftInfoDesc.maxWidth = rightWidth - 268f;
 		// Assigns the text back to itself after changing maxWidth, so the label is laid out again
 		// at the new width.
 		this._craftInfoDesc.Text = this._craftInfoDesc.Text;
@@ -504,23 +504,23 @@ public class CraftController : BottomMenuController
 	private void refreshCraftPanel()
 	{
 		TorchStringTable instance = TorchStringTable.Instance;
-		bool flag = this._selectedCraftEntry != null;
-		bool flag2 = flag;
+		bool hasSelection = this._selectedCraftEntry != null;
+		bool canCraft = hasSelection;
 		CraftController.CraftEntry[] craftEntries = this._craftEntries;
 		for (int i = 0; i < craftEntries.Length; i++)
 		{
 			CraftController.CraftEntry craftEntry = craftEntries[i];
 			craftEntry.Refresh();
 		}
-		this._craftSelectFrame.SetActive(flag);
-		if (flag)
+		this._craftSelectFrame.SetActive(hasSelection);
+		if (hasSelection)
 		{
 			UIUtility.MoveToTransform2D(this._craftSelectFrame.transform, this._selectedCraftEntry.GradeBackground.transform);
 			// Crafting is allowed only for a selected entry that is not completed and whose
 			// required materials are all sufficient.
-			flag2 = (flag2 && !this._selectedCraftEntry.Completed);
-			int num = 0;
-			uint[] array = new uint[]
+			canCraft = (canCraft && !this._selectedCraftEntry.Completed);
+			int slot = 0;
+			uint[] materialTypes = new uint[]
 			{
 				3010000u,
 				3020000u,
@@ -531,10 +531,10 @@ public class CraftController : BottomMenuController
 			// Material slots follow this fixed item order. A material the recipe needs shows owned
 			// against required; any other material shows only the player's stock. Unused slots are
 			// cleared.
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < materialTypes.Length; j++)
 			{
-				uint itemType = array[j];
-				if (num >= this._materialEntries.Length)
+				uint itemType = materialTypes[j];
+				if (slot >= this._materialEntries.Length)
 				{
 					break;
 				}
@@ -542,29 +542,29 @@ public class CraftController : BottomMenuController
 				List<ItemInfo> materials = this._selectedCraftEntry.Info.materials;
 				for (int k = 0; k < materials.Count; k++)
 				{
-					ItemInfo itemInfo2 = materials[k];
-					if (itemInfo2.itemType == itemType)
+					ItemInfo material = materials[k];
+					if (material.itemType == itemType)
 					{
-						itemInfo = itemInfo2;
+						itemInfo = material;
 						break;
 					}
 				}
 				if (itemInfo != null)
 				{
-					CraftController.MaterialEntry materialEntry = this._materialEntries[num++];
+					CraftController.MaterialEntry materialEntry = this._materialEntries[slot++];
 					materialEntry.ShowRecipe(itemInfo);
-					flag2 = (flag2 && materialEntry.Sufficient);
+					canCraft = (canCraft && materialEntry.Sufficient);
 				}
 				else
 				{
 					TorchItemDef.ItemData itemData = PridaRix.JDItemTable.GetItemData(itemType);
 					itemInfo = PridaRix.JDGameData.GetSelCharItem(itemType);
-					this._materialEntries[num++].ShowInven(itemData, (itemInfo != null) ? itemInfo.stackCount : 0u);
+					this._materialEntries[slot++].ShowInven(itemData, (itemInfo != null) ? itemInfo.stackCount : 0u);
 				}
 			}
-			for (; num < this._materialEntries.Length; num++)
+			for (; slot < this._materialEntries.Length; slot++)
 			{
-				this._materialEntries[num].Clear();
+				this._materialEntries[slot].Clear();
 			}
 			ItemInfo selCharEquipedItem = PridaRix.JDGameData.GetSelCharEquipedItem(this._selectedCraftEntry.ItemData.category);
 			// The optional-option line is shown only when the recipe allows at least one option.
@@ -588,10 +588,10 @@ public class CraftController : BottomMenuController
 			}
 			this._detailPanel.Clear();
 		}
-		UIUtility.SetButtonEnabled(this._startCraftButton, flag2);
-		this._startCraftPrice.gameObject.SetActive(flag2);
+		UIUtility.SetButtonEnabled(this._startCraftButton, canCraft);
+		this._startCraftPrice.gameObject.SetActive(canCraft);
 		// The trailing newline leaves room on the button for the price line below it.
-		if (flag2)
+		if (canCraft)
 		{
 			this._startCraftButton.Text = instance.GetString("craft_start_now", true) + "\n ";
 			UIUtility.SetTextWithIconOnLeft(this._startCraftPrice, this._selectedCraftEntry.Info.goldCost);
