@@ -35,39 +35,35 @@ public class GuildTowerDialogController : BottomMenuController
 			RankValue.gameObject.SetActive(value: true);
 			if (rankType == RankType.RT_Tower_Guild)
 			{
-				GameObject[] characterRankObj = CharacterRankObj;
-				foreach (GameObject gameObject in characterRankObj)
+				foreach (GameObject rankObj in CharacterRankObj)
 				{
-					if (gameObject != null)
+					if (rankObj != null)
 					{
-						gameObject.gameObject.SetActive(value: false);
+						rankObj.gameObject.SetActive(value: false);
 					}
 				}
-				GameObject[] guildRankObj = GuildRankObj;
-				foreach (GameObject gameObject2 in guildRankObj)
+				foreach (GameObject rankObj in GuildRankObj)
 				{
-					if (gameObject2 != null)
+					if (rankObj != null)
 					{
-						gameObject2.gameObject.SetActive(value: true);
+						rankObj.gameObject.SetActive(value: true);
 					}
 				}
 			}
 			else
 			{
-				GameObject[] characterRankObj2 = CharacterRankObj;
-				foreach (GameObject gameObject3 in characterRankObj2)
+				foreach (GameObject rankObj in CharacterRankObj)
 				{
-					if (gameObject3 != null)
+					if (rankObj != null)
 					{
-						gameObject3.gameObject.SetActive(value: true);
+						rankObj.gameObject.SetActive(value: true);
 					}
 				}
-				GameObject[] guildRankObj2 = GuildRankObj;
-				foreach (GameObject gameObject4 in guildRankObj2)
+				foreach (GameObject rankObj in GuildRankObj)
 				{
-					if (gameObject4 != null)
+					if (rankObj != null)
 					{
-						gameObject4.gameObject.SetActive(value: false);
+						rankObj.gameObject.SetActive(value: false);
 					}
 				}
 			}
@@ -449,12 +445,12 @@ public class GuildTowerDialogController : BottomMenuController
 		{
 			anchoredManipulator.Position();
 		}
-		float num = _anchorLeft.transform.localPosition.x - _anchorLeft.screenPos.x;
-		float num2 = _anchorRight.transform.localPosition.x - _anchorRight.screenPos.x;
-		float num3 = num2 - num;
+		float leftX = _anchorLeft.transform.localPosition.x - _anchorLeft.screenPos.x;
+		float rightX = _anchorRight.transform.localPosition.x - _anchorRight.screenPos.x;
+		float screenWidth = rightX - leftX;
 		// Description width is the span between the left and right screen anchors, minus the
 		// text's own x offset, minus 370 units of space reserved for other content.
-		_guildTowerInfoDesc.maxWidth = num3 - _guildTowerInfoDesc.transform.localPosition.x - 370f;
+		_guildTowerInfoDesc.maxWidth = screenWidth - _guildTowerInfoDesc.transform.localPosition.x - 370f;
 	}
 
 	private void RefreshTab()
@@ -614,12 +610,12 @@ public class GuildTowerDialogController : BottomMenuController
 		// Page count is a ceiling division of the capped total by five rows per page. Example: 23
 		// ranked entries give 23/5 = 4 plus 1 for the remainder, so 5 pages; 100 or more always
 		// gives 20.
-		int num2 = currTotalRank / 5 + ((currTotalRank % 5 > 0) ? 1 : 0);
-		if (num2 == 0)
+		int pageCount = currTotalRank / 5 + ((currTotalRank % 5 > 0) ? 1 : 0);
+		if (pageCount == 0)
 		{
-			num2 = 1;
+			pageCount = 1;
 		}
-		_guildTowerPageValue.Text = $"{pageIndex}/{num2}";
+		_guildTowerPageValue.Text = $"{pageIndex}/{pageCount}";
 		if (ans.enemyGuildRankInfo != null)
 		{
 			_egNameValue.Text = ans.enemyGuildRankInfo.guildName;
