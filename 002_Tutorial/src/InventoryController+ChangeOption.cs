@@ -159,8 +159,8 @@ public partial class InventoryController : BottomMenuController
 		                               			// Gem balance is checked locally only to avoid a
 		                               			// request that must fail; the server still decides
 		                               			// and reports its own error code.
-		                               			bool flag = PridaRix.JDGameData.Gem < ans.priceGem;
-		                               		if (flag)
+		                               			bool notEnoughGems = PridaRix.JDGameData.Gem < ans.priceGem;
+		                               		if (notEnoughGems)
 		                               		{
 		                               			ErrorDialog.ShowNotEnoughGem();
 		                               			return;
@@ -169,11 +169,11 @@ public partial class InventoryController : BottomMenuController
 		                               		{
 		                               			this.confirmYesNo("inven_option", "inven_option_confirm_f", ans.priceGem, delegate(DialogBackground tdb)
 		                               				{
-		                               					string result2 = tdb.Result;
+		                               					string confirmResult = tdb.Result;
 		                               					// DEFAULT_CALLBACK closes the confirm dialog before
 		                               					// its result is acted on.
 		                               					DialogBackground.DEFAULT_CALLBACK(tdb);
-		                               				if (result2.Equals("DIALOG_BACKGROUND_YES"))
+		                               				if (confirmResult.Equals("DIALOG_BACKGROUND_YES"))
 		                               				{
 		                               					this.startChangeOption(itemInfo, true);
 		                               				}
@@ -183,19 +183,19 @@ public partial class InventoryController : BottomMenuController
 		                               	}
 		                               		else
 		                               		{
-		                               			bool flag2 = result.Equals("DIALOG_BACKGROUND_NO");
-		                               		if (flag2)
+		                               			bool ticketChosen = result.Equals("DIALOG_BACKGROUND_NO");
+		                               		if (ticketChosen)
 		                               		{
 		                               			// With too few tickets nothing is charged; the
 		                               			// player is offered the utility shop instead.
-		                               			bool flag3 = PridaRix.JDGameData.GetItemCount(900035U) < (long)ans.priceTicke;
-		                               		if (flag3)
+		                               			bool notEnoughTickets = PridaRix.JDGameData.GetItemCount(900035U) < (long)ans.priceTicke;
+		                               		if (notEnoughTickets)
 		                               		{
 		                               			this.confirmYesNo("notice", "option_change_more_ticket", 0U, delegate(DialogBackground tdb)
 		                               				{
-		                               					string result3 = tdb.Result;
+		                               					string shopResult = tdb.Result;
 		                               					DialogBackground.DEFAULT_CALLBACK(tdb);
-		                               				if (result3.Equals("DIALOG_BACKGROUND_YES"))
+		                               				if (shopResult.Equals("DIALOG_BACKGROUND_YES"))
 		                               				{
 		                               					ShopController.ShowShop(ShopController.TabType.TYPE_UTIL, null);
 		                               				}
@@ -542,8 +542,8 @@ public partial class InventoryController : BottomMenuController
 		                               			string result = db.Result;
 		                               			if (result.Equals("DIALOG_BACKGROUND_YES"))
 		                               			{
-		                               				bool flag = PridaRix.JDGameData.Gem < ans.needGem;
-		                               				if (flag)
+		                               				bool notEnoughGems = PridaRix.JDGameData.Gem < ans.needGem;
+		                               				if (notEnoughGems)
 		                               				{
 		                               					ErrorDialog.ShowNotEnoughGem();
 		                               					return;
@@ -552,9 +552,9 @@ public partial class InventoryController : BottomMenuController
 		                               				{
 		                               					this.confirmYesNo("sub_tab_set_upgrade", "set_upgrade_confirm_sol", ans.needGem, delegate(DialogBackground tdb)
 		                                   								{
-		                               							string result2 = tdb.Result;
+		                               							string confirmResult = tdb.Result;
 		                               							DialogBackground.DEFAULT_CALLBACK(tdb);
-		                               							if (result2.Equals("DIALOG_BACKGROUND_YES"))
+		                               							if (confirmResult.Equals("DIALOG_BACKGROUND_YES"))
 		                               							{
 		                               								StartCoroutine(this.processSetUpgrade(itemInfo, true));
 		                               							}
@@ -564,20 +564,20 @@ public partial class InventoryController : BottomMenuController
 		                               			}
 		                               			else
 		                               			{
-		                               				bool flag2 = result.Equals("DIALOG_BACKGROUND_NO");
-		                               				if (flag2)
+		                               				bool ticketChosen = result.Equals("DIALOG_BACKGROUND_NO");
+		                               				if (ticketChosen)
 		                               				{
 		                               					// Set upgrade uses its own ticket item and, when
 		                               					// short, points to the event shop tab rather than
 		                               					// the utility shop.
-		                               					bool flag3 = PridaRix.JDGameData.GetItemCount(4400101U) < (long)ans.needTicket;
-		                               					if (flag3)
+		                               					bool notEnoughTickets = PridaRix.JDGameData.GetItemCount(4400101U) < (long)ans.needTicket;
+		                               					if (notEnoughTickets)
 		                               					{
 		                               						this.confirmYesNo("sub_tab_set_upgrade", "set_upgrade_more_ticket", 0U, delegate(DialogBackground tdb)
 		                               				{
-		                               							string result3 = tdb.Result;
+		                               							string shopResult = tdb.Result;
 		                               							DialogBackground.DEFAULT_CALLBACK(tdb);
-		                               							if (result3.Equals("DIALOG_BACKGROUND_YES"))
+		                               							if (shopResult.Equals("DIALOG_BACKGROUND_YES"))
 		                               							{
 		                               								ShopController.ShowShop(ShopController.TabType.TYPE_EVENT, null);
 		                               							}
@@ -591,9 +591,9 @@ public partial class InventoryController : BottomMenuController
 			                               					// option screen.
 			                               					this.confirmYesNo("sub_tab_set_upgrade", "set_upgrade_confirm_ticket", 0U, delegate(DialogBackground tdb)
 			                                   								{
-			                               							string result4 = tdb.Result;
+			                               							string confirmResult = tdb.Result;
 			                               							DialogBackground.DEFAULT_CALLBACK(tdb);
-			                               							if (result4.Equals("DIALOG_BACKGROUND_YES"))
+			                               							if (confirmResult.Equals("DIALOG_BACKGROUND_YES"))
 			                               							{
 			                               								StartCoroutine(this.processSetUpgrade(itemInfo, false));
 			                               							}
