@@ -689,9 +689,9 @@ public class MovePathBehaviour : MonoBehaviour
 
 	protected float XZSqrMagnitude(Vector3 a, Vector3 b)
 	{
-		float num = b.x - a.x;
-		float num2 = b.z - a.z;
-		return num * num + num2 * num2;
+		float dx = b.x - a.x;
+		float dz = b.z - a.z;
+		return dx * dx + dz * dz;
 	}
 
 	/// <summary>
@@ -709,15 +709,15 @@ public class MovePathBehaviour : MonoBehaviour
 		{
 			return a;
 		}
-		float a2 = Mathf.Clamp01(Pathfinding.VectorMath.ClosestPointOnLineFactor(a, b, p));
-		Vector3 a3 = (b - a) * a2 + a;
-		float magnitude2 = (a3 - p).magnitude;
+		float factor = Mathf.Clamp01(Pathfinding.VectorMath.ClosestPointOnLineFactor(a, b, p));
+		Vector3 closest = (b - a) * factor + a;
+		float distance = (closest - p).magnitude;
 		// Example: forwardLook 1 and 0.4 off the line give 0.6 look-ahead. On a 3-unit segment
 		// that adds a factor of 0.2.
-		float num = Mathf.Clamp(this.forwardLook - magnitude2, 0f, this.forwardLook);
-		float num2 = num / magnitude;
-		num2 = Mathf.Clamp(num2 + a2, 0f, 1f);
-		return (b - a) * num2 + a;
+		float lookAhead = Mathf.Clamp(this.forwardLook - distance, 0f, this.forwardLook);
+		float offset = lookAhead / magnitude;
+		offset = Mathf.Clamp(offset + factor, 0f, 1f);
+		return (b - a) * offset + a;
 	}
 
 	protected Vector3 CalculateVelocity()
@@ -748,8 +748,8 @@ public class MovePathBehaviour : MonoBehaviour
 		// be detected.
 		while (this._currWayPointIndex < this._foundPath.Count - 1)
 		{
-			float num = this.XZSqrMagnitude(this._foundPath[this._currWayPointIndex], position);
-			if (num >= this.pickNextWaypointDist * this.pickNextWaypointDist)
+			float sqrDist = this.XZSqrMagnitude(this._foundPath[this._currWayPointIndex], position);
+			if (sqrDist >= this.pickNextWaypointDist * this.pickNextWaypointDist)
 			{
 				break;
 			}
@@ -758,15 +758,15 @@ public class MovePathBehaviour : MonoBehaviour
 			this._currWayPointIndex++;
 			this.MoveAvatar(this._foundPath[this._currWayPointIndex], false);
 		}
-		Vector3 vector = this.CalculateTargetPoint(position, this._foundPath[this._currWayPointIndex - 1], this._foundPath[this._currWayPointIndex]);
-		Vector3 direction = vector - position;
+		Vector3 targetPoint = this.CalculateTargetPoint(position, this._foundPath[this._currWayPointIndex - 1], this._foundPath[this._currWayPointIndex]);
+		Vector3 direction = targetPoint - position;
 		direction.y = 0f;
 		float magnitude = direction.magnitude;
 		// Speed ramps down linearly inside slowdownDistance: at 0.3 units from the target with the
 		// default 0.6, the factor is 0.5.
-		float num2 = Mathf.Clamp01(magnitude / this.slowdownDistance);
+		float slowdown = Mathf.Clamp01(magnitude / this.slowdownDistance);
 		this._targetDirection = direction;
-		this._moveDestPos = vector;
+		this._moveDestPos = targetPoint;
 		if (this._currWayPointIndex == this._foundPath.Count - 1 && magnitude <= this.endReachedDistance)
 		{
 			if (this._isMoveAlongPath)
@@ -778,15 +778,15 @@ public class MovePathBehaviour : MonoBehaviour
 		Vector3 forward = base.transform.forward;
 		// Moves along the facing direction, scaled by how well it faces the target. It never drops
 		// below minMoveScale, so a character facing away still creeps while turning.
-		float num3 = Vector3.Dot(direction.normalized, forward);
-		float num4 = this._moveSpeed * Mathf.Max(num3, this.minMoveScale) * num2;
+		float dot = Vector3.Dot(direction.normalized, forward);
+		float speed = this._moveSpeed * Mathf.Max(dot, this.minMoveScale) * slowdown;
 		if (Time.deltaTime > 0f)
 		{
 			// Limits the step to half the remaining distance per frame. With 1 unit left at 60
 			// fps, the cap is 1/(2/60) = 30 units/s.
-			num4 = Mathf.Clamp(num4, 0f, magnitude / (Time.deltaTime * 2f));
+			speed = Mathf.Clamp(speed, 0f, magnitude / (Time.deltaTime * 2f));
 		}
-		return forward * num4;
+		return forward * speed;
 	}
 
     public void moveWithCollisionCheck(Vector3 movement, bool checkCollision)
