@@ -40,54 +40,53 @@ public class TorchAIStrategy_Bossraid : TorchAIStrategy
 	{
 		// Every other phase is hidden first, so objects listed under several phases end up shown
 		// for this one.
-		TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo[] array = this._phaseVisibleInfos;
-		for (int i = 0; i < array.Length; i++)
+		TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo[] infos = this._phaseVisibleInfos;
+		for (int i = 0; i < infos.Length; i++)
 		{
-			TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo phaseSpecificVisibleInfo = array[i];
-			if (phaseSpecificVisibleInfo.phase != phaseIndex)
+			TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo info = infos[i];
+			if (info.phase != phaseIndex)
 			{
-				for (int j = 0; j < phaseSpecificVisibleInfo.objRoots.Count; j++)
+				for (int j = 0; j < info.objRoots.Count; j++)
 				{
-					if (!(null == phaseSpecificVisibleInfo.objRoots[j]))
+					if (!(null == info.objRoots[j]))
 					{
-						phaseSpecificVisibleInfo.objRoots[j].SetActiveRecursively(false);
+						info.objRoots[j].SetActiveRecursively(false);
 					}
 				}
 			}
 		}
-		TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo[] array2 = this._phaseVisibleInfos;
-		for (int k = 0; k < array2.Length; k++)
+		for (int k = 0; k < infos.Length; k++)
 		{
-			TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo phaseSpecificVisibleInfo2 = array2[k];
-			if (phaseSpecificVisibleInfo2.phase == phaseIndex)
+			TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo info = infos[k];
+			if (info.phase == phaseIndex)
 			{
-				for (int l = 0; l < phaseSpecificVisibleInfo2.objRoots.Count; l++)
+				for (int l = 0; l < info.objRoots.Count; l++)
 				{
-					if (!(null == phaseSpecificVisibleInfo2.objRoots[l]))
+					if (!(null == info.objRoots[l]))
 					{
-						phaseSpecificVisibleInfo2.objRoots[l].SetActiveRecursively(true);
-						Animation component = phaseSpecificVisibleInfo2.objRoots[l].GetComponent<Animation>();
-						if (null != component)
+						info.objRoots[l].SetActiveRecursively(true);
+						Animation anim = info.objRoots[l].GetComponent<Animation>();
+						if (null != anim)
 						{
-							AnimationClip clip = component.clip;
+							AnimationClip clip = anim.clip;
 							// When the intro is skipped, non-looping intro animations are sped up
 							// to fit _customIntroDuration; e.g. a 6 s clip with a 2 s duration
 							// plays at speed 3. This duration starts at -1, which gives a negative
 							// speed if it is never set.
-							if (BossRaidContext.Instance.SkipIntro && component[clip.name].wrapMode != WrapMode.Loop)
+							if (BossRaidContext.Instance.SkipIntro && anim[clip.name].wrapMode != WrapMode.Loop)
 							{
-								component[clip.name].speed = clip.length / this._customIntroDuration;
+								anim[clip.name].speed = clip.length / this._customIntroDuration;
 							}
 							else
 							{
-								component[clip.name].speed = 1f;
+								anim[clip.name].speed = 1f;
 							}
-							component.Play();
+							anim.Play();
 						}
-						TorchMusicPlayer component2 = phaseSpecificVisibleInfo2.objRoots[l].GetComponent<TorchMusicPlayer>();
-						if (null != component2)
+						TorchMusicPlayer musicPlayer = info.objRoots[l].GetComponent<TorchMusicPlayer>();
+						if (null != musicPlayer)
 						{
-							component2.PlayBGM();
+							musicPlayer.PlayBGM();
 						}
 					}
 				}
@@ -97,21 +96,21 @@ public class TorchAIStrategy_Bossraid : TorchAIStrategy
 
 	protected void DestroyMeshAfterCinematic(int phaseIndex)
 	{
-		TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo[] array = this._phaseVisibleInfos;
-		for (int i = 0; i < array.Length; i++)
+		TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo[] infos = this._phaseVisibleInfos;
+		for (int i = 0; i < infos.Length; i++)
 		{
-			TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo phaseSpecificVisibleInfo = array[i];
-			if (phaseSpecificVisibleInfo.phase == phaseIndex)
+			TorchAIStrategy_Bossraid.PhaseSpecificVisibleInfo info = infos[i];
+			if (info.phase == phaseIndex)
 			{
-				int[] idxCinematicDestroy = phaseSpecificVisibleInfo.idxCinematicDestroy;
+				int[] idxCinematicDestroy = info.idxCinematicDestroy;
 				for (int j = 0; j < idxCinematicDestroy.Length; j++)
 				{
-					int num = idxCinematicDestroy[j];
-					if (!(null == phaseSpecificVisibleInfo.objRoots[num]))
+					int rootIndex = idxCinematicDestroy[j];
+					if (!(null == info.objRoots[rootIndex]))
 					{
 						// Indices come from the inspector and are not range-checked against
 						// objRoots.
-						UnityEngine.Object.Destroy(phaseSpecificVisibleInfo.objRoots[num].gameObject, 0f);
+						UnityEngine.Object.Destroy(info.objRoots[rootIndex].gameObject, 0f);
 					}
 				}
 			}
