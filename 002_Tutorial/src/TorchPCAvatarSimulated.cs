@@ -93,8 +93,8 @@ public class TorchPCAvatarSimulated : TorchPCAvatarController
 			}
 			// Melee fires every combo step at once, indexed 0 to length-1, with no delay between
 			// them.
-			int num = skill._meleeContext._combos.Length;
-			for (int i = 0; i < num; i++)
+			int comboCount = skill._meleeContext._combos.Length;
+			for (int i = 0; i < comboCount; i++)
 			{
 				_pcSimulController.Skill_Simulated(base.transform.position, _currTarget, _currTarget.position, base.transform.rotation.eulerAngles.y, skillIndex, (uint)i, 1f, Network.Instance._currRoomSyncTick);
 			}
@@ -105,8 +105,8 @@ public class TorchPCAvatarSimulated : TorchPCAvatarController
 		}
 		else if (skill._projContext._isProjectileCombo)
 		{
-			int num2 = skill._projContext._projCombos.Length;
-			for (int j = 0; j < num2; j++)
+			int projComboCount = skill._projContext._projCombos.Length;
+			for (int j = 0; j < projComboCount; j++)
 			{
 				_pcSimulController.Skill_Simulated(base.transform.position, _currTarget, _currTarget.position, base.transform.rotation.eulerAngles.y, skillIndex, (uint)j, 1f, Network.Instance._currRoomSyncTick);
 			}
