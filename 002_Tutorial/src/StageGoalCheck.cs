@@ -137,7 +137,7 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 	/// The default range is float.MaxValue, so the whole stage is searched; targets in ignore_list
 	/// are skipped.
 	/// </summary>
-	public TorchMobAIController GetMonsterTarget(float check_range = 3.40282347E+38f)
+	public TorchMobAIController GetMonsterTarget(float check_range = float.MaxValue)
 	{
 		return ObjectManager.Instance.GetNearByMob(false, true, check_range, this.ignore_list);
 	}
@@ -158,18 +158,18 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 		this.Check(true);
 	}
 
-	public BgObjBehaviour FindBgObject(float check_range = 3.40282347E+38f)
+	public BgObjBehaviour FindBgObject(float check_range = float.MaxValue)
 	{
 		// With no range given the search radius is GetSearchDistance() + 10, and another 10 is
 		// added on the call, e.g. 20 + 10 + 10 = 40 on a normal stage.
-		float num = this.GetSearchDistance() + 10f;
+		float searchRange = this.GetSearchDistance() + 10f;
 		// float.MaxValue marks "no range given"; any other value replaces the default but still
 		// gets the extra 10.
-		if (check_range != 3.40282347E+38f)
+		if (check_range != float.MaxValue)
 		{
-			num = check_range;
+			searchRange = check_range;
 		}
-		BgObjBehaviour nearbyBackgroundObj = ObjectManager.Instance.GetNearbyBackgroundObj(num + 10f, true, this.ignore_list);
+		BgObjBehaviour nearbyBackgroundObj = ObjectManager.Instance.GetNearbyBackgroundObj(searchRange + 10f, true, this.ignore_list);
 		return nearbyBackgroundObj;
 	}
 
@@ -179,7 +179,7 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 		return nearByBreakableObj;
 	}
 
-	public bool CheckBreakableObject(float check_range = 3.40282347E+38f)
+	public bool CheckBreakableObject(float check_range = float.MaxValue)
 	{
 		BgBreakableBehaviour bgBreakableBehaviour = this.FindBreakableObjInRange(check_range);
 		if (bgBreakableBehaviour != null)
@@ -198,7 +198,7 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 		return false;
 	}
 
-	public bool CheckMonsterAttack(float check_range = 3.40282347E+38f)
+	public bool CheckMonsterAttack(float check_range = float.MaxValue)
 	{
 		TorchMobAIController monsterTarget = this.GetMonsterTarget(check_range);
 		if (monsterTarget != null)
@@ -239,7 +239,7 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 		}
 	}
 
-	public bool CheckBgObjectTarget(float check_range = 3.40282347E+38f)
+	public bool CheckBgObjectTarget(float check_range = float.MaxValue)
 	{
 		BgObjBehaviour bgObjBehaviour = this.FindBgObject(check_range);
 		if (bgObjBehaviour != null)
@@ -368,7 +368,7 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 		case AI_GOAL_TYPE.idle:
 			// Priority when idle: monsters, then background objects, then the next waypoint or
 			// gate.
-			if (this.CheckMonsterAttack(3.40282347E+38f) || this.CheckBgObjectTarget(3.40282347E+38f) || this.CheckWaypointTarget())
+			if (this.CheckMonsterAttack(float.MaxValue) || this.CheckBgObjectTarget(float.MaxValue) || this.CheckWaypointTarget())
 			{
 				return;
 			}
@@ -417,16 +417,16 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 				}
 				else
 				{
-					float num = 14f;
+					float monsterRange = 14f;
 					bool force_afar_monster_target = false;
 					// Next to an openable gate the monster range doubles to 28, and the chase
 					// later keeps that target up to 30 units.
 					if (ObjectFinder.IsGateOpenable(this.move_path_behaviour.transform, 1f))
 					{
-						num *= 2f;
+						monsterRange *= 2f;
 						force_afar_monster_target = true;
 					}
-					if (this.CheckMonsterAttack(num))
+					if (this.CheckMonsterAttack(monsterRange))
 					{
 						// Set after CheckMonsterAttack because its cur_goal setter has just
 						// cleared this flag.
@@ -479,14 +479,14 @@ public class StageGoalCheck : MonobehaviourSingleton<StageGoalCheck>
 						this.local_pc_controller.SetActivateRageMode(true);
 					}
 				}
-				float num2 = 15f;
+				float chaseRange = 15f;
 				if (this.force_afar_monster_target)
 				{
-					num2 *= 2f;
+					chaseRange *= 2f;
 				}
 				// Retarget when the mob moved more than 5 units or is farther than 15 (30 when
 				// forced) from the player.
-				if (this.move_path_behaviour.IsTargetMoved(torchCharacterController.transform.position, 5f) || (this.auto_ai_controller._currTarget.transform.position - this.auto_ai_controller.transform.position).sqrMagnitude > num2 * num2)
+				if (this.move_path_behaviour.IsTargetMoved(torchCharacterController.transform.position, 5f) || (this.auto_ai_controller._currTarget.transform.position - this.auto_ai_controller.transform.position).sqrMagnitude > chaseRange * chaseRange)
 				{
 					if (!this.CheckMonsterAttack(15f))
 					{
