@@ -921,9 +921,9 @@ public class MovePathBehaviour : MonoBehaviour
             this.last_move_position = base.transform.position;
 			if (this._targetDirection.sqrMagnitude > Mathf.Epsilon)
 			{
-				// rotateSpeed is in degrees per second; 0.0174532924 converts it to radians for
+				// rotateSpeed is in degrees per second; Mathf.Deg2Rad converts it to radians for
 				// RotateTowards.
-				this._moveDirection = Vector3.RotateTowards(this._moveDirection, this._targetDirection, this.moveable_obj.rotateSpeed * 0.0174532924f * Time.deltaTime, 1000f);
+				this._moveDirection = Vector3.RotateTowards(this._moveDirection, this._targetDirection, this.moveable_obj.rotateSpeed * Mathf.Deg2Rad * Time.deltaTime, 1000f);
 			}
 			// Eases toward run speed scaled by MoveSpeedFactor.
 			this._moveSpeed = Mathf.Lerp(this._moveSpeed, this.moveable_obj.MoveSpeedFactor * this._runSpeed, this.moveable_obj.speedSmoothing * Time.deltaTime);
