@@ -93,8 +93,8 @@ namespace Tutorial
 
         bool loadConditions(XmlNode rootNode, ref List<ConditionBase> list)
         {
-            XmlNodeList list2 = rootNode.SelectNodes("Condition");
-            foreach (XmlNode condNode in list2) {
+            XmlNodeList condNodes = rootNode.SelectNodes("Condition");
+            foreach (XmlNode condNode in condNodes) {
                 string strCondType = getAttribute(condNode, "type");
                 string strArg = getAttribute(condNode, "arg");
                 ConditionBase cond = ConditionFactory.Create(strCondType, strArg); 
