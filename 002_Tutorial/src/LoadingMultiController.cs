@@ -278,7 +278,7 @@ public class LoadingMultiController : LoadingController
 		if (JDConfig.Instance.IsPVP() && !JDConfig.Instance.IsPVP_Avatar() && !DeathMatchContext.Instance.LoadingEnd)
 		{
 			// ローディング終了サインが出るまで、フレンドマッチのキャラクター選択画面ならばローディングを消去する
-			// #208 非同期対戦（フレンドマッチ）の時はローディングが終了し、キャラクター選択が終わればすぐにバトルが始まるように変更
+			// 非同期対戦（フレンドマッチ）の時はローディングが終了し、キャラクター選択が終わればすぐにバトルが始まるように変更
 			if (DeathMatchContext.Instance.IsFriendlyMatch && Network.Instance._roomContext.state_ == RoomState.RSTAT_CHARASELECT)
 			{
 				HideLoadingPage();
