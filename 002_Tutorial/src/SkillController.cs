@@ -1255,7 +1255,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -1336,7 +1336,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -2092,7 +2092,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -2127,7 +2127,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -2169,7 +2169,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -2202,7 +2202,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -2238,7 +2238,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
@@ -2283,7 +2283,7 @@ public class SkillController : BottomMenuController {
 			ErrorDialog.ShowConnectionFailed(SceneManager.Instance.moveToCharScene);
 			yield break;
 		case RPCContext.RPCError.TIMEOUT:
-			ErrorDialog.ShowCommonError ((ErrorCode)ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
+			ErrorDialog.ShowCommonError (ErrorCode.RECV_TIMEOUT, SceneManager.Instance.moveToCharScene);
 			yield break;
 		}
 		
