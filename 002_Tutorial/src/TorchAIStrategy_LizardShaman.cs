@@ -25,7 +25,7 @@ public class TorchAIStrategy_LizardShaman : TorchAIStrategy {
 	
 	public override void StartAttack(Transform currTarget, TorchMobAIController.AttackContext ctx)
 	{
-		if ((string)ctx.attackAnim.name != "attack01") {
+		if (ctx.attackAnim.name != "attack01") {
 			return;
 		}
 		StartCoroutine(Change_LightIntensity(_attack1LightInterval, _lightRange_Attack1));

@@ -15,7 +15,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 	{
 		
 		// With no attacker, the character's own position is used as the hit origin for Kill.
-		Vector3 attackDir = (null == attacker) ? transform.position : ((Transform)attacker).position;
+		Vector3 attackDir = (null == attacker) ? transform.position : attacker.position;
 		bool isStateChangeCase = (attr.hitStateCase != HitStateCase.e_HitState_None);
 		bool isPushedByHit = attr.pushBackDuration > 0.01f;
 		bool isInvincible = IsInvincibleAttackState() || _isBuffInvincibleState;
@@ -547,7 +547,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 		
 		// NOTE: Player Level & Mob Level Gap 에 따른 데미지 차이 (since 2012-07-09)
 		// NOTE: 로컬 충돌체크로도 공격이 들어오므로, ProcessHit_Local 에 따로 구현하지 않는다.
-		if(null!=(Transform)attacker)
+		if(null!=attacker)
 		{
 			TorchMobAIController mobController = attacker.GetComponent<TorchMobAIController>();
 			if(null!=mobController)
@@ -608,7 +608,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 		{
 			if(JDConfig.Instance.IsServerControl())
 			{
-				if(null!=(Transform)attacker)
+				if(null!=attacker)
 				{
 					if(null!=attacker.GetComponent<TorchPCSimulatedController>())
 					{
@@ -658,7 +658,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 		// NOTE: server-controlled only
 		if(JDConfig.Instance.IsServerControl() && isProjectile)
 		{
-			if(null!=(Transform)attacker)
+			if(null!=attacker)
 			{
 				TorchPCSimulatedController pcSim = attacker.GetComponent<TorchPCSimulatedController>();
 				if(null!=pcSim)
@@ -669,7 +669,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 		}
 		
 		// callback
-		if(null!=(Transform)attacker)
+		if(null!=attacker)
 		{
 			TorchAIStrategy ai = attacker.GetComponent<TorchAIStrategy>();
 			if(null!=ai)
@@ -694,7 +694,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			return;
 		}
 		
-		TorchItemBehaviour_Potion item = _uiHPPotion.GetComponent<TorchItemBehaviour_Potion>() as TorchItemBehaviour_Potion;
+		TorchItemBehaviour_Potion item = _uiHPPotion.GetComponent<TorchItemBehaviour_Potion>();
 		UseItem(item);
 	}
 	
@@ -706,7 +706,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			return;
 		}
 		
-		TorchItemBehaviour_Potion item = _uiMPPotion.GetComponent<TorchItemBehaviour_Potion>() as TorchItemBehaviour_Potion;
+		TorchItemBehaviour_Potion item = _uiMPPotion.GetComponent<TorchItemBehaviour_Potion>();
 		UseItem(item);
 	}
 	
@@ -773,7 +773,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			   charCtrl.GetCharState() == eCharState.e_Dead || 
 			   charCtrl.GetTeamID() == GetTeamID() ||
 			   charCtrl._isWaitForRingOut ||
-			   null!=(RingOutObjBehaviour)charCtrl.GetComponent<RingOutObjBehaviour>())
+			   null!=charCtrl.GetComponent<RingOutObjBehaviour>())
 			{
 				continue;
 			}
@@ -797,7 +797,7 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
 			
 			// penalty
 			TorchMobAIController mobCtrl = charCtrl as TorchMobAIController;
-			if(null!=((TorchMobAIController)mobCtrl))
+			if(null!=mobCtrl)
 			{
 				// boss target should be low priority (근접 포함 - when closest boss, previous already selected)
 				if(!isMeeleeRace && TorchMobAIController.AIGrade.Grade_Boss == mobCtrl.aiGrade)
