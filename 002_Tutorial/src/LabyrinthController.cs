@@ -948,6 +948,12 @@ public class LabyrinthController : BottomMenuController
             return;
         }
 
+        // As in onPageDown, an uncached page needs the season id from the info answer.
+        if (null == _labyrinthInfo && !_rankRangeCache.ContainsKey(_pageIndex - 1))
+        {
+            return;
+        }
+
         _pageIndex--;
 
         // A lower page whose fetch failed is not in the cache, so it is requested again.
