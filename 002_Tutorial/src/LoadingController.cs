@@ -394,10 +394,9 @@ public class LoadingController : MonoBehaviour
 
 				// 一瞬しか表示しないが、文字が止まって見えるのを回避
 				Time.timeScale = 0.001f;
-				
-				HideLoadingPage();
 			}
 			
+			HideLoadingPage();
 			AssetBundleManager.Instance.unloadScene(JDConfig.Instance._sceneName);
 		}
 		else

@@ -243,6 +243,9 @@ public class MenusTests
             Playthrough.Until(() => (page = UnityEngine.Object.FindObjectOfType<LoadingController>()) != null && page._tipText.Text != "", "the loading screen's tip");
             Assert.Equal(1u, JDConfig.Instance._levelIndex / 100);
             Assert.Contains(page._tipText.Text, Enumerable.Range(0, 5).Select(n => TorchStringTable.Instance.GetString("single_tip_1xx_" + n)));
+            // A loading screen without a percent text is hidden all the same once the stage is loaded.
+            page._barPercentText = null;
+            Playthrough.Until(() => UnityEngine.Object.FindObjectOfType<LoadingController>() == null, "the loading screen hidden");
         }
     }
 
