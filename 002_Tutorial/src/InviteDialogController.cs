@@ -70,6 +70,7 @@
 						// reply cannot dismiss it again.
 						DialogBackground.DEFAULT_CALLBACK(_db);
 						_db = null;
+						UIStackManager.Instance.AddFarthest("UISTACK_INVITE", this.gameObject);
 					}
 				}
 				break;
@@ -81,6 +82,7 @@
 					if(null != _db) {
 						DialogBackground.DEFAULT_CALLBACK(_db);
 						_db = null;
+						UIStackManager.Instance.AddFarthest("UISTACK_INVITE", this.gameObject);
 					}
 				}
 				break;

@@ -234,6 +234,9 @@ public class ModesTests : IClassFixture<ModesPlay>
             Assert.Equal(Network.Instance._roomContext.roomNo_, invite.roomNo);
             Assert.Equal((uint)obritia.Game.RoomType.BossRaidType, invite.gameType);
             Assert.Equal("Moder", invite.senderName);
+            // the friend's answer closes the invite dialog, which is kept on the stack for the next invitation
+            pal.Send(MessageId.COMM_INVITE_CHAR_NOTI, new InviteCharNoti { senderCsn = JDGameData.GetSelCharNo(), targetCsn = _play.PalCsn, accept = true });
+            Until(() => !Shown("Dialog_Invite(Clone)") && UIStackManager.Instance.ObjectByTag("UISTACK_INVITE") != null, "the invite dialog closed and kept");
         }
         // Another player joins the public room by its number (as from the room list) and readies; this host skips the
         // intro and starts the raid.
