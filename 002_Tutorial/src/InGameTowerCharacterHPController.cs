@@ -52,7 +52,6 @@ public class InGameTowerCharacterHPController : MonoBehaviour
 		// A max of zero gives NaN or infinity before the clamp, so callers must pass a positive
 		// max.
 		hpGauge = Mathf.Clamp01(curr / max);
-		_characterHPGauge.TruncateRight(hpGauge);
 
 		// Full health is the only value that reaches the x5 colour on both front and back bars.
 		if (hpGauge >= 1.0f)
@@ -105,6 +104,7 @@ public class InGameTowerCharacterHPController : MonoBehaviour
 			_characterHPGauge.Color = new Color(1.0f, 0.0f, 0.0f);
 			_characterHPBackGauge.Color = Color.black;
 		}
+		_characterHPGauge.TruncateRight(hpGauge);
 
 		// The comparison uses the band-local value, so crossing into a lower band makes it jump
 		// back near 1 and the shadow snaps to it instead of animating.
