@@ -1818,6 +1818,7 @@ public class Network : MonoBehaviour
             var player = _roomContext.GetPlayer( charInfo.objectId );
             if ( null == player )
             {
+                ++playerCount;
                 continue;
             }
 
@@ -4259,7 +4260,7 @@ public class Network : MonoBehaviour
             case RoomType.LABYRINTH:
                 CampaignManager.Instance.PlayTime = 0f;
                 CampaignManager.Instance._timer = true;
-                req.labyrinthFloor = (uint)modContext;
+                req.labyrinthFloor = modContext == null ? 0u : (uint)modContext;
                 break;
             case RoomType.GUILD_TOWER:
                 if( modContext != null )

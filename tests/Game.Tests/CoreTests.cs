@@ -257,6 +257,13 @@ public class CoreTests : IDisposable
         ctx.Handler(Message(new EnterRoomAns { type = RoomType.VILLAGE }));
         Assert.Equal(0u, Network.Instance._roomContext.roomNo_);
         Assert.NotNull(ctx._ans);
+
+        // A reconnect's re-entry (RoomType.NONE, no mode context) into a labyrinth room is sent (here: no connection).
+        JDConfig.Instance._roomType = RoomType.LABYRINTH;
+        ctx = new RPCContext();
+        ctx.AutoReconnect = false;
+        Run(Network.Instance.RPC_EnterRoomReq(ctx, 7, true, RoomType.NONE, true, 0, null));
+        Assert.Equal(RPCContext.RPCError.SOCKET_ERROR, ctx._errorCode);
     }
 
     [Fact]
