@@ -524,6 +524,9 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			_gbGuildVSRankingValue.Text = communityclient.GetGuildDeathMatchRank() == 0 ? "-" : communityclient.GetGuildDeathMatchRank().ToString();
 			_gbGuildBRRankingValue.Text = communityclient.GetGuildBossRaidRank() == 0 ? "-" : communityclient.GetGuildBossRaidRank().ToString();
 
+			UIUtility.SetButtonEnabled (_gbTowerEnterButton, true);
+			UIUtility.SetButtonEnabled (_gbTowerManageButton, true);
+
 			FriendInfo fi = communityclient.GetGuildMasterInfo();
 
 			if (fi != null)
@@ -557,8 +560,7 @@ public class GuildDialogController : MonoBehaviour, CommClient.IUIObject
 			_gbGuildMasterValue.Text = "-";
 			_gbActionButton.Text = ts.GetString ("comm_guild_create_title");
 
-			// Without a guild, the tower buttons are disabled here, but nothing shown re-enables
-			// them later.
+			// Without a guild, the tower buttons are disabled here; a guild's info enables them again.
 			UIUtility.SetButtonEnabled (_gbTowerEnterButton, false);
 			UIUtility.SetButtonEnabled (_gbTowerManageButton, false);
 		}
