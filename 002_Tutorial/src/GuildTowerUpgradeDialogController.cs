@@ -302,16 +302,20 @@ public class GuildTowerUpgradeDialogController : MonoBehaviour
 		yield return StartCoroutine(Network.Instance.RPC_GuildTowerInfoReq(rpc, obritia.Game.GuildTowerInfoReq.GuildTowerInfoType.TOWERINFO));
 		if (rpc._errorCode != RPCContext.RPCError.OK)
 		{
-			// Early exits here and at the answer error skip resetting guildTowerInfoTransaction
-			// and hiding the spinner.
 			if (ErrorDialog.CheckDefaultError(rpc._errorCode))
+			{
+				guildTowerInfoTransaction = false;
+				TorchSpinner.Instance.ShowSpinner(false);
 				yield break;
+			}
 		}
 		
 		obritia.Game.GuildTowerInfoAns ans = Network.Instance.Deserialize<obritia.Game.GuildTowerInfoAns>(rpc._ans);
 		if (ans.errorCode != obritia.Common.ErrorCode.SUCCESS)
 		{
 			ErrorDialog.ShowCommonError(ans.errorCode);
+			guildTowerInfoTransaction = false;
+			TorchSpinner.Instance.ShowSpinner(false);
 			yield break;
 		}
 		
