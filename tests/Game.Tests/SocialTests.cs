@@ -248,6 +248,8 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
             TapDialog("Create a guild", 1);
             Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild created");
             Until(() => Shown("Dialog_Guild(Clone)/_gbMemberCount: 1/30"), "the guild's size and limit");
+            GuildDialogController made = Object.FindObjectOfType(typeof(GuildDialogController)) as GuildDialogController;
+            Assert.True(made._gbTowerEnterButton.controlIsEnabled && made._gbTowerManageButton.controlIsEnabled, "the tower's buttons, the guild made in the window opened without one");
             Assert.True(Shown("Menu_Top(Clone)/_goldButton/spriteText: 1000"));
             TapDialog("Create a guild", 0);
             BackToVillage();
@@ -380,6 +382,22 @@ public class SocialJobsTests : IClassFixture<SocialPlay>
         Until(() => Shown("Menu_GuildTower(Clone)/_guildtowerRankItems[0].TPValue: 900"), "the contribution's attacks");
         Command("send Menu_GuildTower(Clone) OnTabGuildUpgradeDonation");
         Until(() => Shown("_guildtowerRankItems[0].GuildNameValue: Player") && Shown("_guildtowerRankItems[0].TPValue: 1000"), "the contribution's donations");
+        BackToVillage();
+        // The player gone from the guild (from another device) while the tower's management is open: the upgrade and the
+        // tower's info asked again fail, each said, and the spinner goes with them.
+        Command("send Game_Village(Clone) onGuildShortcut");
+        Until(() => Shown("Dialog_Guild(Clone)/_gbGuildMasterValue: Player"), "the guild dialog");
+        Command("send Dialog_Guild(Clone) OnGuildTowerManage");
+        Until(() => Shown("Dialog_GuildTowerUpgrade(Clone)/_towerLevelValue") && !UIManager.instance.blockInput, "the tower's management");
+        using (var me = new OtherPlayer(JDGameData.GetSelCharNo()))
+        {
+            me.Send(MessageId.COMM_DELETE_GUILD_MEMBER_REQ, new DeleteGuildMemberReq { csn = JDGameData.GetSelCharNo() });
+            me.Read<DeleteGuildMemberAns>();
+        }
+        Command("send Dialog_GuildTowerUpgrade(Clone) OnUpgradeTower");
+        TapDialog("Upgrade", 1);
+        Until(() => Engine.ScreenTexts().Count(t => t.Contains("_ContentText: It was not found.")) == 2, "both failures said");
+        Assert.False(TorchSpinner.Instance.IsSpinnerOn(), "the spinner gone with them");
         BackToVillage();
     }
 
