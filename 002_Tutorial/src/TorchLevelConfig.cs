@@ -604,8 +604,6 @@ public class TorchLevelConfig : MonoBehaviour
 			for (int k = 0; k < eachQueue._triggers.Length; k++)
 			{
 				TorchLevelTrigger eachTrigger = eachQueue._triggers[k];
-				// Searching also clears every trigger's signal and spawner list.
-				eachTrigger.Clear();
 				foreach (Transform triggerObj in eachTrigger._triggerObjs)
 				{
 					if (triggerObj == null)

@@ -153,6 +153,11 @@ public class StageFightTests : IDisposable
         Playthrough.Command("tap Dialog_Background_Classic(Clone)/_buttons[1].Button");
         Playthrough.Until(() => GameObject.FindObjectOfType<TorchMobAIController>() != null, "the stage's mob");
         TorchMobAIController mob = GameObject.FindObjectOfType<TorchMobAIController>();
+        // A trigger looked up by name (as the server's trigger notice does) keeps its spawner and its fired state.
+        TorchLevelConfig.TorchLevelTrigger active = ProtoLevelSceneHandler.Instance._levelConfig._triggerQueueList[0]._triggers[0];
+        Assert.Same(active._triggerObjs[0], ProtoLevelSceneHandler.Instance._levelConfig.FindTrigger(active._triggerObjs[0].name));
+        Assert.NotEmpty(active._mobSpawnList);
+        Assert.True(active._triggerObjs[0].GetComponent<TorchTrigger>().IsTriggered());
         Playthrough.Until(() => CampaignManager.Instance.TotalDamageFrom > 0, "the mob's hit on the warrior");
 
         string skill = Engine.PathOf(GameObject.FindObjectOfType<InGameInputController>().Skills[0].SkillButton.gameObject);
