@@ -341,8 +341,14 @@ public class ObjectManager : MonoBehaviour {
 			charToDelete.GetComponentInCache<TorchCharacterController>(recursivelyFind: true);
 
 		//이 몬스터는 예외적으로 항상 즉시 파괴한다.
-		if( character != null && character._objectType == TorchRaceContext.eRaceID.e_Ruin_Hall_Thanatus_2 )
+		if( character != null && character._objectType == TorchRaceContext.eRaceID.e_Ruin_Hall_Thanatus_2 && !forceDestroyPermanently )
+		{
+			// Destroyed alone, it still gets the cleanup and the mob count drop that a destroy below gives.
+			character.OnPreDestroy();
+			if( null != charToDelete.GetComponentInCache<TorchMobAIController>(recursivelyFind: true) )
+				_mobCount --;
 			forceDestroyPermanently = true;
+		}
 		
 		if( forceDestroyPermanently )
 		{

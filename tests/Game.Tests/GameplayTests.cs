@@ -65,6 +65,13 @@ public class GameplayTests : IDisposable
         Transform again = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Orc_Sword, Vector3.zero, Quaternion.identity);
         Assert.Same(mob, again);
 
+        // The mob that is always destroyed outright, never pooled, leaves the mob count as it came.
+        int mobs = ObjectManager.Instance.GetMobCount();
+        TorchRaceContext.Instance.SetMobPrefab(eRaceID.e_Ruin_Hall_Thanatus_2, (Resources.Load("Orc_Sword") as GameObject).transform);
+        Transform thanatus = ObjectManager.Instance.SpawnObject((uint)eRaceID.e_Ruin_Hall_Thanatus_2, Vector3.zero, Quaternion.identity);
+        Assert.True(ObjectManager.Instance.DestroyObject(thanatus.GetComponent<TorchMobAIController>().GetObjectId()));
+        Assert.Equal(mobs, ObjectManager.Instance.GetMobCount());
+
         // A pooled effect recycled during its slow-motion gives the game its normal speed back.
         TorchTimeEvents effect = new GameObject("effect").AddComponent<TorchTimeEvents>();
         effect.StartCoroutine("Process_AdjustTime", new TorchBaseEvents.TimeAdjustContext { _blendInDuration = 0.1f, _stayDuration = 5f, _timeScale = 0.2f });
