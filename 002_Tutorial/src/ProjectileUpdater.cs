@@ -542,6 +542,10 @@ public class ProjectileUpdater : ProjectileBase
 		// Flag is set first so the flight loop exits and does not also return the object.
 		_splashHitContext._isSplashHit = true;
 
+		// The splash hits nothing, and the main effect stays, until the hit-detect delay has passed.
+		if( _splashHitContext._splashDamageHitDetectDelay > 0.0f)
+			yield return new WaitForSeconds( _splashHitContext._splashDamageHitDetectDelay);
+
 		float		accumTime = 0.0f;
 		while( accumTime < _splashHitContext._splashDamageHitDetectTime)
 		{

@@ -167,6 +167,24 @@ public class StageFightTests : IDisposable
         Assert.True(active._triggerObjs[0].GetComponent<TorchTrigger>().IsTriggered());
         Playthrough.Until(() => CampaignManager.Instance.TotalDamageFrom > 0, "the mob's hit on the warrior");
 
+        // A shot's splash waits its hit-detect delay: a mob beside the one it hits is hit only after the delay.
+        Transform me = ObjectManager.Instance.GetLocalPC();
+        Vector3 toMob = mob.transform.position - me.position;
+        toMob.y = 0;
+        TorchRaceContext.Instance.SetMobPrefab(mob.GetObjectType(), mob.transform);
+        TorchMobAIController beside = ObjectManager.Instance.SpawnObject((uint)mob.GetObjectType(), mob.transform.position + Vector3.Cross(Vector3.up, toMob.normalized) * 2, Quaternion.identity).GetComponent<TorchMobAIController>();
+        ProjectileUpdater shot = (UnityEngine.Object.Instantiate(Resources.Load("PCProjectile_DevilHunter"), me.position + Vector3.up, Quaternion.LookRotation(toMob)) as GameObject).GetComponent<ProjectileUpdater>();
+        shot._splashHitContext = new ProjectileUpdater.SplashAttackContext { _splashDamageRadii = 3, _splashDamageHitDetectDelay = 0.5f, _splashDamageHitDetectTime = 1 };
+        shot.Initialize(TorchCharacterController.DamageType.Damage_Physical, 10, me, mob.transform, 0, 0, new TorchCharacterController.HitStatusAttr(), null, false, false, 1, 1, false);
+        var hits = new System.Collections.Generic.List<TorchCharacterController>();
+        shot._callBack_PreHitTarget = (target, skillIndex, combo) => hits.Add(target);
+        Playthrough.Until(() => hits.Count > 0, "the shot's hit");
+        Engine.RunFrames(3);
+        Assert.Equal(new TorchCharacterController[] { mob }, hits);
+        Engine.RunFrames(20);
+        Assert.Equal(new TorchCharacterController[] { mob, beside }, hits);
+        Assert.True(ObjectManager.Instance.DestroyObject(beside.GetObjectId()));
+
         string skill = Engine.PathOf(GameObject.FindObjectOfType<InGameInputController>().Skills[0].SkillButton.gameObject);
         int frame = 0;
         Playthrough.Until(() => (frame++ % 10 != 0 || Engine.Command("tap " + skill)) && mob._charState == TorchCharacterController.eCharState.e_Dead, "the mob's death");
