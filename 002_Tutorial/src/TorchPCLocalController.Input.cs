@@ -414,8 +414,8 @@ public partial class TorchPCLocalController : TorchCharacterController, AutoAiIn
         ResetAttackState();
 
         _currChargeSkillType = prevChargeSkillType;
-        // The cooldown is cleared so that the fire stage can start even though the charge stage
-        // has just put the skill on cooldown.
+        // The cooldown is cleared so that the fire stage can start; the charging pass left it at zero
+        // and took no mana.
         selSkill._currCoolTime = (SecureFloat)0.0f;
 
         if (false == StartSkillAttack(_selectedSkillIndex))
