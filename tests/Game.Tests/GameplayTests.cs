@@ -181,7 +181,7 @@ public class StageFightTests : IDisposable
         Playthrough.Until(() => hits.Count > 0, "the shot's hit");
         Engine.RunFrames(3);
         Assert.Equal(new TorchCharacterController[] { mob }, hits);
-        Engine.RunFrames(20);
+        Playthrough.Until(() => hits.Count > 1, "the splash's hit after its delay");
         Assert.Equal(new TorchCharacterController[] { mob, beside }, hits);
         Assert.True(ObjectManager.Instance.DestroyObject(beside.GetObjectId()));
 
