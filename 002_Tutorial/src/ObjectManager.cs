@@ -343,7 +343,7 @@ public class ObjectManager : MonoBehaviour {
 		//이 몬스터는 예외적으로 항상 즉시 파괴한다.
 		if( character != null && character._objectType == TorchRaceContext.eRaceID.e_Ruin_Hall_Thanatus_2 && !forceDestroyPermanently )
 		{
-			// Destroyed alone, it still gets the cleanup and the mob count drop that a destroy below gives.
+			// Destroyed by its id, it still gets the cleanup and the mob count drop of the pooled path below.
 			character.OnPreDestroy();
 			if( null != charToDelete.GetComponentInCache<TorchMobAIController>(recursivelyFind: true) )
 				_mobCount --;
